@@ -1,0 +1,24 @@
+namespace Models.Bancos.Conciliador
+{
+    using System;
+    using System.ComponentModel.DataAnnotations;
+    using System.ComponentModel.DataAnnotations.Schema;
+
+    public partial class IfoodMaintenanceFees
+    {
+        /// <summary>
+        /// Maintenance fee charge; TransactionDateTime may be null, unlike TransactionDate.
+        /// </summary>
+        [Key]
+        public long ID { get; set; }
+        public long EstabelecimentoConciliacaoID { get; set; }
+        public DateTime Inclusao { get; set; }
+        public DateTime ExpectedPaymentDate { get; set; }
+        public DateTime TransactionDate { get; set; }
+        public DateTime? TransactionDateTime { get; set; }
+        public string TransactionId { get; set; }
+        public string Type { get; set; }
+        public string PeriodId { get; set; }
+        public decimal Amount { get; set; }
+    }
+}

@@ -1,0 +1,59 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace Models.Fiscal
+{
+    /// <summary>
+    /// Natureza da Operação
+    /// </summary>
+    [TrackChanges("Natureza da Operação", "Fiscal/NaturezaOperacao")]
+    [Table("Fiscal.NaturezaOperacao")]
+    public class NaturezaOperacao
+    {
+        /// <summary>
+        /// Operation nature with a required code of up to 80 characters, much longer than the
+        /// 30-character code of InformacaoComplementar.
+        /// </summary>
+        [Key]
+        public long ID { get; set; }
+        public Guid GUID { get; set; }
+
+        public DateTime Inclusao { get; set; }
+        public DateTime Edicao { get; set; }
+
+        [Required()]
+        [StringLength(80, ErrorMessage = "Limite do campo {0} é {1} caracteres")]
+        public string Codigo { get; set; }
+
+        [Required()]
+        [Display(Name = "Descrição", Description = "Descrição")]
+        public string Descricao { get; set; }
+
+        public int EmpresaID { get; set; }
+
+        public virtual Models.dbo.Empresa Empresa { get; set; }
+
+        #region Campos Fora do Padrão do Database
+
+        #region Data
+        [NotMapped]
+        public string InclusaoFormatado
+        {
+            // Same format and parsing behaviour as the other models; round-tripping depends on the
+            // server culture being day-first.
+            get { return this.Inclusao.ToString("dd/MM/yyyy HH:mm:ss"); }
+            set { this.Inclusao = Convert.ToDateTime(value); }
+        }
+
+        [NotMapped]
+        public string EdicaoFormatado
+        {
+            get { return this.Edicao.ToString("dd/MM/yyyy HH:mm:ss"); }
+            set { this.Edicao = Convert.ToDateTime(value); }
+        }
+        #endregion
+
+        #endregion
+    }
+}

@@ -1,0 +1,24 @@
+namespace Models.Fiscal
+{
+    /// <summary>
+    /// Shared zero padding for batch lines. Separators are removed, then one "0" plus len minus
+    /// length zeros are prepended. For "1250" with len 15, that gives 12 zeros and 16 characters in
+    /// all.
+    /// </summary>
+    public class RegistroBase
+    {
+        public string FillWithZero(object texto, int len)
+        {
+            string str = "0";
+
+            texto = texto.ToString().Replace(".", "").Replace(",", "");
+
+            for (int i = 0; i < len - texto.ToString().Length; i++)
+            {
+                str += "0";
+            }
+
+            return string.Format("{0}{1}", str, texto);
+        }
+    }
+}

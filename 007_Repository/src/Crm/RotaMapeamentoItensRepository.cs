@@ -1,0 +1,10 @@
+using Models;
+using Models.Crm;
+
+namespace Repository.Crm
+{
+    public class RotaMapeamentoItensRepository : GenericRepository<RotaMapeamentoItens>
+    {
+        public RotaMapeamentoItensRepository(EntitiesContext context) : base(context) { }
+    }
+}

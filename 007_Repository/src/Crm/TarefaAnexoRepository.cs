@@ -1,0 +1,11 @@
+using Models.Crm;
+
+namespace Repository.Crm
+{
+    public class TarefaAnexoRepository : GenericRepository<TarefaAnexo>
+    {
+        public TarefaAnexoRepository(EntitiesContext context) : base(context)
+        {
+        }
+    }
+}

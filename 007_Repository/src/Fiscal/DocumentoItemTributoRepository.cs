@@ -1,0 +1,27 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Models.Fiscal;
+using Models;
+using Models.Cadastro;
+using Infra.Resource;
+
+namespace Repository.Fiscal
+{
+    public class DocumentoItemTributoRepository : GenericRepository<DocumentoItemTributo>
+    {
+        public DocumentoItemTributoRepository(EntitiesContext context)
+            : base(context)
+        {
+
+        }
+
+        public List<DocumentoItemTributo> GetPeriodoPorEmissaoEntradasAutorizado(DateTime inicio, DateTime fim, int empresaId, long estabelecimentoId)
+        {
+            DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
+            DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+
+            return this.context.DocumentoItemTributo.Where(w => w.DocumentoItem.Documento.EmpresaID == empresaId && w.DocumentoItem.Documento.EstabelecimentoID == estabelecimentoId && (w.DocumentoItem.Documento.Natureza == (int)Natureza.Entrada || w.DocumentoItem.Documento.Situacao == (int)Situacao.Autorizado) && w.DocumentoItem.Documento.Emissao.CompareTo(dataInicio) >= 0 && w.DocumentoItem.Documento.Emissao.CompareTo(datafim) <= 0).ToList();
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using Models;
+using Models.Gerencia;
+using Repository.Gerencia.Base;
+
+namespace Repository.Gerencia
+{
+    /// <summary>
+    /// Repository for licence types; it adds nothing to the generic base operations.
+    /// </summary>
+    public class LicencaTipoRepository : GenericRepository<LicencaTipo>
+    {
+        public LicencaTipoRepository(EntitiesContext context) : base(context)
+        {                   
+        }        
+    }
+}
