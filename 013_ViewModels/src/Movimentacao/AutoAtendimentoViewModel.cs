@@ -1,4 +1,3 @@
-using Enumerador.Cadastro;
 using Enumerador.Fiscal;
 using Enumerador.Movimentacao;
 using System;

@@ -1,5 +1,4 @@
 using System;
-using Infra.Extension;
 
 namespace ViewModels.Ponto
 {
