@@ -149,7 +149,7 @@ namespace ViewModels
             }
             else if (enumerador == "EstoqueTipo")
             {
-                return GenericEnum<EstoqueTipo>.EnumList().OrderBy(x => x.Name).Select(i => new ComboBoxGrandeIDUpper()
+                return GenericEnum<Enumerador.Estoque.EstoqueTipo>.EnumList().OrderBy(x => x.Name).Select(i => new ComboBoxGrandeIDUpper()
                 {
                     ID = i.ID,
                     Nome = i.Name
@@ -467,7 +467,7 @@ namespace ViewModels
             }
             else if (enumerador == "EstoqueTipo")
             {
-                return GenericEnum<EstoqueTipo>.GetDescription(valor);
+                return GenericEnum<Enumerador.Estoque.EstoqueTipo>.GetDescription(valor);
 
             }
             else if (enumerador == "PedidoCompraSituacao")

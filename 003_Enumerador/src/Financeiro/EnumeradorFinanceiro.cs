@@ -385,7 +385,7 @@ namespace Enumerador.Financeiro
         Faltando = 1,
         [Description("Passando")]
         Passando = 2,
-    }
+}
 
     /// <summary>
     /// Entry types in a cash check. Reversals and transfers are kept separate for payables and
@@ -483,5 +483,13 @@ namespace Enumerador.Financeiro
         Negociada = 4,
         [Description("Estornada")]
         Estornada = 5,
+        [Description("Amortizado")]
+        Amortizado = 6,
+        [Description("A Pagar")]
+        APagar = 7,
+        [Description("A Pagar no Cartão")]
+        APagarCartao = 8,
+        [Description("Pré-Autorizada")]
+        PreAutorizada = 9,
     }
 }

@@ -24,6 +24,16 @@ namespace Enumerador.Manufatura
 		[Description("Separação da Matéria Prima")]
 		SeparacaoMateriaPrima,
 		[Description("Estornado")]
-		Estornado
-	}
+		Estornado,
+		[Description("Pendente")]
+		PENDENTE,
+		[Description("Confirmada")]
+		CONFIRMADA,
+		[Description("Parcial")]
+		PARCIAL,
+		[Description("Liberado")]
+		LIBERADO,
+		[Description("Lançado Parcial")]
+		LANCADO_PARCIAL
+}
 }

@@ -28,5 +28,7 @@ namespace Enumerador.Movimentacao
 		Integrado,
 		[Description("Não Integrado")]
 		NaoIntegrado,
+		[Description("Confirmado")]
+		Confirmado,
 	}
 }

@@ -28,13 +28,13 @@ namespace ViewModels.Delivery
         /// </summary>
         public bool EncomendaConfirmado => this.Status.Any(a => a.Situacao == (byte)EncomendaStatus.Confirmado);
         public bool EncomendaEmProducao => this.Status.Any(a => a.Situacao == (byte)EncomendaStatus.EmProducao);
-        public bool EncomendaSaiuParaEntrega => this.Status.Any(a => a.Situacao == (byte)EncomendaStatus.EmTransporte);
+        public bool EncomendaSaiuParaEntrega => this.Status.Any(a => a.Situacao == (byte)EncomendaStatus.SaiuParaEntrega);
         /// <summary>
         /// Returns null when that stage has not been reached yet.
         /// </summary>
         public PedidoStatusItemDeliveryViewModel EncomendaStatusConfirmado => this.Status.FirstOrDefault(a => a.Situacao == (byte)EncomendaStatus.Confirmado);
         public PedidoStatusItemDeliveryViewModel EncomendaStatusEmProducao => this.Status.FirstOrDefault(a => a.Situacao == (byte)EncomendaStatus.EmProducao);
-        public PedidoStatusItemDeliveryViewModel EncomendaStatusSaiuParaEntrega => this.Status.FirstOrDefault(a => a.Situacao == (byte)EncomendaStatus.EmTransporte);
+        public PedidoStatusItemDeliveryViewModel EncomendaStatusSaiuParaEntrega => this.Status.FirstOrDefault(a => a.Situacao == (byte)EncomendaStatus.SaiuParaEntrega);
 
         public List<PedidoStatusItemDeliveryViewModel> Status { get; set; }
     }

@@ -155,10 +155,10 @@ namespace ViewModels.Financeiro
             get
             {
                 // Receivable types map to "D" and payable types to "C"; any other type gives "O".
-                if (Tipo == (byte)ContaTipo.AReceber || Tipo == (byte)ContaTipo.Receber)
+                if (Tipo == (byte)ContaTipo.ContaReceber || Tipo == (byte)ContaTipo.ContaReceber)
                     return "D"; //Debito
 
-                if (Tipo == (byte)ContaTipo.APagar || Tipo == (byte)ContaTipo.Pagar)
+                if (Tipo == (byte)ContaTipo.ContaPagar || Tipo == (byte)ContaTipo.ContaPagar)
                     return "C"; //Crédito
 
                 return "O";

@@ -41,7 +41,7 @@ namespace ViewModels.Manufatura
                 // unknown one, falls through to "success".
                 if (Situacao == (byte)Enumerador.Manufatura.OrdemProducaoSituacao.PENDENTE || Situacao == (byte)Enumerador.Manufatura.OrdemProducaoSituacao.CONFIRMADA)
                     return "info";
-                else if (Situacao == (byte)Enumerador.Manufatura.OrdemProducaoSituacao.CANCELADO)
+                else if (Situacao == (byte)Enumerador.Manufatura.OrdemProducaoSituacao.Cancelado)
                     return "danger";
                 else if (Situacao == (byte)Enumerador.Manufatura.OrdemProducaoSituacao.PARCIAL)
                     return "navy";

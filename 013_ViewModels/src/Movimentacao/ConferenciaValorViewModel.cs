@@ -99,13 +99,13 @@ namespace ViewModels.Movimentacao
       get
       {
         if (this.ValorInformado > (this.ValorConclusao + this.ValorInicio))
-          return (byte)ConferenciaCaixaValorSituacao.Laranja; //laranja valor a maior
+          return (byte)ConferenciaCaixaValorSituacao.Passando; //laranja valor a maior
         if ((this.ValorConclusao + this.ValorInicio) < 0 && this.ValorInformado == 0)
-          return (byte)ConferenciaCaixaValorSituacao.Vermelho; //vermelho valor faltante
+          return (byte)ConferenciaCaixaValorSituacao.Faltando; //vermelho valor faltante
         if ((this.ValorConclusao + this.ValorInicio) > this.ValorInformado)
-          return (byte)ConferenciaCaixaValorSituacao.Vermelho; //vermelho valor faltante
+          return (byte)ConferenciaCaixaValorSituacao.Faltando; //vermelho valor faltante
 
-        return (byte)ConferenciaCaixaValorSituacao.Verde; //verde valor corrento
+        return (byte)ConferenciaCaixaValorSituacao.OK; //verde valor corrento
 
       }
     }
@@ -120,19 +120,19 @@ namespace ViewModels.Movimentacao
       get
       {
         if (this.ValorReInformado > (this.ValorConclusao + this.ValorInicio))
-          return (byte)ConferenciaCaixaValorSituacao.Laranja; //laranja valor a maior
+          return (byte)ConferenciaCaixaValorSituacao.Passando; //laranja valor a maior
         if ((this.ValorConclusao + this.ValorInicio) < 0)
         {
           if (this.ValorReInformado == 0 || this.ValorReInformado < (this.ValorConclusao + this.ValorInicio))
-            return (byte)ConferenciaCaixaValorSituacao.Vermelho; //vermelho valor faltante
+            return (byte)ConferenciaCaixaValorSituacao.Faltando; //vermelho valor faltante
         }
         else
         {
           if ((this.ValorConclusao + this.ValorInicio) > this.ValorReInformado)
-            return (byte)ConferenciaCaixaValorSituacao.Vermelho; //vermelho valor faltante
+            return (byte)ConferenciaCaixaValorSituacao.Faltando; //vermelho valor faltante
 
         }
-        return (byte)ConferenciaCaixaValorSituacao.Verde; //verde valor corrento
+        return (byte)ConferenciaCaixaValorSituacao.OK; //verde valor corrento
 
       }
     }
@@ -173,9 +173,9 @@ namespace ViewModels.Movimentacao
       {
         switch (this.Situacao)
         {
-          case (byte)ConferenciaCaixaValorSituacao.Vermelho:
+          case (byte)ConferenciaCaixaValorSituacao.Faltando:
             return "danger";
-          case (byte)ConferenciaCaixaValorSituacao.Laranja:
+          case (byte)ConferenciaCaixaValorSituacao.Passando:
             return "warning";
           default:
             return "primary";
@@ -188,9 +188,9 @@ namespace ViewModels.Movimentacao
       {
         switch (this.SituacaoReInformado)
         {
-          case (byte)ConferenciaCaixaValorSituacao.Vermelho:
+          case (byte)ConferenciaCaixaValorSituacao.Faltando:
             return "danger";
-          case (byte)ConferenciaCaixaValorSituacao.Laranja:
+          case (byte)ConferenciaCaixaValorSituacao.Passando:
             return "warning";
           default:
             return "primary";
