@@ -35,5 +35,5 @@ namespace Enumerador.Manufatura
 		LIBERADO,
 		[Description("Lançado Parcial")]
 		LANCADO_PARCIAL
-}
+	}
 }
