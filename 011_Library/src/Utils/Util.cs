@@ -1,7 +1,6 @@
 #region
 
 using ACBrLib.Core;
-using ACBrLib.Core.Extensions;
 using ACBrLib.Core.NFe;
 using ACBrLib.Core.Sat;
 using System;
@@ -67,7 +66,7 @@ namespace Library.Utils
         /// Matches the exact three-character code, so " 101" or "1" fall to CSOSN 900; a null input
         /// also ends in 900.
         /// </summary>
-        public static CSOSNIcms StrToCsosn(string cst)
+        public static CSOSNIcms StrToCsosn(this string cst)
         {
             switch (cst)
             {
@@ -107,7 +106,7 @@ namespace Library.Utils
         /// Padding lets one-digit input match, as "0" becomes "00"; a null cst throws on PadLeft
         /// before the switch.
         /// </summary>
-        public static CSTIcms StrToCstIcms(string cst)
+        public static CSTIcms StrToCstIcms(this string cst)
         {
             switch (cst.PadLeft(2, '0'))
             {
@@ -151,7 +150,7 @@ namespace Library.Utils
         /// No padding here, so each single-digit code is listed in both forms; "1" and "01" both
         /// give PIS 01.
         /// </summary>
-        public static CSTPIS StrToCstPis(string cst)
+        public static CSTPIS StrToCstPis(this string cst)
         {
             switch (cst)
             {
@@ -270,7 +269,7 @@ namespace Library.Utils
         /// Same table as PIS: one- and two-digit forms for 01 to 09, and 99 for anything unlisted
         /// or null.
         /// </summary>
-        public static CSTCofins StrToCstCofins(string cst)
+        public static CSTCofins StrToCstCofins(this string cst)
         {
             switch (cst)
             {
@@ -388,7 +387,7 @@ namespace Library.Utils
         /// The input is padded to two characters before matching, so the one-digit labels never
         /// match; "1" reaches "01" through padding. A null cst throws on PadLeft.
         /// </summary>
-        public static CSTIPI StrToCstIpi(string cst)
+        public static CSTIPI StrToCstIpi(this string cst)
         {
             switch (cst.PadLeft(2, '0'))
             {
@@ -480,7 +479,7 @@ namespace Library.Utils
         /// Codes 2 and 3 both map to the disabled-person reason; unlisted values such as 0 or 14
         /// become Other, the same result as 9.
         /// </summary>
-        public static MotivoDesoneracaoICMS byteToMotivoDesoneracaoICMS(byte motivoDesoneracao)
+        public static MotivoDesoneracaoICMS byteToMotivoDesoneracaoICMS(this byte motivoDesoneracao)
         {
             switch (motivoDesoneracao)
             {
