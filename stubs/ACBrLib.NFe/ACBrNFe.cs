@@ -147,6 +147,7 @@ namespace ACBrLib.NFe
             var ini = new ArquivoIni();
             ini.Escrever("Status", resposta);
             var status = ini.Secao("Status");
+            status.Remove("Resposta");
             status["tpAmb"] = ((int)Config.Ambiente).ToString();
             status["cUF"] = DocumentoFiscal.CodigoUF(Config.DFe.UF).ToString();
             status["VerAplic"] = Autorizador.VerAplic;
@@ -463,6 +464,7 @@ namespace ACBrLib.NFe
         {
             var ini = new ArquivoIni();
             ini.Escrever(secao, resposta);
+            ini.Secao(secao).Remove("Resposta");
             return ini.ToString();
         }
     }

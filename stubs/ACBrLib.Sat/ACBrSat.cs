@@ -273,6 +273,7 @@ namespace ACBrLib.Sat
         {
             var ini = new ArquivoIni();
             ini.Escrever(secao, resposta);
+            ini.Secao(secao).Remove("Resposta");
             return ini.ToString();
         }
     }
