@@ -48,8 +48,7 @@ namespace Npgsql
         static XmlReader ManifestXml(string token)
         {
             var sb = new StringBuilder();
-            sb.Append("<ProviderManifest Namespace=\"Npgsql\" Provider=\"Npgsql\" ProviderManifestToken=\"")
-              .Append(token).Append("\" xmlns=\"http://schemas.microsoft.com/ado/2006/04/edm/providermanifest\"><Types>");
+            sb.Append("<ProviderManifest Namespace=\"Npgsql\" xmlns=\"http://schemas.microsoft.com/ado/2006/04/edm/providermanifest\"><Types>");
             foreach (var t in Types)
             {
                 sb.Append("<Type Name=\"").Append(t[0]).Append("\" PrimitiveTypeKind=\"").Append(t[1]).Append("\"><FacetDescriptions>");
@@ -75,6 +74,8 @@ namespace Npgsql
                 }
                 if (t[0] == "text" || t[0] == "ntext")
                     sb.Append("<MaxLength DefaultValue=\"1073741823\" Constant=\"true\" /><Unicode DefaultValue=\"true\" Constant=\"true\" /><FixedLength DefaultValue=\"false\" Constant=\"true\" />");
+                if (t[1] == "DateTime" && t[3] == "")
+                    sb.Append("<Precision DefaultValue=\"").Append(t[0] == "datetime" ? 3 : 0).Append("\" Constant=\"true\" />");
                 if (t[1] == "Decimal" && t[3] == "")
                     sb.Append(t[0] == "money" ? "<Precision DefaultValue=\"19\" Constant=\"true\" /><Scale DefaultValue=\"4\" Constant=\"true\" />"
                                               : "<Precision DefaultValue=\"10\" Constant=\"true\" /><Scale DefaultValue=\"4\" Constant=\"true\" />");
