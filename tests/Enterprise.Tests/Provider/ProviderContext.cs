@@ -8,7 +8,6 @@ using Npgsql;
 namespace Enterprise.Tests.Provider
 {
     /// <summary>A small model of the tests' own, on a database of its own, to try the EF6 provider on PostgreSQL.</summary>
-    [DbConfigurationType(typeof(NpgsqlConfiguration))]
     public class ProviderContext : DbContext
     {
         static ProviderContext() { Database.SetInitializer<ProviderContext>(null); }
