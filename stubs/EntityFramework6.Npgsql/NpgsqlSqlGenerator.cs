@@ -312,7 +312,8 @@ namespace Npgsql
         string Name(string path)
         {
             if (path.Length == 0) return "value";
-            return path.Length <= 60 ? path : "c" + (++counter) + "_" + path.Substring(path.Length - 50);
+            // PostgreSQL keeps 63 bytes of a name; a longer path gets a short unique name.
+            return Encoding.UTF8.GetByteCount(path) <= 63 ? path : "c" + (++counter) + "_" + path.Substring(path.Length - 20);
         }
 
         static string Column(string alias, string column) => Quote(alias) + "." + Quote(column);

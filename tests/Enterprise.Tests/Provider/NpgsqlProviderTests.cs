@@ -117,6 +117,13 @@ namespace Enterprise.Tests.Provider
                 Assert.Equal(41m, ultima.Maior);
                 Assert.Equal(2026, ultima.Ano);
                 Assert.Equal("primeira", ultima.Primeira.Observacao);
+
+                var dia = new DateTime(2026, 1, 2);
+                var doDia = (from c in db.Cliente
+                             where DbFunctions.TruncateTime(c.Cadastro) == dia
+                             from v in c.Vendas.Where(v => !string.IsNullOrEmpty(v.Observacao)).DefaultIfEmpty()
+                             select new { Nome = c.Nome.ToUpper(), Tipo = c.Tipo.ToString(), v.Observacao }).Distinct().ToList();
+                Assert.Equal("CLIENTE 2|202|primeira", string.Join(";", doDia.Select(x => x.Nome + "|" + x.Tipo + "|" + x.Observacao)));
             }
         }
     }
