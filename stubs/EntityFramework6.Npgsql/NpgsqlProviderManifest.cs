@@ -1,6 +1,8 @@
 // Stand-in for the EF6 provider manifest of EntityFramework6.Npgsql (not served by the registry):
 // the PostgreSQL store types that EF6 maps the model's CLR types to, plus the SQL Server type names
 // that models may name in [Column(TypeName = ...)], each written in DDL as its PostgreSQL type.
+// Limit: DateTimeOffset columns are created and written, but Npgsql 4.1 reads timestamptz back as
+// DateTime, which EF will not set on a DateTimeOffset property (the project's model has none).
 using System;
 using System.Collections.Generic;
 using System.Data.Entity.Core;
