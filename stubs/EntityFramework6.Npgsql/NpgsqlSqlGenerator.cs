@@ -163,7 +163,8 @@ namespace Npgsql
                 case DbLimitExpression l:
                 {
                     var q = Rel(l.Argument);
-                    if (!q.Star || q.Limit != null) q = Wrap("lim" + (++counter), q);
+                    // LIMIT applies after WHERE, GROUP BY, DISTINCT, ORDER BY and OFFSET of the same select.
+                    if (q.Table != null || q.Raw != null || q.Limit != null) q = Wrap("lim" + (++counter), q);
                     q.Limit = Expr(l.Limit);
                     return q;
                 }
