@@ -595,14 +595,14 @@ namespace ServiceExport
             // Codigo is used; otherwise the order's ReferenciaPequeno is used. In every other case
             // an empty string is sent.
             var numeroPedido = "";
-            if (movimento.Modalidade == (byte)ModalidadeMovimento.Compras)
+            if (movimento.Modalidade == (byte)Enumerador.Movimentacao.VendaModalidade.Compras)
             {
                 if (movimento.MarketPlaceTipo.HasValue)
                 {
                     if (movimento.MarketPlacePedido.Any())
                     {
                         var pedido = movimento.MarketPlacePedido.FirstOrDefault();
-                        if (pedido.MarketPlaceTipo == (byte)MarketPlaceTipo.Loja)
+                        if (pedido.MarketPlaceTipo == (byte)Enumerador.Movimentacao.MarketPlaceTipo.Loja)
                         {
                             numeroPedido = movimento.Codigo;
                         }

@@ -15,6 +15,8 @@ namespace Enumerador.Evento
         [Description("Excluido")]
         Excluido = 2,
         [Description("Iniciado")]
-        Iniciado = 3
+        Iniciado = 3,
+        [Description("Cancelado")]
+        Cancelado = 4
     }
 }

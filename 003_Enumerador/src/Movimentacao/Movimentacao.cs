@@ -204,6 +204,7 @@ namespace Enumerador.Movimentacao
         [Description("Encomenda")] Encomenda = 3,
         [Description("Mesa")] Mesa = 5,
         [Description("Orçamento")] Orcamento = 6,
+        [Description("Compras")] Compras = 7,
     }
 
     public enum VendaOrigem

@@ -8,7 +8,6 @@ using RestSharp;
 using ServiceImport.Configuracao;
 using ServiceImport.Financeiro;
 using ServiceImport.Movimentacao;
-using ServiceImport.Ponto;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,11 +18,11 @@ namespace ServiceImport.Cadastro
     public class ParticipanteServico : BaseServico
     {
         public ParticipanteServico(ref EntitiesContext context, string caminhoServidor, string guid, string token)
-            : base(ref context, caminhoServidor, guid, token)
+            : base(context, caminhoServidor, guid, token)
         {
         }
         public ParticipanteServico(EntitiesContext context, string caminhoServidor, string guid, string token)
-            : base(ref context, caminhoServidor, guid, token)
+            : base(context, caminhoServidor, guid, token)
         {
         }
         public void Sincroniza(Empresa empresa, List<Pessoa> retornoObjetosPessoa, int quantidadeRegistrosPorRequisicao = 1)

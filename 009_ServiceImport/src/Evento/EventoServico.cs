@@ -5,6 +5,7 @@ using Infra.Resource;
 using Models;
 using Models.dbo;
 using Models.Evento;
+using Enumerador.Evento;
 using Models.Financeiro;
 using Newtonsoft.Json;
 using ServiceImport.Cadastro;
@@ -72,7 +73,7 @@ namespace ServiceImport.Evento
                     // The service can only move an event into Aberto, and only when it is not
                     // locally Encerrado or Cancelado. A closed or cancelled event is never
                     // reopened, and other incoming states are ignored.
-                    if (item.Situacao == (int)Evento.Situacao.Aberto && evento.Situacao != (int)Evento.Situacao.Encerrado && evento.Situacao != (int)Evento.Situacao.Cancelado)
+                    if (item.Situacao == (int)EventoSituacao.Aberto && evento.Situacao != (int)EventoSituacao.Encerrado && evento.Situacao != (int)EventoSituacao.Cancelado)
                     {
                         evento.Situacao = item.Situacao;
                     }

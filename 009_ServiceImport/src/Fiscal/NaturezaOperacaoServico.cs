@@ -1,10 +1,7 @@
 using Infra.Resource;
-using ViewModels.Interfaces;
-using ViewModels.Enum;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ViewModels.Resource;
 using Newtonsoft.Json;
 using Infra;
 using ViewModels.dbo;

@@ -4,7 +4,6 @@ using System;
 using System.Linq;
 using Models;
 using Models.Movimentacao;
-using ViewModels.Resultados;
 
 namespace ServiceImport.Movimentacao
 {

@@ -1,4 +1,3 @@
-using Infra.Infra;
 using Infra.Resource;
 using Models;
 using Models.dbo;

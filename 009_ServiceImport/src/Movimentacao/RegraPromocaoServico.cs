@@ -7,7 +7,6 @@ using RestSharp;
 using ServiceImport.Cadastro;
 using ServiceImport.Configuracao;
 using ServiceImport.Financeiro;
-using ServiceImport.Service;
 using System;
 using System.Collections.Generic;
 using System.Linq;
