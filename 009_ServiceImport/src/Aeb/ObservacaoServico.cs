@@ -3,6 +3,7 @@ using Models;
 using Models.Aeb;
 using Models.dbo;
 using Newtonsoft.Json;
+using ServiceImport.Configuracao;
 using System;
 using System.Collections.Generic;
 using System.Linq;
