@@ -1,29 +1,19 @@
-using Enumerador.Contratos;
 using Enumerador.Financeiro;
 using Enumerador.Seguranca;
-using Integration.Messages;
 using Microsoft.AspNet.Identity.Owin;
 using Models;
-using Models.Business;
 using Models.Contratos;
 using Models.Financeiro;
-using Models.Models.Business;
-using Models.Pessoas;
 using Models.Seguranca;
 using NLog;
-using Repository.Constantes;
 using Repository.Financeiro;
-using Repository.Pessoas;
 using Repository.Seguranca;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
 using System.Transactions;
-using ViewModels.Contratos;
 using ViewModels.Financeiro;
-using ViewModels.Framework;
-using static Repository.Constantes.MensagemCliente;
 
 namespace Repository.Contratos
 {

@@ -1,7 +1,6 @@
 using Infra.Resource;
 using Models;
 using Models.Seguranca;
-using Repository.Extension;
 using Repository.Financeiro;
 using Repository.Seguranca;
 using System;

@@ -5,7 +5,6 @@ using Infra.Resource;
 using Models;
 using Models.Financeiro;
 using Models.Seguranca;
-using Repository.Extension;
 using Repository.Seguranca;
 using ViewModels.Componente;
 using ViewModels.Financeiro;

@@ -1,4 +1,3 @@
-using Infra.Constants;
 using Infra.Resource;
 using Models;
 using Models.Financeiro;

@@ -6,7 +6,6 @@ using Models.Financeiro;
 using Models.Seguranca;
 using Repository.Financeiro;
 using Models;
-using ViewModels.Filter;
 using System.Data.Entity;
 using ViewModels.Componente;
 using Repository.Seguranca;

@@ -6,15 +6,11 @@ using Models.Financeiro;
 using Models.Seguranca;
 using ViewModels.Financeiro;
 using Repository.Seguranca;
-using EnumeradorTiposFinanceiros = Enumerador.TiposFinanceiros;
 using Repository.dbo;
 using Models.dbo;
 using System.Data.Entity;
-using Helper.Extensions;
 using System.Data.SqlClient;
-using Integration.ConciliacaoBancaria.Modelos;
 using System.Transactions;
-using ViewModels.Replys.Financeiro;
 using Business.Financeiro;
 
 namespace Repository.Financeiro

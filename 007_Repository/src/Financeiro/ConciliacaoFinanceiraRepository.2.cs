@@ -15,7 +15,7 @@ namespace Repository.Financeiro
     /// Repository for ConciliacaoFinanceira. Saving also writes payments, payables, result entries
     /// and bank checks in other tables.
     /// </summary>
-    public class ConciliacaoFinanceiraRepository : GenericRepository<Models.Financeiro.ConciliacaoFinanceira>
+    public partial class ConciliacaoFinanceiraRepository : GenericRepository<Models.Financeiro.ConciliacaoFinanceira>
     {
         /// <summary>
         /// Validates and settles a reconciliation when Finalizar is set, then creates the

@@ -11,7 +11,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using ViewModels.Financeiro;
-using ViewModels.Infra;
 using ViewModels.Seguranca;
 
 namespace Repository.Financeiro

@@ -2,7 +2,6 @@ using Infra.Resource;
 using Integration.Conciliador;
 using Models.Configuracao;
 using Models.dbo;
-using Models.Financeiro.ValueObjects;
 using Models.Seguranca;
 using System;
 using System.Collections.Generic;

@@ -8,7 +8,7 @@ using ViewModels.Financeiro;
 
 namespace Repository.Financeiro
 {
-    public class ConciliacaoFinanceiraRepository : GenericRepository<ConciliacaoFinanceira>
+    public partial class ConciliacaoFinanceiraRepository : GenericRepository<ConciliacaoFinanceira>
     {
         public ConciliacaoFinanceiraRepository(EntitiesContext context) : base(context) { }
 

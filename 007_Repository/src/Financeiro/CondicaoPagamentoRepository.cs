@@ -1,4 +1,3 @@
-using Infra.Enumerador;
 using Infra.Resource;
 using Models;
 using Models.Financeiro;

@@ -12,7 +12,6 @@ using System.Data.Entity;
 using System.Linq;
 using System.Linq.Expressions;
 using Models.Fiscal;
-using Infra.Enumerador;
 using NFe.Classes;
 using Infra.Extensions;
 

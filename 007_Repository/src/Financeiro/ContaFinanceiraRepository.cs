@@ -1,8 +1,6 @@
-using Integration.Pedido;
 using Dapper;
 using Infra;
 using Infra.Resource;
-using Infra.Sessions;
 using Infra.Security;
 using Microsoft.AspNet.Identity;
 using Microsoft.AspNet.Identity.EntityFramework;

@@ -1,5 +1,4 @@
 using Models;
-using Models.Export;
 using Models.Financeiro;
 using Models.Seguranca;
 using Repository.Seguranca;
@@ -10,8 +9,6 @@ using System.Data.Entity;
 using System.Data.Entity.Infrastructure;
 using System.Linq;
 using System.Text;
-using Infra.Helpers;
-using Infra.Import;
 using Infra.Resource;
 using ViewModels.Financeiro;
 

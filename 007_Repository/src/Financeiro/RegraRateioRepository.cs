@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
-using Infra.Constants;
 using Infra.Resource;
 using Models;
 using Models.Financeiro;

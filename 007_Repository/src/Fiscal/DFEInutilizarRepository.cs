@@ -10,9 +10,6 @@ using System.Data.Entity;
 using ViewModels.Fiscal;
 using ViewModels.Seguranca;
 using Integration;
-using ViewModels.Integration.RetornoSefaz;
-using Models.Seguranca.TOTVS;
-using Integration.DocumentoEletronico;
 using System.IO.Compression;
 using Infra;
 

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Transactions;
 using Models.Fiscal;
 using Models;
-using Models.Cadastro;
 using Models.Seguranca;
 using Repository.Seguranca;
 using Infra.Resource;

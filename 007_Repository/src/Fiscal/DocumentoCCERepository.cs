@@ -8,14 +8,8 @@ using System.Linq;
 using ViewModels.Fiscal;
 using ViewModels.Seguranca;
 using Integration;
-using ViewModels.Integration.RetornoSefaz;
-using Models.Seguranca.TOTVS;
-using Integration.DocumentoEletronico;
-using Integration.Helper;
 using System.Data.Entity.Infrastructure;
 using System.Web;
-using ViewModels.WMS;
-using Models.Cadastro;
 using System.IO.Compression;
 using Infra;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Models.Fiscal;
 using Models;
-using Models.Cadastro;
 using Infra.Resource;
 
 namespace Repository.Fiscal

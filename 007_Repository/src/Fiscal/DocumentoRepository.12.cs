@@ -13,10 +13,7 @@ using ViewModels.Fiscal;
 using Models;
 using Infra;
 using NFe.Settings;
-using ViewModels.NFE;
-using Models.Entidade;
 using Models.Movimentacao;
-using Models.NFe;
 
 namespace Repository.Fiscal
 {

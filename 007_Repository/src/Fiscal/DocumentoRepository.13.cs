@@ -1,5 +1,4 @@
 using Models.dbo;
-using Models.Endosso;
 using Models.Fiscal;
 using Models.Seguranca;
 using System;
@@ -11,33 +10,20 @@ using System.Linq;
 using System.Linq.Dynamic;
 using System.Linq.Expressions;
 using Enumerador.Fiscal;
-using Repository.Endosso;
 using Repository.Seguranca;
 using ViewModels;
-using ViewModels.Fiscal.InfluxDB;
-using ViewModels.Pagination;
-using ViewModels.Fiscal.Estatisticas;
 using System.Transactions;
 using Model = Models.Fiscal.Documento;
 using Repository.dbo;
-using ViewModels.Cobranca;
 using ViewModels.Fiscal;
-using ViewModels.Fiscal.DocumentoEndosso;
-using Business.Configuracao;
-using Business.Seguranca;
-using Dados.Financeiro;
 using Models.Financeiro;
 using Enumerador.Financeiro;
-using Rabbit;
 using Repository.Fiscal;
-using Dados;
 using Repository.Financeiro;
-using Dados.Fiscal;
-using ViewModels.Fiscal.NFSE;
 
 namespace Repository.Fiscal
 {
-    public class DocumentoRepository : GenericRepository<Model>
+    public partial class DocumentoRepository : GenericRepository<Model>
     {
 		public void SalvarNFSE(Model documento, Usuario usuario)
 		{

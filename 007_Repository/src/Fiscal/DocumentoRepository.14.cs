@@ -1,5 +1,4 @@
 using Enumerador;
-using Library.Exceptions;
 using Models.Fiscal;
 using Models.Movimentacao;
 using Models.Sped;
@@ -11,7 +10,7 @@ using ViewModels.Movimentacao;
 
 namespace Repository.Fiscal
 {
-    public class DocumentoRepository : GenericRepository<Models.Fiscal.Documento>
+    public partial class DocumentoRepository : GenericRepository<Models.Fiscal.Documento>
     {
         /// <summary>
         /// Builds the tax view for one product line. When tributacaoInteligente is true the formula

@@ -1,5 +1,4 @@
 using Infra.Resource;
-using Integration.BoletoHelpers;
 using Models.dbo;
 using Models.Fiscal;
 using Models.Seguranca;
@@ -14,7 +13,7 @@ namespace Repository.Fiscal
     /// Repository for Documento that adds the API intake step and the queries for documents still
     /// waiting to sync.
     /// </summary>
-    public class DocumentoRepository : GenericRepository<Documento>
+    public partial class DocumentoRepository : GenericRepository<Documento>
     {
         /// <summary>
         /// Lists one company's documents with Situacao 4 whose sync status is still

@@ -1,11 +1,9 @@
 using Enumerador;
-using Infra.Services.Worker.Nota;
 using Library;
 using Models;
 using Models.Fiscal;
 using Models.Seguranca;
 using Newtonsoft.Json;
-using Repository.Correio;
 using Repository.dbo;
 using Repository.Movimentacao;
 using Repository.Sped;
@@ -17,7 +15,7 @@ using System.Transactions;
 
 namespace Repository.Fiscal
 {
-    public class DocumentoRepository : GenericRepository<Documento>
+    public partial class DocumentoRepository : GenericRepository<Documento>
     {
         /// <summary>
         /// Validates a fiscal document before it is saved. With Mensagens null, the first failed

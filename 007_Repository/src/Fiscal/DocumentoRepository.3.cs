@@ -1,5 +1,4 @@
 using Infra.Resource;
-using Models.Cte;
 using Models.dbo;
 using Models.Fiscal;
 using Models.Seguranca;

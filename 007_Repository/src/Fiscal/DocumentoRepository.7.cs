@@ -2,7 +2,6 @@ namespace Repository.Fiscal
 {
     using Infra.Extensions;
     using Infra.Resource;
-    using Infra.Resource.Delegates;
     using System.Data.Entity;
     using Models.dbo;
     using Models.Fiscal;

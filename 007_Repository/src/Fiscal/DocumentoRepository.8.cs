@@ -1,26 +1,17 @@
-using Cobranca.Monetario;
 using Dapper;
 using Infra.Extensions;
-using Infra.Utils;
-using Models.Abstract;
-using Models.Cobranca;
 using Models.dbo;
 using Models.Fiscal;
 using Repository;
-using Repository.Business;
 using Repository.dbo;
 using System;
 using System.Data.Entity;
 using System.Linq;
 using Infra.Resource;
-using ServicoViewModel.Request;
-using ServicoViewModel.Response;
 using ServicoViewModels;
 using ServicoViewModels.DFe;
-using ViewModels.Cobranca;
 using ViewModels.dbo;
 using ViewModels.Fiscal;
-using ViewModels.Fiscal.XMLEmitido;
 
 namespace Repository.Fiscal
 {

@@ -1,12 +1,7 @@
-using FiscalBr.EFDFiscal.Model.Entity.EFDe220.Equivalente;
 using Models;
-using Models.Administrativo;
-using Models.Estacao;
 using Models.Fiscal;
 using Models.Movimentacao;
 using Models.Seguranca;
-using Models.ServicoApp;
-using Models.TEF;
 using RestSharp;
 using System;
 using System.Collections.Generic;

@@ -4,9 +4,7 @@ using System.Linq;
 using Models;
 using Models.Fiscal;
 using Models.Seguranca;
-using Models.Model;
 using Infra;
-using Models.Seguranca.Share;
 using Repository.Seguranca;
 using System.Data.Entity;
 

@@ -1,7 +1,6 @@
 using Models;
 using Models.Fiscal;
 using Models.Seguranca;
-using Models.Seguranca.Share;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;

@@ -1,4 +1,3 @@
-using Element.SocketRabbit.Utils;
 using Infra.Resource;
 using Integration.Message;
 using Library.Utils;

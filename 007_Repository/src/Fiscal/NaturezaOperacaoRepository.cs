@@ -1,5 +1,4 @@
 using Models;
-using Models.Cte;
 using Models.Fiscal;
 using Models.Seguranca;
 using Repository.Seguranca;
@@ -7,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ViewModels;
-using ViewModels.Cte;
 using ViewModels.Componente;
 using System.Data.Entity;
 using System.Data.Entity.Core.Objects;

@@ -1,7 +1,5 @@
 using Models;
 using Models.Fiscal;
-using Models.Fiscal.Extensions;
-using Models.Movimentacao.Extensions;
 using Models.Seguranca;
 using NFe.Utils;
 using Repository.dbo;
@@ -12,7 +10,6 @@ using System.Collections.Concurrent;
 using System.Data.Entity;
 using System.Linq;
 using System.Text;
-using ViewModels.Enumerador;
 using ViewModels.Fiscal;
 
 namespace Repository.Fiscal

@@ -4,7 +4,6 @@ using Models;
 using Models.Gerencia;
 using Models.Seguranca;
 using Repository.Seguranca;
-using ServicoViewModel.Movimentacao;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

@@ -1,7 +1,6 @@
 namespace Repository.Sped
 {
     using Models;
-    using Models.Dashboard;
     using Models.Seguranca;
     using System.Collections.Generic;
     using System.Data.SqlClient;
