@@ -18,6 +18,9 @@ using Models;
 using Models.Crm;
 using Repository.Crm;
 using Models.Configuracao;
+using Enumerador.Financeiro;
+using Enumerador.Financeiro.Comissao;
+using Enumerador.Movimentacao;
 
 namespace Repository.Financeiro
 {

@@ -13,6 +13,7 @@ using System.Data;
 using System.Linq;
 using ViewModels.Financeiro;
 using ViewModels.Integration;
+using Models;
 
 namespace Repository.Financeiro
 {

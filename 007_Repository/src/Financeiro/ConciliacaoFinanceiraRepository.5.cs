@@ -12,6 +12,7 @@ using System.Linq;
 using System.Transactions;
 using ViewModels.Financeiro;
 using ViewModels.Integration;
+using Enumerador.Fiscal;
 
 namespace Repository.Financeiro
 {

@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Linq;
 using ViewModels.Financeiro;
 using ViewModels.Integration;
+using Enumerador.Financeiro;
 
 namespace Repository.Financeiro
 {

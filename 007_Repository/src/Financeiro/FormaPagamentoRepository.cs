@@ -11,6 +11,8 @@ using System.Data.Entity;
 using System.Linq;
 using System.Text;
 using ViewModels.Componente;
+using Enumerador.Financeiro;
+using Enumerador.Seguranca;
 
 namespace Repository.Financeiro
 {

@@ -9,6 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
+using Enumerador.Financeiro;
 
 namespace Repository.Financeiro
 {

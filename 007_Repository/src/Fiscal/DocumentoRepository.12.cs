@@ -12,7 +12,6 @@ using Repository.Seguranca;
 using ViewModels.Fiscal;
 using Models;
 using Infra;
-using NFe.Settings;
 using Models.Movimentacao;
 
 namespace Repository.Fiscal

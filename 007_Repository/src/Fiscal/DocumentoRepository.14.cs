@@ -7,6 +7,7 @@ using System;
 using System.Linq;
 using ViewModels.Fiscal;
 using ViewModels.Movimentacao;
+using Enumerador.Fiscal;
 
 namespace Repository.Fiscal
 {

@@ -4,7 +4,6 @@ using Models.Fiscal;
 using Models.Seguranca;
 using Models.Movimentacao;
 using Repository.Movimentacao;
-using NFe.Classes.Informacoes.Identificacao.Tipos;
 using Repository.Seguranca;
 using System.Data.Entity;
 using System.Data.Entity.Infrastructure;

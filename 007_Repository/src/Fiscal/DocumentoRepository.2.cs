@@ -21,6 +21,8 @@ using System.Data.Entity.Validation;
 using System.Linq;
 using System.Transactions;
 using ViewModels.Cadastro;
+using Enumerador.Financeiro;
+using Models;
 
 namespace Repository.Fiscal
 {

@@ -7,10 +7,6 @@ using System.Data;
 using System.Data.Entity.SqlServer;
 using Microsoft.AspNet.Identity;
 using Microsoft.AspNet.Identity.Owin;
-using BoletoNet;
-using BoletoNet.Exceptions;
-using BoletoNet.EDI.Remessa;
-using BoletoNet.EDI.Retorno;
 
 using Models.Fiscal;
 using Models.Financeiro;
@@ -26,6 +22,7 @@ using ViewModels;
 using ViewModels.Movimentacao;
 using KellermanSoftware.CompareNetObjects;
 using Enumerador;
+using Enumerador.Fiscal;
 
 namespace Repository.Fiscal
 {

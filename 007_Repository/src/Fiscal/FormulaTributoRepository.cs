@@ -16,6 +16,7 @@ using System.Transactions;
 using Models.dbo;
 using System.Data.Entity.Infrastructure;
 using Models.Sped;
+using Enumerador.Fiscal;
 
 namespace Repository.Fiscal
 {
