@@ -29,29 +29,29 @@ namespace Repository.Contratos
         public List<Contrato> ObterTodosSemExcluidos(int empresaId)
         {
             // A null Proposta counts as a contract, not a proposal.
-            return context.Contrato.Where(x => x.Tipo != (byte)TipoContrato.Excluido
+            return context.Contrato.Where(x => x.Tipo != (byte)Enumerador.Contrato.ContratoTipo.Excluido
         && x.EmpresaID == empresaId && (x.Proposta == null || x.Proposta == false)).ToList();
         }
 
         public List<Contrato> ObterTodasPropostasSemExcluidos(int empresaId)
         {
             // Only rows explicitly flagged as proposals; null is excluded.
-            return context.Contrato.Where(x => x.Tipo != (byte)TipoContrato.Excluido
+            return context.Contrato.Where(x => x.Tipo != (byte)Enumerador.Contrato.ContratoTipo.Excluido
         && x.EmpresaID == empresaId
         && x.Proposta != null && x.Proposta == true).ToList();
         }
 
         public List<Contrato> ObterTodosSemExcluidosSemCancelados(int empresaId)
         {
-            return context.Contrato.Where(x => x.Tipo != (byte)TipoContrato.Excluido &&
-                x.Tipo != (byte)TipoContrato.Cancelado
+            return context.Contrato.Where(x => x.Tipo != (byte)Enumerador.Contrato.ContratoTipo.Excluido &&
+                x.Tipo != (byte)Enumerador.Contrato.ContratoTipo.Cancelado
         && x.EmpresaID == empresaId && (x.Proposta == null || x.Proposta == false)).ToList();
         }
 
         public List<Contrato> ObterTodosParaRenovacao(int empresaId, int parcelas)
         {
-            return context.Contrato.Where(x => x.Tipo != (byte)TipoContrato.Excluido
-        && x.Tipo != (byte)TipoContrato.Cancelado
+            return context.Contrato.Where(x => x.Tipo != (byte)Enumerador.Contrato.ContratoTipo.Excluido
+        && x.Tipo != (byte)Enumerador.Contrato.ContratoTipo.Cancelado
         && x.EmpresaID == empresaId
         && (x.Proposta == null || x.Proposta == false)
         && x.Conta.Count(y => y.Situacao == (byte)TipoConta.PendenteQuitar) >= parcelas).ToList();
@@ -220,7 +220,7 @@ namespace Repository.Contratos
                 entity.CanceladoMotivo = contrato.CanceladoMotivo;
                 // An existing cancellation date is kept, so re-saving does not move it.
                 entity.CancelamentoData = entity.CancelamentoData.HasValue ? entity.CancelamentoData : DateTime.Now;
-                entity.Tipo = (byte)TipoContrato.Cancelado;
+                entity.Tipo = (byte)Enumerador.Contrato.ContratoTipo.Cancelado;
 
                 if (contrato.ContratoFinanceiroParcela != null)
                 {
@@ -270,9 +270,9 @@ namespace Repository.Contratos
 
         private static void TotalizaValoresContratoComParcelas(Contrato contrato, Contrato entity)
         {
-            entity.TotalAdesao = contrato.ContratoServico.Where(p => p.TipoOcorrencia == (byte)TipoOcorrenciaContrato.ServicoAdesao).Sum(p => p.Total);
+            entity.TotalAdesao = contrato.ContratoServico.Where(p => p.TipoOcorrencia == (byte)Enumerador.ContratoServicoTipoOcorrencia.Adesao).Sum(p => p.Total);
 
-            entity.TotalProduto = contrato.ContratoServico.Where(p => p.TipoOcorrencia == (byte)TipoOcorrenciaContrato.ProdutoMensal).Sum(p => p.Total);
+            entity.TotalProduto = contrato.ContratoServico.Where(p => p.TipoOcorrencia == (byte)Enumerador.ContratoServicoTipoOcorrencia.Produto).Sum(p => p.Total);
 
             entity.TotalAditivosProventos = entity.ContratoAditivos.Where(p => p.Tipo == (byte)TipoAditivosContrato.Proventos).Sum(p => p.Valor);
 
@@ -286,9 +286,9 @@ namespace Repository.Contratos
 
         private static void TotalizaValoresContratoSemParcelas(Contrato contrato, Contrato entity)
         {
-            entity.TotalAdesao = contrato.ContratoServico.Where(p => p.TipoOcorrencia == (byte)TipoOcorrenciaContrato.ServicoAdesao).Sum(p => p.Total);
+            entity.TotalAdesao = contrato.ContratoServico.Where(p => p.TipoOcorrencia == (byte)Enumerador.ContratoServicoTipoOcorrencia.Adesao).Sum(p => p.Total);
 
-            entity.TotalProduto = contrato.ContratoServico.Where(p => p.TipoOcorrencia == (byte)TipoOcorrenciaContrato.ProdutoMensal).Sum(p => p.Total);
+            entity.TotalProduto = contrato.ContratoServico.Where(p => p.TipoOcorrencia == (byte)Enumerador.ContratoServicoTipoOcorrencia.Produto).Sum(p => p.Total);
 
             entity.TotalAditivosProventos = entity.ContratoAditivos.Where(p => p.Tipo == (byte)TipoAditivosContrato.Proventos).Sum(p => p.Valor);
 
@@ -297,7 +297,7 @@ namespace Repository.Contratos
             // Without instalments, the base is the monthly services instead. Example: monthly
             // services 400, products 50, additions 20, discounts 10 give 460. Adhesion services
             // are again left out.
-            entity.TotalContrato = contrato.ContratoServico.Where(p => p.TipoOcorrencia == (byte)TipoOcorrenciaContrato.ServicoMensal).Sum(p => p.Total) + entity.TotalAditivosProventos.Value + entity.TotalProduto.Value - entity.TotalAditivosDescontos.Value;
+            entity.TotalContrato = contrato.ContratoServico.Where(p => p.TipoOcorrencia == (byte)Enumerador.ContratoServicoTipoOcorrencia.Mensal).Sum(p => p.Total) + entity.TotalAditivosProventos.Value + entity.TotalProduto.Value - entity.TotalAditivosDescontos.Value;
 
         }
 
@@ -424,7 +424,7 @@ namespace Repository.Contratos
                 entity.Cancelado = true;
                 entity.CanceladoMotivo = contrato.CanceladoMotivo;
                 entity.CancelamentoData = entity.CancelamentoData.HasValue ? entity.CancelamentoData : DateTime.Now;
-                entity.Tipo = (byte)TipoContrato.Cancelado;
+                entity.Tipo = (byte)Enumerador.Contrato.ContratoTipo.Cancelado;
                 // Unlike cancellation through Salvar, this path also stamps the end date.
                 entity.Fim = DateTime.Now;
 
@@ -472,7 +472,7 @@ namespace Repository.Contratos
 
             // Switching proposal mode always sets the contract back to Ativo, whatever its
             // previous Tipo.
-            entity.Tipo = (byte)TipoContrato.Ativo;
+            entity.Tipo = (byte)Enumerador.Contrato.ContratoTipo.NovoContrato;
 
         }
 
@@ -580,7 +580,7 @@ namespace Repository.Contratos
 
                     // Soft delete: children are physically removed, but the contract row stays,
                     // marked Excluido so the listings above skip it.
-                    contrato.Tipo = (byte)TipoContrato.Excluido;
+                    contrato.Tipo = (byte)Enumerador.Contrato.ContratoTipo.Excluido;
 
                     context.SaveChanges(usuario);
                     transact.Commit();
@@ -651,7 +651,7 @@ namespace Repository.Contratos
                 // An existing service is removed only when every incoming item both has a
                 // different ID and is ServicoMensal. Any incoming item of another type keeps all
                 // existing services.
-                if (novo.ContratoServico.All(x => x.ID != atual.ContratoServico.ElementAt(i).ID && x.TipoOcorrencia == (byte)TipoOcorrenciaContrato.ServicoMensal))
+                if (novo.ContratoServico.All(x => x.ID != atual.ContratoServico.ElementAt(i).ID && x.TipoOcorrencia == (byte)Enumerador.ContratoServicoTipoOcorrencia.Mensal))
                 {
                     context.ContratoServico.Remove(atual.ContratoServico.ElementAt(i));
                 }
@@ -661,19 +661,19 @@ namespace Repository.Contratos
             {
                 // Same rule for products: removal happens only if every incoming entry has another
                 // ID and is ProdutoMensal.
-                if (novo.ContratoProduto.All(x => x.ID != atual.ContratoProduto.ElementAt(i).ID && x.TipoOcorrencia == (byte)TipoOcorrenciaContrato.ProdutoMensal))
+                if (novo.ContratoProduto.All(x => x.ID != atual.ContratoProduto.ElementAt(i).ID && x.TipoOcorrencia == (byte)Enumerador.ContratoServicoTipoOcorrencia.Produto))
                 {
                     context.ContratoProduto.Remove(atual.ContratoProduto.ElementAt(i));
                 }
             }
 
 
-            foreach (var i in novo.ContratoServico.Where(p => p.TipoOcorrencia != (byte)TipoOcorrenciaContrato.ProdutoMensal))
+            foreach (var i in novo.ContratoServico.Where(p => p.TipoOcorrencia != (byte)Enumerador.ContratoServicoTipoOcorrencia.Produto))
             {
                 salva_Servicos(atual, i);
             }
 
-            foreach (var i in novo.ContratoServico.Where(p => p.TipoOcorrencia == (byte)TipoOcorrenciaContrato.ProdutoMensal))
+            foreach (var i in novo.ContratoServico.Where(p => p.TipoOcorrencia == (byte)Enumerador.ContratoServicoTipoOcorrencia.Produto))
             {
                 // ProdutoMensal entries arrive inside ContratoServico and are cast to
                 // ContratoProduto. Each such instance must really be a ContratoProduto, or the
@@ -965,7 +965,7 @@ namespace Repository.Contratos
             {
                 ContaComissao comissao = new ContaComissao();
                 comissao.Valor = i.Comissao;
-                comissao.Tipo = (byte)ContaComissaoTipo.ValorFixo;
+                comissao.Tipo = (byte)Enumerador.Financeiro.TipoValor.Valor;
                 comissao.ComissionadoID = atual.EmpresaSocioID.Value;
                 ctn.ContaComissao.Add(comissao);
             }
@@ -1087,7 +1087,7 @@ namespace Repository.Contratos
             // persists them.
             foreach (var i in entity.ContratoServico.ToArray())
             {
-                if (i.TipoOcorrencia == (byte)TipoOcorrenciaContrato.ProdutoMensal)
+                if (i.TipoOcorrencia == (byte)Enumerador.ContratoServicoTipoOcorrencia.Produto)
                 {
                     entity.ContratoProduto.Add((ContratoProduto)i);
                     entity.ContratoServico.Remove(i);

@@ -154,12 +154,12 @@ namespace Repository.Financeiro
                         {
                             throw new Exception("Boleto não encontrado");
                         }
-                        if (boleto.Situacao != (byte)ContaFinanceiraStatus.Aberta)
+                        if (boleto.Situacao != (byte)Enumerador.Financeiro.BoletoSituacao.Aberto)
                         {
                             throw new Exception("Boleto não se encontra aberta");
                         }
 
-                        boleto.Situacao = (byte)ContaFinanceiraStatus.ContaEmAtraso;
+                        boleto.Situacao = (byte)Enumerador.Financeiro.BoletoSituacao.GeradoArquivoRemessa;
                         item.Boleto = boleto;
 
                         total = (total + boleto.Valor);
@@ -197,12 +197,12 @@ namespace Repository.Financeiro
                     foreach (BoletoArquivoRemessaItem boleto in boletoArquivoRemessa.BoletoArquivoRemessaItem)
                     {
 
-                        if (boleto.Boleto.Situacao == (byte)ContaFinanceiraStatus.Paga)
+                        if (boleto.Boleto.Situacao == (byte)Enumerador.Financeiro.BoletoSituacao.Pago)
                         {
                             throw new Exception("Existe boleto com situação paga, por isso não é permitido excluir o arquivo remessa");
                         }
 
-                        boleto.Boleto.Situacao = (byte)ContaFinanceiraStatus.Aberta;
+                        boleto.Boleto.Situacao = (byte)Enumerador.Financeiro.BoletoSituacao.Aberto;
                     }
 
                     Excluir(boletoArquivoRemessa, usuario);

@@ -554,12 +554,12 @@ namespace Repository.Financeiro
                             // band is only tried when no fixed band matches. Both bands include
                             // their De and Ate limits.
                             ComissaoTabela comissaoTabela = comissao.ComissaoTabela.FirstOrDefault(x =>
-                                x.Tipo == (byte)ComissaoTabelaTipo.Fixo &&
+                                x.Tipo == (byte)Enumerador.Financeiro.TipoValor.Valor &&
                                 x.ProcessoID.HasValue &&
                                 x.ProcessoID.Value == processo.ProcessoID &&
                                 x.De <= valorBaseCalculo &&
                                 x.Ate >= valorBaseCalculo &&
-                                x.Tipo == (byte)ComissaoTabelaTipo.Fixo
+                                x.Tipo == (byte)Enumerador.Financeiro.TipoValor.Valor
                             );
                             if (comissaoTabela != null)
                             {
@@ -572,7 +572,7 @@ namespace Repository.Financeiro
                                     x.ProcessoID.Value == processo.ProcessoID &&
                                     x.De <= valorBaseCalculo &&
                                     x.Ate >= valorBaseCalculo &&
-                                    x.Tipo == (byte)ComissaoTabelaTipo.Percentual
+                                    x.Tipo == (byte)Enumerador.Financeiro.TipoValor.Porcentagem
                                 );
                                 if (comissaoTabela != null)
                                 {
@@ -736,7 +736,7 @@ namespace Repository.Financeiro
                         PessoaItemViewModel pessoaItemViewModel = new PessoaItemViewModel();
                         pessoaItemViewModel.ContaID = conta.ID;
 
-                        if (comissao.Tipo == (byte)ContaComissaoTipo.Valor)
+                        if (comissao.Tipo == (byte)Enumerador.Financeiro.TipoValor.Valor)
                         {
                             pessoaItemViewModel.Valor = comissao.Valor;
                         }

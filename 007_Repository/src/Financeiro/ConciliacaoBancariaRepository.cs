@@ -576,7 +576,7 @@ namespace Repository.Financeiro
 
                 var url = "/Financeiro/ConciliacaoBancaria";
                 var auditoriaRepository = new AuditoriaRepository(context);
-                var auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.TipoModoOperacao.Excluir, "Conciliação Bancaria", url, url,
+                var auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Exclusao, "Conciliação Bancaria", url, url,
                     conciliacaoBancaria.ID.ToString(), "[{'campo': 'Nome', 'anterior': '', 'atual': '" + conciliacaoBancaria.Inicio.ToString() + "'}]", usuario);
                 auditoriaRepository.Salvar(auditoria, usuario);
                 context.SaveChangesBasic();
@@ -826,20 +826,20 @@ namespace Repository.Financeiro
                 switch (item.Tipo)
                 {
                     case "XFER":
-                        tipoConta = (byte)Enumerador.TipoContaFinanceira.Receber;
+                        tipoConta = (byte)Enumerador.Financeiro.ContaTipo.ContaReceber;
                         break;
                     case "DEP":
-                        tipoConta = (byte)Enumerador.TipoContaFinanceira.Receber;
+                        tipoConta = (byte)Enumerador.Financeiro.ContaTipo.ContaReceber;
                         break;
                     case "CREDIT":
-                        tipoConta = (byte)Enumerador.TipoContaFinanceira.Receber;
+                        tipoConta = (byte)Enumerador.Financeiro.ContaTipo.ContaReceber;
                         break;
                     case "DEBIT":
-                        tipoConta = (byte)Enumerador.TipoContaFinanceira.Pagar;
+                        tipoConta = (byte)Enumerador.Financeiro.ContaTipo.ContaPagar;
                         break;
 
                     default:
-                        tipoConta = (byte)Enumerador.TipoContaFinanceira.Receber;
+                        tipoConta = (byte)Enumerador.Financeiro.ContaTipo.ContaReceber;
                         break;
                 }
                 var contaId = 0L;

@@ -194,7 +194,7 @@ namespace Repository.Financeiro
                         {
                             DataAutorizacao = DateTime.Now,
                             EmpresaID = usuario.EmpresaID,
-                            Situacao = (byte)Enumerador.Pagamento.Pago,
+                            Situacao = (byte)Enumerador.Financeiro.PagamentoSituacao.Pago,
                             UsuarioAutorizacaoID = usuario.Id,
                             UsuarioCriouID = usuario.Id,
                             EstabelecimentoID = usuario.EstabelecimentoID,
@@ -226,7 +226,7 @@ namespace Repository.Financeiro
                         ContaPagamentoRepository contaPagamentoRepository = new ContaPagamentoRepository(context);
                         // Fee payables use the company's cash payment form, which is read through
                         // formaPagamento.ID at lines 544, 564 and 584.
-                        Models.Financeiro.FormaPagamento formaPagamento = context.FormaPagamento.FirstOrDefault(w => w.EmpresaID == usuario.EmpresaID && w.Tipo == (int)Enumerador.FormaPagamentoTipo.Dinheiro);
+                        Models.Financeiro.FormaPagamento formaPagamento = context.FormaPagamento.FirstOrDefault(w => w.EmpresaID == usuario.EmpresaID && w.Tipo == (int)Enumerador.Financeiro.FormaPagamentoTipo.Dinheiro);
 
                         foreach (var item in conciliacao.ConciliacaoFinanceiraItem)
                         {
@@ -239,7 +239,7 @@ namespace Repository.Financeiro
 
                             // A receivable that is already fully paid stops the whole
                             // reconciliation, and the message identifies it.
-                            if (contaPagamento.Conta.Situacao == (int)Enumerador.SituacaoConta.Pago)
+                            if (contaPagamento.Conta.Situacao == (int)Enumerador.Financeiro.ContaSituacao.Pago)
                             {
                                 throw new Exception($"Conta já paga anteriormente, identificador: {contaPagamento.Conta.Identificador}, Vencimento: {contaPagamento.Conta.VencimentoFormatado}");
                             }
@@ -254,7 +254,7 @@ namespace Repository.Financeiro
                             // 1 pago
                             contaPagamento.Situacao = 1;
                             contaPagamento.Data = conciliacao.DataConciliacao.Value;
-                            contaPagamento.ComoPagou = (int)Enumerador.ContaPagamentoComoPagou.Manual;
+                            contaPagamento.ComoPagou = (int)Enumerador.Financeiro.ContaPagamentoComoPagou.Normal;
                             // Linking the loaded ContaPagamento to the item lets line 277 set its
                             // PagamentoID after the payment gets an ID.
                             item.ContaPagamento = contaPagamento;
@@ -293,12 +293,12 @@ namespace Repository.Financeiro
                             // cancelled.
                             if (contaPagamento.Conta.Total <= totalValorPago)
                             {
-                                contaPagamento.Conta.Situacao = (int)Enumerador.SituacaoConta.Pago;
+                                contaPagamento.Conta.Situacao = (int)Enumerador.Financeiro.ContaSituacao.Pago;
 
                                 // cancelar pagamentos que não foram concluidos
                                 foreach (var item1 in contaPagamento.Conta.ContaPagamento.Where(w => w.ID != contaPagamento.ID))
                                 {
-                                    item1.Situacao = (int)Enumerador.ContaPagamentoSituacao.Cancelado;
+                                    item1.Situacao = (int)Enumerador.Financeiro.ContaPagamentoSituacao.Cancelado;
                                 }
                             }
 
@@ -378,7 +378,7 @@ namespace Repository.Financeiro
                         {
                             contaTaxa.EmpresaID = usuario.EmpresaID;
                             contaTaxa.EstabelecimentoID = usuario.EstabelecimentoID;
-                            contaTaxa.Tipo = (int)Enumerador.TipoConta.ContaPagar;
+                            contaTaxa.Tipo = (int)Enumerador.Financeiro.ContaTipo.ContaPagar;
                             // The administrator is optional on the payable. It is filled only when
                             // one was loaded.
                             if (administradora != null)
@@ -393,7 +393,7 @@ namespace Repository.Financeiro
                             contaTaxa.Valor = conciliacao.TotalTaxaAdministracao;
                             contaTaxa.Total = conciliacao.TotalTaxaAdministracao;
                             contaTaxa.TotalConta = conciliacao.TotalTaxaAdministracao;
-                            contaTaxa.Situacao = (byte)Enumerador.SituacaoConta.Pago;
+                            contaTaxa.Situacao = (byte)Enumerador.Financeiro.ContaSituacao.Pago;
                             contaTaxa.Parcela = (byte)1;
                             contaTaxa.Parcelas = (byte)1;
                             // Each generated payable carries one allocation for its full value,
@@ -451,7 +451,7 @@ namespace Repository.Financeiro
 
                                 contaAntecipacao.EmpresaID = usuario.EmpresaID;
                                 contaAntecipacao.EstabelecimentoID = usuario.EstabelecimentoID;
-                                contaAntecipacao.Tipo = (int)Enumerador.TipoConta.ContaPagar;
+                                contaAntecipacao.Tipo = (int)Enumerador.Financeiro.ContaTipo.ContaPagar;
                                 // administradora is loaded on every path that reaches here (lines
                                 // 77 and 108).
                                 contaAntecipacao.PessoaID = administradora.ID;
@@ -463,7 +463,7 @@ namespace Repository.Financeiro
                                 contaAntecipacao.Valor = conciliacao.TotalTaxaAntecipacao;
                                 contaAntecipacao.Total = conciliacao.TotalTaxaAntecipacao;
                                 contaAntecipacao.TotalConta = conciliacao.TotalTaxaAntecipacao;
-                                contaAntecipacao.Situacao = (byte)Enumerador.SituacaoConta.Pago;
+                                contaAntecipacao.Situacao = (byte)Enumerador.Financeiro.ContaSituacao.Pago;
                                 contaAntecipacao.Parcela = (byte)1;
                                 contaAntecipacao.Parcelas = (byte)1;
                                 contaAntecipacao.RatearCustos = true;
@@ -511,7 +511,7 @@ namespace Repository.Financeiro
 
                             contaAjusteDebito.EmpresaID = usuario.EmpresaID;
                             contaAjusteDebito.EstabelecimentoID = usuario.EstabelecimentoID;
-                            contaAjusteDebito.Tipo = (int)Enumerador.TipoConta.ContaPagar;
+                            contaAjusteDebito.Tipo = (int)Enumerador.Financeiro.ContaTipo.ContaPagar;
                             contaAjusteDebito.PessoaID = administradora.ID;
                             contaAjusteDebito.PessoaNome = administradora.Nome;
                             contaAjusteDebito.PlanoContaID = planoContaAjuste.ID;
@@ -521,7 +521,7 @@ namespace Repository.Financeiro
                             contaAjusteDebito.Valor = conciliacao.TotalAjusteDebito;
                             contaAjusteDebito.Total = conciliacao.TotalAjusteDebito;
                             contaAjusteDebito.TotalConta = conciliacao.TotalAjusteDebito;
-                            contaAjusteDebito.Situacao = (byte)Enumerador.SituacaoConta.Pago;
+                            contaAjusteDebito.Situacao = (byte)Enumerador.Financeiro.ContaSituacao.Pago;
                             contaAjusteDebito.Parcela = (byte)1;
                             contaAjusteDebito.Parcelas = (byte)1;
                             contaAjusteDebito.RatearCustos = true;
@@ -586,7 +586,7 @@ namespace Repository.Financeiro
                             Models.Financeiro.Pagamento pagamento = new Models.Financeiro.Pagamento();
                             pagamento.DataAutorizacao = conciliacao.DataConciliacao.Value;
                             pagamento.EmpresaID = usuario.EmpresaID;
-                            pagamento.Situacao = (byte)Enumerador.Pagamento.Pago;
+                            pagamento.Situacao = (byte)Enumerador.Financeiro.PagamentoSituacao.Pago;
                             pagamento.UsuarioAutorizacaoID = usuario.Id;
                             pagamento.UsuarioCriouID = usuario.Id;
                             pagamento.EstabelecimentoID = usuario.EstabelecimentoID;
@@ -651,8 +651,8 @@ namespace Repository.Financeiro
                                 contaPagamento.Data = conciliacao.DataConciliacao.Value; ;
                                 contaPagamento.Valor = conciliacao.TotalTaxaAdministracao;
                                 contaPagamento.Total = conciliacao.TotalTaxaAdministracao;
-                                contaPagamento.Situacao = (int)Enumerador.ContaPagamentoSituacao.Pago;
-                                contaPagamento.ComoPagou = (int)Enumerador.ContaPagamentoComoPagou.Manual;
+                                contaPagamento.Situacao = (int)Enumerador.Financeiro.ContaPagamentoSituacao.Pago;
+                                contaPagamento.ComoPagou = (int)Enumerador.Financeiro.ContaPagamentoComoPagou.Normal;
                                 contaPagamento.PagamentoID = pagamento.ID;
                                 contaPagamento.UsuarioPagamentoID = usuario.Id;
                                 context.ContaPagamento.Add(contaPagamento);
@@ -671,8 +671,8 @@ namespace Repository.Financeiro
                                 contaPagamento.Data = conciliacao.DataConciliacao.Value; ;
                                 contaPagamento.Valor = conciliacao.TotalTaxaAntecipacao;
                                 contaPagamento.Total = conciliacao.TotalTaxaAntecipacao;
-                                contaPagamento.Situacao = (int)Enumerador.ContaPagamentoSituacao.Pago;
-                                contaPagamento.ComoPagou = (int)Enumerador.ContaPagamentoComoPagou.Manual;
+                                contaPagamento.Situacao = (int)Enumerador.Financeiro.ContaPagamentoSituacao.Pago;
+                                contaPagamento.ComoPagou = (int)Enumerador.Financeiro.ContaPagamentoComoPagou.Normal;
                                 contaPagamento.PagamentoID = pagamento.ID;
                                 contaPagamento.UsuarioPagamentoID = usuario.Id;
                                 context.ContaPagamento.Add(contaPagamento);
@@ -691,8 +691,8 @@ namespace Repository.Financeiro
                                 contaPagamento.Data = conciliacao.DataConciliacao.Value; ;
                                 contaPagamento.Valor = conciliacao.TotalAjusteDebito;
                                 contaPagamento.Total = conciliacao.TotalAjusteDebito;
-                                contaPagamento.Situacao = (int)Enumerador.ContaPagamentoSituacao.Pago;
-                                contaPagamento.ComoPagou = (int)Enumerador.ContaPagamentoComoPagou.Manual;
+                                contaPagamento.Situacao = (int)Enumerador.Financeiro.ContaPagamentoSituacao.Pago;
+                                contaPagamento.ComoPagou = (int)Enumerador.Financeiro.ContaPagamentoComoPagou.Normal;
                                 contaPagamento.PagamentoID = pagamento.ID;
                                 contaPagamento.UsuarioPagamentoID = usuario.Id;
                                 context.ContaPagamento.Add(contaPagamento);
@@ -828,7 +828,7 @@ namespace Repository.Financeiro
                         // current situation.
                         if (conciliacao.Finalizar)
                         {
-                            entity.Situacao = (byte)Enumerador.ConciliacaoFinanceiraSituacao.Finalizado;
+                            entity.Situacao = (byte)Enumerador.Financeiro.ConciliacaoFinanceiraSituacao.Finalizado;
                         }
                         entity.Tipo = conciliacao.Tipo;
                         entity.PeriodoTipo = conciliacao.PeriodoTipo;

@@ -757,7 +757,7 @@ namespace Repository.Financeiro
 
                 // A record for the establishment, or one with no establishment, is accepted. With
                 // FirstOrDefault and no ordering, which one wins is not defined when both exist.
-                var integracao = context.Integracao.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (byte)TipoIntegracao.BoaVista && (f.EstabelecimentoID == usuario.EstabelecimentoID || f.EstabelecimentoID == null));
+                var integracao = context.Integracao.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (byte)Enumerador.Configuracao.IntegracaoTipo.BoaVista && (f.EstabelecimentoID == usuario.EstabelecimentoID || f.EstabelecimentoID == null));
                 if (integracao == null)
                 {
                     result.Message = "Cadastro de integração do boa vista não encontrado";

@@ -34,12 +34,12 @@ namespace Repository.Financeiro
 
                 // Prefers a FixPay or PIX consumer-model digital wallet payment method that is
                 // linked to the user's establishment.
-                FormaPagamento formaPagamento = context.FormaPagamento.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (byte)TipoFormaPagamento.CARTEIRA_DIGITAL && (f.Fintech == (byte)CarteiraDigitalFintech.FIXPAY && f.Modelo == (byte)CarteiraDigitalModelo.CONSUMIDOR || f.Operadora == (byte)CarteiraDigitalOperadora.PIX && f.Modelo == (byte)CarteiraDigitalModelo.CONSUMIDOR) && f.FormaPagamentoEstabelecimento.Any(a => a.EstabelecimentoID == usuario.EstabelecimentoID));
+                FormaPagamento formaPagamento = context.FormaPagamento.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (byte)TipoFormaPagamento.CARTEIRA_DIGITAL && (f.Fintech == (byte)Enumerador.Financeiro.CarteiraDigitalPIXBanco.Fixpay && f.Modelo == (byte)CarteiraDigitalModelo.CONSUMIDOR || f.Operadora == (byte)Enumerador.Financeiro.CarteiraDigitalTipo.PIX && f.Modelo == (byte)CarteiraDigitalModelo.CONSUMIDOR) && f.FormaPagamentoEstabelecimento.Any(a => a.EstabelecimentoID == usuario.EstabelecimentoID));
                 if(formaPagamento == null)
                 {
                     // Falls back to any matching payment method of the company, so an
                     // establishment with no link of its own uses the company's key.
-                    formaPagamento = context.FormaPagamento.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (byte)TipoFormaPagamento.CARTEIRA_DIGITAL && (f.Fintech == (byte)CarteiraDigitalFintech.FIXPAY && f.Modelo == (byte)CarteiraDigitalModelo.CONSUMIDOR || f.Operadora == (byte)CarteiraDigitalOperadora.PIX && f.Modelo == (byte)CarteiraDigitalModelo.CONSUMIDOR));
+                    formaPagamento = context.FormaPagamento.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (byte)TipoFormaPagamento.CARTEIRA_DIGITAL && (f.Fintech == (byte)Enumerador.Financeiro.CarteiraDigitalPIXBanco.Fixpay && f.Modelo == (byte)CarteiraDigitalModelo.CONSUMIDOR || f.Operadora == (byte)Enumerador.Financeiro.CarteiraDigitalTipo.PIX && f.Modelo == (byte)CarteiraDigitalModelo.CONSUMIDOR));
                     if(formaPagamento == null)
                     {
                         resultado.Message = "Forma de pagamento FixPay não encontrada";

@@ -26,7 +26,7 @@ namespace Repository.Financeiro
                 DateTime di = Convert.ToDateTime(dataInicio);
                 DateTime df = Convert.ToDateTime(dataFim);
 
-                var integracao = context.Integracao.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (byte)TipoConta.Statix && (f.EstabelecimentoID == usuario.EstabelecimentoID || f.EstabelecimentoID == null));
+                var integracao = context.Integracao.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (byte)Enumerador.Configuracao.IntegracaoTipo.Statix && (f.EstabelecimentoID == usuario.EstabelecimentoID || f.EstabelecimentoID == null));
 
                 if (integracao == null)
                 {

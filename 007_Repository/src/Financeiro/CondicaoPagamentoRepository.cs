@@ -34,7 +34,7 @@ namespace Repository.Financeiro
         public IEnumerable<ComboBoxMedioID> ObterTodosComboBox(int empresaId)
         {
             return context.CondicaoPagamento
-                .Where(w => w.EmpresaID == empresaId && w.Status == (byte)Infra.StatusEntity.Ativo)
+                .Where(w => w.EmpresaID == empresaId && w.Status == (byte)Enumerador.Geral.StatusCadastro.Normal)
                 .Select(s => new ComboBoxMedioID { id = s.ID, nome = s.Nome })
                 .OrderBy(o => o.nome);
         }
@@ -42,7 +42,7 @@ namespace Repository.Financeiro
         public IEnumerable<CondicaoPagamento> ObterTodos(int empresaId)
         {
             return context.CondicaoPagamento
-                .Where(w => w.EmpresaID == empresaId && w.Status == (byte)Infra.StatusEntity.Ativo)
+                .Where(w => w.EmpresaID == empresaId && w.Status == (byte)Enumerador.Geral.StatusCadastro.Normal)
                 .OrderBy(o => o.Nome);
         }
 
@@ -124,7 +124,7 @@ namespace Repository.Financeiro
                         {
                             jsonFormatado = "[" + jsonFormatado.Trim(',') + "]";
                             // Auditoria
-                            var auditoria = auditoriaRepository.CriarAuditoria((byte)AuditoriaAcaoEnumerador.Novo, "Condições de Pagamentos", actionJson, actionJson, condicaoPagamento.ID.ToString(), jsonFormatado, usuario);
+                            var auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Inclusao, "Condições de Pagamentos", actionJson, actionJson, condicaoPagamento.ID.ToString(), jsonFormatado, usuario);
                             auditoriaRepository.Salvar(auditoria, usuario);
                         }
                     }
@@ -251,7 +251,7 @@ namespace Repository.Financeiro
                             jsonFormatado = "[" + jsonFormatado.Trim(',') + "]";
 
                             // Auditoria
-                            var auditoria = auditoriaRepository.CriarAuditoria((byte)AuditoriaAcaoEnumerador.Alterar, "Condições de Pagamentos", actionJson, actionJson, condicaoPagamento.ID.ToString(), jsonFormatado, usuario);
+                            var auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Edicao, "Condições de Pagamentos", actionJson, actionJson, condicaoPagamento.ID.ToString(), jsonFormatado, usuario);
                             auditoriaRepository.Salvar(auditoria, usuario);
                         }
                     }
@@ -279,13 +279,13 @@ namespace Repository.Financeiro
                     throw new Exception("Essa condição de pagamento está informada na forma de pagamento: " + condicaoPagamentoFormaPagamento.FormaPagamento.Nome);
                 }
 
-                model.Status = (byte)Infra.StatusEntity.Cancelado;
+                model.Status = (byte)Enumerador.Geral.StatusCadastro.Excluido;
 
                 var actionJson = "Financeiro/CondicaoPagamento";
                 // Auditoria
                 var auditoriaCampoJson = "[{'campo': 'Nome', 'anterior': '', 'atual': '" + model.Nome + "'}]";
                 var auditoriaRepository = new AuditoriaRepository(context);
-                var auditoria = auditoriaRepository.CriarAuditoria((byte)AuditoriaAcaoEnumerador.Removido, "Condição Pagamento", actionJson, actionJson, model.ID.ToString(), auditoriaCampoJson, usuario);
+                var auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Exclusao, "Condição Pagamento", actionJson, actionJson, model.ID.ToString(), auditoriaCampoJson, usuario);
                 auditoriaRepository.Salvar(auditoria, usuario);
 
                 // Status change and audit row are saved together in this single call.

@@ -17,7 +17,7 @@ namespace Repository.Financeiro
         {
             // Filtering on ContaFinanceira.EmpresaID keeps an account ID from another company from
             // returning agents, even when the ID matches.
-            return context.ContaFinanceiraAgenteCobrador.Where(w => w.ContaFinanceira.EmpresaID == empresaID && w.Status == Infra.Enumeradores.EnumStatus.Ativo && w.ContaFinanceiraID == contaFinanceiraID).ToList();
+            return context.ContaFinanceiraAgenteCobrador.Where(w => w.ContaFinanceira.EmpresaID == empresaID && w.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && w.ContaFinanceiraID == contaFinanceiraID).ToList();
         }
 
         public IList<ComboBoxMedioID> GetAtivosComboBox(int empresaId, long estabelecimentosId)
@@ -26,7 +26,7 @@ namespace Repository.Financeiro
             // links counts as open to every branch. Only after ToList does the projection and
             // sorting by nome run in memory, so Informacoes and CedenteCNPJ are read from loaded
             // entities.
-            return context.ContaFinanceiraAgenteCobrador.Where(w => w.ContaFinanceira.EmpresaID == empresaId && w.Status == Infra.Enumeradores.EnumStatus.Ativo && w.Ativo &&
+            return context.ContaFinanceiraAgenteCobrador.Where(w => w.ContaFinanceira.EmpresaID == empresaId && w.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && w.Ativo &&
                                                                     (!w.ContaFinanceira.ContaFinanceiraEstabelecimento.Any() || w.ContaFinanceira.ContaFinanceiraEstabelecimento.Any(a => a.EstabelecimentoID == estabelecimentosId)))
                                                         .ToList().Select(s => new ComboBoxMedioID
                                                         {

@@ -283,7 +283,7 @@ namespace Repository.Financeiro
                             {
                                 strdadosAuditar = "[" + strdadosAuditar.TrimEnd(',') + "]";
 
-                                Auditoria auditoria = auditoriaRepository.CriarAuditoria((byte)EnumAuditoriaAcao.Inclusão, "Conta Financeira", caminhoPersonalizado, caminhoPersonalizado, contaFinanceira.ID.ToString(), strdadosAuditar, usuario);
+                                Auditoria auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Inclusao, "Conta Financeira", caminhoPersonalizado, caminhoPersonalizado, contaFinanceira.ID.ToString(), strdadosAuditar, usuario);
                                 auditoriaRepository.Salvar(auditoria, usuario);
                             }
                         }
@@ -592,7 +592,7 @@ namespace Repository.Financeiro
                             {
                                 strdadosAuditar = "[" + strdadosAuditar.TrimEnd(',') + "]";
 
-                                Auditoria auditoria = auditoriaRepository.CriarAuditoria((byte)EnumAuditoriaAcao.Edição, "Conta Financeira", caminhoPersonalizado, caminhoPersonalizado, contaFinanceira.ID.ToString(), strdadosAuditar, usuario);
+                                Auditoria auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Edicao, "Conta Financeira", caminhoPersonalizado, caminhoPersonalizado, contaFinanceira.ID.ToString(), strdadosAuditar, usuario);
                                 auditoriaRepository.Salvar(auditoria, usuario);
                             }
                         }
@@ -621,12 +621,12 @@ namespace Repository.Financeiro
             try
             {
                 //Preenchendo model de exclusão
-                model.Status = (byte)EnumModelStatus.Inativo;
+                model.Status = (byte)Enumerador.Geral.StatusCadastro.Excluido;
 
 
                 string caminhoPersonalizado = "Financeiro/ContaFinanceira";
                 AuditoriaRepository auditoriaRepository = new AuditoriaRepository(context);
-                var Auditoria = auditoriaRepository.CriarAuditoria((byte)EnumAuditoriaAcao.Exclusão, "Conta Financeira", caminhoPersonalizado, caminhoPersonalizado, model.ID.ToString(), "[{'campo': 'Nome', 'anterior': '', 'atual': '" + model.Nome + "'}]", usuario);
+                var Auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Exclusao, "Conta Financeira", caminhoPersonalizado, caminhoPersonalizado, model.ID.ToString(), "[{'campo': 'Nome', 'anterior': '', 'atual': '" + model.Nome + "'}]", usuario);
                 auditoriaRepository.Salvar(Auditoria, usuario);
                 context.SaveChangesBasic();
             }

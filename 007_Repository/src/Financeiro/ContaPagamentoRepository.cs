@@ -115,12 +115,12 @@ namespace Repository.Financeiro
 
         public IEnumerable<ContaPagamento> GetRecebimentoSemEstaSincronizada(int empresaId)
         {
-            return context.ContaPagamento.AsNoTracking().Where(w => w.Conta.EmpresaID == empresaId && w.Conta.Tipo == (byte)TipoConta.Receber && (w.Conta.SincronizacaoID == null || w.Conta.SincronizacaoStatus == (byte)enumSincronizacaoStatus.ProblemasAoConsolidar) && w.Situacao == (byte)SituacaoPagamento.Pago);
+            return context.ContaPagamento.AsNoTracking().Where(w => w.Conta.EmpresaID == empresaId && w.Conta.Tipo == (byte)Enumerador.Financeiro.ContaTipo.ContaReceber && (w.Conta.SincronizacaoID == null || w.Conta.SincronizacaoStatus == (byte)enumSincronizacaoStatus.ProblemasAoConsolidar) && w.Situacao == (byte)SituacaoPagamento.Pago);
         }
 
         public decimal GetRecebimentoSemEstaSincronizada(int empresaId, Guid guidConta)
         {
-            return context.ContaPagamento.AsNoTracking().Where(w => w.Conta.GUID == guidConta && w.Conta.EmpresaID == empresaId && w.Conta.Tipo == (byte)TipoConta.Receber && (w.Conta.SincronizacaoID == null || w.Conta.SincronizacaoStatus == (byte)enumSincronizacaoStatus.ProblemasAoConsolidar) && w.Situacao == (byte)SituacaoPagamento.Pago).Select(s => s.Total).DefaultIfEmpty().Sum();
+            return context.ContaPagamento.AsNoTracking().Where(w => w.Conta.GUID == guidConta && w.Conta.EmpresaID == empresaId && w.Conta.Tipo == (byte)Enumerador.Financeiro.ContaTipo.ContaReceber && (w.Conta.SincronizacaoID == null || w.Conta.SincronizacaoStatus == (byte)enumSincronizacaoStatus.ProblemasAoConsolidar) && w.Situacao == (byte)SituacaoPagamento.Pago).Select(s => s.Total).DefaultIfEmpty().Sum();
         }
 
         public IList<ContaPagamentoPagoViewModel> GetPagamentosPorPeriodoPagosPorTipoSQL(DateTime inicio, DateTime fim, int empresaID, long estabelecimentoID, string where)

@@ -26,17 +26,17 @@ namespace Repository.Financeiro
             switch (tipoperiodo)
             {
                 case 0:
-                    return context.ContaRateio.Where(x => x.Conta.EmpresaID == empresaID && x.Conta.Status == (int)StatusConta.Normal && x.Conta.Vencimento.CompareTo(dataInicio) >= 0 && x.Conta.Vencimento.CompareTo(datafim) <= 0 && x.PlanoContaID == planoContaId).ToList();
+                    return context.ContaRateio.Where(x => x.Conta.EmpresaID == empresaID && x.Conta.Status == (int)Enumerador.Geral.StatusCadastro.Normal && x.Conta.Vencimento.CompareTo(dataInicio) >= 0 && x.Conta.Vencimento.CompareTo(datafim) <= 0 && x.PlanoContaID == planoContaId).ToList();
                 case 1:
-                    return context.ContaRateio.Where(x => x.Conta.EmpresaID == empresaID && x.Conta.Status == (int)StatusConta.Normal && x.Conta.Inclusao.CompareTo(dataInicio) >= 0 && x.Conta.Inclusao.CompareTo(datafim) <= 0 && x.PlanoContaID == planoContaId).ToList();
+                    return context.ContaRateio.Where(x => x.Conta.EmpresaID == empresaID && x.Conta.Status == (int)Enumerador.Geral.StatusCadastro.Normal && x.Conta.Inclusao.CompareTo(dataInicio) >= 0 && x.Conta.Inclusao.CompareTo(datafim) <= 0 && x.PlanoContaID == planoContaId).ToList();
                 case 2:
-                    return context.ContaRateio.Where(x => x.Conta.EmpresaID == empresaID && x.Conta.Status == (int)StatusConta.Normal && x.Conta.Emissao.CompareTo(dataInicio) >= 0 && x.Conta.Emissao.CompareTo(datafim) <= 0 && x.PlanoContaID == planoContaId).ToList();
+                    return context.ContaRateio.Where(x => x.Conta.EmpresaID == empresaID && x.Conta.Status == (int)Enumerador.Geral.StatusCadastro.Normal && x.Conta.Emissao.CompareTo(dataInicio) >= 0 && x.Conta.Emissao.CompareTo(datafim) <= 0 && x.PlanoContaID == planoContaId).ToList();
                 case 3:
-                    return context.ContaRateio.Where(x => x.Conta.EmpresaID == empresaID && x.Conta.Status == (int)StatusConta.Normal && (x.Conta.Pagamento ?? x.Inclusao).CompareTo(dataInicio) >= 0 && (x.Conta.Pagamento ?? x.Inclusao).CompareTo(datafim) <= 0 && x.PlanoContaID == planoContaId).ToList();
+                    return context.ContaRateio.Where(x => x.Conta.EmpresaID == empresaID && x.Conta.Status == (int)Enumerador.Geral.StatusCadastro.Normal && (x.Conta.Pagamento ?? x.Inclusao).CompareTo(dataInicio) >= 0 && (x.Conta.Pagamento ?? x.Inclusao).CompareTo(datafim) <= 0 && x.PlanoContaID == planoContaId).ToList();
                 case 4:
-                    return context.ContaRateio.Where(x => x.Conta.EmpresaID == empresaID && x.Conta.Status == (int)StatusConta.Normal && (x.Conta.Referencia ?? x.Inclusao).CompareTo(dataInicio) >= 0 && (x.Conta.Referencia ?? x.Inclusao).CompareTo(datafim) <= 0 && x.PlanoContaID == planoContaId).ToList();
+                    return context.ContaRateio.Where(x => x.Conta.EmpresaID == empresaID && x.Conta.Status == (int)Enumerador.Geral.StatusCadastro.Normal && (x.Conta.Referencia ?? x.Inclusao).CompareTo(dataInicio) >= 0 && (x.Conta.Referencia ?? x.Inclusao).CompareTo(datafim) <= 0 && x.PlanoContaID == planoContaId).ToList();
                 default:
-                    return context.ContaRateio.Where(x => x.Conta.EmpresaID == empresaID && x.Conta.Status == (int)StatusConta.Normal && x.Conta.Vencimento.CompareTo(dataInicio) >= 0 && x.Conta.Vencimento.CompareTo(datafim) <= 0 && x.PlanoContaID == planoContaId).ToList();
+                    return context.ContaRateio.Where(x => x.Conta.EmpresaID == empresaID && x.Conta.Status == (int)Enumerador.Geral.StatusCadastro.Normal && x.Conta.Vencimento.CompareTo(dataInicio) >= 0 && x.Conta.Vencimento.CompareTo(datafim) <= 0 && x.PlanoContaID == planoContaId).ToList();
             }
 
         }

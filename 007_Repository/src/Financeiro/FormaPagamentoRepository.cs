@@ -220,7 +220,7 @@ namespace Repository.Financeiro
         {
             return context.FormaPagamento
                 .AsNoTracking()
-                .Where(x => x.Ativo && x.EmpresaID == empresaId && x.Venda && x.Status == 0 && x.Tipo != (byte)FormaPagamentoTipo.Vale_Credito && (x.FormaPagamentoEstabelecimento.Count == 0 || x.FormaPagamentoEstabelecimento.Any(a => a.EstabelecimentoID == estabelecimentoId)))
+                .Where(x => x.Ativo && x.EmpresaID == empresaId && x.Venda && x.Status == 0 && x.Tipo != (byte)FormaPagamentoTipo.ValeCredito && (x.FormaPagamentoEstabelecimento.Count == 0 || x.FormaPagamentoEstabelecimento.Any(a => a.EstabelecimentoID == estabelecimentoId)))
                 .OrderBy(x => x.Nome)
                 .ToList();
         }
@@ -239,7 +239,7 @@ namespace Repository.Financeiro
         /// </summary>
         public List<FormaPagamento> ObterTodosTipoCartaoTicket(Int32 empresaId)
         {
-            return context.FormaPagamento.Where(x => (x.Tipo == (byte)FormaPagamentoTipo.DebitoCredito || x.Tipo == (byte)FormaPagamentoTipo.Ticket) && x.EmpresaID == empresaId).ToList();
+            return context.FormaPagamento.Where(x => (x.Tipo == (byte)FormaPagamentoTipo.Cartao || x.Tipo == (byte)FormaPagamentoTipo.Ticket) && x.EmpresaID == empresaId).ToList();
         }
 
         /// <summary>
@@ -247,7 +247,7 @@ namespace Repository.Financeiro
         /// </summary>
         public List<FormaPagamento> ObterTodosTipoCartaoTicketBoletoCarteiraDigital(int empresaId)
         {
-            return context.FormaPagamento.Where(x => (x.EmpresaID == empresaId) && (x.Tipo == (byte)FormaPagamentoTipo.DebitoCredito || x.Tipo == (byte)FormaPagamentoTipo.Ticket || x.Tipo == (byte)FormaPagamentoTipo.Boleto || x.Tipo == (byte)FormaPagamentoTipo.CarteiraDigital)).ToList();
+            return context.FormaPagamento.Where(x => (x.EmpresaID == empresaId) && (x.Tipo == (byte)FormaPagamentoTipo.Cartao || x.Tipo == (byte)FormaPagamentoTipo.Ticket || x.Tipo == (byte)FormaPagamentoTipo.Boleto || x.Tipo == (byte)FormaPagamentoTipo.CarteiraDigital)).ToList();
         }
 
         /// <summary>
@@ -255,7 +255,7 @@ namespace Repository.Financeiro
         /// </summary>
         public List<FormaPagamento> ObterTodosTipoCashbackFidelidade(int empresaId)
         {
-            return context.FormaPagamento.Where(x => x.Tipo == (byte)FormaPagamentoTipo.Fidelidade && x.EmpresaID == empresaId).ToList();
+            return context.FormaPagamento.Where(x => x.Tipo == (byte)FormaPagamentoTipo.CashbackFidelidade && x.EmpresaID == empresaId).ToList();
         }
 
         /// <summary>
@@ -264,7 +264,7 @@ namespace Repository.Financeiro
         /// </summary>
         public FormaPagamento ObterTodosTipoCashbackFidelidade(int empresaId, byte operadora)
         {
-            return context.FormaPagamento.FirstOrDefault(f => f.Tipo == (byte)FormaPagamentoTipo.Fidelidade && f.EmpresaID == empresaId && f.Operadora != null && f.Operadora.Value == operadora);
+            return context.FormaPagamento.FirstOrDefault(f => f.Tipo == (byte)FormaPagamentoTipo.CashbackFidelidade && f.EmpresaID == empresaId && f.Operadora != null && f.Operadora.Value == operadora);
         }
         
         /// <summary>
@@ -334,7 +334,7 @@ namespace Repository.Financeiro
                     // applies only to DebitoCredito. Boleto, Cheque and Crediario always need
                     // payment terms. The same condition is repeated further down to decide how
                     // terms are synced, and the two copies must stay in step.
-                    if (formaPagamento.Tipo == (byte)FormaPagamentoTipo.DebitoCredito && (formaPagamento.OperacaoTipo == 1) || formaPagamento.Tipo == (byte)FormaPagamentoTipo.Boleto || formaPagamento.Tipo == (byte)FormaPagamentoTipo.Cheque || formaPagamento.Tipo == (byte)FormaPagamentoTipo.Crediario)
+                    if (formaPagamento.Tipo == (byte)FormaPagamentoTipo.Cartao && (formaPagamento.OperacaoTipo == 1) || formaPagamento.Tipo == (byte)FormaPagamentoTipo.Boleto || formaPagamento.Tipo == (byte)FormaPagamentoTipo.Cheque || formaPagamento.Tipo == (byte)FormaPagamentoTipo.Crediario)
                     {
                         // Payment terms are required only when the method is used in sales.
                         if (formaPagamento.Venda)
@@ -363,7 +363,7 @@ namespace Repository.Financeiro
                     // Each type has its own required fields. The administrator (PessoaID) must
                     // exist and belong to the user's company, which stops a method from pointing
                     // at another company's person.
-                    if (formaPagamento.Tipo == (byte)FormaPagamentoTipo.DebitoCredito)
+                    if (formaPagamento.Tipo == (byte)FormaPagamentoTipo.Cartao)
                     {
                         if (formaPagamento.PessoaID == null)
                         {
@@ -488,13 +488,13 @@ namespace Repository.Financeiro
                                 }
 
                                 // The Stone operator needs both a client id and a client secret.
-                                if (formaPagamento.Operadora == (byte)OperadoraFintech.Stone && string.IsNullOrEmpty(formaPagamento.ClientID))
+                                if (formaPagamento.Operadora == (byte)Enumerador.Financeiro.ConciliacaoFinanceiraConciliador.Stone && string.IsNullOrEmpty(formaPagamento.ClientID))
                                 {
                                     result.Message = "Campo Client ID Obrigatório";
                                     return result;
                                 }
 
-                                if (formaPagamento.Operadora == (byte)OperadoraFintech.Stone && string.IsNullOrEmpty(formaPagamento.ClientSecret))
+                                if (formaPagamento.Operadora == (byte)Enumerador.Financeiro.ConciliacaoFinanceiraConciliador.Stone && string.IsNullOrEmpty(formaPagamento.ClientSecret))
                                 {
                                     result.Message = "Campo Client Secret Obrigatório";
                                     return result;
@@ -502,7 +502,7 @@ namespace Repository.Financeiro
 
                                 // Every operator except Cielo needs a key. A null Operadora also
                                 // falls into this check and requires a key.
-                                if (formaPagamento.Operadora != (byte)OperadoraFintech.Cielo && (string.IsNullOrEmpty(formaPagamento.Chave)))
+                                if (formaPagamento.Operadora != (byte)Enumerador.Financeiro.ConciliacaoFinanceiraConciliador.Cielo && (string.IsNullOrEmpty(formaPagamento.Chave)))
                                 {
                                     result.Message = "Campo Chave Obrigatório";
                                     return result;
@@ -510,7 +510,7 @@ namespace Repository.Financeiro
 
                                 // Cielo internet banking is forced to TEF. On creation that later
                                 // makes Modelo Terminal.
-                                if (formaPagamento.Operadora == (byte)OperadoraFintech.Cielo)
+                                if (formaPagamento.Operadora == (byte)Enumerador.Financeiro.ConciliacaoFinanceiraConciliador.Cielo)
                                 {
                                     formaPagamento.TEF = true;
                                 }
@@ -543,7 +543,7 @@ namespace Repository.Financeiro
                     }
 
                     // These types never allow editing installments, whatever the request sent.
-                    if (formaPagamento.Tipo == (byte)FormaPagamentoTipo.Dinheiro || formaPagamento.Tipo == (byte)FormaPagamentoTipo.CarteiraDigital || formaPagamento.Tipo == (byte)FormaPagamentoTipo.Fidelidade || formaPagamento.Tipo == (byte)FormaPagamentoTipo.Ticket || formaPagamento.Tipo == (byte)FormaPagamentoTipo.Vale_Credito)
+                    if (formaPagamento.Tipo == (byte)FormaPagamentoTipo.Dinheiro || formaPagamento.Tipo == (byte)FormaPagamentoTipo.CarteiraDigital || formaPagamento.Tipo == (byte)FormaPagamentoTipo.CashbackFidelidade || formaPagamento.Tipo == (byte)FormaPagamentoTipo.Ticket || formaPagamento.Tipo == (byte)FormaPagamentoTipo.ValeCredito)
                     {
                         formaPagamento.EditarParcela = false;
                     }
@@ -695,8 +695,8 @@ namespace Repository.Financeiro
                         // Only active terms are counted, but the loops below pair stored and
                         // incoming terms by position with ElementAt. Term i of the stored list is
                         // compared with term i of the incoming list.
-                        int ContarCondicoesPagamentoOld = entity.FormaPagamentoCondicaoPagamento.Count(c => c.Status == (byte)Status.Ativo);
-                        int ContarCondicoesPagamentoNew = formaPagamento.FormaPagamentoCondicaoPagamento.Count(c=>c.Status == (byte)Status.Ativo);
+                        int ContarCondicoesPagamentoOld = entity.FormaPagamentoCondicaoPagamento.Count(c => c.Status == (byte)Enumerador.Geral.StatusCadastro.Normal);
+                        int ContarCondicoesPagamentoNew = formaPagamento.FormaPagamentoCondicaoPagamento.Count(c=>c.Status == (byte)Enumerador.Geral.StatusCadastro.Normal);
 
                         CondicaoPagamentoRepository condicaoPagamentoRepository = new CondicaoPagamentoRepository(context);
 
@@ -832,7 +832,7 @@ namespace Repository.Financeiro
 
                         // The administrator is kept only for types that use one. For every other
                         // type it is cleared.
-                        if ((formaPagamento.Tipo == (byte)FormaPagamentoTipo.DebitoCredito || formaPagamento.Tipo == (byte)FormaPagamentoTipo.Ticket || formaPagamento.Tipo == (byte)FormaPagamentoTipo.Boleto || formaPagamento.Tipo == (byte)FormaPagamentoTipo.CarteiraDigital) && formaPagamento.PessoaID != null)
+                        if ((formaPagamento.Tipo == (byte)FormaPagamentoTipo.Cartao || formaPagamento.Tipo == (byte)FormaPagamentoTipo.Ticket || formaPagamento.Tipo == (byte)FormaPagamentoTipo.Boleto || formaPagamento.Tipo == (byte)FormaPagamentoTipo.CarteiraDigital) && formaPagamento.PessoaID != null)
                         {
                             entity.PessoaID = formaPagamento.PessoaID.Value;
                         }
@@ -854,8 +854,8 @@ namespace Repository.Financeiro
                             entity.ContaFinanceiraAgenteCobradorID = formaPagamento.ContaFinanceiraAgenteCobradorID;
                         }
 
-                        int ContarCondicoesPagamentoNew1 = formaPagamento.FormaPagamentoCondicaoPagamento.Count(c => c.Status == (byte)Status.Ativo);
-                        int ContarCondicoesPagamentoOld1 = entity.FormaPagamentoCondicaoPagamento.Count(c => c.Status == (byte)Status.Ativo);
+                        int ContarCondicoesPagamentoNew1 = formaPagamento.FormaPagamentoCondicaoPagamento.Count(c => c.Status == (byte)Enumerador.Geral.StatusCadastro.Normal);
+                        int ContarCondicoesPagamentoOld1 = entity.FormaPagamentoCondicaoPagamento.Count(c => c.Status == (byte)Enumerador.Geral.StatusCadastro.Normal);
 
                         // When the count of active terms changes, this summary is written onto the
                         // user object, which is passed to SaveChanges(usuario). The finally block
@@ -909,7 +909,7 @@ namespace Repository.Financeiro
 
                         // Types that use payment terms sync them. Stored terms missing from the
                         // request are marked Excluido rather than deleted.
-                        if (formaPagamento.Tipo == (byte)FormaPagamentoTipo.DebitoCredito && (formaPagamento.OperacaoTipo == 1) || formaPagamento.Tipo == (byte)FormaPagamentoTipo.Boleto || formaPagamento.Tipo == (byte)FormaPagamentoTipo.Cheque || formaPagamento.Tipo == (byte)FormaPagamentoTipo.Crediario)
+                        if (formaPagamento.Tipo == (byte)FormaPagamentoTipo.Cartao && (formaPagamento.OperacaoTipo == 1) || formaPagamento.Tipo == (byte)FormaPagamentoTipo.Boleto || formaPagamento.Tipo == (byte)FormaPagamentoTipo.Cheque || formaPagamento.Tipo == (byte)FormaPagamentoTipo.Crediario)
                         {
 
                             // The loop runs backwards over the stored terms, and each one is
@@ -1082,7 +1082,7 @@ namespace Repository.Financeiro
                 AuditoriaRepository auditoriaRepository = new AuditoriaRepository(context);
                 // The audit entry records the method name as the current value. The name is placed
                 // directly into the JSON text.
-                var auditoria = auditoriaRepository.CriarAuditoria((byte)Classes.AuditoriaTipo.Excluir, "Forma Pagamento", rota, rota, formaPagamento.ID.ToString(), "[{'campo': 'Nome', 'anterior': '', 'atual': '" + formaPagamento.Nome + "'}]", usuario);
+                var auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Exclusao, "Forma Pagamento", rota, rota, formaPagamento.ID.ToString(), "[{'campo': 'Nome', 'anterior': '', 'atual': '" + formaPagamento.Nome + "'}]", usuario);
                 auditoriaRepository.Salvar(auditoria, usuario);
 
                 // There is no explicit transaction here. The status change and the audit row are

@@ -227,7 +227,7 @@ namespace Repository.Financeiro
 
                         // The audit entry is a JSON-like list of fields with empty "anterior"
                         // values. DataAutorizacao was set above, so .Value cannot throw here.
-                        var auditoria = auditoriaRepository.CriarAuditoria((byte)AuditoriaOperacao.Alterar, conat, "Financeiro/Conta", contar, conta.ID.ToString(),
+                        var auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Edicao, conat, "Financeiro/Conta", contar, conta.ID.ToString(),
                                          "[{'campo': 'Data', 'anterior': '', 'atual': '" + negociacao.DataAutorizacao.Value.ToString("dd/MM/yyyy HH:mm") +
                                 "'},{'campo': 'Participante', 'anterior': '', 'atual': '" + conta.Pessoa.Nome +
                                 "'},{'campo': 'Valor Negociado', 'anterior': '', 'atual': '" + item.APagar.ToString("N") +

@@ -27,7 +27,7 @@ namespace Repository.Financeiro
 
         public List<PagamentoOnline> GetPendente(int empresaId)
         {
-            return context.PagamentoOnline.AsNoTracking().Where(w => w.EmpresaID == empresaId && w.Situacao == (byte)Infra.Enumerator.PagamentoOnlineSituacao.Pendente).ToList();
+            return context.PagamentoOnline.AsNoTracking().Where(w => w.EmpresaID == empresaId && w.Situacao == (byte)Enumerador.Financeiro.PagamentoOnlineSituacao.Pendente).ToList();
         }
 
         public GenericResult<PagamentoOnline> Salvar(PagamentoOnline model, Usuario usuario)
@@ -54,7 +54,7 @@ namespace Repository.Financeiro
                     return resultado;
                 }
 
-                if (forma.Tipo == (byte)Enumerador.FormaPagamentoTipo.PagamentoOnline)
+                if (forma.Tipo == (byte)Enumerador.Financeiro.FormaPagamentoTipo.PagamentoOnline)
                 {
                     if (forma.Modelo == (byte)Enumerador.FormaPagamentoModelo.Dinamico)
                     {
@@ -117,14 +117,14 @@ namespace Repository.Financeiro
                     resultado.Message = "Forma de pagamento não encontrado";
                     return resultado;
                 }
-                if (model.Situacao != (byte)Infra.Enumerator.PagamentoOnlineSituacao.Pendente)
+                if (model.Situacao != (byte)Enumerador.Financeiro.PagamentoOnlineSituacao.Pendente)
                 {
                     resultado.Result = model;
                     resultado.Success = true;
                     return resultado;
                 }
 
-                if (model.FormaPagamento.Tipo == (byte)Enumerador.FormaPagamentoTipo.PagamentoOnline)
+                if (model.FormaPagamento.Tipo == (byte)Enumerador.Financeiro.FormaPagamentoTipo.PagamentoOnline)
                 {
                     if (model.FormaPagamento.Modelo == (byte)Enumerador.FormaPagamentoModelo.Dinamico)
                     {
@@ -140,13 +140,13 @@ namespace Repository.Financeiro
                         {
                             if (retorno.Result.Expirado)
                             {
-                                model.Situacao = (byte)Infra.Enumerator.PagamentoOnlineSituacao.Expirado;
+                                model.Situacao = (byte)Enumerador.Financeiro.PagamentoOnlineSituacao.Expirado;
                             }
                             else
                             {
                                 model.JSONAutorizado = retorno.Result.JSONAutorizado;
                                 model.CodigoAutorizacao = retorno.Result.CodigoAutorizacao;
-                                model.Situacao = (byte)Infra.Enumerator.PagamentoOnlineSituacao.Pago;
+                                model.Situacao = (byte)Enumerador.Financeiro.PagamentoOnlineSituacao.PagoNaoIntegrado;
                             }
                         }
                         else
@@ -218,23 +218,23 @@ namespace Repository.Financeiro
                     return resultado;
                 }
 
-                if (pagamento.Situacao == (byte)Infra.Enumerator.PagamentoOnlineSituacao.Integrado)
+                if (pagamento.Situacao == (byte)Enumerador.Financeiro.PagamentoOnlineSituacao.PagoIntegrado)
                 {
                     resultado.Message = "Pagamento já se encontra pago e integrado";
                     return resultado;
                 }
-                if (pagamento.Situacao == (byte)Infra.Enumerator.PagamentoOnlineSituacao.Pago)
+                if (pagamento.Situacao == (byte)Enumerador.Financeiro.PagamentoOnlineSituacao.PagoNaoIntegrado)
                 {
                     resultado.Message = "Pagamento já se encontra pago";
                     return resultado;
                 }
-                if (pagamento.Situacao == (byte)Infra.Enumerator.PagamentoOnlineSituacao.Expirado)
+                if (pagamento.Situacao == (byte)Enumerador.Financeiro.PagamentoOnlineSituacao.Expirado)
                 {
                     resultado.Message = "Pagamento já se encontra expirado";
                     return resultado;
                 }
 
-                pagamento.Situacao = (byte)Infra.Enumerator.PagamentoOnlineSituacao.Cancelado;
+                pagamento.Situacao = (byte)Enumerador.Financeiro.PagamentoOnlineSituacao.Excluido;
                 context.SaveChangesBasic();
                 resultado.Success = true;
             }

@@ -63,7 +63,7 @@ namespace Repository.Financeiro
 
                     var contas = pagamentoViewModel.Itens;
 
-                    if (pagamentoViewModel.PagamentoTipo == (byte)PagamentoPagamentoTipo.CaixaUnico)
+                    if (pagamentoViewModel.PagamentoTipo == (byte)Enumerador.Financeiro.PagamentoTipo.Geral)
                     {
                         if(!pagamentoViewModel.Pagamentos.Any())
                         {
@@ -92,7 +92,7 @@ namespace Repository.Financeiro
                         autorizado = autorizacaoRepository.Autorizar(usuario.GrupoPermissaoID, "/Financeiro/ContaReceber/Pagar");
                     }
                     ConferenciaRepository conferenciaRepository = new ConferenciaRepository(context);
-                    byte tipo = (byte)(TipoConferencia.ContasPagar);
+                    byte tipo = (byte)(Enumerador.Financeiro.ConferenciaTipo.ContaPagar);
                     string movimento = "";
                     var pagamento = new Pagamento
                     {
@@ -120,13 +120,13 @@ namespace Repository.Financeiro
                             return retorno;
                         }
 
-                        if (conta2.Situacao == (byte)SituacaoConta.Cancelada)
+                        if (conta2.Situacao == (byte)Enumerador.Financeiro.ContaSituacao.Cancelado)
                         {
                             retorno.Message = "Esta conta está cancelada, por isso não é permitido pagar!";
                             return retorno;
                         }
 
-                        if (conta2.Total == conta2.ContaPagamento.Where(x => x.Situacao == (byte)SituacaoConta.Paga).Sum(x => x.Total))
+                        if (conta2.Total == conta2.ContaPagamento.Where(x => x.Situacao == (byte)Enumerador.Financeiro.ContaSituacao.Pago).Sum(x => x.Total))
                         {
                             retorno.Message = "Conta já se encontra paga. Identificador:" + conta2.Identificador;
                             return retorno;
@@ -147,7 +147,7 @@ namespace Repository.Financeiro
 
                         decimal recebido = 0;
 
-                        if (pagamentoViewModel.PagamentoTipo == (byte)PagamentoPagamentoTipo.Individual)
+                        if (pagamentoViewModel.PagamentoTipo == (byte)Enumerador.Financeiro.PagamentoTipo.Individual)
                         {
                             ContaPagamento cp;
                             foreach (var item in contaPagamento.Items)
@@ -188,12 +188,12 @@ namespace Repository.Financeiro
                                     {
                                         if (conta2.Tipo == 1)
                                         {
-                                            tipo = (byte)TipoConferencia.ContasPagar;
+                                            tipo = (byte)Enumerador.Financeiro.ConferenciaTipo.ContaPagar;
                                             movimento = "Contas a Pagar";
                                         }
                                         else
                                         {
-                                            tipo = (byte)TipoConferencia.ContasReceber;
+                                            tipo = (byte)Enumerador.Financeiro.ConferenciaTipo.ContaReceber;
                                             movimento = "Contas a Receber";
                                         }
 
@@ -259,12 +259,12 @@ namespace Repository.Financeiro
                                     {
                                         if (conta2.Tipo == 1)
                                         {
-                                            tipo = (byte)TipoConferencia.ContasPagar;
+                                            tipo = (byte)Enumerador.Financeiro.ConferenciaTipo.ContaPagar;
                                             movimento = "Contas a Pagar";
                                         }
                                         else
                                         {
-                                            tipo = (byte)TipoConferencia.ContasReceber;
+                                            tipo = (byte)Enumerador.Financeiro.ConferenciaTipo.ContaReceber;
                                             movimento = "Contas a Receber";
                                         }
 
@@ -280,7 +280,7 @@ namespace Repository.Financeiro
 
                         if (autorizado)
                         {
-                            decimal totalRecebido = conta2.ContaPagamento.Where(w => w.Situacao == (byte)SituacaoConta.Paga).Sum(x => x.Total);
+                            decimal totalRecebido = conta2.ContaPagamento.Where(w => w.Situacao == (byte)Enumerador.Financeiro.ContaSituacao.Pago).Sum(x => x.Total);
 
                             conta2.Acrescimo += contaPagamento.Acrescimo;
                             conta2.Desconto += contaPagamento.Desconto;
@@ -294,7 +294,7 @@ namespace Repository.Financeiro
 
                             if (totalRecebido >= conta2.Total)
                             {
-                                conta2.Situacao = (byte)SituacaoConta.Paga;
+                                conta2.Situacao = (byte)Enumerador.Financeiro.ContaSituacao.Pago;
                             }
                         }
                     }
@@ -417,11 +417,11 @@ namespace Repository.Financeiro
 
                     foreach (var item in contasA)
                     {
-                        decimal totalRecebido = item.Conta.ContaPagamento.Where(w => w.Situacao == (byte)SituacaoConta.Paga).Sum(x => x.Total);
+                        decimal totalRecebido = item.Conta.ContaPagamento.Where(w => w.Situacao == (byte)Enumerador.Financeiro.ContaSituacao.Pago).Sum(x => x.Total);
 
                         if (item.Conta.Total == totalRecebido)
                         {
-                            item.Conta.Situacao = (byte)SituacaoConta.Paga;
+                            item.Conta.Situacao = (byte)Enumerador.Financeiro.ContaSituacao.Pago;
                         }
                     }
 

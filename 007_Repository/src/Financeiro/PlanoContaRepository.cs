@@ -23,28 +23,28 @@ namespace Repository.Financeiro
         public IEnumerable<PlanoConta> ObterTodosFinanceiro(int empresaID)
         {
             // This is untracked, unlike the other lists, and has no ordering.
-            return context.PlanoConta.AsNoTracking().Where(x => x.EmpresaID == empresaID && x.Status == Status.Ativo && x.Tipo == Tipo.Financeiro);
+            return context.PlanoConta.AsNoTracking().Where(x => x.EmpresaID == empresaID && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro);
         }
 
         public IEnumerable<PlanoConta> ObterTodosFinanceiroReceitas(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == Tipo.Financeiro && x.Natureza == Natureza.Receita && x.Status == Status.Ativo).OrderBy(o => o.Nome);
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Receita && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal).OrderBy(o => o.Nome);
         }
 
         public IEnumerable<PlanoConta> ObterTodosFinanceiroReceitasContrapartida(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == Tipo.Financeiro && x.Natureza == Natureza.Receita && x.Status == Status.Ativo && x.Analitica == true).OrderBy(o => o.Nome);
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Receita && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.Analitica == true).OrderBy(o => o.Nome);
         }
 
         public IEnumerable<PlanoConta> ObterTodosFinanceiroAnalitico(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == Tipo.Financeiro && x.Status == Status.Ativo && x.Analitica).OrderBy(o => o.Nome);
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.Analitica).OrderBy(o => o.Nome);
         }
 
         public IEnumerable<ComboBoxGrandeID> ObterTodosFinanceiroAnaliticoComboBox(int empresaID)
         {
             // This sorts by the display text "Codigo - Nome", which in practice orders by code.
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == Tipo.Financeiro && x.Status == Status.Ativo && x.Analitica).Select(s => new ComboBoxGrandeID()
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.Analitica).Select(s => new ComboBoxGrandeID()
             {
                 id = s.ID,
                 nome = s.Codigo + " - " + s.Nome,
@@ -54,37 +54,37 @@ namespace Repository.Financeiro
 
         public IEnumerable<PlanoConta> ObterTodosFinanceiroReceitasAnalitico(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == Tipo.Financeiro && x.Status == Status.Ativo && x.Natureza == Natureza.Receita && x.Analitica).OrderBy(o => o.Nome);
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Receita && x.Analitica).OrderBy(o => o.Nome);
         }
 
         public IEnumerable<PlanoConta> ObterTodosFinanceiroReceitasAnaliticoPDV(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == Tipo.Financeiro && x.Status == Status.Ativo && x.Natureza == Natureza.Receita && x.Analitica && x.ExibirNoPDV).OrderBy(o => o.Nome);
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Receita && x.Analitica && x.ExibirNoPDV).OrderBy(o => o.Nome);
         }
 
         public IEnumerable<PlanoConta> ObterTodosFinanceiroDespesas(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == Tipo.Financeiro && x.Status == Status.Ativo && x.Natureza == Natureza.Despesa).OrderBy(o => o.Nome);
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Despesa).OrderBy(o => o.Nome);
         }
 
         public IEnumerable<PlanoConta> ObterTodosFinanceiroDespesasContrapartida(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == Tipo.Financeiro && x.Status == Status.Ativo && x.Natureza == Natureza.Despesa && x.Analitica == true).OrderBy(o => o.Nome);
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Despesa && x.Analitica == true).OrderBy(o => o.Nome);
         }
 
         public IEnumerable<PlanoConta> ObterTodosFinanceiroDespesasAnalitico(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == Tipo.Financeiro && x.Status == Status.Ativo && x.Natureza == Natureza.Despesa && x.Analitica).OrderBy(o => o.Nome);
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Despesa && x.Analitica).OrderBy(o => o.Nome);
         }
 
         public IEnumerable<PlanoConta> ObterTodosFinanceiroDespesasAnaliticoPDV(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == Tipo.Financeiro && x.Status == Status.Ativo && x.Natureza == Natureza.Despesa && x.Analitica && x.ExibirNoPDV).OrderBy(o => o.Nome);
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Despesa && x.Analitica && x.ExibirNoPDV).OrderBy(o => o.Nome);
         }
 
         public IEnumerable<ComboBoxGrandeID> ObterTodosComboBox(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == Tipo.Financeiro && x.Status == Status.Ativo).Select(s => new ComboBoxGrandeID()
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal).Select(s => new ComboBoxGrandeID()
             {
                 id = s.ID,
                 nome = s.Codigo + " - " + s.Nome
@@ -93,7 +93,7 @@ namespace Repository.Financeiro
 
         public IEnumerable<ComboBoxGrandeID> ObterTodosFinanceiroDespesasComboBox(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == Tipo.Financeiro && x.Status == Status.Ativo && x.Natureza == Natureza.Despesa).Select(s => new ComboBoxGrandeID()
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Despesa).Select(s => new ComboBoxGrandeID()
             {
                 id = s.ID,
                 nome = s.Codigo + " - " + s.Nome
@@ -102,7 +102,7 @@ namespace Repository.Financeiro
 
         public IEnumerable<ComboBoxGrandeID> ObterTodosFinanceiroDespesasAnaliticoComboBox(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == Tipo.Financeiro && x.Status == Status.Ativo && x.Natureza == Natureza.Despesa && x.Analitica).Select(s => new ComboBoxGrandeID()
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Despesa && x.Analitica).Select(s => new ComboBoxGrandeID()
             {
                 id = s.ID,
                 nome = s.Codigo + " - " + s.Nome
@@ -111,7 +111,7 @@ namespace Repository.Financeiro
 
         public IEnumerable<ComboBoxGrandeID> ObterTodosFinanceiroDespesasAnaliticoCompraComboBox(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == Tipo.Financeiro && x.Status == Status.Ativo && x.Natureza == Natureza.Despesa && x.Analitica && x.ExibirNaCompra).Select(s => new ComboBoxGrandeID()
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Despesa && x.Analitica && x.ExibirNaCompra).Select(s => new ComboBoxGrandeID()
             {
                 id = s.ID,
                 nome = s.Codigo + " - " + s.Nome
@@ -120,7 +120,7 @@ namespace Repository.Financeiro
 
         public IEnumerable<ComboBoxGrandeID> ObterTodosFinanceiroReceitasComboBox(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == Tipo.Financeiro && x.Status == Status.Ativo && x.Natureza == Natureza.Receita).Select(s => new ComboBoxGrandeID()
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Receita).Select(s => new ComboBoxGrandeID()
             {
                 id = s.ID,
                 nome = s.Codigo + " - " + s.Nome
@@ -129,7 +129,7 @@ namespace Repository.Financeiro
 
         public IEnumerable<ComboBoxGrandeID> ObterTodosFinanceiroReceitasAnaliticoComboBox(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == Tipo.Financeiro && x.Status == Status.Ativo && x.Natureza == Natureza.Receita && x.Analitica).Select(s => new ComboBoxGrandeID()
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Receita && x.Analitica).Select(s => new ComboBoxGrandeID()
             {
                 id = s.ID,
                 nome = s.Codigo + " - " + s.Nome
@@ -138,26 +138,26 @@ namespace Repository.Financeiro
 
         public PlanoConta ObterPorIdFinanceiro(long id, int empresaID)
         {
-            return context.PlanoConta.FirstOrDefault(x => x.ID == id && x.EmpresaID == empresaID && x.Status == Status.Ativo && x.Tipo == Tipo.Financeiro);
+            return context.PlanoConta.FirstOrDefault(x => x.ID == id && x.EmpresaID == empresaID && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro);
         }
 
         public PlanoConta ObterPorCodigoDetachado(int empresaID, string codigo, byte natureza)
         {
             // The lookup is by exact code within a Natureza, across all Tipos. It is untracked, so
             // changes to the result are not saved.
-            return context.PlanoConta.AsNoTracking().FirstOrDefault(x => x.EmpresaID == empresaID && x.Codigo == codigo && x.Natureza == natureza && x.Status == Status.Ativo);
+            return context.PlanoConta.AsNoTracking().FirstOrDefault(x => x.EmpresaID == empresaID && x.Codigo == codigo && x.Natureza == natureza && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal);
         }
 
         public PlanoConta ObterPorNomeDetachado(int empresaID, string nome, byte natureza)
         {
             // This matches a substring of the name and returns the first active match, which may
             // not be an exact match.
-            return context.PlanoConta.AsNoTracking().FirstOrDefault(x => x.EmpresaID == empresaID && x.Nome.Contains(nome) && x.Natureza == natureza && x.Status == Status.Ativo);
+            return context.PlanoConta.AsNoTracking().FirstOrDefault(x => x.EmpresaID == empresaID && x.Nome.Contains(nome) && x.Natureza == natureza && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal);
         }
 
         public IList<PlanoConta> ObterPorNomeDetachadoTodos(int empresaID, string nome, byte natureza)
         {
-            return context.PlanoConta.AsNoTracking().Where(x => x.EmpresaID == empresaID && x.Nome.Contains(nome) && x.Natureza == natureza && x.Status == Status.Ativo).ToList();
+            return context.PlanoConta.AsNoTracking().Where(x => x.EmpresaID == empresaID && x.Nome.Contains(nome) && x.Natureza == natureza && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal).ToList();
         }
 
         /// <summary>
@@ -171,7 +171,7 @@ namespace Repository.Financeiro
 
             // This query is re-filtered in every nested loop. Whether that repeats a database
             // round trip or runs in memory depends on what ObterTodos returns.
-            var query = ObterTodos(empresaID, false).Where(x => x.Natureza == natureza && x.Status == Status.Ativo);
+            var query = ObterTodos(empresaID, false).Where(x => x.Natureza == natureza && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal);
 
             foreach (var conta in query.Where(x => x.PlanoContaOrigemID == null))
             {
@@ -252,7 +252,7 @@ namespace Repository.Financeiro
 
             if (entity.ID == 0)
             {
-                planoConta = context.PlanoConta.FirstOrDefault(x => x.Status == Status.Ativo && x.EmpresaID == entity.EmpresaID && x.Codigo == entity.Codigo);
+                planoConta = context.PlanoConta.FirstOrDefault(x => x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.EmpresaID == entity.EmpresaID && x.Codigo == entity.Codigo);
 
                 if (planoConta != null && planoConta.ID != 0)
                 {
@@ -261,7 +261,7 @@ namespace Repository.Financeiro
             }
             else
             {
-                planoConta = context.PlanoConta.FirstOrDefault(x => x.Status == Status.Ativo && x.EmpresaID == entity.EmpresaID && x.Codigo == entity.Codigo && x.ID != entity.ID);
+                planoConta = context.PlanoConta.FirstOrDefault(x => x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.EmpresaID == entity.EmpresaID && x.Codigo == entity.Codigo && x.ID != entity.ID);
 
                 if (planoConta != null && planoConta.ID != 0)
                 {
@@ -309,7 +309,7 @@ namespace Repository.Financeiro
         /// This runs the duplicate-code check, the permission check, the save and the audit record
         /// in one transaction. Any failure, including a failed permission check, rolls everything
         /// back and is rethrown with the message InnerException produces. Unlike ValidarEntidade,
-        /// the duplicate check here only looks at Tipo.Financeiro.
+        /// the duplicate check here only looks at Enumerador.Financeiro.PlanoContaTipo.Financeiro.
         /// </summary>
         public void Salvar(PlanoConta planoConta, Usuario usuario, bool contrato = false)
         {
@@ -322,7 +322,7 @@ namespace Repository.Financeiro
 
                     if (planoConta.ID == 0)
                     {
-                        planoContaEx = context.PlanoConta.AsNoTracking().FirstOrDefault(x => x.Status == Status.Ativo && x.Tipo == Tipo.Financeiro && x.EmpresaID == planoConta.EmpresaID && x.Codigo == planoConta.Codigo);
+                        planoContaEx = context.PlanoConta.AsNoTracking().FirstOrDefault(x => x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.EmpresaID == planoConta.EmpresaID && x.Codigo == planoConta.Codigo);
 
                         if (planoContaEx != null && planoContaEx.ID != 0)
                         {
@@ -331,7 +331,7 @@ namespace Repository.Financeiro
                     }
                     else
                     {
-                        planoContaEx = context.PlanoConta.AsNoTracking().FirstOrDefault(x => x.Status == Status.Ativo && x.Tipo == Tipo.Financeiro && x.EmpresaID == planoConta.EmpresaID && x.Codigo == planoConta.Codigo && x.ID != planoConta.ID);
+                        planoContaEx = context.PlanoConta.AsNoTracking().FirstOrDefault(x => x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.EmpresaID == planoConta.EmpresaID && x.Codigo == planoConta.Codigo && x.ID != planoConta.ID);
 
                         if (planoContaEx != null && planoContaEx.ID != 0)
                         {
@@ -355,7 +355,7 @@ namespace Repository.Financeiro
 
                         if (incluir != string.Empty)
                         {
-                            var auditoria = auditoriaRepositorio.CriarAuditoria(Enum.Auditoria.TipoAuditoria.Incluir, "Plano de Conta", endereco, endereco, planoConta.ID.ToString(), incluir, usuario);
+                            var auditoria = auditoriaRepositorio.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Inclusao, "Plano de Conta", endereco, endereco, planoConta.ID.ToString(), incluir, usuario);
                             auditoriaRepositorio.Salvar(auditoria, usuario);
                         }
                     }
@@ -376,7 +376,7 @@ namespace Repository.Financeiro
                         // not the account's.
                         if (!planoConta.Analitica)
                         {
-                            var conta = context.Conta.AsNoTracking().FirstOrDefault(c => c.EmpresaID == usuario.EmpresaID && c.PlanoContaID == planoConta.ID && c.Status == Status.Ativo);
+                            var conta = context.Conta.AsNoTracking().FirstOrDefault(c => c.EmpresaID == usuario.EmpresaID && c.PlanoContaID == planoConta.ID && c.Status == (byte)Enumerador.Geral.StatusCadastro.Normal);
                             if (conta != null)
                             {
                                 throw new Exception("Não é possivel editar plano de contas para Sintético, pois já existem lançamentos para o mesmo.");
@@ -417,7 +417,7 @@ namespace Repository.Financeiro
                         // is written.
                         if (editar != string.Empty)
                         {
-                            var auditoria = auditoriaRepositorio.CriarAuditoria(Enum.Auditoria.TipoAuditoria.Editar, "Plano de Conta", endereco, endereco, planoConta.ID.ToString(), editar, usuario);
+                            var auditoria = auditoriaRepositorio.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Edicao, "Plano de Conta", endereco, endereco, planoConta.ID.ToString(), editar, usuario);
                             auditoriaRepositorio.Salvar(auditoria, usuario);
                         }
                     }
@@ -446,7 +446,7 @@ namespace Repository.Financeiro
             {
                 planoConta.Status = Status.Excluido;
 
-                var planoContaFilhos = context.PlanoConta.AsNoTracking().Where(w => w.EmpresaID == usuario.EmpresaID && w.PlanoContaOrigemID != null && w.PlanoContaOrigemID.Value == planoConta.ID && w.Status == Status.Ativo);
+                var planoContaFilhos = context.PlanoConta.AsNoTracking().Where(w => w.EmpresaID == usuario.EmpresaID && w.PlanoContaOrigemID != null && w.PlanoContaOrigemID.Value == planoConta.ID && w.Status == (byte)Enumerador.Geral.StatusCadastro.Normal);
 
                 if (planoContaFilhos.Any())
                 {
@@ -464,7 +464,7 @@ namespace Repository.Financeiro
 
                 if (excluir != string.Empty)
                 {
-                    var auditoria = auditoriaRepositorio.CriarAuditoria(Enum.Auditoria.TipoAuditoria.Deletar, "Plano de Conta", endereco, endereco, planoConta.ID.ToString(), excluir, usuario);
+                    var auditoria = auditoriaRepositorio.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Exclusao, "Plano de Conta", endereco, endereco, planoConta.ID.ToString(), excluir, usuario);
                     auditoriaRepositorio.Salvar(auditoria, usuario);
                 }
 
@@ -737,7 +737,7 @@ namespace Repository.Financeiro
             var retorno = new GenericSimpleResult();
             try
             {
-                PlanoConta existente = context.PlanoConta.AsNoTracking().FirstOrDefault(x => x.Status == Status.Ativo && x.Tipo == Tipo.Financeiro && x.EmpresaID == planoConta.EmpresaID && x.Codigo == planoConta.Codigo && x.ID != planoConta.ID);
+                PlanoConta existente = context.PlanoConta.AsNoTracking().FirstOrDefault(x => x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.EmpresaID == planoConta.EmpresaID && x.Codigo == planoConta.Codigo && x.ID != planoConta.ID);
 
                 if (existente != null && existente.ID != 0)
                 {
@@ -745,7 +745,7 @@ namespace Repository.Financeiro
                     return retorno;
                 }
 
-                planoConta.Status = Status.Ativo;
+                planoConta.Status = Enumerador.Geral.StatusCadastro.Normal;
                 planoConta.PlanoContaOrigemID = null;
                 planoConta.PlanoContaOrigemNome = "";
 
@@ -754,7 +754,7 @@ namespace Repository.Financeiro
                 var auditoriaRepositorio = new AuditoriaRepository(context);
                 // The audit payload is built by joining text into a JSON-like string, with the
                 // name as the only change.
-                var auditoria = auditoriaRepositorio.CriarAuditoria(Enum.Auditoria.TipoAuditoria.Editar, "Plano Conta", endereco, endereco, planoConta.ID.ToString(), "[{'campo': 'Nome', 'anterior': '', 'atual': '" + planoConta.Nome + "'}]", usuario);
+                var auditoria = auditoriaRepositorio.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Edicao, "Plano Conta", endereco, endereco, planoConta.ID.ToString(), "[{'campo': 'Nome', 'anterior': '', 'atual': '" + planoConta.Nome + "'}]", usuario);
                 auditoriaRepositorio.Salvar(auditoria, usuario);
 
                 context.SaveChangesBasic();

@@ -45,7 +45,7 @@ namespace Repository.Financeiro
             // These caixa queries are tracked, unlike the period queries, so callers can change
             // the returned rows and save them through this context.
             return context.TransferenciaConta.Where(x => x.CaixaID != null && x.EmpresaID == empresaId && x.CaixaID.Value == caixaId
-                && x.Natureza == (byte)Enumerador.SangriaSuprimentoNatureza.Sangria).ToList();
+                && x.Natureza == (byte)Enumerador.Financeiro.TransferenciaContaNatureza.Sangria).ToList();
         }
 
         /// <summary>
@@ -54,32 +54,32 @@ namespace Repository.Financeiro
         public List<TransferenciaConta> ObterTodasSangriaPorCaixaFaltandoSincronizar(long caixaId, int empresaId)
         {
             return context.TransferenciaConta.Where(x => x.CaixaID != null && x.EmpresaID == empresaId && x.CaixaID.Value == caixaId
-                && x.Natureza == (byte)Enumerador.SangriaSuprimentoNatureza.Sangria && x.SincronizacaoStatus == 0).ToList();
+                && x.Natureza == (byte)Enumerador.Financeiro.TransferenciaContaNatureza.Sangria && x.SincronizacaoStatus == 0).ToList();
         }
 
         public List<TransferenciaConta> ObterTodasSuprimentoPorCaixa(long caixaId, int empresaId)
         {
             return context.TransferenciaConta.Where(x => x.CaixaID != null && x.EmpresaID == empresaId && x.CaixaID.Value == caixaId
-                && x.Natureza == (byte)Enumerador.SangriaSuprimentoNatureza.Suprimento).ToList();
+                && x.Natureza == (byte)Enumerador.Financeiro.TransferenciaContaNatureza.Suprimento).ToList();
         }        
 
         public List<TransferenciaConta> ObterTodasSuprimentoPorCaixaFaltandoSincronizar(long caixaId, int empresaId)
         {
             return context.TransferenciaConta.Where(x => x.CaixaID != null && x.EmpresaID == empresaId && x.CaixaID.Value == caixaId
-                && x.Natureza == (byte)Enumerador.SangriaSuprimentoNatureza.Suprimento && x.SincronizacaoStatus == 0).ToList();
+                && x.Natureza == (byte)Enumerador.Financeiro.TransferenciaContaNatureza.Suprimento && x.SincronizacaoStatus == 0).ToList();
         }
 
         public List<TransferenciaConta> ObterTodasSangriaOuSuprimentoPorCaixa(long caixaId, int empresaId)
         {
             return context.TransferenciaConta.Where(x => x.CaixaID != null && x.EmpresaID == empresaId && x.CaixaID.Value == caixaId
-                && (x.Natureza == (byte)Enumerador.SangriaSuprimentoNatureza.Sangria || x.Natureza == (byte)Enumerador.SangriaSuprimentoNatureza.Suprimento)).ToList();
+                && (x.Natureza == (byte)Enumerador.Financeiro.TransferenciaContaNatureza.Sangria || x.Natureza == (byte)Enumerador.Financeiro.TransferenciaContaNatureza.Suprimento)).ToList();
         }
 
         public List<TransferenciaConta> ObterPorPeriodoPorContaFinanceiraOrigemDestinoAutorizado(DateTime inicio, DateTime fim, int empresaId, int contaFinanceiraId)
         {
             DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
             DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
-            return context.TransferenciaConta.AsNoTracking().Where(x => x.EmpresaID == empresaId && x.Data.CompareTo(dataInicio) >= 0 && x.Data.CompareTo(datafim) <= 0 && (x.ContaFinanceiraOrigemID == contaFinanceiraId || x.ContaFinanceiraDestinoID == contaFinanceiraId) && x.Situacao == (byte)Enumerador.TransferenciaSituacao.Autorizado).ToList();
+            return context.TransferenciaConta.AsNoTracking().Where(x => x.EmpresaID == empresaId && x.Data.CompareTo(dataInicio) >= 0 && x.Data.CompareTo(datafim) <= 0 && (x.ContaFinanceiraOrigemID == contaFinanceiraId || x.ContaFinanceiraDestinoID == contaFinanceiraId) && x.Situacao == (byte)Enumerador.Financeiro.TransferenciaContaSituacao.Autorizado).ToList();
         }
 
         /// <summary>
@@ -97,17 +97,17 @@ namespace Repository.Financeiro
             ids.AddRange(context.ConciliacaoBancariaTransacaoReferencia.Where(c =>
                     c.ConciliacaoBancariaTransacao.ConciliacaoBancaria.Situacao == (byte)Enumerador.ConciliacaoBancariaSituacao.Autorizado &&
                     c.TransferenciaContaID != null).Select(s => s.TransferenciaContaID.Value));
-            return context.TransferenciaConta.AsNoTracking().Where(x => x.Data.CompareTo(dataInicio) >= 0 && x.Data.CompareTo(datafim) <= 0 && (x.ContaFinanceiraOrigemID == contaFinanceiraId || x.ContaFinanceiraDestinoID == contaFinanceiraId) && x.Situacao == (byte)Enumerador.TransferenciaSituacao.Autorizado && !ids.Contains(x.ID)).ToList();
+            return context.TransferenciaConta.AsNoTracking().Where(x => x.Data.CompareTo(dataInicio) >= 0 && x.Data.CompareTo(datafim) <= 0 && (x.ContaFinanceiraOrigemID == contaFinanceiraId || x.ContaFinanceiraDestinoID == contaFinanceiraId) && x.Situacao == (byte)Enumerador.Financeiro.TransferenciaContaSituacao.Autorizado && !ids.Contains(x.ID)).ToList();
         }
 
         public List<TransferenciaConta> ObterPorContaFinanceiraOrigemDestinoAutorizadoOuCancelado(int empresaId, int contaFinanceiraId)
         {
-            return context.TransferenciaConta.AsNoTracking().Where(x => x.EmpresaID == empresaId && (x.ContaFinanceiraOrigemID == contaFinanceiraId || x.ContaFinanceiraDestinoID == contaFinanceiraId) && (x.Situacao == (byte)Enumerador.TransferenciaSituacao.Autorizado || x.Situacao == (byte)Enumerador.TransferenciaSituacao.Cancelado)).ToList();
+            return context.TransferenciaConta.AsNoTracking().Where(x => x.EmpresaID == empresaId && (x.ContaFinanceiraOrigemID == contaFinanceiraId || x.ContaFinanceiraDestinoID == contaFinanceiraId) && (x.Situacao == (byte)Enumerador.Financeiro.TransferenciaContaSituacao.Autorizado || x.Situacao == (byte)Enumerador.Financeiro.TransferenciaContaSituacao.Cancelado)).ToList();
         }
 
         public List<TransferenciaConta> ObterTodosPorEmpresaAutorizado(int empresaId)
         {
-            return context.TransferenciaConta.AsNoTracking().Where(x => x.EmpresaID == empresaId && x.Situacao == (byte)Enumerador.TransferenciaSituacao.Autorizado).ToList();
+            return context.TransferenciaConta.AsNoTracking().Where(x => x.EmpresaID == empresaId && x.Situacao == (byte)Enumerador.Financeiro.TransferenciaContaSituacao.Autorizado).ToList();
         }
 
         /// <summary>
@@ -132,7 +132,7 @@ namespace Repository.Financeiro
 
                         bool autorizacao = repositoryAutorizacao.Autorizar(usuario.GrupoPermissaoID, "/Financeiro/TransferenciaConta/Autorizar", "");
 
-                        model.Situacao = (byte)(autorizacao ? (byte)Enumerador.TransferenciaSituacao.Autorizado : (byte)Enumerador.TransferenciaSituacao.Novo);
+                        model.Situacao = (byte)(autorizacao ? (byte)Enumerador.Financeiro.TransferenciaContaSituacao.Autorizado : (byte)Enumerador.Financeiro.TransferenciaContaSituacao.Aberto);
 
                         // These checks run after Situacao is set but before anything is saved. Any
                         // throw rolls back, and the caller gets the wrapped message.
@@ -194,9 +194,9 @@ namespace Repository.Financeiro
                             // into the destination, both on the transfer's Data. The description
                             // reads the navigation properties ContaFinanceiraDestino and
                             // ContaFinanceiraOrigem, not the copied names.
-                            var conferencia = repositoryConferencia.CarregarDados(model.ContaFinanceiraOrigemID, (byte)Enumerador.ConferenciaOrigem.TransferenciaOrigem, model.Valor, model.ID, "Transferência de Conta - Origem. Conta destino: " + model.ContaFinanceiraDestino.Nome, usuario, model.Data);
+                            var conferencia = repositoryConferencia.CarregarDados(model.ContaFinanceiraOrigemID, (byte)Enumerador.Financeiro.ConferenciaTipo.TransferenciaContaContaPagar, model.Valor, model.ID, "Transferência de Conta - Origem. Conta destino: " + model.ContaFinanceiraDestino.Nome, usuario, model.Data);
                             context.Conferencia.Add(conferencia);
-                            conferencia = repositoryConferencia.CarregarDados(model.ContaFinanceiraDestinoID, (byte)Enumerador.ConferenciaOrigem.TransferenciaDestino, model.Valor, model.ID, "Transferência de Conta - Destino. Conta origem: " + model.ContaFinanceiraOrigem.Nome, usuario, model.Data);
+                            conferencia = repositoryConferencia.CarregarDados(model.ContaFinanceiraDestinoID, (byte)Enumerador.Financeiro.ConferenciaTipo.TransferenciaContaContaReceber, model.Valor, model.ID, "Transferência de Conta - Destino. Conta origem: " + model.ContaFinanceiraOrigem.Nome, usuario, model.Data);
                             context.Conferencia.Add(conferencia);
                         }
 
@@ -231,16 +231,16 @@ namespace Repository.Financeiro
 
                     if (model == null || model.EmpresaID != usuario.EmpresaID)
                         throw new Exception("Transferência de Conta não encontrado");
-                    if (model.Situacao == (byte)Enumerador.TransferenciaSituacao.Autorizado)
+                    if (model.Situacao == (byte)Enumerador.Financeiro.TransferenciaContaSituacao.Autorizado)
                         throw new Exception("Transferência de Conta já se encontra autorizada");
-                    if (model.Situacao == (byte)Enumerador.TransferenciaSituacao.Autorizado)
+                    if (model.Situacao == (byte)Enumerador.Financeiro.TransferenciaContaSituacao.Autorizado)
                         throw new Exception("Transferência de Conta já se encontra autorizada");
                     AutorizacaoRepository repositoryAutorizacao = new AutorizacaoRepository(context);
                     if (!repositoryAutorizacao.Autorizar(usuario.GrupoPermissaoID, "/Financeiro/TransferenciaConta/Autorizar", ""))
                         throw new Exception("Você não tem autorização");
                     // Situacao is changed in memory before the same-account check. If that check
                     // throws, nothing is saved because Save is never reached.
-                    model.Situacao = (byte)Enumerador.TransferenciaSituacao.Autorizado;
+                    model.Situacao = (byte)Enumerador.Financeiro.TransferenciaContaSituacao.Autorizado;
                     if (model.ContaFinanceiraOrigemID == model.ContaFinanceiraDestinoID)
                         throw new Exception("Conta Financeira Origem e Destino não pode ser iguais");
                     model.UsuarioAutorizadoID = usuario.Id;
@@ -259,9 +259,9 @@ namespace Repository.Financeiro
 
                     // The entries are dated with the transfer's Data, not the authorization
                     // moment, so they fall in the period of the transfer.
-                    var conferencia = repositoryConferencia.CarregarDados(model.ContaFinanceiraOrigemID, (byte)Enumerador.ConferenciaOrigem.TransferenciaOrigem, model.Valor, model.ID, origemObservacao, usuario, model.Data);
+                    var conferencia = repositoryConferencia.CarregarDados(model.ContaFinanceiraOrigemID, (byte)Enumerador.Financeiro.ConferenciaTipo.TransferenciaContaContaPagar, model.Valor, model.ID, origemObservacao, usuario, model.Data);
                     context.Conferencia.Add(conferencia);
-                    conferencia = repositoryConferencia.CarregarDados(model.ContaFinanceiraDestinoID, (byte)Enumerador.ConferenciaOrigem.TransferenciaDestino, model.Valor, model.ID, destinoObservacao, usuario, model.Data);
+                    conferencia = repositoryConferencia.CarregarDados(model.ContaFinanceiraDestinoID, (byte)Enumerador.Financeiro.ConferenciaTipo.TransferenciaContaContaReceber, model.Valor, model.ID, destinoObservacao, usuario, model.Data);
                     context.Conferencia.Add(conferencia);
                     context.Save();
                     dbTran.Commit();
@@ -288,9 +288,9 @@ namespace Repository.Financeiro
                         throw new Exception("Transferência de Conta não encontrado");
                     // Only transfers still in Novo can be deleted. Authorized ones must go through
                     // Cancelar, which posts reversing entries.
-                    if (entity.Situacao == (byte)Enumerador.TransferenciaSituacao.Autorizado)
+                    if (entity.Situacao == (byte)Enumerador.Financeiro.TransferenciaContaSituacao.Autorizado)
                         throw new Exception("Transferência de Conta já se encontra autorizada, por isso não é permitido excluir");
-                    if (entity.Situacao == (byte)Enumerador.TransferenciaSituacao.Cancelado)
+                    if (entity.Situacao == (byte)Enumerador.Financeiro.TransferenciaContaSituacao.Cancelado)
                         throw new Exception("Transferência de Conta já se encontra cancelado, por isso não é permitido excluir");
 
                     // If the transfer belongs to a caixa, that register is flagged so its totals
@@ -327,14 +327,14 @@ namespace Repository.Financeiro
                         throw new Exception("Transferência de Conta não encontrado");
                     // Only authorized transfers can be cancelled, since only they have posted
                     // entries to reverse.
-                    if (model.Situacao != (byte)Enumerador.TransferenciaSituacao.Autorizado)
+                    if (model.Situacao != (byte)Enumerador.Financeiro.TransferenciaContaSituacao.Autorizado)
                         throw new Exception("Transferência de Conta não se encontra autorizada, por isso não é permitido cancelar");
 
                     AutorizacaoRepository repositoryAutorizacao = new AutorizacaoRepository(context);
                     if (!repositoryAutorizacao.Autorizar(usuario.GrupoPermissaoID, "/Financeiro/TransferenciaConta/Cancelar", ""))
                         throw new Exception("Você não tem autorização");
 
-                    model.Situacao = (byte)Enumerador.TransferenciaSituacao.Cancelado;
+                    model.Situacao = (byte)Enumerador.Financeiro.TransferenciaContaSituacao.Cancelado;
                     // The cancellation date comes from a caller string parsed with the current
                     // culture. A malformed value throws and is rethrown as a wrapped message.
                     model.CanceladoData = Convert.ToDateTime(data);
@@ -346,16 +346,16 @@ namespace Repository.Financeiro
                     // destination gets TransferenciaOrigem, so each posting offsets the one made
                     // on authorization. The entries are dated at CanceladoData, not at the
                     // original Data.
-                    var conferencia = repositoryConferencia.CarregarDados(model.ContaFinanceiraOrigemID, (byte)Enumerador.ConferenciaOrigem.TransferenciaDestino, model.Valor, model.ID, "Cancelamento de Transferência de Conta", usuario, (DateTime)model.CanceladoData);
+                    var conferencia = repositoryConferencia.CarregarDados(model.ContaFinanceiraOrigemID, (byte)Enumerador.Financeiro.ConferenciaTipo.TransferenciaContaContaReceber, model.Valor, model.ID, "Cancelamento de Transferência de Conta", usuario, (DateTime)model.CanceladoData);
                     context.Conferencia.Add(conferencia);
-                    conferencia = repositoryConferencia.CarregarDados(model.ContaFinanceiraDestinoID, (byte)Enumerador.ConferenciaOrigem.TransferenciaOrigem, model.Valor, model.ID, "Cancelamento de Transferência de Conta", usuario, (DateTime)model.CanceladoData);
+                    conferencia = repositoryConferencia.CarregarDados(model.ContaFinanceiraDestinoID, (byte)Enumerador.Financeiro.ConferenciaTipo.TransferenciaContaContaPagar, model.Valor, model.ID, "Cancelamento de Transferência de Conta", usuario, (DateTime)model.CanceladoData);
                     context.Conferencia.Add(conferencia);
                     var auditoria = new AuditoriaRepository(context);
                     // The audit record lists the transfer's fields with an empty "anterior" value.
                     // It is built from navigation properties, so those related rows must load. It
                     // is saved inside the same transaction, so a failed cancellation leaves no
                     // log.
-                    auditoria.Salvar(auditoria.CriarAuditoria((byte)Enumerador.AuditoriaLogOperacao.CancelarTransferenciaConta, "Transferência entre Conta", "Financeiro/Conta", "Financeiro/TransferenciaConta",
+                    auditoria.Salvar(auditoria.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Cancelamento, "Transferência entre Conta", "Financeiro/Conta", "Financeiro/TransferenciaConta",
                         model.ID.ToString(), "[{'campo': 'Data', 'anterior': '', 'atual': '" + model.Data.ToShortDateString() + "'},{'campo': 'Estabelecimento Origem', 'anterior': '', 'atual': '" + model.EstabelecimentoOrigem.Nome + "'},{'campo': 'Conta Financeira Origem', 'anterior': '', 'atual': '" + model.ContaFinanceiraOrigem.Nome + "'},{'campo': 'Estabelecimento Destino', 'anterior': '', 'atual': '" + model.EstabelecimentoDestino.Nome + "'},{'campo': 'Conta Financeira Destino', 'anterior': '', 'atual': '" + model.ContaFinanceiraDestino.Nome + "'},{'campo': 'Valor', 'anterior': '', 'atual': '" + model.Valor.ToString("N") + "'}]", usuario), usuario);
                     context.Save();
                     dbTran.Commit();

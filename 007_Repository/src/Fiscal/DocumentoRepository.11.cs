@@ -160,7 +160,7 @@ namespace Repository.Fiscal
                             // entries; field values are concatenated as they are, so a quote
                             // inside a value ends up in the text unchanged.
                             var audit = auditoriaRepository.CriarAuditoria(
-                                (byte)Audit.Novo,
+                                (byte)Enumerador.Seguranca.AuditoriaTipo.Inclusao,
                                 "Manifesto Eletrônico de Documentos Fiscais (MDF-e)",
                                 "Fiscal/Documento",
                                 "Fiscal/DocumentoDFE",
@@ -205,7 +205,7 @@ namespace Repository.Fiscal
                             // The audit entry is built before the entity is overwritten, so
                             // "anterior" holds the stored values.
                             var audit = auditoriaRepository.CriarAuditoria(
-                                (byte)Audit.Alterar,
+                                (byte)Enumerador.Seguranca.AuditoriaTipo.Edicao,
                                 "Manifesto Eletrônico de Documentos Fiscais (MDF-e)",
                                 "Fiscal/Documento",
                                 "Fiscal/DocumentoMDFE",

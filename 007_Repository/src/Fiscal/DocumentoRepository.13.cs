@@ -93,8 +93,8 @@ namespace Repository.Fiscal
 						//Pega o ID da empresa e estabelecimento no usuario que esta logado
 						documento.EmpresaID = usuario.EmpresaID;
 						documento.EstabelecimentoID = usuario.EstabelecimentoID;
-						documento.Situacao = (byte)NotaFiscalSituacaoNFe.EmDigitacao;
-						documento.TipoEmissao = (byte)NotaFiscalTipoEmissaoNFe.Normal;
+						documento.Situacao = (byte)Enumerador.Fiscal.DocumentoNFSeSituacao.Pendente;
+						documento.TipoEmissao = (byte)Enumerador.Fiscal.FormaEmissaoTipo.Normal;
 
 						decimal issValor = 0;
 						decimal ipiValor = 0;
@@ -154,7 +154,7 @@ namespace Repository.Fiscal
 								{
 									inssvalor += tributo.Valor;
 								}
-								else if (tributo.TributoTipo == (byte)TributoTipo.Ir)
+								else if (tributo.TributoTipo == (byte)TributoTipo.IR)
 								{
 									irValor += tributo.Valor;
 								}
@@ -213,10 +213,10 @@ namespace Repository.Fiscal
 
 						// Authorized and cancelled invoices are frozen, and any other status may
 						// be edited.
-						if (entity.Situacao == (byte)NotaFiscalSituacaoNFe.Autorizado)
+						if (entity.Situacao == (byte)Enumerador.Fiscal.DocumentoNFSeSituacao.Autorizado)
 							throw new Exception("Nota autorizada, por isso não é permitida editar esse documento");
 
-						if (entity.Situacao == (byte)NotaFiscalSituacaoNFe.Cancelada)
+						if (entity.Situacao == (byte)Enumerador.Fiscal.DocumentoNFSeSituacao.Cancelado)
 							throw new Exception("Nota cancelada, por isso não é permitida editar esse documento");
 
 						entity.PessoaID = documento.PessoaID;
@@ -325,7 +325,7 @@ namespace Repository.Fiscal
 									{
 										inssvalor += tributo.Valor;
 									}
-									else if (tributo.TributoTipo == (byte)TributoTipo.Ir)
+									else if (tributo.TributoTipo == (byte)TributoTipo.IR)
 									{
 										irValor += tributo.Valor;
 									}

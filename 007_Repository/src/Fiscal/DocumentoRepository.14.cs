@@ -76,7 +76,7 @@ namespace Repository.Fiscal
             // The commercial address wins and any address is the fallback. pessoaEndereco stays
             // null only when the person has no address, and then every interstate branch below is
             // skipped.
-            Models.dbo.PessoaEndereco pessoaEndereco = pessoa.PessoaEndereco.FirstOrDefault(x => x.Tipo == (short)TipoEndereco.Comercial);
+            Models.dbo.PessoaEndereco pessoaEndereco = pessoa.PessoaEndereco.FirstOrDefault(x => x.Tipo == (short)Enumerador.dbo.EnderecoTipo.Comercial);
             if (pessoaEndereco == null)
             {
                 pessoaEndereco = pessoa.PessoaEndereco.FirstOrDefault();
@@ -140,7 +140,7 @@ namespace Repository.Fiscal
                         // other operation types take one starting with "6". A formula without such
                         // a code stops the calculation instead of falling back to an internal
                         // CFOP.
-                        if (operacao.Tipo == (byte)TipoOperacao.Entrada)
+                        if (operacao.Tipo == (byte)Enumerador.Fiscal.OperacaoTipo.Entrada)
                         {
                             cfop = cfopCodigos.FirstOrDefault(x => x.Codigo.StartsWith("2"));
                             if (cfop == null)

@@ -68,7 +68,7 @@ namespace Repository.Fiscal
                 Mensagens.Add("Participante não encontrado");
             }
             // A participant of type Fisica needs a CPF. Every other type needs a CNPJ.
-            if (participante.Tipo == (int)TipoEmailParticipante.Fisica)
+            if (participante.Tipo == (int)Enumerador.dbo.PessoaTipo.Fisica)
             {
                 if (string.IsNullOrEmpty(participante.CPF))
                 {
@@ -190,7 +190,7 @@ namespace Repository.Fiscal
                 cfops.Add(codigo);
                 // Entry documents need a CFOP starting with 1, 2 or 3. Every other Natureza needs
                 // one starting with 5, 6 or 7.
-                if (documento.Natureza == (int)Natureza.Entrada)
+                if (documento.Natureza == (int)Enumerador.Fiscal.DocumentoNatureza.Entrada)
                 {
                     if (codigo != "1" && codigo != "2" && codigo != "3")
                     {
@@ -311,7 +311,7 @@ namespace Repository.Fiscal
                         }
                         // The IPI CST range depends on direction. Entries must use 0 to 49 and all
                         // other documents 50 to 99.
-                        if (documento.Natureza == (int)Natureza.Entrada)
+                        if (documento.Natureza == (int)Enumerador.Fiscal.DocumentoNatureza.Entrada)
                         {
                             int cst = Convert.ToInt32(tributo.CST);
                             if (cst < 0 || cst > 49)
@@ -347,7 +347,7 @@ namespace Repository.Fiscal
                         }
                         // PIS uses the opposite split from IPI. Entries must use 50 to 99 and all
                         // other documents 1 to 49.
-                        if (documento.Natureza == (int)Natureza.Entrada)
+                        if (documento.Natureza == (int)Enumerador.Fiscal.DocumentoNatureza.Entrada)
                         {
                             int cst = Convert.ToInt32(tributo.CST);
                             if (cst < 50 || cst > 99)
@@ -384,7 +384,7 @@ namespace Repository.Fiscal
                         }
                         // COFINS follows the same split as PIS: 50 to 99 for entries and 1 to 49
                         // otherwise.
-                        if (documento.Natureza == (int)Natureza.Entrada)
+                        if (documento.Natureza == (int)Enumerador.Fiscal.DocumentoNatureza.Entrada)
                         {
                             int cst = Convert.ToInt32(tributo.CST);
                             if (cst < 50 || cst > 99)

@@ -93,7 +93,7 @@ namespace Repository.Fiscal
                     }
                     if (documento.TipoEmissao == (byte)TipoEmissao.Emissao)
                     {
-                        if (documento.FinalidadeEmissao == (byte)FinalidadeEmissao.Devolucao)
+                        if (documento.FinalidadeEmissao == (byte)Enumerador.Fiscal.DocumentoDFEFinalidadeEmissao.Devolucao_de_mercadoria)
                         {
                             if (documento.DocumentoDocumentoReferenciado.Count == 0)
                                 throw new Exception("Nenhum documento referênciado para a devolução da mercadoria");
@@ -175,7 +175,7 @@ namespace Repository.Fiscal
                     {
                         // Only electronic references (NFe, NFe avulsa, CT-e) need an access key,
                         // and its length must be exactly 44 characters.
-                        if (documentoDocumentoReferenciado.Operacao == (byte)TipoReferenciado.NFe || documentoDocumentoReferenciado.Operacao == (byte)TipoReferenciado.NFeAvulsa || documentoDocumentoReferenciado.Operacao == (byte)TipoReferenciado.CTE)
+                        if (documentoDocumentoReferenciado.Operacao == (byte)Enumerador.Fiscal.DocumentoReferenciadoOperacao.NFE || documentoDocumentoReferenciado.Operacao == (byte)Enumerador.Fiscal.DocumentoReferenciadoOperacao.NotaFiscal || documentoDocumentoReferenciado.Operacao == (byte)Enumerador.Fiscal.DocumentoReferenciadoOperacao.CTE)
                         {
                             if (string.IsNullOrEmpty(documentoDocumentoReferenciado.Chave))
                                 throw new Exception("Digite a chave da nota referenciada");
@@ -340,11 +340,11 @@ namespace Repository.Fiscal
 
                             // An operation that is both entry and exit cannot produce a DF-e.
                             // Entry maps to Debito and exit maps to Credito.
-                            if (operacao.Tipo == (byte)TipoOperacao.EntradaSaida)
+                            if (operacao.Tipo == (byte)Enumerador.Fiscal.OperacaoTipo.Todos)
                                 throw new Exception("Tipo da operação não aceita pra emissão de DFe.");
-                            if (operacao.Tipo == (byte)TipoOperacao.Entrada)
+                            if (operacao.Tipo == (byte)Enumerador.Fiscal.OperacaoTipo.Entrada)
                                 documento.Natureza = (short)OperacaoNatureza.Debito;
-                            if (operacao.Tipo == (byte)TipoOperacao.Saida)
+                            if (operacao.Tipo == (byte)Enumerador.Fiscal.OperacaoTipo.Saida)
                                 documento.Natureza = (short)OperacaoNatureza.Credito;
 
                             documento.EmpresaID = usuario.EmpresaID;
@@ -508,7 +508,7 @@ namespace Repository.Fiscal
                                 Novo(documento, usuario);
                                 if (!sincronizacao)
                                 {
-                                    Auditoria auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Auditoria.TipoAuditoria.Novo
+                                    Auditoria auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Inclusao
                                         , "Documentos Fiscais Eletrônicos (DFe)"
                                         , "Fiscal/Documento"
                                         , "Fiscal/DocumentoDFE"
@@ -549,7 +549,7 @@ namespace Repository.Fiscal
                             {
                                 // This audit entry is built before doc is overwritten, so the
                                 // previous values can still be read from doc.
-                                Auditoria auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Auditoria.TipoAuditoria.Editar
+                                Auditoria auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Edicao
                                     , "Documentos Fiscais Eletrônicos (DFe)"
                                     , "Fiscal/Documento"
                                     , "Fiscal/DocumentoDFE"
@@ -849,7 +849,7 @@ namespace Repository.Fiscal
                             #region DocumentoDocumentoReferenciado
                             // References are kept only for returns or cover operations. Otherwise,
                             // every stored reference is deleted.
-                            if (documento.FinalidadeEmissao == (byte)FinalidadeEmissao.Devolucao || operacao.Acobertamento)
+                            if (documento.FinalidadeEmissao == (byte)Enumerador.Fiscal.DocumentoDFEFinalidadeEmissao.Devolucao_de_mercadoria || operacao.Acobertamento)
                             {
                                 for (int i = doc.DocumentoDocumentoReferenciado.Count - 1; i >= 0; i--)
                                 {
@@ -867,14 +867,14 @@ namespace Repository.Fiscal
                                         referenciado.DocumentoID = documento.ID;
                                         referenciado.PessoaReferenciadoID = documento.PessoaID;
 
-                                        if (referenciado.Operacao == (byte)TipoReferenciado.NFe || referenciado.Operacao == (byte)TipoReferenciado.CTE || referenciado.Operacao == (byte)TipoReferenciado.NF || referenciado.Operacao == (byte)TipoReferenciado.CF || referenciado.Operacao == (byte)TipoReferenciado.NFeAvulsa)
+                                        if (referenciado.Operacao == (byte)Enumerador.Fiscal.DocumentoReferenciadoOperacao.NFE || referenciado.Operacao == (byte)Enumerador.Fiscal.DocumentoReferenciadoOperacao.CTE || referenciado.Operacao == (byte)Enumerador.Fiscal.DocumentoReferenciadoOperacao.NotaFiscal || referenciado.Operacao == (byte)Enumerador.Fiscal.DocumentoReferenciadoOperacao.CupomFiscal || referenciado.Operacao == (byte)Enumerador.Fiscal.DocumentoReferenciadoOperacao.NotaFiscal)
                                         {
                                             // Fiscal coupon (CF) references keep model, ECF and
                                             // COO, and clear the key. The other electronic types
                                             // keep the key and clear the coupon fields. Paper
                                             // references keep the CNPJ, number, series and UF
                                             // data.
-                                            if (referenciado.Operacao == (byte)TipoReferenciado.CF)
+                                            if (referenciado.Operacao == (byte)Enumerador.Fiscal.DocumentoReferenciadoOperacao.CupomFiscal)
                                             {
                                                 referenciado.Chave = "";
                                                 referenciado.Modelo = docReferenciado.Modelo;
@@ -1145,9 +1145,9 @@ namespace Repository.Fiscal
                                             // Production documents require installment due dates
                                             // no earlier than emission, and an installment number
                                             // other than zero.
-                                            if (documento.TipoEmitente == (int)OperacaoAmbienteEmissao.Producao && documentoFormaPagamentoParcela.Vencimento < documento.Emissao)
+                                            if (documento.TipoEmitente == (int)Enumerador.Fiscal.Ambiente.Producao && documentoFormaPagamentoParcela.Vencimento < documento.Emissao)
                                                 throw new Exception("Data de vencimento da parcela não informada ou menor que Data de Emissão");
-                                            if (documento.TipoEmitente == (int)OperacaoAmbienteEmissao.Producao && documentoFormaPagamentoParcela.Parcela == 0)
+                                            if (documento.TipoEmitente == (int)Enumerador.Fiscal.Ambiente.Producao && documentoFormaPagamentoParcela.Parcela == 0)
                                                 throw new Exception("Número da parcela inválido ou não informado.");
 
                                             documentoFormaPagamentoParcelaEditado.DocumentoFormaPagamentoID = documentoFormaPagamentoEditado.ID;
@@ -1213,7 +1213,7 @@ namespace Repository.Fiscal
                             #region Auditoria
                             if (!sincronizacao)
                             {
-                                Auditoria auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Auditoria.TipoAuditoria.Editar
+                                Auditoria auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Edicao
                                    , "Documentos Fiscais Eletrônicos (DFe)"
                                    , "Fiscal/Documento"
                                    , "Fiscal/DocumentoDFE"

@@ -274,7 +274,7 @@ namespace Repository.Fiscal
                 {
                     // NF-e and NFC-e need an A1 certificate on the establishment. Without one,
                     // nothing can be signed, so the method stops here.
-                    Models.dbo.EstabelecimentoCertificado certificado = estabelecimento.EstabelecimentoCertificado.FirstOrDefault(e => e.Tipo == (byte)Models.Enumerador.TipoCertificadoDigital.A1);
+                    Models.dbo.EstabelecimentoCertificado certificado = estabelecimento.EstabelecimentoCertificado.FirstOrDefault(e => e.Tipo == (byte)Enumerador.dbo.CertificadoTipo.A1);
                     if (certificado == null)
                     {
                         result.Message = "Certificado digital nao encontrado para estabelecimento " + estabelecimento.Nome;
@@ -333,7 +333,7 @@ namespace Repository.Fiscal
 
                     documento.Ambiente = estabelecimento.WebServiceAmbiente;
 
-                    if (documento.Ambiente == (byte)Models.Enumerador.DFeAmbiente.Producao)
+                    if (documento.Ambiente == (byte)Enumerador.Fiscal.Ambiente.Producao)
                         result.Result.Homologacao = false;
 
                     result.Result.DataEmissao = documento.Emissao;
@@ -453,13 +453,13 @@ namespace Repository.Fiscal
                                     result.Result.Versao = (int)configFrenteCaixa.Versao;
                             }
 
-                            result.Result.FormaEmissao = (byte)Models.Enumerador.DFeFormaEmissao.Normal;
+                            result.Result.FormaEmissao = (byte)Enumerador.Fiscal.FormaEmissaoTipo.Normal;
                             // Contingency applies if either the document or the active
                             // front-register configuration requests it. Its justification and date
                             // come only from the configuration.
-                            if (documento.FormaEmissao == (byte)Models.Enumerador.DFeFormaEmissao.Contigencia || (configFrenteCaixa != null && configFrenteCaixa.FormaEmissao == (byte)Models.Enumerador.DFeFormaEmissao.Contigencia))
+                            if (documento.FormaEmissao == (byte)Enumerador.Fiscal.FormaEmissaoTipo.Contingencia || (configFrenteCaixa != null && configFrenteCaixa.FormaEmissao == (byte)Enumerador.Fiscal.FormaEmissaoTipo.Contingencia))
                             {
-                                result.Result.FormaEmissao = (byte)Models.Enumerador.DFeFormaEmissao.Contigencia;
+                                result.Result.FormaEmissao = (byte)Enumerador.Fiscal.FormaEmissaoTipo.Contingencia;
                                 if (configFrenteCaixa != null)
                                 {
                                     result.Result.JustificativaContigencia = configFrenteCaixa.JustificativaContigencia;
@@ -757,7 +757,7 @@ namespace Repository.Fiscal
                         documentoItemDFe.Total = documentoItem.PrecoTotal;
                         documentoItemDFe.ImpostoTotal = documentoItem.ImpostoTotal;
 
-                        Models.Fiscal.DocumentoItemTributo docIcms = documentoItem.DocumentoItemTributo.FirstOrDefault(f => f.TributoTipo == (byte)Models.Enumerador.TributoTipo.Icms);
+                        Models.Fiscal.DocumentoItemTributo docIcms = documentoItem.DocumentoItemTributo.FirstOrDefault(f => f.TributoTipo == (byte)Enumerador.Fiscal.TributoTipo.ICMS);
 
                         // Every item must have ICMS, PIS and COFINS records, and model 55 also
                         // requires IPI. The first item missing one stops the whole conversion.
@@ -769,7 +769,7 @@ namespace Repository.Fiscal
 
                         DFeItemImpostoViewModel impostoIcms = new DFeItemImpostoViewModel();
                         impostoIcms.CST = docIcms.CST;
-                        impostoIcms.Tipo = (byte)Models.Enumerador.TributoTipo.Icms;
+                        impostoIcms.Tipo = (byte)Enumerador.Fiscal.TributoTipo.ICMS;
                         // Origem.Value throws when Origem is null, and the catch block reports it.
                         impostoIcms.Origem = docIcms.Origem.Value.ToString();
                         impostoIcms.Modalidade = docIcms.Modalidade;
@@ -799,7 +799,7 @@ namespace Repository.Fiscal
 
                         // For a Simples Nacional issuer on SAT, only CSOSN 102, 300, 400, 500 and
                         // 900 are accepted. The message lists all of them except 400.
-                        if ((estabelecimento.Regime == (byte)Models.Enumerador.EstabelecimentoRegime.SimplesNacional) && (documento.Modelo == "59"))
+                        if ((estabelecimento.Regime == (byte)Enumerador.Fiscal.Regime.SimplesNacional) && (documento.Modelo == "59"))
                         {
                             if ((documento.Modelo == "59") && (
                                 docIcms.CST != "102"
@@ -818,7 +818,7 @@ namespace Repository.Fiscal
 
                         if (documento.Modelo == "55")
                         {
-                            Models.Fiscal.DocumentoItemTributo docIpi = documentoItem.DocumentoItemTributo.FirstOrDefault(f => f.TributoTipo == (byte)Models.Enumerador.TributoTipo.Ipi);
+                            Models.Fiscal.DocumentoItemTributo docIpi = documentoItem.DocumentoItemTributo.FirstOrDefault(f => f.TributoTipo == (byte)Enumerador.Fiscal.TributoTipo.IPI);
                             if (docIpi == null)
                             {
                                 result.Message = "IPI não encontrado";
@@ -826,7 +826,7 @@ namespace Repository.Fiscal
                             }
 
                             DFeItemImpostoViewModel impostoIpi = new DFeItemImpostoViewModel();
-                            impostoIpi.Tipo = (byte)Models.Enumerador.TributoTipo.Ipi;
+                            impostoIpi.Tipo = (byte)Enumerador.Fiscal.TributoTipo.IPI;
                             impostoIpi.CST = docIpi.CST;
                             impostoIpi.CodigoEnquadramento = docIpi.CodigoEnquadramento.ToString();
                             impostoIpi.BaseCalculoValor = docIpi.BaseCalculo;
@@ -836,7 +836,7 @@ namespace Repository.Fiscal
                             documentoItemDFe.Impostos.Add(impostoIpi);
                         }
 
-                        Models.Fiscal.DocumentoItemTributo docPis = documentoItem.DocumentoItemTributo.FirstOrDefault(f => f.TributoTipo == (byte)Models.Enumerador.TributoTipo.Pis);
+                        Models.Fiscal.DocumentoItemTributo docPis = documentoItem.DocumentoItemTributo.FirstOrDefault(f => f.TributoTipo == (byte)Enumerador.Fiscal.TributoTipo.PIS);
                         if (docPis == null)
                         {
                             result.Message = "PIS não encontrado";
@@ -844,7 +844,7 @@ namespace Repository.Fiscal
                         }
 
                         DFeItemImpostoViewModel impostoPis = new DFeItemImpostoViewModel();
-                        impostoPis.Tipo = (byte)Models.Enumerador.TributoTipo.Pis;
+                        impostoPis.Tipo = (byte)Enumerador.Fiscal.TributoTipo.PIS;
                         impostoPis.CST = docPis.CST;
                         impostoPis.BaseCalculoValor = docPis.BaseCalculo;
                         impostoPis.Aliquota = docPis.Aliquota.GetValueOrDefault();
@@ -852,7 +852,7 @@ namespace Repository.Fiscal
 
                         documentoItemDFe.Impostos.Add(impostoPis);
 
-                        Models.Fiscal.DocumentoItemTributo docCofins = documentoItem.DocumentoItemTributo.FirstOrDefault(f => f.TributoTipo == (byte)Models.Enumerador.TributoTipo.Cofins);
+                        Models.Fiscal.DocumentoItemTributo docCofins = documentoItem.DocumentoItemTributo.FirstOrDefault(f => f.TributoTipo == (byte)Enumerador.Fiscal.TributoTipo.COFINS);
                         if (docCofins == null)
                         {
                             result.Message = "COFINS não encontrado";
@@ -860,7 +860,7 @@ namespace Repository.Fiscal
                         }
 
                         DFeItemImpostoViewModel impostoCofins = new DFeItemImpostoViewModel();
-                        impostoCofins.Tipo = (byte)Models.Enumerador.TributoTipo.Cofins;
+                        impostoCofins.Tipo = (byte)Enumerador.Fiscal.TributoTipo.COFINS;
                         impostoCofins.CST = docCofins.CST;
                         impostoCofins.BaseCalculoValor = docCofins.BaseCalculo;
                         impostoCofins.Aliquota = docCofins.Aliquota.GetValueOrDefault();

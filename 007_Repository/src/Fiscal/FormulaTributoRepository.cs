@@ -36,7 +36,7 @@ namespace Repository.Fiscal
         {
             // ICMS formulas are filtered by regime, and formulas of every other tax apply to any
             // regime. Only active formulas of the company are returned.
-            return context.FormulaTributo.Where(x => (x.Tributo.Tipo == TributoTipo.ICMS && (byte?)x.Regime == regime || x.Tributo.Tipo != TributoTipo.ICMS) && x.EmpresaID == empresaId && x.Status == 0).ToList();
+            return context.FormulaTributo.Where(x => (x.Tributo.Tipo == (byte)TributoTipo.ICMS && (byte?)x.Regime == regime || x.Tributo.Tipo != (byte)TributoTipo.ICMS) && x.EmpresaID == empresaId && x.Status == 0).ToList();
         }
 
         public void Salvar(FormulaTributo formulaTributo, Usuario usuario)
@@ -48,7 +48,7 @@ namespace Repository.Fiscal
                     // Service and withholding taxes carry no CST in the form, so the first
                     // SituacaoTributaria is assigned. This keeps the required-field check below
                     // from failing. The lookup throws if the table is empty.
-                    if (formulaTributo.TipoTributo == TributoTipo.ISSQN || formulaTributo.TipoTributo == TributoTipo.IRRF || formulaTributo.TipoTributo == TributoTipo.INSS || formulaTributo.TipoTributo == TributoTipo.CSLL)
+                    if (formulaTributo.TipoTributo == (byte)TributoTipo.ISSQN || formulaTributo.TipoTributo == (byte)TributoTipo.IRRF || formulaTributo.TipoTributo == (byte)TributoTipo.INSS || formulaTributo.TipoTributo == (byte)TributoTipo.CSLL)
                     {
                         formulaTributo.SituacaoTributariaID = context.SituacaoTributaria.FirstOrDefault().ID;
                     }
@@ -62,7 +62,7 @@ namespace Repository.Fiscal
 
                     // Regime and Origem are only kept for ICMS. A missing ICMS regime takes the
                     // establishment's regime.
-                    if (formulaTributo.TipoTributo == TributoTipo.ICMS)
+                    if (formulaTributo.TipoTributo == (byte)TributoTipo.ICMS)
                     {
                         if (!formulaTributo.Regime.HasValue)
                         {
@@ -107,7 +107,7 @@ namespace Repository.Fiscal
                         if (objetoNovo != String.Empty)
                         {
                             objetoNovo = "[" + objetoNovo.Trim(new char[] { ',' }) + "]";
-                            var auditoria = auditoriaRepository.CriarAuditoria(AcaoCRUD.Insert, "Fórmula de Tributo", path, path, formulaTributo.ID.ToString(), objetoNovo, usuario);
+                            var auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Inclusao, "Fórmula de Tributo", path, path, formulaTributo.ID.ToString(), objetoNovo, usuario);
                             auditoriaRepository.Salvar(auditoria, usuario);
                         }
                     }
@@ -157,7 +157,7 @@ namespace Repository.Fiscal
                         entity.STModalidade = formulaTributo.STModalidade;
                         entity.STReducaoBase = formulaTributo.STReducaoBase;
                         entity.Regime = formulaTributo.Regime;
-                        if (tributoEGF.Tipo == TributoTipo.ICMS)
+                        if (tributoEGF.Tipo == (byte)TributoTipo.ICMS)
                         {
                             entity.Origem = formulaTributo.Origem ?? null;
                             entity.Modalidade = formulaTributo.Modalidade;
@@ -215,7 +215,7 @@ namespace Repository.Fiscal
                         if (objetoEditar != String.Empty)
                         {
                             objetoEditar = "[" + objetoEditar.Trim(new char[] { ',' }) + "]";
-                            var auditoria = auditoriaRepository.CriarAuditoria(AcaoCRUD.Update, "Fórmula de Tributo", path, path, formulaTributo.ID.ToString(), objetoEditar, usuario);
+                            var auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Edicao, "Fórmula de Tributo", path, path, formulaTributo.ID.ToString(), objetoEditar, usuario);
                             auditoriaRepository.Salvar(auditoria, usuario);
                         }
                     }
@@ -248,7 +248,7 @@ namespace Repository.Fiscal
                 formulaTributo.Status = 1;
                 var path = "Fiscal/FormulaTributo";
                 var repositoryAuditoria = new AuditoriaRepository(context);
-                var auditoria = repositoryAuditoria.CriarAuditoria(AcaoCRUD.Delete, "Fórmula de Tributo", path, path, formulaTributo.ID.ToString(), "[{'campo': 'Nome', 'anterior': '', 'atual': '" + formulaTributo.Nome + "'}]", usuario);
+                var auditoria = repositoryAuditoria.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Exclusao, "Fórmula de Tributo", path, path, formulaTributo.ID.ToString(), "[{'campo': 'Nome', 'anterior': '', 'atual': '" + formulaTributo.Nome + "'}]", usuario);
                 repositoryAuditoria.Salvar(auditoria, usuario);
                 context.SaveChangesBasic();
             }

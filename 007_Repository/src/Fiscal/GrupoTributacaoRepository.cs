@@ -102,7 +102,7 @@ namespace Repository.Fiscal
                 AuditoriaRepository auditoriaBD = new AuditoriaRepository(context);
                 // The audit entry records the name as the current value with an empty previous
                 // value, keyed by the record ID.
-                Auditoria objeto = auditoriaBD.CriarAuditoria((byte)OperacaoAuditoria.Exclusao, "Grupo de Tributação", rota, rota, grupoTributacao.ID.ToString(), "[{'campo': 'Nome', 'anterior': '', 'atual': '" + grupoTributacao.Nome + "'}]", usuario);
+                Auditoria objeto = auditoriaBD.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Exclusao, "Grupo de Tributação", rota, rota, grupoTributacao.ID.ToString(), "[{'campo': 'Nome', 'anterior': '', 'atual': '" + grupoTributacao.Nome + "'}]", usuario);
                 auditoriaBD.Salvar(objeto, usuario);
 
                 // The status change and the audit record are persisted together by this single

@@ -30,7 +30,7 @@ namespace Repository.Fiscal
         /// </summary>
         public IQueryable<RegraTributacao> ObterTodosAtivos(int empresaId)
         {
-            return context.RegraTributacao.Where(w => w.EmpresaID == empresaId && w.Status == (byte)Situacao.Ativo);
+            return context.RegraTributacao.Where(w => w.EmpresaID == empresaId && w.Status == (byte)Enumerador.Geral.StatusCadastro.Normal);
         }
 
         /// <summary>
@@ -188,7 +188,7 @@ namespace Repository.Fiscal
                         if (strItemTratado != string.Empty)
                         {
                             strItemTratado = "[" + strItemTratado.Trim(new[] { ',' }) + "]";
-                            var log = auditoriaRepositorio.CriarAuditoria((byte)EnumTipoAuditoria.Inclusao, "Regra de Tributação", controller, controller, regra.ID.ToString(), strItemTratado, usuario);
+                            var log = auditoriaRepositorio.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Inclusao, "Regra de Tributação", controller, controller, regra.ID.ToString(), strItemTratado, usuario);
                             auditoriaRepositorio.Salvar(log, usuario);
                         }
                     }
@@ -755,7 +755,7 @@ namespace Repository.Fiscal
                         if (strItemTratado != string.Empty)
                         {
                             strItemTratado = "[" + strItemTratado.Trim(new[] { ',' }) + "]";
-                            var log = auditoriaRepositorio.CriarAuditoria((byte)EnumTipoAuditoria.Alteracao, "Regra de Tributação", controller, controller, regra.ID.ToString(), strItemTratado, usuario);
+                            var log = auditoriaRepositorio.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Edicao, "Regra de Tributação", controller, controller, regra.ID.ToString(), strItemTratado, usuario);
                             auditoriaRepositorio.Salvar(log, usuario);
                         }
                     }
@@ -786,13 +786,13 @@ namespace Repository.Fiscal
         {
             try
             {
-                regra.Status = (byte)Situacao.Inativo;
+                regra.Status = (byte)Enumerador.Geral.StatusCadastro.Excluido;
 
                 string controller = "Fiscal/RegraTributacao";
                 var auditoriaRepositorio = new AuditoriaRepository(context);
                 // The audit text is built by string concatenation with single quotes. A Nome that
                 // contains a quote ends up inside that text as it is.
-                var log = auditoriaRepositorio.CriarAuditoria((byte)EnumTipoAuditoria.Exclusao, "Regra de Tributação", controller, controller, regra.ID.ToString(), "[{'campo': 'Nome', 'anterior': '', 'atual': '" + regra.Nome + "'}]", usuario);
+                var log = auditoriaRepositorio.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Exclusao, "Regra de Tributação", controller, controller, regra.ID.ToString(), "[{'campo': 'Nome', 'anterior': '', 'atual': '" + regra.Nome + "'}]", usuario);
                 auditoriaRepositorio.Salvar(log, usuario);
 
                 // The status change and the audit entry are saved together through
@@ -895,7 +895,7 @@ namespace Repository.Fiscal
                 .Include(i => i.RegraTributacaoItem)
                 .Include(i => i.RegraTributacaoNCM)
                 .Include(i => i.RegraTributacaoNBS)
-                .Where(w => w.EmpresaID == parametro.EmpresaID && w.Status == (byte)Situacao.Ativo
+                .Where(w => w.EmpresaID == parametro.EmpresaID && w.Status == (byte)Enumerador.Geral.StatusCadastro.Normal
                     && w.Regime == parametro.Regime
                     && w.GrupoTributacaoID == parametro.GrupoTributacaoID
                     && w.OperacaoID == parametro.OperacaoID
@@ -909,7 +909,7 @@ namespace Repository.Fiscal
                 // together: every active rule of the company with the same regime becomes a
                 // candidate. These rules come without Include for Item, NCM or NBS, so the link
                 // checks below depend on how the context loads those collections.
-                regras = this.context.RegraTributacao.AsNoTracking().Where(w => w.EmpresaID == parametro.EmpresaID && w.Status == (byte)Situacao.Ativo
+                regras = this.context.RegraTributacao.AsNoTracking().Where(w => w.EmpresaID == parametro.EmpresaID && w.Status == (byte)Enumerador.Geral.StatusCadastro.Normal
                     && w.Regime == parametro.Regime).ToList();
             }
 

@@ -97,7 +97,7 @@ namespace Repository.Fiscal
 
                 string url = "Fiscal/Tributo";
                 Seguranca.AuditoriaRepository auditoriaRepository = new Seguranca.AuditoriaRepository(context);
-                Auditoria auditoria = auditoriaRepository.CriarAuditoria((byte)TipoAuditoria.Excluir, "Tributo", url, url, tributo.ID.ToString(), "[{'campo': 'Nome', 'anterior': '', 'atual': '" + tributo.Nome + "'}]", usuario);
+                Auditoria auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Exclusao, "Tributo", url, url, tributo.ID.ToString(), "[{'campo': 'Nome', 'anterior': '', 'atual': '" + tributo.Nome + "'}]", usuario);
                 auditoriaRepository.Salvar(auditoria, usuario);
 
                 context.SaveChangesBasic();

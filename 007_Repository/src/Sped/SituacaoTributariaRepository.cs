@@ -35,12 +35,12 @@ namespace Repository.Sped
             // An unknown tax type falls through and returns an empty list.
             switch (tipo)
             {
-                case (byte)Enumerador.TipoSituacaoTributaria.ICMS:
-                    lista = context.SituacaoTributaria.Where(x => x.Tipo == (byte)Enumerador.TipoSituacaoTributaria.ICMS).ToList();
+                case (byte)Enumerador.Fiscal.CstTipo.ICMS:
+                    lista = context.SituacaoTributaria.Where(x => x.Tipo == (byte)Enumerador.Fiscal.CstTipo.ICMS).ToList();
                     break;
-                case (byte)Enumerador.TipoSituacaoTributaria.IPI:
-                    lista = context.SituacaoTributaria.Where(x => x.Tipo == (byte)Enumerador.TipoSituacaoTributaria.IPI).ToList();
-                    if (operacao.Tipo == (int)Enumerador.TipoOperacao.Saida)
+                case (byte)Enumerador.Fiscal.CstTipo.IPI:
+                    lista = context.SituacaoTributaria.Where(x => x.Tipo == (byte)Enumerador.Fiscal.CstTipo.IPI).ToList();
+                    if (operacao.Tipo == (int)Enumerador.Fiscal.OperacaoTipo.Saida)
                     {
                         // Codigo is parsed as a number on every row, so a non-numeric code throws
                         // here. For IPI, outgoing uses 00–49 and incoming uses 50–99.
@@ -51,9 +51,9 @@ namespace Repository.Sped
                         lista = lista.Where(x => Convert.ToInt16(x.Codigo) >= 50 && Convert.ToInt16(x.Codigo) <= 99).ToList();
                     }
                     break;
-                case (byte)Enumerador.TipoSituacaoTributaria.PIS:
-                    lista = context.SituacaoTributaria.Where(x => x.Tipo == (byte)Enumerador.TipoSituacaoTributaria.PIS).ToList();
-                    if (operacao.Tipo == (int)Enumerador.TipoOperacao.Saida)
+                case (byte)Enumerador.Fiscal.CstTipo.PIS:
+                    lista = context.SituacaoTributaria.Where(x => x.Tipo == (byte)Enumerador.Fiscal.CstTipo.PIS).ToList();
+                    if (operacao.Tipo == (int)Enumerador.Fiscal.OperacaoTipo.Saida)
                     {
                         // PIS and COFINS reverse the IPI split: outgoing uses 50–99 and incoming
                         // uses 00–49.
@@ -66,9 +66,9 @@ namespace Repository.Sped
                         lista = lista.Where(x => (Convert.ToInt16(x.Codigo) >= 00 && Convert.ToInt16(x.Codigo) <= 49) || x.Codigo == "99").ToList();
                     }
                     break;
-                case (byte)Enumerador.TipoSituacaoTributaria.COFINS:
-                    lista = context.SituacaoTributaria.Where(x => x.Tipo == (byte)Enumerador.TipoSituacaoTributaria.COFINS).ToList();
-                    if (operacao.Tipo == (int)Enumerador.TipoOperacao.Saida)
+                case (byte)Enumerador.Fiscal.CstTipo.COFINS:
+                    lista = context.SituacaoTributaria.Where(x => x.Tipo == (byte)Enumerador.Fiscal.CstTipo.COFINS).ToList();
+                    if (operacao.Tipo == (int)Enumerador.Fiscal.OperacaoTipo.Saida)
                     {
                         lista = lista.Where(x => Convert.ToInt16(x.Codigo) >= 50 && Convert.ToInt16(x.Codigo) <= 99).ToList();
                     }
