@@ -8,6 +8,9 @@ namespace Enumerador.Financeiro
         CNAB = 0,
         [Description("Integração")]
         Integracao = 1,
+
+        [Description("Itaú API")]
+        ItauAPI = 2
     }
 
     public enum AgenteCobradorTipo
@@ -132,6 +135,9 @@ namespace Enumerador.Financeiro
         Estatico = 1,
         [Description("Dinâmico")]
         Dinamico = 2,
+
+        [Description("Consumidor")]
+        CONSUMIDOR = 3
     }
 
     public enum CarteiraDigitalPIXBanco
@@ -178,6 +184,9 @@ namespace Enumerador.Financeiro
         Excluido = 3,
         [Description("Negociado")]
         Negociado = 4,
+
+        [Description("Aberto")]
+        Aberto = 5
     }
 
     public enum ComissaoItemSituacao
@@ -463,6 +472,9 @@ namespace Enumerador.Financeiro
         Estornada = 4,
         [Description("Negociada")]
         Negociada = 5,
+
+        [Description("Parcial")]
+        Parcial = 6
     }
 
     /// <summary>

@@ -41,7 +41,10 @@ namespace Enumerador.Financeiro
         Semestral = 5,
 
         [Description("Anual")]
-        Anual = 6
+        Anual = 6,
+
+        [Description("Negociação")]
+        Negociacao = 7
     }
 
     /// <summary>
@@ -60,7 +63,16 @@ namespace Enumerador.Financeiro
         Duplicata = 2,
 
         [Description("Parcelar")]
-        Parcelar = 3
+        Parcelar = 3,
+
+        [Description("Negociação")]
+        Negociacao = 4,
+
+        [Description("Contrato")]
+        Contrato = 5,
+
+        [Description("Cobrança")]
+        Cobranca = 6
     }
 
     /// <summary>
@@ -83,6 +95,9 @@ namespace Enumerador.Financeiro
         
         [Description("Análise")]
         Analise = 4,
+
+        [Description("Encerrado")]
+        Encerrado = 5
     }
 
     /// <summary>
@@ -133,7 +148,13 @@ namespace Enumerador.Financeiro
         Propria = 0,
 
         [Description("Shipay")]
-        Shipay = 1
+        Shipay = 1,
+
+        [Description("Stone")]
+        Stone = 2,
+
+        [Description("Cielo")]
+        Cielo = 3
     }
 
     public enum FluxoCaixaModelo
@@ -184,7 +205,13 @@ namespace Enumerador.Financeiro
         CarteiraDigital = 7,
 
         [Description("Cashback/Fidelidade")]
-        CashbackFidelidade = 8
+        CashbackFidelidade = 8,
+
+        [Description("Pagamento Online")]
+        PagamentoOnline = 9,
+
+        [Description("Sem Pagamento")]
+        SemPagamento = 10
     }
 
     public enum ModeloDRETipo

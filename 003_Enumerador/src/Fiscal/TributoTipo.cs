@@ -29,6 +29,15 @@ namespace Enumerador.Fiscal
         INSS = 7,
 
         [Description("CSLL")]
-        CSLL = 8
+        CSLL = 8,
+
+        [Description("PIS Saída")]
+        PISSaida = 9,
+
+        [Description("COFINS Saída")]
+        COFINSSaida = 10,
+
+        [Description("IPI Saída")]
+        IPISaida = 11
 	}
 }

@@ -18,6 +18,9 @@ namespace Enumerador.Movimentacao
         [Description("Beneficiamento")] Beneficiamento = 9,
         [Description("Imobilizado")] Imobilizado = 10,
         [Description("Consumo")] Consumo = 11,
+
+        [Description("Armamento")]
+        Armamento = 12
     }
 
     /// <summary>

@@ -238,7 +238,7 @@ namespace Repository.Contratos
                                 Inclusao = DateTime.Now,
                                 Edicao = DateTime.Now,
                                 Emissao = DateTime.Now.Date,
-                                TipoPagamento = (byte)ContasPagamento.Tipo_Pagamento.Contrato,
+                                TipoPagamento = (byte)Enumerador.Financeiro.ContaTipoPagamento.Contrato,
                                 ContratoID = atual.ID,
                             };
 

@@ -54,7 +54,7 @@ namespace Repository.Contratos
         && x.Tipo != (byte)Enumerador.Contrato.ContratoTipo.Cancelado
         && x.EmpresaID == empresaId
         && (x.Proposta == null || x.Proposta == false)
-        && x.Conta.Count(y => y.Situacao == (byte)TipoConta.PendenteQuitar) >= parcelas).ToList();
+        && x.Conta.Count(y => y.Situacao == (byte)Enumerador.Financeiro.ContaSituacao.Aberto) >= parcelas).ToList();
         }
 
         #endregion
@@ -198,7 +198,7 @@ namespace Repository.Contratos
 
         private void AvaliaSituacaoEefetuaCancelamento(Contrato contrato, Usuario usuario, Contrato entity, ContaRepository contabll)
         {
-            var situacao = context.ContratoSituacao.FirstOrDefault(p => p.Tipo == (byte)ContratoSituacaoTipo.Cancelamento && p.EmpresaID == usuario.EmpresaID);
+            var situacao = context.ContratoSituacao.FirstOrDefault(p => p.Tipo == (byte)ContratoSituacaoTipo.Rescisao && p.EmpresaID == usuario.EmpresaID);
             if (situacao == null)
             {
                 throw new Exception("Não existe uma situação de contrato do tipo cancelamento configurado para esta empresa. Corrija a informação e depois tente novamente ");
@@ -238,10 +238,10 @@ namespace Repository.Contratos
                             // Only receivables still pending settlement or pending reversal become
                             // Cancelado. A receivable in any other state is left untouched, so
                             // settled money is never reversed here.
-                            if (cntCancelar.Situacao == (byte)TipoConta.PendenteQuitar || cntCancelar.Situacao == (byte)TipoConta.PendenteEstorno)
+                            if (cntCancelar.Situacao == (byte)Enumerador.Financeiro.ContaSituacao.Aberto || cntCancelar.Situacao == (byte)Enumerador.Financeiro.ContaSituacao.Amortizado)
                             {
 
-                                cntCancelar.Situacao = (byte)TipoConta.Cancelado;
+                                cntCancelar.Situacao = (byte)Enumerador.Financeiro.ContaSituacao.Cancelado;
                                 cntCancelar.CanceladoMotivo = "Cancelamento do contrato " + contrato.ID;
                                 cntCancelar.Cancelado = DateTime.Now;
 
@@ -274,9 +274,9 @@ namespace Repository.Contratos
 
             entity.TotalProduto = contrato.ContratoServico.Where(p => p.TipoOcorrencia == (byte)Enumerador.ContratoServicoTipoOcorrencia.Produto).Sum(p => p.Total);
 
-            entity.TotalAditivosProventos = entity.ContratoAditivos.Where(p => p.Tipo == (byte)TipoAditivosContrato.Proventos).Sum(p => p.Valor);
+            entity.TotalAditivosProventos = entity.ContratoAditivos.Where(p => p.Tipo == (byte)Enumerador.Contrato.TipoAditivosContrato.Proventos).Sum(p => p.Valor);
 
-            entity.TotalAditivosDescontos = entity.ContratoAditivos.Where(p => p.Tipo == (byte)TipoAditivosContrato.Descontos).Sum(p => p.Valor);
+            entity.TotalAditivosDescontos = entity.ContratoAditivos.Where(p => p.Tipo == (byte)Enumerador.Contrato.TipoAditivosContrato.Descontos).Sum(p => p.Valor);
 
             // With instalments, the total is the instalments plus products plus additions minus
             // discounts. Adhesion is stored but not added. Example: instalments 300 + 200,
@@ -290,9 +290,9 @@ namespace Repository.Contratos
 
             entity.TotalProduto = contrato.ContratoServico.Where(p => p.TipoOcorrencia == (byte)Enumerador.ContratoServicoTipoOcorrencia.Produto).Sum(p => p.Total);
 
-            entity.TotalAditivosProventos = entity.ContratoAditivos.Where(p => p.Tipo == (byte)TipoAditivosContrato.Proventos).Sum(p => p.Valor);
+            entity.TotalAditivosProventos = entity.ContratoAditivos.Where(p => p.Tipo == (byte)Enumerador.Contrato.TipoAditivosContrato.Proventos).Sum(p => p.Valor);
 
-            entity.TotalAditivosDescontos = entity.ContratoAditivos.Where(p => p.Tipo == (byte)TipoAditivosContrato.Descontos).Sum(p => p.Valor);
+            entity.TotalAditivosDescontos = entity.ContratoAditivos.Where(p => p.Tipo == (byte)Enumerador.Contrato.TipoAditivosContrato.Descontos).Sum(p => p.Valor);
 
             // Without instalments, the base is the monthly services instead. Example: monthly
             // services 400, products 50, additions 20, discounts 10 give 460. Adhesion services
@@ -383,7 +383,7 @@ namespace Repository.Contratos
 
         private void alterar_Situacao_Contrato(Contrato contrato, long ContratoSituacaoID, Usuario usuario, ContaRepository contabll)
         {
-            var situacao = context.ContratoSituacao.FirstOrDefault(p => p.Tipo == (byte)ContratoSituacaoTipo.Cancelamento && p.EmpresaID == usuario.EmpresaID);
+            var situacao = context.ContratoSituacao.FirstOrDefault(p => p.Tipo == (byte)ContratoSituacaoTipo.Rescisao && p.EmpresaID == usuario.EmpresaID);
             if (situacao == null)
             {
                 throw new Exception("Não existe uma situação de contrato do tipo cancelamento configurado para esta empresa. Corrija a informação e depois tente novamente ");
@@ -438,9 +438,9 @@ namespace Repository.Contratos
 
                         if (cntCancelar != null)
                         {
-                            if (cntCancelar.Situacao == (byte)TipoConta.PendenteQuitar || cntCancelar.Situacao == (byte)TipoConta.PendenteEstorno)
+                            if (cntCancelar.Situacao == (byte)Enumerador.Financeiro.ContaSituacao.Aberto || cntCancelar.Situacao == (byte)Enumerador.Financeiro.ContaSituacao.Amortizado)
                             {
-                                cntCancelar.Situacao = (byte)TipoConta.Cancelado;
+                                cntCancelar.Situacao = (byte)Enumerador.Financeiro.ContaSituacao.Cancelado;
                                 cntCancelar.CanceladoMotivo = "Cancelamento do contrato " + contrato.ID;
                                 cntCancelar.Cancelado = DateTime.Now;
                                 contabll.Editar(cntCancelar, usuario);
@@ -943,8 +943,8 @@ namespace Repository.Contratos
                 DescontoEncargoID = atual.DescontoEncargoID,
                 EstabelecimentoID = atual.EstabelecimentoID,
                 EmpresaID = atual.EmpresaID,
-                Situacao = (byte)TipoConta.PendenteQuitar,
-                Tipo = (byte)TipoConta.Vencida,
+                Situacao = (byte)Enumerador.Financeiro.ContaSituacao.Aberto,
+                Tipo = (byte)Enumerador.Financeiro.ContaTipo.ContaReceber,
                 Valor = i.Valor,
                 Total = i.Total,
                 Vencimento = i.Vencimento,
@@ -954,7 +954,7 @@ namespace Repository.Contratos
                 Inclusao = DateTime.Now,
                 Edicao = DateTime.Now,
                 Emissao = DateTime.Now.Date,
-                TipoPagamento = (byte)TipoPagamento.Cobranca,
+                TipoPagamento = (byte)Enumerador.Financeiro.ContaTipoPagamento.Cobranca,
                 ContratoID = atual.ID,
                 ComissionadoID = atual.EmpresaSocioID.Value
             };

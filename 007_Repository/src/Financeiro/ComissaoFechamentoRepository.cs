@@ -130,7 +130,7 @@ namespace Repository.Financeiro
                             conta.Valor = item.Valor;
                             conta.Total = item.Valor;
                             conta.TotalConta = item.Valor;
-                            conta.Situacao = (byte)ContaSituacao.EmAberto;
+                            conta.Situacao = (byte)ContaSituacao.Aberto;
                             conta.Parcela = 1;
                             conta.Parcelas = 1;
 
@@ -184,7 +184,7 @@ namespace Repository.Financeiro
 
                         if (comissao.GerarFinanceiro)
                         {
-                            comissao.Situacao = (byte)ComissaoFechamentoSituacao.Pago;
+                            comissao.Situacao = (byte)ComissaoFechamentoSituacaoFinanceiro.Pagas;
                         }
                         comissao.EmpresaID = usuario.EmpresaID;
                         comissao.EstabelecimentoID = usuario.EstabelecimentoID;
@@ -201,7 +201,7 @@ namespace Repository.Financeiro
                             throw new Exception("Fechamento de comissão não encontrado");
                         }
                         entity.Tipo = comissao.Tipo;
-                        entity.Situacao = comissao.GerarFinanceiro ? (byte)ComissaoFechamentoSituacao.Pago : comissao.Situacao;
+                        entity.Situacao = comissao.GerarFinanceiro ? (byte)ComissaoFechamentoSituacaoFinanceiro.Pagas : comissao.Situacao;
 
                         entity.Por = comissao.Por;
                         entity.Inicio = comissao.Inicio;
@@ -447,11 +447,11 @@ namespace Repository.Financeiro
 
                     List<Movimento> movimentos = new List<Movimento>();
 
-                    if (situacao == (byte)ComissaoFechamentoSituacao.EmAberto)
+                    if (situacao == (byte)ComissaoFechamentoSituacaoFinanceiro.Aberto)
                     {
                         movimentos = movimentoRepository.GetOrdemServicoPeriodoPorEmissao(inicio, fim, usuario.EmpresaID, usuario.EstabelecimentoID);
                     }
-                    else if (situacao == (byte)ComissaoFechamentoSituacao.PorConta)
+                    else if (situacao == (byte)ComissaoFechamentoSituacaoFinanceiro.BaixasParciais)
                     {
                         movimentos = movimentoRepository.GetOrdemServicoPeriodoPorEmissaoEncerrado(inicio, fim, usuario.EmpresaID, usuario.EstabelecimentoID);
                     }
@@ -643,11 +643,11 @@ namespace Repository.Financeiro
                 {
                     List<Movimento> movimentos = new List<Movimento>();
 
-                    if (situacao == (byte)ComissaoFechamentoSituacao.EmAberto)
+                    if (situacao == (byte)ComissaoFechamentoSituacaoFinanceiro.Aberto)
                     {
                         movimentos = movimentoRepository.GetVendaPeriodoPorEmissaoAberto(inicio, fim, usuario.EmpresaID, usuario.EstabelecimentoID);
                     }
-                    else if (situacao == (byte)ComissaoFechamentoSituacao.PorConta)
+                    else if (situacao == (byte)ComissaoFechamentoSituacaoFinanceiro.BaixasParciais)
                     {
                         movimentos = movimentoRepository.GetVendaPeriodoPorEmissaoEncerradaComHora(inicio, fim, usuario.EmpresaID, usuario.EstabelecimentoID);
                     }
@@ -708,15 +708,15 @@ namespace Repository.Financeiro
 
                 List<Conta> contas = new List<Conta>();
 
-                if (situacao == (byte)ComissaoFechamentoSituacao.EmAberto)
+                if (situacao == (byte)ComissaoFechamentoSituacaoFinanceiro.Aberto)
                 {
                     contas = contaRepository.GetContaReceberPorPeriodoVencimentoEmAbertoComissionado(inicio, fim, usuario.EmpresaID, usuario.EstabelecimentoID).ToList();
                 }
-                else if (situacao == (byte)ComissaoFechamentoSituacao.PorConta)
+                else if (situacao == (byte)ComissaoFechamentoSituacaoFinanceiro.BaixasParciais)
                 {
                     contas = contaRepository.GetContaReceberPorPeriodoVencimentoParcialComissionado(inicio, fim, usuario.EmpresaID, usuario.EstabelecimentoID).ToList();
                 }
-                else if (situacao == (byte)ComissaoFechamentoSituacao.Pago)
+                else if (situacao == (byte)ComissaoFechamentoSituacaoFinanceiro.Pagas)
                 {
                     contas = contaRepository.GetContaReceberPorPeriodoVencimentoPagoComissionado(inicio, fim, usuario.EmpresaID, usuario.EstabelecimentoID).ToList();
                 }

@@ -180,7 +180,7 @@ namespace Repository.Financeiro
 
                 // Takes a credential set for the user's establishment or a company-wide one (null
                 // establishment). If both exist, whichever the query returns first is used.
-                var integracao = context.Integracao.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (int)Origem.Statix && (f.EstabelecimentoID == usuario.EstabelecimentoID || f.EstabelecimentoID == null));
+                var integracao = context.Integracao.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (int)Enumerador.Configuracao.IntegracaoTipo.Statix && (f.EstabelecimentoID == usuario.EstabelecimentoID || f.EstabelecimentoID == null));
                 if (integracao == null)
                 {
                     gRetorno.Message = "Cadastro de integração da statix não encontrado";
@@ -371,11 +371,11 @@ namespace Repository.Financeiro
                 // cast straight to the byte type, so a code above 255 wraps around.
                 if (ajuste.codigoHistorico == 28)
                 {
-                    relatorio.Tipo = (byte)Ajuste.VendaVendas;
+                    relatorio.Tipo = (byte)TipoAjuste.VendaVendas;
                 }
                 else if (ajuste.codigoHistorico == 33)
                 {
-                    relatorio.Tipo = (byte)Ajuste.TaxadeGarantia;
+                    relatorio.Tipo = (byte)TipoAjuste.TaxadeGarantia;
                 }
                 else
                 {

@@ -34,12 +34,12 @@ namespace Repository.Financeiro
 
                 // Prefers a FixPay or PIX consumer-model digital wallet payment method that is
                 // linked to the user's establishment.
-                FormaPagamento formaPagamento = context.FormaPagamento.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (byte)TipoFormaPagamento.CARTEIRA_DIGITAL && (f.Fintech == (byte)Enumerador.Financeiro.CarteiraDigitalPIXBanco.Fixpay && f.Modelo == (byte)CarteiraDigitalModelo.CONSUMIDOR || f.Operadora == (byte)Enumerador.Financeiro.CarteiraDigitalTipo.PIX && f.Modelo == (byte)CarteiraDigitalModelo.CONSUMIDOR) && f.FormaPagamentoEstabelecimento.Any(a => a.EstabelecimentoID == usuario.EstabelecimentoID));
+                FormaPagamento formaPagamento = context.FormaPagamento.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (byte)Enumerador.Financeiro.FormaPagamentoTipo.CarteiraDigital && (f.Fintech == (byte)Enumerador.Financeiro.CarteiraDigitalPIXBanco.Fixpay && f.Modelo == (byte)CarteiraDigitalModelo.CONSUMIDOR || f.Operadora == (byte)Enumerador.Financeiro.CarteiraDigitalTipo.PIX && f.Modelo == (byte)CarteiraDigitalModelo.CONSUMIDOR) && f.FormaPagamentoEstabelecimento.Any(a => a.EstabelecimentoID == usuario.EstabelecimentoID));
                 if(formaPagamento == null)
                 {
                     // Falls back to any matching payment method of the company, so an
                     // establishment with no link of its own uses the company's key.
-                    formaPagamento = context.FormaPagamento.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (byte)TipoFormaPagamento.CARTEIRA_DIGITAL && (f.Fintech == (byte)Enumerador.Financeiro.CarteiraDigitalPIXBanco.Fixpay && f.Modelo == (byte)CarteiraDigitalModelo.CONSUMIDOR || f.Operadora == (byte)Enumerador.Financeiro.CarteiraDigitalTipo.PIX && f.Modelo == (byte)CarteiraDigitalModelo.CONSUMIDOR));
+                    formaPagamento = context.FormaPagamento.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (byte)Enumerador.Financeiro.FormaPagamentoTipo.CarteiraDigital && (f.Fintech == (byte)Enumerador.Financeiro.CarteiraDigitalPIXBanco.Fixpay && f.Modelo == (byte)CarteiraDigitalModelo.CONSUMIDOR || f.Operadora == (byte)Enumerador.Financeiro.CarteiraDigitalTipo.PIX && f.Modelo == (byte)CarteiraDigitalModelo.CONSUMIDOR));
                     if(formaPagamento == null)
                     {
                         resultado.Message = "Forma de pagamento FixPay não encontrada";
@@ -200,7 +200,7 @@ namespace Repository.Financeiro
 
                 // Accepts either an integration tied to the user's establishment or a company-wide
                 // one with no establishment. No preference is applied between the two.
-                Integracao integracao = context.Integracao.FirstOrDefault(w => w.EmpresaID == usuario.EmpresaID && w.Tipo == (short)TipoFormaPagamento.ADMINISTRADORA && (w.EstabelecimentoID == usuario.EstabelecimentoID || w.EstabelecimentoID == null));
+                Integracao integracao = context.Integracao.FirstOrDefault(w => w.EmpresaID == usuario.EmpresaID && w.Tipo == (short)Enumerador.Configuracao.IntegracaoTipo.ConciliadorBR && (w.EstabelecimentoID == usuario.EstabelecimentoID || w.EstabelecimentoID == null));
                 if (integracao == null)
                 {
                     resultado.Message = "Cadastro de integração do conciliador BR não encontrado";

@@ -216,7 +216,7 @@ namespace Repository.Financeiro
                     {
                         foreach (var item in contaFinanceira.ContaFinanceiraAgenteCobrador)
                         {
-                            if (item.Modelo == (byte)EnumBoletoMod.ItauAPI)
+                            if (item.Modelo == (byte)Enumerador.Financeiro.AgenteCobradorModelo.ItauAPI)
                             {
                                 if (string.IsNullOrEmpty(item.Token))
                                 {

@@ -35,7 +35,7 @@ namespace Repository.Financeiro
 	                                        C.EmpresaID = @p0
 	                                        AND C.EstabelecimentoID = @p1
 	                                        AND CP.Data BETWEEN @p2 AND @p3
-                                            AND CP.Situacao = {(byte)SituacaoPagamento.Pago}";
+                                            AND CP.Situacao = {(byte)Enumerador.Financeiro.ContaPagamentoSituacao.Pago}";
             return context.Database.SqlQuery<PagamentosPorPeriodoPagosViewModel>(query, empresaID, estabelecimentoID, dataInicio, datafim).ToList();
         }
 
@@ -110,17 +110,17 @@ namespace Repository.Financeiro
 
         public IEnumerable<ContaPagamento> GetPorCaixaPago(long caixaId, int empresaId)
         {
-            return context.ContaPagamento.Where(x => x.CaixaID != null && x.CaixaID.Value == caixaId && x.Conta.EmpresaID == empresaId && x.Situacao == (byte)SituacaoPagamento.Pago);
+            return context.ContaPagamento.Where(x => x.CaixaID != null && x.CaixaID.Value == caixaId && x.Conta.EmpresaID == empresaId && x.Situacao == (byte)Enumerador.Financeiro.ContaPagamentoSituacao.Pago);
         }
 
         public IEnumerable<ContaPagamento> GetRecebimentoSemEstaSincronizada(int empresaId)
         {
-            return context.ContaPagamento.AsNoTracking().Where(w => w.Conta.EmpresaID == empresaId && w.Conta.Tipo == (byte)Enumerador.Financeiro.ContaTipo.ContaReceber && (w.Conta.SincronizacaoID == null || w.Conta.SincronizacaoStatus == (byte)enumSincronizacaoStatus.ProblemasAoConsolidar) && w.Situacao == (byte)SituacaoPagamento.Pago);
+            return context.ContaPagamento.AsNoTracking().Where(w => w.Conta.EmpresaID == empresaId && w.Conta.Tipo == (byte)Enumerador.Financeiro.ContaTipo.ContaReceber && (w.Conta.SincronizacaoID == null || w.Conta.SincronizacaoStatus == (byte)Enumerador.Fiscal.SincronizacaoStatus.ProblemasAoConsolidar) && w.Situacao == (byte)Enumerador.Financeiro.ContaPagamentoSituacao.Pago);
         }
 
         public decimal GetRecebimentoSemEstaSincronizada(int empresaId, Guid guidConta)
         {
-            return context.ContaPagamento.AsNoTracking().Where(w => w.Conta.GUID == guidConta && w.Conta.EmpresaID == empresaId && w.Conta.Tipo == (byte)Enumerador.Financeiro.ContaTipo.ContaReceber && (w.Conta.SincronizacaoID == null || w.Conta.SincronizacaoStatus == (byte)enumSincronizacaoStatus.ProblemasAoConsolidar) && w.Situacao == (byte)SituacaoPagamento.Pago).Select(s => s.Total).DefaultIfEmpty().Sum();
+            return context.ContaPagamento.AsNoTracking().Where(w => w.Conta.GUID == guidConta && w.Conta.EmpresaID == empresaId && w.Conta.Tipo == (byte)Enumerador.Financeiro.ContaTipo.ContaReceber && (w.Conta.SincronizacaoID == null || w.Conta.SincronizacaoStatus == (byte)Enumerador.Fiscal.SincronizacaoStatus.ProblemasAoConsolidar) && w.Situacao == (byte)Enumerador.Financeiro.ContaPagamentoSituacao.Pago).Select(s => s.Total).DefaultIfEmpty().Sum();
         }
 
         public IList<ContaPagamentoPagoViewModel> GetPagamentosPorPeriodoPagosPorTipoSQL(DateTime inicio, DateTime fim, int empresaID, long estabelecimentoID, string where)
@@ -143,7 +143,7 @@ namespace Repository.Financeiro
 	                                        C.EmpresaID = @p0
 	                                        AND C.EstabelecimentoID = @p1                                            
 	                                        AND CP.Data BETWEEN @p2 AND @p3
-                                            AND CP.Situacao = {(byte)SituacaoPagamento.Pago}
+                                            AND CP.Situacao = {(byte)Enumerador.Financeiro.ContaPagamentoSituacao.Pago}
                                             {where}";
             return context.Database.SqlQuery<ContaPagamentoPagoViewModel>(query, empresaID, estabelecimentoID, dataInicio, datafim).ToList();
         }

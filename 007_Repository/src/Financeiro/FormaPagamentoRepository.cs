@@ -646,7 +646,7 @@ namespace Repository.Financeiro
                             // trailing comma before the list is wrapped as a JSON array. For
                             // example, "{a},{b}," becomes "[{a},{b}]".
                             auditoriaAlterarPropriedade = "[" + auditoriaAlterarPropriedade.Trim(',') + "]";
-                            var auditor = auditoriaRepository.CriarAuditoria((byte)AuditoriaTipo.Criar, "Forma Pagamento", rota, rota, (formaPagamento.ID).ToString(), auditoriaAlterarPropriedade, usuario);
+                            var auditor = auditoriaRepository.CriarAuditoria((byte)AuditoriaTipo.Inclusao, "Forma Pagamento", rota, rota, (formaPagamento.ID).ToString(), auditoriaAlterarPropriedade, usuario);
                             auditoriaRepository.Salvar(auditor,usuario);
                         }
                     }
@@ -980,7 +980,7 @@ namespace Repository.Financeiro
                         if (auditoriaAlterarPropriedade != string.Empty)
                         {
                             auditoriaAlterarPropriedade = "[" + auditoriaAlterarPropriedade.Trim(',') + "]";
-                            var auditor = auditoriaRepository.CriarAuditoria((byte)AuditoriaTipo.Alterar, "Forma Pagamento", rota, rota, (formaPagamento.ID).ToString(), auditoriaAlterarPropriedade, usuario);
+                            var auditor = auditoriaRepository.CriarAuditoria((byte)AuditoriaTipo.Edicao, "Forma Pagamento", rota, rota, (formaPagamento.ID).ToString(), auditoriaAlterarPropriedade, usuario);
                             auditoriaRepository.Salvar(auditor,usuario);
                         }
                     }

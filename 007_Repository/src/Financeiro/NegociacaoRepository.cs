@@ -139,10 +139,10 @@ namespace Repository.Financeiro
                         if (conta == null || conta.EmpresaID != usuario.EmpresaID || conta.EstabelecimentoID != usuario.EstabelecimentoID)
                             throw new Exception("Conta a Receber não encontrada, Total da Conta: " + item.Total.ToString("N"));
 
-                        if (conta.Situacao != (byte)ContaSituacao.Aberta && conta.Situacao != (byte)ContaSituacao.Estornada)
+                        if (conta.Situacao != (byte)ContaSituacao.Aberto && conta.Situacao != (byte)ContaSituacao.Estornada)
                             throw new Exception("Conta não se encontra aberta ou estornada para poder Negociar");
 
-                        if (conta.Tipo != (byte)ContaTipo.Receber)
+                        if (conta.Tipo != (byte)ContaTipo.ContaReceber)
                             throw new Exception("Conta selecionada não é uma conta a receber");
 
 
@@ -222,8 +222,8 @@ namespace Repository.Financeiro
                         // Saved per receivable so the audit entry below sees the updated state. It
                         // stays uncommitted until the final Commit.
                         context.SaveChanges(usuario);
-                        var conat =  conta.Tipo == (byte)ContaTipo.Pagar ? "Contas a Pagar" : "Contas a Receber";
-                        var contar= conta.Tipo == (byte)ContaTipo.Pagar ? "Financeiro/ContaPagar" : "Financeiro/ContaReceber";
+                        var conat =  conta.Tipo == (byte)ContaTipo.ContaPagar ? "Contas a Pagar" : "Contas a Receber";
+                        var contar= conta.Tipo == (byte)ContaTipo.ContaPagar ? "Financeiro/ContaPagar" : "Financeiro/ContaReceber";
 
                         // The audit entry is a JSON-like list of fields with empty "anterior"
                         // values. DataAutorizacao was set above, so .Value cannot throw here.
@@ -282,7 +282,7 @@ namespace Repository.Financeiro
                         {
                             var conta = new Conta
                             {
-                                Tipo = (byte)ContaTipo.Receber,
+                                Tipo = (byte)ContaTipo.ContaReceber,
                                 TipoPagamento = (byte)ContaTipoPagamento.Negociacao,
                                 TipoOcorrencia = (byte)ContaTipoOcorrencia.Negociacao,
                                 EmpresaID = negociacao.EmpresaID,
@@ -316,7 +316,7 @@ namespace Repository.Financeiro
                             var contaPagamento = new ContaPagamento
                             {
                                 Data = conta.Vencimento,
-                                Situacao = (byte)ContaPagamentoSituacao.Aberta,
+                                Situacao = (byte)ContaPagamentoSituacao.Aberto,
                                 Total = p.Valor
                             };
 
@@ -470,17 +470,17 @@ namespace Repository.Financeiro
                     // SaveChanges, so a failed check leaves the receivables unchanged.
                     foreach (var Conta in negociacao.NegociacaoConta)
                     {
-                        Conta.Conta.Situacao = (byte)ContaSituacao.Aberta;
+                        Conta.Conta.Situacao = (byte)ContaSituacao.Aberto;
                     }
 
                     // Any instalment that is paid, cancelled, reversed, negotiated or partly paid
                     // blocks the whole cancellation.
                     foreach (var contaNova in negociacao.NegociacaoNovaConta)
                     {
-                        if (contaNova.Conta.Situacao == (byte)ContaSituacao.Liquidada)
+                        if (contaNova.Conta.Situacao == (byte)ContaSituacao.Pago)
                             throw new Exception("Tem conta que está paga, por isso não é permitido essa ação");
 
-                        if (contaNova.Conta.Situacao == (byte)ContaSituacao.Cancelada)
+                        if (contaNova.Conta.Situacao == (byte)ContaSituacao.Cancelado)
                             throw new Exception("Tem conta que está cancelada, por isso não é permitido essa ação");
 
                         if (contaNova.Conta.Situacao == (byte)ContaSituacao.Estornada)
@@ -492,7 +492,7 @@ namespace Repository.Financeiro
                         if (contaNova.Conta.ContaPagamento.Any(x => x.Situacao == (byte)ContaPagamentoSituacao.Parcial))
                             throw new Exception("Tem conta que está paga parcialmente, por isso não é permitido essa ação");
 
-                        contaNova.Conta.Situacao = (byte)ContaSituacao.Cancelada;
+                        contaNova.Conta.Situacao = (byte)ContaSituacao.Cancelado;
                         contaNova.Conta.CanceladoMotivo = motivo;
 
                         // The cheque goes back to open with a history entry. A null or zero

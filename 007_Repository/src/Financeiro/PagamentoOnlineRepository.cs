@@ -56,7 +56,7 @@ namespace Repository.Financeiro
 
                 if (forma.Tipo == (byte)Enumerador.Financeiro.FormaPagamentoTipo.PagamentoOnline)
                 {
-                    if (forma.Modelo == (byte)Enumerador.FormaPagamentoModelo.Dinamico)
+                    if (forma.Modelo == (byte)Enumerador.Financeiro.CarteiraDigitalModelo.Dinamico)
                     {
                         if(!forma.Fintech.HasValue)
                         {
@@ -126,7 +126,7 @@ namespace Repository.Financeiro
 
                 if (model.FormaPagamento.Tipo == (byte)Enumerador.Financeiro.FormaPagamentoTipo.PagamentoOnline)
                 {
-                    if (model.FormaPagamento.Modelo == (byte)Enumerador.FormaPagamentoModelo.Dinamico)
+                    if (model.FormaPagamento.Modelo == (byte)Enumerador.Financeiro.CarteiraDigitalModelo.Dinamico)
                     {
                         if (!model.FormaPagamento.Fintech.HasValue)
                         {

@@ -380,11 +380,11 @@ namespace Repository.Financeiro
                     if (pagamento == null || pagamento.EmpresaID != usuario.EmpresaID)
                         throw new Exception("Pagamento não encontrado");
                     
-                    if (pagamento.Situacao == (byte)SituacaoPagamento.Autorizado)
+                    if (pagamento.Situacao == (byte)Enumerador.Financeiro.PagamentoSituacao.Pago)
                         throw new Exception("Pagamento já está autorizado");
                     
                     pagamento.DataAutorizacao = DateTime.Now;
-                    pagamento.Situacao = (byte)SituacaoPagamento.Autorizado;
+                    pagamento.Situacao = (byte)Enumerador.Financeiro.PagamentoSituacao.Pago;
                     pagamento.UsuarioAutorizacaoID = usuario.Id;
 
                     var autorizacaoRepository = new AutorizacaoRepository(context);
@@ -406,13 +406,13 @@ namespace Repository.Financeiro
 
                     foreach (var itemPag in pagamento.PagamentoItem)
                     {
-                        itemPag.Situacao = (byte)SituacaoPagamento.Autorizado;
+                        itemPag.Situacao = (byte)Enumerador.Financeiro.PagamentoSituacao.Pago;
                     }
 
                     var contasA = new ContaPagamentoRepository(context).ObterTodos().Where(x => x.PagamentoID == pagamento.ID);
                     foreach (var item in contasA)
                     {
-                        item.Situacao = (byte)SituacaoPagamento.Autorizado;
+                        item.Situacao = (byte)Enumerador.Financeiro.PagamentoSituacao.Pago;
                     }
 
                     foreach (var item in contasA)
@@ -452,7 +452,7 @@ namespace Repository.Financeiro
                     var pagamento = ObterPorId(id);
                     if (pagamento == null || pagamento.EmpresaID != usuario.EmpresaID)
                         throw new Exception("Pagamento não encontrado");
-                    if(pagamento.Situacao != (byte)SituacaoPagamento.Digitado)
+                    if(pagamento.Situacao != (byte)Enumerador.Financeiro.PagamentoSituacao.Aberto)
                         throw new Exception("Só pode excluir um Pagamento caso esteja aberto");
 
                     context.Pagamento.Remove(pagamento);
@@ -679,7 +679,7 @@ namespace Repository.Financeiro
 	                                        AND P.EstabelecimentoID = {1}                                            
 	                                        AND P.DataAutorizacao BETWEEN '{2}' AND '{3}'
                                             AND P.Situacao = {4}
-                                            {5}", empresaID, estabelecimentoID, dataInicio, datafim, (byte)SituacaoPagamento.Autorizado, where);
+                                            {5}", empresaID, estabelecimentoID, dataInicio, datafim, (byte)Enumerador.Financeiro.PagamentoSituacao.Pago, where);
 
             return context.Database.SqlQuery<PagamentoPagoViewModel>(sql).ToList();
         }

@@ -95,7 +95,7 @@ namespace Repository.Financeiro
             // the query below returns only authorized transfers that are not yet reconciled. The
             // list is materialized first, and the Contains on it becomes an IN list in SQL.
             ids.AddRange(context.ConciliacaoBancariaTransacaoReferencia.Where(c =>
-                    c.ConciliacaoBancariaTransacao.ConciliacaoBancaria.Situacao == (byte)Enumerador.ConciliacaoBancariaSituacao.Autorizado &&
+                    c.ConciliacaoBancariaTransacao.ConciliacaoBancaria.Situacao == (byte)Enumerador.Financeiro.ConciliacaoBancariaSituacao.Conciliado &&
                     c.TransferenciaContaID != null).Select(s => s.TransferenciaContaID.Value));
             return context.TransferenciaConta.AsNoTracking().Where(x => x.Data.CompareTo(dataInicio) >= 0 && x.Data.CompareTo(datafim) <= 0 && (x.ContaFinanceiraOrigemID == contaFinanceiraId || x.ContaFinanceiraDestinoID == contaFinanceiraId) && x.Situacao == (byte)Enumerador.Financeiro.TransferenciaContaSituacao.Autorizado && !ids.Contains(x.ID)).ToList();
         }

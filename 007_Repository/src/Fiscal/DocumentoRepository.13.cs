@@ -89,7 +89,7 @@ namespace Repository.Fiscal
 						// Model, nature, company, establishment and status are set by the server
 						// and never taken from the client.
 						documento.Modelo = operacao.Modelo;
-						documento.Natureza = (short)NaturezaOperacao.Saida;
+						documento.Natureza = (short)Enumerador.Fiscal.DocumentoNatureza.Saida;
 						//Pega o ID da empresa e estabelecimento no usuario que esta logado
 						documento.EmpresaID = usuario.EmpresaID;
 						documento.EstabelecimentoID = usuario.EstabelecimentoID;

@@ -23,7 +23,7 @@ namespace Repository.Fiscal
         {
             return context.Documento.Where(x => x.EmpresaID == empresaId &&
                                                 x.Situacao == 4 &&
-                                                x.SincronizacaoStatus == (int)SincronizacaoStatus.aguardandoSincronizacao).ToList();
+                                                x.SincronizacaoStatus == (int)Enumerador.Fiscal.SincronizacaoStatus.aguardandoSincronizacao).ToList();
         }
 
         /// <summary>
@@ -34,7 +34,7 @@ namespace Repository.Fiscal
         {
             return context.Documento.Where(x => x.EmpresaID == empresaId &&
                                                 x.Situacao == 5 &&
-                                                x.SincronizacaoStatus == (int)SincronizacaoStatus.aguardandoSincronizacao).ToList();
+                                                x.SincronizacaoStatus == (int)Enumerador.Fiscal.SincronizacaoStatus.aguardandoSincronizacao).ToList();
         }
 
         /// <summary>

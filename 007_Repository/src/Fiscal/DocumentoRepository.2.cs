@@ -67,12 +67,12 @@ namespace Repository.Fiscal
                                 throw new Exception("Participante não tem CNPJ cadastrado");
                         }
                     }
-                    if(documento.TipoEmissao == (byte)TipoEmissao.Emissao)
+                    if(documento.TipoEmissao == (byte)Enumerador.Fiscal.TipoEmissao.EmissaoPropria)
                     {
                         if (documento.IndFormaPagamento is null)
                             throw new Exception("Forma de Pagamento Obrigatório");
                     }
-                    if (documento.TipoEmissao == (byte)TipoEmissao.Emissao)
+                    if (documento.TipoEmissao == (byte)Enumerador.Fiscal.TipoEmissao.EmissaoPropria)
                     {
                         if (documento.NaturezaOperacaoID is null)
                             throw new Exception("Natureza da Operação Obrigatório");
@@ -84,14 +84,14 @@ namespace Repository.Fiscal
                         throw new Exception("Operação não encontrada");
                     // Modelo is stored as text, so the enum value is converted to a string before
                     // it is compared.
-                    if (operacao.Modelo == ((int)OperacaoModelo.NaoEspedifico).ToString())
+                    if (operacao.Modelo == ((int)OperacaoModelo.Normal).ToString())
                         throw new Exception("Modelo de Operação inválida para DF-e");
-                    if (documento.TipoEmissao == (byte)TipoEmissao.Emissao)
+                    if (documento.TipoEmissao == (byte)Enumerador.Fiscal.TipoEmissao.EmissaoPropria)
                     {
                         if (documento.FinalidadeEmissao is null)
                             throw new Exception("Finalidade Obrigatório");
                     }
-                    if (documento.TipoEmissao == (byte)TipoEmissao.Emissao)
+                    if (documento.TipoEmissao == (byte)Enumerador.Fiscal.TipoEmissao.EmissaoPropria)
                     {
                         if (documento.FinalidadeEmissao == (byte)Enumerador.Fiscal.DocumentoDFEFinalidadeEmissao.Devolucao_de_mercadoria)
                         {
@@ -153,7 +153,7 @@ namespace Repository.Fiscal
                         // For this product type, lot, manufacture and series data are appended to
                         // the additional info, unless that text already contains "SERIE" in any
                         // letter case. Each lot ends with ";".
-                        if (item.ProdutoTipo == (byte)TipoProduto.PRODUTO_ARMAMENTO)
+                        if (item.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Armamento)
                         {
                             if (string.IsNullOrEmpty(documentoItem.InformacaoAdicional) || !documentoItem.InformacaoAdicional.ToUpper().Contains("SERIE"))
                             {
@@ -184,7 +184,7 @@ namespace Repository.Fiscal
                         }
                     }
 
-                    if (documento.SincronizacaoTipo == (byte)SincronizacaoTipo.Lista)
+                    if (documento.SincronizacaoTipo == (byte)Enumerador.Fiscal.SincronizacaoTipo.Lista)
                     {
                         // List-sync documents keep the date they were sent with, but the time of
                         // day is replaced with the current server time. Other documents are
@@ -343,16 +343,16 @@ namespace Repository.Fiscal
                             if (operacao.Tipo == (byte)Enumerador.Fiscal.OperacaoTipo.Todos)
                                 throw new Exception("Tipo da operação não aceita pra emissão de DFe.");
                             if (operacao.Tipo == (byte)Enumerador.Fiscal.OperacaoTipo.Entrada)
-                                documento.Natureza = (short)OperacaoNatureza.Debito;
+                                documento.Natureza = (short)Enumerador.Fiscal.DocumentoNatureza.Saida;
                             if (operacao.Tipo == (byte)Enumerador.Fiscal.OperacaoTipo.Saida)
-                                documento.Natureza = (short)OperacaoNatureza.Credito;
+                                documento.Natureza = (short)Enumerador.Fiscal.DocumentoNatureza.Entrada;
 
                             documento.EmpresaID = usuario.EmpresaID;
                             documento.EstabelecimentoID = usuario.EstabelecimentoID;
 
-                            if (documento.SincronizacaoTipo == (byte)SincronizacaoTipo.Lista)
-                                documento.Situacao = (byte)DocumentoSituacao.DFe;
-                            documento.TipoEmissao = (byte)TipoEmissao.Emissao;
+                            if (documento.SincronizacaoTipo == (byte)Enumerador.Fiscal.SincronizacaoTipo.Lista)
+                                documento.Situacao = (byte)Enumerador.Fiscal.DocumentoDFESituacao.Pendente;
+                            documento.TipoEmissao = (byte)Enumerador.Fiscal.TipoEmissao.EmissaoPropria;
                             Random random = new Random();
                             // The numeric code is a random value from 99999999 to 999999998. The
                             // upper bound of Next is exclusive, so the code has 8 or 9 digits.
@@ -497,7 +497,7 @@ namespace Repository.Fiscal
                             // The transport collection is cleared when the document has any
                             // transporter type other than none. The edit branch applies the same
                             // condition.
-                            if (documento.TransportadorTipo != (byte)OperacaoTransportadorTipo.SemTransportador)
+                            if (documento.TransportadorTipo != (byte)Enumerador.Fiscal.OperacaoTransportadorTipo.SemTransportador)
                                 documento.DocumentoTransportador = new Collection<DocumentoTransportador>();
 
                             if (validaDocumento)
@@ -540,9 +540,9 @@ namespace Repository.Fiscal
 
                             // Authorized or cancelled notes cannot be edited while TipoEmissao is
                             // Emissao. Other emission types skip this check.
-                            if (documento.TipoEmissao == (byte)TipoEmissao.Emissao && doc.Situacao == (byte)DocumentoSituacao.NFeAutorizado)
+                            if (documento.TipoEmissao == (byte)Enumerador.Fiscal.TipoEmissao.EmissaoPropria && doc.Situacao == (byte)Enumerador.Fiscal.DocumentoDFESituacao.Autorizado)
                                 throw new Exception("Nota autorizada, por isso não é permitida editar esse documento");
-                            if (documento.TipoEmissao == (byte)TipoEmissao.Emissao && doc.Situacao == (byte)DocumentoSituacao.NFeCancelado)
+                            if (documento.TipoEmissao == (byte)Enumerador.Fiscal.TipoEmissao.EmissaoPropria && doc.Situacao == (byte)Enumerador.Fiscal.DocumentoDFESituacao.Cancelado)
                                 throw new Exception("Nota cancelada, por isso não é permitida editar esse documento");
 
                             if (validaDocumento)
@@ -976,7 +976,7 @@ namespace Repository.Fiscal
                             // Placa, veículo, município and RNTC on the header are cleared, and
                             // the transport list is reset, whenever a transporter type is set.
                             // They are kept only when the type is none.
-                            if ((int?)doc.TransportadorTipo != (int)OperacaoTransportadorTipo.SemTransportador)
+                            if ((int?)doc.TransportadorTipo != (int)Enumerador.Fiscal.OperacaoTransportadorTipo.SemTransportador)
                             {
                                 doc.TransportadorPlaca = "";
                                 doc.TransportadorVeiculo = "";
@@ -1233,13 +1233,13 @@ namespace Repository.Fiscal
                             // Stock adjustments and transfers listed in the document's
                             // integrations are marked as imported, but only when they belong to
                             // the user's company. IDs that are not found are skipped silently.
-                            if (item.Tipo == (int)TipoIntegracao.ACERTOAJUSTE)
+                            if (item.Tipo == (int)Enumerador.Estoque.EstoqueMovimentacaoTipo.AcertoAjuste)
                             {
                                 var acertoAjuste = context.AcertoAjuste.FirstOrDefault(f => f.ID == item.IntegracaoID && f.EmpresaID == usuario.EmpresaID);
                                 if (acertoAjuste != null)
                                     acertoAjuste.Importado = true;
                             }
-                            else if (item.Tipo == (int)TipoIntegracao.TRANSFERENCIAESTOQUE)
+                            else if (item.Tipo == (int)Enumerador.Estoque.EstoqueMovimentacaoTipo.TransferenciaEstoque)
                             {
                                 var transferencia = context.TransferenciaEstoque.FirstOrDefault(f => f.ID == item.IntegracaoID && f.EmpresaID == usuario.EmpresaID);
                                 if (transferencia != null)

@@ -48,7 +48,7 @@ namespace Repository.Fiscal
                     // Service and withholding taxes carry no CST in the form, so the first
                     // SituacaoTributaria is assigned. This keeps the required-field check below
                     // from failing. The lookup throws if the table is empty.
-                    if (formulaTributo.TipoTributo == (byte)TributoTipo.ISSQN || formulaTributo.TipoTributo == (byte)TributoTipo.IRRF || formulaTributo.TipoTributo == (byte)TributoTipo.INSS || formulaTributo.TipoTributo == (byte)TributoTipo.CSLL)
+                    if (formulaTributo.TipoTributo == (byte)TributoTipo.ISS || formulaTributo.TipoTributo == (byte)TributoTipo.IR || formulaTributo.TipoTributo == (byte)TributoTipo.INSS || formulaTributo.TipoTributo == (byte)TributoTipo.CSLL)
                     {
                         formulaTributo.SituacaoTributariaID = context.SituacaoTributaria.FirstOrDefault().ID;
                     }
@@ -576,7 +576,7 @@ namespace Repository.Fiscal
                             }
                             break;
 
-                        case TributoTipo.ISSQN:
+                        case TributoTipo.ISS:
                             itemTributo.Tipo = formulaTributo.FormulaTributo.Tipo;
                             itemTributo.Aliquota = formulaTributo.FormulaTributo.Aliquota;
                             if (itemTributo.Aliquota > 0)
@@ -590,7 +590,7 @@ namespace Repository.Fiscal
                             itemTributo.CST = "";
                             break;
 
-                        case TributoTipo.IRRF:
+                        case TributoTipo.IR:
                             itemTributo.Tipo = formulaTributo.FormulaTributo.Tipo;
                             itemTributo.Aliquota = formulaTributo.FormulaTributo.Aliquota;
                             if (itemTributo.Aliquota > 0)

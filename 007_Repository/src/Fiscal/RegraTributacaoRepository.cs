@@ -70,8 +70,8 @@ namespace Repository.Fiscal
                         // Types must agree unless either side is Geral. Example: a rule of type A
                         // on an operation of type B is rejected, but a Geral rule on a type B
                         // operation is accepted.
-                        if (regra.Tipo != (int)Descricao.EnumTipoRegraTributacao.Geral &&
-                            operacao.Tipo != (int)Descricao.EnumTipoRegraTributacao.Geral &&
+                        if (regra.Tipo != (int)Enumerador.Fiscal.OperacaoTipo.Todos &&
+                            operacao.Tipo != (int)Enumerador.Fiscal.OperacaoTipo.Todos &&
                             regra.Tipo != operacao.Tipo)
                         {
                             throw new Exception("Tipo da Regra Tributação é diferente do Tipo da Operação");
@@ -925,7 +925,7 @@ namespace Repository.Fiscal
             // NCM tier. Unlike the product tier, a Geral rule is accepted as well as one of the
             // exact Tipo. Among several candidates, FirstOrDefault takes whichever the list yields
             // first, so there is no further ranking.
-            item = regras.FirstOrDefault(x => (x.Tipo == parametro.Tipo || x.Tipo == (int)Descricao.EnumTipoRegraTributacao.Geral)
+            item = regras.FirstOrDefault(x => (x.Tipo == parametro.Tipo || x.Tipo == (int)Enumerador.Fiscal.OperacaoTipo.Todos)
                 && x.RegraTributacaoNCM.Any(n => n.NCMID == parametro.NCMID));
             if (item != null)
             {
@@ -933,7 +933,7 @@ namespace Repository.Fiscal
             }
 
             // NBS tier, matched the same way as NCM. It is tried only after no NCM link matched.
-            item = regras.FirstOrDefault(x => (x.Tipo == parametro.Tipo || x.Tipo == (int)Descricao.EnumTipoRegraTributacao.Geral)
+            item = regras.FirstOrDefault(x => (x.Tipo == parametro.Tipo || x.Tipo == (int)Enumerador.Fiscal.OperacaoTipo.Todos)
                 && x.RegraTributacaoNBS.Any(n => n.NBSID == parametro.NBSID));
             if (item != null)
             {
@@ -1006,7 +1006,7 @@ namespace Repository.Fiscal
             // A Geral rule for the tax group is returned only when both UF and municipality were
             // given. Otherwise the lookup falls through to the last tier, and this result is
             // overwritten.
-            item = regras.FirstOrDefault(x => x.Tipo == (int)Descricao.EnumTipoRegraTributacao.Geral
+            item = regras.FirstOrDefault(x => x.Tipo == (int)Enumerador.Fiscal.OperacaoTipo.Todos
                 && x.GrupoTributacaoID == parametro.GrupoTributacaoID);
             if (item != null && parametro.UFID != 0 && parametro.MunicipioID != 0)
             {
@@ -1015,7 +1015,7 @@ namespace Repository.Fiscal
 
             // Last resort: any rule of the exact Tipo or Geral for the same operation. If nothing
             // matches, the exception below is the only failure GetRegra reports.
-            item = regras.FirstOrDefault(x => (x.Tipo == parametro.Tipo || x.Tipo == (int)Descricao.EnumTipoRegraTributacao.Geral)
+            item = regras.FirstOrDefault(x => (x.Tipo == parametro.Tipo || x.Tipo == (int)Enumerador.Fiscal.OperacaoTipo.Todos)
                 && x.OperacaoID == parametro.OperacaoID);
 
             if (item == null)

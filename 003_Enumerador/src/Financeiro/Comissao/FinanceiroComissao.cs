@@ -21,7 +21,10 @@ namespace Enumerador.Financeiro.Comissao
         Normal = 0,
 
         [Description("Processo")]
-        Processo = 1
+        Processo = 1,
+
+        [Description("Serviços produtivos")]
+        ServicosProdutivos = 2
     }
 
     /// <summary>
@@ -72,7 +75,13 @@ namespace Enumerador.Financeiro.Comissao
         Contrato = 2,
 
         [Description("Financeiro")]
-        Financeiro = 3
+        Financeiro = 3,
+
+        [Description("Todos")]
+        Todos = 4,
+
+        [Description("Conta")]
+        Conta = 5
     }
 
     public enum ComissaoItemTipo

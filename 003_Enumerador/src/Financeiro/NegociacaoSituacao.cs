@@ -1,0 +1,16 @@
+using System.ComponentModel;
+
+namespace Enumerador.Financeiro
+{
+    /// <summary>
+    /// Situation of a debt negotiation.
+    /// </summary>
+    public enum NegociacaoSituacao
+    {
+        [Description("Negociada")]
+        Negociada = 0,
+
+        [Description("Cancelado")]
+        Cancelado = 1
+    }
+}
