@@ -237,7 +237,7 @@ namespace Repository.Financeiro
                 }
                 catch (Exception ex)
                 {
-                    retorno.Message = ex.Exception();
+                    retorno.Message = Infra.Resource.InnerException.Exception(ex);
                 }
                 finally
                 {
@@ -555,7 +555,7 @@ namespace Repository.Financeiro
                 }
                 catch (Exception ex)
                 {
-                    retorno.Message = ex.Exception();
+                    retorno.Message = Infra.Resource.InnerException.Exception(ex);
                 }
                 finally
                 {

@@ -13,6 +13,7 @@ using System.Transactions;
 using ViewModels.Financeiro;
 using ViewModels.Integration;
 using Enumerador.Fiscal;
+using Enumerador.Financeiro;
 
 namespace Repository.Financeiro
 {

@@ -9,6 +9,7 @@ using System.Data.SqlClient;
 using System.Linq;
 using ViewModels.Financeiro;
 using ViewModels.Integration;
+using Enumerador.Financeiro;
 
 namespace Repository.Financeiro
 {

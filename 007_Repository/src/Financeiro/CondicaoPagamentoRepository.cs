@@ -16,6 +16,7 @@ using System.Linq.Expressions;
 using System.Text;
 using ViewModels.Componente;
 using ViewModels.Financeiro;
+using Enumerador.Financeiro;
 
 namespace Repository.Financeiro
 {

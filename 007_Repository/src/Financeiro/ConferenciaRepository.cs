@@ -14,6 +14,7 @@ using System.Linq.Expressions;
 using Models.Fiscal;
 using NFe.Classes;
 using Infra.Extensions;
+using Enumerador.Financeiro;
 
 namespace Repository.Financeiro
 {

@@ -579,7 +579,7 @@ namespace Repository.Financeiro
                         senhaConexao = Cryptography.Decodificar(baseDados.Conexao);
                     }
                 }
-                connection = Configuracao.GetConexao(connectionString, senhaConexao);
+                connection = Infra.Information.Configuracao.GetConexao(connectionString, senhaConexao);
             }
             catch (Exception er)
             {

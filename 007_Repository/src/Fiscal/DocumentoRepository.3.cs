@@ -211,7 +211,7 @@ namespace Repository.Fiscal
                 }
                 catch (Exception ex)
                 {
-                    throw new Exception(ex.Exception(false));
+                    throw new Exception(Infra.Resource.InnerException.Exception(ex, false));
                 }
                 finally
                 {

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
+using Repository.Seguranca;
 
 namespace Repository.Fiscal
 {
