@@ -12,6 +12,20 @@ namespace ViewModels.Financeiro
     /// </summary>
     public class ConciliacaoBancariaViewModel
     {
+        /// <summary>
+        /// Situation of a bank statement import; the numbers line up with ConciliacaoBancariaSituacao
+        /// and, for Finalizado, with the reconciled state of an account.
+        /// </summary>
+        public enum TiposSituacao
+        {
+            NaoImportado = 0,
+            Importado = 1,
+            Finalizado = 2,
+            Estornado = 4,
+            Auditado = 5,
+            NaoAuditado = 6
+        }
+
         public ConciliacaoBancariaViewModel()
         {
             ConciliacaoBancariaTransacao = new List<ConcilicaoBancariaTransacaoViewModel>();

@@ -8,6 +8,8 @@ namespace ViewModels.Financeiro
     /// </summary>
     public class ConciliacaoFinanceiraArquivoViewModel
     {
+        public string NumeroTitulo { get; set; }
+
         public DateTime DataCredito { get; set; }
 
         public string Loja { get; set; }

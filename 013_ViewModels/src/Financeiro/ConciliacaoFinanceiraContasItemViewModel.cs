@@ -7,6 +7,24 @@ namespace ViewModels.Financeiro
     /// </summary>
     public class ConciliacaoFinanceiraContasItemViewModel
     {
+        /// <summary>How a statement line matched the accounts (Situacao).</summary>
+        public enum situacaoTipo
+        {
+            EncontradaSemProblemas = 0,
+            ContaNaoEncontrada = 1,
+            ContaNaoEncontradaNoArquivo = 2,
+            ContaBaixaNao = 3
+        }
+
+        /// <summary>Which field matched the line to its account (SituacaoConciliado), as SituacaoConciliadoFormatado names them.</summary>
+        public enum situacaoConciliadoTipo
+        {
+            CodigoAutorizacao = 0,
+            NSU = 1,
+            DataVenda = 2,
+            DataPrevistoRecebimento = 3
+        }
+
         public bool Marcado { get; set; }
         
         public byte Situacao { get; set; }

@@ -5,6 +5,14 @@ namespace ViewModels.Financeiro
 {
     public class DREFiltroViewModel
     {
+        /// <summary>Which date of the accounts the DRE period filters on (TipoPeriodo).</summary>
+        public enum TipoPeriodoDRE
+        {
+            Emissão = 0,
+            Vencimento = 1,
+            Pagamento = 2
+        }
+
         public string Inicio { get; set; }
         public string Fim { get; set; }
 
