@@ -19,7 +19,7 @@ namespace ViewModels.Movimentacao
 
         public decimal? COFINSAliquotaST { get; set; }
 
-        public decimal COFINSBaseCalculo { get; set; }
+        public decimal? COFINSBaseCalculo { get; set; }
 
         public decimal? COFINSBaseCalculoST { get; set; }
 
@@ -39,9 +39,9 @@ namespace ViewModels.Movimentacao
 
         public byte COFINSTributoTipo { get; set; }
 
-        public decimal COFINSValor { get; set; }
+        public decimal? COFINSValor { get; set; }
 
-        public decimal COFINSValorST { get; set; }
+        public decimal? COFINSValorST { get; set; }
 
         public decimal? CSLLAliquota { get; set; }
 
@@ -71,7 +71,7 @@ namespace ViewModels.Movimentacao
 
         public decimal? ICMSAliquotaST { get; set; }
 
-        public decimal ICMSBaseCalculo { get; set; }
+        public decimal? ICMSBaseCalculo { get; set; }
 
         public decimal? ICMSBaseCalculoST { get; set; }
 
@@ -101,9 +101,9 @@ namespace ViewModels.Movimentacao
 
         public byte ICMSTributoTipo { get; set; }
 
-        public decimal ICMSValor { get; set; }
+        public decimal? ICMSValor { get; set; }
 
-        public decimal ICMSValorST { get; set; }
+        public decimal? ICMSValorST { get; set; }
 
         public decimal? INSSAliquota { get; set; }
 
@@ -121,7 +121,7 @@ namespace ViewModels.Movimentacao
 
         public decimal? IPIAliquotaST { get; set; }
 
-        public decimal IPIBaseCalculo { get; set; }
+        public decimal? IPIBaseCalculo { get; set; }
 
         public decimal? IPIBaseCalculoST { get; set; }
 
@@ -145,9 +145,9 @@ namespace ViewModels.Movimentacao
 
         public byte IPITributoTipo { get; set; }
 
-        public decimal IPIValor { get; set; }
+        public decimal? IPIValor { get; set; }
 
-        public decimal IPIValorST { get; set; }
+        public decimal? IPIValorST { get; set; }
 
         public decimal? IRAliquota { get; set; }
 
@@ -213,7 +213,7 @@ namespace ViewModels.Movimentacao
 
         public decimal PISValor { get; set; }
 
-        public decimal PISValorST { get; set; }
+        public decimal? PISValorST { get; set; }
 
         public decimal PercFCPUFDestino { get; set; }
 
