@@ -12,31 +12,24 @@ using System.Windows.Forms;
 using AutoUpdaterDotNET;
 using Models.Movimentacao;
 using Infra;
-using Models.Desenvolvimento.Entidade;
-using Models.Desenvolvimento;
 using Models.Estoque;
 using System.Data.Entity.Core.Objects;
 using System.Data.Entity;
 using Enumerador.Estoque;
 using Enumerador;
 using Enumerador.Pdv;
-using ViewModels.Registro;
 using Enumerador.Financeiro;
-using Integration.Services;
 using Models.Pdv;
 using Models.Seguranca;
-using Models.Financeiro.Entidade;
 using Microsoft.AspNet.Identity;
-using ViewModels.Sincronizacao;
 using Models.dbo;
-using ACBr.Net.DFe.Core.Common;
 using ViewModels.Estoque;
 
 namespace Sincronizador
 {
     public partial class Principal : Form
     {
-        private string ExportaCaixaAbertos(EntitiesContext context,SincronizadorExportar sincronizadorExportar, string tabela)
+        internal string ExportaCaixaAbertos(EntitiesContext context,SincronizadorExportar sincronizadorExportar, string tabela)
         {
             // Takes the newest QUANTIDADE_EXPORTAR mobile sessions by ID, then re-sorts that batch
             // by start date and time so the oldest are sent first.
@@ -106,7 +99,7 @@ namespace Sincronizador
                 }
             }
         }
-        private void ExportarParticipantes(SincronizadorExportar sincronizadorExportar, Usuario usuarioLogado, bool exportarComErro)
+        internal void ExportarParticipantes(SincronizadorExportar sincronizadorExportar, Usuario usuarioLogado, bool exportarComErro)
         {
             try
             {

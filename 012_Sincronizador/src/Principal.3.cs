@@ -95,7 +95,7 @@ namespace Sincronizador
                     var factory = new ConnectionFactory
                     {
                         RequestedHeartbeat = 30,
-                        Uri = host
+                        Uri = new Uri(host)
                     };
                     using (var connection = factory.CreateConnection())
                     {

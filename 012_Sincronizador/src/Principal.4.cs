@@ -2,10 +2,7 @@ using Infra;
 using Microsoft.AspNet.Identity;
 using Models;
 using Models.Configuracao;
-using Models.Fiscal.ConversaoDTO;
-using Models.Gestor;
 using Models.Pdv;
-using Models.Pdv.dbo;
 using Models.Seguranca;
 using Newtonsoft.Json;
 using NLog;
@@ -14,6 +11,7 @@ using RestSharp;
 using ServiceExport;
 using ServiceImport;
 using Sincronizador.Services;
+using Sincronizador.Utils;
 using Sincronizador.Views;
 using System;
 using System.Collections.Generic;
@@ -24,7 +22,6 @@ using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using Models.Dre;
 using Integration;
 
 namespace Sincronizador
@@ -537,7 +534,7 @@ namespace Sincronizador
         {
             if (btnIniciar.Enabled)
             {
-                FormAtualizarAplicativo form = new FormAtualizarAplicativo();
+                FormAtualizarBancoDados form = new FormAtualizarBancoDados();
                 form.ShowDialog();
             }
             else

@@ -21,6 +21,7 @@ namespace Sincronizador
         public static int ReStartHora = 0;
         public static int ReStartMinuto = 0;
         public static string linkDownload = "";
+        public const int QUANTIDADE_EXPORTAR = 100;
 
         /// <summary>
         /// Ponto de entrada principal para o aplicativo.

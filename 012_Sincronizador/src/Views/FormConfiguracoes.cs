@@ -5,7 +5,7 @@ using System.Linq;
 using System.ServiceProcess;
 using System.Windows.Forms;
 
-using Model = Sincronizador.Models;
+using Model = Models;
 using Resource = Infra.Resource;
 using Security = Infra.Security.Cryptography;
 using Util = Infra.Resource.Util;
