@@ -34,7 +34,7 @@ namespace Sincronizador
             // Takes the newest QUANTIDADE_EXPORTAR mobile sessions by ID, then re-sorts that batch
             // by start date and time so the oldest are sent first.
             var caixasAbertos = context
-                .Caixa.Where(x => x.SincronizacaoFecharStatus == 0 && x.Dispositivo.Tipo == Enumerador.TerminalTipo.Mobile)
+                .Caixa.Where(x => x.SincronizacaoFecharStatus == 0 && x.Dispositivo.Tipo == (byte)Enumerador.Movimentacao.DispositivoTipo.Mobile)
                 .OrderByDescending(p => p.ID).Take(Program.QUANTIDADE_EXPORTAR).ToList()
                 .OrderBy(x => x.Inicio).ThenBy(x => x.InicioHora);
 
