@@ -1,0 +1,20 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace Models.Aeb
+{
+    [Table("Aeb.PedidoHistorico")]
+    public class PedidoHistorico
+    {
+        [Key]
+        public long ID { get; set; }
+        public Guid GUID { get; set; }
+        public DateTime Inclusao { get; set; }
+        public DateTime Edicao { get; set; }
+
+        public long PessoaID { get; set; }
+        public byte Tipo { get; set; }
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+using Models.Movimentacao;
+
+namespace Models.Configuracao
+{
+    [Table("Configuracao.DispositivoMarketPlace")]
+    public class DispositivoMarketPlace
+    {
+        [Key]
+        public long ID { get; set; }
+        public Guid GUID { get; set; }
+        public DateTime Inclusao { get; set; }
+        public DateTime Edicao { get; set; }
+
+        public int MarketPlaceID { get; set; }
+
+        public virtual MarketPlace MarketPlace { get; set; }
+
+        [NotMapped]
+        public string MarketPlaceGuid { get; set; }
+    }
+}

@@ -1,0 +1,38 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+using Models.dbo;
+
+namespace Models.Configuracao
+{
+    [Table("Configuracao.IntegracaoPOS")]
+    public class IntegracaoPOS
+    {
+        [Key]
+        public long ID { get; set; }
+        public Guid GUID { get; set; }
+        public DateTime Inclusao { get; set; }
+        public DateTime Edicao { get; set; }
+
+        public bool Ativo { get; set; }
+        public string Codigo { get; set; }
+        public int EmpresaID { get; set; }
+        public long EstabelecimentoID { get; set; }
+        public string Nome { get; set; }
+        public string NumeroReferenciaPOS { get; set; }
+        public string NumeroSerialPOS { get; set; }
+        public byte Tipo { get; set; }
+
+        public virtual Estabelecimento Estabelecimento { get; set; }
+
+        [NotMapped]
+        public string EdicaoFormatado { get; set; }
+        [NotMapped]
+        public string EstabelecimentoCodigo { get; set; }
+        [NotMapped]
+        public string EstabelecimentoGUID { get; set; }
+        [NotMapped]
+        public string InclusaoFormatado { get; set; }
+    }
+}

@@ -1,0 +1,41 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace Models.Movimentacao
+{
+    [Table("Movimentacao.MarketPlacePedido")]
+    public class MarketPlacePedido
+    {
+        [Key]
+        public long ID { get; set; }
+        public Guid GUID { get; set; }
+        public DateTime Inclusao { get; set; }
+        public DateTime Edicao { get; set; }
+
+        public byte AtendimentoTipo { get; set; }
+        public string ClienteNome { get; set; }
+        public DateTime DataPedido { get; set; }
+        public int EmpresaID { get; set; }
+        public byte MarketPlaceTipo { get; set; }
+        public long? MovimentoID { get; set; }
+        public byte Situacao { get; set; }
+        public string Telefone { get; set; }
+        public decimal Total { get; set; }
+
+        public virtual MarketPlace MarketPlace { get; set; }
+
+        [NotMapped]
+        public string MarketPlaceTipoNome { get; set; }
+        [NotMapped]
+        public string ReferenciaPequeno { get; set; }
+
+        public enum AtendimentoTipoEnum : byte
+        {
+            Delivery = 0,
+            Retirada = 1,
+            Local = 2
+        }
+    }
+}

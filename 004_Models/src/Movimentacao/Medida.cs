@@ -1,0 +1,27 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace Models.Movimentacao
+{
+    [Table("Movimentacao.Medida")]
+    public class Medida
+    {
+        [Key]
+        public int ID { get; set; }
+        public Guid GUID { get; set; }
+        public DateTime Inclusao { get; set; }
+        public DateTime Edicao { get; set; }
+
+        public string Codigo { get; set; }
+        public int EmpresaID { get; set; }
+        public string Nome { get; set; }
+        public string Sigla { get; set; }
+
+        [NotMapped]
+        public string EdicaoFormatado { get; set; }
+        [NotMapped]
+        public string InclusaoFormatado { get; set; }
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace Models.Movimentacao
+{
+    [Table("Movimentacao.MovimentoEndereco")]
+    public class MovimentoEndereco
+    {
+        [Key, DatabaseGenerated(DatabaseGeneratedOption.None)]
+        public long ID { get; set; }
+        public Guid GUID { get; set; }
+        public DateTime Inclusao { get; set; }
+        public DateTime Edicao { get; set; }
+
+        public virtual Movimento Movimento { get; set; }
+    }
+}

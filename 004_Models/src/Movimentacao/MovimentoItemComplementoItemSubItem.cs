@@ -1,0 +1,18 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace Models.Movimentacao
+{
+    [Table("Movimentacao.MovimentoItemComplementoItemSubItem")]
+    public class MovimentoItemComplementoItemSubItem
+    {
+        [Key]
+        public long ID { get; set; }
+        public Guid GUID { get; set; }
+        public DateTime Inclusao { get; set; }
+        public DateTime Edicao { get; set; }
+
+    }
+}
