@@ -7,6 +7,9 @@ using Models.Configuracao;
 
 namespace Models.Aeb
 {
+    /// <summary>
+    /// A room of an establishment, with its printer and the timers of its orders.
+    /// </summary>
     [Table("Aeb.Ambiente")]
     public class Ambiente
     {

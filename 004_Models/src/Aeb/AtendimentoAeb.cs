@@ -6,6 +6,9 @@ using Models.dbo;
 
 namespace Models.Aeb
 {
+    /// <summary>
+    /// A table or ticket of an establishment (numbered from De to Ate), of an AtendimentoTipo.
+    /// </summary>
     [Table("Aeb.AtendimentoAeb")]
     public class AtendimentoAeb
     {

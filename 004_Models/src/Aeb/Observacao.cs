@@ -6,6 +6,9 @@ using Models.dbo;
 
 namespace Models.Aeb
 {
+    /// <summary>
+    /// A standard note that can be attached to order lines.
+    /// </summary>
     [Table("Aeb.Observacao")]
     public class Observacao
     {

@@ -7,6 +7,10 @@ using System.Linq;
 
 namespace Models.Aeb
 {
+    /// <summary>
+    /// An open order of a table or ticket (AeB), its items and discounts, until it is closed
+    /// into a movement.
+    /// </summary>
     [Table("Aeb.Pedido")]
     public class Pedido
     {
@@ -37,14 +41,14 @@ namespace Models.Aeb
         public byte Tipo { get; set; }
         public decimal Total { get; set; }
 
-        public virtual Atendimento Atendimento { get; set; }
+        [ForeignKey("AtendimentoID")]
+        public virtual AtendimentoAeb Atendimento { get; set; }
         public virtual Estabelecimento Estabelecimento { get; set; }
         public virtual Pessoa Pessoa { get; set; }
 
         public virtual ICollection<PedidoHistorico> PedidoHistorico { get; set; }
         public virtual ICollection<PedidoItem> PedidoItem { get; set; }
         public virtual ICollection<PedidoItemDesconto> PedidoItemDesconto { get; set; }
-        public virtual ICollection<Comanda> Comanda { get; set; }
 
         [NotMapped]
         public string AberturaData { get; set; }
@@ -74,11 +78,12 @@ namespace Models.Aeb
         public string TipoNome { get; set; }
 
         /// <summary>
-        /// Service charge of the order: the sum of the commission values of its commissioned tickets.
+        /// Service charge of the order: the commission values of the commissioned tickets of its
+        /// active items (Status 0), as the commission of the sale is built from them.
         /// </summary>
         public decimal GetComissaoTotal()
         {
-            return Comanda == null ? 0 : Comanda.Where(w => w.Comissionado).Sum(s => s.ComissaoValor);
+            return ComandasComissionadas().Sum(s => s.ComissaoValor);
         }
 
         /// <summary>
@@ -86,8 +91,13 @@ namespace Models.Aeb
         /// </summary>
         public decimal GetComissaoPercentual()
         {
-            var comanda = Comanda?.FirstOrDefault(w => w.Comissionado);
+            var comanda = ComandasComissionadas().FirstOrDefault();
             return comanda == null ? 0 : comanda.ComissaoPercentual;
+        }
+
+        private IEnumerable<Comanda> ComandasComissionadas()
+        {
+            return (PedidoItem ?? new List<PedidoItem>()).Where(w => w.Status == 0 && w.Comanda != null).SelectMany(s => s.Comanda).Where(w => w.Comissionado);
         }
 
         public enum SituacaoPedido : byte
@@ -102,7 +112,6 @@ namespace Models.Aeb
             PedidoHistorico = new HashSet<PedidoHistorico>();
             PedidoItem = new HashSet<PedidoItem>();
             PedidoItemDesconto = new HashSet<PedidoItemDesconto>();
-            Comanda = new HashSet<Comanda>();
         }
     }
 }

@@ -5,6 +5,9 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Models.Aeb
 {
+    /// <summary>
+    /// A history entry of an order (e.g. blocked, unblocked).
+    /// </summary>
     [Table("Aeb.PedidoHistorico")]
     public class PedidoHistorico
     {
@@ -16,5 +19,8 @@ namespace Models.Aeb
 
         public long PessoaID { get; set; }
         public byte Tipo { get; set; }
+        public long PedidoID { get; set; }
+
+        public virtual Pedido Pedido { get; set; }
     }
 }

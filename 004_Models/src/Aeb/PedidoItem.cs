@@ -6,6 +6,9 @@ using Models.Movimentacao;
 
 namespace Models.Aeb
 {
+    /// <summary>
+    /// One line of a table or ticket order. Status 0 is an active line.
+    /// </summary>
     [Table("Aeb.PedidoItem")]
     public class PedidoItem
     {

@@ -6,6 +6,9 @@ using Models.Movimentacao;
 
 namespace Models.Aeb
 {
+    /// <summary>
+    /// A complement chosen for an order line.
+    /// </summary>
     [Table("Aeb.PedidoItemComplemento")]
     public class PedidoItemComplemento
     {
@@ -20,9 +23,11 @@ namespace Models.Aeb
         public string Observacao { get; set; }
         public decimal Qde { get; set; }
         public decimal Total { get; set; }
+        public long PedidoItemID { get; set; }
 
         public virtual Item Item { get; set; }
         public virtual Medida Medida { get; set; }
+        public virtual PedidoItem PedidoItem { get; set; }
 
         [NotMapped]
         public string ItemGUID { get; set; }

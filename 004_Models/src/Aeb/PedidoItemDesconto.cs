@@ -5,6 +5,9 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Models.Aeb
 {
+    /// <summary>
+    /// A discount given on an item of an order.
+    /// </summary>
     [Table("Aeb.PedidoItemDesconto")]
     public class PedidoItemDesconto
     {

@@ -6,6 +6,9 @@ using Models.Seguranca;
 
 namespace Models.Aeb
 {
+    /// <summary>
+    /// The removal of a quantity of an order line, by whom and why.
+    /// </summary>
     [Table("Aeb.PedidoItemExclusao")]
     public class PedidoItemExclusao
     {

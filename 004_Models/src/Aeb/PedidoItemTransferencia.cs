@@ -6,6 +6,9 @@ using Models.Seguranca;
 
 namespace Models.Aeb
 {
+    /// <summary>
+    /// The transfer of a quantity of an order line to or from another order.
+    /// </summary>
     [Table("Aeb.PedidoItemTransferencia")]
     public class PedidoItemTransferencia
     {

@@ -5,6 +5,9 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Models.Aeb
 {
+    /// <summary>
+    /// A note attached to an order line.
+    /// </summary>
     [Table("Aeb.PedidoObservacao")]
     public class PedidoObservacao
     {
@@ -14,5 +17,10 @@ namespace Models.Aeb
         public DateTime Inclusao { get; set; }
         public DateTime Edicao { get; set; }
 
+        public long PedidoItemID { get; set; }
+        public int ObservacaoID { get; set; }
+
+        public virtual PedidoItem PedidoItem { get; set; }
+        public virtual Observacao Observacao { get; set; }
     }
 }

@@ -5,6 +5,9 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Models.Aeb
 {
+    /// <summary>
+    /// A status of table and ticket orders; only the context lists it.
+    /// </summary>
     [Table("Aeb.PedidoStatus")]
     public class PedidoStatus
     {

@@ -6,6 +6,9 @@ using Models.Movimentacao;
 
 namespace Models.Configuracao
 {
+    /// <summary>
+    /// A marketplace enabled on a device.
+    /// </summary>
     [Table("Configuracao.DispositivoMarketPlace")]
     public class DispositivoMarketPlace
     {

@@ -6,6 +6,9 @@ using Models.dbo;
 
 namespace Models.Configuracao
 {
+    /// <summary>
+    /// A POS terminal of an establishment, known by its serial number.
+    /// </summary>
     [Table("Configuracao.IntegracaoPOS")]
     public class IntegracaoPOS
     {

@@ -5,9 +5,15 @@ using System.ComponentModel.DataAnnotations.Schema;
 using Models.dbo;
 using Models.Financeiro;
 using Models.Movimentacao;
+using Models.Fiscal;
+using Models.Estoque;
 
 namespace Models.Configuracao
 {
+    /// <summary>
+    /// One-to-one extension of PainelControle with the sales, till, purchase and order settings,
+    /// keyed by the panel's ID.
+    /// </summary>
     [Table("Configuracao.PainelControleMovimentacao")]
     public class PainelControleMovimentacao
     {

@@ -7,6 +7,10 @@ using Models.Fiscal;
 
 namespace Models.Movimentacao
 {
+    /// <summary>
+    /// A product, service or asset of the company: its stock, cost, tax and catalogue data,
+    /// with one collection per kind of child row (prices, units, suppliers, grids, lots…).
+    /// </summary>
     [Table("Movimentacao.Item")]
     public class Item
     {

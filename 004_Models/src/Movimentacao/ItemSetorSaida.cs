@@ -4,9 +4,13 @@ using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Models.dbo;
 using Models.dbo;
+using Models.Estoque;
 
 namespace Models.Movimentacao
 {
+    /// <summary>
+    /// The sector from which an item leaves, per establishment.
+    /// </summary>
     [Table("Movimentacao.ItemSetorSaida")]
     public class ItemSetorSaida
     {

@@ -5,6 +5,9 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Models.Movimentacao
 {
+    /// <summary>
+    /// A tare that applies to an item on the scale.
+    /// </summary>
     [Table("Movimentacao.ItemTara")]
     public class ItemTara
     {

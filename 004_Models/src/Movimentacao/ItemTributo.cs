@@ -6,6 +6,9 @@ using Models.Sped;
 
 namespace Models.Movimentacao
 {
+    /// <summary>
+    /// One tax rule of an item (ICMS, ST, IPI…), with the CFOPs it applies to.
+    /// </summary>
     [Table("Movimentacao.ItemTributo")]
     public class ItemTributo
     {

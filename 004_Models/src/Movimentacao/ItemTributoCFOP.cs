@@ -6,6 +6,9 @@ using Models.Sped;
 
 namespace Models.Movimentacao
 {
+    /// <summary>
+    /// A CFOP of an item's tax rule; Principal marks the default one.
+    /// </summary>
     [Table("Movimentacao.ItemTributoCFOP")]
     public class ItemTributoCFOP
     {

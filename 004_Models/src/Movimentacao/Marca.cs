@@ -5,6 +5,9 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Models.Movimentacao
 {
+    /// <summary>
+    /// A brand of items.
+    /// </summary>
     [Table("Movimentacao.Marca")]
     public class Marca
     {

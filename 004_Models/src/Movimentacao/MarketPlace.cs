@@ -7,6 +7,9 @@ using Models.Financeiro;
 
 namespace Models.Movimentacao
 {
+    /// <summary>
+    /// A marketplace or delivery platform integration of an establishment, with its credentials.
+    /// </summary>
     [Table("Movimentacao.MarketPlace")]
     public class MarketPlace
     {

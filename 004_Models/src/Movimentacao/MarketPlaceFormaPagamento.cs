@@ -7,6 +7,9 @@ using Models.Financeiro;
 
 namespace Models.Movimentacao
 {
+    /// <summary>
+    /// Maps a marketplace's payment code to a local payment method.
+    /// </summary>
     [Table("Movimentacao.MarketPlaceFormaPagamento")]
     public class MarketPlaceFormaPagamento
     {

@@ -5,6 +5,9 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Models.Movimentacao
 {
+    /// <summary>
+    /// An order received from a marketplace, linked to the movement created from it.
+    /// </summary>
     [Table("Movimentacao.MarketPlacePedido")]
     public class MarketPlacePedido
     {
@@ -23,8 +26,13 @@ namespace Models.Movimentacao
         public byte Situacao { get; set; }
         public string Telefone { get; set; }
         public decimal Total { get; set; }
+        public int MarketPlaceID { get; set; }
 
         public virtual MarketPlace MarketPlace { get; set; }
+        public virtual Movimento Movimento { get; set; }
+
+        public virtual ICollection<MarketPlacePedidoItem> MarketPlacePedidoItem { get; set; }
+        public virtual ICollection<MarketPlacePedidoPagamento> MarketPlacePedidoPagamento { get; set; }
 
         [NotMapped]
         public string MarketPlaceTipoNome { get; set; }
@@ -36,6 +44,12 @@ namespace Models.Movimentacao
             Delivery = 0,
             Retirada = 1,
             Local = 2
+        }
+
+        public MarketPlacePedido()
+        {
+            MarketPlacePedidoItem = new HashSet<MarketPlacePedidoItem>();
+            MarketPlacePedidoPagamento = new HashSet<MarketPlacePedidoPagamento>();
         }
     }
 }

@@ -5,6 +5,9 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Models.Movimentacao
 {
+    /// <summary>
+    /// One line of a marketplace order.
+    /// </summary>
     [Table("Movimentacao.MarketPlacePedidoItem")]
     public class MarketPlacePedidoItem
     {
@@ -14,5 +17,15 @@ namespace Models.Movimentacao
         public DateTime Inclusao { get; set; }
         public DateTime Edicao { get; set; }
 
+        public long MarketPlacePedidoID { get; set; }
+
+        public virtual MarketPlacePedido MarketPlacePedido { get; set; }
+
+        public virtual ICollection<MarketPlacePedidoItemSubItem> MarketPlacePedidoItemSubItem { get; set; }
+
+        public MarketPlacePedidoItem()
+        {
+            MarketPlacePedidoItemSubItem = new HashSet<MarketPlacePedidoItemSubItem>();
+        }
     }
 }

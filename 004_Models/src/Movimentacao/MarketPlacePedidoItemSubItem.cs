@@ -5,6 +5,9 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Models.Movimentacao
 {
+    /// <summary>
+    /// A sub-item (complement) of a marketplace order line.
+    /// </summary>
     [Table("Movimentacao.MarketPlacePedidoItemSubItem")]
     public class MarketPlacePedidoItemSubItem
     {
@@ -14,5 +17,8 @@ namespace Models.Movimentacao
         public DateTime Inclusao { get; set; }
         public DateTime Edicao { get; set; }
 
+        public long MarketPlacePedidoItemID { get; set; }
+
+        public virtual MarketPlacePedidoItem MarketPlacePedidoItem { get; set; }
     }
 }

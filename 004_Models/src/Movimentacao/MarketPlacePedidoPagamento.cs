@@ -5,6 +5,9 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Models.Movimentacao
 {
+    /// <summary>
+    /// A payment of a marketplace order.
+    /// </summary>
     [Table("Movimentacao.MarketPlacePedidoPagamento")]
     public class MarketPlacePedidoPagamento
     {
@@ -14,5 +17,8 @@ namespace Models.Movimentacao
         public DateTime Inclusao { get; set; }
         public DateTime Edicao { get; set; }
 
+        public long MarketPlacePedidoID { get; set; }
+
+        public virtual MarketPlacePedido MarketPlacePedido { get; set; }
     }
 }

@@ -5,6 +5,9 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Models.Movimentacao
 {
+    /// <summary>
+    /// A unit of measure (Sigla such as UN, KG).
+    /// </summary>
     [Table("Movimentacao.Medida")]
     public class Medida
     {

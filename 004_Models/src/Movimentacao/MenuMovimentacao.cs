@@ -5,6 +5,9 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Models.Movimentacao
 {
+    /// <summary>
+    /// A sales menu (price table and sequence of items) of the company.
+    /// </summary>
     [Table("Movimentacao.MenuMovimentacao")]
     public class MenuMovimentacao
     {

@@ -5,6 +5,9 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Models.Movimentacao
 {
+    /// <summary>
+    /// An entry of a sales menu: an item or a category, with its order.
+    /// </summary>
     [Table("Movimentacao.MenuMovimentacaoItem")]
     public class MenuMovimentacaoItem
     {

@@ -6,9 +6,14 @@ using Models.dbo;
 using Models.Aeb;
 using Models.Fiscal;
 using Models.Financeiro;
+using Models.Estoque;
 
 namespace Models.Movimentacao
 {
+    /// <summary>
+    /// A sale, purchase or other movement of goods: header, totals, fiscal totals, payments,
+    /// items and delivery data. The nested enums give the values of its byte codes.
+    /// </summary>
     [Table("Movimentacao.Movimento")]
     public class Movimento
     {
@@ -57,9 +62,7 @@ namespace Models.Movimentacao
         public bool IntegracaoAplicativoCashback { get; set; }
         public bool IntegracaoAplicativoEntrega { get; set; }
         public byte? MarketPlaceTipo { get; set; }
-        public string MarketPlaceTipoNome { get; set; }
         public byte Modalidade { get; set; }
-        public string ModalidadeNome { get; set; }
         public string Motivo { get; set; }
         public string MotivoUsuarioID { get; set; }
         public bool? NaoGeraFinanceiro { get; set; }
@@ -86,7 +89,6 @@ namespace Models.Movimentacao
         public byte SincronizacaoStatus { get; set; }
         public byte SincronizacaoTipo { get; set; }
         public byte Situacao { get; set; }
-        public string SituacaoNome { get; set; }
         public byte? Status { get; set; }
         public decimal SubTotal { get; set; }
         public byte Tipo { get; set; }
@@ -102,6 +104,9 @@ namespace Models.Movimentacao
         public decimal ValorICMSUFDestinatario { get; set; }
         public decimal ValorICMSUFRemetente { get; set; }
         public long? VendedorID { get; set; }
+        public int? PrioridadeID { get; set; }
+        public int? MarketPlaceID { get; set; }
+        public int? MovimentoMotivoID { get; set; }
 
         public virtual Caixa Caixa { get; set; }
         [ForeignKey("EntregadorID")]
@@ -114,7 +119,8 @@ namespace Models.Movimentacao
         public virtual Pedido Pedido { get; set; }
         public virtual Pessoa Pessoa { get; set; }
         public virtual Preco Preco { get; set; }
-        public virtual Prioridade Prioridade { get; set; }
+        [ForeignKey("PrioridadeID")]
+        public virtual OrdemServicoPrioridade Prioridade { get; set; }
         [ForeignKey("VendedorID")]
         public virtual Pessoa Vendedor { get; set; }
 
@@ -136,24 +142,31 @@ namespace Models.Movimentacao
         [NotMapped]
         public string EmissaoFormatado => Emissao.ToString("dd/MM/yyyy HH:mm");
         [NotMapped]
+        public string MarketPlaceTipoNome { get; set; }
+        [NotMapped]
+        public string ModalidadeNome { get; set; }
+        [NotMapped]
         public string PessoaNome { get; set; }
         [NotMapped]
         public string PrevisaoEntregaFormatado => PrevisaoEntrega.HasValue ? PrevisaoEntrega.Value.ToString("dd/MM/yyyy HH:mm") : "";
+        [NotMapped]
+        public string SituacaoNome { get; set; }
         [NotMapped]
         public string TotalFormatado => Total.ToString("N2");
 
         #region Enumeradores
         /// <summary>
-        /// Values of Situacao as the sale flow writes them.
+        /// Values of Situacao: 0 open, 1 closed, 2 cancelled (as Romaneio reads them), 3 reversed.
+        /// Processado and Cancelar are the names the till summary gives to closed and cancelled.
         /// </summary>
         public enum SituacaoMovimento : byte
         {
             Pendente = 0,
             Confirmado = 1,
-            Processado = 2,
-            Cancelar = 3,
-            Cancelado = 4,
-            Estornado = 5
+            Processado = 1,
+            Cancelado = 2,
+            Cancelar = 2,
+            Estornado = 3
         }
 
         public enum Situacoes : byte
@@ -167,7 +180,8 @@ namespace Models.Movimentacao
         public enum SituacaoENUM : byte
         {
             Pendente = 0,
-            Concluido = 1
+            Concluido = 1,
+            Cancelado = 2
         }
 
         /// <summary>

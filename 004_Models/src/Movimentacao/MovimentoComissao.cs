@@ -7,6 +7,9 @@ using Models.dbo;
 
 namespace Models.Movimentacao
 {
+    /// <summary>
+    /// The commission of one person (or department) on a movement.
+    /// </summary>
     [Table("Movimentacao.MovimentoComissao")]
     public class MovimentoComissao
     {
@@ -21,9 +24,12 @@ namespace Models.Movimentacao
         public long? PessoaID { get; set; }
         public byte Situacao { get; set; }
         public decimal Valor { get; set; }
+        public int? DepartamentoID { get; set; }
+        public long MovimentoID { get; set; }
 
         public virtual Departamento Departamento { get; set; }
         public virtual Pessoa Pessoa { get; set; }
+        public virtual Movimento Movimento { get; set; }
 
         [NotMapped]
         public string PessoaNome { get; set; }

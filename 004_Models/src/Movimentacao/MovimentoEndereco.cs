@@ -5,6 +5,9 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Models.Movimentacao
 {
+    /// <summary>
+    /// Delivery address of a movement; it shares the movement's key (one-to-one).
+    /// </summary>
     [Table("Movimentacao.MovimentoEndereco")]
     public class MovimentoEndereco
     {

@@ -6,6 +6,9 @@ using Models.Financeiro;
 
 namespace Models.Movimentacao
 {
+    /// <summary>
+    /// A payment of a movement, with its instalments and card (TEF) transactions.
+    /// </summary>
     [Table("Movimentacao.MovimentoFormaPagamento")]
     public class MovimentoFormaPagamento
     {
@@ -46,6 +49,7 @@ namespace Models.Movimentacao
         public virtual Movimento Movimento { get; set; }
 
         public virtual ICollection<MovimentoFormaPagamentoParcela> MovimentoFormaPagamentoParcela { get; set; }
+        public virtual ICollection<MovimentoFormaPagamentoTEF> MovimentoFormaPagamentoTEF { get; set; }
 
         [NotMapped]
         public string CondicaoPagamentoNome { get; set; }
@@ -57,6 +61,7 @@ namespace Models.Movimentacao
         public MovimentoFormaPagamento()
         {
             MovimentoFormaPagamentoParcela = new HashSet<MovimentoFormaPagamentoParcela>();
+            MovimentoFormaPagamentoTEF = new HashSet<MovimentoFormaPagamentoTEF>();
         }
     }
 }

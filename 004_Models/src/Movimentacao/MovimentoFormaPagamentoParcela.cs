@@ -5,6 +5,9 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Models.Movimentacao
 {
+    /// <summary>
+    /// One instalment of a movement's payment.
+    /// </summary>
     [Table("Movimentacao.MovimentoFormaPagamentoParcela")]
     public class MovimentoFormaPagamentoParcela
     {
@@ -17,5 +20,8 @@ namespace Models.Movimentacao
         public byte Sequencia { get; set; }
         public decimal Valor { get; set; }
         public DateTime Vencimento { get; set; }
+        public long MovimentoFormaPagamentoID { get; set; }
+
+        public virtual MovimentoFormaPagamento MovimentoFormaPagamento { get; set; }
     }
 }

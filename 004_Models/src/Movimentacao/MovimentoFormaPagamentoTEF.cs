@@ -6,6 +6,9 @@ using Models.Financeiro;
 
 namespace Models.Movimentacao
 {
+    /// <summary>
+    /// A card transaction (TEF/POS) of a payment, with its receipts and cancellation data.
+    /// </summary>
     [Table("Movimentacao.MovimentoFormaPagamentoTEF")]
     public class MovimentoFormaPagamentoTEF
     {

@@ -6,9 +6,15 @@ using Models.Sped;
 using Models.Aeb;
 using Models.dbo;
 using Models.Configuracao;
+using Models.Estoque;
+using Models.Fiscal;
 
 namespace Models.Movimentacao
 {
+    /// <summary>
+    /// One line of a movement. Valor keeps 10 decimals and Qde and Fator 4 (see EntitiesContext).
+    /// The NotMapped fields carry the codes and names of an XML import and the screen.
+    /// </summary>
     [Table("Movimentacao.MovimentoItem")]
     public class MovimentoItem
     {
@@ -69,6 +75,8 @@ namespace Models.Movimentacao
         public decimal ValorBruto { get; set; }
         public decimal ValorTotal { get; set; }
         public long? VendedorID { get; set; }
+        public int? DispositivoID { get; set; }
+        public long? OrcamentoID { get; set; }
 
         public virtual Dispositivo Dispositivo { get; set; }
         public virtual Item Item { get; set; }

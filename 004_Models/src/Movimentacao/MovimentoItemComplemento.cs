@@ -5,6 +5,9 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Models.Movimentacao
 {
+    /// <summary>
+    /// A complement group chosen for a movement line (e.g. toppings), with its items.
+    /// </summary>
     [Table("Movimentacao.MovimentoItemComplemento")]
     public class MovimentoItemComplemento
     {
@@ -17,8 +20,10 @@ namespace Models.Movimentacao
         public long ItemComplementoID { get; set; }
         public string Observacao { get; set; }
         public decimal Total { get; set; }
+        public long MovimentoItemID { get; set; }
 
         public virtual ItemComplemento ItemComplemento { get; set; }
+        public virtual MovimentoItem MovimentoItem { get; set; }
 
         public virtual ICollection<MovimentoItemComplementoItem> MovimentoItemComplementoItem { get; set; }
 

@@ -5,6 +5,9 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Models.Movimentacao
 {
+    /// <summary>
+    /// A sub-item of a chosen complement item.
+    /// </summary>
     [Table("Movimentacao.MovimentoItemComplementoItemSubItem")]
     public class MovimentoItemComplementoItemSubItem
     {
@@ -14,5 +17,8 @@ namespace Models.Movimentacao
         public DateTime Inclusao { get; set; }
         public DateTime Edicao { get; set; }
 
+        public long MovimentoItemComplementoItemID { get; set; }
+
+        public virtual MovimentoItemComplementoItem MovimentoItemComplementoItem { get; set; }
     }
 }

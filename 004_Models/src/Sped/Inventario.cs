@@ -6,6 +6,9 @@ using Models.Movimentacao;
 
 namespace Models.Sped
 {
+    /// <summary>
+    /// A stock inventory for the SPED (block H), with its items.
+    /// </summary>
     [Table("Sped.Inventario")]
     public class Inventario
     {

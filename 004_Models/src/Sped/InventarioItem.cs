@@ -6,6 +6,9 @@ using Models.Movimentacao;
 
 namespace Models.Sped
 {
+    /// <summary>
+    /// One item of a SPED inventory with its quantity, value and ICMS.
+    /// </summary>
     [Table("Sped.InventarioItem")]
     public class InventarioItem
     {
