@@ -1,0 +1,40 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace Models.Movimentacao
+{
+    /// <summary>
+    /// A sales target per month of the year for the company.
+    /// </summary>
+    [Table("Movimentacao.Meta")]
+    public class Meta
+    {
+        [Key]
+        public long ID { get; set; }
+        public Guid GUID { get; set; }
+        public DateTime Inclusao { get; set; }
+        public DateTime Edicao { get; set; }
+
+        public decimal Abril { get; set; }
+        public decimal Agosto { get; set; }
+        public decimal Dezembro { get; set; }
+        public int EmpresaID { get; set; }
+        public decimal Fevereiro { get; set; }
+        public decimal Janeiro { get; set; }
+        public decimal Julho { get; set; }
+        public decimal Junho { get; set; }
+        public decimal Maio { get; set; }
+        public decimal Marco { get; set; }
+        public string Nome { get; set; }
+        public decimal Novembro { get; set; }
+        public decimal Outubro { get; set; }
+        public decimal Setembro { get; set; }
+
+        [NotMapped]
+        public string EdicaoFormatado { get; set; }
+        [NotMapped]
+        public string InclusaoFormatado { get; set; }
+    }
+}
