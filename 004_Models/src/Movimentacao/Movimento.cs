@@ -5,8 +5,6 @@ using System.ComponentModel.DataAnnotations.Schema;
 using Models.dbo;
 using Models.Aeb;
 using Models.Fiscal;
-using Models.Financeiro;
-using Models.Estoque;
 
 namespace Models.Movimentacao
 {

@@ -2,12 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using Models.Sped;
-using Models.Aeb;
 using Models.dbo;
 using Models.Configuracao;
 using Models.Estoque;
-using Models.Fiscal;
 
 namespace Models.Movimentacao
 {
