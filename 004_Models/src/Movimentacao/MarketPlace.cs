@@ -33,8 +33,8 @@ namespace Models.Movimentacao
         public bool IntegracaoEntregaFacil { get; set; }
         public bool IntegrarComFrete { get; set; }
         public bool MapearDesconto { get; set; }
-        public long? MapearDescontoFormaPagamento2ID { get; set; }
-        public long? MapearDescontoFormaPagamentoID { get; set; }
+        public int? MapearDescontoFormaPagamento2ID { get; set; }
+        public int? MapearDescontoFormaPagamentoID { get; set; }
         public decimal? MapearDescontoPercentual { get; set; }
         public byte MapearDescontoPor { get; set; }
         public string MerchandId { get; set; }
