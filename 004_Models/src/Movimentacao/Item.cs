@@ -169,7 +169,7 @@ namespace Models.Movimentacao
         [NotMapped]
         public string CorNome { get; set; }
         [NotMapped]
-        public string EdicaoFormatado { get; set; }
+        public string EdicaoFormatado { get { return Edicao.ToString("dd/MM/yyyy HH:mm:ss"); } set { Edicao = Convert.ToDateTime(value); } }
         [NotMapped]
         public string FabricanteGuid { get; set; }
         [NotMapped]
@@ -185,7 +185,7 @@ namespace Models.Movimentacao
         [NotMapped]
         public string GrupoTributacaoNome { get; set; }
         [NotMapped]
-        public string InclusaoFormatado { get; set; }
+        public string InclusaoFormatado { get { return Inclusao.ToString("dd/MM/yyyy HH:mm:ss"); } set { Inclusao = Convert.ToDateTime(value); } }
         [NotMapped]
         public string MarcaGuid { get; set; }
         [NotMapped]

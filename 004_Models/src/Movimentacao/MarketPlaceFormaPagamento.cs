@@ -29,13 +29,13 @@ namespace Models.Movimentacao
         public virtual MarketPlace MarketPlace { get; set; }
 
         [NotMapped]
-        public string EdicaoFormatado { get; set; }
+        public string EdicaoFormatado { get { return Edicao.ToString("dd/MM/yyyy HH:mm:ss"); } set { Edicao = Convert.ToDateTime(value); } }
         [NotMapped]
         public string EstabelecimentoGuid { get; set; }
         [NotMapped]
         public string FormaPagamentoGuid { get; set; }
         [NotMapped]
-        public string InclusaoFormatado { get; set; }
+        public string InclusaoFormatado { get { return Inclusao.ToString("dd/MM/yyyy HH:mm:ss"); } set { Inclusao = Convert.ToDateTime(value); } }
         [NotMapped]
         public string MarketPlaceGuid { get; set; }
         [NotMapped]

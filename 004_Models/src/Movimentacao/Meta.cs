@@ -32,8 +32,8 @@ namespace Models.Movimentacao
         public decimal Setembro { get; set; }
 
         [NotMapped]
-        public string EdicaoFormatado { get; set; }
+        public string EdicaoFormatado { get { return Edicao.ToString("dd/MM/yyyy HH:mm:ss"); } set { Edicao = Convert.ToDateTime(value); } }
         [NotMapped]
-        public string InclusaoFormatado { get; set; }
+        public string InclusaoFormatado { get { return Inclusao.ToString("dd/MM/yyyy HH:mm:ss"); } set { Inclusao = Convert.ToDateTime(value); } }
     }
 }

@@ -138,7 +138,7 @@ namespace Models.Movimentacao
         [NotMapped]
         public long? AtendimentoID { get; set; }
         [NotMapped]
-        public string EmissaoFormatado => Emissao.ToString("dd/MM/yyyy HH:mm");
+        public string EmissaoFormatado => Emissao.ToString("dd/MM/yyyy HH:mm:ss");
         [NotMapped]
         public string MarketPlaceTipoNome { get; set; }
         [NotMapped]
@@ -146,7 +146,7 @@ namespace Models.Movimentacao
         [NotMapped]
         public string PessoaNome { get; set; }
         [NotMapped]
-        public string PrevisaoEntregaFormatado => PrevisaoEntrega.HasValue ? PrevisaoEntrega.Value.ToString("dd/MM/yyyy HH:mm") : "";
+        public string PrevisaoEntregaFormatado => PrevisaoEntrega.HasValue ? PrevisaoEntrega.Value.ToString("dd/MM/yyyy HH:mm:ss") : "";
         [NotMapped]
         public string SituacaoNome { get; set; }
         [NotMapped]
