@@ -94,7 +94,7 @@ namespace Models.Movimentacao
         /// A null Tipo gives an empty string instead of a lookup.
         /// </summary>
         [NotMapped]
-        public string TipoNome => this.Tipo == null ? "" : GenericEnum<EstoqueTipo>.GetDescription(Convert.ToByte(this.Tipo));
+        public string TipoNome => this.Tipo == null ? "" : GenericEnum<global::Enumerador.Estoque.EstoqueTipo>.GetDescription(Convert.ToByte(this.Tipo));
         /// <summary>
         /// Current stock worked out in memory and never persisted.
         /// </summary>

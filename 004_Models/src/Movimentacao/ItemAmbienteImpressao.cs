@@ -25,7 +25,7 @@ namespace Models.Movimentacao
         public Byte Modalidade { get; set; }
 
         public virtual dbo.Estabelecimento Estabelecimento { get; set; }
-        public virtual Estoque.Setor Setor { get; set; }
+        public virtual Models.Estoque.Setor Setor { get; set; }
         public virtual Aeb.Ambiente Ambiente { get; set; }
         public virtual Configuracao.Impressora Impressora { get; set; }
         public virtual Item Item { get; set; }

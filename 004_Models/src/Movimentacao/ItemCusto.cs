@@ -42,7 +42,7 @@ namespace Models.Movimentacao
         public virtual Movimento Movimento { get; set; }
         public virtual Manufatura.OrdemProducao OrdemProducao { get; set; }
         public virtual Medida Medida { get; set; }
-        public virtual Estoque.Setor Setor { get; set; }
+        public virtual Models.Estoque.Setor Setor { get; set; }
         public virtual dbo.Estabelecimento Estabelecimento { get; set; }
 
         /// <summary>

@@ -25,7 +25,7 @@ namespace Models.Movimentacao
         public Decimal? EstoqueMaximo { get; set; }
 
         public virtual dbo.Estabelecimento Estabelecimento { get; set; }
-        public virtual Estoque.Setor Setor { get; set; }
+        public virtual Models.Estoque.Setor Setor { get; set; }
         public virtual Item Item { get; set; }
 
         [NotMapped]

@@ -41,7 +41,7 @@ namespace Models.Movimentacao
 
         public virtual Item Item { get; set; }
         public virtual dbo.Estabelecimento Estabelecimento { get; set; }
-        public virtual Estoque.Setor Setor { get; set; }
+        public virtual Models.Estoque.Setor Setor { get; set; }
 
         [NotMapped]
         public string LinhaGuid { get; set; }

@@ -34,7 +34,7 @@ namespace Models.Movimentacao
         public virtual Item Item { get; set; }
         public virtual dbo.Estabelecimento Estabelecimento { get; set; }
         public virtual MovimentoItem MovimentoItem { get; set; }
-        public virtual Estoque.Setor Setor { get; set; }
+        public virtual Models.Estoque.Setor Setor { get; set; }
 
         /// <summary>
         /// Shows an empty string for a missing date and uses dd/MM/yyyy otherwise.

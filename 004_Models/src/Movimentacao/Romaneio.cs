@@ -101,7 +101,7 @@ namespace Models.Movimentacao
         {
             get
             {
-                return RomaneioItem.Where(w => w.Status != (byte)RomaneioItemStatus.Cancelado).Count();
+                return RomaneioItem.Where(w => w.Status != (byte)RomaneioItemStatus.Cancelou).Count();
             }
         }
 
@@ -113,7 +113,7 @@ namespace Models.Movimentacao
                 // Adds Movimento.Total over lines that are not cancelled and have a loaded
                 // Movimento. For example, 100.00 + 50.50 gives 150.50, and an empty manifest gives
                 // 0.
-                return RomaneioItem.Where(w => w.Movimento != null && w.Status != (byte)RomaneioItemStatus.Cancelado).Sum(x => x.Movimento.Total);
+                return RomaneioItem.Where(w => w.Movimento != null && w.Status != (byte)RomaneioItemStatus.Cancelou).Sum(x => x.Movimento.Total);
             }
         }
 
@@ -133,7 +133,7 @@ namespace Models.Movimentacao
             get
             {
                 // Same filter as Total, summing the freight instead.
-                return RomaneioItem.Where(w => w.Movimento != null && w.Status != (byte)RomaneioItemStatus.Cancelado).Sum(s => s.Movimento.Frete);
+                return RomaneioItem.Where(w => w.Movimento != null && w.Status != (byte)RomaneioItemStatus.Cancelou).Sum(s => s.Movimento.Frete);
             }
         }
 
@@ -155,7 +155,7 @@ namespace Models.Movimentacao
                 // is empty when no line qualifies.
                 var retorno = "";
 
-                foreach (var romaneioItem in RomaneioItem.Where(w => w.Movimento != null && w.Status != (byte)RomaneioItemStatus.Cancelado))
+                foreach (var romaneioItem in RomaneioItem.Where(w => w.Movimento != null && w.Status != (byte)RomaneioItemStatus.Cancelou))
                 {
                     // A separator is added only after the first non-empty text, so an empty Codigo
                     // adds no separator before it.
@@ -180,7 +180,7 @@ namespace Models.Movimentacao
 
                 // Names of every payment method of every included order, joined by ", ". A name
                 // that repeats across orders is listed each time.
-                foreach (var romaneioItem in RomaneioItem.Where(w => w.Movimento != null && w.Status != (byte)RomaneioItemStatus.Cancelado))
+                foreach (var romaneioItem in RomaneioItem.Where(w => w.Movimento != null && w.Status != (byte)RomaneioItemStatus.Cancelou))
                 {
                     foreach (var item in romaneioItem.Movimento.MovimentoFormaPagamento)
                     {

@@ -29,7 +29,7 @@ namespace Models.Movimentacao
         public virtual GradeItem Linha { get; set; }
         [ForeignKey("ColunaID")]
         public virtual GradeItem Coluna { get; set; }
-        public virtual Estoque.TransferenciaEstoqueItem TransferenciaEstoqueItem { get; set; }
+        public virtual Models.Estoque.TransferenciaEstoqueItem TransferenciaEstoqueItem { get; set; }
 
         #region Atributos Transientes
 
