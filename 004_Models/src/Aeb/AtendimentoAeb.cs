@@ -8,7 +8,7 @@ namespace Models.Aeb
     /// <summary>
     /// A table or ticket of an establishment (numbered from De to Ate), of an AtendimentoTipo.
     /// </summary>
-    [Table("Aeb.AtendimentoAeb")]
+    [Table("Aeb.Atendimento")]
     public class AtendimentoAeb
     {
         [Key]

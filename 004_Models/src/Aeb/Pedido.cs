@@ -24,6 +24,7 @@ namespace Models.Aeb
         public decimal Acrescimo { get; set; }
         public decimal? AcrescimoPercentual { get; set; }
         public long AtendimentoID { get; set; }
+        public DateTime? DataUltimoPedido { get; set; }
         public decimal Desconto { get; set; }
         public decimal? DescontoPercentual { get; set; }
         public int EmpresaID { get; set; }
@@ -31,6 +32,7 @@ namespace Models.Aeb
         public DateTime? Fechamento { get; set; }
         public int NumeroPosicoes { get; set; }
         public long? PessoaID { get; set; }
+        public bool Posicoes { get; set; }
         public int? QdeCriancas { get; set; }
         public int? QdeHomens { get; set; }
         public int? QdeMulheres { get; set; }
@@ -61,8 +63,6 @@ namespace Models.Aeb
         [NotMapped]
         public bool CatracaStatus { get; set; }
         [NotMapped]
-        public DateTime DataUltimoPedido { get; set; }
-        [NotMapped]
         public string EstabelecimentoGUID { get; set; }
         [NotMapped]
         public string FechamentoData { get; set; }
@@ -72,8 +72,6 @@ namespace Models.Aeb
         public string PedidoObservacaoDescricao { get; set; }
         [NotMapped]
         public long PedidoObservacaoID { get; set; }
-        [NotMapped]
-        public bool Posicoes { get; set; }
         [NotMapped]
         public string TipoNome { get; set; }
 

@@ -115,6 +115,7 @@ namespace Models.Movimentacao
         public int? Validade { get; set; }
         public byte? ValidadeTipo { get; set; }
         public decimal ValorPautaFiscal { get; set; }
+        public bool? PDVIndisponivel { get; set; }
 
         [ForeignKey("BemAmbienteID")]
         public virtual Models.Patrimonio.PatrimonioAmbiente BemAmbiente { get; set; }
