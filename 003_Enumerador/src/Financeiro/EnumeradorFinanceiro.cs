@@ -463,6 +463,14 @@ namespace Enumerador.Financeiro
         Estornada = 4,
         [Description("Negociada")]
         Negociada = 5,
+        [Description("Cheque")]
+        Cheque = 6,
+        [Description("Rateado")]
+        Rateado = 7,
+        [Description("Rateio Comissão")]
+        RateioComissao = 8,
+        [Description("Compensado")]
+        Compensado = 9,
     }
 
     /// <summary>

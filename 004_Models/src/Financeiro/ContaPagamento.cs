@@ -124,7 +124,7 @@ namespace Models.Financeiro
         public string SituacaoNome { get { return GenericEnum<ContaPagamentoSituacao>.GetDescription(Situacao); } }
 
         [NotMapped]
-        public string SituacaoCor { get { return Situacao == (byte)ContaPagamentoSituacao.EmAberto ? "info" : Situacao == (byte)ContaPagamentoSituacao.Cheque ? "warning" : Situacao == (byte)ContaPagamentoSituacao.Rateado ? "navy" : Situacao == (byte)ContaPagamentoSituacao.RateioComissao ? "primary" : Situacao == (byte)ContaPagamentoSituacao.Compensado ? "nowrap" : "success"; } }
+        public string SituacaoCor { get { return Situacao == (byte)ContaPagamentoSituacao.Aberto ? "info" : Situacao == (byte)ContaPagamentoSituacao.Cheque ? "warning" : Situacao == (byte)ContaPagamentoSituacao.Rateado ? "navy" : Situacao == (byte)ContaPagamentoSituacao.RateioComissao ? "primary" : Situacao == (byte)ContaPagamentoSituacao.Compensado ? "nowrap" : "success"; } }
 
         [NotMapped]
         public string FormaPagamentoGUID { get; set; }
@@ -134,6 +134,25 @@ namespace Models.Financeiro
 
         [NotMapped]
         public string ComoPagouNome { get { return GenericEnum<ContaPagamentoComoPagou>.GetDescription(ComoPagou); } }
+
+        public enum Situacoes
+        {
+            Aberto = (int)ContaPagamentoSituacao.Aberto,
+            Pago = (int)ContaPagamentoSituacao.Pago,
+            Cancelado = (int)ContaPagamentoSituacao.Cancelado,
+            Provisoria = (int)ContaPagamentoSituacao.Provisoria,
+            Estornada = (int)ContaPagamentoSituacao.Estornada,
+            Negociada = (int)ContaPagamentoSituacao.Negociada
+        }
+
+        /// <summary>
+        /// Byte codes compared with view models' byte SituacaoPagamento: a confirmed payment is a
+        /// paid one.
+        /// </summary>
+        public static class PagamentoSituacao
+        {
+            public const byte Confirmado = (byte)ContaPagamentoSituacao.Pago;
+        }
 
     }
 }

@@ -66,5 +66,14 @@ namespace Models.Financeiro
 
         public System.Int32? OrdemProducaoID { get; set; }
 
+        /// <summary>
+        /// Codes for Tipo: 0 is an entry, the others are outgoing results.
+        /// </summary>
+        public enum Tipos
+        {
+            Despesa = 1,
+            Custo = 2,
+            CustoIndustria = 3
+        }
     }
 }
