@@ -31,6 +31,7 @@ namespace Models.Financeiro
         public long EstabelecimentoID { get; set; }
         public decimal Acrescimo { get; set; }
         public long? CaixaID { get; set; }
+        public DateTime? Cancelado { get; set; }
         public string CanceladoMotivo { get; set; }
         public long? CentroResultadoID { get; set; }
         public long? ComissionadoID { get; set; }
@@ -45,6 +46,7 @@ namespace Models.Financeiro
         public string Historico { get; set; }
         public Guid? MovimentoFormaPagamentoGUID { get; set; }
         public long? MovimentoID { get; set; }
+        public byte Origem { get; set; }
         public DateTime? Pagamento { get; set; }
         public byte Parcela { get; set; }
         public byte Parcelas { get; set; }
@@ -67,6 +69,8 @@ namespace Models.Financeiro
 
         [ForeignKey("CentroResultadoID")]
         public virtual CentroResultado CentroResultado { get; set; }
+        [ForeignKey("DescontoEncargoID")]
+        public virtual DescontoEncargo DescontoEncargo { get; set; }
         [ForeignKey("EstabelecimentoID")]
         public virtual Models.dbo.Estabelecimento Estabelecimento { get; set; }
         [ForeignKey("PessoaID")]
@@ -152,6 +156,46 @@ namespace Models.Financeiro
             if (saldo <= 0)
                 return (byte)ContaSituacao.Pago;
             return saldo < Total ? (byte)ContaSituacao.Amortizado : (byte)ContaSituacao.Aberto;
+        }
+
+        /// <summary>
+        /// The fine of the bill's DescontoEncargo on its balance at data: none until the due date
+        /// plus the grace days have passed (ignorarCarencia counts from the due date itself), then
+        /// MultaReferencia as a percentage of the balance or as a fixed value, by MultaTipo.
+        /// </summary>
+        public decimal GetMulta(DateTime data, bool ignorarCarencia)
+        {
+            if (DescontoEncargo == null)
+                return 0;
+            var limite = Vencimento.Date.AddDays(ignorarCarencia ? 0 : DescontoEncargo.MultaDiasCarencia);
+            if (data.Date <= limite)
+                return 0;
+            if (DescontoEncargo.MultaTipo == (byte)TipoValor.Valor)
+                return DescontoEncargo.MultaReferencia;
+            return Math.Round(Saldo() * DescontoEncargo.MultaReferencia / 100, 2);
+        }
+
+        /// <summary>
+        /// The late interest of the bill's DescontoEncargo at data: MultaValorMoraReferencia for
+        /// each day past the due date, as a percentage of the balance (compounded daily when
+        /// JurosComposto) or as a fixed value per day, by MultaValorMoraTipo. The grace days of
+        /// the fine hold here too unless ignorarCarencia; arredondar rounds to cents.
+        /// </summary>
+        public decimal GetJuros(DateTime data, bool ignorarCarencia, bool arredondar)
+        {
+            if (DescontoEncargo == null || data.Date <= Vencimento.Date)
+                return 0;
+            if (!ignorarCarencia && data.Date <= Vencimento.Date.AddDays(DescontoEncargo.MultaDiasCarencia))
+                return 0;
+            var dias = (data.Date - Vencimento.Date).Days;
+            decimal juros;
+            if (DescontoEncargo.MultaValorMoraTipo == (byte)TipoValor.Valor)
+                juros = DescontoEncargo.MultaValorMoraReferencia * dias;
+            else if (DescontoEncargo.JurosComposto)
+                juros = Saldo() * ((decimal)Math.Pow((double)(1 + DescontoEncargo.MultaValorMoraReferencia / 100), dias) - 1);
+            else
+                juros = Saldo() * DescontoEncargo.MultaValorMoraReferencia / 100 * dias;
+            return arredondar ? Math.Round(juros, 2) : juros;
         }
     }
 }
