@@ -115,6 +115,10 @@ namespace Models.Financeiro
             Compra = 2
         }
 
+        /// <summary>
+        /// The ContaSituacao codes under the names the repositories use: a bill received in full
+        /// is Pago, one paid in part is Amortizado, one awaiting approval is still Aberto.
+        /// </summary>
         public enum Situacoes
         {
             Aberto = (int)ContaSituacao.Aberto,
@@ -129,6 +133,9 @@ namespace Models.Financeiro
             Recebida = Pago
         }
 
+        /// <summary>
+        /// Entrada is a bill to receive, Saida a bill to pay (ContaTipo).
+        /// </summary>
         public enum Tipos
         {
             Entrada = (int)ContaTipo.ContaReceber,

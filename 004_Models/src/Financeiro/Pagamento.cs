@@ -29,6 +29,9 @@ namespace Models.Financeiro
 
         public virtual ICollection<PagamentoItem> PagamentoItem { get; set; }
 
+        /// <summary>
+        /// Codes for Situacao.
+        /// </summary>
         public enum Situacoes
         {
             Aberto = 0,

@@ -233,6 +233,9 @@ namespace Models.Fiscal
             Sincronizado = 1
         }
 
+        /// <summary>
+        /// The DocumentoDFESituacao codes.
+        /// </summary>
         public enum SituacaoEnum
         {
             Pendente = 1,
@@ -255,6 +258,10 @@ namespace Models.Fiscal
             modelo65 = 65
         }
 
+        /// <summary>
+        /// Situation codes read by the SQL filters; Digitacao is the pending code of
+        /// DocumentoDFESituacao, Rejeitado follows the last of them.
+        /// </summary>
         public enum eStatusDocumento
         {
             Digitacao = 1,
