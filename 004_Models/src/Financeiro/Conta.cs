@@ -59,7 +59,7 @@ namespace Models.Financeiro
         public byte SincronizacaoStatus { get; set; }
         public byte Situacao { get; set; }
         public byte Tipo { get; set; }
-        public int? TipoDocumentoID { get; set; }
+        public long? TipoDocumentoID { get; set; }
         public byte? TipoOcorrencia { get; set; }
         public byte TipoPagamento { get; set; }
         public decimal Total { get; set; }
