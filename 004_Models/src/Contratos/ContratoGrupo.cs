@@ -2,7 +2,6 @@ using Enumerador;
 using Enumerador.Contrato;
 using Infra;
 using Models.dbo;
-using Models.Validation;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;

@@ -1,6 +1,5 @@
 using Infra;
 using Models.dbo;
-using Models.Validation;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;

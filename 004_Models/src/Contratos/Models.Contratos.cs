@@ -1,11 +1,7 @@
 using Enumerador;
-using Enumerador.Cotacao;
 using Enumerador.Financeiro;
-using Enumerador.Operacao;
-using Models.CotacaoRemuneracao;
 using Models.dbo;
 using Models.Financeiro;
-using Models.Operacao;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

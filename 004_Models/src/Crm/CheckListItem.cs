@@ -3,7 +3,6 @@ using System;
 using System.Data.Entity;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using ViewModels.CustomValidations.Comparacoes;
 
 namespace Models.Crm
 {

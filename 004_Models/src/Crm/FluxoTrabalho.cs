@@ -10,7 +10,6 @@ using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Data.Entity;
 using System.Data.Entity.ModelConfiguration.Conventions;
-using ViewModels.CustomValidations.Comparacoes;
 
 namespace Models.Crm
 {

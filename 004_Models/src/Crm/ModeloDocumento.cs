@@ -3,7 +3,6 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Data.Entity;
-using ViewModels.CustomValidations.Comparacoes;
 using Enumerador.CRM;
 
 namespace Models.Crm

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Data.Entity;
-using ViewModels.CustomValidations.Comparacoes;
 using Enumerador.CRM;
 using Enumerador.Seguranca;
 

@@ -6,7 +6,6 @@ using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Linq;
 using Enumerador.Seguranca;
-using ViewModels.CustomValidations.Comparacoes;
 using Enumerador;
 
 namespace Models.Crm

@@ -2,7 +2,6 @@ using Models.dbo;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using ViewModels.CustomValidations.Comparacoes;
 
 namespace Models.Crm
 {

@@ -1,5 +1,4 @@
 using Enumerador;
-using Enumerador.Biblioteca;
 using Enumerador.Geral;
 using Enumerador.Seguranca;
 using System;

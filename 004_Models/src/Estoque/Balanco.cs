@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Data.SqlClient;
-using Infra.Service.Interfaces;
 
 using Enumerador.Estoque;
 using Models.dbo;

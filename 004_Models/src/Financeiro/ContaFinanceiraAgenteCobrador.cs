@@ -3,7 +3,6 @@ using Enumerador.Financeiro;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using System.Linq.Dynamic;
 
 namespace Models.Financeiro
 {

@@ -2,7 +2,6 @@ using Models.Seguranca;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using System.Linq.Dynamic;
 
 namespace Models.Financeiro
 {

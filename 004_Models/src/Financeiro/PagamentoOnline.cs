@@ -5,7 +5,6 @@ using Models.Movimentacao;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using System.Linq.Dynamic;
 
 namespace Models.Financeiro
 {

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Enumerador.Estoque;
-using Enumerador.Faturamento;
 
 namespace Models.Movimentacao
 {
