@@ -713,10 +713,10 @@ namespace Models
 
 
             // Each MarketPlaceIntegrarEntregaAposIntegracao has no inverse collection. The foreign
-            // key is MarketPlaceIntegrarEntregaAposIntegracaoID, and because it is required,
-            // Estabelecimento rows cannot leave it unset.
+            // key is MarketPlaceIntegrarEntregaAposIntegracaoID; it is optional, since the
+            // establishment screens and the sync leave it null when no marketplace is chosen.
             modelBuilder.Entity<Estabelecimento>()
-                .HasRequired(a => a.MarketPlaceIntegrarEntregaAposIntegracao).WithMany().HasForeignKey(a => a.MarketPlaceIntegrarEntregaAposIntegracaoID);
+                .HasOptional(a => a.MarketPlaceIntegrarEntregaAposIntegracao).WithMany().HasForeignKey(a => a.MarketPlaceIntegrarEntregaAposIntegracaoID);
 
             // Required link with no inverse collection on Estabelecimento.
             modelBuilder.Entity<MarketPlace>()
