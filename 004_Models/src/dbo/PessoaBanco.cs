@@ -2,6 +2,7 @@ namespace Models.dbo
 {
     using System;
     using System.ComponentModel.DataAnnotations;
+    using System.ComponentModel.DataAnnotations.Schema;
 
     /// <summary>A bank account of a person; Tipo is the account kind.</summary>
     public class PessoaBanco
@@ -27,5 +28,9 @@ namespace Models.dbo
 
         public virtual Banco Banco { get; set; }
         public virtual Pessoa Pessoa { get; set; }
+
+        /// <summary>Filled for the audit text only.</summary>
+        [NotMapped]
+        public string BancoNome { get; set; }
     }
 }

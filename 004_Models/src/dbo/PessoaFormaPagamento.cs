@@ -22,5 +22,9 @@ namespace Models.dbo
 
         [NotMapped]
         public string FormaPagamentoGuid { get; set; }
+
+        /// <summary>Filled for the audit text only.</summary>
+        [NotMapped]
+        public string FormaPagamentoNome { get; set; }
     }
 }
