@@ -21,6 +21,12 @@ namespace Microsoft.AspNet.Identity
 
         public virtual TRole FindByName(string roleName) { return Store.FindByName(roleName); }
 
+        public virtual bool RoleExists(string roleName)
+        {
+            if (roleName == null) throw new ArgumentNullException("roleName");
+            return Store.FindByName(roleName) != null;
+        }
+
         public virtual IdentityResult Create(TRole role)
         {
             var resultado = Validar(role);

@@ -29,5 +29,7 @@ namespace Models.Seguranca
         [Required]
         public string Descricao { get; set; }
         public long? LogID { get; set; }
+        public int? DispositivoID { get; set; }
+        public long? CaixaID { get; set; }
     }
 }
