@@ -31,5 +31,7 @@ namespace Models.Seguranca
         public long? LogID { get; set; }
         public int? DispositivoID { get; set; }
         public long? CaixaID { get; set; }
+
+        public virtual Models.dbo.Estabelecimento Estabelecimento { get; set; }
     }
 }
