@@ -73,6 +73,8 @@ namespace Models.dbo
         public byte? DanfeTipo { get; set; }
         public byte? FormaEmissao { get; set; }
         public string ChaveAcessoValidador { get; set; }
+        public DateTime? DataContigencia { get; set; }
+        public string JustificativaContigencia { get; set; }
         public byte? DFeCasaDecimalQde { get; set; }
         public byte? DFeCasaDecimalPreco { get; set; }
         public bool DFEImportarVendaIncindirImposto { get; set; }
