@@ -144,6 +144,10 @@ namespace Models.dbo
         [NotMapped] public string PlanoContaCompraNome { get; set; }
         [NotMapped] public string PlanocontaVendaNome { get; set; }
 
+        /// <summary>Phones typed in the quick registration; the save turns them into contacts.</summary>
+        [NotMapped] public string Telefone1 { get; set; }
+        [NotMapped] public string Telefone2 { get; set; }
+
         [NotMapped]
         public string InclusaoFormatado
         {
