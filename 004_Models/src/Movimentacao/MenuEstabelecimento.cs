@@ -2,38 +2,35 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using Models.dbo;
 
 namespace Models.Movimentacao
 {
     /// <summary>
-    /// The sales menus of an establishment, one set per Tipo, by day of the week.
+    /// The menus an establishment offers for one Tipo, per week day; Status 1 marks it deleted.
     /// </summary>
     [Table("Movimentacao.MenuEstabelecimento")]
     public class MenuEstabelecimento
     {
+        public MenuEstabelecimento()
+        {
+            MenuEstabelecimentoItem = new HashSet<MenuEstabelecimentoItem>();
+        }
+
         [Key]
         public long ID { get; set; }
         public Guid GUID { get; set; }
         public DateTime Inclusao { get; set; }
         public DateTime Edicao { get; set; }
-
-        public bool Ativo { get; set; }
         public int EmpresaID { get; set; }
         public long EstabelecimentoID { get; set; }
-        public byte Status { get; set; }
         public byte Tipo { get; set; }
+        public byte Status { get; set; }
+        public bool Ativo { get; set; }
 
-        public virtual Estabelecimento Estabelecimento { get; set; }
-
+        public virtual Models.dbo.Estabelecimento Estabelecimento { get; set; }
         public virtual ICollection<MenuEstabelecimentoItem> MenuEstabelecimentoItem { get; set; }
 
         [NotMapped]
         public string EstabelecimentoGuid { get; set; }
-
-        public MenuEstabelecimento()
-        {
-            MenuEstabelecimentoItem = new HashSet<MenuEstabelecimentoItem>();
-        }
     }
 }

@@ -4,9 +4,7 @@ using System.ComponentModel.DataAnnotations.Schema;
 
 namespace Models.Movimentacao
 {
-    /// <summary>
-    /// A sales menu of an establishment's set and the days of the week on which it applies.
-    /// </summary>
+    /// <summary>A menu of an establishment's list and the week days it is offered on.</summary>
     [Table("Movimentacao.MenuEstabelecimentoItem")]
     public class MenuEstabelecimentoItem
     {
@@ -15,18 +13,18 @@ namespace Models.Movimentacao
         public Guid GUID { get; set; }
         public DateTime Inclusao { get; set; }
         public DateTime Edicao { get; set; }
-
-        public bool Domingo { get; set; }
         public long MenuEstabelecimentoID { get; set; }
         public long MenuMovimentacaoID { get; set; }
+        public byte Tipo { get; set; }
+        public bool Domingo { get; set; }
+        public bool SegundaFeira { get; set; }
+        public bool TercaFeira { get; set; }
         public bool QuartaFeira { get; set; }
         public bool QuintaFeira { get; set; }
-        public bool Sabado { get; set; }
-        public bool SegundaFeira { get; set; }
         public bool SextaFeira { get; set; }
-        public bool TercaFeira { get; set; }
-        public byte Tipo { get; set; }
+        public bool Sabado { get; set; }
 
+        public virtual MenuEstabelecimento MenuEstabelecimento { get; set; }
         public virtual MenuMovimentacao MenuMovimentacao { get; set; }
 
         [NotMapped]

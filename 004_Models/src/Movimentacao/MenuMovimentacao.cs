@@ -6,34 +6,34 @@ using System.ComponentModel.DataAnnotations.Schema;
 namespace Models.Movimentacao
 {
     /// <summary>
-    /// A sales menu (price table and sequence of items) of the company.
+    /// A sales menu (delivery, self-service…) over one price table; Status 1 marks it deleted.
     /// </summary>
     [Table("Movimentacao.MenuMovimentacao")]
     public class MenuMovimentacao
     {
+        public MenuMovimentacao()
+        {
+            MenuMovimentacaoItem = new HashSet<MenuMovimentacaoItem>();
+        }
+
         [Key]
         public long ID { get; set; }
         public Guid GUID { get; set; }
         public DateTime Inclusao { get; set; }
         public DateTime Edicao { get; set; }
-
-        public bool Ativo { get; set; }
         public int EmpresaID { get; set; }
+
+        [Required, StringLength(80, ErrorMessage = "Limite do campo {0} é {1} caracteres")]
         public string Nome { get; set; }
-        public int? PrecoID { get; set; }
-        public byte Status { get; set; }
         public byte Tipo { get; set; }
+        public byte Status { get; set; }
+        public bool Ativo { get; set; }
+        public int PrecoID { get; set; }
 
         public virtual Preco Preco { get; set; }
-
         public virtual ICollection<MenuMovimentacaoItem> MenuMovimentacaoItem { get; set; }
 
         [NotMapped]
         public string PrecoGuid { get; set; }
-
-        public MenuMovimentacao()
-        {
-            MenuMovimentacaoItem = new HashSet<MenuMovimentacaoItem>();
-        }
     }
 }
