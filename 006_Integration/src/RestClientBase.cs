@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using Newtonsoft.Json.Converters;
 using RestSharp;
+using Method2 = RestSharp.Method;
 using System;
 using System.Linq;
 using System.Xml.Serialization;

@@ -222,6 +222,8 @@ namespace Enumerador.Financeiro
         Conciliacao = 0,
         [Description("Auditoria")]
         Auditoria = 1,
+        [Description("Conta")]
+        Conta = 2,
     }
 
     /// <summary>
@@ -455,6 +457,11 @@ namespace Enumerador.Financeiro
         Aberto = 0,
         [Description("Pago")]
         Pago = 1,
+        /// <summary>
+        /// A payment in force: the same value as Pago.
+        /// </summary>
+        [Description("Pago")]
+        Ativo = Pago,
         [Description("Cancelado")]
         Cancelado = 2,
         [Description("Provisória")]

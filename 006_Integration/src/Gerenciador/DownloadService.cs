@@ -1,14 +1,10 @@
-using ConfigDAL = MarketPlace.DAL.Cache.Configuracao;
 using Infra.Resource;
 using Models.Configuracao;
-using Models.Configuracao.Integracao;
-using Models.MarketPlace;
 using Newtonsoft.Json;
 using RestSharp;
 using System;
 using System.Collections.Generic;
 using ViewModels.Integration;
-using ViewModels.MarketPlace;
 using System.Net;
 
 

@@ -1,7 +1,8 @@
 using Infra.Resource;
 using Logaroo.Domain;
-using MarketPlace.Extensions;
-using MarketPlace.Objects.Logaroo;
+using Integration.MarketPlace.Extensions;
+using Integration.MarketPlace.Objects.Logaroo;
+using MarketPlaceType = Integration.MarketPlace.Objects.MarketPlaceType;
 using Models;
 using Models.Movimentacao;
 using Models.Util;
@@ -74,7 +75,7 @@ namespace Integration.Logistica
                         logarooOrder.sale_channel = (int)EcommerceCanalLogaroo.FastFood;
                         // Only the MarketPlaceCardapio channel sets type, and only for Entrega.
                         // Every other order leaves type unset.
-                        if (movimento.AtendimentoTipo == (byte)AtendimentoTipo.Entrega)
+                        if (movimento.AtendimentoTipo == (byte)Enumerador.Movimentacao.AtendimentoTipo.Delivery)
                         {
                             logarooOrder.type = "takeout";
                         }
@@ -199,7 +200,7 @@ namespace Integration.Logistica
                                 logarooOrder.payment_code = ((int)MovimentoFormaPagamentoLogaroo.FinanciamentoOnline).ToString();
                             }
                         }
-                        else if (movimento.Situacao == (byte)MovimentoSituacao.Finalizado)
+                        else if (movimento.Situacao == (byte)Movimento.Situacoes.Finalizado)
                         {
                             if (formaPagamento.OperacaoTipo == (int)FormaPagamentoOperacaoTipo.Redecard)
                             {

@@ -1,5 +1,5 @@
 using Infra.Resource;
-using MarketPlace.ViewModels;
+using FormaPagamentoTipo = Enumerador.Financeiro.FormaPagamentoTipo;
 using Models.Movimentacao;
 using Models.Seguranca;
 using Newtonsoft.Json;
@@ -50,10 +50,10 @@ namespace Integration.Logistica
                 o.client_name = movimento.Pessoa.Nome;
 
                 // Prefers a mobile contact and falls back to a landline; the phone may stay unset.
-                Models.dbo.PessoaContato contato = movimento.Pessoa.PessoaContato.FirstOrDefault(f => f.Tipo == (byte)Models.Tipos.PessoaContato.Celular);
+                Models.dbo.PessoaContato contato = movimento.Pessoa.PessoaContato.FirstOrDefault(f => f.Tipo == (byte)Enumerador.dbo.ContatoTipo.Celular);
                 if (contato == null)
                 {
-                    contato = movimento.Pessoa.PessoaContato.FirstOrDefault(f => f.Tipo == (byte)Models.Tipos.PessoaContato.Telefone);
+                    contato = movimento.Pessoa.PessoaContato.FirstOrDefault(f => f.Tipo == (byte)Enumerador.dbo.ContatoTipo.Telefone);
                 }
                 if (contato != null)
                 {

@@ -3,7 +3,6 @@ using Infra.Resource;
 using Infra.Security;
 using Models.Movimentacao;
 using Models.Seguranca;
-using MarketPlace.ViewModels;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Linq;
@@ -25,10 +24,10 @@ namespace Integration.Logistica
 
             try
             {
-                Models.dbo.PessoaContato contato = movimento.Pessoa.PessoaContato.FirstOrDefault(f => f.Tipo == (byte)Models.Tipos.PessoaContato.Celular);
+                Models.dbo.PessoaContato contato = movimento.Pessoa.PessoaContato.FirstOrDefault(f => f.Tipo == (byte)Enumerador.dbo.ContatoTipo.Celular);
                 if (contato == null)
                 {
-                    contato = movimento.Pessoa.PessoaContato.FirstOrDefault(f => f.Tipo == (byte)Models.Tipos.PessoaContato.Telefone);
+                    contato = movimento.Pessoa.PessoaContato.FirstOrDefault(f => f.Tipo == (byte)Enumerador.dbo.ContatoTipo.Telefone);
                 }
 
                 Models.dbo.PessoaEndereco endereco = movimento.Pessoa.EnderecoEntregaOuPrincipalObjeto;

@@ -1,9 +1,5 @@
-using ConfigurationManager = Library.File.Xml.ConfigurationManager;
-using ConfigDAL = MarketPlace.DAL.Cache.Configuracao;
 using Infra.Resource;
 using Models.Configuracao;
-using Models.Configuracao.Integracao;
-using Models.MarketPlace;
 using Newtonsoft.Json;
 using RestSharp;
 

@@ -1,5 +1,7 @@
 using Infra.Resource;
 using Models.Financeiro;
+using ContaPagamentoSituacao = Enumerador.Financeiro.ContaPagamentoSituacao;
+using ConciliacaoBancariaTipo = Enumerador.Financeiro.ConciliacaoBancariaTipo;
 using System.Collections.Generic;
 using System.Linq;
 using ViewModels.Financeiro;

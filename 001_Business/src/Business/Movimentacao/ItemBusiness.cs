@@ -1,5 +1,6 @@
 using Infra.Resource;
 using Models.Movimentacao;
+using ItemGTINTipo = Enumerador.Fiscal.Gtin;
 using System;
 
 namespace Business.Movimentacao
@@ -78,7 +79,7 @@ namespace Business.Movimentacao
                         return result;
                     }
                 }
-                else if (tipo == (byte)ItemGTINTipo.REFERENCIA && string.IsNullOrEmpty(codigo))
+                else if (tipo == (byte)ItemGTINTipo.Referencia && string.IsNullOrEmpty(codigo))
                 {
                     result.Message = "O código do tipo Referência não pode ser vazio";
                     return result;
@@ -204,7 +205,7 @@ namespace Business.Movimentacao
 
                 return digitoVerificador == digitoCalculado;
             }
-            else if (tipo == (byte)ItemGTINTipo.REFERENCIA)
+            else if (tipo == (byte)ItemGTINTipo.Referencia)
             {
                 return true;
             }

@@ -1,5 +1,5 @@
 using Infra.Resource;
-using Models.Norvitix;
+using Models.Aeb;
 
 namespace Business.Norvitix {
     public class AmbienteBusiness {

@@ -1,5 +1,7 @@
 using Infra.Resource;
 using Models.dbo;
+using MetaProjecaoGrupo = Enumerador.dbo.MetaProjecaoGrupo;
+using MetaProjecaoDetalhe = Enumerador.dbo.MetaProjecaoDetalhar;
 using System;
 using System.Linq;
 
@@ -40,11 +42,11 @@ namespace Business.dbo
 
 
                 // Other groups or detail levels accept items with no date.
-                if (model.Grupo == (byte)MetaProjecaoGrupo.Loja)
+                if (model.Grupo == (byte)MetaProjecaoGrupo.Venda)
                 {
                     foreach (var item in model.MetaProjecaoItem)
                     {
-                        if (model.Detalhe == (byte)MetaProjecaoDetalhe.Dia)
+                        if (model.Detalhe == (byte)MetaProjecaoDetalhe.Dias)
                         {
                             // DateTime.MinValue counts as missing, the same as null.
                             if (!item.Data.HasValue || item.Data.Value == DateTime.MinValue)

@@ -1,6 +1,7 @@
 using Infra.Resource;
 using Models.Configuracao;
 using Models.dbo;
+using TipoEndereco = Enumerador.dbo.EnderecoTipo;
 using System;
 using System.Linq;
 
