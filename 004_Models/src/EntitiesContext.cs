@@ -739,42 +739,42 @@ namespace Models
             // Each PainelControle section is a one-to-one dependent that shares the panel's key.
             // Deleting a panel deletes every section it has, and a section cannot exist without
             // its panel.
-            _ = modelBuilder.Entity<PainelControle>()
+            modelBuilder.Entity<PainelControle>()
              .HasOptional(e => e.PainelControleGeral)
              .WithRequired(e => e.PainelControle)
              .WillCascadeOnDelete();
 
-            _ = modelBuilder.Entity<PainelControle>()
+            modelBuilder.Entity<PainelControle>()
               .HasOptional(e => e.PainelControleContrato)
               .WithRequired(e => e.PainelControle)
               .WillCascadeOnDelete();
 
-            _ = modelBuilder.Entity<PainelControle>()
+            modelBuilder.Entity<PainelControle>()
               .HasOptional(e => e.PainelControleFiscal)
               .WithRequired(e => e.PainelControle)
               .WillCascadeOnDelete();
 
-            _ = modelBuilder.Entity<PainelControle>()
+            modelBuilder.Entity<PainelControle>()
               .HasOptional(e => e.PainelControleFinanceiro)
               .WithRequired(e => e.PainelControle)
               .WillCascadeOnDelete();
 
-            _ = modelBuilder.Entity<PainelControle>()
+            modelBuilder.Entity<PainelControle>()
               .HasOptional(e => e.PainelControleGerencia)
               .WithRequired(e => e.PainelControle)
               .WillCascadeOnDelete();
 
-            _ = modelBuilder.Entity<PainelControle>()
+            modelBuilder.Entity<PainelControle>()
               .HasOptional(e => e.PainelControleManufatura)
               .WithRequired(e => e.PainelControle)
               .WillCascadeOnDelete();
 
-            _ = modelBuilder.Entity<PainelControle>()
+            modelBuilder.Entity<PainelControle>()
               .HasOptional(e => e.PainelControleMovimentacao)
               .WithRequired(e => e.PainelControle)
               .WillCascadeOnDelete();
 
-            _ = modelBuilder.Entity<PainelControle>()
+            modelBuilder.Entity<PainelControle>()
               .HasOptional(e => e.PainelControlePonto)
               .WithRequired(e => e.PainelControle)
               .WillCascadeOnDelete();
@@ -786,7 +786,7 @@ namespace Models
             #region MOVIMENTO
 
             // The address shares the key of its Movimento and is deleted with it.
-            _ = modelBuilder.Entity<Movimento>()
+            modelBuilder.Entity<Movimento>()
             .HasOptional(e => e.MovimentoEndereco)
             .WithRequired(e => e.Movimento)
             .WillCascadeOnDelete();
@@ -797,46 +797,46 @@ namespace Models
             // EF's default decimal mapping is (18,2). Money-like values here keep 10 decimals, for
             // example 12.3456789012, leaving 8 digits before the point. Changing this alters the
             // columns, so it must match the database.
-            _ = modelBuilder.Entity<MovimentoItem>().Property(x => x.Valor).HasPrecision(18, 10);
+            modelBuilder.Entity<MovimentoItem>().Property(x => x.Valor).HasPrecision(18, 10);
             // Quantities and factors keep 4 decimals, for example 1.2345 kg, with up to 14 digits
             // before the point.
-            _ = modelBuilder.Entity<MovimentoItem>().Property(x => x.Qde).HasPrecision(18, 4);
-            _ = modelBuilder.Entity<MovimentoItem>().Property(x => x.Fator).HasPrecision(18, 4);
+            modelBuilder.Entity<MovimentoItem>().Property(x => x.Qde).HasPrecision(18, 4);
+            modelBuilder.Entity<MovimentoItem>().Property(x => x.Fator).HasPrecision(18, 4);
             #endregion MOVIMENTOITEM
             #region MOVIMENTOITEMCOMPLEMENTOITEM
-            _ = modelBuilder.Entity<MovimentoItemComplementoItem>().Property(x => x.Qtde).HasPrecision(18, 4);
+            modelBuilder.Entity<MovimentoItemComplementoItem>().Property(x => x.Qtde).HasPrecision(18, 4);
             #endregion MOVIMENTOITEMCOMPLEMENTOITEM
             #endregion MOVIMENTACAO
 
             #region FISCAL
             #region DOCUMENTOITEM
-            _ = modelBuilder.Entity<DocumentoItem>().Property(x => x.Preco).HasPrecision(18, 10);
-            _ = modelBuilder.Entity<DocumentoItem>().Property(x => x.Quantidade).HasPrecision(18, 4);
-            _ = modelBuilder.Entity<DocumentoItem>().Property(x => x.Fator).HasPrecision(18, 4);
+            modelBuilder.Entity<DocumentoItem>().Property(x => x.Preco).HasPrecision(18, 10);
+            modelBuilder.Entity<DocumentoItem>().Property(x => x.Quantidade).HasPrecision(18, 4);
+            modelBuilder.Entity<DocumentoItem>().Property(x => x.Fator).HasPrecision(18, 4);
             #endregion DOCUMENTOITEM
             #endregion FISCAL
 
             #region FINANCEIRO
             #region ITEMESTOQUE
-            _ = modelBuilder.Entity<ItemEstoque>().Property(x => x.Qtde).HasPrecision(18, 4);
-            _ = modelBuilder.Entity<ItemEstoque>().Property(x => x.Qtde1).HasPrecision(18, 4);
+            modelBuilder.Entity<ItemEstoque>().Property(x => x.Qtde).HasPrecision(18, 4);
+            modelBuilder.Entity<ItemEstoque>().Property(x => x.Qtde1).HasPrecision(18, 4);
             #endregion ITEMESTOQUE
             #endregion FINANCEIRO
             #region MOVIMENTACAO
             #region ITEM
-            _ = modelBuilder.Entity<ItemPreco>().Property(x => x.PrecoMinimo).HasPrecision(18, 4);
-            _ = modelBuilder.Entity<ItemPreco>().Property(x => x.Preco).HasPrecision(18, 4);
+            modelBuilder.Entity<ItemPreco>().Property(x => x.PrecoMinimo).HasPrecision(18, 4);
+            modelBuilder.Entity<ItemPreco>().Property(x => x.Preco).HasPrecision(18, 4);
             #endregion ITEM
             #region ITEMCOMPLEMENTOPRODUTO
-            _ = modelBuilder.Entity<ItemComplementoProduto>().Property(x => x.EstoqueFator).HasPrecision(18, 4);
+            modelBuilder.Entity<ItemComplementoProduto>().Property(x => x.EstoqueFator).HasPrecision(18, 4);
             #endregion ITEMCOMPLEMENTOPRODUTO
             #region ESTOQUE
-            _ = modelBuilder.Entity<Movimentacao.Estoque>().Property(x => x.Qde).HasPrecision(18, 4);
-            _ = modelBuilder.Entity<Movimentacao.Estoque>().Property(x => x.Fator).HasPrecision(18, 4);
+            modelBuilder.Entity<Movimentacao.Estoque>().Property(x => x.Qde).HasPrecision(18, 4);
+            modelBuilder.Entity<Movimentacao.Estoque>().Property(x => x.Fator).HasPrecision(18, 4);
             #endregion ESTOQUE
             #region TARA
             // (5,4) allows at most 9.9999, so a tare weight of 10 or more does not fit.
-            _ = modelBuilder.Entity<Tara>().Property(x => x.Peso).HasPrecision(5, 4);
+            modelBuilder.Entity<Tara>().Property(x => x.Peso).HasPrecision(5, 4);
             #endregion TARA
             #endregion MOVIMENTACAO
 
@@ -850,21 +850,21 @@ namespace Models
             #region GERENCIA
             #region AEB
             #region PEDIDOITEM
-            _ = modelBuilder.Entity<PedidoItem>().Property(x => x.Valor).HasPrecision(18, 10);
-            _ = modelBuilder.Entity<PedidoItem>().Property(x => x.Qde).HasPrecision(18, 4);
-            _ = modelBuilder.Entity<PedidoItem>().Property(x => x.QdeSolicitada).HasPrecision(18, 4);
+            modelBuilder.Entity<PedidoItem>().Property(x => x.Valor).HasPrecision(18, 10);
+            modelBuilder.Entity<PedidoItem>().Property(x => x.Qde).HasPrecision(18, 4);
+            modelBuilder.Entity<PedidoItem>().Property(x => x.QdeSolicitada).HasPrecision(18, 4);
             #endregion PEDIDOITEM
             #region PEDIDOITEMCOMPLEMENTO
-            _ = modelBuilder.Entity<PedidoItemComplemento>().Property(x => x.Qde).HasPrecision(18, 10);
+            modelBuilder.Entity<PedidoItemComplemento>().Property(x => x.Qde).HasPrecision(18, 10);
             #endregion PEDIDOITEMCOMPLEMENTO
             #region COMANDA
-            _ = modelBuilder.Entity<Comanda>().Property(x => x.ComissaoValor).HasPrecision(18, 10);
+            modelBuilder.Entity<Comanda>().Property(x => x.ComissaoValor).HasPrecision(18, 10);
             #endregion COMANDA
             #region PEDIDOITEMEXCLUSAO
-            _ = modelBuilder.Entity<PedidoItemExclusao>().Property(x => x.Qde).HasPrecision(18, 4);
+            modelBuilder.Entity<PedidoItemExclusao>().Property(x => x.Qde).HasPrecision(18, 4);
             #endregion PEDIDOITEMEXCLUSAO
             #region PEDIDOITEMTRANSFERENCIA
-            _ = modelBuilder.Entity<PedidoItemTransferencia>().Property(x => x.Qde).HasPrecision(18, 4);
+            modelBuilder.Entity<PedidoItemTransferencia>().Property(x => x.Qde).HasPrecision(18, 4);
             #endregion PEDIDOITEMTRANSFERENCIA
             #endregion AEB
             #endregion GERENCIA
@@ -873,30 +873,30 @@ namespace Models
             #region ITEM
             // Cost components keep 10 decimals, so unit costs from dividing totals by quantities
             // do not lose precision.
-            _ = modelBuilder.Entity<Item>().Property(x => x.Custo).HasPrecision(18, 10);
-            _ = modelBuilder.Entity<Item>().Property(x => x.CustoCompra).HasPrecision(18, 10);
-            _ = modelBuilder.Entity<Item>().Property(x => x.CustoFrete).HasPrecision(18, 10);
-            _ = modelBuilder.Entity<Item>().Property(x => x.CustoSeguro).HasPrecision(18, 10);
-            _ = modelBuilder.Entity<Item>().Property(x => x.CustoIPI).HasPrecision(18, 10);
-            _ = modelBuilder.Entity<Item>().Property(x => x.CustoICMS).HasPrecision(18, 10);
-            _ = modelBuilder.Entity<Item>().Property(x => x.CustoDesconto).HasPrecision(18, 10);
-            _ = modelBuilder.Entity<Item>().Property(x => x.CustoTotal).HasPrecision(18, 10);
+            modelBuilder.Entity<Item>().Property(x => x.Custo).HasPrecision(18, 10);
+            modelBuilder.Entity<Item>().Property(x => x.CustoCompra).HasPrecision(18, 10);
+            modelBuilder.Entity<Item>().Property(x => x.CustoFrete).HasPrecision(18, 10);
+            modelBuilder.Entity<Item>().Property(x => x.CustoSeguro).HasPrecision(18, 10);
+            modelBuilder.Entity<Item>().Property(x => x.CustoIPI).HasPrecision(18, 10);
+            modelBuilder.Entity<Item>().Property(x => x.CustoICMS).HasPrecision(18, 10);
+            modelBuilder.Entity<Item>().Property(x => x.CustoDesconto).HasPrecision(18, 10);
+            modelBuilder.Entity<Item>().Property(x => x.CustoTotal).HasPrecision(18, 10);
             #endregion ITEM
             #region ITEMCOMPOSICAO
-            _ = modelBuilder.Entity<ItemComposicao>().Property(x => x.Qtde).HasPrecision(18, 10);
-            _ = modelBuilder.Entity<ItemComposicao>().Property(x => x.Custo).HasPrecision(18, 10);
-            _ = modelBuilder.Entity<ItemComposicao>().Property(x => x.CustoTotal).HasPrecision(18, 10);
+            modelBuilder.Entity<ItemComposicao>().Property(x => x.Qtde).HasPrecision(18, 10);
+            modelBuilder.Entity<ItemComposicao>().Property(x => x.Custo).HasPrecision(18, 10);
+            modelBuilder.Entity<ItemComposicao>().Property(x => x.CustoTotal).HasPrecision(18, 10);
             #endregion
             #region ITEMCUSTO
-            _ = modelBuilder.Entity<ItemCusto>().Property(x => x.Valor).HasPrecision(18, 10);
-            _ = modelBuilder.Entity<ItemCusto>().Property(x => x.CustoCompra).HasPrecision(18, 10);
-            _ = modelBuilder.Entity<ItemCusto>().Property(x => x.CustoFrete).HasPrecision(18, 10);
-            _ = modelBuilder.Entity<ItemCusto>().Property(x => x.CustoSeguro).HasPrecision(18, 10);
-            _ = modelBuilder.Entity<ItemCusto>().Property(x => x.CustoIPI).HasPrecision(18, 10);
-            _ = modelBuilder.Entity<ItemCusto>().Property(x => x.CustoICMS).HasPrecision(18, 10);
-            _ = modelBuilder.Entity<ItemCusto>().Property(x => x.CustoTotal).HasPrecision(18, 10);
-            _ = modelBuilder.Entity<ItemCusto>().Property(x => x.CustoAnterior).HasPrecision(18, 10);
-            _ = modelBuilder.Entity<ItemCusto>().Property(x => x.CustoDesconto).HasPrecision(18, 10);
+            modelBuilder.Entity<ItemCusto>().Property(x => x.Valor).HasPrecision(18, 10);
+            modelBuilder.Entity<ItemCusto>().Property(x => x.CustoCompra).HasPrecision(18, 10);
+            modelBuilder.Entity<ItemCusto>().Property(x => x.CustoFrete).HasPrecision(18, 10);
+            modelBuilder.Entity<ItemCusto>().Property(x => x.CustoSeguro).HasPrecision(18, 10);
+            modelBuilder.Entity<ItemCusto>().Property(x => x.CustoIPI).HasPrecision(18, 10);
+            modelBuilder.Entity<ItemCusto>().Property(x => x.CustoICMS).HasPrecision(18, 10);
+            modelBuilder.Entity<ItemCusto>().Property(x => x.CustoTotal).HasPrecision(18, 10);
+            modelBuilder.Entity<ItemCusto>().Property(x => x.CustoAnterior).HasPrecision(18, 10);
+            modelBuilder.Entity<ItemCusto>().Property(x => x.CustoDesconto).HasPrecision(18, 10);
             #endregion ITEMCUSTO
             #endregion MOVIMENTACAO
 
@@ -937,27 +937,27 @@ namespace Models
             #region MANUFATURA
 
             #region MODELOORDEMPRODUCAOITEM
-            _ = modelBuilder.Entity<ModeloOrdemProducaoItem>().Property(x => x.Qde).HasPrecision(18, 10);
+            modelBuilder.Entity<ModeloOrdemProducaoItem>().Property(x => x.Qde).HasPrecision(18, 10);
             #endregion MODELOORDEMPRODUCAOITEM
             #region ORDEMPRODUCAOITEM
-            _ = modelBuilder.Entity<OrdemProducaoItem>().Property(x => x.Custo).HasPrecision(18, 10);
-            _ = modelBuilder.Entity<OrdemProducaoItem>().Property(x => x.QdePlanejada).HasPrecision(18, 10);
-            _ = modelBuilder.Entity<OrdemProducaoItem>().Property(x => x.QdeConcluida).HasPrecision(18, 10);
-            _ = modelBuilder.Entity<OrdemProducaoItem>().Property(x => x.QdeRecusada).HasPrecision(18, 10);
-            _ = modelBuilder.Entity<OrdemProducaoItem>().Property(x => x.QdeBaixada).HasPrecision(18, 10);
-            _ = modelBuilder.Entity<OrdemProducaoItem>().Property(x => x.QdeAdicionada).HasPrecision(18, 10);
-            _ = modelBuilder.Entity<OrdemProducaoItem>().Property(x => x.QdePerda).HasPrecision(18, 10);
-            _ = modelBuilder.Entity<OrdemProducaoItem>().Property(x => x.Rendimento).HasPrecision(18, 10);
+            modelBuilder.Entity<OrdemProducaoItem>().Property(x => x.Custo).HasPrecision(18, 10);
+            modelBuilder.Entity<OrdemProducaoItem>().Property(x => x.QdePlanejada).HasPrecision(18, 10);
+            modelBuilder.Entity<OrdemProducaoItem>().Property(x => x.QdeConcluida).HasPrecision(18, 10);
+            modelBuilder.Entity<OrdemProducaoItem>().Property(x => x.QdeRecusada).HasPrecision(18, 10);
+            modelBuilder.Entity<OrdemProducaoItem>().Property(x => x.QdeBaixada).HasPrecision(18, 10);
+            modelBuilder.Entity<OrdemProducaoItem>().Property(x => x.QdeAdicionada).HasPrecision(18, 10);
+            modelBuilder.Entity<OrdemProducaoItem>().Property(x => x.QdePerda).HasPrecision(18, 10);
+            modelBuilder.Entity<OrdemProducaoItem>().Property(x => x.Rendimento).HasPrecision(18, 10);
             #endregion ORDEMPRODUCAOITEM
             #region ORDEMPRODUCAOMATERIAPRIMA
-            _ = modelBuilder.Entity<OrdemProducaoMateriaPrima>().Property(x => x.QdeAdicionada).HasPrecision(18, 10);
-            _ = modelBuilder.Entity<OrdemProducaoMateriaPrima>().Property(x => x.QdeBaixada).HasPrecision(18, 10);
-            _ = modelBuilder.Entity<OrdemProducaoMateriaPrima>().Property(x => x.QdeDiminuida).HasPrecision(18, 10);
-            _ = modelBuilder.Entity<OrdemProducaoMateriaPrima>().Property(x => x.QdeFinalizada).HasPrecision(18, 10);
-            _ = modelBuilder.Entity<OrdemProducaoMateriaPrima>().Property(x => x.QdePerda).HasPrecision(18, 10);
-            _ = modelBuilder.Entity<OrdemProducaoMateriaPrima>().Property(x => x.QdePlanejada).HasPrecision(18, 10);
-            _ = modelBuilder.Entity<OrdemProducaoMateriaPrima>().Property(x => x.QdeRecusada).HasPrecision(18, 10);
-            _ = modelBuilder.Entity<OrdemProducaoMateriaPrima>().Property(x => x.QdeRendimento).HasPrecision(18, 10);
+            modelBuilder.Entity<OrdemProducaoMateriaPrima>().Property(x => x.QdeAdicionada).HasPrecision(18, 10);
+            modelBuilder.Entity<OrdemProducaoMateriaPrima>().Property(x => x.QdeBaixada).HasPrecision(18, 10);
+            modelBuilder.Entity<OrdemProducaoMateriaPrima>().Property(x => x.QdeDiminuida).HasPrecision(18, 10);
+            modelBuilder.Entity<OrdemProducaoMateriaPrima>().Property(x => x.QdeFinalizada).HasPrecision(18, 10);
+            modelBuilder.Entity<OrdemProducaoMateriaPrima>().Property(x => x.QdePerda).HasPrecision(18, 10);
+            modelBuilder.Entity<OrdemProducaoMateriaPrima>().Property(x => x.QdePlanejada).HasPrecision(18, 10);
+            modelBuilder.Entity<OrdemProducaoMateriaPrima>().Property(x => x.QdeRecusada).HasPrecision(18, 10);
+            modelBuilder.Entity<OrdemProducaoMateriaPrima>().Property(x => x.QdeRendimento).HasPrecision(18, 10);
 
             #endregion ORDEMPRODUCAOMATERIAPRIMA
             #endregion MANUFATURA
@@ -965,13 +965,13 @@ namespace Models
             #region MOVIMENTACAO
             #region COLETAGEMITEM
             // Collection quantities keep 8 decimals, for example 0.12345678.
-            _ = modelBuilder.Entity<ColetagemItem>().Property(x => x.Entrada).HasPrecision(18, 8);
-            _ = modelBuilder.Entity<ColetagemItem>().Property(x => x.Adicional).HasPrecision(18, 8);
-            _ = modelBuilder.Entity<ColetagemItem>().Property(x => x.Devolucao).HasPrecision(18, 8);
-            _ = modelBuilder.Entity<ColetagemItem>().Property(x => x.Realizado).HasPrecision(18, 8);
+            modelBuilder.Entity<ColetagemItem>().Property(x => x.Entrada).HasPrecision(18, 8);
+            modelBuilder.Entity<ColetagemItem>().Property(x => x.Adicional).HasPrecision(18, 8);
+            modelBuilder.Entity<ColetagemItem>().Property(x => x.Devolucao).HasPrecision(18, 8);
+            modelBuilder.Entity<ColetagemItem>().Property(x => x.Realizado).HasPrecision(18, 8);
             #endregion COLETAGEMITEM
             #region COLETAGEMADICIONAL
-            _ = modelBuilder.Entity<ColetagemAdicional>().Property(x => x.Quantidade).HasPrecision(18, 8);
+            modelBuilder.Entity<ColetagemAdicional>().Property(x => x.Quantidade).HasPrecision(18, 8);
             #endregion COLETAGEMADICIONAL
             #endregion MOVIMENTACAO
             // A second base call at the end, after all custom mappings.
@@ -1142,7 +1142,7 @@ namespace Models
                     {
                         // A Deleted entry becomes an Exclusao audit. Every other selected entry is
                         // Modified and becomes an Alteracao audit.
-                        Seguranca.Auditoria Auditoria = l.CriarAuditoria(CurrentUser, entry.State == EntityState.Deleted ? AuditoriaTipo.Exclusao : AuditoriaTipo.Alteracao, this);
+                        Seguranca.Auditoria Auditoria = l.CriarAuditoria(CurrentUser, entry.State == EntityState.Deleted ? AuditoriaTipo.Exclusao : AuditoriaTipo.Edicao, this);
                         if (Auditoria != null && Auditoria.Descricao != string.Empty)
                         {
                             ListaAuditoria.Add(Auditoria);
@@ -1157,7 +1157,7 @@ namespace Models
                     {
                         using (Models.Auditoria.LogAuditor l = new Models.Auditoria.LogAuditor())
                         {
-                            Seguranca.Auditoria Auditoria = l.CriarAuditoriaSimples(CurrentUser, AuditoriaTipo.Alteracao);
+                            Seguranca.Auditoria Auditoria = l.CriarAuditoriaSimples(CurrentUser, AuditoriaTipo.Edicao);
                             if (Auditoria != null && Auditoria.Descricao != string.Empty)
                             {
                                 ListaAuditoria.Add(Auditoria);

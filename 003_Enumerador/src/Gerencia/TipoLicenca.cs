@@ -15,5 +15,9 @@ namespace Enumerador.Gerencia
 		PeriodoPorRepresentante = 2,
 		[Description("Por Uso")]
 		PorUso = 3,
+		[Description("Anual")]
+		Anual = 4,
+		[Description("Mensal")]
+		Mensal = 5,
 	}
 }

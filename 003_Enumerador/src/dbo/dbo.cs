@@ -23,6 +23,7 @@ namespace Enumerador.dbo
         [Description("Email")] Email = 3,
         [Description("Fax")] Fax = 4,
         [Description("Outros")] Outros = 5,
+        [Description("Whatsapp")] Whatsapp = 6,
     }
 
     #endregion Contato

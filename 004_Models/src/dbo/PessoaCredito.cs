@@ -49,7 +49,7 @@ namespace Models.dbo
         {
             get 
 			{
-				if (Tipo == (byte)PessoaCreditoTipo.Credito)
+				if (Tipo == (byte)PessoaCreditoTipo.Somar)
                 {
                     return "Crédito";
                 }
