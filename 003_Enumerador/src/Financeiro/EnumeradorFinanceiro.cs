@@ -231,6 +231,8 @@ namespace Enumerador.Financeiro
         Conciliacao = 0,
         [Description("Auditoria")]
         Auditoria = 1,
+        [Description("Conta")]
+        Conta = 2,
     }
 
     /// <summary>
@@ -464,6 +466,11 @@ namespace Enumerador.Financeiro
         Aberto = 0,
         [Description("Pago")]
         Pago = 1,
+        /// <summary>
+        /// A payment in force: the same value as Pago.
+        /// </summary>
+        [Description("Pago")]
+        Ativo = Pago,
         [Description("Cancelado")]
         Cancelado = 2,
         [Description("Provisória")]
@@ -472,9 +479,16 @@ namespace Enumerador.Financeiro
         Estornada = 4,
         [Description("Negociada")]
         Negociada = 5,
-
+        [Description("Cheque")]
+        Cheque = 6,
+        [Description("Rateado")]
+        Rateado = 7,
+        [Description("Rateio Comissão")]
+        RateioComissao = 8,
+        [Description("Compensado")]
+        Compensado = 9,
         [Description("Parcial")]
-        Parcial = 6
+        Parcial = 10,
     }
 
     /// <summary>
