@@ -35,6 +35,7 @@ namespace Models.Financeiro
         public string CanceladoMotivo { get; set; }
         public long? CentroResultadoID { get; set; }
         public long? ComissionadoID { get; set; }
+        public long? CartaoCreditoID { get; set; }
         public byte ConciliacaoBancaria { get; set; }
         public long? ContaOrigemID { get; set; }
         public long? ContratoID { get; set; }

@@ -15,6 +15,8 @@ namespace Models.Financeiro
         public byte Tipo { get; set; }
         public decimal Valor { get; set; }
 
+        [ForeignKey("ComissionadoID")]
+        public virtual Models.dbo.Pessoa Comissionado { get; set; }
         [ForeignKey("ContaID")]
         public virtual Conta Conta { get; set; }
     }

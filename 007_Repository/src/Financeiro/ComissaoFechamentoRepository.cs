@@ -616,7 +616,7 @@ namespace Repository.Financeiro
                                         throw new Exception("Equipe " + processo.Processo.IntegracaoEquipe.Nome + " sem nenhum principal");
                                     }
 
-                                    if (comissao.Ratear == (byte)ComissaoRatear.Todos)
+                                    if (comissao.Ratear == (byte)Enumerador.Financeiro.Comissao.ComissaoRatear.DividirEntreEquipe)
                                     {
                                         valorPorcentagemParcela = valorPorcentagemParcela / processo.Processo.IntegracaoEquipe.EquipePessoa.Count;
                                     }

@@ -918,7 +918,7 @@ namespace Repository.Financeiro
                             {
                                 if (!formaPagamento.FormaPagamentoCondicaoPagamento.Any(x => x.ID == entity.FormaPagamentoCondicaoPagamento.ElementAt(i).ID))
                                 {
-                                    entity.FormaPagamentoCondicaoPagamento.ElementAt(i).Status = (byte)Status.Excluido;
+                                    entity.FormaPagamentoCondicaoPagamento.ElementAt(i).Status = (byte)Enumerador.Geral.StatusCadastro.Excluido;
                                 }
                             }
                             foreach (FormaPagamentoCondicaoPagamento item in formaPagamento.FormaPagamentoCondicaoPagamento)
@@ -942,7 +942,7 @@ namespace Repository.Financeiro
 
                             for (int i = entity.FormaPagamentoCondicaoPagamento.Count - 1; i >= 0; i--)
                             {
-                                entity.FormaPagamentoCondicaoPagamento.ElementAt(i).Status = (byte)Status.Excluido;
+                                entity.FormaPagamentoCondicaoPagamento.ElementAt(i).Status = (byte)Enumerador.Geral.StatusCadastro.Excluido;
                             }
                         }
 
@@ -1076,7 +1076,7 @@ namespace Repository.Financeiro
         {
             try
             {
-                formaPagamento.Status = (byte)Status.Excluido;
+                formaPagamento.Status = (byte)Enumerador.Geral.StatusCadastro.Excluido;
 
                 string rota = "Financeiro/FormaPagamento";
                 AuditoriaRepository auditoriaRepository = new AuditoriaRepository(context);

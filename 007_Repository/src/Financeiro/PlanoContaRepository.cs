@@ -444,7 +444,7 @@ namespace Repository.Financeiro
         {
             try
             {
-                planoConta.Status = Status.Excluido;
+                planoConta.Status = (byte)Enumerador.Geral.StatusCadastro.Excluido;
 
                 var planoContaFilhos = context.PlanoConta.AsNoTracking().Where(w => w.EmpresaID == usuario.EmpresaID && w.PlanoContaOrigemID != null && w.PlanoContaOrigemID.Value == planoConta.ID && w.Status == (byte)Enumerador.Geral.StatusCadastro.Normal);
 
@@ -745,7 +745,7 @@ namespace Repository.Financeiro
                     return retorno;
                 }
 
-                planoConta.Status = Enumerador.Geral.StatusCadastro.Normal;
+                planoConta.Status = (byte)Enumerador.Geral.StatusCadastro.Normal;
                 planoConta.PlanoContaOrigemID = null;
                 planoConta.PlanoContaOrigemNome = "";
 

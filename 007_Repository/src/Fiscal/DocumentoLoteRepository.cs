@@ -62,12 +62,12 @@ namespace Repository.Fiscal
                             throw new Exception("Documento não encontrado");
                         }
 
-                        if (documento.Situacao == (int)Models.Fiscal.eStatusDocumento.Autorizado)
+                        if (documento.Situacao == (int)Models.Fiscal.Documento.eStatusDocumento.Autorizado)
                         {
                             throw new Exception("Não é permitido documento autorizado");
                         }
 
-                        if (documento.Situacao == (int)Models.Fiscal.eStatusDocumento.Cancelado)
+                        if (documento.Situacao == (int)Models.Fiscal.Documento.eStatusDocumento.Cancelado)
                         {
                             throw new Exception("Não é permitido documento cancelado");
                         }

@@ -7,7 +7,6 @@ using System.Data;
 using System.Data.Entity;
 using System.Data.SqlClient;
 using System.Linq;
-using System.Linq.Dynamic;
 using System.Linq.Expressions;
 using Enumerador.Fiscal;
 using Repository.Seguranca;

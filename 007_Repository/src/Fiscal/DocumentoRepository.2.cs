@@ -1104,14 +1104,14 @@ namespace Repository.Fiscal
                             }
                             foreach (var documentoFormaPagamento in documento.DocumentoFormaPagamento)
                             {
-                                var documentoFormaPagamentoEditado = documentoFormaPagamento.ID == 0 ? new DocumentoFormaPagamento() : doc.DocumentoFormaPagamento.FirstOrDefault(x => x.ID == documentoFormaPagamento.ID);
+                                var documentoFormaPagamentoEditado = documentoFormaPagamento.ID == 0 ? new Models.Fiscal.DocumentoFormaPagamento() : doc.DocumentoFormaPagamento.FirstOrDefault(x => x.ID == documentoFormaPagamento.ID);
 
                                 // New payment lines are first matched by GUID, so a line already
                                 // added under the same GUID gets updated rather than duplicated.
                                 if (documentoFormaPagamento.ID == 0)
                                     documentoFormaPagamentoEditado = doc.DocumentoFormaPagamento.FirstOrDefault(x => x.GUID == documentoFormaPagamento.GUID);
                                 if (documentoFormaPagamentoEditado == null)
-                                    documentoFormaPagamentoEditado = new DocumentoFormaPagamento();
+                                    documentoFormaPagamentoEditado = new Models.Fiscal.DocumentoFormaPagamento();
 
                                 if (documentoFormaPagamentoEditado != null)
                                 {
