@@ -23,7 +23,7 @@ namespace Models.Fiscal
         public decimal AliquotaIntUFDestinatario { get; set; }
         public decimal AliquotaInterestadual { get; set; }
         public decimal BaseCalculoUFDestinatario { get; set; }
-        public int CFOPID { get; set; }
+        public int? CFOPID { get; set; }
         public bool CompoeValorTotal { get; set; }
         public decimal DescontoPercentual { get; set; }
         public decimal DescontoValor { get; set; }

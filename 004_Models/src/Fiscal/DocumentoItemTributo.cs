@@ -19,7 +19,7 @@ namespace Models.Fiscal
         public string ClasseEnquadamento { get; set; }
         public short? CodigoEnquadramento { get; set; }
         public long DocumentoItemID { get; set; }
-        public bool ExcluirICMSPisCofins { get; set; }
+        public bool? ExcluirICMSPisCofins { get; set; }
         public int? FormulaTributoID { get; set; }
         public decimal ICMSFCPAliquota { get; set; }
         public decimal ICMSFCPBase { get; set; }

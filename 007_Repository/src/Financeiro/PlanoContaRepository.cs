@@ -717,7 +717,7 @@ namespace Repository.Financeiro
         {
             return context.PlanoConta.AsNoTracking().Where(w =>
                 w.EmpresaID == empresaId &&
-                w.Status == Status.Excluido
+                w.Status == (byte)Enumerador.Geral.StatusCadastro.Excluido
             ).Select(x => new ComboBoxGrandeID
             {
                 id = x.ID,

@@ -189,7 +189,7 @@ namespace Repository.Fiscal
                                 }
                             }
                         }
-                        else if (tributoEGF.Tipo == TributoTipo.PISSaida || tributoEGF.Tipo == TributoTipo.COFINSSaida)
+                        else if (tributoEGF.Tipo == (byte)TributoTipo.PISSaida || tributoEGF.Tipo == (byte)TributoTipo.COFINSSaida)
                         {
                             entity.ExcluirICMSPisCofins = formulaTributo.ExcluirICMSPisCofins ?? false;
                             entity.Origem = null;
@@ -422,7 +422,7 @@ namespace Repository.Fiscal
                     {
                         formulaTributo.FormulaTributo.SituacaoTributaria = context.SituacaoTributaria.AsNoTracking().FirstOrDefault(f => f.ID == formulaTributo.FormulaTributo.SituacaoTributariaID);
                     }
-                    switch (itemTributo.TributoTipo)
+                    switch ((TributoTipo)itemTributo.TributoTipo)
                     {
                         case TributoTipo.ICMS:
                             itemTributo.CST = formulaTributo.FormulaTributo.SituacaoTributaria.Codigo;
@@ -645,7 +645,7 @@ namespace Repository.Fiscal
                 var itemTributo = regraTributacao.RegraTributacaoFormulaTributo.FirstOrDefault(x => x.FormulaTributo.Tributo.Tipo == formulaTributo.FormulaTributo.Tributo.Tipo);
                 if (itemTributo != null)
                 {
-                    switch (formulaTributo.FormulaTributo.Tributo.Tipo)
+                    switch ((TributoTipo)formulaTributo.FormulaTributo.Tributo.Tipo)
                     {
                         case TributoTipo.ICMS:
                             item.ICMSCST = itemTributo.FormulaTributo.SituacaoTributaria.Codigo;

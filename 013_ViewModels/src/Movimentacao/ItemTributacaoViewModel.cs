@@ -87,7 +87,7 @@ namespace ViewModels.Movimentacao
 
         public decimal? ICMSMargemValorAdicionalST { get; set; }
 
-        public byte ICMSModalidadeDeterminacaoBaseCalculo { get; set; }
+        public int? ICMSModalidadeDeterminacaoBaseCalculo { get; set; }
 
         public byte? ICMSModalidadeDeterminacaoBaseCalculoST { get; set; }
 
