@@ -9,6 +9,13 @@ namespace Models.dbo
     /// </summary>
     public class EstabelecimentoCertificado
     {
+        /// <summary>Whose certificate it is (Tipo): the company's e-CNPJ or a person's e-CPF.</summary>
+        public enum TipoEnum
+        {
+            e_cnpj = 0,
+            e_cpf = 1
+        }
+
         [Key]
         public long ID { get; set; }
         public System.Guid GUID { get; set; }

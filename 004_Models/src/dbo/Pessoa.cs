@@ -16,6 +16,13 @@ namespace Models.dbo
     [TrackChanges("Participante", "/Cadastro/Participante/")]
     public class Pessoa
     {
+        /// <summary>Person kind held in Tipo, numbered as Enumerador.dbo.PessoaTipo.</summary>
+        public enum TipoPessoa
+        {
+            Fisica = 1,
+            Juridica = 2
+        }
+
         public Pessoa()
         {
             PessoaAdministradora = new HashSet<PessoaAdministradora>();

@@ -13,6 +13,11 @@ namespace Infra.Resource
         /// <summary>The image file's content in base 64; empty when the file is not there.</summary>
         public static string ImageToBase64(Guid empresaGuid, string nomeArquivo)
         {
+            return ImageToBase64(empresaGuid.ToString(), nomeArquivo);
+        }
+
+        public static string ImageToBase64(string empresaGuid, string nomeArquivo)
+        {
             if (string.IsNullOrEmpty(nomeArquivo))
                 return "";
 
@@ -20,7 +25,7 @@ namespace Infra.Resource
             if (string.IsNullOrEmpty(raiz))
                 raiz = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Imagens");
 
-            var caminho = Path.Combine(raiz, empresaGuid.ToString(), Path.GetFileName(nomeArquivo));
+            var caminho = Path.Combine(raiz, empresaGuid ?? "", Path.GetFileName(nomeArquivo));
             return File.Exists(caminho) ? Convert.ToBase64String(File.ReadAllBytes(caminho)) : "";
         }
     }
