@@ -12,6 +12,7 @@ using System.Data.Entity;
 using System.Data.SqlClient;
 using System.Transactions;
 using Business.Financeiro;
+using Integration.ConciliacaoBancaria.Modelos;
 
 namespace Repository.Financeiro
 {
