@@ -26,7 +26,7 @@ namespace Models.Financeiro
         public long? PessoaID { get; set; }
         public long? PlanoContaContrapartidaID { get; set; }
         public long? PlanoContaOrigemID { get; set; }
-        public int? QuantidadeContasMinimoMes { get; set; }
+        public byte QuantidadeContasMinimoMes { get; set; }
         public byte Tipo { get; set; }
 
         [ForeignKey("PessoaID")]

@@ -28,7 +28,7 @@ namespace Models.Fiscal
         public decimal ICMSFCPSTValor { get; set; }
         public decimal ICMSFCPValor { get; set; }
         public long ItemID { get; set; }
-        public byte? Modalidade { get; set; }
+        public byte Modalidade { get; set; }
         public byte? MotivoDesoneracaoICMS { get; set; }
         public byte? Origem { get; set; }
         public decimal? QdeUnidPadrao { get; set; }

@@ -19,7 +19,7 @@ namespace Models.dbo
         public string Modelo { get; set; }
         public string Serie { get; set; }
         public string Numero { get; set; }
-        public string Versao { get; set; }
+        public decimal Versao { get; set; }
         public bool Sincronizar { get; set; }
 
         public virtual Estabelecimento Estabelecimento { get; set; }
