@@ -18,9 +18,7 @@ namespace Enumerador.Movimentacao
         [Description("Beneficiamento")] Beneficiamento = 9,
         [Description("Imobilizado")] Imobilizado = 10,
         [Description("Consumo")] Consumo = 11,
-
-        [Description("Armamento")]
-        Armamento = 12
+        [Description("Armamento")] Armamento = 21,
     }
 
     /// <summary>
