@@ -695,8 +695,8 @@ namespace Repository.Financeiro
                         // Only active terms are counted, but the loops below pair stored and
                         // incoming terms by position with ElementAt. Term i of the stored list is
                         // compared with term i of the incoming list.
-                        int ContarCondicoesPagamentoOld = entity.FormaPagamentoCondicaoPagamento.Count(c => c.Status == (byte)Enumerador.Geral.StatusCadastro.Normal);
-                        int ContarCondicoesPagamentoNew = formaPagamento.FormaPagamentoCondicaoPagamento.Count(c=>c.Status == (byte)Enumerador.Geral.StatusCadastro.Normal);
+                        int ContarCondicoesPagamentoOld = entity.FormaPagamentoCondicaoPagamento.Count(c => c.Status == (byte)Status.Ativo);
+                        int ContarCondicoesPagamentoNew = formaPagamento.FormaPagamentoCondicaoPagamento.Count(c=>c.Status == (byte)Status.Ativo);
 
                         CondicaoPagamentoRepository condicaoPagamentoRepository = new CondicaoPagamentoRepository(context);
 
@@ -854,8 +854,8 @@ namespace Repository.Financeiro
                             entity.ContaFinanceiraAgenteCobradorID = formaPagamento.ContaFinanceiraAgenteCobradorID;
                         }
 
-                        int ContarCondicoesPagamentoNew1 = formaPagamento.FormaPagamentoCondicaoPagamento.Count(c => c.Status == (byte)Enumerador.Geral.StatusCadastro.Normal);
-                        int ContarCondicoesPagamentoOld1 = entity.FormaPagamentoCondicaoPagamento.Count(c => c.Status == (byte)Enumerador.Geral.StatusCadastro.Normal);
+                        int ContarCondicoesPagamentoNew1 = formaPagamento.FormaPagamentoCondicaoPagamento.Count(c => c.Status == (byte)Status.Ativo);
+                        int ContarCondicoesPagamentoOld1 = entity.FormaPagamentoCondicaoPagamento.Count(c => c.Status == (byte)Status.Ativo);
 
                         // When the count of active terms changes, this summary is written onto the
                         // user object, which is passed to SaveChanges(usuario). The finally block
@@ -918,7 +918,7 @@ namespace Repository.Financeiro
                             {
                                 if (!formaPagamento.FormaPagamentoCondicaoPagamento.Any(x => x.ID == entity.FormaPagamentoCondicaoPagamento.ElementAt(i).ID))
                                 {
-                                    entity.FormaPagamentoCondicaoPagamento.ElementAt(i).Status = (byte)Enumerador.Geral.StatusCadastro.Excluido;
+                                    entity.FormaPagamentoCondicaoPagamento.ElementAt(i).Status = (byte)Status.Excluido;
                                 }
                             }
                             foreach (FormaPagamentoCondicaoPagamento item in formaPagamento.FormaPagamentoCondicaoPagamento)
@@ -942,7 +942,7 @@ namespace Repository.Financeiro
 
                             for (int i = entity.FormaPagamentoCondicaoPagamento.Count - 1; i >= 0; i--)
                             {
-                                entity.FormaPagamentoCondicaoPagamento.ElementAt(i).Status = (byte)Enumerador.Geral.StatusCadastro.Excluido;
+                                entity.FormaPagamentoCondicaoPagamento.ElementAt(i).Status = (byte)Status.Excluido;
                             }
                         }
 
@@ -1076,7 +1076,7 @@ namespace Repository.Financeiro
         {
             try
             {
-                formaPagamento.Status = (byte)Enumerador.Geral.StatusCadastro.Excluido;
+                formaPagamento.Status = (byte)Status.Excluido;
 
                 string rota = "Financeiro/FormaPagamento";
                 AuditoriaRepository auditoriaRepository = new AuditoriaRepository(context);

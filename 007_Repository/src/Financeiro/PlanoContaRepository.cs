@@ -23,28 +23,28 @@ namespace Repository.Financeiro
         public IEnumerable<PlanoConta> ObterTodosFinanceiro(int empresaID)
         {
             // This is untracked, unlike the other lists, and has no ordering.
-            return context.PlanoConta.AsNoTracking().Where(x => x.EmpresaID == empresaID && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro);
+            return context.PlanoConta.AsNoTracking().Where(x => x.EmpresaID == empresaID && x.Status == Status.Ativo && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro);
         }
 
         public IEnumerable<PlanoConta> ObterTodosFinanceiroReceitas(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Receita && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal).OrderBy(o => o.Nome);
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Receita && x.Status == Status.Ativo).OrderBy(o => o.Nome);
         }
 
         public IEnumerable<PlanoConta> ObterTodosFinanceiroReceitasContrapartida(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Receita && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.Analitica == true).OrderBy(o => o.Nome);
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Receita && x.Status == Status.Ativo && x.Analitica == true).OrderBy(o => o.Nome);
         }
 
         public IEnumerable<PlanoConta> ObterTodosFinanceiroAnalitico(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.Analitica).OrderBy(o => o.Nome);
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == Status.Ativo && x.Analitica).OrderBy(o => o.Nome);
         }
 
         public IEnumerable<ComboBoxGrandeID> ObterTodosFinanceiroAnaliticoComboBox(int empresaID)
         {
             // This sorts by the display text "Codigo - Nome", which in practice orders by code.
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.Analitica).Select(s => new ComboBoxGrandeID()
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == Status.Ativo && x.Analitica).Select(s => new ComboBoxGrandeID()
             {
                 id = s.ID,
                 nome = s.Codigo + " - " + s.Nome,
@@ -54,37 +54,37 @@ namespace Repository.Financeiro
 
         public IEnumerable<PlanoConta> ObterTodosFinanceiroReceitasAnalitico(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Receita && x.Analitica).OrderBy(o => o.Nome);
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == Status.Ativo && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Receita && x.Analitica).OrderBy(o => o.Nome);
         }
 
         public IEnumerable<PlanoConta> ObterTodosFinanceiroReceitasAnaliticoPDV(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Receita && x.Analitica && x.ExibirNoPDV).OrderBy(o => o.Nome);
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == Status.Ativo && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Receita && x.Analitica && x.ExibirNoPDV).OrderBy(o => o.Nome);
         }
 
         public IEnumerable<PlanoConta> ObterTodosFinanceiroDespesas(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Despesa).OrderBy(o => o.Nome);
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == Status.Ativo && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Despesa).OrderBy(o => o.Nome);
         }
 
         public IEnumerable<PlanoConta> ObterTodosFinanceiroDespesasContrapartida(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Despesa && x.Analitica == true).OrderBy(o => o.Nome);
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == Status.Ativo && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Despesa && x.Analitica == true).OrderBy(o => o.Nome);
         }
 
         public IEnumerable<PlanoConta> ObterTodosFinanceiroDespesasAnalitico(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Despesa && x.Analitica).OrderBy(o => o.Nome);
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == Status.Ativo && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Despesa && x.Analitica).OrderBy(o => o.Nome);
         }
 
         public IEnumerable<PlanoConta> ObterTodosFinanceiroDespesasAnaliticoPDV(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Despesa && x.Analitica && x.ExibirNoPDV).OrderBy(o => o.Nome);
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == Status.Ativo && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Despesa && x.Analitica && x.ExibirNoPDV).OrderBy(o => o.Nome);
         }
 
         public IEnumerable<ComboBoxGrandeID> ObterTodosComboBox(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal).Select(s => new ComboBoxGrandeID()
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == Status.Ativo).Select(s => new ComboBoxGrandeID()
             {
                 id = s.ID,
                 nome = s.Codigo + " - " + s.Nome
@@ -93,7 +93,7 @@ namespace Repository.Financeiro
 
         public IEnumerable<ComboBoxGrandeID> ObterTodosFinanceiroDespesasComboBox(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Despesa).Select(s => new ComboBoxGrandeID()
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == Status.Ativo && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Despesa).Select(s => new ComboBoxGrandeID()
             {
                 id = s.ID,
                 nome = s.Codigo + " - " + s.Nome
@@ -102,7 +102,7 @@ namespace Repository.Financeiro
 
         public IEnumerable<ComboBoxGrandeID> ObterTodosFinanceiroDespesasAnaliticoComboBox(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Despesa && x.Analitica).Select(s => new ComboBoxGrandeID()
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == Status.Ativo && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Despesa && x.Analitica).Select(s => new ComboBoxGrandeID()
             {
                 id = s.ID,
                 nome = s.Codigo + " - " + s.Nome
@@ -111,7 +111,7 @@ namespace Repository.Financeiro
 
         public IEnumerable<ComboBoxGrandeID> ObterTodosFinanceiroDespesasAnaliticoCompraComboBox(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Despesa && x.Analitica && x.ExibirNaCompra).Select(s => new ComboBoxGrandeID()
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == Status.Ativo && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Despesa && x.Analitica && x.ExibirNaCompra).Select(s => new ComboBoxGrandeID()
             {
                 id = s.ID,
                 nome = s.Codigo + " - " + s.Nome
@@ -120,7 +120,7 @@ namespace Repository.Financeiro
 
         public IEnumerable<ComboBoxGrandeID> ObterTodosFinanceiroReceitasComboBox(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Receita).Select(s => new ComboBoxGrandeID()
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == Status.Ativo && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Receita).Select(s => new ComboBoxGrandeID()
             {
                 id = s.ID,
                 nome = s.Codigo + " - " + s.Nome
@@ -129,7 +129,7 @@ namespace Repository.Financeiro
 
         public IEnumerable<ComboBoxGrandeID> ObterTodosFinanceiroReceitasAnaliticoComboBox(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Receita && x.Analitica).Select(s => new ComboBoxGrandeID()
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == Status.Ativo && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Receita && x.Analitica).Select(s => new ComboBoxGrandeID()
             {
                 id = s.ID,
                 nome = s.Codigo + " - " + s.Nome
@@ -138,26 +138,26 @@ namespace Repository.Financeiro
 
         public PlanoConta ObterPorIdFinanceiro(long id, int empresaID)
         {
-            return context.PlanoConta.FirstOrDefault(x => x.ID == id && x.EmpresaID == empresaID && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro);
+            return context.PlanoConta.FirstOrDefault(x => x.ID == id && x.EmpresaID == empresaID && x.Status == Status.Ativo && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro);
         }
 
         public PlanoConta ObterPorCodigoDetachado(int empresaID, string codigo, byte natureza)
         {
             // The lookup is by exact code within a Natureza, across all Tipos. It is untracked, so
             // changes to the result are not saved.
-            return context.PlanoConta.AsNoTracking().FirstOrDefault(x => x.EmpresaID == empresaID && x.Codigo == codigo && x.Natureza == natureza && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal);
+            return context.PlanoConta.AsNoTracking().FirstOrDefault(x => x.EmpresaID == empresaID && x.Codigo == codigo && x.Natureza == natureza && x.Status == Status.Ativo);
         }
 
         public PlanoConta ObterPorNomeDetachado(int empresaID, string nome, byte natureza)
         {
             // This matches a substring of the name and returns the first active match, which may
             // not be an exact match.
-            return context.PlanoConta.AsNoTracking().FirstOrDefault(x => x.EmpresaID == empresaID && x.Nome.Contains(nome) && x.Natureza == natureza && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal);
+            return context.PlanoConta.AsNoTracking().FirstOrDefault(x => x.EmpresaID == empresaID && x.Nome.Contains(nome) && x.Natureza == natureza && x.Status == Status.Ativo);
         }
 
         public IList<PlanoConta> ObterPorNomeDetachadoTodos(int empresaID, string nome, byte natureza)
         {
-            return context.PlanoConta.AsNoTracking().Where(x => x.EmpresaID == empresaID && x.Nome.Contains(nome) && x.Natureza == natureza && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal).ToList();
+            return context.PlanoConta.AsNoTracking().Where(x => x.EmpresaID == empresaID && x.Nome.Contains(nome) && x.Natureza == natureza && x.Status == Status.Ativo).ToList();
         }
 
         /// <summary>
@@ -171,7 +171,7 @@ namespace Repository.Financeiro
 
             // This query is re-filtered in every nested loop. Whether that repeats a database
             // round trip or runs in memory depends on what ObterTodos returns.
-            var query = ObterTodos(empresaID, false).Where(x => x.Natureza == natureza && x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal);
+            var query = ObterTodos(empresaID, false).Where(x => x.Natureza == natureza && x.Status == Status.Ativo);
 
             foreach (var conta in query.Where(x => x.PlanoContaOrigemID == null))
             {
@@ -252,7 +252,7 @@ namespace Repository.Financeiro
 
             if (entity.ID == 0)
             {
-                planoConta = context.PlanoConta.FirstOrDefault(x => x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.EmpresaID == entity.EmpresaID && x.Codigo == entity.Codigo);
+                planoConta = context.PlanoConta.FirstOrDefault(x => x.Status == Status.Ativo && x.EmpresaID == entity.EmpresaID && x.Codigo == entity.Codigo);
 
                 if (planoConta != null && planoConta.ID != 0)
                 {
@@ -261,7 +261,7 @@ namespace Repository.Financeiro
             }
             else
             {
-                planoConta = context.PlanoConta.FirstOrDefault(x => x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.EmpresaID == entity.EmpresaID && x.Codigo == entity.Codigo && x.ID != entity.ID);
+                planoConta = context.PlanoConta.FirstOrDefault(x => x.Status == Status.Ativo && x.EmpresaID == entity.EmpresaID && x.Codigo == entity.Codigo && x.ID != entity.ID);
 
                 if (planoConta != null && planoConta.ID != 0)
                 {
@@ -322,7 +322,7 @@ namespace Repository.Financeiro
 
                     if (planoConta.ID == 0)
                     {
-                        planoContaEx = context.PlanoConta.AsNoTracking().FirstOrDefault(x => x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.EmpresaID == planoConta.EmpresaID && x.Codigo == planoConta.Codigo);
+                        planoContaEx = context.PlanoConta.AsNoTracking().FirstOrDefault(x => x.Status == Status.Ativo && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.EmpresaID == planoConta.EmpresaID && x.Codigo == planoConta.Codigo);
 
                         if (planoContaEx != null && planoContaEx.ID != 0)
                         {
@@ -331,7 +331,7 @@ namespace Repository.Financeiro
                     }
                     else
                     {
-                        planoContaEx = context.PlanoConta.AsNoTracking().FirstOrDefault(x => x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.EmpresaID == planoConta.EmpresaID && x.Codigo == planoConta.Codigo && x.ID != planoConta.ID);
+                        planoContaEx = context.PlanoConta.AsNoTracking().FirstOrDefault(x => x.Status == Status.Ativo && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.EmpresaID == planoConta.EmpresaID && x.Codigo == planoConta.Codigo && x.ID != planoConta.ID);
 
                         if (planoContaEx != null && planoContaEx.ID != 0)
                         {
@@ -376,7 +376,7 @@ namespace Repository.Financeiro
                         // not the account's.
                         if (!planoConta.Analitica)
                         {
-                            var conta = context.Conta.AsNoTracking().FirstOrDefault(c => c.EmpresaID == usuario.EmpresaID && c.PlanoContaID == planoConta.ID && c.Status == (byte)Enumerador.Geral.StatusCadastro.Normal);
+                            var conta = context.Conta.AsNoTracking().FirstOrDefault(c => c.EmpresaID == usuario.EmpresaID && c.PlanoContaID == planoConta.ID && c.Status == Status.Ativo);
                             if (conta != null)
                             {
                                 throw new Exception("Não é possivel editar plano de contas para Sintético, pois já existem lançamentos para o mesmo.");
@@ -444,9 +444,9 @@ namespace Repository.Financeiro
         {
             try
             {
-                planoConta.Status = (byte)Enumerador.Geral.StatusCadastro.Excluido;
+                planoConta.Status = Status.Excluido;
 
-                var planoContaFilhos = context.PlanoConta.AsNoTracking().Where(w => w.EmpresaID == usuario.EmpresaID && w.PlanoContaOrigemID != null && w.PlanoContaOrigemID.Value == planoConta.ID && w.Status == (byte)Enumerador.Geral.StatusCadastro.Normal);
+                var planoContaFilhos = context.PlanoConta.AsNoTracking().Where(w => w.EmpresaID == usuario.EmpresaID && w.PlanoContaOrigemID != null && w.PlanoContaOrigemID.Value == planoConta.ID && w.Status == Status.Ativo);
 
                 if (planoContaFilhos.Any())
                 {
@@ -717,7 +717,7 @@ namespace Repository.Financeiro
         {
             return context.PlanoConta.AsNoTracking().Where(w =>
                 w.EmpresaID == empresaId &&
-                w.Status == (byte)Enumerador.Geral.StatusCadastro.Excluido
+                w.Status == Status.Excluido
             ).Select(x => new ComboBoxGrandeID
             {
                 id = x.ID,
@@ -737,7 +737,7 @@ namespace Repository.Financeiro
             var retorno = new GenericSimpleResult();
             try
             {
-                PlanoConta existente = context.PlanoConta.AsNoTracking().FirstOrDefault(x => x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.EmpresaID == planoConta.EmpresaID && x.Codigo == planoConta.Codigo && x.ID != planoConta.ID);
+                PlanoConta existente = context.PlanoConta.AsNoTracking().FirstOrDefault(x => x.Status == Status.Ativo && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.EmpresaID == planoConta.EmpresaID && x.Codigo == planoConta.Codigo && x.ID != planoConta.ID);
 
                 if (existente != null && existente.ID != 0)
                 {
@@ -745,7 +745,7 @@ namespace Repository.Financeiro
                     return retorno;
                 }
 
-                planoConta.Status = (byte)Enumerador.Geral.StatusCadastro.Normal;
+                planoConta.Status = Status.Ativo;
                 planoConta.PlanoContaOrigemID = null;
                 planoConta.PlanoContaOrigemNome = "";
 
