@@ -90,7 +90,7 @@ namespace Models.dbo
         public byte? Exigibilidade { get; set; }
         public byte? SituacaoTributaria { get; set; }
         public bool? IncentivadorCultural { get; set; }
-        public byte WebServiceAmbiente { get; set; }
+        public byte? WebServiceAmbiente { get; set; }
         public byte? WebServiceUF { get; set; }
         public byte? WebServiceAguardar { get; set; }
         public byte? WebServiceTentativas { get; set; }

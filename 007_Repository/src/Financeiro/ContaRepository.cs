@@ -253,5 +253,53 @@ namespace Repository.Financeiro
             result.Success = true;
             return result;
         }
+
+        /// <summary>
+        /// Deletes the bills of the list with their commissions, apportionments and payments, all or
+        /// none: a bill of another company, or one with a payment still paid, stops the deletion with
+        /// Success false and the reason. Opens its own transaction only when transacaoPropria.
+        /// </summary>
+        public GenericSimpleResult ExcluirLote(List<long> ids, Usuario usuario, bool transacaoPropria)
+        {
+            var result = new GenericSimpleResult();
+            var transacao = transacaoPropria && context.Database.CurrentTransaction == null ? context.Database.BeginTransaction() : null;
+            try
+            {
+                var contas = context.Conta.Include(i => i.ContaPagamento).Include(i => i.ContaComissao).Include(i => i.ContaRateio)
+                    .Where(w => ids.Contains(w.ID)).ToList();
+
+                foreach (var conta in contas)
+                {
+                    if (conta.EmpresaID != usuario.EmpresaID)
+                    {
+                        result.Message = "Conta não encontrada";
+                        return result;
+                    }
+
+                    if (conta.ContaPagamento.Any(a => a.Situacao == (byte)ContaPagamentoSituacao.Pago))
+                    {
+                        result.Message = string.Format("A conta {0} tem pagamento; estorne o pagamento antes de excluir", conta.ID);
+                        return result;
+                    }
+                }
+
+                foreach (var conta in contas)
+                {
+                    context.ContaPagamento.RemoveRange(conta.ContaPagamento.ToList());
+                    context.ContaComissao.RemoveRange(conta.ContaComissao.ToList());
+                    context.ContaRateio.RemoveRange(conta.ContaRateio.ToList());
+                    context.Conta.Remove(conta);
+                }
+
+                context.SaveChanges();
+                if (transacao != null) transacao.Commit();
+                result.Success = true;
+                return result;
+            }
+            finally
+            {
+                if (transacao != null) transacao.Dispose();
+            }
+        }
     }
 }

@@ -331,7 +331,7 @@ namespace Repository.Fiscal
                     // it off.
                     result.Result.Homologacao = true;
 
-                    documento.Ambiente = estabelecimento.WebServiceAmbiente;
+                    documento.Ambiente = (byte)estabelecimento.WebServiceAmbiente;
 
                     if (documento.Ambiente == (byte)Enumerador.Fiscal.Ambiente.Producao)
                         result.Result.Homologacao = false;
