@@ -274,9 +274,9 @@ namespace Repository.Contratos
 
             entity.TotalProduto = contrato.ContratoServico.Where(p => p.TipoOcorrencia == (byte)Enumerador.ContratoServicoTipoOcorrencia.Produto).Sum(p => p.Total);
 
-            entity.TotalAditivosProventos = entity.ContratoAditivos.Where(p => p.Tipo == (byte)Enumerador.Contrato.TipoAditivosContrato.Proventos).Sum(p => p.Valor);
+            entity.TotalAditivosProventos = entity.ContratoAditivos.Where(p => p.Tipo == (byte)Enumerador.Contrato.ContratoAditivoTipo.Provento).Sum(p => p.Valor);
 
-            entity.TotalAditivosDescontos = entity.ContratoAditivos.Where(p => p.Tipo == (byte)Enumerador.Contrato.TipoAditivosContrato.Descontos).Sum(p => p.Valor);
+            entity.TotalAditivosDescontos = entity.ContratoAditivos.Where(p => p.Tipo == (byte)Enumerador.Contrato.ContratoAditivoTipo.Desconto).Sum(p => p.Valor);
 
             // With instalments, the total is the instalments plus products plus additions minus
             // discounts. Adhesion is stored but not added. Example: instalments 300 + 200,
@@ -290,9 +290,9 @@ namespace Repository.Contratos
 
             entity.TotalProduto = contrato.ContratoServico.Where(p => p.TipoOcorrencia == (byte)Enumerador.ContratoServicoTipoOcorrencia.Produto).Sum(p => p.Total);
 
-            entity.TotalAditivosProventos = entity.ContratoAditivos.Where(p => p.Tipo == (byte)Enumerador.Contrato.TipoAditivosContrato.Proventos).Sum(p => p.Valor);
+            entity.TotalAditivosProventos = entity.ContratoAditivos.Where(p => p.Tipo == (byte)Enumerador.Contrato.ContratoAditivoTipo.Provento).Sum(p => p.Valor);
 
-            entity.TotalAditivosDescontos = entity.ContratoAditivos.Where(p => p.Tipo == (byte)Enumerador.Contrato.TipoAditivosContrato.Descontos).Sum(p => p.Valor);
+            entity.TotalAditivosDescontos = entity.ContratoAditivos.Where(p => p.Tipo == (byte)Enumerador.Contrato.ContratoAditivoTipo.Desconto).Sum(p => p.Valor);
 
             // Without instalments, the base is the monthly services instead. Example: monthly
             // services 400, products 50, additions 20, discounts 10 give 460. Adhesion services

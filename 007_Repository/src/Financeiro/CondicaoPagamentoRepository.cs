@@ -57,7 +57,7 @@ namespace Repository.Financeiro
             {
                 try
                 {
-                    if (condicaoPagamento.Tipo == (byte)TipoCondicaoPagamentoEnumerador.Igual_Parcela_Conforme_Informada)
+                    if (condicaoPagamento.Tipo == (byte)CondicaoPagamentoParcelaTipo.ValorAcordoComParcelas)
                     {
                         // Only zero is rejected here; other values of ParcelasQtde pass this check
                         // unchanged.
@@ -67,8 +67,8 @@ namespace Repository.Financeiro
                     // A fixed-value or remaining-value instalment makes the percentage total
                     // meaningless, so the 100% check below applies only when every instalment is a
                     // percentage.
-                    var parcelaIsRestante = condicaoPagamento.CondicaoPagamentoParcela.Any(a => a.Tipo == (byte)TipoPrecionamentoCondicaoPagamentoEnumerador.Valor_Restante);
-                    var parcelaIsValor = condicaoPagamento.CondicaoPagamentoParcela.Any(a => a.Tipo == (byte)TipoPrecionamentoCondicaoPagamentoEnumerador.Valor_Em_Reais);
+                    var parcelaIsRestante = condicaoPagamento.CondicaoPagamentoParcela.Any(a => a.Tipo == (byte)ParcelaTipo.Saldo);
+                    var parcelaIsValor = condicaoPagamento.CondicaoPagamentoParcela.Any(a => a.Tipo == (byte)ParcelaTipo.ValorFixo);
                     if (!parcelaIsRestante && !parcelaIsValor)
                     {
                         // Soma de parcelas % só é executado quando nenhuma parcela for do tipo valor ou do tipo valor restante
@@ -353,7 +353,7 @@ namespace Repository.Financeiro
 
                 var objeto = new CondicaoPagamentoParcelasViewModel();
                 objeto.Vencimento = data.AddDays(item.NumeroDias);
-                if (item.Tipo == (byte)TipoPrecionamentoCondicaoPagamentoEnumerador.Valor_Em_Reais)
+                if (item.Tipo == (byte)ParcelaTipo.ValorFixo)
                 {
                     // A fixed value is checked against the full total, not against what remains
                     // after the earlier instalments.
@@ -364,13 +364,13 @@ namespace Repository.Financeiro
                     }
                     valor = item.Parametro;
                 }
-                else if (item.Tipo == (byte)TipoPrecionamentoCondicaoPagamentoEnumerador.Porcentagem)
+                else if (item.Tipo == (byte)ParcelaTipo.Percentual)
                 {
                     // Percentages are taken of the full total and not rounded. For example, 1000
                     // at 33.33 gives 333.3.
                     valor = (decimal)(valorTotal * item.Parametro) / 100;
                 }
-                else if (item.Tipo == (byte)TipoPrecionamentoCondicaoPagamentoEnumerador.Valor_Restante)
+                else if (item.Tipo == (byte)ParcelaTipo.Saldo)
                 {
                     // Takes whatever is left. For example, with a total of 1000, a 30% rule and
                     // then a remaining-value rule give 300 and 700.

@@ -1233,13 +1233,13 @@ namespace Repository.Fiscal
                             // Stock adjustments and transfers listed in the document's
                             // integrations are marked as imported, but only when they belong to
                             // the user's company. IDs that are not found are skipped silently.
-                            if (item.Tipo == (int)Enumerador.Estoque.EstoqueMovimentacaoTipo.AcertoAjuste)
+                            if (item.Tipo == (int)Enumerador.Fiscal.DocumentoIntegracaoTipo.AcertoAjusteEstoque)
                             {
                                 var acertoAjuste = context.AcertoAjuste.FirstOrDefault(f => f.ID == item.IntegracaoID && f.EmpresaID == usuario.EmpresaID);
                                 if (acertoAjuste != null)
                                     acertoAjuste.Importado = true;
                             }
-                            else if (item.Tipo == (int)Enumerador.Estoque.EstoqueMovimentacaoTipo.TransferenciaEstoque)
+                            else if (item.Tipo == (int)Enumerador.Fiscal.DocumentoIntegracaoTipo.TransferenciaEstoque)
                             {
                                 var transferencia = context.TransferenciaEstoque.FirstOrDefault(f => f.ID == item.IntegracaoID && f.EmpresaID == usuario.EmpresaID);
                                 if (transferencia != null)
