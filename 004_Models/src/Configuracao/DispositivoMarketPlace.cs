@@ -6,7 +6,7 @@ using Models.Movimentacao;
 namespace Models.Configuracao
 {
     /// <summary>
-    /// A marketplace enabled on a device.
+    /// A marketplace enabled on a device (Dispositivo.DispositivoMarketPlace, by DispositivoID).
     /// </summary>
     [Table("Configuracao.DispositivoMarketPlace")]
     public class DispositivoMarketPlace
@@ -16,6 +16,8 @@ namespace Models.Configuracao
         public Guid GUID { get; set; }
         public DateTime Inclusao { get; set; }
         public DateTime Edicao { get; set; }
+
+        public int DispositivoID { get; set; }
 
         public int MarketPlaceID { get; set; }
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 
 namespace ViewModels.PDV
 {
@@ -7,6 +8,22 @@ namespace ViewModels.PDV
     /// </summary>
     public class AtualizacaoPDV
     {
+        /// <summary>
+        /// Version 1 is the schema itself, 004_Models/sql/schema.sql (kept in this assembly), which
+        /// records that version in Gerencia.Instrucoes when it is loaded; a database made from it
+        /// runs none of these. Later scripts are added after it, in version order, since the
+        /// callers take the last item as the newest; the schema file then records the new version.
+        /// </summary>
+        public AtualizacaoPDV()
+        {
+            itens = new List<AtualizacaoItem>
+            {
+                new AtualizacaoItem { Versao = 1, Script = Esquema, Prioridade = 0 },
+            };
+        }
+
+        static readonly string Esquema = new StreamReader(typeof(AtualizacaoPDV).Assembly.GetManifestResourceStream("ViewModels.PDV.schema.sql")).ReadToEnd();
+
         public List<AtualizacaoItem> itens { get; set; }
 
         public class AtualizacaoItem
