@@ -1209,8 +1209,9 @@ namespace Models
 
         /// <summary>
         /// Turns a DbUpdateException into a plain Exception with a readable message. It always
-        /// throws, so callers' "return 0" after it is never reached. The cast assumes the innermost
-        /// exception is a SqlException from SQL Server.
+        /// throws, so callers' "return 0" after it is never reached. SQL Server's error numbers are
+        /// read from a SqlException; another provider's error (PostgreSQL's) falls through to its
+        /// own message.
         /// </summary>
         public void DbUpdateException(DbUpdateException e)
         {
@@ -1219,7 +1220,7 @@ namespace Models
             if (e.InnerException.InnerException == null)
                 throw new Exception(e.InnerException.ToString());
 
-            switch (((System.Data.SqlClient.SqlException)e.InnerException.InnerException).Number)
+            switch ((e.InnerException.InnerException as System.Data.SqlClient.SqlException)?.Number)
             {
                 // SQL Server error 547 is a foreign key or constraint violation. For example, this
                 // happens when deleting a row that other rows still reference.

@@ -6,15 +6,21 @@ using System.Linq;
 using Models;
 using Npgsql;
 using ViewModels.PDV;
+using Xunit;
 
 namespace Enterprise.Tests.TillDatabase
 {
+    /// <summary>One database for the classes that use it: they run one after the other.</summary>
+    [CollectionDefinition("TillDatabase")]
+    public class TillDatabaseCollection : ICollectionFixture<EntitiesDatabase> { }
+
     /// <summary>
     /// Makes the tests' database (App.config's EntitiesContext) afresh from the shipped schema,
     /// 004_Models/sql/schema.sql. With ENTERPRISE_SCHEMA_WRITE=1 it first rewrites that file from the model.
     /// </summary>
     public class EntitiesDatabase
     {
+
         public static readonly string Arquivo = Path.Combine(Raiz(), "004_Models", "sql", "schema.sql");
 
         public EntitiesDatabase()

@@ -6,7 +6,8 @@ using Xunit;
 
 namespace Enterprise.Tests.TillDatabase
 {
-    public class SchemaTests : IClassFixture<EntitiesDatabase>
+    [Collection("TillDatabase")]
+    public class SchemaTests
     {
         public SchemaTests(EntitiesDatabase database) { }
 
