@@ -2608,7 +2608,7 @@ CREATE TABLE "dbo"."EstabelecimentoConfiguracao" (
   "Modelo" text NULL,
   "Serie" text NULL,
   "Numero" text NULL,
-  "Versao" text NULL,
+  "Versao" numeric(18,2) NOT NULL,
   "Sincronizar" boolean NOT NULL,
   PRIMARY KEY ("ID")
 );
@@ -3424,6 +3424,7 @@ CREATE TABLE "Financeiro"."Conta" (
   "CanceladoMotivo" text NULL,
   "CentroResultadoID" bigint NULL,
   "ComissionadoID" bigint NULL,
+  "CartaoCreditoID" bigint NULL,
   "ConciliacaoBancaria" smallint NOT NULL,
   "ContaOrigemID" bigint NULL,
   "ContratoID" bigint NULL,
@@ -3619,7 +3620,7 @@ CREATE TABLE "Financeiro"."PlanoConta" (
   "PessoaID" bigint NULL,
   "PlanoContaContrapartidaID" bigint NOT NULL,
   "PlanoContaOrigemID" bigint NULL,
-  "QuantidadeContasMinimoMes" integer NULL,
+  "QuantidadeContasMinimoMes" smallint NOT NULL,
   "Tipo" smallint NOT NULL,
   PRIMARY KEY ("ID")
 );
@@ -5288,7 +5289,7 @@ CREATE TABLE "Fiscal"."DocumentoItem" (
   "AliquotaIntUFDestinatario" numeric(18,2) NOT NULL,
   "AliquotaInterestadual" numeric(18,2) NOT NULL,
   "BaseCalculoUFDestinatario" numeric(18,2) NOT NULL,
-  "CFOPID" integer NOT NULL,
+  "CFOPID" integer NULL,
   "CompoeValorTotal" boolean NOT NULL,
   "DescontoPercentual" numeric(18,2) NOT NULL,
   "DescontoValor" numeric(18,2) NOT NULL,
@@ -5361,7 +5362,7 @@ CREATE TABLE "Fiscal"."DocumentoItemTributo" (
   "ClasseEnquadamento" text NULL,
   "CodigoEnquadramento" smallint NULL,
   "DocumentoItemID" bigint NOT NULL,
-  "ExcluirICMSPisCofins" boolean NOT NULL,
+  "ExcluirICMSPisCofins" boolean NULL,
   "FormulaTributoID" integer NULL,
   "ICMSFCPAliquota" numeric(18,2) NOT NULL,
   "ICMSFCPBase" numeric(18,2) NOT NULL,
@@ -5370,7 +5371,7 @@ CREATE TABLE "Fiscal"."DocumentoItemTributo" (
   "ICMSFCPSTValor" numeric(18,2) NOT NULL,
   "ICMSFCPValor" numeric(18,2) NOT NULL,
   "ItemID" bigint NOT NULL,
-  "Modalidade" smallint NULL,
+  "Modalidade" smallint NOT NULL,
   "MotivoDesoneracaoICMS" smallint NULL,
   "Origem" smallint NULL,
   "QdeUnidPadrao" numeric(18,2) NULL,
@@ -8836,6 +8837,7 @@ ALTER TABLE "Gerencia"."AssinaturaUsuario" ADD CONSTRAINT "FK_AssinaturaUsuario_
 ALTER TABLE "Gerencia"."AssinaturaValor" ADD CONSTRAINT "FK_AssinaturaValor_Assinatura" FOREIGN KEY ("AssinaturaID") REFERENCES "Gerencia"."Assinatura" ("ID") ON DELETE CASCADE;
 ALTER TABLE "Financeiro"."CentroResultado" ADD CONSTRAINT "FK_CentroResultado_Empresa" FOREIGN KEY ("EmpresaID") REFERENCES "dbo"."Empresa" ("ID") ON DELETE CASCADE;
 ALTER TABLE "Financeiro"."Conta" ADD CONSTRAINT "FK_Conta_CentroResultado" FOREIGN KEY ("CentroResultadoID") REFERENCES "Financeiro"."CentroResultado" ("ID");
+ALTER TABLE "Financeiro"."ContaComissao" ADD CONSTRAINT "FK_ContaComissao_Comissionado" FOREIGN KEY ("ComissionadoID") REFERENCES "dbo"."Pessoa" ("ID") ON DELETE CASCADE;
 ALTER TABLE "Financeiro"."ContaComissao" ADD CONSTRAINT "FK_ContaComissao_Conta" FOREIGN KEY ("ContaID") REFERENCES "Financeiro"."Conta" ("ID") ON DELETE CASCADE;
 ALTER TABLE "Financeiro"."Cheque" ADD CONSTRAINT "FK_Cheque_Banco" FOREIGN KEY ("BancoID") REFERENCES "dbo"."Banco" ("ID") ON DELETE CASCADE;
 ALTER TABLE "Financeiro"."Cheque" ADD CONSTRAINT "FK_Cheque_ContaFinanceira" FOREIGN KEY ("ContaFinanceiraID") REFERENCES "Financeiro"."ContaFinanceira" ("ID");
@@ -9084,7 +9086,7 @@ ALTER TABLE "Fiscal"."DocumentoInformacaoComplementar" ADD CONSTRAINT "FK_Docume
 ALTER TABLE "Fiscal"."DocumentoInformacaoComplementar" ADD CONSTRAINT "FK_DocumentoInformacaoComplementar_InformacaoComplementar" FOREIGN KEY ("InformacaoComplementarID") REFERENCES "Fiscal"."InformacaoComplementar" ("ID");
 ALTER TABLE "Fiscal"."DocumentoInformacaoComplementar" ADD CONSTRAINT "FK_DocumentoInformacaoComplementar_Movimento" FOREIGN KEY ("MovimentoID") REFERENCES "Movimentacao"."Movimento" ("ID");
 ALTER TABLE "Fiscal"."DocumentoIntegracao" ADD CONSTRAINT "FK_DocumentoIntegracao_Documento" FOREIGN KEY ("DocumentoID") REFERENCES "Fiscal"."Documento" ("ID") ON DELETE CASCADE;
-ALTER TABLE "Fiscal"."DocumentoItem" ADD CONSTRAINT "FK_DocumentoItem_CFOP" FOREIGN KEY ("CFOPID") REFERENCES "Sped"."CFOP" ("ID") ON DELETE CASCADE;
+ALTER TABLE "Fiscal"."DocumentoItem" ADD CONSTRAINT "FK_DocumentoItem_CFOP" FOREIGN KEY ("CFOPID") REFERENCES "Sped"."CFOP" ("ID");
 ALTER TABLE "Fiscal"."DocumentoItem" ADD CONSTRAINT "FK_DocumentoItem_Documento" FOREIGN KEY ("DocumentoID") REFERENCES "Fiscal"."Documento" ("ID") ON DELETE CASCADE;
 ALTER TABLE "Fiscal"."DocumentoItemGrade" ADD CONSTRAINT "FK_DocumentoItemGrade_DocumentoItem" FOREIGN KEY ("DocumentoItemID") REFERENCES "Fiscal"."DocumentoItem" ("ID") ON DELETE CASCADE;
 ALTER TABLE "Fiscal"."DocumentoItemLote" ADD CONSTRAINT "FK_DocumentoItemLote_DocumentoItem" FOREIGN KEY ("DocumentoItemID") REFERENCES "Fiscal"."DocumentoItem" ("ID") ON DELETE CASCADE;
