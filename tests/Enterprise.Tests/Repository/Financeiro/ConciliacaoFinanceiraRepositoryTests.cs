@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using Models;
 using Repository.Financeiro;
 using ViewModels.Financeiro;
@@ -38,6 +39,34 @@ namespace Enterprise.Tests.Repository.Financeiro
             Assert.Equal("Crédito", dados[1].Natureza);
             Assert.Equal(97.5m, dados[0].ValorLiquido);
             Assert.Equal(new DateTime(2026, 4, 9), dados[0].DataCredito);
+        }
+
+        [Fact]
+        public void ImportarArquivoStone_pula_o_cabecalho_desconta_as_taxas_e_ignora_NSU_zero()
+        {
+            var caminho = Path.GetTempFileName();
+            File.WriteAllLines(caminho, new[]
+            {
+                "autorizacao;c1;c2;c3;venda;credito;natureza;c7;plano;bandeira;nsu;cartao;bruto;c13;antecipacao;adm",
+                "\"AUT1\";x;x;x;2026-03-10;2026-04-09;Crédito;x;3;Visa;123;****1234;100.00;x;1.50;2.50",
+                "",
+                "\"AUT2\";x;x;x;2026-03-11;2026-04-10;Débito;x;1;Master;0;****9999;50.00;x;0;1.00",
+            });
+            try
+            {
+                var dados = new ConciliacaoFinanceiraRepository(new EntitiesContext("Data Source=sem-banco")).ImportarArquivoStone(caminho, "");
+
+                Assert.Equal(2, dados.Count);
+                Assert.Equal("AUT1", dados[0].Autorizacao);
+                Assert.Equal(96.00m, dados[0].ValorLiquido);
+                Assert.Equal(dados[0].DataCredito, dados[0].DataPrevista);
+                Assert.Equal("123", dados[0].NSU);
+                Assert.Null(dados[1].NSU);
+            }
+            finally
+            {
+                File.Delete(caminho);
+            }
         }
     }
 }
