@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.Entity;
 using System.Linq;
 using Models.Fiscal;
 using Models.Movimentacao;
@@ -15,8 +14,7 @@ namespace Repository.Fiscal
     {
         /// <summary>
         /// Entries of the period by their entry date and exits by their issue date, of the company
-        /// and establishment, once authorized (situation 4 or above), with items, taxes and payment
-        /// forms loaded.
+        /// and establishment, once authorized (situation 4 or above).
         /// </summary>
         public IQueryable<Documento> GetPeriodoPorMovimentoFiscalSPED(DateTime inicio, DateTime fim, int empresaId, long estabelecimentoId)
         {
@@ -43,11 +41,7 @@ namespace Repository.Fiscal
 
         private IQueryable<Documento> DocumentosSPED(int empresaId, long estabelecimentoId)
         {
-            return context.Documento
-                .Include(i => i.Pessoa)
-                .Include(i => i.DocumentoItem.Select(s => s.DocumentoItemTributo))
-                .Include(i => i.DocumentoFormaPagamento)
-                .Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId && x.Situacao >= 4);
+            return context.Documento.Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId && x.Situacao >= 4);
         }
 
         /// <summary>The participants of the documents (0150), each once.</summary>
