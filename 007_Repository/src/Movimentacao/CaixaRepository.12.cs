@@ -15,7 +15,7 @@ namespace Repository.Movimentacao
     /// position (the PosicaoCaixa* lists and totals), saves the balance, and answers the per-day
     /// dashboard queries.
     /// </summary>
-    public class CaixaRepository : GenericRepository<Caixa>
+    public partial class CaixaRepository : GenericRepository<Caixa>
     {
 
         #region Posição de Caixas

@@ -18,7 +18,7 @@ namespace Repository.Movimentacao
     /// Repository for the cash register (Caixa): reverses advance payments, counts a register's
     /// sales and assembles the closing report from the shared context.
     /// </summary>
-    public class CaixaRepository : GenericRepository<Caixa>
+    public partial class CaixaRepository : GenericRepository<Caixa>
     {
         #region Métodos
 

@@ -16,7 +16,7 @@ namespace Repository.Movimentacao
     /// Repository for Item that also turns loaded items into anonymous objects ready for JSON
     /// serialization.
     /// </summary>
-    public class ItemRepository : GenericRepository<Item>
+    public partial class ItemRepository : GenericRepository<Item>
     {
         /// <summary>
         /// Base64 text of the default product picture. It is sent as-is in Imagem, with no

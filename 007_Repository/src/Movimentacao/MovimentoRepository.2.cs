@@ -23,7 +23,7 @@ namespace Repository.Movimentacao
     /// Repository for Movimento rows; this file holds the step that closes a sale and its side
     /// effects inside one database transaction.
     /// </summary>
-    public class MovimentoRepository : GenericRepository<Models.Movimentacao.Movimento>
+    public partial class MovimentoRepository : GenericRepository<Models.Movimentacao.Movimento>
     {
         /// <summary>
         /// Closes a sale for the user's company. Throws when the sale is missing, belongs to
