@@ -4,12 +4,9 @@ using System.Data.Entity;
 using System.Data.SqlClient;
 using System.Linq;
 using Business.dbo;
-using Business.Seguranca;
 using Dapper;
-using Infra.Constantes;
 using Models;
 using Models.Aeb;
-using Models.Services;
 using Models.Seguranca;
 using ViewModels.Componente;
 

@@ -24,13 +24,8 @@ using System.Data.Common;
 using Microsoft.AspNet.Identity;
 using NFe.Classes.Informacoes;
 using Models.Fiscal;
-using Deployment.Library;
 using Dapper;
 using System.Data.SqlClient;
-using Models.Cobranca;
-using Repository.Cobranca;
-using Models.Enderecamento;
-using Repository.Enderecamento;
 using Repository.Estoque;
 
 namespace Repository.Aeb

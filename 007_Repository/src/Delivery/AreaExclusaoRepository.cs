@@ -1,9 +1,7 @@
 using System;
-using EF.Extensions;
 using Infra.Resource;
 using Models;
 using Models.Delivery;
-using Models.Report.Regular;
 using Models.Seguranca;
 using Repository.Seguranca;
 

@@ -1,5 +1,4 @@
 using Business.Delivery;
-using EF.Extensions;
 using Infra.Resource;
 using Models;
 using Models.Delivery;

@@ -15,7 +15,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
 using ViewModels.Estoque;
-using ViewModels.Gestao;
 using ViewModels.Movimentacao;
 
 namespace Repository.Estoque

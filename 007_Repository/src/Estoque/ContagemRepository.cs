@@ -1,7 +1,6 @@
 using Models;
 using Models.Estoque;
 using Models.Seguranca;
-using Repository.Extensions;
 using System;
 using System.Data.Entity;
 using System.Linq;

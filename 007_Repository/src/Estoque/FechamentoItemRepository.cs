@@ -1,4 +1,3 @@
-using Infra.Repository;
 using Models;
 using Models.Estoque;
 

@@ -4,7 +4,6 @@ using System.Data.Entity;
 using System.Linq;
 using System.Transactions;
 using Deployment;
-using Infra.Repository;
 using Models;
 using Models.dbo;
 using Models.Estoque;

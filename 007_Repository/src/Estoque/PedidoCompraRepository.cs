@@ -14,7 +14,6 @@ using System.Text;
 using ViewModels.Estoque;
 using Infra.Security;
 using Repository.Movimentacao;
-using Integration.Integration;
 using System.IO;
 using Integration.Message;
 using ViewModels.Integration;

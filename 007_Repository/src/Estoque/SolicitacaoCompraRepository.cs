@@ -1,4 +1,3 @@
-using Infra.Context;
 using Infra.Resource;
 using Models;
 using Models.Estoque;

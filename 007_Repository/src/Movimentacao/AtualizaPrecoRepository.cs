@@ -2,13 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
-using Infra.Constantes;
 using Infra.Resource;
 using Models;
-using Models.Especial;
 using Models.Movimentacao;
 using Models.Seguranca;
-using Repository.Comum;
 using Repository.Seguranca;
 
 namespace Repository.Movimentacao

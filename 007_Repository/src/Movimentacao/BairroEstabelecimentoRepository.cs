@@ -4,7 +4,6 @@ using Models;
 using Models.dbo;
 using Models.Movimentacao;
 using Models.Seguranca;
-using Repository.Comum;
 using Repository.Seguranca;
 using System;
 using System.Collections.Generic;

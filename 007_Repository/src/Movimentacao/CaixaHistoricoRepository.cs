@@ -1,10 +1,7 @@
 using Infra.Resource;
 using Models;
-using Models.Cadastro;
-using Models.Comum;
 using Models.Movimentacao;
 using Models.Seguranca;
-using Repository.Cadastro;
 using Repository.Seguranca;
 using System.Data.SqlClient;
 

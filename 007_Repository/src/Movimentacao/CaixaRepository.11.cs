@@ -1,5 +1,4 @@
 using Enumerador;
-using Library.DataLayer.Extensions;
 using Models.Financeiro;
 using Models.Movimentacao;
 using Repository.Financeiro;
@@ -8,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
-using ViewModels.Dashboard;
 using ViewModels.Financeiro;
 using ViewModels.Movimentacao;
 

@@ -4,7 +4,6 @@ using Microsoft.AspNet.Identity;
 using Models.Financeiro;
 using Models.Movimentacao;
 using Models.Seguranca;
-using Models.Vendas;
 using Repository.Financeiro;
 using Repository.Seguranca;
 using RestSharp;
@@ -14,7 +13,6 @@ using System.Linq;
 using ViewModels.Financeiro;
 using ViewModels.Movimentacao;
 using ViewModels.Seguranca;
-using ViewModels.Vendas;
 
 namespace Repository.Movimentacao
 {

@@ -3,26 +3,19 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq.Expressions;
-using Models.Enumerador.ContaEventual;
 using Models.Configuracao;
 using Models.Financeiro;
 using Models.Movimentacao;
 using Models.Seguranca;
-using Models.Enumerador;
 using Dapper;
 using System.Linq;
 using Repository.Seguranca;
 using Repository.Financeiro;
-using Repository.Util;
 using ViewModels.Financeiro;
 using ViewModels.Seguranca;
 using Enumerador;
-using Models.Enumerador.Financeiro;
-using Infra.Repository;
-using Infra.Interface;
 using Microsoft.AspNet.Identity;
 using Models.Estoque;
-using Models.Movimentacao.Magazord;
 using ViewModels;
 
 namespace Repository.Movimentacao

@@ -1,6 +1,5 @@
 namespace Repository.Movimentacao
 {
-    using Infra.Enumerador;
     using Infra.Resource;
     using Models.Financeiro;
     using Models.Movimentacao;

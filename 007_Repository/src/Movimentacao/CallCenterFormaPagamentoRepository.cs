@@ -1,8 +1,5 @@
-using Infra.Constantes;
 using Infra.Resource;
 using Models;
-using Models.Cadastro;
-using Models.Comum;
 using Models.Financeiro;
 using Models.Movimentacao;
 using Models.Seguranca;

@@ -5,7 +5,6 @@ namespace Repository.Movimentacao
     using System.Data.Entity;
     using System.Linq;
     using System.Data.SqlClient;
-    using Infra.Helper;
     using Infra.Resource;
 
     using ViewModels.Movimentacao;

@@ -837,8 +837,7 @@ namespace Repository.Movimentacao
         public List<AtualizaEstoqueParametroViewModel> ValidaEstoqueItens(List<AtualizaEstoqueParametroViewModel> itensEstoque)
         {
             // Quantities are summed per item, sector, lot, manufacture date, series and grid cell
-            // before they are checked. The key is a class instance, so the grouping only merges
-            // rows if that view model compares by value.
+            // before they are checked. The view model compares by that key, so equal keys merge.
             return itensEstoque.GroupBy(g => new AtualizaEstoqueParametroViewModel
             {
                 ItemId = g.ItemId,

@@ -10,7 +10,6 @@ using System.Transactions;
 using ViewModels.Componente;
 using ViewModels.Fiscal;
 using ViewModels.Movimentacao;
-using static Models.Enumerador;
 
 namespace Repository.Movimentacao
 {

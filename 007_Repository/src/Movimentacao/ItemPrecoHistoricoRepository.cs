@@ -6,7 +6,6 @@ using Models;
 using Models.dbo;
 using Models.Movimentacao;
 using Models.Seguranca;
-using Repository.Comum;
 using Repository.Seguranca;
 
 namespace Repository.Movimentacao

@@ -1,6 +1,5 @@
 using System;
 using Models;
-using Models.Base;
 using Models.Fiscal;
 using Models.Movimentacao;
 using Models.Seguranca;

@@ -4,7 +4,6 @@ using Enumerador.Movimentacao;
 using Models.Configuracao;
 using Models.dbo;
 using Models.Estoque;
-using Models.Faturamento;
 using Models.Movimentacao;
 using Models.Seguranca;
 using Repository.Configuracao;
@@ -17,7 +16,6 @@ using System.Linq;
 using System.Text;
 using ViewModels.Estoque;
 using ViewModels.Movimentacao;
-using ViewModels.Movimentacao.PDV;
 using static Repository.Seguranca.AuditoriaRepository;
 
 namespace Repository.Movimentacao

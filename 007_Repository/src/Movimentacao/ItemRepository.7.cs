@@ -1,14 +1,10 @@
-using Helper;
 using Infra;
 using Models;
 using Models.Movimentacao;
-using Repository.Cadastro;
 using Repository.Seguranca;
-using Repository.Servico;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using Cobranca.Biblioteca.Models;
 
 namespace Repository.Movimentacao
 {

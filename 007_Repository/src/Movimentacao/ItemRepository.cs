@@ -1,5 +1,4 @@
 using Models;
-using Models.Cadastros;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,15 +1,12 @@
 using Microsoft.AspNet.Identity;
-using Models.Cardapio;
 using Models.Financeiro;
 using Models.Movimentacao;
 using Models.Seguranca;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ViewModels.Cardapio.DadosCompra;
 using ViewModels.Componente;
-using ViewModels.MarketPlaces;
-using static Enumerador.Movimentacao;
+using Enumerador.Movimentacao;
 
 namespace Repository.Movimentacao
 {

@@ -1,7 +1,7 @@
 using Infra.Extensions;
 using Infra.Resource;
 using Models;
-using Models.Enums;
+using static Models.Enums;
 using Models.Movimentacao;
 using Models.Seguranca;
 using Newtonsoft.Json;

@@ -1,11 +1,7 @@
-using Infra.Constantes;
 using Infra.Resource;
 using Models;
-using Models.Cadastro;
-using Models.Comum;
 using Models.Movimentacao;
 using Models.Seguranca;
-using Repository.Comum;
 using Repository.Seguranca;
 using System;
 using System.Collections;

@@ -1,4 +1,3 @@
-using Business.Repositories.Financeiro;
 using Microsoft.AspNet.Identity;
 using Models.Movimentacao;
 using System;
@@ -12,10 +11,6 @@ using System.Linq.Expressions;
 using System.Transactions;
 using Infra.Resource;
 using Models.Seguranca;
-using CaixaDDDModel = Business.Entities.Movimentacao.Caixa;
-using Business.Entities.Financeiro;
-using OrdemProcessamentoDDDModel = Business.Entities.Movimentacao.OrdemProcessamento;
-using Business.Entities.Fidelidade;
 
 namespace Repository.Movimentacao
 {

@@ -3,18 +3,12 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Data.Entity;
-using ViewModels.Query;
 using System.Linq;
 using Models.Seguranca;
 using Models.Fiscal;
 using ViewModels.Fiscal;
-using Boleto2Net;
-using Models.Cobranca;
 using System.Transactions;
 using Models.dbo;
-using Repository.Tributacao;
-using Models.Tributacao;
-using Repository.Faturamento;
 using Repository.Seguranca;
 
 namespace Repository.Movimentacao

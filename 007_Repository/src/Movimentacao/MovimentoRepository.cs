@@ -1,10 +1,8 @@
-using Library.Repository;
 using Models.Movimentacao;
 using Models.Seguranca;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Infra.Context;
 using Dapper;
 
 

@@ -8,7 +8,6 @@ using Models.Seguranca;
 using Repository.dbo;
 using Models;
 using Models.dbo;
-using Transaction;
 using Repository.Configuracao;
 using Models.Financeiro;
 using Repository.Financeiro;

@@ -2,7 +2,6 @@ using Infra.Resource;
 using Models;
 using Models.Movimentacao;
 using Models.Seguranca;
-using Repository.Comum;
 using Repository.Seguranca;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
-using Business.Cadastro;
 using Infra.Resource;
 using Models.Movimentacao;
 using Models.Seguranca;

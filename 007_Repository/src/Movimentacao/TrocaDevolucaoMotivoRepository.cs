@@ -1,16 +1,9 @@
-using Infra.Constantes;
 using Infra.Resource;
 using Models;
-using Models.Cadastro;
-using Models.Comum;
 using Models.Financeiro;
 using Models.Movimentacao;
 using Models.Seguranca;
-using Repository.Cadastro;
-using Repository.CRM;
-using Repository.Venda;
 using Repository.Seguranca;
-using Repository.Comum;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;

@@ -1,6 +1,5 @@
 using Infra.Resource;
 using Models;
-using Models.Monitor;
 using Models.Pdv;
 using System;
 using System.Collections.Generic;
