@@ -56,7 +56,13 @@ namespace Enumerador.Estoque
         [Description("Zerado Estoque e Aguardando Processamento")]
         ZeradoEstoqueeAguardandoProcessamento = 4,
         [Description("Baixa Estoque e Aguardando Processamento")]
-        BaixaEstoqueeAguardandoProcessamento = 5
+        BaixaEstoqueeAguardandoProcessamento = 5,
+        [Description("Aguardando Processamento")]
+        AguardandoProcessamento = 6,
+        [Description("Processado")]
+        Processado = 7,
+        [Description("Concluído")]
+        Concluido = 8,
     }
 
     /// <summary>
@@ -103,7 +109,9 @@ namespace Enumerador.Estoque
         [Description("Finalizado")]
         Finalizado = 4,
         [Description("Iniciado")]
-        Iniciado = 5
+        Iniciado = 5,
+        [Description("Enviado")]
+        Enviado = 6,
     }
 
     public enum CotacaoCompraTipo
@@ -112,6 +120,8 @@ namespace Enumerador.Estoque
         PropriaEmpresa = 0,
         [Description("Fornecedor")]
         Fornecedor = 1,
+        [Description("Estoque")]
+        Estoque = 2,
     }
 
     /// <summary>
@@ -170,6 +180,8 @@ namespace Enumerador.Estoque
         Estornado = 3,
         [Description("Virtual")]
         Virtual = 4,
+        [Description("Contábil/Fiscal")]
+        ContabilFiscal = 5,
     }
 
     /// <summary>

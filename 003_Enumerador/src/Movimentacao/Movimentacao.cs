@@ -18,6 +18,15 @@ namespace Enumerador.Movimentacao
         [Description("Beneficiamento")] Beneficiamento = 9,
         [Description("Imobilizado")] Imobilizado = 10,
         [Description("Consumo")] Consumo = 11,
+        [Description("Serviço")] Servico = 12,
+        [Description("Extra")] Extra = 13,
+        [Description("Revenda")] Revenda = 14,
+        [Description("Embalagem")] Embalagem = 15,
+        [Description("Serviço Composto")] ServicoComposto = 16,
+        [Description("Serviço Prestado")] ServicoPrestado = 17,
+        [Description("Serviço de Uso e Consumo")] ServicoUsoConsumo = 18,
+        [Description("Devolução")] Devolucao = 19,
+        [Description("Sorteio/Brinde")] SorteioBrinde = 20,
     }
 
     /// <summary>
@@ -51,6 +60,7 @@ namespace Enumerador.Movimentacao
     {
         [Description("SolvoLix")] SolvoLix = 0,
         [Description("Call Center")] CallCenter = 1,
+        [Description("Área")] Area = 2,
     }
 
     /// <summary>

@@ -20,6 +20,7 @@ namespace Enumerador.Patrimonio
         [Description("Cliente")] Cliente = 1,
         [Description("Colaborador")] Colaborador = 2,
         [Description("Ambiente/Colaborador")] AmbienteColaborador = 3,
+        [Description("Mudança")] Mudanca = 4,
     }
 
     /// <summary>

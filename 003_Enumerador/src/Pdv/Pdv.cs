@@ -16,6 +16,8 @@ namespace Enumerador.Pdv
         [Description("Web")] Web = 0,
         [Description("Desktop")] Desktop = 1,
         [Description("Mobile")] Mobile = 2,
+        [Description("Mobile V2")]
+        MobileV2 = 3,
     }
 
     public enum SincronizadorHorario

@@ -103,6 +103,7 @@ namespace Enumerador.dbo
         [Description("Dia da Semana")] DiaDaSemana = 1,
         [Description("Período")] Periodo = 2,
         [Description("Competência")] Competencia = 3,
+        [Description("Mensal com Filtro por Dia")] MensalFiltroDia = 4,
     }
 
     public enum MetaProjecaoFiltro

@@ -469,7 +469,7 @@ namespace Repository.Aeb
                         {
                             if ((bool)usuario.Estabelecimento.CobraTaxaServico)
                             {
-                                var modalidade = atendimento.AtendimentoTipo.Tipo == (byte)AtendimentoTipoEnum.Comanda ? (byte)ModalidadeMovimentacaoEnum.Comanda : (byte)ModalidadeMovimentacaoEnum.Mesa;
+                                var modalidade = atendimento.AtendimentoTipo.Tipo == (byte)Enumerador.Aeb.TipoAtendimento.Comanda ? (byte)Enumerador.Movimentacao.VendaModalidade.Comanda : (byte)Enumerador.Movimentacao.VendaModalidade.Mesa;
 
                                 var movimentoItem = CriarObjetoMovimentoPeloItemComanda(itemCheio, usuario, modalidade, itemEncontrado);
                                 if (movimentoItem.Success)
@@ -818,11 +818,11 @@ namespace Repository.Aeb
                     {
                         var repAutorizacao = new AutorizacaoRepository(context);
                         var temPermissao = false;
-                        if (pedido.Atendimento.AtendimentoTipo.Tipo == (byte)AtendimentoTipoEnum.Comanda)
+                        if (pedido.Atendimento.AtendimentoTipo.Tipo == (byte)Enumerador.Aeb.TipoAtendimento.Comanda)
                         {
                             temPermissao = repAutorizacao.Autorizar(usuario.GrupoPermissaoID, "/Aeb/Comanda/Excluir", "");
                         }
-                        else if (pedido.Atendimento.AtendimentoTipo.Tipo == (byte)AtendimentoTipoEnum.Mesa)
+                        else if (pedido.Atendimento.AtendimentoTipo.Tipo == (byte)Enumerador.Aeb.TipoAtendimento.Mesa)
                         {
                             temPermissao = repAutorizacao.Autorizar(usuario.GrupoPermissaoID, "/Aeb/Mesa/Excluir", "");
                         }
@@ -949,7 +949,7 @@ namespace Repository.Aeb
                         var movimento = context.Movimento.Where(f => f.EmpresaID == usuario.EmpresaID && f.PedidoID != null && f.PedidoID == pedido.ID).FirstOrDefault();
                         if (movimento != null)
                         {
-                            if (movimento.Situacao != (byte)SituacaoMovimentoEnum.Cancelado)
+                            if (movimento.Situacao != (byte)Enumerador.Movimentacao.MovimentoSituacao.Cancelado)
                             {
                                 decimal totalPago = movimento.MovimentoFormaPagamento.Where(w => w.Pago).Sum(s => s.Valor);
                                 if (totalPago > 0 && totalPago > pedido.Total)
@@ -974,7 +974,7 @@ namespace Repository.Aeb
                             {
                                 if ((bool)usuario.Estabelecimento.CobraTaxaServico)
                                 {
-                                    var modalidade = pedido.Atendimento.AtendimentoTipo.Tipo == (byte)AtendimentoTipoEnum.Comanda ? (byte)ModalidadeMovimentacaoEnum.Comanda : (byte)ModalidadeMovimentacaoEnum.Mesa;
+                                    var modalidade = pedido.Atendimento.AtendimentoTipo.Tipo == (byte)Enumerador.Aeb.TipoAtendimento.Comanda ? (byte)Enumerador.Movimentacao.VendaModalidade.Comanda : (byte)Enumerador.Movimentacao.VendaModalidade.Mesa;
 
                                     var movimentoItem = CriarObjetoMovimentoPeloItemComanda(item, usuario, modalidade, item.Item);
                                     if (movimentoItem.Success)
@@ -1005,7 +1005,7 @@ namespace Repository.Aeb
                         descricaoAditoria.Append($",{repAuditoria.CriarCampoJson("Motivo", "", motivo)}");
 
                         descricaoAditoria.Append($",{repAuditoria.CriarCampoJsonInicioOuFim(false, true, $"Total Pedido", "", pedido.Total.ToString("N"))}");
-                        var auditoria = repAuditoria.CriarAuditoriaPDV((byte)PainelControleAuditoriaAcaoEnum.AebPedidoExcluir, statusPedidoTexto, "Aeb/Pedido", "Aeb/Pedido", pedido.ID.ToString(), descricaoAditoria.ToString(), usuarioAuditoria, configuracoes);
+                        var auditoria = repAuditoria.CriarAuditoriaPDV((byte)Enumerador.Seguranca.AuditoriaTipo.Exclusao, statusPedidoTexto, "Aeb/Pedido", "Aeb/Pedido", pedido.ID.ToString(), descricaoAditoria.ToString(), usuarioAuditoria, configuracoes);
                         context.Auditoria.Add(auditoria);
                     }
 
@@ -1046,22 +1046,22 @@ namespace Repository.Aeb
                         var temPermissao = false;
                         if (configuracoes.AtendimentoDestino)
                         {
-                            if (configuracoes.AtendimentoDestinoTipo == (byte)AtendimentoTipoEnum.Comanda)
+                            if (configuracoes.AtendimentoDestinoTipo == (byte)Enumerador.Aeb.TipoAtendimento.Comanda)
                             {
                                 temPermissao = repAutorizacao.Autorizar(usuario.GrupoPermissaoID, "/Aeb/Comanda/Transferir", "");
                             }
-                            else if (configuracoes.AtendimentoDestinoTipo == (byte)AtendimentoTipoEnum.Mesa)
+                            else if (configuracoes.AtendimentoDestinoTipo == (byte)Enumerador.Aeb.TipoAtendimento.Mesa)
                             {
                                 temPermissao = repAutorizacao.Autorizar(usuario.GrupoPermissaoID, "/Aeb/Mesa/Transferir", "");
                             }
                         }
                         else
                         {
-                            if (pedidoOrigem.Atendimento.AtendimentoTipo.Tipo == (byte)AtendimentoTipoEnum.Comanda)
+                            if (pedidoOrigem.Atendimento.AtendimentoTipo.Tipo == (byte)Enumerador.Aeb.TipoAtendimento.Comanda)
                             {
                                 temPermissao = repAutorizacao.Autorizar(usuario.GrupoPermissaoID, "/Aeb/Comanda/Transferir", "");
                             }
-                            else if (pedidoOrigem.Atendimento.AtendimentoTipo.Tipo == (byte)AtendimentoTipoEnum.Mesa)
+                            else if (pedidoOrigem.Atendimento.AtendimentoTipo.Tipo == (byte)Enumerador.Aeb.TipoAtendimento.Mesa)
                             {
                                 temPermissao = repAutorizacao.Autorizar(usuario.GrupoPermissaoID, "/Aeb/Mesa/Transferir", "");
                             }
@@ -1138,7 +1138,7 @@ namespace Repository.Aeb
                     var atendimentoRepository = new AtendimentoAebRepository(context);
                     if (configuracoes.AtendimentoDestino)
                     {
-                        if (configuracoes.AtendimentoDestinoTipo == (byte)AtendimentoTipoEnum.Comanda)
+                        if (configuracoes.AtendimentoDestinoTipo == (byte)Enumerador.Aeb.TipoAtendimento.Comanda)
                         {
                             atendimentoDestino = atendimentoRepository.ObterPorCodigoComanda(usuario.EmpresaID, usuario.EstabelecimentoID, pedidoDestinoCodigo);
                             if (atendimentoDestino == null)
@@ -1146,7 +1146,7 @@ namespace Repository.Aeb
                                 throw new Exception("Comanda destino não existe.");
                             }
                         }
-                        else if (configuracoes.AtendimentoDestinoTipo == (byte)AtendimentoTipoEnum.Mesa)
+                        else if (configuracoes.AtendimentoDestinoTipo == (byte)Enumerador.Aeb.TipoAtendimento.Mesa)
                         {
                             atendimentoDestino = atendimentoRepository.ObterPorCodigoMesa(usuario.EmpresaID, usuario.EstabelecimentoID, pedidoDestinoCodigo);
                             if (atendimentoDestino == null)
@@ -1157,7 +1157,7 @@ namespace Repository.Aeb
                     }
                     else
                     {
-                        if (pedidoOrigem.Atendimento.AtendimentoTipo.Tipo == (byte)AtendimentoTipoEnum.Comanda)
+                        if (pedidoOrigem.Atendimento.AtendimentoTipo.Tipo == (byte)Enumerador.Aeb.TipoAtendimento.Comanda)
                         {
                             atendimentoDestino = atendimentoRepository.ObterPorCodigoComanda(usuario.EmpresaID, usuario.EstabelecimentoID, pedidoDestinoCodigo);
                             if (atendimentoDestino == null)
@@ -1165,7 +1165,7 @@ namespace Repository.Aeb
                                 throw new Exception("Comanda destino não existe.");
                             }
                         }
-                        else if (pedidoOrigem.Atendimento.AtendimentoTipo.Tipo == (byte)AtendimentoTipoEnum.Mesa)
+                        else if (pedidoOrigem.Atendimento.AtendimentoTipo.Tipo == (byte)Enumerador.Aeb.TipoAtendimento.Mesa)
                         {
                             atendimentoDestino = atendimentoRepository.ObterPorCodigoMesa(usuario.EmpresaID, usuario.EstabelecimentoID, pedidoDestinoCodigo);
                             if (atendimentoDestino == null)
@@ -1266,7 +1266,7 @@ namespace Repository.Aeb
                         var pedidoItemOrigemTransferencia = new PedidoItemTransferencia();
                         pedidoItemOrigemTransferencia.PedidoItemID = pedidoItemOrigem.ID;
                         pedidoItemOrigemTransferencia.Qde = item.QuantidadeExcluir;
-                        pedidoItemOrigemTransferencia.Tipo = (byte)PedidoItemTransferenciaTipoEnum.Origem;
+                        pedidoItemOrigemTransferencia.Tipo = (byte)Enumerador.Aeb.PedidoItemTransferenciaTipo.Origem;
                         pedidoItemOrigemTransferencia.PedidoOrigemDestinoID = pedidoDestino.ID;
                         pedidoItemOrigemTransferencia.UsuarioID = usuarioAuditoria.Id;
                         pedidoItemOrigemTransferencia.ComandaMesaOrigemDestino = $"{pedidoDestino.TipoNome},{pedidoDestinoCodigo}";
@@ -1318,7 +1318,7 @@ namespace Repository.Aeb
                                 pedidoItemDestino.Item = context.Item.Where(f => f.ID == pedidoItemDestino.ItemID && f.EmpresaID == usuario.EmpresaID).FirstOrDefault();
                                 context.Entry(pedidoItemDestino.Item).State = EntityState.Unchanged;
                             }
-                            if (pedidoItemDestino.Item.ProdutoTipo == (byte)ProductTypeEnum.Plus)
+                            if (pedidoItemDestino.Item.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Extra)
                             {
                                 pedidoItemDestino = new PedidoItem();
                                 pedidoItemDestino.ItemID = pedidoItemOrigem.ItemID;
@@ -1335,7 +1335,7 @@ namespace Repository.Aeb
                         var pedidoItemDestinoTransferencia = new PedidoItemTransferencia();
                         pedidoItemDestinoTransferencia.PedidoItemID = pedidoItemDestino.ID;
                         pedidoItemDestinoTransferencia.Qde = item.QuantidadeExcluir;
-                        pedidoItemDestinoTransferencia.Tipo = (byte)PedidoItemTransferenciaTipoEnum.Destino;
+                        pedidoItemDestinoTransferencia.Tipo = (byte)Enumerador.Aeb.PedidoItemTransferenciaTipo.Destino;
                         pedidoItemDestinoTransferencia.PedidoOrigemDestinoID = pedidoOrigem.ID;
                         pedidoItemDestinoTransferencia.UsuarioID = usuarioAuditoria.Id;
                         pedidoItemDestinoTransferencia.ComandaMesaOrigemDestino = $"{pedidoOrigem.TipoNome},{pedidoOrigem.Atendimento.Codigo}";
@@ -1505,10 +1505,10 @@ namespace Repository.Aeb
                             {
                                 if ((bool)usuario.Estabelecimento.CobraTaxaServico)
                                 {
-                                    var modalidade = pedidoOrigem.Atendimento.AtendimentoTipo.Tipo == (byte)AtendimentoTipoEnum.Comanda ? (byte)ModalidadeMovimentacaoEnum.Comanda : (byte)ModalidadeMovimentacaoEnum.Mesa;
+                                    var modalidade = pedidoOrigem.Atendimento.AtendimentoTipo.Tipo == (byte)Enumerador.Aeb.TipoAtendimento.Comanda ? (byte)Enumerador.Movimentacao.VendaModalidade.Comanda : (byte)Enumerador.Movimentacao.VendaModalidade.Mesa;
                                     if (configuracoes.AtendimentoDestino)
                                     {
-                                        modalidade = configuracoes.AtendimentoDestinoTipo == (byte)AtendimentoTipoEnum.Comanda ? (byte)ModalidadeMovimentacaoEnum.Comanda : (byte)ModalidadeMovimentacaoEnum.Mesa;
+                                        modalidade = configuracoes.AtendimentoDestinoTipo == (byte)Enumerador.Aeb.TipoAtendimento.Comanda ? (byte)Enumerador.Movimentacao.VendaModalidade.Comanda : (byte)Enumerador.Movimentacao.VendaModalidade.Mesa;
                                     }
 
                                     var movimentoItem = CriarObjetoMovimentoPeloItemComanda(item, usuario, modalidade, item.Item);
@@ -1542,7 +1542,7 @@ namespace Repository.Aeb
                             {
                                 if ((bool)usuario.Estabelecimento.CobraTaxaServico)
                                 {
-                                    var modalidade = pedidoOrigem.Atendimento.AtendimentoTipo.Tipo == (byte)AtendimentoTipoEnum.Comanda ? (byte)ModalidadeMovimentacaoEnum.Comanda : (byte)ModalidadeMovimentacaoEnum.Mesa;
+                                    var modalidade = pedidoOrigem.Atendimento.AtendimentoTipo.Tipo == (byte)Enumerador.Aeb.TipoAtendimento.Comanda ? (byte)Enumerador.Movimentacao.VendaModalidade.Comanda : (byte)Enumerador.Movimentacao.VendaModalidade.Mesa;
 
                                     var movimentoItem = CriarObjetoMovimentoPeloItemComanda(item, usuario, modalidade, item.Item);
                                     if (movimentoItem.Success)
@@ -1616,7 +1616,7 @@ namespace Repository.Aeb
 
                         descricaoAditoria.Append($",{repAuditoria.CriarCampoJsonInicioOuFim(false, true, $"Total Pedido Destino", "", pedidoDestino.Total.ToString("N"))}");
 
-                        var auditoria = repAuditoria.CriarAuditoriaPDV((byte)PainelControleAuditoriaAcaoEnum.AebPedidoTransferir, statusPedidoTexto, "Aeb/Pedido", "Aeb/Pedido", pedidoOrigem.ID.ToString(), descricaoAditoria.ToString(), usuarioAuditoria, configuracoes);
+                        var auditoria = repAuditoria.CriarAuditoriaPDV((byte)Enumerador.Seguranca.AuditoriaTipo.Transferencia, statusPedidoTexto, "Aeb/Pedido", "Aeb/Pedido", pedidoOrigem.ID.ToString(), descricaoAditoria.ToString(), usuarioAuditoria, configuracoes);
                         context.Auditoria.Add(auditoria);
                     }
 
@@ -1650,11 +1650,11 @@ namespace Repository.Aeb
                     {
                         var repAutorizacao = new AutorizacaoRepository(context);
                         var temPermissao = false;
-                        if (pedidoPrimeiro.Atendimento.AtendimentoTipo.Tipo == (byte)AtendimentoTipoEnum.Comanda)
+                        if (pedidoPrimeiro.Atendimento.AtendimentoTipo.Tipo == (byte)Enumerador.Aeb.TipoAtendimento.Comanda)
                         {
                             temPermissao = repAutorizacao.Autorizar(usuario.GrupoPermissaoID, "/Aeb/Comanda/Agrupar", "");
                         }
-                        else if (pedidoPrimeiro.Atendimento.AtendimentoTipo.Tipo == (byte)AtendimentoTipoEnum.Mesa)
+                        else if (pedidoPrimeiro.Atendimento.AtendimentoTipo.Tipo == (byte)Enumerador.Aeb.TipoAtendimento.Mesa)
                         {
                             temPermissao = repAutorizacao.Autorizar(usuario.GrupoPermissaoID, "/Aeb/Mesa/Agrupar", "");
                         }
@@ -1733,7 +1733,7 @@ namespace Repository.Aeb
                                 var pedidoItemTransferencia = new PedidoItemTransferencia();
                                 pedidoItemTransferencia.PedidoItemID = pedidoItem.ID;
                                 pedidoItemTransferencia.Qde = item.QuantidadeExcluir;
-                                pedidoItemTransferencia.Tipo = (byte)PedidoItemTransferenciaTipoEnum.Destino;
+                                pedidoItemTransferencia.Tipo = (byte)Enumerador.Aeb.PedidoItemTransferenciaTipo.Destino;
                                 pedidoItemTransferencia.PedidoOrigemDestinoID = pedidoPrimeiro.ID;
                                 pedidoItemTransferencia.UsuarioID = usuarioAuditoria.Id;
 
@@ -1837,7 +1837,7 @@ namespace Repository.Aeb
                             descricaoAditoria.Append($",{repAuditoria.CriarCampoJson("Usuário Logado", "", usuarioAuditoria.Pessoa.ApelidoOuNome)}");
                         }
                         descricaoAditoria.Append($",{repAuditoria.CriarCampoJsonInicioOuFim(false, true, $"Total Pedido Principal", "", pedidoPrimeiro.Total.ToString("N"))}");
-                        var auditoria = repAuditoria.CriarAuditoriaPDV((byte)PainelControleAuditoriaAcaoEnum.AebPedidoAgrupar, statusPedidoTexto, "Aeb/Pedido", "Aeb/Pedido", pedidoPrimeiro.ID.ToString(), descricaoAditoria.ToString(), usuarioAuditoria, configuracoes);
+                        var auditoria = repAuditoria.CriarAuditoriaPDV((byte)Enumerador.Seguranca.AuditoriaTipo.Agrupar, statusPedidoTexto, "Aeb/Pedido", "Aeb/Pedido", pedidoPrimeiro.ID.ToString(), descricaoAditoria.ToString(), usuarioAuditoria, configuracoes);
                         context.Auditoria.Add(auditoria);
                     }
 
@@ -1977,8 +1977,8 @@ namespace Repository.Aeb
 
                 if (bloqueio)
                 {
-                    pedido.Situacao = (byte)PedidoSituacao.Bloqueado;
-                    pedidoHistorico.Tipo = (byte)PedidoHistoricoTipo.Bloqueio;
+                    pedido.Situacao = (byte)Enumerador.Aeb.PedidoSituacao.Bloqueado;
+                    pedidoHistorico.Tipo = (byte)Enumerador.Aeb.PedidoHistoricoTipo.Bloqueio;
                 }
                 else
                 {
@@ -1988,8 +1988,8 @@ namespace Repository.Aeb
                         return result;
                     }
 
-                    pedido.Situacao = (byte)PedidoSituacao.Aberto;
-                    pedidoHistorico.Tipo = (byte)PedidoHistoricoTipo.Desbloqueio;
+                    pedido.Situacao = (byte)Enumerador.Aeb.PedidoSituacao.Aberta;
+                    pedidoHistorico.Tipo = (byte)Enumerador.Aeb.PedidoHistoricoTipo.Desbloqueio;
                 }
 
                 pedido.PedidoHistorico.Add(pedidoHistorico);
@@ -2006,7 +2006,7 @@ namespace Repository.Aeb
 
                 descricaoAditoria.Append($"{repAuditoria.CriarCampoJsonInicioOuFim(false, true, $"Desbloqueio", "", bloqueio ? "Sim" : "Não")}");
 
-                var auditoria = repAuditoria.CriarAuditoriaPDV((byte)PainelControleAuditoriaAcaoEnum.AebPedidoBloqueioDesbloqueio, statusPedidoTexto, "Aeb/Pedido", "Aeb/Pedido", pedido.ID.ToString(), descricaoAditoria.ToString(), usuario, configuracoes);
+                var auditoria = repAuditoria.CriarAuditoriaPDV((byte)Enumerador.Seguranca.AuditoriaTipo.BloqueioDesbloqueio, statusPedidoTexto, "Aeb/Pedido", "Aeb/Pedido", pedido.ID.ToString(), descricaoAditoria.ToString(), usuario, configuracoes);
                 context.Auditoria.Add(auditoria);
 
                 context.SaveChangesBasic();
@@ -2418,7 +2418,7 @@ namespace Repository.Aeb
                             textoTemp = repAuditoria.CriarCampoJsonInicioOuFim(false, true, $"Quantidade", "", qde);
                             descricaoAditoria.Append(textoTemp);
                             var telaAction = "Aeb/Pedido";
-                            var auditoria = repAuditoria.CriarAuditoria((byte)PainelControleAuditoriaAcaoEnum.AebPedidoItemExclusao, "Exclusão de Item - Comanda", telaAction, telaAction, "0", descricaoAditoria.ToString(), usuarioExclusao, itemExclusao.Inclusao);
+                            var auditoria = repAuditoria.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Exclusao, "Exclusão de Item - Comanda", telaAction, telaAction, "0", descricaoAditoria.ToString(), usuarioExclusao, itemExclusao.Inclusao);
                             repAuditoria.Salvar(auditoria, usuarioExclusao);
                         }
 
@@ -2588,15 +2588,15 @@ namespace Repository.Aeb
                     }
                 }
 
-                if (pedido.Atendimento.AtendimentoTipo.Tipo == (byte)AtendimentoTipoEnum.Comanda)
+                if (pedido.Atendimento.AtendimentoTipo.Tipo == (byte)Enumerador.Aeb.TipoAtendimento.Comanda)
                 {
-                    movimento.Modalidade = (byte)ModalidadeMovimentacaoEnum.Comanda;
-                    movimento.Tipo = (byte)MovimentoTipoEnum.Comanda;
+                    movimento.Modalidade = (byte)Enumerador.Movimentacao.VendaModalidade.Comanda;
+                    movimento.Tipo = (byte)Enumerador.Movimentacao.VendaModalidade.Comanda;
                 }
-                else if (pedido.Atendimento.AtendimentoTipo.Tipo == (byte)AtendimentoTipoEnum.Mesa)
+                else if (pedido.Atendimento.AtendimentoTipo.Tipo == (byte)Enumerador.Aeb.TipoAtendimento.Mesa)
                 {
-                    movimento.Modalidade = (byte)ModalidadeMovimentacaoEnum.Mesa;
-                    movimento.Tipo = (byte)MovimentoTipoEnum.Mesa;
+                    movimento.Modalidade = (byte)Enumerador.Movimentacao.VendaModalidade.Mesa;
+                    movimento.Tipo = (byte)Enumerador.Movimentacao.VendaModalidade.Mesa;
                 }
             }
 

@@ -59,14 +59,14 @@ namespace Repository.Delivery
 
                     // Company-wide projections keep no store on their items, and goals keep no
                     // account, so stale keys sent by the client are cleared before saving.
-                    if (metaProjecao.Grupo == (byte)Grupo.Projecao && metaProjecao.SubGrupo == 2)
+                    if (metaProjecao.Grupo == (byte)Enumerador.dbo.MetaProjecaoGrupo.PlanoConta && metaProjecao.SubGrupo == 2)
                     {
                         foreach (var item in metaProjecao.MetaProjecaoItem)
                         {
                             item.EstabelecimentoID = null;
                         }
                     }
-                    else if (metaProjecao.Grupo == (byte)Grupo.Meta)
+                    else if (metaProjecao.Grupo == (byte)Enumerador.dbo.MetaProjecaoGrupo.Venda)
                     {
                         foreach (var item in metaProjecao.MetaProjecaoItem)
                         {
@@ -664,7 +664,7 @@ namespace Repository.Delivery
                 {
                     nomeCondicao = planejado.Estabelecimento.Nome;
 
-                    if(metaProjecao.Detalhe == (byte)MetaProjecaoDetalhe.MensalFiltroDia)
+                    if(metaProjecao.Detalhe == (byte)Enumerador.dbo.MetaProjecaoDetalhar.MensalFiltroDia)
                     {
                         // In the monthly-by-day detail the match key becomes the month
                         // ("MM/yyyy"), so actual rows are matched by month and store.
@@ -722,7 +722,7 @@ namespace Repository.Delivery
 
                     if (String.IsNullOrEmpty(sub.Nome))
                     {
-                        if (metaProjecao.Detalhe == (byte)MetaProjecaoDetalhe.MensalFiltroDia)
+                        if (metaProjecao.Detalhe == (byte)Enumerador.dbo.MetaProjecaoDetalhar.MensalFiltroDia)
                         {
                             // In the monthly-by-day detail the sub-row name also carries the
                             // description of the model's filter.

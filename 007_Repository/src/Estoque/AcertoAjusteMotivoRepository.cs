@@ -18,7 +18,7 @@ namespace Repository.Estoque
 
         public IEnumerable<ComboBoxGrandeID> ObterTodosComboBox(int empresaId, short natureza)
         {
-            return context.AcertoAjusteMotivo.AsNoTracking().Where(x => x.EmpresaID == empresaId && (x.Natureza == (byte)Enumerador.TipoIncideValor.Iguais || x.Natureza == natureza)).Select(s => new ComboBoxGrandeID { id = s.ID, nome = s.Nome }).OrderBy(o => o.nome);
+            return context.AcertoAjusteMotivo.AsNoTracking().Where(x => x.EmpresaID == empresaId && (x.Natureza == (byte)Enumerador.Movimentacao.AcertoAjusteMotivoNatureza.Todos || x.Natureza == natureza)).Select(s => new ComboBoxGrandeID { id = s.ID, nome = s.Nome }).OrderBy(o => o.nome);
         }
 
         public void Salvar(Models.Estoque.AcertoAjusteMotivo motivo, Models.Seguranca.Usuario usuario, bool contrato = false)

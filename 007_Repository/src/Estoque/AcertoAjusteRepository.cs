@@ -120,7 +120,7 @@ namespace Repository.Estoque
             return context.AcertoAjuste.Where(x => x.EmpresaID == empresaID &&
                                                     x.Importado == importado &&
                                                     x.EstabelecimentoID == estabelecimentoId &&
-                                                    x.Situacao == (byte)ESituacao.Finalizada &&
+                                                    x.Situacao == (byte)Enumerador.Estoque.AcertoAjusteSituacao.Finalizado &&
                                                     x.Emissao.CompareTo(dataInicio) >= 0 &&
                                                     x.Emissao.CompareTo(datafim) <= 0).ToList();
         }
@@ -184,7 +184,7 @@ namespace Repository.Estoque
                     // situation sent by the caller is kept.
                     if (acertoAjuste.Finalizar)
                     {
-                        acertoAjuste.Situacao = (byte)ESituacao.Finalizada;
+                        acertoAjuste.Situacao = (byte)Enumerador.Estoque.AcertoAjusteSituacao.Finalizado;
                     }
 
 
@@ -511,7 +511,7 @@ namespace Repository.Estoque
                         SetorID = setorId,
                     };
 
-                    if (acertoAjuste.Natureza == (int)ETipoMovimentacao.Entrada)
+                    if (acertoAjuste.Natureza == (int)Enumerador.Movimentacao.MovimentoNatureza.Entrada)
                     {
                         itemEstoque.Qtde += item.Quantidade;
                         itemEstoque.Qtde1 += item.Quantidade;
@@ -531,7 +531,7 @@ namespace Repository.Estoque
 
                 // For grade and batch products, quantities come from the size or batch lines
                 // rather than the item total, so an item whose lines were all zero posts nothing.
-                if (produto.ProdutoTipo == (int)EProdutoTipo.Grade)
+                if (produto.ProdutoTipo == (int)Enumerador.Movimentacao.ProdutoTipo.Grade)
                 {
                     foreach (var itemGrade in item.AcertoAjusteItemGrade)
                     {
@@ -540,7 +540,7 @@ namespace Repository.Estoque
                             Inclusao = DateTime.Now,
                             Edicao = DateTime.Now,
                             GUID = Guid.NewGuid(),
-                            Tipo = (byte)ETipoEstoque.Normal,
+                            Tipo = (byte)Enumerador.Estoque.EstoqueTipo.AcertoAjusteEstoque,
                             TransacaoGUID = itemGrade.GUID,
                             TransacaoPaiGUID = acertoAjuste.GUID,
                             EmpresaID = usuario.EmpresaID,
@@ -554,7 +554,7 @@ namespace Repository.Estoque
                             PessoaID = usuario.PessoaID.Value,
                             PessoaNome = usuario.Pessoa.Nome,
                             Qde = itemGrade.Qtde,
-                            Situacao = (byte)EEstoqueSituacao.ContabilFiscal,
+                            Situacao = (byte)Enumerador.Estoque.EstoqueSituacao.ContabilFiscal,
                             SetorID = acertoAjuste.SetorID,
                             MedidaID = medidaPrincipal.MedidaID,
                             ColunaID = itemGrade.ColunaID,
@@ -564,7 +564,7 @@ namespace Repository.Estoque
                         context.Estoque.Add(estoque);
                     }
                 }
-                else if (produto.ProdutoTipo == (int)EProdutoTipo.Lote)
+                else if (produto.ProdutoTipo == (int)Enumerador.Movimentacao.ProdutoTipo.Lote)
                 {
                     foreach (var itemLote in item.AcertoAjusteItemLote)
                     {
@@ -573,7 +573,7 @@ namespace Repository.Estoque
                             Inclusao = DateTime.Now,
                             Edicao = DateTime.Now,
                             GUID = Guid.NewGuid(),
-                            Tipo = (byte)ETipoEstoque.Normal,
+                            Tipo = (byte)Enumerador.Estoque.EstoqueTipo.AcertoAjusteEstoque,
                             TransacaoGUID = itemLote.GUID,
                             TransacaoPaiGUID = acertoAjuste.GUID,
                             EmpresaID = usuario.EmpresaID,
@@ -587,7 +587,7 @@ namespace Repository.Estoque
                             PessoaID = usuario.PessoaID.Value,
                             PessoaNome = usuario.Pessoa.Nome,
                             Qde = itemLote.Qtde,
-                            Situacao = (byte)EEstoqueSituacao.ContabilFiscal,
+                            Situacao = (byte)Enumerador.Estoque.EstoqueSituacao.ContabilFiscal,
                             SetorID = acertoAjuste.SetorID,
                             MedidaID = medidaPrincipal.MedidaID,
                             Lote = itemLote.Lote,
@@ -625,12 +625,12 @@ namespace Repository.Estoque
                                                   bool cancelamento,
                                                   byte quantidadeExecutada = 0)
         {
-            if (produto.ProdutoTipo == (int)EProdutoTipo.Normal
-                || produto.ProdutoTipo == (int)EProdutoTipo.Insumo
-                || produto.ProdutoTipo == (int)EProdutoTipo.Beneficiado
-                || produto.ProdutoTipo == (int)EProdutoTipo.ServicoPrestado
-                || produto.ProdutoTipo == (int)EProdutoTipo.ServicoUsoConsumo
-                || produto.ProdutoTipo == (int)EProdutoTipo.UsoConsumo)
+            if (produto.ProdutoTipo == (int)Enumerador.Movimentacao.ProdutoTipo.Normal
+                || produto.ProdutoTipo == (int)Enumerador.Movimentacao.ProdutoTipo.Insumo
+                || produto.ProdutoTipo == (int)Enumerador.Movimentacao.ProdutoTipo.Beneficiamento
+                || produto.ProdutoTipo == (int)Enumerador.Movimentacao.ProdutoTipo.ServicoPrestado
+                || produto.ProdutoTipo == (int)Enumerador.Movimentacao.ProdutoTipo.ServicoUsoConsumo
+                || produto.ProdutoTipo == (int)Enumerador.Movimentacao.ProdutoTipo.Consumo)
             {
                 var estoque = new Models.Movimentacao.Estoque();
                 estoque.EmpresaID = usuario.EmpresaID;
@@ -644,32 +644,32 @@ namespace Repository.Estoque
                 estoque.PessoaNome = usuario.Pessoa.Nome;
                 estoque.Qde = quantidade;
 
-                if (acertoAjuste.Natureza == (int)ETipoMovimentacao.Entrada)
-                    estoque.Natureza = (int)ETipoMovimentacao.Entrada;
+                if (acertoAjuste.Natureza == (int)Enumerador.Movimentacao.MovimentoNatureza.Entrada)
+                    estoque.Natureza = (int)Enumerador.Movimentacao.MovimentoNatureza.Entrada;
                 else
-                    estoque.Natureza = (int)ETipoMovimentacao.Saida;
+                    estoque.Natureza = (int)Enumerador.Movimentacao.MovimentoNatureza.Saida;
 
 
                 // Cancellation movements are dated now rather than at the document's emission.
                 if (cancelamento)
                 {
-                    estoque.Situacao = (int)EEstoqueSituacao.Cancelado;
+                    estoque.Situacao = (int)Enumerador.Estoque.EstoqueSituacao.Cancelado;
                     estoque.Emissao = DateTime.Now;
                 }
                 else
-                    estoque.Situacao = (byte)EEstoqueSituacao.ContabilFiscal;
+                    estoque.Situacao = (byte)Enumerador.Estoque.EstoqueSituacao.ContabilFiscal;
 
                 estoque.SetorID = acertoAjuste.SetorID;
                 estoque.MedidaID = medidaPrincipal.MedidaID;
-                estoque.Tipo = (byte)ETipoEstoque.Normal;
+                estoque.Tipo = (byte)Enumerador.Estoque.EstoqueTipo.AcertoAjusteEstoque;
                 estoque.TransacaoGUID = acertoAjusteItem.GUID;
                 estoque.TransacaoPaiGUID = acertoAjuste.GUID;
 
                 context.Estoque.Add(estoque);
             }
-            else if (produto.ProdutoTipo == (int)EProdutoTipo.Produzido
-                    || produto.ProdutoTipo == (int)EProdutoTipo.ServicoComposto
-                    || produto.ProdutoTipo == (int)EProdutoTipo.Kit)
+            else if (produto.ProdutoTipo == (int)Enumerador.Movimentacao.ProdutoTipo.Producao
+                    || produto.ProdutoTipo == (int)Enumerador.Movimentacao.ProdutoTipo.ServicoComposto
+                    || produto.ProdutoTipo == (int)Enumerador.Movimentacao.ProdutoTipo.Kit)
             {
                 // Kits, produced items and composed services are expanded into their components,
                 // and each level multiplies the quantity. For example, 2 kits whose component has
@@ -706,11 +706,11 @@ namespace Repository.Estoque
             {
                 try
                 {
-                    if (acertoAjuste.Situacao == (int)EAcertoAjusteSituacao.Cancelado)
+                    if (acertoAjuste.Situacao == (int)Enumerador.Estoque.AcertoAjusteSituacao.Cancelado)
                     {
                         throw new Exception("Já se encontra cancelado");
                     }
-                    else if (acertoAjuste.Situacao == (int)EAcertoAjusteSituacao.Aberto)
+                    else if (acertoAjuste.Situacao == (int)Enumerador.Estoque.AcertoAjusteSituacao.Aberto)
                     {
                         throw new Exception("Ainda se encontra aberto, por isso não é permitido cancelar");
                     }
@@ -721,10 +721,10 @@ namespace Repository.Estoque
 
                     foreach (var item in listaEstoque)
                     {
-                        item.Situacao = (int)EEstoqueSituacao.Cancelado;
+                        item.Situacao = (int)Enumerador.Estoque.EstoqueSituacao.Cancelado;
                     }
 
-                    acertoAjuste.Situacao = (int)EAcertoAjusteSituacao.Cancelado;
+                    acertoAjuste.Situacao = (int)Enumerador.Estoque.AcertoAjusteSituacao.Cancelado;
 
                     var planoContaResultado = context.PlanoContaResultado.FirstOrDefault(f => f.AcertoAjusteID == acertoAjuste.ID && f.EmpresaID == usuario.EmpresaID);
 

@@ -40,19 +40,19 @@ namespace Repository.Estoque
             string clausula = "";
 
             //Filtrar pelo tipo de Data
-            if (filtros.TipoPeriodo == (byte)PeriodoPesquisa.Inclusao)
+            if (filtros.TipoPeriodo == (byte)Enumerador.Estoque.PeriodoPesquisa.Inclusao)
             {
                 clausula = string.Format(" B.Inclusao BETWEEN '{0}' AND '{1}' ", inicio, fim);
             }
-            else if (filtros.TipoPeriodo == (byte)PeriodoPesquisa.Alteracao)
+            else if (filtros.TipoPeriodo == (byte)Enumerador.Estoque.PeriodoPesquisa.Alteracao)
             {
                 clausula = string.Format(" B.Edicao BETWEEN '{0}' AND '{1}' ", inicio, fim);
             }
-            else if (filtros.TipoPeriodo == (byte)PeriodoPesquisa.Inicio)
+            else if (filtros.TipoPeriodo == (byte)Enumerador.Estoque.PeriodoPesquisa.Inicio)
             {
                 clausula = string.Format(" B.Inicio BETWEEN '{0}' AND '{1}' ", inicio, fim);
             }
-            else if (filtros.TipoPeriodo == (byte)PeriodoPesquisa.Fim)
+            else if (filtros.TipoPeriodo == (byte)Enumerador.Estoque.PeriodoPesquisa.Fim)
             {
                 clausula = string.Format(" B.Fim BETWEEN '{0}' AND '{1}' ", inicio, fim);
             }
@@ -315,7 +315,7 @@ namespace Repository.Estoque
                             throw new Exception(string.Format(@"Não foi encontrado unidade de medida principal do Produto {0}", produto.Nome));
                         }
 
-                        if (produto.ProdutoTipo == (int)ProdutoTipo.Grade)
+                        if (produto.ProdutoTipo == (int)Enumerador.Movimentacao.ProdutoTipo.Grade)
                         {
                             if (item.Contagem1 > 0)
                             {
@@ -393,7 +393,7 @@ namespace Repository.Estoque
                         }
 
                         balanco.UsuarioID = usuario.Id;
-                        balanco.Situacao = (byte)BalancoSituacao.Aberto;
+                        balanco.Situacao = (byte)Enumerador.Estoque.BalancoSituacao.Aberto;
                         Novo(balanco, usuario);
                     }
                     else
@@ -409,7 +409,7 @@ namespace Repository.Estoque
                             throw new Exception("Balanço não encontrado");
                         }
 
-                        if (entity.Situacao != (byte)BalancoSituacao.Aberto)
+                        if (entity.Situacao != (byte)Enumerador.Estoque.BalancoSituacao.Aberto)
                         {
                             throw new Exception("Só pode editar um balanço caso esteja aberto");
                         }
@@ -553,12 +553,12 @@ namespace Repository.Estoque
                     throw new Exception("Balanço não encontrado");
                 }
 
-                if (balanco.Situacao != (byte)BalancoSituacao.Aberto)
+                if (balanco.Situacao != (byte)Enumerador.Estoque.BalancoSituacao.Aberto)
                 {
                     throw new Exception("Só pode excluir um balanço caso esteja aberto");
                 }
 
-                balanco.Situacao = (byte)BalancoSituacao.Excluido;
+                balanco.Situacao = (byte)Enumerador.Estoque.BalancoSituacao.Excluido;
 
                 string conclusao = "";
                 if (balanco.Fim.HasValue)
@@ -567,7 +567,7 @@ namespace Repository.Estoque
                 }
 
                 AuditoriaRepository repositoryAuditoria = new AuditoriaRepository(context);
-                var auditoria = repositoryAuditoria.CriarAuditoria((byte)TipoAuditoria.Excluir, "Balanço", "Estoque/Balanco", "Estoque/Balanco", balanco.ID.ToString(),
+                var auditoria = repositoryAuditoria.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Exclusao, "Balanço", "Estoque/Balanco", "Estoque/Balanco", balanco.ID.ToString(),
                     @"[" +
                         @"{'campo': 'Inicio', 'anterior': '', 'atual': '" + balanco.Inicio.ToShortDateString() + "'}" + "," +
                         conclusao +
@@ -609,16 +609,16 @@ namespace Repository.Estoque
                     return result;
                 }
 
-                if (balanco.Situacao != (byte)BalancoSituacao.Aberto)
+                if (balanco.Situacao != (byte)Enumerador.Estoque.BalancoSituacao.Aberto)
                 {
                     result.Message = "Só pode finalizar um balanço caso esteja aberto";
                     return result;
                 }
 
-                balanco.Situacao = (byte)BalancoSituacao.Finalizado;
+                balanco.Situacao = (byte)Enumerador.Estoque.BalancoSituacao.Finalizado;
                 balanco.Fim = model.Fim;
 
-                var carga = SalvaCargaTrabalho(usuario.Empresa.GUID, balanco.GUID, 0, (byte)TipoTransmissao.Finalizar);
+                var carga = SalvaCargaTrabalho(usuario.Empresa.GUID, balanco.GUID, 0, (byte)Enumerador.Estoque.TipoTransmissao.Finalizar);
 
                 if (carga.Success)
                 {
@@ -653,7 +653,7 @@ namespace Repository.Estoque
                         return result;
                     }
 
-                    if (balanco.Situacao != (byte)BalancoSituacao.AguardandoProcessamento)
+                    if (balanco.Situacao != (byte)Enumerador.Estoque.BalancoSituacao.AguardandoProcessamento)
                     {
                         result.Message = "Só pode finalizar um balanço caso esteja zerado estoque e aguardando processamento";
                         return result;
@@ -699,9 +699,9 @@ namespace Repository.Estoque
                         }
 
                         //verifica se é grade
-                        if (produto.ProdutoTipo == (int)ProdutoTipo.Grade)
+                        if (produto.ProdutoTipo == (int)Enumerador.Movimentacao.ProdutoTipo.Grade)
                         {
-                            var itensGrade = item.BalancoItemGrade.Where(x => x.Qtde > 0 && x.Contagem == (byte)BalancoContagem.Resultado);
+                            var itensGrade = item.BalancoItemGrade.Where(x => x.Qtde > 0 && x.Contagem == (byte)Enumerador.Estoque.BalancoContagem.Resultado);
                             foreach (var itemGrade in itensGrade)
                             {
                                 //verifica se já existe a grade no estoque
@@ -750,19 +750,19 @@ namespace Repository.Estoque
                                 estoque1.ItemNome = produto.Nome;
                                 estoque1.PessoaID = usuario.PessoaID.Value;
                                 estoque1.PessoaNome = usuario.Pessoa.Nome;
-                                estoque1.Situacao = (byte)MovimentoStatus.Ativo;
+                                estoque1.Situacao = (byte)Enumerador.Estoque.EstoqueSituacao.Normal;
                                 estoque1.SetorID = balanco.SetorID;
                                 estoque1.MedidaID = item.MedidaID;
                                 estoque1.LinhaID = itemGrade.LinhaID;
                                 estoque1.ColunaID = itemGrade.ColunaID;
-                                estoque1.Tipo = (byte)MovimentoTipo.Balanco;
+                                estoque1.Tipo = (byte)Enumerador.Estoque.EstoqueTipo.Balanco;
 
                                 context.Estoque.Add(estoque1);
                             }
                         }
-                        else if (produto.ProdutoTipo == (byte)ProdutoTipo.Lote)
+                        else if (produto.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Lote)
                         {
-                            var lotes = item.BalancoItemLote.Where(x => x.Qtde > 0 && x.Contagem == (byte)BalancoContagem.Resultado);
+                            var lotes = item.BalancoItemLote.Where(x => x.Qtde > 0 && x.Contagem == (byte)Enumerador.Estoque.BalancoContagem.Resultado);
                             foreach (var lote in lotes)
                             {
                                 //verificar se qtde é maior ou menor que a contagem
@@ -795,14 +795,14 @@ namespace Repository.Estoque
                                 estoque1.ItemNome = produto.Nome;
                                 estoque1.PessoaID = usuario.PessoaID.Value;
                                 estoque1.PessoaNome = usuario.Pessoa.Nome;
-                                estoque1.Situacao = (byte)MovimentoStatus.Ativo;
+                                estoque1.Situacao = (byte)Enumerador.Estoque.EstoqueSituacao.Normal;
                                 estoque1.SetorID = balanco.SetorID;
                                 estoque1.MedidaID = item.MedidaID;
                                 estoque1.Lote = lote.Lote;
                                 estoque1.Serie = lote.Serie;
                                 estoque1.Fabricacao = lote.Fabricacao;
                                 estoque1.Vencimento = lote.DataVencimento == null ? null : lote.DataVencimento;
-                                estoque1.Tipo = (byte)MovimentoTipo.Balanco;
+                                estoque1.Tipo = (byte)Enumerador.Estoque.EstoqueTipo.Balanco;
 
                                 context.Estoque.Add(estoque1);
                             }
@@ -825,7 +825,7 @@ namespace Repository.Estoque
                             estoque.Inclusao = DateTime.Now;
                             estoque.Edicao = DateTime.Now;
                             estoque.GUID = Guid.NewGuid();
-                            estoque.Tipo = (byte)MovimentoTipo.Balanco;
+                            estoque.Tipo = (byte)Enumerador.Estoque.EstoqueTipo.Balanco;
                             estoque.TransacaoGUID = item.GUID;
                             estoque.TransacaoPaiGUID = model.GUID;
                             estoque.EmpresaID = balanco.EmpresaID;
@@ -837,16 +837,16 @@ namespace Repository.Estoque
                             estoque.ItemNome = produto.Nome;
                             estoque.PessoaID = usuario.PessoaID.Value;
                             estoque.PessoaNome = usuario.Pessoa.Nome;
-                            estoque.Situacao = (byte)MovimentoStatus.Ativo;
+                            estoque.Situacao = (byte)Enumerador.Estoque.EstoqueSituacao.Normal;
                             estoque.SetorID = balanco.SetorID;
                             estoque.MedidaID = item.MedidaID;
-                            estoque.Tipo = (byte)MovimentoTipo.Balanco;
+                            estoque.Tipo = (byte)Enumerador.Estoque.EstoqueTipo.Balanco;
 
                             context.Estoque.Add(estoque);
                         }
                     }
 
-                    balanco.Situacao = (byte)BalancoSituacao.Processado;
+                    balanco.Situacao = (byte)Enumerador.Estoque.BalancoSituacao.Processado;
 
                     context.SaveChangesBasic();
                     dbContextTransaction.Commit();
@@ -889,7 +889,7 @@ namespace Repository.Estoque
                         model.BalancoItem.Add(novoItem);
                     }
 
-                    model.Situacao = (byte)BalancoSituacao.AguardandoProcessamento;
+                    model.Situacao = (byte)Enumerador.Estoque.BalancoSituacao.AguardandoProcessamento;
                     context.SaveChangesBasic();
 
                     dbContextTransaction.Commit();
@@ -925,12 +925,12 @@ namespace Repository.Estoque
                         throw new Exception("Balanço não encontrado");
                     }
 
-                    if (balanco.Situacao != (byte)BalancoSituacao.Concluido)
+                    if (balanco.Situacao != (byte)Enumerador.Estoque.BalancoSituacao.Concluido)
                     {
                         throw new Exception("Só pode cancelar um balanço caso esteja finalizado.");
                     }
 
-                    balanco.Situacao = (byte)BalancoSituacao.Aberto;
+                    balanco.Situacao = (byte)Enumerador.Estoque.BalancoSituacao.Aberto;
                     if (balanco.Fim != null)
                     {
                         balanco.Fim = null;
@@ -1000,7 +1000,7 @@ namespace Repository.Estoque
                     balanco.GUID = Guid.NewGuid();
                     balanco.Inclusao = DateTime.Now;
                     balanco.Edicao = DateTime.Now;
-                    balanco.Situacao = model.Finalizar ? (byte)BalancoSituacao.Finalizado : (byte)BalancoSituacao.Aberto;
+                    balanco.Situacao = model.Finalizar ? (byte)Enumerador.Estoque.BalancoSituacao.Finalizado : (byte)Enumerador.Estoque.BalancoSituacao.Aberto;
                     balanco.Inicio = Convert.ToDateTime(model.DataContagem.ToShortDateString() + " " + model.HoraContagem);
                     balanco.Fim = Convert.ToDateTime(model.DataEntrada.ToShortDateString() + " " + model.HoraEntrada);
                     balanco.Nome = "Importação de arquivo";
@@ -1119,22 +1119,22 @@ namespace Repository.Estoque
                             estoque.ItemNome = produto.Nome;
                             estoque.PessoaID = usuario.PessoaID.Value;
                             estoque.PessoaNome = usuario.Pessoa.Nome;
-                            estoque.Situacao = (byte)MovimentoStatus.Ativo;
+                            estoque.Situacao = (byte)Enumerador.Estoque.EstoqueSituacao.Normal;
                             estoque.SetorID = balanco.SetorID;
                             estoque.MedidaID = medidaPrincipal.MedidaID;
                             estoque.TransacaoGUID = transacao;
                             estoque.TransacaoPaiGUID = balanco.GUID;
-                            estoque.Tipo = (byte)MovimentoTipo.Balanco;
+                            estoque.Tipo = (byte)Enumerador.Estoque.EstoqueTipo.Balanco;
 
                             context.Estoque.Add(estoque);
                         }
                     }
 
-                    repositoryAuditoria.Salvar(repositoryAuditoria.CriarAuditoria((byte)TipoAuditoria.Inserir, "Integração Contagem", propriedade, propriedade, "0", @"[" + sb.ToString() + "]", usuario), usuario);
+                    repositoryAuditoria.Salvar(repositoryAuditoria.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Inclusao, "Integração Contagem", propriedade, propriedade, "0", @"[" + sb.ToString() + "]", usuario), usuario);
 
                     if (model.Finalizar)
                     {
-                        GenericSimpleResult transmissao = SalvaCargaTrabalho(usuario.Empresa.GUID, balanco.GUID, 0, (byte)TipoTransmissao.Finalizar);
+                        GenericSimpleResult transmissao = SalvaCargaTrabalho(usuario.Empresa.GUID, balanco.GUID, 0, (byte)Enumerador.Estoque.TipoTransmissao.Finalizar);
                         if (transmissao.Success)
                         {
                             context.Balanco.Add(balanco);

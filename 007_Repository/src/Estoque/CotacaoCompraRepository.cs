@@ -381,16 +381,16 @@ namespace Repository.Estoque
                     if (cotacoes == null || !cotacoes.Any())
                         throw new Exception("Nenhuma Cotação de Compra encontrado");
 
-                    if (cotacoes.Any(x => x.Situacao == (byte)SituacaoPedido.Cancelado))
+                    if (cotacoes.Any(x => x.Situacao == (byte)Enumerador.Estoque.CotacaoCompraSituacao.Cancelado))
                         throw new Exception("Existe Cotação de Compra Cancelados");
 
-                    if (cotacoes.Any(x => x.Situacao == (byte)SituacaoPedido.Aprovado))
+                    if (cotacoes.Any(x => x.Situacao == (byte)Enumerador.Estoque.CotacaoCompraSituacao.Aprovado))
                         throw new Exception("Existe Cotação de Compra Aprovados");
 
-                    if (cotacoes.Any(x => x.Situacao == (byte)SituacaoPedido.Rejeitado))
+                    if (cotacoes.Any(x => x.Situacao == (byte)Enumerador.Estoque.CotacaoCompraSituacao.Rejeitado))
                         throw new Exception("Existe Cotação de Compra Rejeitados");
 
-                    if (cotacoes.Any(x => x.Situacao == (byte)SituacaoPedido.Finalizado))
+                    if (cotacoes.Any(x => x.Situacao == (byte)Enumerador.Estoque.CotacaoCompraSituacao.Finalizado))
                         throw new Exception("Existe Cotação de Compra Finalizados");
 
 
@@ -398,7 +398,7 @@ namespace Repository.Estoque
                     // all-or-nothing.
                     foreach (var cotacao in cotacoes)
                     {
-                        cotacao.Situacao = (byte)SituacaoPedido.Cancelado;
+                        cotacao.Situacao = (byte)Enumerador.Estoque.CotacaoCompraSituacao.Cancelado;
                         context.Save();
                     }
 
@@ -436,19 +436,19 @@ namespace Repository.Estoque
                     if (cotacao == null)
                         throw new Exception("Nenhuma Cotação de Compra encontrado");
 
-                    if (cotacao.Situacao == (byte)SituacaoPedido.Cancelado)
+                    if (cotacao.Situacao == (byte)Enumerador.Estoque.CotacaoCompraSituacao.Cancelado)
                         throw new Exception("Cotação de Compra Cancelada");
 
-                    if (cotacao.Situacao == (byte)SituacaoPedido.Aprovado)
+                    if (cotacao.Situacao == (byte)Enumerador.Estoque.CotacaoCompraSituacao.Aprovado)
                         throw new Exception("Existe Cotação de Compra Aprovado");
 
-                    if (cotacao.Situacao == (byte)SituacaoPedido.Rejeitado)
+                    if (cotacao.Situacao == (byte)Enumerador.Estoque.CotacaoCompraSituacao.Rejeitado)
                         throw new Exception("Existe Cotação de Compra Rejeitado");
 
-                    if (cotacao.Situacao == (byte)SituacaoPedido.Finalizado)
+                    if (cotacao.Situacao == (byte)Enumerador.Estoque.CotacaoCompraSituacao.Finalizado)
                         throw new Exception("Existe Cotação de Compra Finalizado");
 
-                    cotacao.Situacao = (byte)SituacaoPedido.Aprovado;
+                    cotacao.Situacao = (byte)Enumerador.Estoque.CotacaoCompraSituacao.Aprovado;
                     cotacao.AprovadoID = usuario.PessoaID.Value;
 
                     context.Save();
@@ -486,21 +486,21 @@ namespace Repository.Estoque
                     if (cotacoes == null || !cotacoes.Any())
                         throw new Exception("Nenhum Cotação de Compra encontrado");
 
-                    if (cotacoes.Any(x => x.Situacao == (byte)SituacaoPedido.Cancelado))
+                    if (cotacoes.Any(x => x.Situacao == (byte)Enumerador.Estoque.CotacaoCompraSituacao.Cancelado))
                         throw new Exception("Existe Cotação de Compra Cancelado");
 
-                    if (cotacoes.Any(x => x.Situacao == (byte)SituacaoPedido.Aprovado))
+                    if (cotacoes.Any(x => x.Situacao == (byte)Enumerador.Estoque.CotacaoCompraSituacao.Aprovado))
                         throw new Exception("Existe Cotação de Compra Aprovado");
 
-                    if (cotacoes.Any(x => x.Situacao == (byte)SituacaoPedido.Rejeitado))
+                    if (cotacoes.Any(x => x.Situacao == (byte)Enumerador.Estoque.CotacaoCompraSituacao.Rejeitado))
                         throw new Exception("Existe Cotação de Compra Rejeitado");
 
-                    if (cotacoes.Any(x => x.Situacao == (byte)SituacaoPedido.Finalizado))
+                    if (cotacoes.Any(x => x.Situacao == (byte)Enumerador.Estoque.CotacaoCompraSituacao.Finalizado))
                         throw new Exception("Existe Cotação de Compra Finalizado");
 
                     foreach (var cotacao in cotacoes)
                     {
-                        cotacao.Situacao = (byte)SituacaoPedido.Rejeitado;
+                        cotacao.Situacao = (byte)Enumerador.Estoque.CotacaoCompraSituacao.Rejeitado;
                         context.Save();
                     }
 
@@ -541,25 +541,25 @@ namespace Repository.Estoque
                     return retorno;
                 }
 
-                if (cotacao.Situacao == (byte)SituacaoPedido.Cancelado)
+                if (cotacao.Situacao == (byte)Enumerador.Estoque.CotacaoCompraSituacao.Cancelado)
                 {
                     retorno.Message = "Existe Cotação de Compra Cancelado";
                     return retorno;
                 }
 
-                if (cotacao.Situacao == (byte)SituacaoPedido.Rejeitado)
+                if (cotacao.Situacao == (byte)Enumerador.Estoque.CotacaoCompraSituacao.Rejeitado)
                 {
                     retorno.Message = "Existe Cotação de Compra Rejeitado";
                     return retorno;
                 }
 
-                if (cotacao.Situacao == (byte)SituacaoPedido.Finalizado)
+                if (cotacao.Situacao == (byte)Enumerador.Estoque.CotacaoCompraSituacao.Finalizado)
                 {
                     retorno.Message = "Existe Cotação de Compra Finalizado";
                     return retorno;
                 }
 
-                cotacao.Situacao = (byte)SituacaoPedido.Enviado;
+                cotacao.Situacao = (byte)Enumerador.Estoque.CotacaoCompraSituacao.Enviado;
                 context.SaveChangesBasic();
 
                 retorno.Success = true;
@@ -591,7 +591,7 @@ namespace Repository.Estoque
                     if (cotacao == null)
                         throw new Exception("Nenhuma Cotação de Compra encontrado");
 
-                    if (cotacao.Situacao != (byte)SituacaoPedido.Aprovado && cotacao.Situacao != (byte)SituacaoPedido.Enviado)
+                    if (cotacao.Situacao != (byte)Enumerador.Estoque.CotacaoCompraSituacao.Aprovado && cotacao.Situacao != (byte)Enumerador.Estoque.CotacaoCompraSituacao.Enviado)
                         throw new Exception("A Cotação de Compra não está mais com situação Aprovado");
 
                     var pessoa = context.Pessoa.FirstOrDefault(x => x.EmpresaID == usuario.EmpresaID && x.ID == fornecedorId);
@@ -641,7 +641,7 @@ namespace Repository.Estoque
                         painelControleRepository.EnviarEmail(email, "Cotação", modeloEmailContent, usuario, null);
 
                         fornecedor.EmailCotacao = true;
-                        cotacao.Situacao = (byte)SituacaoPedido.Enviado;
+                        cotacao.Situacao = (byte)Enumerador.Estoque.CotacaoCompraSituacao.Enviado;
                     }
                     else
                     {
@@ -683,7 +683,7 @@ namespace Repository.Estoque
                     return retorno;
                 }
 
-                if (cotacao.Situacao != (byte)SituacaoPedido.Aprovado && cotacao.Situacao != (byte)SituacaoPedido.Enviado)
+                if (cotacao.Situacao != (byte)Enumerador.Estoque.CotacaoCompraSituacao.Aprovado && cotacao.Situacao != (byte)Enumerador.Estoque.CotacaoCompraSituacao.Enviado)
                 {
                     retorno.Message = "A Cotação de Compra não está mais com situação Aprovado";
                     return retorno;
@@ -723,7 +723,7 @@ namespace Repository.Estoque
 
                 // A BWS WhatsApp setup for the company is preferred, then any WhatsApp setup.
                 // Either kind may be tied to this establishment or to none.
-                var mensageria = context.Mensageria.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (byte)MensageriaTipo.WhatsApp && f.Modelo == (byte)MensageriaModelo.BWS && (f.EstabelecimentoID == null || f.EstabelecimentoID.Value == usuario.EstabelecimentoID));
+                var mensageria = context.Mensageria.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (byte)Enumerador.Configuracao.MensageriaTipo.Whatsapp && f.Modelo == (byte)Enumerador.Configuracao.MensageriaIntegrador.BWS && (f.EstabelecimentoID == null || f.EstabelecimentoID.Value == usuario.EstabelecimentoID));
                 if (mensageria != null)
                 {
                     instanceUrl = mensageria.Url;
@@ -732,7 +732,7 @@ namespace Repository.Estoque
                 }
                 else
                 {
-                    mensageria = context.Mensageria.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (byte)MensageriaTipo.WhatsApp && (f.EstabelecimentoID == null || f.EstabelecimentoID.Value == usuario.EstabelecimentoID));
+                    mensageria = context.Mensageria.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (byte)Enumerador.Configuracao.MensageriaTipo.Whatsapp && (f.EstabelecimentoID == null || f.EstabelecimentoID.Value == usuario.EstabelecimentoID));
                     if (mensageria != null)
                     {
                         instanceUrl = mensageria.Url;
@@ -760,7 +760,7 @@ namespace Repository.Estoque
                 // The same EmailCotacao flag is set as for e-mail. A WhatsApp send therefore also
                 // blocks a later EnviarEmail to this supplier.
                 fornecedor.EmailCotacao = true;
-                cotacao.Situacao = (byte)SituacaoPedido.Enviado;
+                cotacao.Situacao = (byte)Enumerador.Estoque.CotacaoCompraSituacao.Enviado;
 
                 if (fornecedor.ID == 0)
                     cotacao.CotacaoCompraFornecedor.Add(fornecedor);
@@ -796,10 +796,10 @@ namespace Repository.Estoque
                     cotacao.GUID = Guid.Parse(cotacao.FornecedorGUID);
 
                     var cotacaoCompraFornecedor = ObterFornecedorPorGuid(cotacao.GUID);
-                    if (cotacaoCompraFornecedor == null || cotacaoCompraFornecedor.CotacaoCompra.Tipo == (byte)CotacaoCompraTipo.Estoque)
+                    if (cotacaoCompraFornecedor == null || cotacaoCompraFornecedor.CotacaoCompra.Tipo == (byte)Enumerador.Estoque.CotacaoCompraTipo.Estoque)
                         throw new Exception("Não encontrado nenhuma cotação");
 
-                    if (cotacaoCompraFornecedor.CotacaoCompra.Situacao != (byte)SituacaoPedido.Aprovado && cotacaoCompraFornecedor.CotacaoCompra.Situacao != (byte)SituacaoPedido.Enviado)
+                    if (cotacaoCompraFornecedor.CotacaoCompra.Situacao != (byte)Enumerador.Estoque.CotacaoCompraSituacao.Aprovado && cotacaoCompraFornecedor.CotacaoCompra.Situacao != (byte)Enumerador.Estoque.CotacaoCompraSituacao.Enviado)
                         throw new Exception("Cotação de Compra não se encontra mais aberta");
 
                     if (cotacao.Finalizar)
@@ -889,10 +889,10 @@ namespace Repository.Estoque
                     if (cotacao == null)
                         throw new Exception("Não encontrado nenhuma cotação");
 
-                    if (cotacao.Situacao == (byte)SituacaoPedido.Rejeitado)
+                    if (cotacao.Situacao == (byte)Enumerador.Estoque.CotacaoCompraSituacao.Rejeitado)
                         throw new Exception("Cotação de Compra se encontra rejeitado");
 
-                    if (cotacao.Situacao == (byte)SituacaoPedido.Finalizado)
+                    if (cotacao.Situacao == (byte)Enumerador.Estoque.CotacaoCompraSituacao.Finalizado)
                         throw new Exception("Cotação de Compra se encontra finalizado");
 
                     foreach (var item in model.Itens)
@@ -917,7 +917,7 @@ namespace Repository.Estoque
                     // further price edits.
                     if (model.Finalizar)
                     {
-                        cotacao.Situacao = (byte)SituacaoPedido.Finalizado;
+                        cotacao.Situacao = (byte)Enumerador.Estoque.CotacaoCompraSituacao.Finalizado;
                     }
 
                     context.Save();
@@ -950,7 +950,7 @@ namespace Repository.Estoque
                     if (cotacaoCompraFornecedor == null)
                         throw new Exception("Não encontrado nenhuma cotação");
 
-                    if (cotacaoCompraFornecedor.CotacaoCompra.Situacao != (byte)SituacaoPedido.Finalizado)
+                    if (cotacaoCompraFornecedor.CotacaoCompra.Situacao != (byte)Enumerador.Estoque.CotacaoCompraSituacao.Finalizado)
                         throw new Exception("Cotação de Compra não se encontra finalizado");
 
                     if (context.PedidoCompra.FirstOrDefault(x => x.EmpresaID == usuario.EmpresaID && x.CotacaoCompraID != null && x.CotacaoCompraID.Value == cotacaoCompraFornecedor.CotacaoCompraID && x.PessoaID == cotacaoCompraFornecedor.PessoaID) != null)
@@ -968,7 +968,7 @@ namespace Repository.Estoque
                     pedido.Observacao = cotacaoCompraFornecedor.CotacaoCompra.Observacao;
                     pedido.SetorID = cotacaoCompraFornecedor.CotacaoCompra.SetorID;
                     pedido.Emissao = DateTime.Now;
-                    pedido.Situacao = (byte)SituacaoPedido.Aprovado;
+                    pedido.Situacao = (byte)Enumerador.Estoque.CotacaoCompraSituacao.Aprovado;
                     pedido.SolicitanteID = usuario.PessoaID.Value;
                     pedido.AprovadoID = usuario.PessoaID.Value;
 
@@ -1047,10 +1047,10 @@ namespace Repository.Estoque
                     if (cotacao == null)
                         throw new Exception("Não encontrado nenhuma cotação");
 
-                    if (cotacao.Situacao == (byte)SituacaoPedido.Rejeitado)
+                    if (cotacao.Situacao == (byte)Enumerador.Estoque.CotacaoCompraSituacao.Rejeitado)
                         throw new Exception("Cotação de Compra se encontra rejeitado");
 
-                    if (cotacao.Situacao == (byte)SituacaoPedido.Finalizado)
+                    if (cotacao.Situacao == (byte)Enumerador.Estoque.CotacaoCompraSituacao.Finalizado)
                         throw new Exception("Cotação de Compra se encontra finalizado");
 
                     foreach (var item in model.Itens)
@@ -1081,7 +1081,7 @@ namespace Repository.Estoque
                         }
                     }
 
-                    cotacao.Situacao = (byte)SituacaoPedido.Enviado;
+                    cotacao.Situacao = (byte)Enumerador.Estoque.CotacaoCompraSituacao.Enviado;
 
                     context.Save();
                     transaction.Commit();

@@ -231,7 +231,7 @@ namespace Repository.Estoque
                     // raised. PessoaID.Value throws when the user has no linked person.
                     if (pedido.Autorizar && autorizacaoCnx.Autorizar(usuario.GrupoPermissaoID, "/Estoque/PedidoCompra/Aprovar"))
                     {
-                        pedido.Situacao = (byte)enumStatusPedidoCompra.Aprovado;
+                        pedido.Situacao = (byte)Enumerador.Estoque.PedidoCompraSituacao.Aprovado;
                         pedido.AprovadoID = usuario.PessoaID.Value;
 
                         //altera o status
@@ -239,7 +239,7 @@ namespace Repository.Estoque
                         {
                             // Linked purchase requests are marked Utilizada in the same
                             // transaction, so a failure later in the save rolls them back.
-                            solicitacaoCnx.AlteraStatusSolicitacao(item, pedido.EmpresaID, (int)enumStatusSolicitacaoCompra.Utilizada);
+                            solicitacaoCnx.AlteraStatusSolicitacao(item, pedido.EmpresaID, (int)Enumerador.Estoque.SolicitacaoCompraSituacao.Utilizado);
 
                             context.Save();
                         }
@@ -285,7 +285,7 @@ namespace Repository.Estoque
                         // A non-null AprovadoID sets the order to Aprovado. A null one does not
                         // change Situacao back.
                         if (pedido.AprovadoID != null)
-                            pedidoEntity.Situacao = (byte)enumStatusPedidoCompra.Aprovado;
+                            pedidoEntity.Situacao = (byte)Enumerador.Estoque.PedidoCompraSituacao.Aprovado;
 
                         //remove do banco
                         for (int i = pedidoEntity.PedidoCompraItem.Count - 1; i >= 0; i--)
@@ -299,7 +299,7 @@ namespace Repository.Estoque
 
                                 //altera o status da solicitacao
                                 if (pitem.SolicitacaoCompraID != null)
-                                    solicitacaoCnx.AlteraStatusSolicitacao(pitem, pedido.EmpresaID, (int)enumStatusSolicitacaoCompra.EmAberto);
+                                    solicitacaoCnx.AlteraStatusSolicitacao(pitem, pedido.EmpresaID, (int)Enumerador.Estoque.SolicitacaoCompraSituacao.Aberto);
 
                                 context.PedidoCompraItem.Remove(pitem);
                             }
@@ -367,28 +367,28 @@ namespace Repository.Estoque
                         throw new Exception("Nenhum Pedido encontrado");
 
                     //verifica se existe situacao cancelada
-                    if (result.Any(x => x.Situacao == (byte)enumStatusPedidoCompra.Cancelado))
+                    if (result.Any(x => x.Situacao == (byte)Enumerador.Estoque.PedidoCompraSituacao.Cancelado))
                         throw new Exception("Existe Pedido(s) Cancelado(s)");
 
                     //verifica se existe situacao rejeitada
-                    if (result.Any(x => x.Situacao == (byte)enumStatusPedidoCompra.Rejeitado))
+                    if (result.Any(x => x.Situacao == (byte)Enumerador.Estoque.PedidoCompraSituacao.Rejeitado))
                         throw new Exception("Existe Pedido(s) Rejeitado(s)");
 
                     //verifica se existe situacao utilizada
-                    if (result.Any(x => x.Situacao == (byte)enumStatusPedidoCompra.Utilizada))
+                    if (result.Any(x => x.Situacao == (byte)Enumerador.Estoque.PedidoCompraSituacao.Utilizado))
                         throw new Exception("Existe Pedido(s) Utilizado(s)");
 
 
                     foreach (var v in result)
                     {
-                        v.Situacao = (byte)enumStatusPedidoCompra.Cancelado;
+                        v.Situacao = (byte)Enumerador.Estoque.PedidoCompraSituacao.Cancelado;
 
                         // Linked purchase requests are cancelled together with the order. This
                         // only happens when the navigation property SolicitacaoCompra is not null.
                         foreach (var item in v.PedidoCompraItem.Where(w => w.SolicitacaoCompraID != null))
                         {
                             if (item.SolicitacaoCompra != null)
-                                item.SolicitacaoCompra.Situacao = (byte)enumStatusSolicitacaoCompra.Cancelada;
+                                item.SolicitacaoCompra.Situacao = (byte)Enumerador.Estoque.SolicitacaoCompraSituacao.Cancelado;
                         }
                     }
 
@@ -437,28 +437,28 @@ namespace Repository.Estoque
                     }
 
                     //verifica se existe situacao cancelada
-                    if (lista.Any(x => x.Situacao == (byte)enumStatusPedidoCompra.Cancelado))
+                    if (lista.Any(x => x.Situacao == (byte)Enumerador.Estoque.PedidoCompraSituacao.Cancelado))
                     {
                         result.Message = "Existe Pedidos Cancelado";
                         return result;
                     }
 
                     //verifica se existe situacao aprovada
-                    if (lista.Any(x => x.Situacao == (byte)enumStatusPedidoCompra.Aprovado))
+                    if (lista.Any(x => x.Situacao == (byte)Enumerador.Estoque.PedidoCompraSituacao.Aprovado))
                     {
                         result.Message = "Existe Pedidos Aprovado";
                         return result;
                     }
 
                     //verifica se existe situacao rejeitada
-                    if (lista.Any(x => x.Situacao == (byte)enumStatusPedidoCompra.Rejeitado))
+                    if (lista.Any(x => x.Situacao == (byte)Enumerador.Estoque.PedidoCompraSituacao.Rejeitado))
                     {
                         result.Message = "Existe Pedidos Rejeitado";
                         return result;
                     }
 
                     //verifica se existe situacao utilizada
-                    if (lista.Any(x => x.Situacao == (byte)enumStatusPedidoCompra.Utilizada))
+                    if (lista.Any(x => x.Situacao == (byte)Enumerador.Estoque.PedidoCompraSituacao.Utilizado))
                     {
                         result.Message = "Existe Pedidos Utilizado";
                         return result;
@@ -468,7 +468,7 @@ namespace Repository.Estoque
 
                     foreach (var v in lista)
                     {
-                        v.Situacao = (byte)enumStatusPedidoCompra.Aprovado;
+                        v.Situacao = (byte)Enumerador.Estoque.PedidoCompraSituacao.Aprovado;
                         // The approver is the person linked to the current user. Value throws when
                         // there is none, and that error ends up in Message.
                         v.AprovadoID = usuario.PessoaID.Value;
@@ -476,7 +476,7 @@ namespace Repository.Estoque
                         // Linked purchase requests move to Utilizada in the same save as the
                         // approval.
                         foreach (var item in v.PedidoCompraItem.Where(x => x.SolicitacaoCompraID != null))
-                            solicitacaoCnx.AlteraStatusSolicitacao(item, usuario.EmpresaID, (int)enumStatusSolicitacaoCompra.Utilizada);
+                            solicitacaoCnx.AlteraStatusSolicitacao(item, usuario.EmpresaID, (int)Enumerador.Estoque.SolicitacaoCompraSituacao.Utilizado);
                     }
 
                     context.Save();
@@ -516,24 +516,24 @@ namespace Repository.Estoque
                         throw new Exception("Nenhum Pedido encontrado");
 
                     //verifica se existe situacao cancelada
-                    if (result.Any(x => x.Situacao == (byte)enumStatusPedidoCompra.Cancelado))
+                    if (result.Any(x => x.Situacao == (byte)Enumerador.Estoque.PedidoCompraSituacao.Cancelado))
                         throw new Exception("Existe Pedidos Cancelado");
 
                     //verifica se existe situacao aprovada
-                    if (result.Any(x => x.Situacao == (byte)enumStatusPedidoCompra.Aprovado))
+                    if (result.Any(x => x.Situacao == (byte)Enumerador.Estoque.PedidoCompraSituacao.Aprovado))
                         throw new Exception("Existe Pedidos Aprovado");
 
                     //verifica se existe situacao rejeitada
-                    if (result.Any(x => x.Situacao == (byte)enumStatusPedidoCompra.Rejeitado))
+                    if (result.Any(x => x.Situacao == (byte)Enumerador.Estoque.PedidoCompraSituacao.Rejeitado))
                         throw new Exception("Existe Pedidos Rejeitado");
 
                     //verifica se existe situacao utilizada
-                    if (result.Any(x => x.Situacao == (byte)enumStatusPedidoCompra.Utilizada))
+                    if (result.Any(x => x.Situacao == (byte)Enumerador.Estoque.PedidoCompraSituacao.Utilizado))
                         throw new Exception("Existe Pedidos Utilizado");
 
                     foreach (var v in result)
                     {
-                        v.Situacao = (byte)enumStatusPedidoCompra.Rejeitado;
+                        v.Situacao = (byte)Enumerador.Estoque.PedidoCompraSituacao.Rejeitado;
 
                         // The save runs once per order, but nothing persists until the Commit
                         // after the loop.
@@ -566,7 +566,7 @@ namespace Repository.Estoque
                 // configuration of the company. In both cases a row must be tied to the user's
                 // establishment or to no establishment. When neither exists, the values set above
                 // are used.
-                var configuracao = context.Mensageria.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (int)enumMensageriaTipo.BWS && f.Modelo == (int)enumMensageriaModelo.Pedido && (f.EstabelecimentoID == null || f.EstabelecimentoID.Value == usuario.EstabelecimentoID));
+                var configuracao = context.Mensageria.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (int)Enumerador.Configuracao.MensageriaTipo.Whatsapp && f.Modelo == (int)Enumerador.Configuracao.MensageriaWhatsappModelo.SetorCompra && (f.EstabelecimentoID == null || f.EstabelecimentoID.Value == usuario.EstabelecimentoID));
                 if (configuracao != null)
                 {
                     url = configuracao.Url;
@@ -575,7 +575,7 @@ namespace Repository.Estoque
                 }
                 else
                 {
-                    configuracao = context.Mensageria.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (int)enumMensageriaTipo.BWS && (f.EstabelecimentoID == null || f.EstabelecimentoID.Value == usuario.EstabelecimentoID));
+                    configuracao = context.Mensageria.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (int)Enumerador.Configuracao.MensageriaTipo.Whatsapp && (f.EstabelecimentoID == null || f.EstabelecimentoID.Value == usuario.EstabelecimentoID));
                     if (configuracao != null)
                     {
                         url = configuracao.Url;

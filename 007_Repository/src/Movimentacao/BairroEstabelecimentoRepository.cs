@@ -20,12 +20,12 @@ namespace Repository.Movimentacao
 
         public IList<BairroEstabelecimento> ObterTodosAtivosPorEmpresa(int empresaId)
         {
-            return context.BairroEstabelecimento.Where(w => w.EmpresaID == empresaId && w.Status == (byte)Status.Todos).ToList();
+            return context.BairroEstabelecimento.Where(w => w.EmpresaID == empresaId && w.Status == (byte)Enumerador.Geral.StatusCadastro.Normal).ToList();
         }
 
         public IList<BairroEstabelecimento> ObterTodosAtivosPorEmpresaEstabelecimento(int empresaId, long estabelecimentoId)
         {
-            return context.BairroEstabelecimento.Where(w => w.EmpresaID == empresaId && w.EstabelecimentoID == estabelecimentoId && w.Status == (byte)Status.Todos).OrderBy(o => o.Bairro.Nome).ToList();
+            return context.BairroEstabelecimento.Where(w => w.EmpresaID == empresaId && w.EstabelecimentoID == estabelecimentoId && w.Status == (byte)Enumerador.Geral.StatusCadastro.Normal).OrderBy(o => o.Bairro.Nome).ToList();
         }
 
         public GenericSimpleResult Salvar(BairroEstabelecimento model, Usuario usuario)
@@ -93,10 +93,10 @@ namespace Repository.Movimentacao
         {
             try
             {
-                model.Status = (byte)Status.Removido;
+                model.Status = (byte)Enumerador.Geral.StatusCadastro.Excluido;
                 AuditoriaRepository auditoriaRepository = new AuditoriaRepository(context);
 
-                Auditoria auditoria = auditoriaRepository.CriarAuditoria((byte)TipoAuditoria.Excluir, "Bairro por Estabelecimento", "/Movimentacao/BairroEstabelecimento", "/Movimentacao/BairroEstabelecimento", model.ID.ToString(), "[{'campo': 'Estabelecimento', 'anterior': '', 'atual': '" + model.Estabelecimento.Nome + "'},{'campo': 'Bairro', 'anterior': '', 'atual': '" + model.Bairro.Nome + "'},{'campo': 'Taxa Entrega', 'anterior': '', 'atual': '" + model.TaxaEntrega.ToString("N") + "'},{'campo': 'Tempo Entrega', 'anterior': '', 'atual': '" + model.TempoEntrega + "'}]", usuario);
+                Auditoria auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Exclusao, "Bairro por Estabelecimento", "/Movimentacao/BairroEstabelecimento", "/Movimentacao/BairroEstabelecimento", model.ID.ToString(), "[{'campo': 'Estabelecimento', 'anterior': '', 'atual': '" + model.Estabelecimento.Nome + "'},{'campo': 'Bairro', 'anterior': '', 'atual': '" + model.Bairro.Nome + "'},{'campo': 'Taxa Entrega', 'anterior': '', 'atual': '" + model.TaxaEntrega.ToString("N") + "'},{'campo': 'Tempo Entrega', 'anterior': '', 'atual': '" + model.TempoEntrega + "'}]", usuario);
 
                 auditoriaRepository.Salvar(auditoria, usuario);
                 context.SaveChangesBasic();
@@ -110,14 +110,14 @@ namespace Repository.Movimentacao
         public BairroEstabelecimento ObterPorNomeEMunicipio(string nome, int municipioId, long estabelecimentoId)
         {
             return context.BairroEstabelecimento.Include(i => i.Bairro)
-                .FirstOrDefault(f => f.Bairro.MunicipioID == municipioId && f.EstabelecimentoID == estabelecimentoId && (f.Bairro.Nome.ToUpper() == nome.ToUpper() || f.Bairro.Nome.ToUpper().Contains(nome.ToUpper())) && f.Status == (byte)Status.Todos);
+                .FirstOrDefault(f => f.Bairro.MunicipioID == municipioId && f.EstabelecimentoID == estabelecimentoId && (f.Bairro.Nome.ToUpper() == nome.ToUpper() || f.Bairro.Nome.ToUpper().Contains(nome.ToUpper())) && f.Status == (byte)Enumerador.Geral.StatusCadastro.Normal);
 
         }
 
         public BairroEstabelecimento ObterPorNome(string nome, long estabelecimentoId)
         {
             return context.BairroEstabelecimento.Include(i => i.Bairro)
-                .FirstOrDefault(f => f.EstabelecimentoID == estabelecimentoId && (f.Bairro.Nome.ToUpper() == nome.ToUpper() || f.Bairro.Nome.ToUpper().Contains(nome.ToUpper())) && f.Status == (byte)Status.Todos);
+                .FirstOrDefault(f => f.EstabelecimentoID == estabelecimentoId && (f.Bairro.Nome.ToUpper() == nome.ToUpper() || f.Bairro.Nome.ToUpper().Contains(nome.ToUpper())) && f.Status == (byte)Enumerador.Geral.StatusCadastro.Normal);
 
         }
 
@@ -128,7 +128,7 @@ namespace Repository.Movimentacao
             var nomeUpper = nome.ToUpper();
             
             var result = context.BairroEstabelecimento.Include(i => i.Bairro)
-                .FirstOrDefault(f => f.EstabelecimentoID == estabelecimentoId && f.Bairro.Nome.ToUpper() == nomeUpper && f.Status == (byte)Status.Todos);
+                .FirstOrDefault(f => f.EstabelecimentoID == estabelecimentoId && f.Bairro.Nome.ToUpper() == nomeUpper && f.Status == (byte)Enumerador.Geral.StatusCadastro.Normal);
 
             if (result != null)
             {
@@ -137,7 +137,7 @@ namespace Repository.Movimentacao
             else {
 
                 return context.BairroEstabelecimento.Include(i => i.Bairro)
-                .FirstOrDefault(f => f.EstabelecimentoID == estabelecimentoId && nomeUpper.Contains(f.Bairro.Nome.ToUpper()) && f.Status == (byte)Status.Todos);
+                .FirstOrDefault(f => f.EstabelecimentoID == estabelecimentoId && nomeUpper.Contains(f.Bairro.Nome.ToUpper()) && f.Status == (byte)Enumerador.Geral.StatusCadastro.Normal);
             }
 
         }

@@ -33,7 +33,7 @@ namespace Repository.Movimentacao
             string InnerComplementar = "";
             string FiltroGroupOrder = " AND C.EstabelecimentoID IN (" + SomenteIDsNumericos(filtros.EstabelecimentoIDs) + ")";
 
-            if (filtros.Periodo == Periodo.Inicio)
+            if (filtros.Periodo == (byte)Enumerador.Movimentacao.CaixaFechamentoPeriodo.Inicio)
             {
                 FiltroGroupOrder += " AND C.Inicio BETWEEN '" + DataInicio + "' AND '" + DataFim + "'";
                 // The same column feeds the BETWEEN filter, the Dia output, GROUP BY and ORDER BY.
@@ -174,7 +174,7 @@ namespace Repository.Movimentacao
             // list is empty.
             string FiltroGroupOrder = " AND C.EstabelecimentoID IN (" + SomenteIDsNumericos(filtros.EstabelecimentoIDs) + ")";
 
-            if (filtros.Periodo == Periodo.Inicio)
+            if (filtros.Periodo == (byte)Enumerador.Movimentacao.CaixaFechamentoPeriodo.Inicio)
             {
                 FiltroGroupOrder += " AND C.Inicio BETWEEN '" + DataInicio + "' AND '" + DataFim + "'";
                 InnerComplementar = "C.Inicio";

@@ -195,7 +195,7 @@ namespace Repository.Movimentacao
                 }
 
                 // Only PDV terminals may be closed this way.
-                if (caixa.FrenteCaixa.Tipo != (byte)EnumTipoFrenteCaixa.PDV)
+                if (caixa.FrenteCaixa.Tipo != (byte)Enumerador.Movimentacao.FrenteCaixaTipo.Desktop)
                 {
                     retorno.Message = "Caixa não é do PDV, por isso não é permitido";
                     return retorno;
@@ -315,7 +315,7 @@ namespace Repository.Movimentacao
                     {
                         //Valor Conclusão do Recalculo, mostra o quanto esta no caixa calculo via repository, e o que tem que verificar se bate com o que o cliente informa para fechar o caixa
                         decimal conclusao = contasporformapag.Where(y => y.ID == formaPagamento.ID).Sum(y => y.Valor);
-                        if (formaPagamento.Tipo == (byte)EnumTipoFormaPagamentoGrupo.Dinheiro)
+                        if (formaPagamento.Tipo == (byte)Enumerador.Financeiro.FormaPagamentoTipo.Dinheiro)
                         {
                             // Cash is the only method adjusted by the drawer movements. For
                             // example, 500.00 in cash sales plus 100.00 of suprimentos minus
@@ -339,7 +339,7 @@ namespace Repository.Movimentacao
                         caixavalor.ValorDiferenca = caixavalor.ValorInformado - conclusao;
                     }
                     // Tratando para os Pagamentos que são de Vales (que não estão na nota e podem ser utilizados por outros caixas)
-                    if (formaPagamento.Tipo == (byte)EnumTipoFormaPagamentoGrupo.Vales)
+                    if (formaPagamento.Tipo == (byte)Enumerador.Financeiro.FormaPagamentoTipo.Ticket)
                     {
                         MovimentoFormaPagamentoRepository movpagrep = new MovimentoFormaPagamentoRepository(context);
                         List<long> caixasids = new List<long>();
@@ -375,7 +375,7 @@ namespace Repository.Movimentacao
                 caixa.CaixaHistorico.Add(historico);
 
                 AuditoriaRepository audrep = new AuditoriaRepository(context);
-                Auditoria audit = audrep.CriarAuditoria((byte)EnumTipoOperacao.Edicao, "Re-Calculo de Conferência", "Movimentacao/Caixa", "Caixa/RecalcularCaixa", caixa.ID.ToString(),
+                Auditoria audit = audrep.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Edicao, "Re-Calculo de Conferência", "Movimentacao/Caixa", "Caixa/RecalcularCaixa", caixa.ID.ToString(),
                     "[{'campo': 'Data Iníscio', 'anterior': '', 'atual': '" + (caixa.DataInicioFormatado) + "'},"
                         + "{'campo': 'Valor Conclusão', 'anterior': '" + (caixa.CaixaValor.Sum(x => x.ValorConclusao).ToString("N")) + "', 'atual': '" + (caixa.CaixaValor.Sum(x => x.ValorConclusao).ToString("N")) + "'},"
                         + "{'campo': 'Valor Despesas', 'anterior': '" + (caixa.CaixaValor.Sum(x => x.ValorDespesas).ToString("N")) + "', 'atual': '" + (caixa.CaixaValor.Sum(x => x.ValorDespesas).ToString("N")) + "'},"

@@ -45,7 +45,7 @@ namespace Repository.Movimentacao
                 }
                 var TotalSangria = context.TransferenciaConta.AsNoTracking().Where(w => w.CaixaID != null && w.CaixaID.Value == caixa.ID && w.EmpresaID == usuario.EmpresaID && w.ContaFinanceiraOrigemID == caixa.ContaFinanceiraID).Select(s => s.Valor).DefaultIfEmpty(0).Sum();
                 var TotalSuprimento = context.TransferenciaConta.AsNoTracking().Where(w => w.CaixaID != null && w.CaixaID.Value == caixa.ID && w.EmpresaID == usuario.EmpresaID && w.ContaFinanceiraDestinoID == caixa.ContaFinanceiraID).Select(s => s.Valor).DefaultIfEmpty(0).Sum();
-                var ValorInicioCaixa = caixa.CaixaValor.Where(w => w.FormaPagamento.Tipo == Models.Enumerador.FormaPagamentoTipo.DINHEIRO).Select(s => s.ValorInicio).DefaultIfEmpty(0).Sum();
+                var ValorInicioCaixa = caixa.CaixaValor.Where(w => w.FormaPagamento.Tipo == (byte)Enumerador.Financeiro.FormaPagamentoTipo.Dinheiro).Select(s => s.ValorInicio).DefaultIfEmpty(0).Sum();
                 var TotalReceita = GetContasPorCaixaTotalDinheiroReceitas(caixa);
                 var TotalDespesas = GetContasPorCaixaTotalDinheiroDespesas(caixa);
                 if (!validaSincronizacao || (usuario.Estabelecimento.PermitirSangriaComValorNegativo != null && usuario.Estabelecimento.PermitirSangriaComValorNegativo.Value))
@@ -55,12 +55,12 @@ namespace Repository.Movimentacao
                 else
                 {
                     var TotalDisponivel = ValorInicioCaixa + TotalSuprimento + TotalReceita - TotalDespesas - TotalSangria;
-                    if (transferenciaConta.Valor > TotalDisponivel && caixaTipo != Models.Enumerador.CaixaTipo.DELIVERY_EXPRESS)
+                    if (transferenciaConta.Valor > TotalDisponivel && caixaTipo != (byte)Enumerador.Movimentacao.CaixaTipo.DeliveryExpress)
                     {
                         throw new Exception("Você não tem esse valor no caixa");
                     }
                 }
-                if (transferenciaConta.SincronizacaoTipo != Models.Enumerador.SincronizacaoTipo.Mobile && transferenciaConta.SincronizacaoTipo != Models.Enumerador.SincronizacaoTipo.MobileV2 && transferenciaConta.Data == DateTime.MinValue)
+                if (transferenciaConta.SincronizacaoTipo != (byte)Enumerador.Pdv.SincronizaTipo.Mobile && transferenciaConta.SincronizacaoTipo != (byte)Enumerador.Pdv.SincronizaTipo.MobileV2 && transferenciaConta.Data == DateTime.MinValue)
                 {
                     transferenciaConta.Data = DateTime.Now;
                 }
@@ -72,8 +72,8 @@ namespace Repository.Movimentacao
                 transferenciaConta.ContaFinanceiraDestinoNome = contaFinanceiraDestino.Nome;
                 transferenciaConta.ContaFinanceiraOrigemID = caixa.ContaFinanceiraID;
                 transferenciaConta.ContaFinanceiraOrigemNome = caixa.ContaFinanceira.Nome;
-                transferenciaConta.Situacao = Models.Enumerador.TransferenciaContaSituacao.PAGO;
-                transferenciaConta.Natureza = Models.Enumerador.TransferenciaNatureza.CAIXA_SANGRIA;
+                transferenciaConta.Situacao = (byte)Enumerador.Financeiro.TransferenciaContaSituacao.Autorizado;
+                transferenciaConta.Natureza = (byte)Enumerador.Financeiro.TransferenciaContaNatureza.Sangria;
                 transferenciaConta.CaixaID = caixa.ID;
                 context.TransferenciaConta.Add(transferenciaConta);
                 caixa.RecalcularCaixa = RecalculaCaixa;
@@ -248,7 +248,7 @@ namespace Repository.Movimentacao
                     throw new Exception("Conta Financeira não pode ser a mesma Conta Financeira do Caixa");
                 }
 
-                if (transferenciaConta.SincronizacaoTipo != Models.Enumerador.SincronizacaoTipo.Mobile && transferenciaConta.SincronizacaoTipo != Models.Enumerador.SincronizacaoTipo.MobileV2 && transferenciaConta.Data == DateTime.MinValue)
+                if (transferenciaConta.SincronizacaoTipo != (byte)Enumerador.Pdv.SincronizaTipo.Mobile && transferenciaConta.SincronizacaoTipo != (byte)Enumerador.Pdv.SincronizaTipo.MobileV2 && transferenciaConta.Data == DateTime.MinValue)
                 {
                     transferenciaConta.Data = DateTime.Now;
                 }
@@ -260,8 +260,8 @@ namespace Repository.Movimentacao
                 transferenciaConta.ContaFinanceiraOrigemNome = contaFinanceiraOrigem.Nome;
                 transferenciaConta.ContaFinanceiraDestinoID = caixa.ContaFinanceiraID;
                 transferenciaConta.ContaFinanceiraDestinoNome = caixa.ContaFinanceira.Nome;
-                transferenciaConta.Situacao = Models.Enumerador.TransferenciaContaSituacao.PAGO;
-                transferenciaConta.Natureza = Models.Enumerador.TransferenciaNatureza.CAIXA_SUPRIMENTO;
+                transferenciaConta.Situacao = (byte)Enumerador.Financeiro.TransferenciaContaSituacao.Autorizado;
+                transferenciaConta.Natureza = (byte)Enumerador.Financeiro.TransferenciaContaNatureza.Suprimento;
                 transferenciaConta.CaixaID = caixa.ID;
                 context.TransferenciaConta.Add(transferenciaConta);
                 caixa.RecalcularCaixa = RecalculaCaixa;

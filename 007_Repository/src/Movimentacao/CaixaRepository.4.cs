@@ -30,9 +30,9 @@ namespace Repository.Movimentacao
 
                 //Para fazer o calculo das aberturas, que não possuem ID de Movimento é preciso fazer 
                 //essa subquery com receitas e despesas dos caixas pagos.
-                i.ValorReceitas = pixDev.Where(x => x.FormaPagamentoID == i.FormaPagamentoID && x.Conta.Tipo == TipoConta.ARECEBER)
+                i.ValorReceitas = pixDev.Where(x => x.FormaPagamentoID == i.FormaPagamentoID && x.Conta.Tipo == (byte)Enumerador.Financeiro.ContaTipo.ContaReceber)
                     .Select(x => x.Total).DefaultIfEmpty(0).Sum();
-                i.ValorDespesas = pixDev.Where(x => x.FormaPagamentoID == i.FormaPagamentoID && x.Conta.Tipo == TipoConta.APAGAR)
+                i.ValorDespesas = pixDev.Where(x => x.FormaPagamentoID == i.FormaPagamentoID && x.Conta.Tipo == (byte)Enumerador.Financeiro.ContaTipo.ContaPagar)
                     .Select(x => x.Total).DefaultIfEmpty(0).Sum();
             }
 
@@ -104,14 +104,14 @@ namespace Repository.Movimentacao
 
         public List<ContaPagamento> GetContasPorCaixaReceitas(Caixa caixa)
         {
-            List<ContaPagamento> contas = context.ContaPagamento.Where(x => x.CaixaID != null && x.Conta.EmpresaID == caixa.EmpresaID && x.Conta.EstabelecimentoID == caixa.EstabelecimentoID.Value && x.CaixaID.Value == caixa.ID && x.Conta.Tipo == TipoConta.ARECEBER).ToList();
+            List<ContaPagamento> contas = context.ContaPagamento.Where(x => x.CaixaID != null && x.Conta.EmpresaID == caixa.EmpresaID && x.Conta.EstabelecimentoID == caixa.EstabelecimentoID.Value && x.CaixaID.Value == caixa.ID && x.Conta.Tipo == (byte)Enumerador.Financeiro.ContaTipo.ContaReceber).ToList();
             
             return contas;
         }
 
         public List<ContaPagamento> GetContasPorCaixaDespesas(Caixa caixa)
         {
-            List<ContaPagamento> contas = context.ContaPagamento.Where(x => x.CaixaID != null && x.Conta.EmpresaID == caixa.EmpresaID && x.Conta.EstabelecimentoID == caixa.EstabelecimentoID && x.CaixaID.Value == caixa.ID && x.Conta.Tipo == TipoConta.APAGAR).ToList();
+            List<ContaPagamento> contas = context.ContaPagamento.Where(x => x.CaixaID != null && x.Conta.EmpresaID == caixa.EmpresaID && x.Conta.EstabelecimentoID == caixa.EstabelecimentoID && x.CaixaID.Value == caixa.ID && x.Conta.Tipo == (byte)Enumerador.Financeiro.ContaTipo.ContaPagar).ToList();
 
             return contas;
         }
@@ -190,8 +190,8 @@ namespace Repository.Movimentacao
                 n.ID = item.ID;
                 n.Nome = item.Nome;
                 n.Tipo = item.Tipo;
-                n.Receber = contas.Where(x => x.FormaPagamentoID == item.ID && x.Conta.Tipo == TipoConta.ARECEBER).Sum(x => x.Total);
-                n.Pagar = contas.Where(x => x.FormaPagamentoID == item.ID && x.Conta.Tipo == TipoConta.APAGAR).Sum(x => x.Total);
+                n.Receber = contas.Where(x => x.FormaPagamentoID == item.ID && x.Conta.Tipo == (byte)Enumerador.Financeiro.ContaTipo.ContaReceber).Sum(x => x.Total);
+                n.Pagar = contas.Where(x => x.FormaPagamentoID == item.ID && x.Conta.Tipo == (byte)Enumerador.Financeiro.ContaTipo.ContaPagar).Sum(x => x.Total);
                 // The net figure for the method, for example 150 received minus 40 paid gives 110.
                 n.Valor = n.Receber - n.Pagar;
                 formas.Add(n);
@@ -214,8 +214,8 @@ namespace Repository.Movimentacao
                 n.ID = item.ID;
                 n.Nome = item.Nome;
                 n.Tipo = item.Tipo;
-                n.Receber = contas.Where(x => x.FormaPagamentoID == item.ID && x.Conta.Tipo == TipoConta.ARECEBER).Sum(x => x.Total);
-                n.Pagar = contas.Where(x => x.FormaPagamentoID == item.ID && x.Conta.Tipo == TipoConta.APAGAR).Sum(x => x.Total);
+                n.Receber = contas.Where(x => x.FormaPagamentoID == item.ID && x.Conta.Tipo == (byte)Enumerador.Financeiro.ContaTipo.ContaReceber).Sum(x => x.Total);
+                n.Pagar = contas.Where(x => x.FormaPagamentoID == item.ID && x.Conta.Tipo == (byte)Enumerador.Financeiro.ContaTipo.ContaPagar).Sum(x => x.Total);
                 n.Valor = n.Receber - n.Pagar;
                 formas.Add(n);
             }
@@ -240,7 +240,7 @@ namespace Repository.Movimentacao
                 return 0;
 
             // Cash only, leaving out payments with Situacao 4 or 2.
-            var total = contas.Where(x => x.FormaPagamento.Tipo == FormaPagamentoTipo.Dinheiro && x.Situacao != 4 && x.Situacao != 2).Sum(x => x.Total);
+            var total = contas.Where(x => x.FormaPagamento.Tipo == (byte)Enumerador.Financeiro.FormaPagamentoTipo.Dinheiro && x.Situacao != 4 && x.Situacao != 2).Sum(x => x.Total);
 
             return total;
         }
@@ -251,7 +251,7 @@ namespace Repository.Movimentacao
             if (contas == null)
                 return 0;
 
-            var total = contas.Where(x => x.FormaPagamento.Tipo == FormaPagamentoTipo.Dinheiro && x.Situacao != 4 && x.Situacao != 2).Sum(x => x.Total);
+            var total = contas.Where(x => x.FormaPagamento.Tipo == (byte)Enumerador.Financeiro.FormaPagamentoTipo.Dinheiro && x.Situacao != 4 && x.Situacao != 2).Sum(x => x.Total);
 
             return total;
         }
@@ -264,7 +264,7 @@ namespace Repository.Movimentacao
 
             // Cash payables are summed with no Situacao filter, unlike the receivable and overall
             // cash totals.
-            var total = contas.Where(x => x.FormaPagamento.Tipo == FormaPagamentoTipo.Dinheiro).Sum(x => x.Total);
+            var total = contas.Where(x => x.FormaPagamento.Tipo == (byte)Enumerador.Financeiro.FormaPagamentoTipo.Dinheiro).Sum(x => x.Total);
 
             return total;
         }

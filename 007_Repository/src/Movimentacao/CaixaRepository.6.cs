@@ -116,7 +116,7 @@ namespace Repository.Movimentacao
                         Valor = conta.Total,
                         PagamentoID = pagamento.ID,
                         Data = conta.Emissao,
-                        Situacao = (byte)ContaPagamentoSituacao.Pago,
+                        Situacao = (byte)Enumerador.Financeiro.ContaPagamentoSituacao.Pago,
                         Total = conta.Total,
                         CaixaID = caixa.ID
                     };
@@ -161,7 +161,7 @@ namespace Repository.Movimentacao
                && x.FormaPagamentoID == formaPagamentoDinheiro.ID
                && x.Conta.EstabelecimentoID == usuario.EstabelecimentoID
                && x.CaixaID.Value == caixa.ID
-               && x.Situacao == (byte)ContaPagamentoSituacao.Pago).Sum(x => (decimal?)x.Total) ?? 0;
+               && x.Situacao == (byte)Enumerador.Financeiro.ContaPagamentoSituacao.Pago).Sum(x => (decimal?)x.Total) ?? 0;
             // The alert fires only when the total is strictly greater than the limit. Reaching the
             // limit exactly does not trigger it.
             if (total > caixa.FrenteCaixa.ValorSangria)
@@ -184,7 +184,7 @@ namespace Repository.Movimentacao
                && x.FormaPagamentoID == formaPagamentoDinheiro.ID
                && x.Conta.EstabelecimentoID == usuario.EstabelecimentoID
                && x.CaixaID.Value == caixa.ID
-               && x.Situacao == (byte)ContaPagamentoSituacao.Pago);
+               && x.Situacao == (byte)Enumerador.Financeiro.ContaPagamentoSituacao.Pago);
             // Returning early on an empty set keeps the non-nullable Sum from running over no
             // rows.
             if (!contas.Any())

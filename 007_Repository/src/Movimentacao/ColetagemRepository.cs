@@ -281,19 +281,19 @@ namespace Repository.Movimentacao
                         return result;
                     }
 
-                    if (model.Situacao == (byte)ColetagemSituacaoEnum.Finalizado)
+                    if (model.Situacao == (byte)Enumerador.Movimentacao.ColetagemSituacao.Finalizado)
                     {
                         result.Message = "Coletagem se encontra finalizado";
                         return result;
                     }
 
-                    if (model.Situacao != (byte)ColetagemSituacaoEnum.Aberto)
+                    if (model.Situacao != (byte)Enumerador.Movimentacao.ColetagemSituacao.Aberto)
                     {
                         result.Message = "Só pode excluir uma coletagem caso esteja aberto";
                         return result;
                     }
 
-                    model.Situacao = (byte)ColetagemSituacaoEnum.Apagado;
+                    model.Situacao = (byte)Enumerador.Movimentacao.ColetagemSituacao.Excluido;
 
                     context.SaveChanges(usuario);
                     trans.Commit();
@@ -460,7 +460,7 @@ namespace Repository.Movimentacao
 
                     entity.ValorTotal = model.ValorTotal;
                     entity.QuantidadeTotal = model.QuantidadeTotal;
-                    entity.Situacao = (byte)ColetagemSituacaoEnum.Devolvido;
+                    entity.Situacao = (byte)Enumerador.Movimentacao.ColetagemSituacao.Devolucao;
 
                     foreach (var item in model.ColetagemItem)
                     {
@@ -550,7 +550,7 @@ namespace Repository.Movimentacao
                     }
 
                     model.Fim = fim;
-                    model.Situacao = (byte)ColetagemSituacaoEnum.Finalizado;
+                    model.Situacao = (byte)Enumerador.Movimentacao.ColetagemSituacao.Finalizado;
 
                     foreach (var item in model.ColetagemItem)
                     {
@@ -600,14 +600,14 @@ namespace Repository.Movimentacao
                         estoque.ItemNome = setorSaida.Item.Nome;
                         estoque.ItemID = setorSaida.ItemID;
                         estoque.SetorID = setorSaida.SetorID;
-                        estoque.Situacao = (byte)EstoqueSituacaoEnum.Liberado;
-                        estoque.Natureza = (short)EstoqueNaturezaEnum.Saida;
+                        estoque.Situacao = (byte)Enumerador.Estoque.EstoqueSituacao.Normal;
+                        estoque.Natureza = (short)Enumerador.Movimentacao.MovimentoNatureza.Saida;
                         estoque.PessoaID = usuario.PessoaID;
                         estoque.PessoaNome = usuario.Pessoa.Nome;
                         estoque.Qde = item.Realizado;
                         estoque.TransacaoGUID = item.GUID;
                         estoque.TransacaoPaiGUID = model.GUID;
-                        estoque.Tipo = (byte)EstoqueTipoEnum.Coletagem;
+                        estoque.Tipo = (byte)Enumerador.Estoque.EstoqueTipo.Coletagem;
                         context.Estoque.Add(estoque);
                     }
 
@@ -665,13 +665,13 @@ namespace Repository.Movimentacao
                         return result;
                     }
 
-                    model.Situacao = (byte)ColetagemSituacaoEnum.Estornado;
+                    model.Situacao = (byte)Enumerador.Movimentacao.ColetagemSituacao.Estornado;
 
                     // The query enumerates tracked entities, so the status change is saved by the
                     // SaveChangesBasic call below.
                     foreach (var item in context.Estoque.Where(f => f.ColetagemID == id && f.EmpresaID == usuario.EmpresaID))
                     {
-                        item.Situacao = (byte)EstoqueSituacaoEnum.Cancelado;
+                        item.Situacao = (byte)Enumerador.Estoque.EstoqueSituacao.Cancelado;
                     }
 
                     context.SaveChangesBasic();

@@ -35,12 +35,12 @@ namespace Repository.Movimentacao
                     return response;
                 }
 
-                model.Status = StatusEntity.Removido;
+                model.Status = (byte)Enumerador.Geral.StatusCadastro.Excluido;
 
                 AuditoriaRepository repositoryAuditoria = new AuditoriaRepository(context);
 
                 Auditoria audit = repositoryAuditoria.CriarAuditoria(
-                        (byte)AuditType.Exclude,
+                        (byte)Enumerador.Seguranca.AuditoriaTipo.Exclusao,
                         "Cupom",
                         "Movimentacao/Cupom",
                         "Movimentacao/Cupom",

@@ -61,7 +61,7 @@ namespace Repository.Movimentacao
             try
             {
                 // Produto Venda
-                if (produto.Tipo == ((int)TipoProdutoEnum.Produto))
+                if (produto.Tipo == ((int)Enumerador.Movimentacao.ItemTipo.Produto))
                 {
                     // For a new record, an entry adds QtdeNovo and any other nature subtracts it.
                     // The first movement for a sector creates the balance row. Stock is not
@@ -70,7 +70,7 @@ namespace Repository.Movimentacao
                     {
                         // Somente para os tipos, 1 = Produto, 4 = Sementes, 8 = Semente Beneficiado, 9 = Semente Beneficiado e Tratado
                         #region                            
-                        if (produto.ProdutoTipo == ((int)ProdutoTipoEnum.Produto) || produto.ProdutoTipo == ((int)ProdutoTipoEnum.Semente) || produto.ProdutoTipo == ((int)ProdutoTipoEnum.SementeBeneficiado) || produto.ProdutoTipo == ((int)ProdutoTipoEnum.SementeBeneficiadoTratado) || produto.ProdutoTipo == ((int)ProdutoTipoEnum.GranelBarraDividir) || produto.ProdutoTipo == ((int)ProdutoTipoEnum.GranelBarra))
+                        if (produto.ProdutoTipo == ((int)Enumerador.Movimentacao.ProdutoTipoEnum.Produto) || produto.ProdutoTipo == ((int)Enumerador.Movimentacao.ProdutoTipoEnum.Semente) || produto.ProdutoTipo == ((int)Enumerador.Movimentacao.ProdutoTipoEnum.SementeBeneficiado) || produto.ProdutoTipo == ((int)Enumerador.Movimentacao.ProdutoTipoEnum.SementeBeneficiadoTratado) || produto.ProdutoTipo == ((int)Enumerador.Movimentacao.ProdutoTipoEnum.GranelBarraDividir) || produto.ProdutoTipo == ((int)Enumerador.Movimentacao.ProdutoTipoEnum.GranelBarra))
                         {
                             //Verificando se o produto existe no estoque
                             var itemEstoque = produto.ItemEstoque.FirstOrDefault(x => x.SetorID == parametros.SetorId);
@@ -113,12 +113,12 @@ namespace Repository.Movimentacao
                                 }
                             }
                         }
-                        else if (produto.ProdutoTipo == ((int)ProdutoTipoEnum.Grade))
+                        else if (produto.ProdutoTipo == ((int)Enumerador.Movimentacao.ProdutoTipoEnum.Grade))
                         {
                             result.Success = true;
                             return result;
                         }
-                        else if (produto.ProdutoTipo == ((int)ProdutoTipoEnum.Lote))
+                        else if (produto.ProdutoTipo == ((int)Enumerador.Movimentacao.ProdutoTipoEnum.Lote))
                         {
                             result.Success = true;
                             return result;
@@ -131,9 +131,9 @@ namespace Repository.Movimentacao
                         // updated in turn, with the kit quantity multiplied by the component
                         // quantity. The first failure stops the loop and is passed up, and updates
                         // already made stay in the context.
-                        if (produto.ProdutoTipo == ((int)ProdutoTipoEnum.Servico) || produto.ProdutoTipo == ((int)ProdutoTipoEnum.Kit) || produto.ProdutoTipo == ((int)ProdutoTipoEnum.KitComplementar))
+                        if (produto.ProdutoTipo == ((int)Enumerador.Movimentacao.ProdutoTipoEnum.Servico) || produto.ProdutoTipo == ((int)Enumerador.Movimentacao.ProdutoTipoEnum.Kit) || produto.ProdutoTipo == ((int)Enumerador.Movimentacao.ProdutoTipoEnum.KitComplementar))
                         {
-                            if (produto.ProdutoTipo == ((int)ProdutoTipoEnum.KitComplementar) && movimentoItem != null)
+                            if (produto.ProdutoTipo == ((int)Enumerador.Movimentacao.ProdutoTipoEnum.KitComplementar) && movimentoItem != null)
                             {
                                 foreach (var complemento in movimentoItem.MovimentoItemComplemento)
                                 {
@@ -226,8 +226,8 @@ namespace Repository.Movimentacao
                             return result;
                         }
 
-                        if (produto.ProdutoTipo == ((int)ProdutoTipoEnum.Produto) || produto.ProdutoTipo == ((int)ProdutoTipoEnum.Semente) || produto.ProdutoTipo == ((int)ProdutoTipoEnum.SementeBeneficiado) ||
-                            produto.ProdutoTipo == ((int)ProdutoTipoEnum.SementeBeneficiadoTratado) || produto.ProdutoTipo == ((int)ProdutoTipoEnum.GranelBarraDividir) || produto.ProdutoTipo == ((int)ProdutoTipoEnum.GranelBarra))
+                        if (produto.ProdutoTipo == ((int)Enumerador.Movimentacao.ProdutoTipoEnum.Produto) || produto.ProdutoTipo == ((int)Enumerador.Movimentacao.ProdutoTipoEnum.Semente) || produto.ProdutoTipo == ((int)Enumerador.Movimentacao.ProdutoTipoEnum.SementeBeneficiado) ||
+                            produto.ProdutoTipo == ((int)Enumerador.Movimentacao.ProdutoTipoEnum.SementeBeneficiadoTratado) || produto.ProdutoTipo == ((int)Enumerador.Movimentacao.ProdutoTipoEnum.GranelBarraDividir) || produto.ProdutoTipo == ((int)Enumerador.Movimentacao.ProdutoTipoEnum.GranelBarra))
                         {
                             var itemEstoque = produto.ItemEstoque.FirstOrDefault(x => x.SetorID == parametros.SetorId);
                             if (itemEstoque == null)
@@ -299,12 +299,12 @@ namespace Repository.Movimentacao
                                 }
                             }
                         }
-                        else if (produto.ProdutoTipo == ((int)ProdutoTipoEnum.Grade))
+                        else if (produto.ProdutoTipo == ((int)Enumerador.Movimentacao.ProdutoTipoEnum.Grade))
                         {
                             result.Message = "Falta implementar o estoque da grade";
                             return result;
                         }
-                        else if (produto.ProdutoTipo == ((int)ProdutoTipoEnum.Lote))
+                        else if (produto.ProdutoTipo == ((int)Enumerador.Movimentacao.ProdutoTipoEnum.Lote))
                         {
                             result.Message = "Falta implementar o estoque do lote";
                             return result;
@@ -312,9 +312,9 @@ namespace Repository.Movimentacao
 
                         #region Servico, Kit
 
-                        if (produto.ProdutoTipo == ((int)ProdutoTipoEnum.Servico) || produto.ProdutoTipo == ((int)ProdutoTipoEnum.Kit) || produto.ProdutoTipo == ((int)ProdutoTipoEnum.KitComplementar))
+                        if (produto.ProdutoTipo == ((int)Enumerador.Movimentacao.ProdutoTipoEnum.Servico) || produto.ProdutoTipo == ((int)Enumerador.Movimentacao.ProdutoTipoEnum.Kit) || produto.ProdutoTipo == ((int)Enumerador.Movimentacao.ProdutoTipoEnum.KitComplementar))
                         {
-                            if (produto.ProdutoTipo == ((int)ProdutoTipoEnum.KitComplementar) && movimentoItem != null)
+                            if (produto.ProdutoTipo == ((int)Enumerador.Movimentacao.ProdutoTipoEnum.KitComplementar) && movimentoItem != null)
                             {
                                 foreach (var complemento in movimentoItem.MovimentoItemComplemento)
                                 {
@@ -414,7 +414,7 @@ namespace Repository.Movimentacao
             {
                 // Produto Venda
                 #region Produto Venda
-                if (item.ProdutoTipo == ((int)ProdutoTipoEnum.Produto) || item.ProdutoTipo == ((int)ProdutoTipoEnum.Semente) || item.ProdutoTipo == ((int)ProdutoTipoEnum.SementeBeneficiado) || item.ProdutoTipo == ((int)ProdutoTipoEnum.SementeBeneficiadoTratado) || item.ProdutoTipo == ((int)ProdutoTipoEnum.GranelBarraDividir) || item.ProdutoTipo == ((int)ProdutoTipoEnum.GranelBarra))
+                if (item.ProdutoTipo == ((int)Enumerador.Movimentacao.ProdutoTipoEnum.Produto) || item.ProdutoTipo == ((int)Enumerador.Movimentacao.ProdutoTipoEnum.Semente) || item.ProdutoTipo == ((int)Enumerador.Movimentacao.ProdutoTipoEnum.SementeBeneficiado) || item.ProdutoTipo == ((int)Enumerador.Movimentacao.ProdutoTipoEnum.SementeBeneficiadoTratado) || item.ProdutoTipo == ((int)Enumerador.Movimentacao.ProdutoTipoEnum.GranelBarraDividir) || item.ProdutoTipo == ((int)Enumerador.Movimentacao.ProdutoTipoEnum.GranelBarra))
                 {
                     var estoque = new Estoque();
                     estoque.Inclusao = DateTime.Now;
@@ -443,17 +443,17 @@ namespace Repository.Movimentacao
 
                         if (parametros.Natureza == 1)
                         {
-                            estoque.Tipo = (byte)TipoEstoqueEnum.EntradaNaRecepcao;
+                            estoque.Tipo = (byte)Enumerador.Estoque.EstoqueTipo.Compra;
                         }
                         else
                         {
-                            estoque.Tipo = (byte)TipoEstoqueEnum.SaidaDoEmbarque;
+                            estoque.Tipo = (byte)Enumerador.Estoque.EstoqueTipo.Venda;
                         }
                     }
                     else if (parametros.Tipo == 1)
                     {
                         estoque.TrocaDevolucaoID = parametros.TrocaDevolucaoId;
-                        estoque.Tipo = (byte)TipoEstoqueEnum.TrocaDevolucao;
+                        estoque.Tipo = (byte)Enumerador.Estoque.EstoqueTipo.TrocaDevolucao;
                     }
                     else if (parametros.Tipo == 2)
                     {
@@ -468,7 +468,7 @@ namespace Repository.Movimentacao
                             estoque.OrdemProducaoMateriaPrimaID = parametros.OrdemProducaoMateriaPrimaId;
                         }
 
-                        estoque.Tipo = (byte)TipoEstoqueEnum.OrdemProducao;
+                        estoque.Tipo = (byte)Enumerador.Estoque.EstoqueTipo.OrdemProducao;
 
                         if (parametros.OrdemProducaoGuid != Guid.Empty)
                         {
@@ -522,9 +522,9 @@ namespace Repository.Movimentacao
                 #endregion
 
                 #region Servico, Kit
-                else if (item.ProdutoTipo == ((int)ProdutoTipoEnum.Servico) || item.ProdutoTipo == ((int)ProdutoTipoEnum.Kit) || item.ProdutoTipo == ((int)ProdutoTipoEnum.KitComplementar))
+                else if (item.ProdutoTipo == ((int)Enumerador.Movimentacao.ProdutoTipoEnum.Servico) || item.ProdutoTipo == ((int)Enumerador.Movimentacao.ProdutoTipoEnum.Kit) || item.ProdutoTipo == ((int)Enumerador.Movimentacao.ProdutoTipoEnum.KitComplementar))
                 {
-                    if (item.ProdutoTipo == ((int)ProdutoTipoEnum.KitComplementar) && movimentoItemComplementos != null)
+                    if (item.ProdutoTipo == ((int)Enumerador.Movimentacao.ProdutoTipoEnum.KitComplementar) && movimentoItemComplementos != null)
                     {
                         foreach (var complemento in movimentoItemComplementos)
                         {
@@ -635,7 +635,7 @@ namespace Repository.Movimentacao
                 #endregion
 
                 #region Salvando Lote
-                else if (item.ProdutoTipo == ((int)ProdutoTipoEnum.Lote))
+                else if (item.ProdutoTipo == ((int)Enumerador.Movimentacao.ProdutoTipoEnum.Lote))
                 {
                     var estoque = new Estoque();
                     estoque.Inclusao = DateTime.Now;
@@ -660,17 +660,17 @@ namespace Repository.Movimentacao
 
                         if (parametros.Natureza == 1)
                         {
-                            estoque.Tipo = (byte)TipoEstoqueEnum.EntradaNaRecepcao;
+                            estoque.Tipo = (byte)Enumerador.Estoque.EstoqueTipo.Compra;
                         }
                         else
                         {
-                            estoque.Tipo = (byte)TipoEstoqueEnum.SaidaDoEmbarque;
+                            estoque.Tipo = (byte)Enumerador.Estoque.EstoqueTipo.Venda;
                         }
                     }
                     else if (parametros.Tipo == 1)
                     {
                         estoque.TrocaDevolucaoID = parametros.TrocaDevolucaoId;
-                        estoque.Tipo = (byte)TipoEstoqueEnum.TrocaDevolucao;
+                        estoque.Tipo = (byte)Enumerador.Estoque.EstoqueTipo.TrocaDevolucao;
                     }
                     else if (parametros.Tipo == 2)
                     {
@@ -685,7 +685,7 @@ namespace Repository.Movimentacao
                             estoque.OrdemProducaoMateriaPrimaID = parametros.OrdemProducaoMateriaPrimaId;
                         }
 
-                        estoque.Tipo = (byte)TipoEstoqueEnum.OrdemProducao;
+                        estoque.Tipo = (byte)Enumerador.Estoque.EstoqueTipo.OrdemProducao;
 
                         if (parametros.OrdemProducaoGuid != Guid.Empty)
                         {
@@ -724,7 +724,7 @@ namespace Repository.Movimentacao
                 #endregion  
 
                 #region Salvando Grade
-                else if (item.ProdutoTipo == ((int)ProdutoTipoEnum.Grade))
+                else if (item.ProdutoTipo == ((int)Enumerador.Movimentacao.ProdutoTipoEnum.Grade))
                 {
                     var estoque = new Estoque();
                     estoque.Inclusao = DateTime.Now;
@@ -749,11 +749,11 @@ namespace Repository.Movimentacao
 
                         if (parametros.Natureza == 1)
                         {
-                            estoque.Tipo = (byte)TipoEstoqueEnum.EntradaNaRecepcao;
+                            estoque.Tipo = (byte)Enumerador.Estoque.EstoqueTipo.Compra;
                         }
                         else
                         {
-                            estoque.Tipo = (byte)TipoEstoqueEnum.SaidaDoEmbarque;
+                            estoque.Tipo = (byte)Enumerador.Estoque.EstoqueTipo.Venda;
                         }
                     }
                     else if (parametros.Tipo == 1)
@@ -773,7 +773,7 @@ namespace Repository.Movimentacao
                             estoque.OrdemProducaoMateriaPrimaID = parametros.OrdemProducaoMateriaPrimaId;
                         }
 
-                        estoque.Tipo = (byte)TipoEstoqueEnum.OrdemProducao;
+                        estoque.Tipo = (byte)Enumerador.Estoque.EstoqueTipo.OrdemProducao;
 
                         if (parametros.OrdemProducaoGuid != Guid.Empty)
                         {
@@ -936,7 +936,7 @@ namespace Repository.Movimentacao
                 foreach (var item in complemento.MovimentoItemComplementoItem)
                 {
                     var itemComposicao = item.Item ?? context.Item.AsNoTracking().FirstOrDefault(f => f.ID == item.ItemID);
-                    if (itemComposicao.ProdutoTipo == (int)ProdutoTipoEnum.Kit)
+                    if (itemComposicao.ProdutoTipo == (int)Enumerador.Movimentacao.ProdutoTipoEnum.Kit)
                     {
                         EntraEmProdutoComposicaoKit(ref parametros, setorId, qtde, itemComposicao);
                     }
@@ -982,7 +982,7 @@ namespace Repository.Movimentacao
                     {
                     }
                 }
-                if (itemComposicao.ProdutoTipo == (int)ProdutoTipoEnum.Kit || itemComposicao.ProdutoTipo == (int)ProdutoTipoEnum.Servico)
+                if (itemComposicao.ProdutoTipo == (int)Enumerador.Movimentacao.ProdutoTipoEnum.Kit || itemComposicao.ProdutoTipo == (int)Enumerador.Movimentacao.ProdutoTipoEnum.Servico)
                 {
                     foreach (var item1 in itemComposicao.ItemComposicao)
                     {
@@ -998,7 +998,7 @@ namespace Repository.Movimentacao
                             {
                             }
                         }
-                        if (itemComposicao2.ProdutoTipo == (int)ProdutoTipoEnum.Kit || itemComposicao2.ProdutoTipo == (int)ProdutoTipoEnum.Kit)
+                        if (itemComposicao2.ProdutoTipo == (int)Enumerador.Movimentacao.ProdutoTipoEnum.Kit || itemComposicao2.ProdutoTipo == (int)Enumerador.Movimentacao.ProdutoTipoEnum.Kit)
                         {
                             foreach (var item2 in itemComposicao2.ItemComposicao)
                             {

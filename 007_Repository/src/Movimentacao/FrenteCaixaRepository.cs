@@ -60,24 +60,24 @@ namespace Repository.Movimentacao
         public List<FrenteCaixa> ObterTodosDesktop(Usuario usuario)
         {
             // Restricted to the user's company and establishment and to desktop terminals.
-            return context.FrenteCaixa.Where(x => x.EmpresaID == usuario.EmpresaID && x.EstabelecimentoID != null && x.EstabelecimentoID == usuario.EstabelecimentoID && x.Tipo == (byte)TipoCaixa.Desktop).ToList();
+            return context.FrenteCaixa.Where(x => x.EmpresaID == usuario.EmpresaID && x.EstabelecimentoID != null && x.EstabelecimentoID == usuario.EstabelecimentoID && x.Tipo == (byte)Enumerador.Movimentacao.FrenteCaixaTipo.Desktop).ToList();
         }
 
         public List<RabbitPorViewModel> ObterTodosDesktopEmpresaParaMensageiro(int empresaId)
         {
             // Only active desktop terminals are listed. Their GUID and name feed the messenger.
-            return context.FrenteCaixa.Where(x => x.EmpresaID == empresaId && x.Ativo && x.Tipo == (byte)TipoCaixa.Desktop).Select(s => new RabbitPorViewModel() { GUID = s.GUID, Nome = s.Nome }).ToList();
+            return context.FrenteCaixa.Where(x => x.EmpresaID == empresaId && x.Ativo && x.Tipo == (byte)Enumerador.Movimentacao.FrenteCaixaTipo.Desktop).Select(s => new RabbitPorViewModel() { GUID = s.GUID, Nome = s.Nome }).ToList();
         }
 
         public List<FrenteCaixa> ObterTodosWeb(Usuario usuario)
         {
-            return context.FrenteCaixa.Where(x => x.EmpresaID == usuario.EmpresaID && x.EstabelecimentoID != null && x.EstabelecimentoID == usuario.EstabelecimentoID && x.Tipo == (byte)TipoCaixa.Web).ToList();
+            return context.FrenteCaixa.Where(x => x.EmpresaID == usuario.EmpresaID && x.EstabelecimentoID != null && x.EstabelecimentoID == usuario.EstabelecimentoID && x.Tipo == (byte)Enumerador.Movimentacao.FrenteCaixaTipo.Web).ToList();
         }
 
         public List<ComboBoxMedioID> ObterTodosPorUsuarioWebComboBox(Usuario usuario)
         {               
             // Lists only web terminals on which the user is authorised.
-            return context.FrenteCaixa.Where(x => x.EmpresaID == usuario.EmpresaID && x.EstabelecimentoID == usuario.EstabelecimentoID && x.Tipo == (byte)TipoCaixa.Web && x.FrenteCaixaUsuario.Any(y => y.UsuarioID == usuario.Id))
+            return context.FrenteCaixa.Where(x => x.EmpresaID == usuario.EmpresaID && x.EstabelecimentoID == usuario.EstabelecimentoID && x.Tipo == (byte)Enumerador.Movimentacao.FrenteCaixaTipo.Web && x.FrenteCaixaUsuario.Any(y => y.UsuarioID == usuario.Id))
                 .Select(s => new ComboBoxMedioID { id = s.ID, nome = s.Nome }).OrderBy(o => o.nome).ToList();
         }
 
@@ -260,14 +260,14 @@ namespace Repository.Movimentacao
         {
             try
             {
-                if (tipo == (byte)TipoCaixa.Web)
+                if (tipo == (byte)Enumerador.Movimentacao.FrenteCaixaTipo.Web)
                 {
                     // Web terminals accept only operations with model "65" or "55". Desktop
                     // terminals also accept "59". Any other terminal type is not checked.
                     if (operacao.Modelo != "65" && operacao.Modelo != "55") { throw new Exception("No PDV Web só é permitido operação com modelo NFC-e"); }
 
                 }
-                else if (tipo == (byte)TipoCaixa.Desktop)
+                else if (tipo == (byte)Enumerador.Movimentacao.FrenteCaixaTipo.Desktop)
                 {
                     if (operacao.Modelo != "65" && operacao.Modelo != "59" && operacao.Modelo != "55") { throw new Exception("No PDV Desktop só é permitido operação com modelo NFC-e, SAT/MFe ou NF-e"); }
                 }

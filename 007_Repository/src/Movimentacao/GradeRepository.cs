@@ -68,7 +68,7 @@ namespace Repository.Movimentacao
                         {
                             if (grade.GradeItem.All(x => x.ID != entity.GradeItem.ElementAt(i).ID))
                             {
-                                entity.GradeItem.ElementAt(i).Status = (int)Status.Desativo;
+                                entity.GradeItem.ElementAt(i).Status = (int)Enumerador.Geral.StatusCadastro.Excluido;
                             }
                         }
 

@@ -853,7 +853,7 @@ namespace Repository.Movimentacao
                                     WHERE
 	                                    EmpresaID = {0}
                                         AND Status = {1}
-                                        AND Tipo = {2}", empresaId, (byte)Enumerador.Enumerador.Status.Ativo, tipo);
+                                        AND Tipo = {2}", empresaId, (byte)Enumerador.Geral.StatusCadastro.Normal, tipo);
 
             var codigo = context.Database.SqlQuery<long>(sql).FirstOrDefault();
 
@@ -870,7 +870,7 @@ namespace Repository.Movimentacao
         public bool ExisteCodigo(string codigo, Guid guid, int empresaID, byte tipo)
         {
             return context.Item.AsNoTracking().Any(a => a.EmpresaID == empresaID
-            && a.Status == (byte)Enumerador.Enumerador.Status.Ativo
+            && a.Status == (byte)Enumerador.Geral.StatusCadastro.Normal
             && a.Codigo == codigo
             && a.Tipo == tipo
             && a.GUID != guid);

@@ -55,7 +55,7 @@ namespace Repository.Movimentacao
 
                     #region Servicó
                     // Tipo 1 is the product branch. The asset branch below compares Tipo with
-                    // ProdutoTipo.Bem.
+                    // (byte)Enumerador.Movimentacao.ProdutoTipo.Imobilizado.
                     if (item.Tipo == 1)
                     {
                         if (string.IsNullOrEmpty(item.Descricao))
@@ -144,7 +144,7 @@ namespace Repository.Movimentacao
                                 // For a new item that is not for sale, these product types start
                                 // with no exit sectors. For other types each given sector must
                                 // still be filled in.
-                                if (item.ProdutoTipo == (byte)ProdutoTipo.ProdutoRevenda || item.ProdutoTipo == (byte)ProdutoTipo.ProdutoComposicao || item.ProdutoTipo == (byte)ProdutoTipo.ProdutoComGrade || item.ProdutoTipo == (byte)ProdutoTipo.ProdutoKit || item.ProdutoTipo == (byte)ProdutoTipo.Montagem || item.ProdutoTipo == (byte)ProdutoTipo.ProdutoProducao)
+                                if (item.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Revenda || item.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Composicao || item.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Grade || item.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Kit || item.ProdutoTipo == (byte)ProdutoTipo.Montagem || item.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Producao)
                                 {
                                     item.ItemSetorSaida = new List<ItemSetorSaida>();
                                 }
@@ -225,7 +225,7 @@ namespace Repository.Movimentacao
                         #region Outros Tipos
                         // Each product type keeps only the child lists it uses. The others are
                         // reset to empty so stale data from a previous type is not saved.
-                        if (item.ProdutoTipo == (byte)ProdutoTipo.ProdutoRevenda || item.ProdutoTipo == (byte)ProdutoTipo.ProdutoMP || item.ProdutoTipo == (byte)ProdutoTipo.ProdutoUsoConsumo || item.ProdutoTipo == (byte)ProdutoTipo.ProdutoEmbalagem)
+                        if (item.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Revenda || item.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Insumo || item.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Consumo || item.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Embalagem)
                         {
                             item.ItemComplemento = new List<ItemComplemento>();
                             item.ItemComplementoProduto = new List<ItemComplementoProduto>();
@@ -234,7 +234,7 @@ namespace Repository.Movimentacao
                             item.ItemLote = new List<ItemLote>();
                             item.GradeID = null;
                         }
-                        else if (item.ProdutoTipo == (byte)ProdutoTipo.ProdutoProducao || item.ProdutoTipo == (byte)ProdutoTipo.ProdutoKit)
+                        else if (item.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Producao || item.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Kit)
                         {
                             item.ItemComplemento = new List<ItemComplemento>();
                             item.ItemComplementoProduto = new List<ItemComplementoProduto>();
@@ -242,7 +242,7 @@ namespace Repository.Movimentacao
                             item.ItemLote = new List<ItemLote>();
                             item.GradeID = null;
                         }
-                        else if (item.ProdutoTipo == (byte)ProdutoTipo.ProdutoComGrade)
+                        else if (item.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Grade)
                         {
                             item.ItemComplemento = new List<ItemComplemento>();
                             item.ItemComplementoProduto = new List<ItemComplementoProduto>();
@@ -255,7 +255,7 @@ namespace Repository.Movimentacao
                                 throw new Exception("Configure a grade que deseja para esse produto");
                             }
                         }
-                        else if (item.ProdutoTipo == (byte)ProdutoTipo.ProdutoLote)
+                        else if (item.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Lote)
                         {
                             item.ItemComplemento = new List<ItemComplemento>();
                             item.ItemComplementoProduto = new List<ItemComplementoProduto>();
@@ -297,15 +297,15 @@ namespace Repository.Movimentacao
                                     {
                                         throw new Exception("Fator estoque não pode ser igual a zero.");
                                     }
-                                    if (produto.ProdutoTipo == (byte)ProdutoTipo.ProdutoComGrade)
+                                    if (produto.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Grade)
                                     {
                                         throw new Exception("Produto do tipo Grade não é possível ser colocado na Montagem");
                                     }
-                                    if (produto.ProdutoTipo == (byte)ProdutoTipo.ProdutoLote)
+                                    if (produto.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Lote)
                                     {
                                         throw new Exception("Produto do tipo Lote não é possível ser colocado na Montagem");
                                     }
-                                    if (produto.ProdutoTipo == (byte)ProdutoTipo.ProdutoKit)
+                                    if (produto.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Kit)
                                     {
                                         throw new Exception("Produto do tipo Kit não é possível ser colocado na Montagem");
                                     }
@@ -322,7 +322,7 @@ namespace Repository.Movimentacao
 
                             #endregion
                         }
-                        else if (item.ProdutoTipo == (byte)ProdutoTipo.ProdutoExtra)
+                        else if (item.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Extra)
                         {
 
                             // An extra is forced to not-for-sale and loses its print settings.
@@ -333,7 +333,7 @@ namespace Repository.Movimentacao
                             item.ItemAmbienteImpressao = new List<ItemAmbienteImpressao>();
                             item.DisponivelParaVenda = false;
                         }
-                        else if (item.ProdutoTipo == (byte)ProdutoTipo.ProdutoComposicao)
+                        else if (item.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Composicao)
                         {
                             item.ItemComplemento = new List<ItemComplemento>();
                             item.ItemComplementoProduto = new List<ItemComplementoProduto>();
@@ -354,7 +354,7 @@ namespace Repository.Movimentacao
                         // components, and their components. For example, if A contains B, B
                         // contains C, and C contains A, saving A fails. Deeper cycles are not
                         // checked.
-                        if (item.ProdutoTipo == (byte)ProdutoTipo.ProdutoComposicao || item.ProdutoTipo == (byte)ProdutoTipo.ProdutoProducao || item.ProdutoTipo == (byte)ProdutoTipo.ProdutoKit || item.ProdutoTipo == (byte)ProdutoTipo.Montagem || item.ProdutoTipo == (byte)ProdutoTipo.ProdutoExtra)
+                        if (item.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Composicao || item.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Producao || item.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Kit || item.ProdutoTipo == (byte)ProdutoTipo.Montagem || item.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Extra)
                         {
                             foreach (var itemComposicao in item.ItemComposicao)
                             {
@@ -471,13 +471,13 @@ namespace Repository.Movimentacao
                     #endregion
 
                     #region Bem
-                    else if (item.Tipo == (byte)ProdutoTipo.Bem)
+                    else if (item.Tipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Imobilizado)
                     {
 
                         // An asset has either a place or a person, depending on where it is
                         // located. The unused reference is cleared. A move (Mudanca) requires
                         // both.
-                        if (item.Localizacao == (int)BemTipoLocalizacao.Ambiente)
+                        if (item.Localizacao == (int)Enumerador.Patrimonio.BemLocalizacao.Ambiente)
                         {
                             if (item.BemAmbienteID == null || item.BemAmbienteID == 0)
                             {
@@ -485,7 +485,7 @@ namespace Repository.Movimentacao
                             }
                             item.BemPessoaID = null;
                         }
-                        else if (item.Localizacao == (int)BemTipoLocalizacao.Cliente)
+                        else if (item.Localizacao == (int)Enumerador.Patrimonio.BemLocalizacao.Cliente)
                         {
                             if (item.BemPessoaID == null || item.BemPessoaID == 0)
                             {
@@ -493,7 +493,7 @@ namespace Repository.Movimentacao
                             }
                             item.BemAmbienteID = null;
                         }
-                        else if (item.Localizacao == (int)BemTipoLocalizacao.Colaborador)
+                        else if (item.Localizacao == (int)Enumerador.Patrimonio.BemLocalizacao.Colaborador)
                         {
                             if (item.BemPessoaID == null || item.BemPessoaID == 0)
                             {
@@ -501,7 +501,7 @@ namespace Repository.Movimentacao
                             }
                             item.BemAmbienteID = null;
                         }
-                        else if (item.Localizacao == (int)BemTipoLocalizacao.Mudanca)
+                        else if (item.Localizacao == (int)Enumerador.Patrimonio.BemLocalizacao.Mudanca)
                         {
                             if (item.BemAmbienteID == null || item.BemAmbienteID == 0)
                             {
@@ -553,7 +553,7 @@ namespace Repository.Movimentacao
                         // For a new sellable product, the minimum price may not exceed the price.
                         // For example, a minimum of 12.00 with a price of 10.00 is rejected. A
                         // product not for sale is saved without prices.
-                        if (item.Tipo == (byte)ProdutoTipo.ProdutoServico)
+                        if (item.Tipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Servico)
                         {
 
                             if (!item.DisponivelParaVenda)
@@ -573,16 +573,16 @@ namespace Repository.Movimentacao
 
                             auth = autorizacaoRepository.Autorizar(usuario.GrupoPermissaoID, "/Movimentacao/Produto/Novo");
                         }
-                        else if (item.Tipo == (byte)ProdutoTipo.Bem)
+                        else if (item.Tipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Imobilizado)
                         {
                             // A new asset or service has ProdutoTipo forced to ProdutoServico.
-                            item.ProdutoTipo = (byte)ProdutoTipo.ProdutoServico;
+                            item.ProdutoTipo = (byte)Enumerador.Movimentacao.ProdutoTipo.Servico;
 
                             auth = autorizacaoRepository.Autorizar(usuario.GrupoPermissaoID, "/Patrimonio/Bem/Novo");
                         }
                         else
                         {
-                            item.ProdutoTipo = (byte)ProdutoTipo.ProdutoServico;
+                            item.ProdutoTipo = (byte)Enumerador.Movimentacao.ProdutoTipo.Servico;
                             auth = autorizacaoRepository.Autorizar(usuario.GrupoPermissaoID, "/Movimentacao/Servico/Novo");
                         }
 
@@ -624,7 +624,7 @@ namespace Repository.Movimentacao
                         registroLog.Append("," + auditoriaRepository.CriarCampoJson("Tipo", "", GenericEnum<Enumerador.Movimentacao.ProdutoTipo>.GetDescription(item.ProdutoTipo)));
 
 
-                        if (item.ProdutoTipo == (byte)ProdutoTipo.ProdutoProducao || item.ProdutoTipo == (byte)ProdutoTipo.Montagem || item.ProdutoTipo == (byte)ProdutoTipo.ProdutoComposicao || item.ProdutoTipo == (byte)ProdutoTipo.ProdutoExtra)
+                        if (item.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Producao || item.ProdutoTipo == (byte)ProdutoTipo.Montagem || item.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Composicao || item.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Extra)
                         {
                             foreach (var itemComposicao in item.ItemComposicao)
                             {
@@ -763,11 +763,11 @@ namespace Repository.Movimentacao
                     else
                     {
                         // If Tipo matches none of these, auth stays false and the edit is refused.
-                        if (item.Tipo == (byte)ProdutoTipo.ProdutoServico)
+                        if (item.Tipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Servico)
                         {
                             auth = autorizacaoRepository.Autorizar(usuario.GrupoPermissaoID, "/Movimentacao/Produto/Editar");
                         }
-                        else if (item.Tipo == (byte)ProdutoTipo.Bem)
+                        else if (item.Tipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Imobilizado)
                         {
                             auth = autorizacaoRepository.Autorizar(usuario.GrupoPermissaoID, "/Patrimonio/Bem/Editar");
                         }
@@ -815,7 +815,7 @@ namespace Repository.Movimentacao
                         // Child lists are paired by position, not by ID, for the audit log only.
                         // Display names are filled in on the stored rows so the log shows readable
                         // names. Extra rows on either side are logged as added or removed.
-                        if (item.ProdutoTipo == (byte)ProdutoTipo.ProdutoProducao || item.ProdutoTipo == (byte)ProdutoTipo.Montagem || item.ProdutoTipo == (byte)ProdutoTipo.ProdutoComposicao || item.ProdutoTipo == (byte)ProdutoTipo.ProdutoExtra)
+                        if (item.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Producao || item.ProdutoTipo == (byte)ProdutoTipo.Montagem || item.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Composicao || item.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Extra)
                         {
                             int entityCount = entity.ItemComposicao.Count();
                             int itemCount = item.ItemComposicao.Count();
@@ -1802,7 +1802,7 @@ namespace Repository.Movimentacao
 
                         // An asset is always stored as active, and its three cost fields are all
                         // set from Custo.
-                        if (item.Tipo == (byte)ProdutoTipo.Bem)
+                        if (item.Tipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Imobilizado)
                         {
                             entity.Codigo = item.Codigo;
                             entity.Status = item.Status;
@@ -1814,7 +1814,7 @@ namespace Repository.Movimentacao
                             entity.CustoCompra = item.Custo;
                             entity.CustoTotal = item.Custo;
                         }
-                        else if (item.Tipo == (byte)ProdutoTipo.ProdutoServico)
+                        else if (item.Tipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Servico)
                         {
                             //Quando escolhe que não é Disponiv para venda vai limpar os setores de saída
                             //mesmo que estive preenchido
@@ -1823,7 +1823,7 @@ namespace Repository.Movimentacao
                                 // When the item stays not-for-sale, incoming exit sectors are
                                 // dropped, except for raw material (ProdutoMP). The reconciliation
                                 // below then removes the stored ones.
-                                if (item.ProdutoTipo != (byte)ProdutoTipo.ProdutoMP)
+                                if (item.ProdutoTipo != (byte)Enumerador.Movimentacao.ProdutoTipo.Insumo)
                                 {
                                     item.ItemSetorSaida = new Collection<ItemSetorSaida>();
                                 }
@@ -2258,12 +2258,12 @@ namespace Repository.Movimentacao
 
 
                         #region Apenas no Produto
-                        if (item.Tipo == (byte)ProdutoTipo.ProdutoServico)
+                        if (item.Tipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Servico)
                         {
                             // A product outside the recipe-like types loses all composition rows.
                             // A non-grid product loses its grid rows. A product that neither has
                             // type lote nor uses lots loses its lots.
-                            if (item.ProdutoTipo != (byte)ProdutoTipo.ProdutoProducao && item.ProdutoTipo != (byte)ProdutoTipo.ProdutoKit && item.ProdutoTipo != (byte)ProdutoTipo.Montagem && item.ProdutoTipo != (byte)ProdutoTipo.ProdutoComposicao && item.ProdutoTipo != (byte)ProdutoTipo.ProdutoExtra)
+                            if (item.ProdutoTipo != (byte)Enumerador.Movimentacao.ProdutoTipo.Producao && item.ProdutoTipo != (byte)Enumerador.Movimentacao.ProdutoTipo.Kit && item.ProdutoTipo != (byte)ProdutoTipo.Montagem && item.ProdutoTipo != (byte)Enumerador.Movimentacao.ProdutoTipo.Composicao && item.ProdutoTipo != (byte)Enumerador.Movimentacao.ProdutoTipo.Extra)
                             {
                                 for (int i = entity.ItemComposicao.Count - 1; i >= 0; i--)
                                 {
@@ -2271,7 +2271,7 @@ namespace Repository.Movimentacao
                                 }
                             }
 
-                            if (item.ProdutoTipo != (byte)ProdutoTipo.ProdutoComGrade)
+                            if (item.ProdutoTipo != (byte)Enumerador.Movimentacao.ProdutoTipo.Grade)
                             {
                                 //Remove grade que possa ter sido colocada anteriormente
                                 for (int i = entity.ItemGrade.Count - 1; i >= 0; i--)
@@ -2280,7 +2280,7 @@ namespace Repository.Movimentacao
                                 }
                             }
 
-                            if (item.ProdutoTipo != (byte)ProdutoTipo.ProdutoLote && item.Lote == false)
+                            if (item.ProdutoTipo != (byte)Enumerador.Movimentacao.ProdutoTipo.Lote && item.Lote == false)
                             {
                                 for (int i = entity.ItemLote.Count - 1; i >= 0; i--)
                                 {
@@ -2288,7 +2288,7 @@ namespace Repository.Movimentacao
                                 }
                             }
 
-                            if (item.ProdutoTipo == (byte)ProdutoTipo.ProdutoProducao || item.ProdutoTipo == (byte)ProdutoTipo.ProdutoKit || item.ProdutoTipo == (byte)ProdutoTipo.Montagem || item.ProdutoTipo == (byte)ProdutoTipo.ProdutoExtra || item.ProdutoTipo == (byte)ProdutoTipo.ProdutoComposicao)
+                            if (item.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Producao || item.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Kit || item.ProdutoTipo == (byte)ProdutoTipo.Montagem || item.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Extra || item.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Composicao)
                             {
                                 entity.CustoTotal = item.CustoTotal;
 
@@ -2350,7 +2350,7 @@ namespace Repository.Movimentacao
 
                                 #endregion
                             }
-                            else if (item.ProdutoTipo == (byte)ProdutoTipo.ProdutoComGrade)
+                            else if (item.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Grade)
                             {
                                 // For a grid product, every missing column×line cell is created
                                 // once per establishment of the user's company and per sector of
@@ -2360,9 +2360,9 @@ namespace Repository.Movimentacao
                                 var setores = context.Setor.Where(x => x.EmpresaID == usuario.EmpresaID);
 
 
-                                foreach (var gradeLinha in entity.Grade.GradeItem.Where(x => x.Tipo == (byte)GradeItemTipo.Linha))
+                                foreach (var gradeLinha in entity.Grade.GradeItem.Where(x => x.Tipo == (byte)Enumerador.Movimentacao.GradeTipo.Linha))
                                 {
-                                    foreach (var gradeColuna in entity.Grade.GradeItem.Where(x => x.Tipo == (byte)GradeItemTipo.Coluna))
+                                    foreach (var gradeColuna in entity.Grade.GradeItem.Where(x => x.Tipo == (byte)Enumerador.Movimentacao.GradeTipo.Coluna))
                                     {
                                         if (entity.ItemGrade.FirstOrDefault(x => x.ColunaID == gradeColuna.ID && x.LinhaID == gradeLinha.ID) == null)
                                         {
@@ -2396,7 +2396,7 @@ namespace Repository.Movimentacao
                                 {
                                     if (item.ItemComplemento.All(x => x.ID != entity.ItemComplemento.ElementAt(i).ID))
                                     {
-                                        entity.ItemComplemento.ElementAt(i).Status = (byte)RegistroStatus.Removido;
+                                        entity.ItemComplemento.ElementAt(i).Status = (byte)Enumerador.Geral.StatusCadastro.Excluido;
                                     }
                                 }
 
@@ -2470,7 +2470,7 @@ namespace Repository.Movimentacao
                                         {
                                             if (itemComplemento.ItemComplementoProduto.All(x => x.ID != temp.ItemComplementoProduto.ElementAt(i).ID))
                                             {
-                                                temp.ItemComplementoProduto.ElementAt(i).Status = (byte)RegistroStatus.Removido;
+                                                temp.ItemComplementoProduto.ElementAt(i).Status = (byte)Enumerador.Geral.StatusCadastro.Excluido;
                                             }
                                         }
 
@@ -2565,7 +2565,7 @@ namespace Repository.Movimentacao
                             // A production product's cost is the sum of its components' total
                             // costs, after the composition has been reconciled. The purchase and
                             // total costs follow that value.
-                            if (item.ProdutoTipo == (byte)ProdutoTipo.ProdutoProducao)
+                            if (item.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Producao)
                             {
                                 entity.Custo = entity.ItemComposicao.Sum(s => s.CustoTotal);
                                 entity.CustoCompra = entity.Custo;

@@ -411,7 +411,7 @@ namespace Repository.Movimentacao
             {
                 // Deletion is soft: the row stays with the deleted status and is deactivated, so
                 // every query above that filters on Status == 0 stops returning it.
-                marketPlace.Status = (byte)Models.StatusRegistro.Excluido;
+                marketPlace.Status = (byte)Enumerador.Geral.StatusCadastro.Excluido;
                 marketPlace.Ativo = false;
 
                 string content = "Movimentacao/MarketPlace";
@@ -420,7 +420,7 @@ namespace Repository.Movimentacao
 
                 // The audit entry records the type name as the "current" value with an empty
                 // "previous" value, and is saved before the changes are committed.
-                Models.Seguranca.Auditoria auditoria = auditoriaRepository.CriarAuditoria(Models.Seguranca.AuditoriaAcao.Excluir, "MarketPlace", content, content, marketPlace.ID.ToString(), "[{'campo': 'Tipo', 'anterior': '', 'atual': '" + marketPlace.TipoNome + "'}]", usuario);
+                Models.Seguranca.Auditoria auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Exclusao, "MarketPlace", content, content, marketPlace.ID.ToString(), "[{'campo': 'Tipo', 'anterior': '', 'atual': '" + marketPlace.TipoNome + "'}]", usuario);
                 auditoriaRepository.Salvar(auditoria, usuario);
 
                 // The basic save is used here, so the deletion and its audit entry are committed

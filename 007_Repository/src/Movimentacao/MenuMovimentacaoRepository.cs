@@ -28,12 +28,12 @@ namespace Repository.Movimentacao
         /// </summary>
         public IList<MenuMovimentacao> ObterTodosPorEmpresa(int empresaId)
         {
-            return context.MenuMovimentacao.Where(w => w.EmpresaID == empresaId && w.Status == StatusGenerico.Ok).ToList();
+            return context.MenuMovimentacao.Where(w => w.EmpresaID == empresaId && w.Status == (byte)Enumerador.Geral.StatusCadastro.Normal).ToList();
         }
 
         public IList<MenuMovimentacao> ObterTodosAtivosPorEmpresa(int empresaId)
         {
-            return context.MenuMovimentacao.Where(w => w.EmpresaID == empresaId && w.Ativo && w.Status == StatusGenerico.Ok).ToList();
+            return context.MenuMovimentacao.Where(w => w.EmpresaID == empresaId && w.Ativo && w.Status == (byte)Enumerador.Geral.StatusCadastro.Normal).ToList();
         }
 
         /// <summary>
@@ -274,12 +274,12 @@ namespace Repository.Movimentacao
         {
             try
             {
-                model.Status = StatusGenerico.Excluido;
+                model.Status = (byte)Enumerador.Geral.StatusCadastro.Excluido;
 
                 AuditoriaRepository auditoriaRepository = new AuditoriaRepository(context);
                 // The audit entry records the deleted menu's name as the current value with an
                 // empty previous value.
-                var auditoria = auditoriaRepository.CriarAuditoria(TipoAuditoria.Excluido, "Menu", "/Movimentacao/MenuMovimentacao", "/Movimentacao/MenuMovimentacao", model.ID.ToString(), "[{'campo': 'Nome', 'anterior': '', 'atual': '" + model.Nome + "'}]", usuario);
+                var auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Exclusao, "Menu", "/Movimentacao/MenuMovimentacao", "/Movimentacao/MenuMovimentacao", model.ID.ToString(), "[{'campo': 'Nome', 'anterior': '', 'atual': '" + model.Nome + "'}]", usuario);
                 auditoriaRepository.Salvar(auditoria, usuario);
 
                 context.SaveChangesBasic();

@@ -54,7 +54,7 @@ namespace Repository.Movimentacao
 		public List<MovimentoFormaPagamento> GetPagamentosPorCaixasPorFormaPagamento(int empresaId, List<long> caixaId, int formaPagamentoId)
 		{
 			return context.MovimentoFormaPagamento
-				.Where(w => w.Movimento.EmpresaID == empresaId && w.FormaPagamentoID == formaPagamentoId && w.Movimento.Natureza == TellatroEnumerator.Natureza.Pagar && w.Movimento.CaixaID != null && caixaId.Contains(w.Movimento.CaixaID.Value))
+				.Where(w => w.Movimento.EmpresaID == empresaId && w.FormaPagamentoID == formaPagamentoId && w.Movimento.Natureza == (short)Enumerador.Movimentacao.MovimentoNatureza.Entrada && w.Movimento.CaixaID != null && caixaId.Contains(w.Movimento.CaixaID.Value))
 				.ToList();
 		}
 
@@ -259,7 +259,7 @@ namespace Repository.Movimentacao
 			// while advances count on their GUID alone.
 			return context.MovimentoFormaPagamento.Where(x => x.Movimento.EmpresaID == caixa.EmpresaID
 				&& x.Movimento.EstabelecimentoID == caixa.EstabelecimentoID.Value
-				&& x.Movimento.Natureza == Enumerador.TellatroEnumerator.Natureza.Pagar
+				&& x.Movimento.Natureza == (short)Enumerador.Movimentacao.MovimentoNatureza.Entrada
 				&& x.FormaPagamentoID == formapagamentoid
 				&& ((x.Movimento.CaixaID != null && x.Movimento.CaixaID.Value == caixa.ID && x.Movimento.UsuarioAutorizadoID != null)
 				|| (x.CaixaAdiantamentoGUID.HasValue && x.CaixaAdiantamentoGUID.Value == caixa.GUID))).ToList();

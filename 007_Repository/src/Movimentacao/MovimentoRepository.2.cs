@@ -26,7 +26,7 @@ namespace Repository.Movimentacao
         /// set, the emission date, the log entry, the cashback flags, the linked event and the
         /// marketplace order are left as they are.
         /// </summary>
-        public void VendaFechar(Movimento movimento, Models.Seguranca.Usuario usuario, byte caixaTipo = (byte)CaixaDDDModel.CaixaTipoEnum.EmUso, bool validarInformacoesGerarContas = true, bool sincronizacao = false, bool recalculaCaixa = false)
+        public void VendaFechar(Movimento movimento, Models.Seguranca.Usuario usuario, byte caixaTipo = (byte)Enumerador.Movimentacao.CaixaTipo.EmUso, bool validarInformacoesGerarContas = true, bool sincronizacao = false, bool recalculaCaixa = false)
         {
             // Every SaveChanges below runs inside this transaction, so a throw before Commit
             // leaves no partial payments, receivables or order changes behind.

@@ -50,7 +50,7 @@ namespace Repository.Movimentacao
                 {
                     // The order of these checks decides which message the user sees. A non-open
                     // movement is rejected before its encomenda status is looked at.
-                    if (movimento.Situacao != OperacaoSituacao.Aberto)
+                    if (movimento.Situacao != (byte)Enumerador.Movimentacao.VendaSituacao.Aberta)
                     {
                         throw new Exception("Só pode cancelar uma encomenda, caso esteja aberta");
                     }
@@ -60,12 +60,12 @@ namespace Repository.Movimentacao
                         throw new Exception("Encomenda não encontrado");
                     }
 
-                    if (movimento.Status == EncomendaStatus.EntregaConcluida)
+                    if (movimento.Status == (byte)Enumerador.Movimentacao.EncomendaStatus.Entregue)
                     {
                         throw new Exception("Encomenda já se encontra entregue");
                     }
 
-                    if (movimento.Status == EncomendaStatus.Finalizado)
+                    if (movimento.Status == (byte)Enumerador.Movimentacao.EncomendaStatus.Finalizada)
                     {
                         throw new Exception("Encomenda já se encontra Finalizado");
                     }
@@ -92,9 +92,9 @@ namespace Repository.Movimentacao
                     // Situacao and Status are two separate fields and both must show cancellation.
                     // The sync status is reset so the change is picked up again by
                     // synchronization.
-                    movimento.Situacao = OperacaoSituacao.Cancelado;
-                    movimento.Status = EncomendaStatus.Cancelado;
-                    movimento.SincronizacaoStatus = ImportacaoSincronizacaoStatus.StatusValidacao;
+                    movimento.Situacao = (byte)Enumerador.Movimentacao.VendaSituacao.Cancelada;
+                    movimento.Status = (byte)Enumerador.Movimentacao.EncomendaStatus.Cancelado;
+                    movimento.SincronizacaoStatus = (byte)Models.Movimentacao.Movimento.SincronizacaoMovimentoStatus.NaoSincronizado;
                     movimento.Cancelamento = DateTime.Now;
 
                     // Only the first marketplace order linked to this movement is updated. The
@@ -105,7 +105,7 @@ namespace Repository.Movimentacao
 
                     if (marketplacePedido != null)
                     {
-                        marketplacePedido.Situacao = MarketPlacePedidoSituacao.Cancelado;
+                        marketplacePedido.Situacao = (byte)Enumerador.Movimentacao.MarketPlacePedidoSituacao.Cancelado;
                     }
 
                     var romaneioItem = context.RomaneioItem.FirstOrDefault(f => f.MovimentoID == movimento.ID);
@@ -169,7 +169,7 @@ namespace Repository.Movimentacao
 
                         // Only own-produced items return quantity to a sector stock. Other item
                         // types are validated above but never touch stock here.
-                        if (item.Tipo == TipoItem.Produto_proprio)
+                        if (item.Tipo == (byte)Enumerador.Movimentacao.ItemTipo.Produto)
                         {
                             // An own-produced item without an output sector cannot have its stock
                             // returned, so the whole cancellation fails instead of silently losing
@@ -247,7 +247,7 @@ namespace Repository.Movimentacao
                         throw new Exception("Encomenda não encontrado");
                     }
 
-                    if (movimento.Status == EncomendaStatus.Cancelado)
+                    if (movimento.Status == (byte)Enumerador.Movimentacao.EncomendaStatus.Cancelado)
                     {
                         throw new Exception("Encomenda já se encontra cancelado");
                     }
@@ -258,23 +258,23 @@ namespace Repository.Movimentacao
                     // lets a step be skipped. The cancelled check above applies in every case.
                     if(painelControle == null || painelControle.PainelControleMovimentacao == null || painelControle.PainelControleMovimentacao.EncomendaSeguirStatus)
                     {
-                        if (movimento.Situacao != OperacaoSituacao.Aberto)
+                        if (movimento.Situacao != (byte)Enumerador.Movimentacao.VendaSituacao.Aberta)
                         {
                             throw new Exception("Só pode mudar a situção de uma encomenda, caso esteja aberta");
                         }
 
-                        if (movimento.Status == EncomendaStatus.EntregaConcluida)
+                        if (movimento.Status == (byte)Enumerador.Movimentacao.EncomendaStatus.Entregue)
                         {
                             throw new Exception("Encomenda já se encontra entregue");
                         }
 
-                        if (movimento.Status == EncomendaStatus.Finalizado)
+                        if (movimento.Status == (byte)Enumerador.Movimentacao.EncomendaStatus.Finalizada)
                         {
                             throw new Exception("Encomenda já se encontra Finalizado");
                         }
 
                         // With enforcement on, only a pending encomenda can enter production.
-                        if (movimento.Status != EncomendaStatus.Pendente)
+                        if (movimento.Status != (byte)Enumerador.Movimentacao.EncomendaStatus.Pendente)
                         {
                             throw new Exception("Encomenda não se encontra pendente");
                         }
@@ -287,7 +287,7 @@ namespace Repository.Movimentacao
                         throw new Exception("Usuário sem permissão para esta ação");
                     }
 
-                    movimento.Status = EncomendaStatus.EmProducao;
+                    movimento.Status = (byte)Enumerador.Movimentacao.EncomendaStatus.EmProducao;
 
                     var situacao = new Models.Movimentacao.MovimentoSituacao();
                     situacao.GUID = Guid.NewGuid();
@@ -317,7 +317,7 @@ namespace Repository.Movimentacao
 
                     if (marketplacePedido != null)
                     {
-                        marketplacePedido.Situacao = MarketPlacePedidoSituacao.Producao;
+                        marketplacePedido.Situacao = (byte)Enumerador.Movimentacao.MarketPlacePedidoSituacao.EmProducao;
 
                         if (marketplacePedido.MarketPlace != null)
                         {
@@ -380,7 +380,7 @@ namespace Repository.Movimentacao
                         throw new Exception("Encomenda não encontrado");
                     }
 
-                    if (movimento.Status == EncomendaStatus.Cancelado)
+                    if (movimento.Status == (byte)Enumerador.Movimentacao.EncomendaStatus.Cancelado)
                     {
                         throw new Exception("Encomenda já se encontra cancelado");
                     }
@@ -388,24 +388,24 @@ namespace Repository.Movimentacao
 
                     if (painelControle == null || painelControle.PainelControleMovimentacao == null || painelControle.PainelControleMovimentacao.EncomendaSeguirStatus)
                     {
-                        if (movimento.Situacao != OperacaoSituacao.Aberto)
+                        if (movimento.Situacao != (byte)Enumerador.Movimentacao.VendaSituacao.Aberta)
                         {
                             throw new Exception("Só pode mudar a situção de uma encomenda, caso esteja aberta");
                         }
 
-                        if (movimento.Status == EncomendaStatus.EntregaConcluida)
+                        if (movimento.Status == (byte)Enumerador.Movimentacao.EncomendaStatus.Entregue)
                         {
                             throw new Exception("Encomenda já se encontra entregue");
                         }
 
-                        if (movimento.Status == EncomendaStatus.Finalizado)
+                        if (movimento.Status == (byte)Enumerador.Movimentacao.EncomendaStatus.Finalizada)
                         {
                             throw new Exception("Encomenda já se encontra Finalizado");
                         }
 
                         // With enforcement on, only an encomenda in production can be marked
                         // ready.
-                        if (movimento.Status != EncomendaStatus.EmProducao)
+                        if (movimento.Status != (byte)Enumerador.Movimentacao.EncomendaStatus.EmProducao)
                         {
                             throw new Exception("Encomenda não se encontra em produção");
                         }
@@ -416,7 +416,7 @@ namespace Repository.Movimentacao
                         throw new Exception("Usuário sem permissão para esta ação");
                     }
 
-                    movimento.Status = EncomendaStatus.ProducaoConcluida;
+                    movimento.Status = (byte)Enumerador.Movimentacao.EncomendaStatus.PedidoPronto;
 
                     var situacao = new Models.Movimentacao.MovimentoSituacao();
                     situacao.GUID = Guid.NewGuid();
@@ -446,7 +446,7 @@ namespace Repository.Movimentacao
 
                     if (marketplacePedido != null)
                     {
-                        marketplacePedido.Situacao = MarketPlacePedidoSituacao.PedidoPronto;
+                        marketplacePedido.Situacao = (byte)Enumerador.Movimentacao.MarketPlacePedidoSituacao.Pedido_Pronto;
 
                         if (marketplacePedido.MarketPlace != null)
                         {
@@ -514,30 +514,30 @@ namespace Repository.Movimentacao
                     var painelControleRepository = new PainelControleRepository(context);
                     var painelControle = painelControleRepository.ObterPorEmpresa(usuario.EmpresaID);
 
-                    if (movimento.Status == EncomendaStatus.Cancelado)
+                    if (movimento.Status == (byte)Enumerador.Movimentacao.EncomendaStatus.Cancelado)
                     {
                         throw new Exception("Encomenda já se encontra cancelado");
                     }
 
                     if(painelControle == null || painelControle.PainelControleMovimentacao == null || painelControle.PainelControleMovimentacao.EncomendaSeguirStatus)
                     {
-                        if (movimento.Situacao != OperacaoSituacao.Aberto)
+                        if (movimento.Situacao != (byte)Enumerador.Movimentacao.VendaSituacao.Aberta)
                         {
                             throw new Exception("Só pode mudar a situção de uma encomenda, caso esteja aberta");
                         }
 
-                        if (movimento.Status == EncomendaStatus.EntregaConcluida)
+                        if (movimento.Status == (byte)Enumerador.Movimentacao.EncomendaStatus.Entregue)
                         {
                             throw new Exception("Encomenda já se encontra entregue");
                         }
 
-                        if (movimento.Status == EncomendaStatus.Finalizado)
+                        if (movimento.Status == (byte)Enumerador.Movimentacao.EncomendaStatus.Finalizada)
                         {
                             throw new Exception("Encomenda já se encontra Finalizado");
                         }
 
                         // With enforcement on, only a ready encomenda can leave for delivery.
-                        if (movimento.Status != EncomendaStatus.ProducaoConcluida)
+                        if (movimento.Status != (byte)Enumerador.Movimentacao.EncomendaStatus.PedidoPronto)
                         {
                             throw new Exception("Encomenda não se encontra com pedido pronto");
                         }
@@ -581,7 +581,7 @@ namespace Repository.Movimentacao
                     movimento.Entrega = entrega;
                     // This step writes no MovimentoLog entry, unlike the other status changes, and
                     // records only the status history.
-                    movimento.Status = EncomendaStatus.SaiuParaEntrega;
+                    movimento.Status = (byte)Enumerador.Movimentacao.EncomendaStatus.SaiuParaEntrega;
 
                     var situacao = new Models.Movimentacao.MovimentoSituacao();
                     situacao.GUID = Guid.NewGuid();
@@ -600,7 +600,7 @@ namespace Repository.Movimentacao
 
                     if (marketplacePedido != null)
                     {
-                        marketplacePedido.Situacao = MarketPlacePedidoSituacao.SaiuParaEntrega;
+                        marketplacePedido.Situacao = (byte)Enumerador.Movimentacao.MarketPlacePedidoSituacao.SaiuParaEntrega;
 
                         if (marketplacePedido.MarketPlace != null)
                         {

@@ -32,7 +32,7 @@ namespace Repository.Movimentacao
         private void AtualizaEstoqueDesativar(bool novoRegistro, decimal qtde, Movimento movimento, Item produto, MovimentoItem item, MovimentoItem itemEntity, Usuario usuario, bool venderSemEstoque = true)
         {
             // Items that are not of the product type move no stock.
-            if (produto.Tipo == (int)ItemTipoEnum.PRODUTO)
+            if (produto.Tipo == (int)Enumerador.Movimentacao.ItemTipo.Produto)
             {
                 EstoqueRepository _estoqueRepository = new EstoqueRepository(context);
                 if (novoRegistro)
@@ -40,7 +40,7 @@ namespace Repository.Movimentacao
                     // A simple or pharmacy product keeps no batch, grid or kit detail, so any
                     // detail lines sent with the item are removed before saving. Each of the other
                     // branches likewise clears the detail kinds that do not apply to it.
-                    if (produto.ProdutoTipo == (int)ProdutoTipoEnum.SIMPLES || produto.ProdutoTipo == (int)ProdutoTipoEnum.FARMACIA)
+                    if (produto.ProdutoTipo == (int)Enumerador.Movimentacao.ProdutoTipoEnum.Produto || produto.ProdutoTipo == (int)Enumerador.Movimentacao.ProdutoTipoEnum.Farmacia)
                     {
                         // The collections are copied with ToList before removal, because removing
                         // from a collection while enumerating it throws.
@@ -57,7 +57,7 @@ namespace Repository.Movimentacao
                             item.MovimentoItemComposicao.Remove(x);
                         }
                     }
-                    else if (produto.ProdutoTipo == (int)ProdutoTipoEnum.GRADE)
+                    else if (produto.ProdutoTipo == (int)Enumerador.Movimentacao.ProdutoTipoEnum.Grade)
                     {
 
                         // Grid cells with zero quantity are dropped first so they neither count
@@ -121,7 +121,7 @@ namespace Repository.Movimentacao
                             item.MovimentoItemComposicao.Remove(x);
                         }
                     }
-                    else if (produto.ProdutoTipo == (int)ProdutoTipoEnum.LOTE)
+                    else if (produto.ProdutoTipo == (int)Enumerador.Movimentacao.ProdutoTipoEnum.Lote)
                     {
 
                         foreach (var zeroQtde in item.MovimentoItemLote.Where(x => x.Qtde == 0m).ToList())
@@ -167,9 +167,9 @@ namespace Repository.Movimentacao
                     // This block runs after the simple, grid and batch branches, so kit, service
                     // and funeral plan products consume their components' stock instead of their
                     // own.
-                    if (produto.ProdutoTipo == (int)ProdutoTipoEnum.KIT ||
-                        produto.ProdutoTipo == (int)ProdutoTipoEnum.SERVICO ||
-                        produto.ProdutoTipo == (int)ProdutoTipoEnum.PLANO_FUNERARIO)
+                    if (produto.ProdutoTipo == (int)Enumerador.Movimentacao.ProdutoTipoEnum.Kit ||
+                        produto.ProdutoTipo == (int)Enumerador.Movimentacao.ProdutoTipoEnum.Servico ||
+                        produto.ProdutoTipo == (int)Enumerador.Movimentacao.ProdutoTipoEnum.PlanoFunerario)
                     {
                         //Composição de produtos
                         foreach (var item2 in produto.ItemComposicao)
@@ -251,7 +251,7 @@ namespace Repository.Movimentacao
                             return;
                     }
 
-                    if (produto.ProdutoTipo == (int)ProdutoTipoEnum.SIMPLES || produto.ProdutoTipo == (int)ProdutoTipoEnum.FARMACIA)
+                    if (produto.ProdutoTipo == (int)Enumerador.Movimentacao.ProdutoTipoEnum.Produto || produto.ProdutoTipo == (int)Enumerador.Movimentacao.ProdutoTipoEnum.Farmacia)
                     {
                         var estoque = produto.ItemEstoque.FirstOrDefault(x => x.SetorID == item.SetorID.Value);
                         if (estoque == null)
@@ -316,7 +316,7 @@ namespace Repository.Movimentacao
                             item.MovimentoItemGrade.Remove(x);
                         }
                     }
-                    else if (produto.ProdutoTipo == (int)ProdutoTipoEnum.GRADE)
+                    else if (produto.ProdutoTipo == (int)Enumerador.Movimentacao.ProdutoTipoEnum.Grade)
                     {
                         foreach (var zeroQtde in item.MovimentoItemGrade.Where(x => x.Qtde == 0m).ToList())
                         {
@@ -367,7 +367,7 @@ namespace Repository.Movimentacao
                             item.MovimentoItemLote.Remove(x);
                         }
                     }
-                    else if (produto.ProdutoTipo == (int)ProdutoTipoEnum.LOTE)
+                    else if (produto.ProdutoTipo == (int)Enumerador.Movimentacao.ProdutoTipoEnum.Lote)
                     {
 
                         // Batch lines that were on the saved item but are absent from the incoming
@@ -451,9 +451,9 @@ namespace Repository.Movimentacao
                     }
                     #region COMPOSIÇÃO
 
-                    if (produto.ProdutoTipo == (int)ProdutoTipoEnum.KIT ||
-                        produto.ProdutoTipo == (int)ProdutoTipoEnum.SERVICO ||
-                        produto.ProdutoTipo == (int)ProdutoTipoEnum.PLANO_FUNERARIO)
+                    if (produto.ProdutoTipo == (int)Enumerador.Movimentacao.ProdutoTipoEnum.Kit ||
+                        produto.ProdutoTipo == (int)Enumerador.Movimentacao.ProdutoTipoEnum.Servico ||
+                        produto.ProdutoTipo == (int)Enumerador.Movimentacao.ProdutoTipoEnum.PlanoFunerario)
                     {
                         //Composição de produtos
                         foreach (var item2 in produto.ItemComposicao)

@@ -30,10 +30,10 @@ namespace Repository.Movimentacao
             // built. Rows with no Status also count as closed.
             return context.Movimento.Where(x => x.EmpresaID == usuario.EmpresaID && 
                                                 x.EstabelecimentoID == usuario.EstabelecimentoID && 
-                                                x.Natureza == (int)Enumerador.Movimento.Natureza.Saida &&
-                                                x.Situacao == (int)Enumerador.Movimento.StatusD.Cancelado &&
+                                                x.Natureza == (int)Enumerador.Movimentacao.MovimentoNatureza.Saida &&
+                                                x.Situacao == (int)Enumerador.Movimentacao.VendaSituacao.Cancelada &&
                                                 x.Inclusao.CompareTo(dataInicio) >= 0 && x.Inclusao.CompareTo(datafim) <= 0 &&
-                                                (x.Status == null || x.Status.Value == (int)Enumerador.Movimento.StatusE.MovimentoEncerrado)).ToList();
+                                                (x.Status == null || x.Status.Value == (int)Models.Movimentacao.Movimento.MovimentoStatus.Finalizado)).ToList();
         }
 
         /// <summary>
@@ -47,8 +47,8 @@ namespace Repository.Movimentacao
 
             return context.Movimento.Where(x => x.EmpresaID == usuario.EmpresaID &&
                                                 x.EstabelecimentoID == usuario.EstabelecimentoID &&
-                                                x.Natureza == (int)Enumerador.Movimento.Natureza.Saida &&
-                                                x.Situacao == (int)Enumerador.Movimento.StatusD.Cancelado &&
+                                                x.Natureza == (int)Enumerador.Movimentacao.MovimentoNatureza.Saida &&
+                                                x.Situacao == (int)Enumerador.Movimentacao.VendaSituacao.Cancelada &&
                                                 x.Emissao.CompareTo(dataInicio) >= 0 && x.Emissao.CompareTo(datafim) <= 0).ToList();
         }
 
@@ -64,8 +64,8 @@ namespace Repository.Movimentacao
                                                 x.UsuarioAutorizadoID == usuario.Id &&
                                                 x.EmpresaID == usuario.EmpresaID &&
                                                 x.EstabelecimentoID == usuario.EstabelecimentoID &&
-                                                x.Natureza == (int)Enumerador.Movimento.Natureza.Saida &&
-                                                x.Situacao == (int)Enumerador.Movimento.StatusD.Estorno &&
+                                                x.Natureza == (int)Enumerador.Movimentacao.MovimentoNatureza.Saida &&
+                                                x.Situacao == (int)Enumerador.Movimentacao.VendaSituacao.Estornada &&
                                                 x.CaixaID.Value == caixaId).ToList();
         }
 
@@ -83,12 +83,12 @@ namespace Repository.Movimentacao
                                                 x.UsuarioAutorizadoID == usuario.Id &&
                                                 x.EmpresaID == usuario.EmpresaID &&
                                                 x.EstabelecimentoID == usuario.EstabelecimentoID &&
-                                                x.Natureza == (int)Enumerador.Movimento.Natureza.Saida &&
-                                                x.Situacao == (int)Enumerador.Movimento.StatusD.Estorno &&
+                                                x.Natureza == (int)Enumerador.Movimentacao.MovimentoNatureza.Saida &&
+                                                x.Situacao == (int)Enumerador.Movimentacao.VendaSituacao.Estornada &&
                                                 x.CaixaID.Value == caixaId &&
                                                 x.PedidoID == null &&
                                                 x.Inclusao.CompareTo(dataInicio) >= 0 && x.Inclusao.CompareTo(datafim) <= 0 &&
-                                                (x.Status == null || x.Status.Value == (int)Enumerador.Movimento.StatusE.MovimentoEncerrado)).ToList();
+                                                (x.Status == null || x.Status.Value == (int)Models.Movimentacao.Movimento.MovimentoStatus.Finalizado)).ToList();
         }
 
         /// <summary>
@@ -104,12 +104,12 @@ namespace Repository.Movimentacao
                                                 x.UsuarioAutorizadoID == usuario.Id &&
                                                 x.EmpresaID == usuario.EmpresaID &&
                                                 x.EstabelecimentoID == usuario.EstabelecimentoID &&
-                                                x.Natureza == (int)Enumerador.Movimento.Natureza.Saida &&
-                                                x.Situacao == (int)Enumerador.Movimento.StatusD.Estorno &&
+                                                x.Natureza == (int)Enumerador.Movimentacao.MovimentoNatureza.Saida &&
+                                                x.Situacao == (int)Enumerador.Movimentacao.VendaSituacao.Estornada &&
                                                 x.CaixaID.Value == caixaId && 
                                                 x.PedidoID == null &&
                                                 x.Emissao.CompareTo(dataInicio) >= 0 && x.Emissao.CompareTo(datafim) <= 0 &&
-                                                (x.Status == null || x.Status.Value == (int)Enumerador.Movimento.StatusE.MovimentoEncerrado)).ToList();
+                                                (x.Status == null || x.Status.Value == (int)Models.Movimentacao.Movimento.MovimentoStatus.Finalizado)).ToList();
         }
 
         /// <summary>
@@ -123,11 +123,11 @@ namespace Repository.Movimentacao
                                                 x.UsuarioAutorizadoID == usuario.Id &&
                                                 x.EmpresaID == usuario.EmpresaID &&
                                                 x.EstabelecimentoID == usuario.EstabelecimentoID &&
-                                                x.Natureza == (int)Enumerador.Movimento.Natureza.Saida &&
-                                                x.Situacao == (int)Enumerador.Movimento.StatusD.Estorno &&
+                                                x.Natureza == (int)Enumerador.Movimentacao.MovimentoNatureza.Saida &&
+                                                x.Situacao == (int)Enumerador.Movimentacao.VendaSituacao.Estornada &&
                                                 x.CaixaID.Value == caixaId &&
                                                 x.PedidoID != null &&
-                                                (x.Status == null || x.Status.Value == (int)Enumerador.Movimento.StatusE.MovimentoEncerrado)).ToList();
+                                                (x.Status == null || x.Status.Value == (int)Models.Movimentacao.Movimento.MovimentoStatus.Finalizado)).ToList();
         }
 
         /// <summary>
@@ -141,11 +141,11 @@ namespace Repository.Movimentacao
                                                 x.UsuarioAutorizadoID == usuario.Id &&
                                                 x.EmpresaID == usuario.EmpresaID &&
                                                 x.EstabelecimentoID == usuario.EstabelecimentoID &&
-                                                x.Natureza == (int)Enumerador.Movimento.Natureza.Saida &&
-                                                x.Situacao == (int)Enumerador.Movimento.StatusD.Estorno &&
+                                                x.Natureza == (int)Enumerador.Movimentacao.MovimentoNatureza.Saida &&
+                                                x.Situacao == (int)Enumerador.Movimentacao.VendaSituacao.Estornada &&
                                                 x.CaixaID.Value == caixaId &&
-                                                x.SincronizacaoStatus == (int)Enumerador.Movimento.Sincronizacao.Desatualizado &&
-                                                (x.Status == null || x.Status.Value == (int)Enumerador.Movimento.StatusE.MovimentoEncerrado)).ToList();
+                                                x.SincronizacaoStatus == (int)Models.Movimentacao.Movimento.SincronizacaoMovimentoStatus.NaoSincronizado &&
+                                                (x.Status == null || x.Status.Value == (int)Models.Movimentacao.Movimento.MovimentoStatus.Finalizado)).ToList();
         }
 
         /// <summary>
@@ -155,10 +155,10 @@ namespace Repository.Movimentacao
         public List<Movimento> GetVendasEstornadaFaltandoSincronizar(int empresaId)
         {
             return context.Movimento.Where(x => x.EmpresaID == empresaId && 
-                                                x.Natureza == (int)Enumerador.Movimento.Natureza.Saida &&
-                                                x.Situacao == (int)Enumerador.Movimento.StatusD.Estorno &&
-                                                x.SincronizacaoStatus == (int)Enumerador.Movimento.Sincronizacao.Desatualizado &&
-                                                (x.Status == null || x.Status.Value == (int)Enumerador.Movimento.StatusE.MovimentoEncerrado)).ToList();
+                                                x.Natureza == (int)Enumerador.Movimentacao.MovimentoNatureza.Saida &&
+                                                x.Situacao == (int)Enumerador.Movimentacao.VendaSituacao.Estornada &&
+                                                x.SincronizacaoStatus == (int)Models.Movimentacao.Movimento.SincronizacaoMovimentoStatus.NaoSincronizado &&
+                                                (x.Status == null || x.Status.Value == (int)Models.Movimentacao.Movimento.MovimentoStatus.Finalizado)).ToList();
         }
 
         /// <summary>
@@ -169,8 +169,8 @@ namespace Repository.Movimentacao
         {
             return context.Movimento.Where(x => x.EmpresaID == empresaId &&
                                                 x.EstabelecimentoID == estabelecimentoId &&
-                                                x.Natureza == (int)Enumerador.Movimento.Natureza.Saida &&
-                                                (x.Status == null || x.Status.Value == (int)Enumerador.Movimento.StatusE.MovimentoEncerrado)).Take(quantidade).ToList();
+                                                x.Natureza == (int)Enumerador.Movimentacao.MovimentoNatureza.Saida &&
+                                                (x.Status == null || x.Status.Value == (int)Models.Movimentacao.Movimento.MovimentoStatus.Finalizado)).Take(quantidade).ToList();
         }
 
 
@@ -182,9 +182,9 @@ namespace Repository.Movimentacao
         {
             return context.Movimento.Where(x => x.EmpresaID == empresaId &&
                                                 x.EstabelecimentoID == estabelecimentoId &&
-                                                x.Natureza == (int)Enumerador.Movimento.Natureza.Saida &&
-                                                x.Situacao == (int)Enumerador.Movimento.StatusD.Encerrado &&
-                                                (x.Status == null || x.Status.Value == (int)Enumerador.Movimento.StatusE.MovimentoEncerrado)).Take(quantidade).ToList();
+                                                x.Natureza == (int)Enumerador.Movimentacao.MovimentoNatureza.Saida &&
+                                                x.Situacao == (int)Enumerador.Movimentacao.VendaSituacao.Encerrada &&
+                                                (x.Status == null || x.Status.Value == (int)Models.Movimentacao.Movimento.MovimentoStatus.Finalizado)).Take(quantidade).ToList();
         }
     }
 }

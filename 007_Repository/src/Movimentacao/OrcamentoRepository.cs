@@ -80,19 +80,19 @@ namespace Repository.Movimentacao
             var datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
             // Both period queries use whole days: from midnight of inicio to the last tick of fim.
             // They leave out cancelled quotes.
-            return context.Orcamento.Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId && x.Validade.CompareTo(dataInicio) >= 0 && x.Validade.CompareTo(datafim) <= 0 && x.Situacao != (byte)Enumerador.Situacao.Cancelado).ToList();
+            return context.Orcamento.Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId && x.Validade.CompareTo(dataInicio) >= 0 && x.Validade.CompareTo(datafim) <= 0 && x.Situacao != (byte)Enumerador.Movimentacao.OrcamentoSituacao.Excluido).ToList();
         }
 
         public List<Orcamento> GetPeriodoPorInclusao(DateTime inicio, DateTime fim, int empresaId, long estabelecimentoId)
         {
             var dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
             var datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
-            return context.Orcamento.Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId && x.Inclusao.CompareTo(dataInicio) >= 0 && x.Inclusao.CompareTo(datafim) <= 0 && x.Situacao != (byte)Enumerador.Situacao.Cancelado).ToList();
+            return context.Orcamento.Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId && x.Inclusao.CompareTo(dataInicio) >= 0 && x.Inclusao.CompareTo(datafim) <= 0 && x.Situacao != (byte)Enumerador.Movimentacao.OrcamentoSituacao.Excluido).ToList();
         }
 
         public List<Orcamento> ObterTodosNaoSincronizado(long empresaId)
         {
-            return context.Orcamento.Where(x => x.EmpresaID == empresaId && x.SincronizacaoStatus == (byte)Enumerador.SincronizacaoRegistroStatus.Todos).ToList();
+            return context.Orcamento.Where(x => x.EmpresaID == empresaId && x.SincronizacaoStatus == (byte)Enumerador.Pdv.SincronizacaoRegistroStatus.Todos).ToList();
         }
 
         /// <summary>
@@ -104,12 +104,12 @@ namespace Repository.Movimentacao
         {
             try
             {
-                orcamento.Situacao = (byte)Enumerador.Situacao.Cancelado;
+                orcamento.Situacao = (byte)Enumerador.Movimentacao.OrcamentoSituacao.Excluido;
                 var paginaTipo = "/Movimentacao/Orcamento";
                 var auditoriaRepository = new AuditoriaRepository(context);
                 // The audit detail is a JSON-like string built by concatenation. A quote in a name
                 // or code becomes part of that text as is.
-                var auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.AuditoriaTipo.Cancelar, "Orçamento", paginaTipo, paginaTipo, orcamento.ID.ToString(), @"[{'campo': 'Código', 'anterior': '', 'atual': '" + orcamento.Codigo + "'}, {'campo': 'Participante', 'anterior': '', 'atual': '" + orcamento.Pessoa.Nome + "'}, {'campo': 'Total', 'anterior': '', 'atual': '" + orcamento.Total.ToString("N") + "'}]", usuario);
+                var auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Cancelamento, "Orçamento", paginaTipo, paginaTipo, orcamento.ID.ToString(), @"[{'campo': 'Código', 'anterior': '', 'atual': '" + orcamento.Codigo + "'}, {'campo': 'Participante', 'anterior': '', 'atual': '" + orcamento.Pessoa.Nome + "'}, {'campo': 'Total', 'anterior': '', 'atual': '" + orcamento.Total.ToString("N") + "'}]", usuario);
                 auditoriaRepository.Salvar(auditoria, usuario);
 
                 context.SaveChangesBasic();
@@ -140,7 +140,7 @@ namespace Repository.Movimentacao
 
                     // The validity date is checked only for quotes marked as new that do not
                     // arrive through synchronization. Synchronized quotes may carry past dates.
-                    if (orcamento.SincronizacaoTipo == (byte)Enumerador.SincronizacaoRegistroTipo.Novo && !sincronizacao)
+                    if (orcamento.SincronizacaoTipo == (byte)Enumerador.Pdv.SincronizacaoRegistroTipo.Novo && !sincronizacao)
                     {
                         if (orcamento.Validade < DateTime.Now.Date)
                         {
@@ -202,7 +202,7 @@ namespace Repository.Movimentacao
                             throw new Exception("Produto não encontrado");
                         }
 
-                        if (item.ProdutoTipo == (byte)Enumerador.ItemTipo.Grade)
+                        if (item.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Grade)
                         {
                             // Zero-quantity grid rows are dropped before summing so they are never
                             // stored. Lots are then cleared, so a grid product keeps no lot rows.
@@ -229,7 +229,7 @@ namespace Repository.Movimentacao
                                 orcamentoItem.OrcamentoItemLote.Remove(itemLote);
                             }
                         }
-                        else if (item.ProdutoTipo == (byte)Enumerador.ItemTipo.Lote)
+                        else if (item.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Lote)
                         {
                             // Same rule for lot products. Zero lots are dropped, the sum must
                             // match Qde, and grid rows are cleared.
@@ -260,7 +260,7 @@ namespace Repository.Movimentacao
                     // takes company and establishment from the user, not from the caller.
                     if (orcamento.ID == 0)
                     {
-                        orcamento.Situacao = (byte)Enumerador.Situacao.Aberto;
+                        orcamento.Situacao = (byte)Enumerador.Movimentacao.OrcamentoSituacao.Aberta;
 
                         if (!autorizacaoRepository.Autorizar(usuario.GrupoPermissaoID, "/Movimentacao/Orcamento/Novo", ""))
                         {
@@ -368,7 +368,7 @@ namespace Repository.Movimentacao
                             throw new Exception("Orçamento não encontrado");
                         }
 
-                        if (entity.Situacao != (byte)Enumerador.Situacao.Aberto)
+                        if (entity.Situacao != (byte)Enumerador.Movimentacao.OrcamentoSituacao.Aberta)
                         {
                             throw new Exception("Orçamento não está aberto, por isso não é permitido editar");
                         }
@@ -471,7 +471,7 @@ namespace Repository.Movimentacao
                                         orcamentoItem.OrcamentoItemGrade.Remove(itemGrade);
                                     }
                                 }
-                                else if (item.ProdutoTipo == (byte)Enumerador.ItemTipo.Grade)
+                                else if (item.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Grade)
                                 {
                                     foreach (var itemGrade in orcamentoItem.OrcamentoItemGrade.Where(x => x.Qtde == 0).ToList())
                                     {
@@ -539,7 +539,7 @@ namespace Repository.Movimentacao
                                         orcamentoItem.OrcamentoItemLote.Remove(itemLote);
                                     }
                                 }
-                                else if (item.ProdutoTipo == (byte)Enumerador.ItemTipo.Lote)
+                                else if (item.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Lote)
                                 {
                                     if (orcamentoItemEntity != null)
                                     {

@@ -264,7 +264,7 @@ namespace Repository.Movimentacao
 
                         // Contract tables are always created with the contract type, whatever Tipo
                         // the caller sent.
-                        preco.Tipo = (byte)Models.Enumerador.TipoPreco.Contrato;
+                        preco.Tipo = (byte)Enumerador.Movimentacao.PrecoTipo.Contrato;
                         Novo(preco, usuario);
                     }
                     else
@@ -348,13 +348,13 @@ namespace Repository.Movimentacao
                 }
                 #endregion
 
-                model.Status = (byte)Models.Enumerador.Status.Excluido;
+                model.Status = (byte)Enumerador.Geral.StatusCadastro.Excluido;
 
                 string sistema = "Movimentacao/Preco";
                 Repository.Seguranca.AuditoriaRepository auditoriaRepository = new Repository.Seguranca.AuditoriaRepository(context);
                 // The audit entry records the deleted table's name as the current value, with an
                 // empty previous value.
-                Models.Seguranca.Auditoria auditoria = auditoriaRepository.CriarAuditoria((byte)Models.Enumerador.AuditLogTipo.Exclusão, "Preço", sistema, sistema, model.ID.ToString(), "[{'campo': 'Nome', 'anterior': '', 'atual': '" + model.Nome + "'}]", usuario);
+                Models.Seguranca.Auditoria auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Exclusao, "Preço", sistema, sistema, model.ID.ToString(), "[{'campo': 'Nome', 'anterior': '', 'atual': '" + model.Nome + "'}]", usuario);
                 auditoriaRepository.Salvar(auditoria, usuario);
                 // This save is not wrapped in a transaction, and the audit record and the status
                 // change go out in the same call.

@@ -18,12 +18,12 @@ namespace Repository.Movimentacao
 
         public IList<RegiaoAtendimento> ObterTodosAtivosPorEmpresa(int empresaId)
         {
-            return context.RegiaoAtendimento.Where(w => w.EmpresaID == empresaId && w.Status == (byte)Status.Todos && w.Tipo == (byte)TipoRegiaoAtendimento.Area).ToList();
+            return context.RegiaoAtendimento.Where(w => w.EmpresaID == empresaId && w.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && w.Tipo == (byte)Enumerador.Movimentacao.RegiaoAtendimentoTipo.Area).ToList();
         }
 
         public IList<RegiaoAtendimento> ObterTodosAtivosPorEmpresaEstabelecimento(int empresaId, long estabelecimentoId)
         {
-            return context.RegiaoAtendimento.Where(w => w.EmpresaID == empresaId && w.EstabelecimentoID == estabelecimentoId && w.Status == (byte)Status.Todos && w.Tipo == (byte)TipoRegiaoAtendimento.Area).OrderBy(o => o.Nome).ToList();
+            return context.RegiaoAtendimento.Where(w => w.EmpresaID == empresaId && w.EstabelecimentoID == estabelecimentoId && w.Status == (byte)Enumerador.Geral.StatusCadastro.Normal && w.Tipo == (byte)Enumerador.Movimentacao.RegiaoAtendimentoTipo.Area).OrderBy(o => o.Nome).ToList();
         }
 
         public GenericSimpleResult Salvar(List<RegiaoAtendimento> dados, Usuario usuario)
@@ -79,10 +79,10 @@ namespace Repository.Movimentacao
         {
             try
             {
-                model.Status = (byte)Status.Removido;
+                model.Status = (byte)Enumerador.Geral.StatusCadastro.Excluido;
                 AuditoriaRepository auditoriaRepository = new AuditoriaRepository(context);
 
-                Auditoria auditoria = auditoriaRepository.CriarAuditoria((byte)TipoAuditoria.Excluir, "Bairro por Estabelecimento", "/Movimentacao/BairroEstabelecimento", "/Movimentacao/BairroEstabelecimento", model.ID.ToString(), "[{'campo': 'Estabelecimento', 'anterior': '', 'atual': '" + model.Estabelecimento.Nome + "'},{'campo': 'LatLon', 'anterior': '', 'atual': '" + model.LatLon + "'},{'campo': 'Taxa Entrega', 'anterior': '', 'atual': '" + model.TaxaEntrega.ToString("N") + "'},{'campo': 'Tempo Entrega', 'anterior': '', 'atual': '" + model.TempoEntrega + "'}]", usuario);
+                Auditoria auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Exclusao, "Bairro por Estabelecimento", "/Movimentacao/BairroEstabelecimento", "/Movimentacao/BairroEstabelecimento", model.ID.ToString(), "[{'campo': 'Estabelecimento', 'anterior': '', 'atual': '" + model.Estabelecimento.Nome + "'},{'campo': 'LatLon', 'anterior': '', 'atual': '" + model.LatLon + "'},{'campo': 'Taxa Entrega', 'anterior': '', 'atual': '" + model.TaxaEntrega.ToString("N") + "'},{'campo': 'Tempo Entrega', 'anterior': '', 'atual': '" + model.TempoEntrega + "'}]", usuario);
 
                 auditoriaRepository.Salvar(auditoria, usuario);
                 context.SaveChangesBasic();

@@ -20,7 +20,7 @@ namespace Repository.Movimentacao
         {
             return context.RegraDesconto
                 .AsNoTracking()
-                .Where(w => w.EmpresaID == empresaId && w.Status == (byte)Enumerador.Enumerador.SimNao.Nao);
+                .Where(w => w.EmpresaID == empresaId && w.Status == (byte)Enumerador.Geral.StatusCadastro.Normal);
         }
 
         public GenericSimpleResult Salvar(RegraDesconto model, Usuario usuario)
@@ -231,10 +231,10 @@ namespace Repository.Movimentacao
                     throw new Exception("Atenção: Você não tem autorização para esta ação");
                 }
 
-                model.Status = (byte)Enumerador.Enumerador.SimNao.Sim;
+                model.Status = (byte)Enumerador.Geral.StatusCadastro.Excluido;
 
                 var auditoriaRepository = new AuditoriaRepository(context);
-                Auditoria auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Enumerador.Metodo.Delete, "Regra Desconto", "Movimentacao/RegraDesconto", "Movimentacao/RegraDesconto", model.ID.ToString(),
+                Auditoria auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Exclusao, "Regra Desconto", "Movimentacao/RegraDesconto", "Movimentacao/RegraDesconto", model.ID.ToString(),
                     "[{'campo': 'Nome', 'anterior': '', 'atual': '" + model.Nome + "'}]",
                     usuario);
                 auditoriaRepository.Salvar(auditoria, usuario);
@@ -301,7 +301,7 @@ namespace Repository.Movimentacao
 
         public List<RegraDesconto> GetRegraDesconto(ParametroRegraDescontoViewModel parametro)
         {
-            return context.RegraDesconto.Where(x => x.Status == (byte)Enumerador.Enumerador.SimNao.Nao &&
+            return context.RegraDesconto.Where(x => x.Status == (byte)Enumerador.Geral.StatusCadastro.Normal &&
             x.EmpresaID == parametro.EmpresaID && 
             (!x.RegraDescontoItem.Any() || x.RegraDescontoItem.Any(e => e.ItemID == parametro.ItemID)) && 
             (!x.RegraDescontoEstabelecimento.Any() || x.RegraDescontoEstabelecimento.Any(e => e.EstabelecimentoID == parametro.EstabelecimentoID)) && 

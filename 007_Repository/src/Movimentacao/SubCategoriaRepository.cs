@@ -133,11 +133,11 @@ namespace Repository.Movimentacao
         {
             try
             {
-                model.Status = (byte)EnumStatus.Inativo;
+                model.Status = (byte)Enumerador.Geral.StatusCadastro.Excluido;
 
                 const string controller = "Movimentacao/SubCategoria";
                 var auditoriaRepository = new AuditoriaRepository(context);
-                var auditoria = auditoriaRepository.CriarAuditoria((byte)EnumTipoLog.Excluido, "Sub-Categoria", controller, controller, model.ID.ToString(),
+                var auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Exclusao, "Sub-Categoria", controller, controller, model.ID.ToString(),
                     "[{'campo': 'Nome', 'anterior': '', 'atual': '" + model.Nome + "'}]",
                     usuario);
                 auditoriaRepository.Salvar(auditoria, usuario);

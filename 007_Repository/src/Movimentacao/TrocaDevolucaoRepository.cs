@@ -195,7 +195,7 @@ namespace Repository.Movimentacao
                             transferenciaEstoqueItem.ItemID = modelItem.ID;
                             transferenciaEstoqueItem.Quantidade = item.QtdeDevolver;
                             transferenciaEstoqueItem.QuantidadeAutorizada = item.QtdeDevolver;
-                            transferenciaEstoqueItem.Situacao = (byte)EnumTransferenciaEstoqueItemSituacao.Aprovada;
+                            transferenciaEstoqueItem.Situacao = (byte)Enumerador.Estoque.TransferenciaEstoqueItemSituacao.Autorizado;
 
                             foreach (var grades in item.TrocaDevolucaoItemGrade)
                             {
@@ -230,9 +230,9 @@ namespace Repository.Movimentacao
                                 {
                                     AtualizaEstoqueParametroViewModel atualizaEstoqueParametro = new AtualizaEstoqueParametroViewModel();
 
-                                    atualizaEstoqueParametro.Situacao = (byte)EnumEstoqueSituacao.Entrada;
-                                    atualizaEstoqueParametro.Natureza = (byte)EnumEstoqueNatureza.TrocaDevolucao;
-                                    atualizaEstoqueParametro.Tipo = (byte)EnumEstoqueTipo.Atual;
+                                    atualizaEstoqueParametro.Situacao = (byte)Enumerador.Estoque.EstoqueSituacao.Normal;
+                                    atualizaEstoqueParametro.Natureza = (byte)Enumerador.Movimentacao.MovimentoNatureza.Entrada;
+                                    atualizaEstoqueParametro.Tipo = (byte)Enumerador.Estoque.AtualizaEstoqueTipo.TrocaDevolucao;
                                     atualizaEstoqueParametro.TrocaDevolucaoId = model.ID;
                                     atualizaEstoqueParametro.EstabelecimentoId = model.EstabelecimentoID;
                                     atualizaEstoqueParametro.Emissao = model.Emissao;
@@ -250,9 +250,9 @@ namespace Repository.Movimentacao
                             {
                                 AtualizaEstoqueParametroViewModel atualizaEstoqueParametro = new AtualizaEstoqueParametroViewModel();
 
-                                atualizaEstoqueParametro.Situacao = (byte)EnumEstoqueSituacao.Entrada;
-                                atualizaEstoqueParametro.Natureza = (byte)EnumEstoqueNatureza.TrocaDevolucao;
-                                atualizaEstoqueParametro.Tipo = (byte)EnumEstoqueTipo.Atual;
+                                atualizaEstoqueParametro.Situacao = (byte)Enumerador.Estoque.EstoqueSituacao.Normal;
+                                atualizaEstoqueParametro.Natureza = (byte)Enumerador.Movimentacao.MovimentoNatureza.Entrada;
+                                atualizaEstoqueParametro.Tipo = (byte)Enumerador.Estoque.AtualizaEstoqueTipo.TrocaDevolucao;
                                 atualizaEstoqueParametro.TrocaDevolucaoId = model.ID;
                                 atualizaEstoqueParametro.EstabelecimentoId = model.EstabelecimentoID;
                                 atualizaEstoqueParametro.Emissao = model.Emissao;
@@ -281,7 +281,7 @@ namespace Repository.Movimentacao
                         transferenciaEstoque.AutorizadorID = usuario.PessoaID.Value;
                         transferenciaEstoque.AutorizadorNome = usuario.Pessoa.Nome;
                         transferenciaEstoque.Conclusao = transferenciaEstoque.PrevisaoEntrega;
-                        transferenciaEstoque.Situacao = (byte)EnumTransferenciaEstoqueSituacao.Aprovada;
+                        transferenciaEstoque.Situacao = (byte)Enumerador.Estoque.TransferenciaEstoqueSituacao.Autorizado;
                         transferenciaEstoque.Codigo = (transferenciaEstoqueRepository.ObterProximoCodigo(usuario.EmpresaID)).ToString();
                         transferenciaEstoque.EstabelecimentoOrigemID = model.EstabelecimentoID;
                         transferenciaEstoque.SetorOrigemID = setorOrigemId;
@@ -305,7 +305,7 @@ namespace Repository.Movimentacao
                             pessoaCredito.Descricao = "Troca de Mercadória";
                             pessoaCredito.EstabelecimentoID = model.EstabelecimentoID;
                             pessoaCredito.PessoaID = model.PessoaID;
-                            pessoaCredito.Tipo = (byte)EnumPessoaCreditoTipo.Credito;
+                            pessoaCredito.Tipo = (byte)Enumerador.dbo.PessoaCreditoTipo.Somar;
 
                             context.PessoaCredito.Add(pessoaCredito);
                         }
@@ -324,8 +324,8 @@ namespace Repository.Movimentacao
                                     conta.GUID = Guid.NewGuid();
 
                                     conta.CaixaID = model.CaixaID.Value;
-                                    conta.Tipo = (byte)ContaTipo.Pagar;
-                                    conta.Situacao = (byte)ContaSituacao.Fechada;
+                                    conta.Tipo = (byte)Enumerador.Financeiro.ContaTipo.ContaPagar;
+                                    conta.Situacao = (byte)Enumerador.Financeiro.ContaSituacao.Pago;
                                     conta.EmpresaID = usuario.EmpresaID;
                                     conta.EstabelecimentoID = model.EstabelecimentoID;
                                     conta.PessoaID = model.PessoaID;
@@ -360,7 +360,7 @@ namespace Repository.Movimentacao
                                     Pagamento pagamento = new Pagamento();
                                     pagamento.DataAutorizacao = conta.Emissao;
                                     pagamento.EmpresaID = usuario.EmpresaID;
-                                    pagamento.Situacao = (byte)ContaSituacao.Fechada;
+                                    pagamento.Situacao = (byte)Enumerador.Financeiro.ContaSituacao.Pago;
                                     pagamento.UsuarioAutorizacaoID = usuario.Id;
                                     pagamento.UsuarioCriouID = usuario.Id;
                                     PagamentoItem pagamentoItem = new PagamentoItem();
@@ -370,7 +370,7 @@ namespace Repository.Movimentacao
                                     pagamentoItem.ContaID = conta.ID;
                                     pagamentoItem.Total = conta.Total;
                                     pagamentoItem.Recebido = conta.Total;
-                                    pagamentoItem.Situacao = (byte)ContaSituacao.Fechada;
+                                    pagamentoItem.Situacao = (byte)Enumerador.Financeiro.ContaSituacao.Pago;
                                     pagamento.PagamentoItem.Add(pagamentoItem);
                                     context.Pagamento.Add(pagamento);
                                     context.Save();
@@ -381,7 +381,7 @@ namespace Repository.Movimentacao
                                     contaPagamento.Valor = conta.Total;
                                     contaPagamento.PagamentoID = pagamento.ID;
                                     contaPagamento.Data = conta.Emissao;
-                                    contaPagamento.Situacao = (byte)ContaSituacao.Fechada;
+                                    contaPagamento.Situacao = (byte)Enumerador.Financeiro.ContaSituacao.Pago;
                                     contaPagamento.Total = conta.Total;
                                     contaPagamento.CaixaID = caixa.ID;
                                     conta.ContaPagamento.Add(contaPagamento);

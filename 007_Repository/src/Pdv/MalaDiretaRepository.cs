@@ -88,7 +88,7 @@ namespace Repository.Pdv
                 // Picks the company's BWS setting, either one bound to this establishment or one
                 // with no establishment. FirstOrDefault has no ordering, so when both exist either
                 // may win. With no setting the defaults above are used.
-                var configMensageria = context.Mensageria.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == Models.Enum.MensageriaTipo.BWS && (f.EstabelecimentoID == null || f.EstabelecimentoID.Value == usuario.EstabelecimentoID));
+                var configMensageria = context.Mensageria.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (byte)Enumerador.Configuracao.MensageriaTipo.Whatsapp && (f.EstabelecimentoID == null || f.EstabelecimentoID.Value == usuario.EstabelecimentoID));
                 if (configMensageria != null)
                 {
                     url = configMensageria.Url;
@@ -186,17 +186,17 @@ namespace Repository.Pdv
             // centred line.
             var wpp = new WhatSap(70);
             StringBuilder html = new StringBuilder();
-            if (movimento.Modalidade == Models.Enum.MovimentoModalidade.Venda)
+            if (movimento.Modalidade == (byte)Enumerador.Movimentacao.VendaModalidade.Balcao)
             {
-                if (movimento.Situacao == Models.Enum.MovimentoSituacao.Encerrado)
+                if (movimento.Situacao == (byte)Enumerador.Movimentacao.VendaSituacao.Encerrada)
                 {
                     html.AppendLine(wpp.PadCenter("VENDA ENCERRADA", -1, '-'));
                 }
-                else if (movimento.Situacao == Models.Enum.MovimentoSituacao.Aberto)
+                else if (movimento.Situacao == (byte)Enumerador.Movimentacao.VendaSituacao.Aberta)
                 {
                     html.AppendLine(wpp.PadCenter("VENDA ABERTA", -1, '-'));
                 }
-                else if (movimento.Situacao == Models.Enum.MovimentoSituacao.Cancelado)
+                else if (movimento.Situacao == (byte)Enumerador.Movimentacao.VendaSituacao.Cancelada)
                 {
                     html.AppendLine(wpp.PadCenter("VENDA CANCELADA", -1, '-'));
                 }
@@ -205,17 +205,17 @@ namespace Repository.Pdv
                     html.AppendLine(wpp.PadCenter("VENDA ESTORNADA", -1, '-'));
                 }
             }
-            else if (movimento.Modalidade == Models.Enum.MovimentoModalidade.Encomenda)
+            else if (movimento.Modalidade == (byte)Enumerador.Movimentacao.VendaModalidade.Encomenda)
             {
-                if (movimento.Situacao == Models.Enum.MovimentoSituacao.Encerrado)
+                if (movimento.Situacao == (byte)Enumerador.Movimentacao.VendaSituacao.Encerrada)
                 {
                     html.AppendLine(wpp.PadCenter("ENCOMENDA ENCERRADA", -1, '-'));
                 }
-                else if (movimento.Situacao == Models.Enum.MovimentoSituacao.Aberto)
+                else if (movimento.Situacao == (byte)Enumerador.Movimentacao.VendaSituacao.Aberta)
                 {
                     html.AppendLine(wpp.PadCenter("ENCOMENDA ABERTA", -1, '-'));
                 }
-                else if (movimento.Situacao == Models.Enum.MovimentoSituacao.Cancelado)
+                else if (movimento.Situacao == (byte)Enumerador.Movimentacao.VendaSituacao.Cancelada)
                 {
                     html.AppendLine(wpp.PadCenter("ENCOMENDA CANCELADA", -1, '-'));
                 }
@@ -224,17 +224,17 @@ namespace Repository.Pdv
                     html.AppendLine(wpp.PadCenter("ENCOMENDA ESTORNADA", -1, '-'));
                 }
             }
-            else if (movimento.Modalidade == Models.Enum.MovimentoModalidade.Comanda)
+            else if (movimento.Modalidade == (byte)Enumerador.Movimentacao.VendaModalidade.Comanda)
             {
-                if (movimento.Situacao == Models.Enum.MovimentoSituacao.Encerrado)
+                if (movimento.Situacao == (byte)Enumerador.Movimentacao.VendaSituacao.Encerrada)
                 {
                     html.AppendLine(wpp.PadCenter("COMANDA ENCERRADA", -1, '-'));
                 }
-                else if (movimento.Situacao == Models.Enum.MovimentoSituacao.Aberto)
+                else if (movimento.Situacao == (byte)Enumerador.Movimentacao.VendaSituacao.Aberta)
                 {
                     html.AppendLine(wpp.PadCenter("COMANDA ABERTA", -1, '-'));
                 }
-                else if (movimento.Situacao == Models.Enum.MovimentoSituacao.Cancelado)
+                else if (movimento.Situacao == (byte)Enumerador.Movimentacao.VendaSituacao.Cancelada)
                 {
                     html.AppendLine(wpp.PadCenter("COMANDA CANCELADA", -1, '-'));
                 }
@@ -243,17 +243,17 @@ namespace Repository.Pdv
                     html.AppendLine(wpp.PadCenter("COMANDA ESTORNADA", -1, '-'));
                 }
             }
-            else if (movimento.Modalidade == Models.Enum.MovimentoModalidade.Mesa)
+            else if (movimento.Modalidade == (byte)Enumerador.Movimentacao.VendaModalidade.Mesa)
             {
-                if (movimento.Situacao == Models.Enum.MovimentoSituacao.Encerrado)
+                if (movimento.Situacao == (byte)Enumerador.Movimentacao.VendaSituacao.Encerrada)
                 {
                     html.AppendLine(wpp.PadCenter("MESA ENCERRADA", -1, '-'));
                 }
-                else if (movimento.Situacao == Models.Enum.MovimentoSituacao.Aberto)
+                else if (movimento.Situacao == (byte)Enumerador.Movimentacao.VendaSituacao.Aberta)
                 {
                     html.AppendLine(wpp.PadCenter("MESA ABERTA", -1, '-'));
                 }
-                else if (movimento.Situacao == Models.Enum.MovimentoSituacao.Cancelado)
+                else if (movimento.Situacao == (byte)Enumerador.Movimentacao.VendaSituacao.Cancelada)
                 {
                     html.AppendLine(wpp.PadCenter("MESA CANCELADA", -1, '-'));
                 }
@@ -276,7 +276,7 @@ namespace Repository.Pdv
                 html.AppendLine("Vendedor: " + movimento.Vendedor.ApelidoOuNome);
             }
             html.AppendLine("Emissão: " + movimento.Emissao.ToShortDateString() + " " + movimento.Emissao.ToString("HH:mm"));
-            if (movimento.Modalidade == Models.Enum.MovimentoModalidade.Encomenda)
+            if (movimento.Modalidade == (byte)Enumerador.Movimentacao.VendaModalidade.Encomenda)
             {
                 // This assumes PrevisaoEntrega is always set for Encomenda. Value throws when it
                 // is null.
@@ -286,19 +286,19 @@ namespace Repository.Pdv
             // The name stored on the movement wins over the registered person's name. The code
             // prefix is added only when a Pessoa is linked.
             if (movimento.Pessoa != null) clienteNome = !string.IsNullOrEmpty(movimento.PessoaNome) ? $"{movimento.Pessoa.Codigo} - {movimento.PessoaNome}" : $"{movimento.Pessoa.Codigo} - {movimento.Pessoa.Nome}";
-            if (movimento.Modalidade == Models.Enum.MovimentoModalidade.Encomenda && movimento.Entregador != null)
+            if (movimento.Modalidade == (byte)Enumerador.Movimentacao.VendaModalidade.Encomenda && movimento.Entregador != null)
             {
                 html.AppendLine("Entregador: " + movimento.Entregador.ApelidoOuNome);
             }
             html.AppendLine("Cliente: " + clienteNome);
-            if (movimento.Modalidade == Models.Enum.MovimentoModalidade.Comanda || movimento.Modalidade == Models.Enum.MovimentoModalidade.Mesa)
+            if (movimento.Modalidade == (byte)Enumerador.Movimentacao.VendaModalidade.Comanda || movimento.Modalidade == (byte)Enumerador.Movimentacao.VendaModalidade.Mesa)
             {
                 html.AppendLine("Atendimento: " + movimento.Pedido.Atendimento.Codigo);
             }
             // An address is shown for every modality except an Encomenda that is not a delivery,
             // which gets the RETIRADA banner instead. The empty catch hides errors such as a
             // missing Pessoa, so the address line is just left out.
-            if (movimento.Modalidade != Models.Enum.MovimentoModalidade.Encomenda || movimento.AtendimentoTipo == (byte)Models.Enum.EncomendaAtendimentoTipo.Entrega)
+            if (movimento.Modalidade != (byte)Enumerador.Movimentacao.VendaModalidade.Encomenda || movimento.AtendimentoTipo == (byte)Enumerador.Movimentacao.AtendimentoTipo.Delivery)
             {
                 try
                 {
@@ -339,7 +339,7 @@ namespace Repository.Pdv
                     html.AppendLine("Contato: " + pessoaConstato.Descricao);
                 }
             }
-            if (movimento.Modalidade != Models.Enum.MovimentoModalidade.Comanda && movimento.Modalidade != Models.Enum.MovimentoModalidade.Mesa)
+            if (movimento.Modalidade != (byte)Enumerador.Movimentacao.VendaModalidade.Comanda && movimento.Modalidade != (byte)Enumerador.Movimentacao.VendaModalidade.Mesa)
             {
                 html.AppendLine("Pedido: " + movimento.Codigo);
             }
@@ -404,7 +404,7 @@ namespace Repository.Pdv
                 // This changes the entity's Valor in place, so if the entity is tracked, a later
                 // save on the context would store it. The cash amount shown includes the change.
                 // Example: with a Valor of 20 and Troco of 30, it shows 50.
-                if (movimento.Troco > decimal.Zero && formaPag.FormaPagamento != null && formaPag.FormaPagamento.Tipo == Models.Enum.FormaPagamentoTipo.Dinheiro && movimento.Troco > formaPag.Valor)
+                if (movimento.Troco > decimal.Zero && formaPag.FormaPagamento != null && formaPag.FormaPagamento.Tipo == (byte)Enumerador.Financeiro.FormaPagamentoTipo.Dinheiro && movimento.Troco > formaPag.Valor)
                 {
                     formaPag.Valor += movimento.Troco;
                 }
@@ -416,7 +416,7 @@ namespace Repository.Pdv
             {
                 html.AppendLine("Troco R$ " + movimento.Troco.ToString("N"));
             }
-            else if (movimento.Modalidade == Models.Enum.MovimentoModalidade.Encomenda)
+            else if (movimento.Modalidade == (byte)Enumerador.Movimentacao.VendaModalidade.Encomenda)
             {
                 try
                 {
