@@ -113,8 +113,8 @@ namespace Repository.Movimentacao
 
                 // Advances are split by their Gerado flag. Only the RECEBIDO ones enter
                 // TotalAdiantamento and the balance.
-                var wTotalAdiantamentosRecebidos = wAdiantamentosCaixa.Where(f => f.Gerado.Equals(Movimento.AdiantamentoGerado.RECEBIDO)).Sum(s => s.TotalRecebido);
-                var wTotalAdiantamentosGerados = wAdiantamentosCaixa.Where(f => f.Gerado.Equals(Movimento.AdiantamentoGerado.GERADO)).Sum(s => s.TotalRecebido);
+                var wTotalAdiantamentosRecebidos = wAdiantamentosCaixa.Where(f => f.Gerado == (byte)Movimento.AdiantamentoGerado.RECEBIDO).Sum(s => s.TotalRecebido);
+                var wTotalAdiantamentosGerados = wAdiantamentosCaixa.Where(f => f.Gerado == (byte)Movimento.AdiantamentoGerado.GERADO).Sum(s => s.TotalRecebido);
 
                 // Advances tied to other sessions are summed regardless of flag, and the whole
                 // amount is subtracted from the balance.

@@ -524,6 +524,10 @@ namespace ViewModels.Movimentacao
         public string FormaPagamento { get; set; }
         public decimal Total { get; set; }
         public decimal TotalRecebido { get; set; }
+        /// <summary>
+        /// Movimento.AdiantamentoGerado: 0 generated (sale still open), 1 received.
+        /// </summary>
+        public byte Gerado { get; set; }
         public byte Situacao { get; set; }
         public byte Modalidade { get; set; }
         public string UsuarioOutroCaixa { get; set; }
