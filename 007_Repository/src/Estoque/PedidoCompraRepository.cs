@@ -607,7 +607,7 @@ namespace Repository.Estoque
                     return result;
                 }
 
-                var noteFile = Imagem.CaminhoToBase64(file);
+                var noteFile = Library.Utils.Imagem.CaminhoToBase64(file);
                 var fileName = nomeArquivo + ".pdf";
                 // The file is uploaded as base64 first. The token returned by the upload is what
                 // attaches the PDF to the message.

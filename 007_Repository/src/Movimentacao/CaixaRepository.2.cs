@@ -360,7 +360,7 @@ namespace Repository.Movimentacao
 
                 // After a recalculation, the situation is set to "everything matches" regardless
                 // of the differences just computed.
-                caixa.Situacao = (byte)EnumCaixaSituacao.TudoBate;
+                caixa.Situacao = (byte)Enumerador.Financeiro.ConferenciaCaixaSituacao.OkRecalculado;
                 caixa.CaixaRecalculado = true;
                 caixa.RecalcularCaixa = false;
 

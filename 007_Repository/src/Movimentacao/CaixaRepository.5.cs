@@ -204,7 +204,6 @@ namespace Repository.Movimentacao
                             ContaFinanceiraDestinoID = caixa.ContaFinanceiroDestinoID.Value,
                             ContaFinanceiraDestinoNome = caixa.ContaFinanceiroDestino.Nome,
                             UsuarioAutorizadoID = usuario.Id,
-                            UsuarioCriarID = usuario.Id,
                             Valor = entradaDinheiro,
                             EmpresaID = usuario.EmpresaID,
                             CaixaID = caixa.ID

@@ -192,7 +192,7 @@ namespace Repository.Movimentacao
                         item.Valor = item.Valor + wValorInicio.ValorInicio;
                     }
 
-                    if (item.Tipo == Models.Financeiro.FormaPagamento.TIPO_FINANCEIRO.DINHEIRO)
+                    if (item.Tipo == (byte)Models.Financeiro.FormaPagamento.TIPO_FINANCEIRO.DINHEIRO)
                     {
                         item.Valor -= wResult.Result.TotalSangrias;
                         item.Valor += wResult.Result.TotalSuprimentos;
@@ -409,7 +409,7 @@ namespace Repository.Movimentacao
                 {
                     // Only concluded sales count. Rows are keyed by emission hour (0 to 23)
                     // together with sales channel, so one hour can produce several rows.
-                    wResult.Result.PedidosPorHora = wMovimentosVendas.Where(w => w.Situacao == Movimento.SituacaoENUM.Concluido).GroupBy(x => new { x.Emissao.Hour, x.Modalidade }).Select(x => new PosicaoCaixaPedidosPorHoraViewModel
+                    wResult.Result.PedidosPorHora = wMovimentosVendas.Where(w => w.Situacao == (byte)Movimento.SituacaoENUM.Concluido).GroupBy(x => new { x.Emissao.Hour, x.Modalidade }).Select(x => new PosicaoCaixaPedidosPorHoraViewModel
                     {
                         Hora = x.Key.Hour,
                         Modalidade = x.Key.Modalidade,
@@ -423,7 +423,7 @@ namespace Repository.Movimentacao
 
                 if (filtros.ExibirPorModalidade)
                 {
-                    wResult.Result.PedidosPorModalidade = wMovimentosVendas.Where(w => w.Situacao == Movimento.SituacaoENUM.Concluido).GroupBy(x => x.Modalidade).Select(x => new PosicaoCaixaPedidosPorHoraViewModel
+                    wResult.Result.PedidosPorModalidade = wMovimentosVendas.Where(w => w.Situacao == (byte)Movimento.SituacaoENUM.Concluido).GroupBy(x => x.Modalidade).Select(x => new PosicaoCaixaPedidosPorHoraViewModel
                     {
                         Modalidade = x.Key,
                         Total = x.Sum(t => t.Total)
@@ -445,7 +445,7 @@ namespace Repository.Movimentacao
                     {
                         // Only this breakdown restricts items to concluded sales. The two below
                         // use every item returned.
-                        wResult.Result.ItensPorCategoria = wItens.Where(w => w.Situacao == Movimento.SituacaoENUM.Concluido).GroupBy(x => x.Item).Select(x => new PosicaoCaixaProdutoViewModel
+                        wResult.Result.ItensPorCategoria = wItens.Where(w => w.Situacao == (byte)Movimento.SituacaoENUM.Concluido).GroupBy(x => x.Item).Select(x => new PosicaoCaixaProdutoViewModel
                         {
                             Produto = x.Key.Nome,
                             Quantidade = x.Sum(t => t.Qde),

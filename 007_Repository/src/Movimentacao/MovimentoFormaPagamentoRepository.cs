@@ -27,8 +27,8 @@ namespace Repository.Movimentacao
 			// CaixaAdiantamentoGUID and count while still open as well as confirmed.
 			return context.MovimentoFormaPagamento
 				.AsNoTracking()
-				.Where(f => f.FormaPagamentoID == formaPagamentoId && ((f.CaixaAdiantamentoGUID == null && f.Movimento.CaixaID != null && f.Movimento.CaixaID.Value == caixaId && f.Movimento.Situacao == Movimento.MovimentoSituacao.Confirmado)
-					|| (f.CaixaAdiantamentoGUID != null && f.CaixaAdiantamentoGUID.Value == caixaGuid && (f.Movimento.Situacao == Movimento.MovimentoSituacao.EmAberto || f.Movimento.Situacao == Movimento.MovimentoSituacao.Confirmado))))
+				.Where(f => f.FormaPagamentoID == formaPagamentoId && ((f.CaixaAdiantamentoGUID == null && f.Movimento.CaixaID != null && f.Movimento.CaixaID.Value == caixaId && f.Movimento.Situacao == (byte)Movimento.SituacaoMovimento.Confirmado)
+					|| (f.CaixaAdiantamentoGUID != null && f.CaixaAdiantamentoGUID.Value == caixaGuid && (f.Movimento.Situacao == (byte)Movimento.SituacaoMovimento.Pendente || f.Movimento.Situacao == (byte)Movimento.SituacaoMovimento.Confirmado))))
 				.Select(s => new PosicaoCaixaMovimentacaoPorFormaPagamentoViewModel
 				{
 					Codigo = s.Movimento.Codigo,

@@ -70,13 +70,13 @@ namespace Repository.Movimentacao
                     {
                         DocumentoMovimento documentoMovimento = context.DocumentoMovimento.FirstOrDefault(f => f.MovimentoID == movimento.ID);
 
-                        if (documentoMovimento != null && documentoMovimento.Documento.Situacao == (byte)ViewModels.Cadastros.Enumeradores.DocumentoSituacaoViewModel.Autorizado)
+                        if (documentoMovimento != null && documentoMovimento.Documento.Situacao == (byte)Enumerador.Fiscal.DocumentoDFESituacao.Autorizado)
                             throw new Exception("Esse movimento esta relacionado a um documento fiscal autorizado, por isso não é permitido cancelar!");
                     }
 
                     // Status is set to 6 alongside Situacao so both fields mark the order as
                     // cancelled.
-                    movimento.Situacao = (byte)ViewModels.Movimentacao.Enumeradores.SituacaoViewModel.Cancelado;
+                    movimento.Situacao = (byte)Enumerador.Movimentacao.VendaSituacao.Cancelada;
                     movimento.Status = (byte)6;
                     movimento.Cancelamento = configuracoes.Data;
 
@@ -108,7 +108,7 @@ namespace Repository.Movimentacao
                         // In the AguardandoExecucao mode, one task is keyed by the order ID. In
                         // every other mode, there is one task per service item, keyed by the item
                         // ID.
-                        if (painelControle.PainelControleMovimentacao.OrdemServicoKanbanProcesso == (byte)ViewModels.Configuracao.Enumeradores.PainelControleMovimentacaoOrdemServicoKanbanProcessoViewModel.AguardandoExecucao)
+                        if (painelControle.PainelControleMovimentacao.OrdemServicoKanbanProcesso == (byte)Enumerador.Configuracao.OrdemServicoKanbanProcesso.PorOrdemServico)
                         {
                             Models.Crm.Tarefa tarefa = context.Tarefa.FirstOrDefault(x => x.EmpresaID == usuario.EmpresaID && x.FluxoTrabalhoID == painelControle.PainelControleMovimentacao.OrdemServicoFluxoTrabalhoID && x.IntegracaoID == movimento.ID);
                             if (tarefa != null)
@@ -118,7 +118,7 @@ namespace Repository.Movimentacao
                         {
                             // Only items whose Item.Tipo is Servico can carry a task; product
                             // lines are ignored.
-                            foreach (Models.Movimentacao.MovimentoItem servico in movimento.MovimentoItem.Where(x => x.Item.Tipo == (byte)ViewModels.Movimentacao.Enumeradores.ItemTipoViewModel.Servico))
+                            foreach (Models.Movimentacao.MovimentoItem servico in movimento.MovimentoItem.Where(x => x.Item.Tipo == (byte)Enumerador.Movimentacao.ItemTipo.Servico))
                             {
                                 Models.Crm.Tarefa tarefa = context.Tarefa.FirstOrDefault(x => x.EmpresaID == usuario.EmpresaID && x.FluxoTrabalhoID == painelControle.PainelControleMovimentacao.OrdemServicoFluxoTrabalhoID && x.IntegracaoID == servico.ID);
                                 if (tarefa != null)

@@ -1,6 +1,7 @@
 using Infra.Resource;
 using Models;
 using Models.Pdv;
+using Models.Seguranca;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
