@@ -97,5 +97,11 @@ namespace Enumerador.Movimentacao
         ClubePontos = 38,
         [Description("Eu Falo")]
         EuFalo = 39,
+		[Description("Cashback CPF")]
+		CashbackCPF = 40,
+		[Description("Fidelidade CCC CPF")]
+		FidelidadeCCCCPF = 41,
+		[Description("Aler")]
+		Aler = 42,
     }
 }

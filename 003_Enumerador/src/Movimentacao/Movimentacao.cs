@@ -224,6 +224,7 @@ namespace Enumerador.Movimentacao
         [Description("iPOS Call Center")] iPOSCallCenter = 2,
         [Description("iPOS Mobile")] iPOSMobile = 3,
         [Description("MarketPlace")] MarketPlace = 4,
+        [Description("NF-e")] NFe = 5,
     }
 
     /// <summary>

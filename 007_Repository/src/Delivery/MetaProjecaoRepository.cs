@@ -253,12 +253,12 @@ namespace Repository.Delivery
             }
             else
             {
-                if (filtro == (int)Enumerador.dbo.MetaProjecaoFiltro.valorTotal
-                    || filtro == (int)Enumerador.dbo.MetaProjecaoFiltro.valorTotalMarketPlace)
+                if (filtro == (int)Enumerador.dbo.MetaProjecaoFiltro.Faturamento
+                    || filtro == (int)Enumerador.dbo.MetaProjecaoFiltro.Marketplace)
                     selectData = "CAST(@dataInicio AS DATE) Data, SUM(M.Total) Total, SUM(M.Total) TotalVenda";
-                else if (filtro == (int)Enumerador.dbo.MetaProjecaoFiltro.quantidadePedidos)
+                else if (filtro == (int)Enumerador.dbo.MetaProjecaoFiltro.Atendimento)
                     selectData = "CAST(@dataInicio AS DATE) Data, CAST(COUNT(M.ID) AS MONEY) Total, SUM(M.Total) TotalVenda";
-                else if (filtro == (int)Enumerador.dbo.MetaProjecaoFiltro.ticketMedio)
+                else if (filtro == (int)Enumerador.dbo.MetaProjecaoFiltro.Ticket_Medio)
                     selectData = "CAST(@dataInicio AS DATE) Data, SUM(M.Total) / COUNT(M.ID) Total, SUM(M.Total) TotalVenda, CAST(COUNT(M.ID) AS MONEY) TotalAtendimento";
                 groupByData = "";
                 orderBy = "E.Nome";
@@ -713,7 +713,7 @@ namespace Repository.Delivery
                     sub.TendenciaAtendimento = (realizado.TotalAtendimento / diasUltimoMes) * DateTime.DaysInMonth(planejado.Data.Value.Year, planejado.Data.Value.Month);
                     sub.TendenciaFaturamento = (realizado.TotalVenda / diasUltimoMes) * DateTime.DaysInMonth(planejado.Data.Value.Year, planejado.Data.Value.Month);
 
-                    if (metaProjecao.Filtro == (byte)Enumerador.dbo.MetaProjecaoFiltro.ticketMedio)
+                    if (metaProjecao.Filtro == (byte)Enumerador.dbo.MetaProjecaoFiltro.Ticket_Medio)
                     {
                         // For average ticket, the trend is projected revenue over projected order
                         // count. Example: 9000 / 300 = 30.

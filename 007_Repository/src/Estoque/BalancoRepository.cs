@@ -943,7 +943,7 @@ namespace Repository.Estoque
 
                     foreach (var estoque in estoques)
                     {
-                        estoque.Situacao = (byte)MovimentoStatus.Cancelado;
+                        estoque.Situacao = (byte)Enumerador.Estoque.EstoqueSituacao.Cancelado;
                     }
 
                     context.SaveChangesBasic();
@@ -1265,7 +1265,7 @@ namespace Repository.Estoque
 
                 EventoLogRepository repositoryEventoLog = new EventoLogRepository(context);
                 string titulo = string.Format("Balanço: {0}", balanco.ID);
-                repositoryEventoLog.Salvar(balanco.EmpresaID, titulo, InnerException.Exception(ex, true));
+                repositoryEventoLog.Salvar(balanco.EmpresaID, titulo, InnerException.Exception(ex, true), 0);
             }
 
             return result;

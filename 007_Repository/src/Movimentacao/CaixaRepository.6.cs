@@ -87,7 +87,7 @@ namespace Repository.Movimentacao
                     var pagamento = new Pagamento()
                     {
                         EmpresaID = usuario.EmpresaID,
-                        Situacao = (byte)Models.Financeiro.PaymentSituation.Approved,
+                        Situacao = (byte)Models.Financeiro.Pagamento.Situacoes.Pago,
                         UsuarioAutorizacaoID = usuario.Id,
                         UsuarioCriouID = usuario.Id,
                         DataAutorizacao = conta.Emissao,
@@ -99,7 +99,7 @@ namespace Repository.Movimentacao
                     pagamentoItem.ContaID = conta.ID;
                     pagamentoItem.Total = conta.Total;
                     pagamentoItem.Recebido = conta.Total;
-                    pagamentoItem.Situacao = (byte)Models.Financeiro.PaymentSituation.Approved;
+                    pagamentoItem.Situacao = (byte)Models.Financeiro.Pagamento.Situacoes.Pago;
                     pagamento.PagamentoItem.Add(pagamentoItem);
                     context.Pagamento.Add(pagamento);
                     // This save assigns pagamento.ID, which the ContaPagamento record below refers

@@ -286,18 +286,18 @@ namespace Repository.Movimentacao
                         return response;
 
                     // Percentual
-                    if (cupom.TipoDesconto == (byte)CupomViewModel.Tipo.Percentual)
+                    if (cupom.TipoDesconto == (byte)Enumerador.Movimentacao.CupomTipoDesconto.Percentual)
                     {
                         if (cupom.Desconto > 0)
                             response.Result = ((parametros.Total) * cupom.Desconto / 100);
                     }
                     // Real
-                    else if (cupom.TipoDesconto == (byte)CupomViewModel.Tipo.Real)
+                    else if (cupom.TipoDesconto == (byte)Enumerador.Movimentacao.CupomTipoDesconto.Valor)
                     {
                         response.Result = cupom.Desconto;
                     }
                     // Frete gratis, o valor do cupom vai ser o valor do frete
-                    else if (cupom.TipoDesconto == (byte)CupomViewModel.Tipo.Frete)
+                    else if (cupom.TipoDesconto == (byte)Enumerador.Movimentacao.CupomTipoDesconto.Frete)
                     {
                         response.Result = parametros.Frete;
                     }

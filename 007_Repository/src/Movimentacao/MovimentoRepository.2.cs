@@ -133,7 +133,7 @@ namespace Repository.Movimentacao
 
                     // NF-e sales follow the operation's setting for generating receivables; other
                     // origins skip them only when a sync payload marks NaoGeraFinanceiro.
-                    if (movimento.Origem == (byte)Business.Entities.Movimentacao.Movimento.MovimentoOrigemTipo.NFe &&
+                    if (movimento.Origem == (byte)Enumerador.Movimentacao.VendaOrigem.NFe &&
                         movimento.OperacaoID.HasValue)
                     {
                         var operacao = context.Operacao.FirstOrDefault(f => f.ID == movimento.OperacaoID.Value);
@@ -143,7 +143,7 @@ namespace Repository.Movimentacao
                             gerarFinanceiro = operacao.ERPVendaGeraFinanceiro;
                         }
                     }
-                    else if (movimento.Origem != (byte)Business.Entities.Movimentacao.Movimento.MovimentoOrigemTipo.NFe &&
+                    else if (movimento.Origem != (byte)Enumerador.Movimentacao.VendaOrigem.NFe &&
                         sincronizacao && movimento.NaoGeraFinanceiro.HasValue && movimento.NaoGeraFinanceiro.Value)
                     {
                         gerarFinanceiro = false;
@@ -172,7 +172,7 @@ namespace Repository.Movimentacao
                                     throw new Exception($"Forma de Pagamento não encontrado");
                                 }
 
-                                if (formaPagamento.Tipo == (byte)Business.Entities.Financeiro.Enumerator.FormaPagamentoTipoEnum.Dinheiro)
+                                if (formaPagamento.Tipo == (byte)Enumerador.Financeiro.FormaPagamentoTipo.Dinheiro)
                                 {
                                     var diferenca = totalFormaPagamentos - movimento.Total;
 
@@ -455,7 +455,7 @@ namespace Repository.Movimentacao
                                         }
                                     }
 
-                                    eventoComanda.Situacao = (byte)Business.Entities.Evento.Evento.EventoSituacaoEnum.Finalizado;
+                                    eventoComanda.Situacao = (byte)Enumerador.Evento.EventoSituacao.Encerrado;
                                 }
                             }
                         }
@@ -478,16 +478,16 @@ namespace Repository.Movimentacao
                             var marketPedido = context.MarketPlacePedido.FirstOrDefault(f => f.MovimentoID == movimento.ID);
                             if (marketPedido != null)
                             {
-                                marketPedido.Situacao = (byte)Business.Entities.MarketPlace.MarketPlacePedido.MarketPlacePedidoSituacaoEnum.PedidoConcluido;
+                                marketPedido.Situacao = (byte)Enumerador.Movimentacao.MarketPlacePedidoSituacao.Entregue;
                             }
                         }
 
                         if (movimento.MarketPlaceTipo == (byte)Movimento.MovimentoMarketPlaceTipoEnum.IntegracaoAiqfome)
                         {
                             var marketPedido = context.MarketPlacePedido.FirstOrDefault(f => f.MovimentoID == movimento.ID);
-                            if (marketPedido != null && marketPedido.Situacao != (byte)Business.Entities.MarketPlace.MarketPlacePedido.MarketPlacePedidoSituacaoEnum.Cancelado && marketPedido.Situacao != (byte)Business.Entities.MarketPlace.MarketPlacePedido.MarketPlacePedidoSituacaoEnum.PedidoConcluido)
+                            if (marketPedido != null && marketPedido.Situacao != (byte)Enumerador.Movimentacao.MarketPlacePedidoSituacao.Cancelado && marketPedido.Situacao != (byte)Enumerador.Movimentacao.MarketPlacePedidoSituacao.Entregue)
                             {
-                                marketPedido.Situacao = (byte)Business.Entities.MarketPlace.MarketPlacePedido.MarketPlacePedidoSituacaoEnum.PedidoConcluido;
+                                marketPedido.Situacao = (byte)Enumerador.Movimentacao.MarketPlacePedidoSituacao.Entregue;
                             }
                         }
 
@@ -497,9 +497,9 @@ namespace Repository.Movimentacao
                             if (marketPedido != null)
                             {
                                 if (marketPedido.AtendimentoTipo == (byte)Models.Movimentacao.MarketPlacePedido.AtendimentoTipoEnum.Delivery &&
-                                    marketPedido.Situacao == (byte)Business.Entities.MarketPlace.MarketPlacePedido.MarketPlacePedidoSituacaoEnum.Pronto)
+                                    marketPedido.Situacao == (byte)Enumerador.Movimentacao.MarketPlacePedidoSituacao.Pedido_Pronto)
                                 {
-                                    marketPedido.Situacao = (byte)Business.Entities.MarketPlace.MarketPlacePedido.MarketPlacePedidoSituacaoEnum.PedidoConcluido;
+                                    marketPedido.Situacao = (byte)Enumerador.Movimentacao.MarketPlacePedidoSituacao.Entregue;
                                 }
                             }
                         }
@@ -527,10 +527,10 @@ namespace Repository.Movimentacao
                             // check runs afterwards, an active Aler program overrides this one,
                             // and Aler applies even with no CPF/CNPJ on the sale.
                             var marketPlaceCashback = context.MarketPlace.FirstOrDefault(f =>
-                                    (f.Tipo == (byte)Business.Entities.Fidelidade.MarketPlace.MarketPlaceTipoEnum.CashbackCPF ||
-                                    f.Tipo == (byte)Business.Entities.Fidelidade.MarketPlace.MarketPlaceTipoEnum.FidelidadeCCCCPF ||
-                                    f.Tipo == (byte)Business.Entities.Fidelidade.MarketPlace.MarketPlaceTipoEnum.AiQFome ||
-                                    f.Tipo == (byte)Business.Entities.Fidelidade.MarketPlace.MarketPlaceTipoEnum.IFood) && 
+                                    (f.Tipo == (byte)Enumerador.Movimentacao.MarketPlaceTipo.CashbackCPF ||
+                                    f.Tipo == (byte)Enumerador.Movimentacao.MarketPlaceTipo.FidelidadeCCCCPF ||
+                                    f.Tipo == (byte)Enumerador.Movimentacao.MarketPlaceTipo.Aiqfome ||
+                                    f.Tipo == (byte)Enumerador.Movimentacao.MarketPlaceTipo.Ifood) && 
                                     f.Ativo
                             );
                             if (marketPlaceCashback != null)
@@ -541,7 +541,7 @@ namespace Repository.Movimentacao
                         }
 
                         //Cashback Cartão ALER
-                        var marketPlaceAler = context.MarketPlace.FirstOrDefault(f => f.Tipo == (byte)Business.Entities.Fidelidade.MarketPlace.MarketPlaceTipoEnum.Aler && f.Ativo);
+                        var marketPlaceAler = context.MarketPlace.FirstOrDefault(f => f.Tipo == (byte)Enumerador.Movimentacao.MarketPlaceTipo.Aler && f.Ativo);
                         if (marketPlaceAler != null)
                         {
                             entity.IntegracaoAplicativoCashback = true;
@@ -559,7 +559,7 @@ namespace Repository.Movimentacao
 
                             foreach (var estoque in estoques)
                             {
-                                estoque.Situacao = (byte)Business.Entities.Movimentacao.Estoque.EstoqueSituacaoEnum.Cancelado;
+                                estoque.Situacao = (byte)Enumerador.Estoque.EstoqueSituacao.Cancelado;
                             }
                         }
                     }

@@ -352,7 +352,7 @@ namespace Repository.Pdv
             {
                 // Fractional items show three decimals. Whole-unit items are rounded up, so 2.1
                 // shows as 3.
-                var qtd = item.Item.QuantidadeFracionada ? string.Format("{0:#,0.000}", item.Qde) : item.Qde.ToIntRoundUp().ToString();
+                var qtd = item.Item.QuantidadeFracionada ? string.Format("{0:#,0.000}", item.Qde) : Monetario.ToIntRoundUp(item.Qde).ToString();
                 html.AppendLine($"{item.Item.Codigo} - {item.Item.Nome} => {item.ValorFormatado} x {qtd} = {item.ValorTotalFormatado}");
             }
             html.AppendLine(Environment.NewLine);
@@ -506,7 +506,7 @@ namespace Repository.Pdv
             html.AppendLine(wpp.SingleSep());
             foreach (var item in orcamento.OrcamentoItem)
             {
-                var qtd = item.Item.QuantidadeFracionada ? string.Format("{0:#,0.000}", item.Qde) : item.Qde.ToIntRoundUp().ToString();
+                var qtd = item.Item.QuantidadeFracionada ? string.Format("{0:#,0.000}", item.Qde) : Monetario.ToIntRoundUp(item.Qde).ToString();
                 html.AppendLine($"{item.Item.Codigo} - {item.Item.Nome} => {item.Valor.ToString("N")} x {qtd} = {item.ValorTotal.ToString("N")}");
             }
             html.AppendLine(Environment.NewLine);
