@@ -103,5 +103,57 @@ namespace Enumerador.Movimentacao
 		FidelidadeCCCCPF = 41,
 		[Description("Aler")]
 		Aler = 42,
+		[Description("Pedix")]
+		Pedix = 43,
+		[Description("Neem O")]
+		NeemO = 44,
+		[Description("Quero Quero V3")]
+		QueroQueroV3 = 45,
+		[Description("Flip Delivery")]
+		FlipDelivery = 46,
+		[Description("Flip Truck")]
+		FlipTruck = 47,
+		[Description("Flip Bike")]
+		FlipBike = 48,
+		[Description("Zona Sul")]
+		ZonaSul = 49,
+		[Description("Ninja Pop")]
+		NinjaPop = 50,
+		[Description("CSCFood")]
+		CSCFood = 51,
+		[Description("Take Eat")]
+		TakeEat = 52,
+		[Description("Inhloga")]
+		Inhloga = 53,
+		[Description("So Cardapio")]
+		SoCardapio = 54,
+		[Description("Kerftta")]
+		Kerftta = 55,
+		[Description("CHCDelivery")]
+		CHCDelivery = 56,
+		[Description("Race Entrega")]
+		RaceEntrega = 57,
+		[Description("Consumato")]
+		Consumato = 58,
+		[Description("Clube Delivery")]
+		ClubeDelivery = 59,
+		[Description("Dijk Software")]
+		DijkSoftware = 60,
+		[Description("Saipos Delivery")]
+		SaiposDelivery = 61,
+		[Description("Sem Parar Delivery")]
+		SemPararDelivery = 62,
+		[Description("Tuamaeaguenta")]
+		Tuamaeaguenta = 63,
+		[Description("Olika")]
+		Olika = 64,
+		[Description("Dekko")]
+		Dekko = 65,
+		[Description("Zdrops")]
+		Zdrops = 66,
+		[Description("Lanro Via V3")]
+		LanroViaV3 = 67,
+		[Description("Easydrop")]
+		Easydrop = 68,
     }
 }

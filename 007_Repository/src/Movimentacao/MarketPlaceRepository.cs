@@ -108,7 +108,7 @@ namespace Repository.Movimentacao
                 // Validation is a chain keyed on Tipo; the first failing rule sets Message and
                 // returns with Success still false, so the caller sees exactly one missing field
                 // at a time. Types with no branch here pass with only the establishment check.
-                if (marketPlace.Tipo == (byte)MarketPlaceTipo.IFood)
+                if (marketPlace.Tipo == (byte)Enumerador.Movimentacao.MarketPlaceTipo.Ifood)
                 {
                     // When NovaApi is true neither user nor password is required, so the inner
                     // password test repeating !NovaApi never changes the outcome.
@@ -194,7 +194,7 @@ namespace Repository.Movimentacao
                 {
                     if (string.IsNullOrEmpty(marketPlace.Token)) { res.Message = "Campo Token Obrigatório"; return res; }
                 }
-                else if (marketPlace.Tipo == (byte)MarketPlaceTipo.Jota)
+                else if (marketPlace.Tipo == (byte)Enumerador.Movimentacao.MarketPlaceTipo.JotaJa)
                 {
                     if (string.IsNullOrEmpty(marketPlace.Usuario)) { res.Message = "Campo Usuário Obrigatório"; return res; }
                     if (string.IsNullOrEmpty(marketPlace.Senha)) { res.Message = "Campo Senha Obrigatório"; return res; }
@@ -232,7 +232,7 @@ namespace Repository.Movimentacao
                     if (string.IsNullOrEmpty(marketPlace.Usuario)) { res.Message = "Campo Email Obrigatório"; return res; }
                     if (string.IsNullOrEmpty(marketPlace.Token)) { res.Message = "Campo Token Obrigatório"; return res; }
                 }
-                else if (marketPlace.Tipo == (byte)MarketPlaceTipo.Ubereats)
+                else if (marketPlace.Tipo == (byte)Enumerador.Movimentacao.MarketPlaceTipo.UberEats)
                 {
                     // For this type MerchandId holds the company code and Usuario holds the store
                     // code.
@@ -244,7 +244,7 @@ namespace Repository.Movimentacao
                 {
                     if (string.IsNullOrEmpty(marketPlace.Senha)) { res.Message = "Campo Token Obrigatório"; return res; }
                 }
-                else if (marketPlace.Tipo == (byte)MarketPlaceTipo.ICard)
+                else if (marketPlace.Tipo == (byte)Enumerador.Movimentacao.MarketPlaceTipo.iCardDigital)
                 {
                     //Nosso Login fixo.
                     marketPlace.Token = "<ICARD_TOKEN>"; 
@@ -498,7 +498,7 @@ namespace Repository.Movimentacao
                                                             && x.ID != 15
                                                             && x.ID != 38
                                                             && x.ID != (byte)MarketPlaceTipo.DijkSoftware
-                                                            && x.ID != (byte)MarketPlaceTipo.Ubereats
+                                                            && x.ID != (byte)Enumerador.Movimentacao.MarketPlaceTipo.UberEats
                                                             && x.ID != (byte)MarketPlaceTipo.Easydrop
                                                             && x.ID != (byte)MarketPlaceTipo.SoCardapio
                                                             && x.ID != (byte)MarketPlaceTipo.Kerftta
