@@ -1,4 +1,6 @@
 using NFe.Classes.Informacoes;
+using NFe.Classes.Informacoes.Pagamento;
+using NFe.Classes.Informacoes.Total;
 using ViewModel = ViewModels.Cadastro;
 using Models.dbo;
 using Models.Fiscal;

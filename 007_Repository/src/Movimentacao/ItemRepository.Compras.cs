@@ -1,12 +1,15 @@
 using Infra.Resource;
 using Models.Movimentacao;
 using System;
+using System.Collections.Generic;
+using System.Data.Entity;
 using System.Linq;
 
 namespace Repository.Movimentacao
 {
     /// <summary>
-    /// Item cost and supplier price rules that the production, purchase and item screens call.
+    /// Item cost, supplier price and item lookups that the production, purchase, XML import and
+    /// item screens call.
     /// </summary>
     public partial class ItemRepository : GenericRepository<Item>
     {
@@ -58,6 +61,24 @@ namespace Repository.Movimentacao
             return context.ItemFornecedorPrecoDiferencial.AsNoTracking()
                 .Where(w => fornecedores.Contains(w.ItemFornecedorID) && w.Inicio <= data && (w.Fim == null || w.Fim.Value >= dia))
                 .OrderByDescending(o => o.Inicio).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The supplier links (with their items) of the company's items that carry this supplier
+        /// product code.
+        /// </summary>
+        public List<ItemFornecedor> ObterPorFornecedor(string codigoFornecedor, long fornecedorId, int empresaId)
+        {
+            return context.ItemFornecedor.Include(i => i.Item)
+                .Where(w => w.FornecedorID == fornecedorId && w.FornecedorCodigo == codigoFornecedor && w.Item.EmpresaID == empresaId).ToList();
+        }
+
+        /// <summary>
+        /// The company's item with exactly this name, or null.
+        /// </summary>
+        public Item ObterPorNome(string nome, int empresaId)
+        {
+            return context.Item.FirstOrDefault(f => f.EmpresaID == empresaId && f.Nome == nome);
         }
     }
 }
