@@ -20,7 +20,8 @@ namespace Enumerador.Patrimonio
         [Description("Cliente")] Cliente = 1,
         [Description("Colaborador")] Colaborador = 2,
         [Description("Ambiente/Colaborador")] AmbienteColaborador = 3,
-        [Description("Mudança")] Mudanca = 4,
+        [Description("Físico")] Fisico = 4,
+        [Description("Mudança")] Mudanca = 5,
     }
 
     /// <summary>
