@@ -21,6 +21,7 @@ using NFe.Classes.Informacoes;
 using Image = System.Drawing.Image;
 using System.Drawing.Imaging;
 using System.Net.Http;
+using StackExchange.Redis;
 using NFe.Utils;
 using System.Xml.Serialization;
 using NFe.Classes;
