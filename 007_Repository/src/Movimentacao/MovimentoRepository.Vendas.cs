@@ -259,5 +259,127 @@ namespace Repository.Movimentacao
                 }
             }
         }
+
+        /// <summary>
+        /// Service orders (Modalidade OrdemServico) of the establishment issued in the day range,
+        /// cancelled and reversed ones left out, with their lines, items and commissions.
+        /// </summary>
+        public List<Movimento> GetOrdemServicoPeriodoPorEmissao(DateTime inicio, DateTime fim, int empresaId, long estabelecimentoId)
+        {
+            var cancelada = (byte)Enumerador.Movimentacao.VendaSituacao.Cancelada;
+            var estornada = (byte)Enumerador.Movimentacao.VendaSituacao.Estornada;
+            return PorEmissao(OrdensServico(empresaId, estabelecimentoId), inicio.Date, DiaInteiro(fim)).Where(x => x.Situacao != cancelada && x.Situacao != estornada).ToList();
+        }
+
+        /// <summary>
+        /// Like GetOrdemServicoPeriodoPorEmissao, closed (Encerrada) orders only.
+        /// </summary>
+        public List<Movimento> GetOrdemServicoPeriodoPorEmissaoEncerrado(DateTime inicio, DateTime fim, int empresaId, long estabelecimentoId)
+        {
+            var encerrada = (byte)Enumerador.Movimentacao.VendaSituacao.Encerrada;
+            return PorEmissao(OrdensServico(empresaId, estabelecimentoId), inicio.Date, DiaInteiro(fim)).Where(x => x.Situacao == encerrada).ToList();
+        }
+
+        /// <summary>
+        /// Open sales of the establishment issued in the day range, with lines, items and commissions.
+        /// </summary>
+        public List<Movimento> GetVendaPeriodoPorEmissaoAberto(DateTime inicio, DateTime fim, int empresaId, long estabelecimentoId)
+        {
+            var aberta = (byte)Enumerador.Movimentacao.VendaSituacao.Aberta;
+            return PorEmissao(VendasComItens(empresaId, estabelecimentoId), inicio.Date, DiaInteiro(fim)).Where(x => x.Situacao == aberta).ToList();
+        }
+
+        /// <summary>
+        /// Closed sales of the establishment issued between the two instants, times included.
+        /// </summary>
+        public List<Movimento> GetVendaPeriodoPorEmissaoEncerradaComHora(DateTime inicio, DateTime fim, int empresaId, long estabelecimentoId)
+        {
+            var encerrada = (byte)Enumerador.Movimentacao.VendaSituacao.Encerrada;
+            return PorEmissao(VendasComItens(empresaId, estabelecimentoId), inicio, fim).Where(x => x.Situacao == encerrada).ToList();
+        }
+
+        private static DateTime DiaInteiro(DateTime fim)
+        {
+            return fim.Date.AddDays(1).AddMilliseconds(-3);
+        }
+
+        private static IQueryable<Movimento> PorEmissao(IQueryable<Movimento> movimentos, DateTime inicio, DateTime fim)
+        {
+            return movimentos.Where(x => x.Emissao >= inicio && x.Emissao <= fim);
+        }
+
+        private IQueryable<Movimento> VendasComItens(int empresaId, long estabelecimentoId)
+        {
+            return Vendas(empresaId).Include(i => i.MovimentoItem.Select(s => s.Item)).Include(i => i.MovimentoComissao)
+                .Where(x => x.EstabelecimentoID == estabelecimentoId);
+        }
+
+        private IQueryable<Movimento> OrdensServico(int empresaId, long estabelecimentoId)
+        {
+            var ordemServico = (byte)Enumerador.Movimentacao.VendaModalidade.OrdemServico;
+            return VendasComItens(empresaId, estabelecimentoId).Where(x => x.Modalidade == ordemServico);
+        }
+
+        /// <summary>
+        /// Records a new sale as open: stamps it and its lines and payments, takes the next code
+        /// when it has none, and adds it to the context. With validarPagamento, payments below the
+        /// total are refused; with atualizarEstoque, each product line takes its quantity out of
+        /// stock (a shortage throws unless venderSemEstoque); outside synchronization an empty
+        /// emission date becomes now. With salvar the context is saved.
+        /// </summary>
+        public void SalvarVenda(Movimento movimento, Usuario usuario, bool validarPagamento, bool atualizarEstoque, bool venderSemEstoque, bool sincronizacao, bool salvar, ViewModels.dbo.ConfiguracoesParametrosViewModel configuracoes)
+        {
+            var agora = DateTime.Now;
+            if (movimento.EmpresaID == 0)
+                movimento.EmpresaID = usuario.EmpresaID;
+            if (movimento.EstabelecimentoID == 0)
+                movimento.EstabelecimentoID = usuario.EstabelecimentoID;
+            if (movimento.GUID == Guid.Empty)
+                movimento.GUID = Guid.NewGuid();
+            movimento.Inclusao = agora;
+            movimento.Edicao = agora;
+            if (!sincronizacao && movimento.Emissao == DateTime.MinValue)
+                movimento.Emissao = agora;
+            if (string.IsNullOrEmpty(movimento.Codigo))
+                movimento.Codigo = GetProximoCodigo(movimento.EmpresaID).ToString();
+            movimento.Situacao = (byte)Enumerador.Movimentacao.VendaSituacao.Aberta;
+
+            if (validarPagamento && movimento.MovimentoFormaPagamento.Sum(s => s.Valor) < movimento.Total)
+                throw new Exception("Total das formas de pagamento menor que o total da venda");
+
+            short sequencial = 0;
+            foreach (var item in movimento.MovimentoItem)
+            {
+                if (item.GUID == Guid.Empty)
+                    item.GUID = Guid.NewGuid();
+                item.Inclusao = agora;
+                item.Edicao = agora;
+                sequencial++;
+                if (item.Sequencial == 0)
+                    item.Sequencial = sequencial;
+
+                if (atualizarEstoque)
+                {
+                    var produto = item.Item ?? context.Item.FirstOrDefault(f => f.ID == item.ItemID);
+                    AtualizaEstoqueDesativar(true, item.Qde, movimento, produto, item, null, usuario, venderSemEstoque);
+                }
+            }
+
+            foreach (var pagamento in movimento.MovimentoFormaPagamento)
+            {
+                if (pagamento.GUID == Guid.Empty)
+                    pagamento.GUID = Guid.NewGuid();
+                pagamento.Inclusao = agora;
+                pagamento.Edicao = agora;
+                if (pagamento.Total == 0)
+                    pagamento.Total = pagamento.Valor;
+            }
+
+            if (movimento.ID == 0)
+                context.Movimento.Add(movimento);
+
+            if (salvar)
+                context.SaveChanges(usuario);
+        }
     }
 }
