@@ -475,6 +475,14 @@ namespace Infra.Resource
             return "<IZZYGO_EMPRESA_HASH_KEY>" + guid.ToString().Replace("-", "").ToUpper();
         }
 
+        /// <summary>
+        /// Hash para Empresa SolvoLix
+        /// </summary>
+        public static string GetHashSolvoLixEmpresa(Guid guid)
+        {
+            return "<SOLVOLIX_EMPRESA_HASH_KEY>" + guid.ToString().Replace("-", "").ToUpper();
+        }
+
 
         /// <summary>
         /// Hash para Entrada do Cardápio Digital
