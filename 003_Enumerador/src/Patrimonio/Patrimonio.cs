@@ -21,6 +21,7 @@ namespace Enumerador.Patrimonio
         [Description("Colaborador")] Colaborador = 2,
         [Description("Ambiente/Colaborador")] AmbienteColaborador = 3,
         [Description("Físico")] Fisico = 4,
+        [Description("Mudança")] Mudanca = 5,
     }
 
     /// <summary>

@@ -1,14 +1,10 @@
-using Helper;
 using Infra;
 using Models;
 using Models.Movimentacao;
-using Repository.Cadastro;
 using Repository.Seguranca;
-using Repository.Servico;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using Cobranca.Biblioteca.Models;
 
 namespace Repository.Movimentacao
 {
@@ -16,7 +12,7 @@ namespace Repository.Movimentacao
     /// Repository for Item that also turns loaded items into anonymous objects ready for JSON
     /// serialization.
     /// </summary>
-    public class ItemRepository : GenericRepository<Item>
+    public partial class ItemRepository : GenericRepository<Item>
     {
         /// <summary>
         /// Base64 text of the default product picture. It is sent as-is in Imagem, with no

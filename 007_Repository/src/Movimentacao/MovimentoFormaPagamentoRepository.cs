@@ -27,8 +27,8 @@ namespace Repository.Movimentacao
 			// CaixaAdiantamentoGUID and count while still open as well as confirmed.
 			return context.MovimentoFormaPagamento
 				.AsNoTracking()
-				.Where(f => f.FormaPagamentoID == formaPagamentoId && ((f.CaixaAdiantamentoGUID == null && f.Movimento.CaixaID != null && f.Movimento.CaixaID.Value == caixaId && f.Movimento.Situacao == Movimento.MovimentoSituacao.Confirmado)
-					|| (f.CaixaAdiantamentoGUID != null && f.CaixaAdiantamentoGUID.Value == caixaGuid && (f.Movimento.Situacao == Movimento.MovimentoSituacao.EmAberto || f.Movimento.Situacao == Movimento.MovimentoSituacao.Confirmado))))
+				.Where(f => f.FormaPagamentoID == formaPagamentoId && ((f.CaixaAdiantamentoGUID == null && f.Movimento.CaixaID != null && f.Movimento.CaixaID.Value == caixaId && f.Movimento.Situacao == (byte)Movimento.SituacaoMovimento.Confirmado)
+					|| (f.CaixaAdiantamentoGUID != null && f.CaixaAdiantamentoGUID.Value == caixaGuid && (f.Movimento.Situacao == (byte)Movimento.SituacaoMovimento.Pendente || f.Movimento.Situacao == (byte)Movimento.SituacaoMovimento.Confirmado))))
 				.Select(s => new PosicaoCaixaMovimentacaoPorFormaPagamentoViewModel
 				{
 					Codigo = s.Movimento.Codigo,
@@ -54,7 +54,7 @@ namespace Repository.Movimentacao
 		public List<MovimentoFormaPagamento> GetPagamentosPorCaixasPorFormaPagamento(int empresaId, List<long> caixaId, int formaPagamentoId)
 		{
 			return context.MovimentoFormaPagamento
-				.Where(w => w.Movimento.EmpresaID == empresaId && w.FormaPagamentoID == formaPagamentoId && w.Movimento.Natureza == TellatroEnumerator.Natureza.Pagar && w.Movimento.CaixaID != null && caixaId.Contains(w.Movimento.CaixaID.Value))
+				.Where(w => w.Movimento.EmpresaID == empresaId && w.FormaPagamentoID == formaPagamentoId && w.Movimento.Natureza == (short)Enumerador.Movimentacao.MovimentoNatureza.Entrada && w.Movimento.CaixaID != null && caixaId.Contains(w.Movimento.CaixaID.Value))
 				.ToList();
 		}
 
@@ -259,7 +259,7 @@ namespace Repository.Movimentacao
 			// while advances count on their GUID alone.
 			return context.MovimentoFormaPagamento.Where(x => x.Movimento.EmpresaID == caixa.EmpresaID
 				&& x.Movimento.EstabelecimentoID == caixa.EstabelecimentoID.Value
-				&& x.Movimento.Natureza == Enumerador.TellatroEnumerator.Natureza.Pagar
+				&& x.Movimento.Natureza == (short)Enumerador.Movimentacao.MovimentoNatureza.Entrada
 				&& x.FormaPagamentoID == formapagamentoid
 				&& ((x.Movimento.CaixaID != null && x.Movimento.CaixaID.Value == caixa.ID && x.Movimento.UsuarioAutorizadoID != null)
 				|| (x.CaixaAdiantamentoGUID.HasValue && x.CaixaAdiantamentoGUID.Value == caixa.GUID))).ToList();

@@ -1,4 +1,3 @@
-using Business.Repositories.Financeiro;
 using Microsoft.AspNet.Identity;
 using Models.Movimentacao;
 using System;
@@ -12,10 +11,6 @@ using System.Linq.Expressions;
 using System.Transactions;
 using Infra.Resource;
 using Models.Seguranca;
-using CaixaDDDModel = Business.Entities.Movimentacao.Caixa;
-using Business.Entities.Financeiro;
-using OrdemProcessamentoDDDModel = Business.Entities.Movimentacao.OrdemProcessamento;
-using Business.Entities.Fidelidade;
 
 namespace Repository.Movimentacao
 {
@@ -23,7 +18,7 @@ namespace Repository.Movimentacao
     /// Repository for Movimento rows; this file holds the step that closes a sale and its side
     /// effects inside one database transaction.
     /// </summary>
-    public class MovimentoRepository : GenericRepository<Models.Movimentacao.Movimento>
+    public partial class MovimentoRepository : GenericRepository<Models.Movimentacao.Movimento>
     {
         /// <summary>
         /// Closes a sale for the user's company. Throws when the sale is missing, belongs to
@@ -31,7 +26,7 @@ namespace Repository.Movimentacao
         /// set, the emission date, the log entry, the cashback flags, the linked event and the
         /// marketplace order are left as they are.
         /// </summary>
-        public void VendaFechar(Movimento movimento, Models.Seguranca.Usuario usuario, byte caixaTipo = (byte)CaixaDDDModel.CaixaTipoEnum.EmUso, bool validarInformacoesGerarContas = true, bool sincronizacao = false, bool recalculaCaixa = false)
+        public void VendaFechar(Movimento movimento, Models.Seguranca.Usuario usuario, byte caixaTipo = (byte)Enumerador.Movimentacao.CaixaTipo.EmUso, bool validarInformacoesGerarContas = true, bool sincronizacao = false, bool recalculaCaixa = false)
         {
             // Every SaveChanges below runs inside this transaction, so a throw before Commit
             // leaves no partial payments, receivables or order changes behind.
@@ -138,7 +133,7 @@ namespace Repository.Movimentacao
 
                     // NF-e sales follow the operation's setting for generating receivables; other
                     // origins skip them only when a sync payload marks NaoGeraFinanceiro.
-                    if (movimento.Origem == (byte)Business.Entities.Movimentacao.Movimento.MovimentoOrigemTipo.NFe &&
+                    if (movimento.Origem == (byte)Enumerador.Movimentacao.VendaOrigem.NFe &&
                         movimento.OperacaoID.HasValue)
                     {
                         var operacao = context.Operacao.FirstOrDefault(f => f.ID == movimento.OperacaoID.Value);
@@ -148,7 +143,7 @@ namespace Repository.Movimentacao
                             gerarFinanceiro = operacao.ERPVendaGeraFinanceiro;
                         }
                     }
-                    else if (movimento.Origem != (byte)Business.Entities.Movimentacao.Movimento.MovimentoOrigemTipo.NFe &&
+                    else if (movimento.Origem != (byte)Enumerador.Movimentacao.VendaOrigem.NFe &&
                         sincronizacao && movimento.NaoGeraFinanceiro.HasValue && movimento.NaoGeraFinanceiro.Value)
                     {
                         gerarFinanceiro = false;
@@ -177,7 +172,7 @@ namespace Repository.Movimentacao
                                     throw new Exception($"Forma de Pagamento não encontrado");
                                 }
 
-                                if (formaPagamento.Tipo == (byte)Business.Entities.Financeiro.Enumerator.FormaPagamentoTipoEnum.Dinheiro)
+                                if (formaPagamento.Tipo == (byte)Enumerador.Financeiro.FormaPagamentoTipo.Dinheiro)
                                 {
                                     var diferenca = totalFormaPagamentos - movimento.Total;
 
@@ -460,7 +455,7 @@ namespace Repository.Movimentacao
                                         }
                                     }
 
-                                    eventoComanda.Situacao = (byte)Business.Entities.Evento.Evento.EventoSituacaoEnum.Finalizado;
+                                    eventoComanda.Situacao = (byte)Enumerador.Evento.EventoSituacao.Encerrado;
                                 }
                             }
                         }
@@ -483,16 +478,16 @@ namespace Repository.Movimentacao
                             var marketPedido = context.MarketPlacePedido.FirstOrDefault(f => f.MovimentoID == movimento.ID);
                             if (marketPedido != null)
                             {
-                                marketPedido.Situacao = (byte)Business.Entities.MarketPlace.MarketPlacePedido.MarketPlacePedidoSituacaoEnum.PedidoConcluido;
+                                marketPedido.Situacao = (byte)Enumerador.Movimentacao.MarketPlacePedidoSituacao.Entregue;
                             }
                         }
 
                         if (movimento.MarketPlaceTipo == (byte)Movimento.MovimentoMarketPlaceTipoEnum.IntegracaoAiqfome)
                         {
                             var marketPedido = context.MarketPlacePedido.FirstOrDefault(f => f.MovimentoID == movimento.ID);
-                            if (marketPedido != null && marketPedido.Situacao != (byte)Business.Entities.MarketPlace.MarketPlacePedido.MarketPlacePedidoSituacaoEnum.Cancelado && marketPedido.Situacao != (byte)Business.Entities.MarketPlace.MarketPlacePedido.MarketPlacePedidoSituacaoEnum.PedidoConcluido)
+                            if (marketPedido != null && marketPedido.Situacao != (byte)Enumerador.Movimentacao.MarketPlacePedidoSituacao.Cancelado && marketPedido.Situacao != (byte)Enumerador.Movimentacao.MarketPlacePedidoSituacao.Entregue)
                             {
-                                marketPedido.Situacao = (byte)Business.Entities.MarketPlace.MarketPlacePedido.MarketPlacePedidoSituacaoEnum.PedidoConcluido;
+                                marketPedido.Situacao = (byte)Enumerador.Movimentacao.MarketPlacePedidoSituacao.Entregue;
                             }
                         }
 
@@ -502,9 +497,9 @@ namespace Repository.Movimentacao
                             if (marketPedido != null)
                             {
                                 if (marketPedido.AtendimentoTipo == (byte)Models.Movimentacao.MarketPlacePedido.AtendimentoTipoEnum.Delivery &&
-                                    marketPedido.Situacao == (byte)Business.Entities.MarketPlace.MarketPlacePedido.MarketPlacePedidoSituacaoEnum.Pronto)
+                                    marketPedido.Situacao == (byte)Enumerador.Movimentacao.MarketPlacePedidoSituacao.Pedido_Pronto)
                                 {
-                                    marketPedido.Situacao = (byte)Business.Entities.MarketPlace.MarketPlacePedido.MarketPlacePedidoSituacaoEnum.PedidoConcluido;
+                                    marketPedido.Situacao = (byte)Enumerador.Movimentacao.MarketPlacePedidoSituacao.Entregue;
                                 }
                             }
                         }
@@ -532,10 +527,10 @@ namespace Repository.Movimentacao
                             // check runs afterwards, an active Aler program overrides this one,
                             // and Aler applies even with no CPF/CNPJ on the sale.
                             var marketPlaceCashback = context.MarketPlace.FirstOrDefault(f =>
-                                    (f.Tipo == (byte)Business.Entities.Fidelidade.MarketPlace.MarketPlaceTipoEnum.CashbackCPF ||
-                                    f.Tipo == (byte)Business.Entities.Fidelidade.MarketPlace.MarketPlaceTipoEnum.FidelidadeCCCCPF ||
-                                    f.Tipo == (byte)Business.Entities.Fidelidade.MarketPlace.MarketPlaceTipoEnum.AiQFome ||
-                                    f.Tipo == (byte)Business.Entities.Fidelidade.MarketPlace.MarketPlaceTipoEnum.IFood) && 
+                                    (f.Tipo == (byte)Enumerador.Movimentacao.MarketPlaceTipo.CashbackCPF ||
+                                    f.Tipo == (byte)Enumerador.Movimentacao.MarketPlaceTipo.FidelidadeCCCCPF ||
+                                    f.Tipo == (byte)Enumerador.Movimentacao.MarketPlaceTipo.Aiqfome ||
+                                    f.Tipo == (byte)Enumerador.Movimentacao.MarketPlaceTipo.Ifood) && 
                                     f.Ativo
                             );
                             if (marketPlaceCashback != null)
@@ -546,7 +541,7 @@ namespace Repository.Movimentacao
                         }
 
                         //Cashback Cartão ALER
-                        var marketPlaceAler = context.MarketPlace.FirstOrDefault(f => f.Tipo == (byte)Business.Entities.Fidelidade.MarketPlace.MarketPlaceTipoEnum.Aler && f.Ativo);
+                        var marketPlaceAler = context.MarketPlace.FirstOrDefault(f => f.Tipo == (byte)Enumerador.Movimentacao.MarketPlaceTipo.Aler && f.Ativo);
                         if (marketPlaceAler != null)
                         {
                             entity.IntegracaoAplicativoCashback = true;
@@ -564,7 +559,7 @@ namespace Repository.Movimentacao
 
                             foreach (var estoque in estoques)
                             {
-                                estoque.Situacao = (byte)Business.Entities.Movimentacao.Estoque.EstoqueSituacaoEnum.Cancelado;
+                                estoque.Situacao = (byte)Enumerador.Estoque.EstoqueSituacao.Cancelado;
                             }
                         }
                     }

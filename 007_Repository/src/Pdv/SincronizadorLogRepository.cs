@@ -1,7 +1,7 @@
 using Infra.Resource;
 using Models;
-using Models.Monitor;
 using Models.Pdv;
+using Models.Seguranca;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
