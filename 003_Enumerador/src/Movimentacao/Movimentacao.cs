@@ -27,6 +27,7 @@ namespace Enumerador.Movimentacao
         [Description("Serviço de Uso e Consumo")] ServicoUsoConsumo = 18,
         [Description("Devolução")] Devolucao = 19,
         [Description("Sorteio/Brinde")] SorteioBrinde = 20,
+        [Description("Armamento")] Armamento = 21,
     }
 
     /// <summary>

@@ -19,7 +19,7 @@ namespace Models.Fiscal
         public string ClasseEnquadamento { get; set; }
         public short? CodigoEnquadramento { get; set; }
         public long DocumentoItemID { get; set; }
-        public bool ExcluirICMSPisCofins { get; set; }
+        public bool? ExcluirICMSPisCofins { get; set; }
         public int? FormulaTributoID { get; set; }
         public decimal ICMSFCPAliquota { get; set; }
         public decimal ICMSFCPBase { get; set; }
@@ -28,7 +28,7 @@ namespace Models.Fiscal
         public decimal ICMSFCPSTValor { get; set; }
         public decimal ICMSFCPValor { get; set; }
         public long ItemID { get; set; }
-        public byte? Modalidade { get; set; }
+        public byte Modalidade { get; set; }
         public byte? MotivoDesoneracaoICMS { get; set; }
         public byte? Origem { get; set; }
         public decimal? QdeUnidPadrao { get; set; }

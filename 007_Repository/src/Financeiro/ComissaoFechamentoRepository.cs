@@ -18,6 +18,9 @@ using Models;
 using Models.Crm;
 using Repository.Crm;
 using Models.Configuracao;
+using Enumerador.Financeiro;
+using Enumerador.Financeiro.Comissao;
+using Enumerador.Movimentacao;
 
 namespace Repository.Financeiro
 {
@@ -127,7 +130,7 @@ namespace Repository.Financeiro
                             conta.Valor = item.Valor;
                             conta.Total = item.Valor;
                             conta.TotalConta = item.Valor;
-                            conta.Situacao = (byte)ContaSituacao.EmAberto;
+                            conta.Situacao = (byte)ContaSituacao.Aberto;
                             conta.Parcela = 1;
                             conta.Parcelas = 1;
 
@@ -181,7 +184,7 @@ namespace Repository.Financeiro
 
                         if (comissao.GerarFinanceiro)
                         {
-                            comissao.Situacao = (byte)ComissaoFechamentoSituacao.Pago;
+                            comissao.Situacao = (byte)ComissaoFechamentoSituacaoFinanceiro.Pagas;
                         }
                         comissao.EmpresaID = usuario.EmpresaID;
                         comissao.EstabelecimentoID = usuario.EstabelecimentoID;
@@ -198,7 +201,7 @@ namespace Repository.Financeiro
                             throw new Exception("Fechamento de comissão não encontrado");
                         }
                         entity.Tipo = comissao.Tipo;
-                        entity.Situacao = comissao.GerarFinanceiro ? (byte)ComissaoFechamentoSituacao.Pago : comissao.Situacao;
+                        entity.Situacao = comissao.GerarFinanceiro ? (byte)ComissaoFechamentoSituacaoFinanceiro.Pagas : comissao.Situacao;
 
                         entity.Por = comissao.Por;
                         entity.Inicio = comissao.Inicio;
@@ -444,11 +447,11 @@ namespace Repository.Financeiro
 
                     List<Movimento> movimentos = new List<Movimento>();
 
-                    if (situacao == (byte)ComissaoFechamentoSituacao.EmAberto)
+                    if (situacao == (byte)ComissaoFechamentoSituacaoFinanceiro.Aberto)
                     {
                         movimentos = movimentoRepository.GetOrdemServicoPeriodoPorEmissao(inicio, fim, usuario.EmpresaID, usuario.EstabelecimentoID);
                     }
-                    else if (situacao == (byte)ComissaoFechamentoSituacao.PorConta)
+                    else if (situacao == (byte)ComissaoFechamentoSituacaoFinanceiro.BaixasParciais)
                     {
                         movimentos = movimentoRepository.GetOrdemServicoPeriodoPorEmissaoEncerrado(inicio, fim, usuario.EmpresaID, usuario.EstabelecimentoID);
                     }
@@ -551,12 +554,12 @@ namespace Repository.Financeiro
                             // band is only tried when no fixed band matches. Both bands include
                             // their De and Ate limits.
                             ComissaoTabela comissaoTabela = comissao.ComissaoTabela.FirstOrDefault(x =>
-                                x.Tipo == (byte)ComissaoTabelaTipo.Fixo &&
+                                x.Tipo == (byte)Enumerador.Financeiro.TipoValor.Valor &&
                                 x.ProcessoID.HasValue &&
                                 x.ProcessoID.Value == processo.ProcessoID &&
                                 x.De <= valorBaseCalculo &&
                                 x.Ate >= valorBaseCalculo &&
-                                x.Tipo == (byte)ComissaoTabelaTipo.Fixo
+                                x.Tipo == (byte)Enumerador.Financeiro.TipoValor.Valor
                             );
                             if (comissaoTabela != null)
                             {
@@ -569,7 +572,7 @@ namespace Repository.Financeiro
                                     x.ProcessoID.Value == processo.ProcessoID &&
                                     x.De <= valorBaseCalculo &&
                                     x.Ate >= valorBaseCalculo &&
-                                    x.Tipo == (byte)ComissaoTabelaTipo.Percentual
+                                    x.Tipo == (byte)Enumerador.Financeiro.TipoValor.Porcentagem
                                 );
                                 if (comissaoTabela != null)
                                 {
@@ -613,7 +616,7 @@ namespace Repository.Financeiro
                                         throw new Exception("Equipe " + processo.Processo.IntegracaoEquipe.Nome + " sem nenhum principal");
                                     }
 
-                                    if (comissao.Ratear == (byte)ComissaoRatear.Todos)
+                                    if (comissao.Ratear == (byte)Enumerador.Financeiro.Comissao.ComissaoRatear.DividirEntreEquipe)
                                     {
                                         valorPorcentagemParcela = valorPorcentagemParcela / processo.Processo.IntegracaoEquipe.EquipePessoa.Count;
                                     }
@@ -640,11 +643,11 @@ namespace Repository.Financeiro
                 {
                     List<Movimento> movimentos = new List<Movimento>();
 
-                    if (situacao == (byte)ComissaoFechamentoSituacao.EmAberto)
+                    if (situacao == (byte)ComissaoFechamentoSituacaoFinanceiro.Aberto)
                     {
                         movimentos = movimentoRepository.GetVendaPeriodoPorEmissaoAberto(inicio, fim, usuario.EmpresaID, usuario.EstabelecimentoID);
                     }
-                    else if (situacao == (byte)ComissaoFechamentoSituacao.PorConta)
+                    else if (situacao == (byte)ComissaoFechamentoSituacaoFinanceiro.BaixasParciais)
                     {
                         movimentos = movimentoRepository.GetVendaPeriodoPorEmissaoEncerradaComHora(inicio, fim, usuario.EmpresaID, usuario.EstabelecimentoID);
                     }
@@ -705,15 +708,15 @@ namespace Repository.Financeiro
 
                 List<Conta> contas = new List<Conta>();
 
-                if (situacao == (byte)ComissaoFechamentoSituacao.EmAberto)
+                if (situacao == (byte)ComissaoFechamentoSituacaoFinanceiro.Aberto)
                 {
                     contas = contaRepository.GetContaReceberPorPeriodoVencimentoEmAbertoComissionado(inicio, fim, usuario.EmpresaID, usuario.EstabelecimentoID).ToList();
                 }
-                else if (situacao == (byte)ComissaoFechamentoSituacao.PorConta)
+                else if (situacao == (byte)ComissaoFechamentoSituacaoFinanceiro.BaixasParciais)
                 {
                     contas = contaRepository.GetContaReceberPorPeriodoVencimentoParcialComissionado(inicio, fim, usuario.EmpresaID, usuario.EstabelecimentoID).ToList();
                 }
-                else if (situacao == (byte)ComissaoFechamentoSituacao.Pago)
+                else if (situacao == (byte)ComissaoFechamentoSituacaoFinanceiro.Pagas)
                 {
                     contas = contaRepository.GetContaReceberPorPeriodoVencimentoPagoComissionado(inicio, fim, usuario.EmpresaID, usuario.EstabelecimentoID).ToList();
                 }
@@ -733,7 +736,7 @@ namespace Repository.Financeiro
                         PessoaItemViewModel pessoaItemViewModel = new PessoaItemViewModel();
                         pessoaItemViewModel.ContaID = conta.ID;
 
-                        if (comissao.Tipo == (byte)ContaComissaoTipo.Valor)
+                        if (comissao.Tipo == (byte)Enumerador.Financeiro.TipoValor.Valor)
                         {
                             pessoaItemViewModel.Valor = comissao.Valor;
                         }

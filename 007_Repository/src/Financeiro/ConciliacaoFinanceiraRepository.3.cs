@@ -11,7 +11,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using ViewModels.Financeiro;
-using ViewModels.Infra;
 using ViewModels.Seguranca;
 
 namespace Repository.Financeiro
@@ -238,7 +237,7 @@ namespace Repository.Financeiro
                 }
                 catch (Exception ex)
                 {
-                    retorno.Message = ex.Exception();
+                    retorno.Message = Infra.Resource.InnerException.Exception(ex);
                 }
                 finally
                 {
@@ -556,7 +555,7 @@ namespace Repository.Financeiro
                 }
                 catch (Exception ex)
                 {
-                    retorno.Message = ex.Exception();
+                    retorno.Message = Infra.Resource.InnerException.Exception(ex);
                 }
                 finally
                 {

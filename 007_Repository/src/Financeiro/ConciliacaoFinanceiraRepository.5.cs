@@ -3,9 +3,7 @@ using Infra;
 using Infra.Resource;
 using Infra.Security;
 using Integration.Conciliador;
-using Library.Compress;
 using Models.Financeiro;
-using Repository.Enum;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -14,6 +12,8 @@ using System.Linq;
 using System.Transactions;
 using ViewModels.Financeiro;
 using ViewModels.Integration;
+using Enumerador.Fiscal;
+using Enumerador.Financeiro;
 
 namespace Repository.Financeiro
 {
@@ -181,7 +181,7 @@ namespace Repository.Financeiro
 
                 // Takes a credential set for the user's establishment or a company-wide one (null
                 // establishment). If both exist, whichever the query returns first is used.
-                var integracao = context.Integracao.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (int)Origem.Statix && (f.EstabelecimentoID == usuario.EstabelecimentoID || f.EstabelecimentoID == null));
+                var integracao = context.Integracao.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (int)Enumerador.Configuracao.IntegracaoTipo.Statix && (f.EstabelecimentoID == usuario.EstabelecimentoID || f.EstabelecimentoID == null));
                 if (integracao == null)
                 {
                     gRetorno.Message = "Cadastro de integração da statix não encontrado";
@@ -372,11 +372,11 @@ namespace Repository.Financeiro
                 // cast straight to the byte type, so a code above 255 wraps around.
                 if (ajuste.codigoHistorico == 28)
                 {
-                    relatorio.Tipo = (byte)Ajuste.VendaVendas;
+                    relatorio.Tipo = (byte)TipoAjuste.VendaVendas;
                 }
                 else if (ajuste.codigoHistorico == 33)
                 {
-                    relatorio.Tipo = (byte)Ajuste.TaxadeGarantia;
+                    relatorio.Tipo = (byte)TipoAjuste.TaxadeGarantia;
                 }
                 else
                 {

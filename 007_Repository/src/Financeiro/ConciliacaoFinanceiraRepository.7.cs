@@ -2,7 +2,6 @@ using Infra.Resource;
 using Integration.Conciliador;
 using Models.Configuracao;
 using Models.dbo;
-using Models.Financeiro.ValueObjects;
 using Models.Seguranca;
 using System;
 using System.Collections.Generic;
@@ -10,6 +9,7 @@ using System.Data.SqlClient;
 using System.Linq;
 using ViewModels.Financeiro;
 using ViewModels.Integration;
+using Enumerador.Financeiro;
 
 namespace Repository.Financeiro
 {
@@ -27,7 +27,7 @@ namespace Repository.Financeiro
                 DateTime di = Convert.ToDateTime(dataInicio);
                 DateTime df = Convert.ToDateTime(dataFim);
 
-                var integracao = context.Integracao.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (byte)TipoConta.Statix && (f.EstabelecimentoID == usuario.EstabelecimentoID || f.EstabelecimentoID == null));
+                var integracao = context.Integracao.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (byte)Enumerador.Configuracao.IntegracaoTipo.Statix && (f.EstabelecimentoID == usuario.EstabelecimentoID || f.EstabelecimentoID == null));
 
                 if (integracao == null)
                 {

@@ -1,4 +1,3 @@
-using Infra.Enumerador;
 using Infra.Resource;
 using Models;
 using Models.Financeiro;
@@ -17,6 +16,7 @@ using System.Linq.Expressions;
 using System.Text;
 using ViewModels.Componente;
 using ViewModels.Financeiro;
+using Enumerador.Financeiro;
 
 namespace Repository.Financeiro
 {
@@ -35,7 +35,7 @@ namespace Repository.Financeiro
         public IEnumerable<ComboBoxMedioID> ObterTodosComboBox(int empresaId)
         {
             return context.CondicaoPagamento
-                .Where(w => w.EmpresaID == empresaId && w.Status == (byte)Infra.StatusEntity.Ativo)
+                .Where(w => w.EmpresaID == empresaId && w.Status == (byte)Enumerador.Geral.StatusCadastro.Normal)
                 .Select(s => new ComboBoxMedioID { id = s.ID, nome = s.Nome })
                 .OrderBy(o => o.nome);
         }
@@ -43,7 +43,7 @@ namespace Repository.Financeiro
         public IEnumerable<CondicaoPagamento> ObterTodos(int empresaId)
         {
             return context.CondicaoPagamento
-                .Where(w => w.EmpresaID == empresaId && w.Status == (byte)Infra.StatusEntity.Ativo)
+                .Where(w => w.EmpresaID == empresaId && w.Status == (byte)Enumerador.Geral.StatusCadastro.Normal)
                 .OrderBy(o => o.Nome);
         }
 
@@ -57,7 +57,7 @@ namespace Repository.Financeiro
             {
                 try
                 {
-                    if (condicaoPagamento.Tipo == (byte)TipoCondicaoPagamentoEnumerador.Igual_Parcela_Conforme_Informada)
+                    if (condicaoPagamento.Tipo == (byte)CondicaoPagamentoParcelaTipo.ValorAcordoComParcelas)
                     {
                         // Only zero is rejected here; other values of ParcelasQtde pass this check
                         // unchanged.
@@ -67,8 +67,8 @@ namespace Repository.Financeiro
                     // A fixed-value or remaining-value instalment makes the percentage total
                     // meaningless, so the 100% check below applies only when every instalment is a
                     // percentage.
-                    var parcelaIsRestante = condicaoPagamento.CondicaoPagamentoParcela.Any(a => a.Tipo == (byte)TipoPrecionamentoCondicaoPagamentoEnumerador.Valor_Restante);
-                    var parcelaIsValor = condicaoPagamento.CondicaoPagamentoParcela.Any(a => a.Tipo == (byte)TipoPrecionamentoCondicaoPagamentoEnumerador.Valor_Em_Reais);
+                    var parcelaIsRestante = condicaoPagamento.CondicaoPagamentoParcela.Any(a => a.Tipo == (byte)ParcelaTipo.Saldo);
+                    var parcelaIsValor = condicaoPagamento.CondicaoPagamentoParcela.Any(a => a.Tipo == (byte)ParcelaTipo.ValorFixo);
                     if (!parcelaIsRestante && !parcelaIsValor)
                     {
                         // Soma de parcelas % só é executado quando nenhuma parcela for do tipo valor ou do tipo valor restante
@@ -125,7 +125,7 @@ namespace Repository.Financeiro
                         {
                             jsonFormatado = "[" + jsonFormatado.Trim(',') + "]";
                             // Auditoria
-                            var auditoria = auditoriaRepository.CriarAuditoria((byte)AuditoriaAcaoEnumerador.Novo, "Condições de Pagamentos", actionJson, actionJson, condicaoPagamento.ID.ToString(), jsonFormatado, usuario);
+                            var auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Inclusao, "Condições de Pagamentos", actionJson, actionJson, condicaoPagamento.ID.ToString(), jsonFormatado, usuario);
                             auditoriaRepository.Salvar(auditoria, usuario);
                         }
                     }
@@ -252,7 +252,7 @@ namespace Repository.Financeiro
                             jsonFormatado = "[" + jsonFormatado.Trim(',') + "]";
 
                             // Auditoria
-                            var auditoria = auditoriaRepository.CriarAuditoria((byte)AuditoriaAcaoEnumerador.Alterar, "Condições de Pagamentos", actionJson, actionJson, condicaoPagamento.ID.ToString(), jsonFormatado, usuario);
+                            var auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Edicao, "Condições de Pagamentos", actionJson, actionJson, condicaoPagamento.ID.ToString(), jsonFormatado, usuario);
                             auditoriaRepository.Salvar(auditoria, usuario);
                         }
                     }
@@ -280,13 +280,13 @@ namespace Repository.Financeiro
                     throw new Exception("Essa condição de pagamento está informada na forma de pagamento: " + condicaoPagamentoFormaPagamento.FormaPagamento.Nome);
                 }
 
-                model.Status = (byte)Infra.StatusEntity.Cancelado;
+                model.Status = (byte)Enumerador.Geral.StatusCadastro.Excluido;
 
                 var actionJson = "Financeiro/CondicaoPagamento";
                 // Auditoria
                 var auditoriaCampoJson = "[{'campo': 'Nome', 'anterior': '', 'atual': '" + model.Nome + "'}]";
                 var auditoriaRepository = new AuditoriaRepository(context);
-                var auditoria = auditoriaRepository.CriarAuditoria((byte)AuditoriaAcaoEnumerador.Removido, "Condição Pagamento", actionJson, actionJson, model.ID.ToString(), auditoriaCampoJson, usuario);
+                var auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Exclusao, "Condição Pagamento", actionJson, actionJson, model.ID.ToString(), auditoriaCampoJson, usuario);
                 auditoriaRepository.Salvar(auditoria, usuario);
 
                 // Status change and audit row are saved together in this single call.
@@ -353,7 +353,7 @@ namespace Repository.Financeiro
 
                 var objeto = new CondicaoPagamentoParcelasViewModel();
                 objeto.Vencimento = data.AddDays(item.NumeroDias);
-                if (item.Tipo == (byte)TipoPrecionamentoCondicaoPagamentoEnumerador.Valor_Em_Reais)
+                if (item.Tipo == (byte)ParcelaTipo.ValorFixo)
                 {
                     // A fixed value is checked against the full total, not against what remains
                     // after the earlier instalments.
@@ -364,13 +364,13 @@ namespace Repository.Financeiro
                     }
                     valor = item.Parametro;
                 }
-                else if (item.Tipo == (byte)TipoPrecionamentoCondicaoPagamentoEnumerador.Porcentagem)
+                else if (item.Tipo == (byte)ParcelaTipo.Percentual)
                 {
                     // Percentages are taken of the full total and not rounded. For example, 1000
                     // at 33.33 gives 333.3.
                     valor = (decimal)(valorTotal * item.Parametro) / 100;
                 }
-                else if (item.Tipo == (byte)TipoPrecionamentoCondicaoPagamentoEnumerador.Valor_Restante)
+                else if (item.Tipo == (byte)ParcelaTipo.Saldo)
                 {
                     // Takes whatever is left. For example, with a total of 1000, a 30% rule and
                     // then a remaining-value rule give 300 and 700.

@@ -12,9 +12,9 @@ using System.Data.Entity;
 using System.Linq;
 using System.Linq.Expressions;
 using Models.Fiscal;
-using Infra.Enumerador;
 using NFe.Classes;
 using Infra.Extensions;
+using Enumerador.Financeiro;
 
 namespace Repository.Financeiro
 {

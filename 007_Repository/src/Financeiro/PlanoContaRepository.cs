@@ -1,5 +1,4 @@
 using Models;
-using Models.Export;
 using Models.Financeiro;
 using Models.Seguranca;
 using Repository.Seguranca;
@@ -10,8 +9,6 @@ using System.Data.Entity;
 using System.Data.Entity.Infrastructure;
 using System.Linq;
 using System.Text;
-using Infra.Helpers;
-using Infra.Import;
 using Infra.Resource;
 using ViewModels.Financeiro;
 
@@ -26,28 +23,28 @@ namespace Repository.Financeiro
         public IEnumerable<PlanoConta> ObterTodosFinanceiro(int empresaID)
         {
             // This is untracked, unlike the other lists, and has no ordering.
-            return context.PlanoConta.AsNoTracking().Where(x => x.EmpresaID == empresaID && x.Status == Status.Ativo && x.Tipo == Tipo.Financeiro);
+            return context.PlanoConta.AsNoTracking().Where(x => x.EmpresaID == empresaID && x.Status == Status.Ativo && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro);
         }
 
         public IEnumerable<PlanoConta> ObterTodosFinanceiroReceitas(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == Tipo.Financeiro && x.Natureza == Natureza.Receita && x.Status == Status.Ativo).OrderBy(o => o.Nome);
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Receita && x.Status == Status.Ativo).OrderBy(o => o.Nome);
         }
 
         public IEnumerable<PlanoConta> ObterTodosFinanceiroReceitasContrapartida(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == Tipo.Financeiro && x.Natureza == Natureza.Receita && x.Status == Status.Ativo && x.Analitica == true).OrderBy(o => o.Nome);
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Receita && x.Status == Status.Ativo && x.Analitica == true).OrderBy(o => o.Nome);
         }
 
         public IEnumerable<PlanoConta> ObterTodosFinanceiroAnalitico(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == Tipo.Financeiro && x.Status == Status.Ativo && x.Analitica).OrderBy(o => o.Nome);
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == Status.Ativo && x.Analitica).OrderBy(o => o.Nome);
         }
 
         public IEnumerable<ComboBoxGrandeID> ObterTodosFinanceiroAnaliticoComboBox(int empresaID)
         {
             // This sorts by the display text "Codigo - Nome", which in practice orders by code.
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == Tipo.Financeiro && x.Status == Status.Ativo && x.Analitica).Select(s => new ComboBoxGrandeID()
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == Status.Ativo && x.Analitica).Select(s => new ComboBoxGrandeID()
             {
                 id = s.ID,
                 nome = s.Codigo + " - " + s.Nome,
@@ -57,37 +54,37 @@ namespace Repository.Financeiro
 
         public IEnumerable<PlanoConta> ObterTodosFinanceiroReceitasAnalitico(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == Tipo.Financeiro && x.Status == Status.Ativo && x.Natureza == Natureza.Receita && x.Analitica).OrderBy(o => o.Nome);
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == Status.Ativo && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Receita && x.Analitica).OrderBy(o => o.Nome);
         }
 
         public IEnumerable<PlanoConta> ObterTodosFinanceiroReceitasAnaliticoPDV(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == Tipo.Financeiro && x.Status == Status.Ativo && x.Natureza == Natureza.Receita && x.Analitica && x.ExibirNoPDV).OrderBy(o => o.Nome);
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == Status.Ativo && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Receita && x.Analitica && x.ExibirNoPDV).OrderBy(o => o.Nome);
         }
 
         public IEnumerable<PlanoConta> ObterTodosFinanceiroDespesas(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == Tipo.Financeiro && x.Status == Status.Ativo && x.Natureza == Natureza.Despesa).OrderBy(o => o.Nome);
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == Status.Ativo && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Despesa).OrderBy(o => o.Nome);
         }
 
         public IEnumerable<PlanoConta> ObterTodosFinanceiroDespesasContrapartida(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == Tipo.Financeiro && x.Status == Status.Ativo && x.Natureza == Natureza.Despesa && x.Analitica == true).OrderBy(o => o.Nome);
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == Status.Ativo && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Despesa && x.Analitica == true).OrderBy(o => o.Nome);
         }
 
         public IEnumerable<PlanoConta> ObterTodosFinanceiroDespesasAnalitico(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == Tipo.Financeiro && x.Status == Status.Ativo && x.Natureza == Natureza.Despesa && x.Analitica).OrderBy(o => o.Nome);
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == Status.Ativo && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Despesa && x.Analitica).OrderBy(o => o.Nome);
         }
 
         public IEnumerable<PlanoConta> ObterTodosFinanceiroDespesasAnaliticoPDV(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == Tipo.Financeiro && x.Status == Status.Ativo && x.Natureza == Natureza.Despesa && x.Analitica && x.ExibirNoPDV).OrderBy(o => o.Nome);
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == Status.Ativo && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Despesa && x.Analitica && x.ExibirNoPDV).OrderBy(o => o.Nome);
         }
 
         public IEnumerable<ComboBoxGrandeID> ObterTodosComboBox(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == Tipo.Financeiro && x.Status == Status.Ativo).Select(s => new ComboBoxGrandeID()
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == Status.Ativo).Select(s => new ComboBoxGrandeID()
             {
                 id = s.ID,
                 nome = s.Codigo + " - " + s.Nome
@@ -96,7 +93,7 @@ namespace Repository.Financeiro
 
         public IEnumerable<ComboBoxGrandeID> ObterTodosFinanceiroDespesasComboBox(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == Tipo.Financeiro && x.Status == Status.Ativo && x.Natureza == Natureza.Despesa).Select(s => new ComboBoxGrandeID()
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == Status.Ativo && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Despesa).Select(s => new ComboBoxGrandeID()
             {
                 id = s.ID,
                 nome = s.Codigo + " - " + s.Nome
@@ -105,7 +102,7 @@ namespace Repository.Financeiro
 
         public IEnumerable<ComboBoxGrandeID> ObterTodosFinanceiroDespesasAnaliticoComboBox(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == Tipo.Financeiro && x.Status == Status.Ativo && x.Natureza == Natureza.Despesa && x.Analitica).Select(s => new ComboBoxGrandeID()
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == Status.Ativo && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Despesa && x.Analitica).Select(s => new ComboBoxGrandeID()
             {
                 id = s.ID,
                 nome = s.Codigo + " - " + s.Nome
@@ -114,7 +111,7 @@ namespace Repository.Financeiro
 
         public IEnumerable<ComboBoxGrandeID> ObterTodosFinanceiroDespesasAnaliticoCompraComboBox(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == Tipo.Financeiro && x.Status == Status.Ativo && x.Natureza == Natureza.Despesa && x.Analitica && x.ExibirNaCompra).Select(s => new ComboBoxGrandeID()
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == Status.Ativo && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Despesa && x.Analitica && x.ExibirNaCompra).Select(s => new ComboBoxGrandeID()
             {
                 id = s.ID,
                 nome = s.Codigo + " - " + s.Nome
@@ -123,7 +120,7 @@ namespace Repository.Financeiro
 
         public IEnumerable<ComboBoxGrandeID> ObterTodosFinanceiroReceitasComboBox(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == Tipo.Financeiro && x.Status == Status.Ativo && x.Natureza == Natureza.Receita).Select(s => new ComboBoxGrandeID()
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == Status.Ativo && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Receita).Select(s => new ComboBoxGrandeID()
             {
                 id = s.ID,
                 nome = s.Codigo + " - " + s.Nome
@@ -132,7 +129,7 @@ namespace Repository.Financeiro
 
         public IEnumerable<ComboBoxGrandeID> ObterTodosFinanceiroReceitasAnaliticoComboBox(int empresaID)
         {
-            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == Tipo.Financeiro && x.Status == Status.Ativo && x.Natureza == Natureza.Receita && x.Analitica).Select(s => new ComboBoxGrandeID()
+            return context.PlanoConta.Where(x => x.EmpresaID == empresaID && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.Status == Status.Ativo && x.Natureza == (byte)Enumerador.Financeiro.PlanoContaNatureza.Receita && x.Analitica).Select(s => new ComboBoxGrandeID()
             {
                 id = s.ID,
                 nome = s.Codigo + " - " + s.Nome
@@ -141,7 +138,7 @@ namespace Repository.Financeiro
 
         public PlanoConta ObterPorIdFinanceiro(long id, int empresaID)
         {
-            return context.PlanoConta.FirstOrDefault(x => x.ID == id && x.EmpresaID == empresaID && x.Status == Status.Ativo && x.Tipo == Tipo.Financeiro);
+            return context.PlanoConta.FirstOrDefault(x => x.ID == id && x.EmpresaID == empresaID && x.Status == Status.Ativo && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro);
         }
 
         public PlanoConta ObterPorCodigoDetachado(int empresaID, string codigo, byte natureza)
@@ -312,7 +309,7 @@ namespace Repository.Financeiro
         /// This runs the duplicate-code check, the permission check, the save and the audit record
         /// in one transaction. Any failure, including a failed permission check, rolls everything
         /// back and is rethrown with the message InnerException produces. Unlike ValidarEntidade,
-        /// the duplicate check here only looks at Tipo.Financeiro.
+        /// the duplicate check here only looks at Enumerador.Financeiro.PlanoContaTipo.Financeiro.
         /// </summary>
         public void Salvar(PlanoConta planoConta, Usuario usuario, bool contrato = false)
         {
@@ -325,7 +322,7 @@ namespace Repository.Financeiro
 
                     if (planoConta.ID == 0)
                     {
-                        planoContaEx = context.PlanoConta.AsNoTracking().FirstOrDefault(x => x.Status == Status.Ativo && x.Tipo == Tipo.Financeiro && x.EmpresaID == planoConta.EmpresaID && x.Codigo == planoConta.Codigo);
+                        planoContaEx = context.PlanoConta.AsNoTracking().FirstOrDefault(x => x.Status == Status.Ativo && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.EmpresaID == planoConta.EmpresaID && x.Codigo == planoConta.Codigo);
 
                         if (planoContaEx != null && planoContaEx.ID != 0)
                         {
@@ -334,7 +331,7 @@ namespace Repository.Financeiro
                     }
                     else
                     {
-                        planoContaEx = context.PlanoConta.AsNoTracking().FirstOrDefault(x => x.Status == Status.Ativo && x.Tipo == Tipo.Financeiro && x.EmpresaID == planoConta.EmpresaID && x.Codigo == planoConta.Codigo && x.ID != planoConta.ID);
+                        planoContaEx = context.PlanoConta.AsNoTracking().FirstOrDefault(x => x.Status == Status.Ativo && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.EmpresaID == planoConta.EmpresaID && x.Codigo == planoConta.Codigo && x.ID != planoConta.ID);
 
                         if (planoContaEx != null && planoContaEx.ID != 0)
                         {
@@ -358,7 +355,7 @@ namespace Repository.Financeiro
 
                         if (incluir != string.Empty)
                         {
-                            var auditoria = auditoriaRepositorio.CriarAuditoria(Enum.Auditoria.TipoAuditoria.Incluir, "Plano de Conta", endereco, endereco, planoConta.ID.ToString(), incluir, usuario);
+                            var auditoria = auditoriaRepositorio.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Inclusao, "Plano de Conta", endereco, endereco, planoConta.ID.ToString(), incluir, usuario);
                             auditoriaRepositorio.Salvar(auditoria, usuario);
                         }
                     }
@@ -420,7 +417,7 @@ namespace Repository.Financeiro
                         // is written.
                         if (editar != string.Empty)
                         {
-                            var auditoria = auditoriaRepositorio.CriarAuditoria(Enum.Auditoria.TipoAuditoria.Editar, "Plano de Conta", endereco, endereco, planoConta.ID.ToString(), editar, usuario);
+                            var auditoria = auditoriaRepositorio.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Edicao, "Plano de Conta", endereco, endereco, planoConta.ID.ToString(), editar, usuario);
                             auditoriaRepositorio.Salvar(auditoria, usuario);
                         }
                     }
@@ -467,7 +464,7 @@ namespace Repository.Financeiro
 
                 if (excluir != string.Empty)
                 {
-                    var auditoria = auditoriaRepositorio.CriarAuditoria(Enum.Auditoria.TipoAuditoria.Deletar, "Plano de Conta", endereco, endereco, planoConta.ID.ToString(), excluir, usuario);
+                    var auditoria = auditoriaRepositorio.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Exclusao, "Plano de Conta", endereco, endereco, planoConta.ID.ToString(), excluir, usuario);
                     auditoriaRepositorio.Salvar(auditoria, usuario);
                 }
 
@@ -740,7 +737,7 @@ namespace Repository.Financeiro
             var retorno = new GenericSimpleResult();
             try
             {
-                PlanoConta existente = context.PlanoConta.AsNoTracking().FirstOrDefault(x => x.Status == Status.Ativo && x.Tipo == Tipo.Financeiro && x.EmpresaID == planoConta.EmpresaID && x.Codigo == planoConta.Codigo && x.ID != planoConta.ID);
+                PlanoConta existente = context.PlanoConta.AsNoTracking().FirstOrDefault(x => x.Status == Status.Ativo && x.Tipo == (byte)Enumerador.Financeiro.PlanoContaTipo.Financeiro && x.EmpresaID == planoConta.EmpresaID && x.Codigo == planoConta.Codigo && x.ID != planoConta.ID);
 
                 if (existente != null && existente.ID != 0)
                 {
@@ -757,7 +754,7 @@ namespace Repository.Financeiro
                 var auditoriaRepositorio = new AuditoriaRepository(context);
                 // The audit payload is built by joining text into a JSON-like string, with the
                 // name as the only change.
-                var auditoria = auditoriaRepositorio.CriarAuditoria(Enum.Auditoria.TipoAuditoria.Editar, "Plano Conta", endereco, endereco, planoConta.ID.ToString(), "[{'campo': 'Nome', 'anterior': '', 'atual': '" + planoConta.Nome + "'}]", usuario);
+                var auditoria = auditoriaRepositorio.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Edicao, "Plano Conta", endereco, endereco, planoConta.ID.ToString(), "[{'campo': 'Nome', 'anterior': '', 'atual': '" + planoConta.Nome + "'}]", usuario);
                 auditoriaRepositorio.Salvar(auditoria, usuario);
 
                 context.SaveChangesBasic();

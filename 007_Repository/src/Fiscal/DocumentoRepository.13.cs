@@ -1,5 +1,4 @@
 using Models.dbo;
-using Models.Endosso;
 using Models.Fiscal;
 using Models.Seguranca;
 using System;
@@ -8,36 +7,22 @@ using System.Data;
 using System.Data.Entity;
 using System.Data.SqlClient;
 using System.Linq;
-using System.Linq.Dynamic;
 using System.Linq.Expressions;
 using Enumerador.Fiscal;
-using Repository.Endosso;
 using Repository.Seguranca;
 using ViewModels;
-using ViewModels.Fiscal.InfluxDB;
-using ViewModels.Pagination;
-using ViewModels.Fiscal.Estatisticas;
 using System.Transactions;
 using Model = Models.Fiscal.Documento;
 using Repository.dbo;
-using ViewModels.Cobranca;
 using ViewModels.Fiscal;
-using ViewModels.Fiscal.DocumentoEndosso;
-using Business.Configuracao;
-using Business.Seguranca;
-using Dados.Financeiro;
 using Models.Financeiro;
 using Enumerador.Financeiro;
-using Rabbit;
 using Repository.Fiscal;
-using Dados;
 using Repository.Financeiro;
-using Dados.Fiscal;
-using ViewModels.Fiscal.NFSE;
 
 namespace Repository.Fiscal
 {
-    public class DocumentoRepository : GenericRepository<Model>
+    public partial class DocumentoRepository : GenericRepository<Model>
     {
 		public void SalvarNFSE(Model documento, Usuario usuario)
 		{
@@ -103,12 +88,12 @@ namespace Repository.Fiscal
 						// Model, nature, company, establishment and status are set by the server
 						// and never taken from the client.
 						documento.Modelo = operacao.Modelo;
-						documento.Natureza = (short)NaturezaOperacao.Saida;
+						documento.Natureza = (short)Enumerador.Fiscal.DocumentoNatureza.Saida;
 						//Pega o ID da empresa e estabelecimento no usuario que esta logado
 						documento.EmpresaID = usuario.EmpresaID;
 						documento.EstabelecimentoID = usuario.EstabelecimentoID;
-						documento.Situacao = (byte)NotaFiscalSituacaoNFe.EmDigitacao;
-						documento.TipoEmissao = (byte)NotaFiscalTipoEmissaoNFe.Normal;
+						documento.Situacao = (byte)Enumerador.Fiscal.DocumentoNFSeSituacao.Pendente;
+						documento.TipoEmissao = (byte)Enumerador.Fiscal.FormaEmissaoTipo.Normal;
 
 						decimal issValor = 0;
 						decimal ipiValor = 0;
@@ -168,7 +153,7 @@ namespace Repository.Fiscal
 								{
 									inssvalor += tributo.Valor;
 								}
-								else if (tributo.TributoTipo == (byte)TributoTipo.Ir)
+								else if (tributo.TributoTipo == (byte)TributoTipo.IR)
 								{
 									irValor += tributo.Valor;
 								}
@@ -227,10 +212,10 @@ namespace Repository.Fiscal
 
 						// Authorized and cancelled invoices are frozen, and any other status may
 						// be edited.
-						if (entity.Situacao == (byte)NotaFiscalSituacaoNFe.Autorizado)
+						if (entity.Situacao == (byte)Enumerador.Fiscal.DocumentoNFSeSituacao.Autorizado)
 							throw new Exception("Nota autorizada, por isso não é permitida editar esse documento");
 
-						if (entity.Situacao == (byte)NotaFiscalSituacaoNFe.Cancelada)
+						if (entity.Situacao == (byte)Enumerador.Fiscal.DocumentoNFSeSituacao.Cancelado)
 							throw new Exception("Nota cancelada, por isso não é permitida editar esse documento");
 
 						entity.PessoaID = documento.PessoaID;
@@ -339,7 +324,7 @@ namespace Repository.Fiscal
 									{
 										inssvalor += tributo.Valor;
 									}
-									else if (tributo.TributoTipo == (byte)TributoTipo.Ir)
+									else if (tributo.TributoTipo == (byte)TributoTipo.IR)
 									{
 										irValor += tributo.Valor;
 									}

@@ -1,5 +1,4 @@
 using Infra.Resource;
-using Integration.BoletoHelpers;
 using Models.dbo;
 using Models.Fiscal;
 using Models.Seguranca;
@@ -14,7 +13,7 @@ namespace Repository.Fiscal
     /// Repository for Documento that adds the API intake step and the queries for documents still
     /// waiting to sync.
     /// </summary>
-    public class DocumentoRepository : GenericRepository<Documento>
+    public partial class DocumentoRepository : GenericRepository<Documento>
     {
         /// <summary>
         /// Lists one company's documents with Situacao 4 whose sync status is still
@@ -24,7 +23,7 @@ namespace Repository.Fiscal
         {
             return context.Documento.Where(x => x.EmpresaID == empresaId &&
                                                 x.Situacao == 4 &&
-                                                x.SincronizacaoStatus == (int)SincronizacaoStatus.aguardandoSincronizacao).ToList();
+                                                x.SincronizacaoStatus == (int)Enumerador.Fiscal.SincronizacaoStatus.aguardandoSincronizacao).ToList();
         }
 
         /// <summary>
@@ -35,7 +34,7 @@ namespace Repository.Fiscal
         {
             return context.Documento.Where(x => x.EmpresaID == empresaId &&
                                                 x.Situacao == 5 &&
-                                                x.SincronizacaoStatus == (int)SincronizacaoStatus.aguardandoSincronizacao).ToList();
+                                                x.SincronizacaoStatus == (int)Enumerador.Fiscal.SincronizacaoStatus.aguardandoSincronizacao).ToList();
         }
 
         /// <summary>

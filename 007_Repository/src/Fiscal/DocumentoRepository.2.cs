@@ -21,6 +21,8 @@ using System.Data.Entity.Validation;
 using System.Linq;
 using System.Transactions;
 using ViewModels.Cadastro;
+using Enumerador.Financeiro;
+using Models;
 
 namespace Repository.Fiscal
 {
@@ -65,12 +67,12 @@ namespace Repository.Fiscal
                                 throw new Exception("Participante não tem CNPJ cadastrado");
                         }
                     }
-                    if(documento.TipoEmissao == (byte)TipoEmissao.Emissao)
+                    if(documento.TipoEmissao == (byte)Enumerador.Fiscal.TipoEmissao.EmissaoPropria)
                     {
                         if (documento.IndFormaPagamento is null)
                             throw new Exception("Forma de Pagamento Obrigatório");
                     }
-                    if (documento.TipoEmissao == (byte)TipoEmissao.Emissao)
+                    if (documento.TipoEmissao == (byte)Enumerador.Fiscal.TipoEmissao.EmissaoPropria)
                     {
                         if (documento.NaturezaOperacaoID is null)
                             throw new Exception("Natureza da Operação Obrigatório");
@@ -82,16 +84,16 @@ namespace Repository.Fiscal
                         throw new Exception("Operação não encontrada");
                     // Modelo is stored as text, so the enum value is converted to a string before
                     // it is compared.
-                    if (operacao.Modelo == ((int)OperacaoModelo.NaoEspedifico).ToString())
+                    if (operacao.Modelo == ((int)OperacaoModelo.Normal).ToString())
                         throw new Exception("Modelo de Operação inválida para DF-e");
-                    if (documento.TipoEmissao == (byte)TipoEmissao.Emissao)
+                    if (documento.TipoEmissao == (byte)Enumerador.Fiscal.TipoEmissao.EmissaoPropria)
                     {
                         if (documento.FinalidadeEmissao is null)
                             throw new Exception("Finalidade Obrigatório");
                     }
-                    if (documento.TipoEmissao == (byte)TipoEmissao.Emissao)
+                    if (documento.TipoEmissao == (byte)Enumerador.Fiscal.TipoEmissao.EmissaoPropria)
                     {
-                        if (documento.FinalidadeEmissao == (byte)FinalidadeEmissao.Devolucao)
+                        if (documento.FinalidadeEmissao == (byte)Enumerador.Fiscal.DocumentoDFEFinalidadeEmissao.Devolucao_de_mercadoria)
                         {
                             if (documento.DocumentoDocumentoReferenciado.Count == 0)
                                 throw new Exception("Nenhum documento referênciado para a devolução da mercadoria");
@@ -151,7 +153,7 @@ namespace Repository.Fiscal
                         // For this product type, lot, manufacture and series data are appended to
                         // the additional info, unless that text already contains "SERIE" in any
                         // letter case. Each lot ends with ";".
-                        if (item.ProdutoTipo == (byte)TipoProduto.PRODUTO_ARMAMENTO)
+                        if (item.ProdutoTipo == (byte)Enumerador.Movimentacao.ProdutoTipo.Armamento)
                         {
                             if (string.IsNullOrEmpty(documentoItem.InformacaoAdicional) || !documentoItem.InformacaoAdicional.ToUpper().Contains("SERIE"))
                             {
@@ -173,7 +175,7 @@ namespace Repository.Fiscal
                     {
                         // Only electronic references (NFe, NFe avulsa, CT-e) need an access key,
                         // and its length must be exactly 44 characters.
-                        if (documentoDocumentoReferenciado.Operacao == (byte)TipoReferenciado.NFe || documentoDocumentoReferenciado.Operacao == (byte)TipoReferenciado.NFeAvulsa || documentoDocumentoReferenciado.Operacao == (byte)TipoReferenciado.CTE)
+                        if (documentoDocumentoReferenciado.Operacao == (byte)Enumerador.Fiscal.DocumentoReferenciadoOperacao.NFE || documentoDocumentoReferenciado.Operacao == (byte)Enumerador.Fiscal.DocumentoReferenciadoOperacao.NotaFiscal || documentoDocumentoReferenciado.Operacao == (byte)Enumerador.Fiscal.DocumentoReferenciadoOperacao.CTE)
                         {
                             if (string.IsNullOrEmpty(documentoDocumentoReferenciado.Chave))
                                 throw new Exception("Digite a chave da nota referenciada");
@@ -182,7 +184,7 @@ namespace Repository.Fiscal
                         }
                     }
 
-                    if (documento.SincronizacaoTipo == (byte)SincronizacaoTipo.Lista)
+                    if (documento.SincronizacaoTipo == (byte)Enumerador.Fiscal.SincronizacaoTipo.Lista)
                     {
                         // List-sync documents keep the date they were sent with, but the time of
                         // day is replaced with the current server time. Other documents are
@@ -338,19 +340,19 @@ namespace Repository.Fiscal
 
                             // An operation that is both entry and exit cannot produce a DF-e.
                             // Entry maps to Debito and exit maps to Credito.
-                            if (operacao.Tipo == (byte)TipoOperacao.EntradaSaida)
+                            if (operacao.Tipo == (byte)Enumerador.Fiscal.OperacaoTipo.Todos)
                                 throw new Exception("Tipo da operação não aceita pra emissão de DFe.");
-                            if (operacao.Tipo == (byte)TipoOperacao.Entrada)
-                                documento.Natureza = (short)OperacaoNatureza.Debito;
-                            if (operacao.Tipo == (byte)TipoOperacao.Saida)
-                                documento.Natureza = (short)OperacaoNatureza.Credito;
+                            if (operacao.Tipo == (byte)Enumerador.Fiscal.OperacaoTipo.Entrada)
+                                documento.Natureza = (short)Enumerador.Fiscal.DocumentoNatureza.Saida;
+                            if (operacao.Tipo == (byte)Enumerador.Fiscal.OperacaoTipo.Saida)
+                                documento.Natureza = (short)Enumerador.Fiscal.DocumentoNatureza.Entrada;
 
                             documento.EmpresaID = usuario.EmpresaID;
                             documento.EstabelecimentoID = usuario.EstabelecimentoID;
 
-                            if (documento.SincronizacaoTipo == (byte)SincronizacaoTipo.Lista)
-                                documento.Situacao = (byte)DocumentoSituacao.DFe;
-                            documento.TipoEmissao = (byte)TipoEmissao.Emissao;
+                            if (documento.SincronizacaoTipo == (byte)Enumerador.Fiscal.SincronizacaoTipo.Lista)
+                                documento.Situacao = (byte)Enumerador.Fiscal.DocumentoDFESituacao.Pendente;
+                            documento.TipoEmissao = (byte)Enumerador.Fiscal.TipoEmissao.EmissaoPropria;
                             Random random = new Random();
                             // The numeric code is a random value from 99999999 to 999999998. The
                             // upper bound of Next is exclusive, so the code has 8 or 9 digits.
@@ -495,7 +497,7 @@ namespace Repository.Fiscal
                             // The transport collection is cleared when the document has any
                             // transporter type other than none. The edit branch applies the same
                             // condition.
-                            if (documento.TransportadorTipo != (byte)OperacaoTransportadorTipo.SemTransportador)
+                            if (documento.TransportadorTipo != (byte)Enumerador.Fiscal.OperacaoTransportadorTipo.SemTransportador)
                                 documento.DocumentoTransportador = new Collection<DocumentoTransportador>();
 
                             if (validaDocumento)
@@ -506,7 +508,7 @@ namespace Repository.Fiscal
                                 Novo(documento, usuario);
                                 if (!sincronizacao)
                                 {
-                                    Auditoria auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Auditoria.TipoAuditoria.Novo
+                                    Auditoria auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Inclusao
                                         , "Documentos Fiscais Eletrônicos (DFe)"
                                         , "Fiscal/Documento"
                                         , "Fiscal/DocumentoDFE"
@@ -538,16 +540,16 @@ namespace Repository.Fiscal
 
                             // Authorized or cancelled notes cannot be edited while TipoEmissao is
                             // Emissao. Other emission types skip this check.
-                            if (documento.TipoEmissao == (byte)TipoEmissao.Emissao && doc.Situacao == (byte)DocumentoSituacao.NFeAutorizado)
+                            if (documento.TipoEmissao == (byte)Enumerador.Fiscal.TipoEmissao.EmissaoPropria && doc.Situacao == (byte)Enumerador.Fiscal.DocumentoDFESituacao.Autorizado)
                                 throw new Exception("Nota autorizada, por isso não é permitida editar esse documento");
-                            if (documento.TipoEmissao == (byte)TipoEmissao.Emissao && doc.Situacao == (byte)DocumentoSituacao.NFeCancelado)
+                            if (documento.TipoEmissao == (byte)Enumerador.Fiscal.TipoEmissao.EmissaoPropria && doc.Situacao == (byte)Enumerador.Fiscal.DocumentoDFESituacao.Cancelado)
                                 throw new Exception("Nota cancelada, por isso não é permitida editar esse documento");
 
                             if (validaDocumento)
                             {
                                 // This audit entry is built before doc is overwritten, so the
                                 // previous values can still be read from doc.
-                                Auditoria auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Auditoria.TipoAuditoria.Editar
+                                Auditoria auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Edicao
                                     , "Documentos Fiscais Eletrônicos (DFe)"
                                     , "Fiscal/Documento"
                                     , "Fiscal/DocumentoDFE"
@@ -847,7 +849,7 @@ namespace Repository.Fiscal
                             #region DocumentoDocumentoReferenciado
                             // References are kept only for returns or cover operations. Otherwise,
                             // every stored reference is deleted.
-                            if (documento.FinalidadeEmissao == (byte)FinalidadeEmissao.Devolucao || operacao.Acobertamento)
+                            if (documento.FinalidadeEmissao == (byte)Enumerador.Fiscal.DocumentoDFEFinalidadeEmissao.Devolucao_de_mercadoria || operacao.Acobertamento)
                             {
                                 for (int i = doc.DocumentoDocumentoReferenciado.Count - 1; i >= 0; i--)
                                 {
@@ -865,14 +867,14 @@ namespace Repository.Fiscal
                                         referenciado.DocumentoID = documento.ID;
                                         referenciado.PessoaReferenciadoID = documento.PessoaID;
 
-                                        if (referenciado.Operacao == (byte)TipoReferenciado.NFe || referenciado.Operacao == (byte)TipoReferenciado.CTE || referenciado.Operacao == (byte)TipoReferenciado.NF || referenciado.Operacao == (byte)TipoReferenciado.CF || referenciado.Operacao == (byte)TipoReferenciado.NFeAvulsa)
+                                        if (referenciado.Operacao == (byte)Enumerador.Fiscal.DocumentoReferenciadoOperacao.NFE || referenciado.Operacao == (byte)Enumerador.Fiscal.DocumentoReferenciadoOperacao.CTE || referenciado.Operacao == (byte)Enumerador.Fiscal.DocumentoReferenciadoOperacao.NotaFiscal || referenciado.Operacao == (byte)Enumerador.Fiscal.DocumentoReferenciadoOperacao.CupomFiscal || referenciado.Operacao == (byte)Enumerador.Fiscal.DocumentoReferenciadoOperacao.NotaFiscal)
                                         {
                                             // Fiscal coupon (CF) references keep model, ECF and
                                             // COO, and clear the key. The other electronic types
                                             // keep the key and clear the coupon fields. Paper
                                             // references keep the CNPJ, number, series and UF
                                             // data.
-                                            if (referenciado.Operacao == (byte)TipoReferenciado.CF)
+                                            if (referenciado.Operacao == (byte)Enumerador.Fiscal.DocumentoReferenciadoOperacao.CupomFiscal)
                                             {
                                                 referenciado.Chave = "";
                                                 referenciado.Modelo = docReferenciado.Modelo;
@@ -974,7 +976,7 @@ namespace Repository.Fiscal
                             // Placa, veículo, município and RNTC on the header are cleared, and
                             // the transport list is reset, whenever a transporter type is set.
                             // They are kept only when the type is none.
-                            if ((int?)doc.TransportadorTipo != (int)OperacaoTransportadorTipo.SemTransportador)
+                            if ((int?)doc.TransportadorTipo != (int)Enumerador.Fiscal.OperacaoTransportadorTipo.SemTransportador)
                             {
                                 doc.TransportadorPlaca = "";
                                 doc.TransportadorVeiculo = "";
@@ -1102,14 +1104,14 @@ namespace Repository.Fiscal
                             }
                             foreach (var documentoFormaPagamento in documento.DocumentoFormaPagamento)
                             {
-                                var documentoFormaPagamentoEditado = documentoFormaPagamento.ID == 0 ? new DocumentoFormaPagamento() : doc.DocumentoFormaPagamento.FirstOrDefault(x => x.ID == documentoFormaPagamento.ID);
+                                var documentoFormaPagamentoEditado = documentoFormaPagamento.ID == 0 ? new Models.Fiscal.DocumentoFormaPagamento() : doc.DocumentoFormaPagamento.FirstOrDefault(x => x.ID == documentoFormaPagamento.ID);
 
                                 // New payment lines are first matched by GUID, so a line already
                                 // added under the same GUID gets updated rather than duplicated.
                                 if (documentoFormaPagamento.ID == 0)
                                     documentoFormaPagamentoEditado = doc.DocumentoFormaPagamento.FirstOrDefault(x => x.GUID == documentoFormaPagamento.GUID);
                                 if (documentoFormaPagamentoEditado == null)
-                                    documentoFormaPagamentoEditado = new DocumentoFormaPagamento();
+                                    documentoFormaPagamentoEditado = new Models.Fiscal.DocumentoFormaPagamento();
 
                                 if (documentoFormaPagamentoEditado != null)
                                 {
@@ -1143,9 +1145,9 @@ namespace Repository.Fiscal
                                             // Production documents require installment due dates
                                             // no earlier than emission, and an installment number
                                             // other than zero.
-                                            if (documento.TipoEmitente == (int)OperacaoAmbienteEmissao.Producao && documentoFormaPagamentoParcela.Vencimento < documento.Emissao)
+                                            if (documento.TipoEmitente == (int)Enumerador.Fiscal.Ambiente.Producao && documentoFormaPagamentoParcela.Vencimento < documento.Emissao)
                                                 throw new Exception("Data de vencimento da parcela não informada ou menor que Data de Emissão");
-                                            if (documento.TipoEmitente == (int)OperacaoAmbienteEmissao.Producao && documentoFormaPagamentoParcela.Parcela == 0)
+                                            if (documento.TipoEmitente == (int)Enumerador.Fiscal.Ambiente.Producao && documentoFormaPagamentoParcela.Parcela == 0)
                                                 throw new Exception("Número da parcela inválido ou não informado.");
 
                                             documentoFormaPagamentoParcelaEditado.DocumentoFormaPagamentoID = documentoFormaPagamentoEditado.ID;
@@ -1211,7 +1213,7 @@ namespace Repository.Fiscal
                             #region Auditoria
                             if (!sincronizacao)
                             {
-                                Auditoria auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Auditoria.TipoAuditoria.Editar
+                                Auditoria auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Edicao
                                    , "Documentos Fiscais Eletrônicos (DFe)"
                                    , "Fiscal/Documento"
                                    , "Fiscal/DocumentoDFE"
@@ -1231,13 +1233,13 @@ namespace Repository.Fiscal
                             // Stock adjustments and transfers listed in the document's
                             // integrations are marked as imported, but only when they belong to
                             // the user's company. IDs that are not found are skipped silently.
-                            if (item.Tipo == (int)TipoIntegracao.ACERTOAJUSTE)
+                            if (item.Tipo == (int)Enumerador.Fiscal.DocumentoIntegracaoTipo.AcertoAjusteEstoque)
                             {
                                 var acertoAjuste = context.AcertoAjuste.FirstOrDefault(f => f.ID == item.IntegracaoID && f.EmpresaID == usuario.EmpresaID);
                                 if (acertoAjuste != null)
                                     acertoAjuste.Importado = true;
                             }
-                            else if (item.Tipo == (int)TipoIntegracao.TRANSFERENCIAESTOQUE)
+                            else if (item.Tipo == (int)Enumerador.Fiscal.DocumentoIntegracaoTipo.TransferenciaEstoque)
                             {
                                 var transferencia = context.TransferenciaEstoque.FirstOrDefault(f => f.ID == item.IntegracaoID && f.EmpresaID == usuario.EmpresaID);
                                 if (transferencia != null)

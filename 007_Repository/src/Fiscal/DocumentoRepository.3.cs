@@ -1,5 +1,4 @@
 using Infra.Resource;
-using Models.Cte;
 using Models.dbo;
 using Models.Fiscal;
 using Models.Seguranca;
@@ -212,7 +211,7 @@ namespace Repository.Fiscal
                 }
                 catch (Exception ex)
                 {
-                    throw new Exception(ex.Exception(false));
+                    throw new Exception(Infra.Resource.InnerException.Exception(ex, false));
                 }
                 finally
                 {

@@ -1,11 +1,11 @@
 using Models;
 using Models.Fiscal;
 using Models.Seguranca;
-using Models.Seguranca.Share;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
+using Repository.Seguranca;
 
 namespace Repository.Fiscal
 {

@@ -16,6 +16,7 @@ using System.Transactions;
 using Models.dbo;
 using System.Data.Entity.Infrastructure;
 using Models.Sped;
+using Enumerador.Fiscal;
 
 namespace Repository.Fiscal
 {
@@ -35,7 +36,7 @@ namespace Repository.Fiscal
         {
             // ICMS formulas are filtered by regime, and formulas of every other tax apply to any
             // regime. Only active formulas of the company are returned.
-            return context.FormulaTributo.Where(x => (x.Tributo.Tipo == TributoTipo.ICMS && (byte?)x.Regime == regime || x.Tributo.Tipo != TributoTipo.ICMS) && x.EmpresaID == empresaId && x.Status == 0).ToList();
+            return context.FormulaTributo.Where(x => (x.Tributo.Tipo == (byte)TributoTipo.ICMS && (byte?)x.Regime == regime || x.Tributo.Tipo != (byte)TributoTipo.ICMS) && x.EmpresaID == empresaId && x.Status == 0).ToList();
         }
 
         public void Salvar(FormulaTributo formulaTributo, Usuario usuario)
@@ -47,7 +48,7 @@ namespace Repository.Fiscal
                     // Service and withholding taxes carry no CST in the form, so the first
                     // SituacaoTributaria is assigned. This keeps the required-field check below
                     // from failing. The lookup throws if the table is empty.
-                    if (formulaTributo.TipoTributo == TributoTipo.ISSQN || formulaTributo.TipoTributo == TributoTipo.IRRF || formulaTributo.TipoTributo == TributoTipo.INSS || formulaTributo.TipoTributo == TributoTipo.CSLL)
+                    if (formulaTributo.TipoTributo == (byte)TributoTipo.ISS || formulaTributo.TipoTributo == (byte)TributoTipo.IR || formulaTributo.TipoTributo == (byte)TributoTipo.INSS || formulaTributo.TipoTributo == (byte)TributoTipo.CSLL)
                     {
                         formulaTributo.SituacaoTributariaID = context.SituacaoTributaria.FirstOrDefault().ID;
                     }
@@ -61,7 +62,7 @@ namespace Repository.Fiscal
 
                     // Regime and Origem are only kept for ICMS. A missing ICMS regime takes the
                     // establishment's regime.
-                    if (formulaTributo.TipoTributo == TributoTipo.ICMS)
+                    if (formulaTributo.TipoTributo == (byte)TributoTipo.ICMS)
                     {
                         if (!formulaTributo.Regime.HasValue)
                         {
@@ -106,7 +107,7 @@ namespace Repository.Fiscal
                         if (objetoNovo != String.Empty)
                         {
                             objetoNovo = "[" + objetoNovo.Trim(new char[] { ',' }) + "]";
-                            var auditoria = auditoriaRepository.CriarAuditoria(AcaoCRUD.Insert, "Fórmula de Tributo", path, path, formulaTributo.ID.ToString(), objetoNovo, usuario);
+                            var auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Inclusao, "Fórmula de Tributo", path, path, formulaTributo.ID.ToString(), objetoNovo, usuario);
                             auditoriaRepository.Salvar(auditoria, usuario);
                         }
                     }
@@ -156,7 +157,7 @@ namespace Repository.Fiscal
                         entity.STModalidade = formulaTributo.STModalidade;
                         entity.STReducaoBase = formulaTributo.STReducaoBase;
                         entity.Regime = formulaTributo.Regime;
-                        if (tributoEGF.Tipo == TributoTipo.ICMS)
+                        if (tributoEGF.Tipo == (byte)TributoTipo.ICMS)
                         {
                             entity.Origem = formulaTributo.Origem ?? null;
                             entity.Modalidade = formulaTributo.Modalidade;
@@ -188,7 +189,7 @@ namespace Repository.Fiscal
                                 }
                             }
                         }
-                        else if (tributoEGF.Tipo == TributoTipo.PISSaida || tributoEGF.Tipo == TributoTipo.COFINSSaida)
+                        else if (tributoEGF.Tipo == (byte)TributoTipo.PISSaida || tributoEGF.Tipo == (byte)TributoTipo.COFINSSaida)
                         {
                             entity.ExcluirICMSPisCofins = formulaTributo.ExcluirICMSPisCofins ?? false;
                             entity.Origem = null;
@@ -214,7 +215,7 @@ namespace Repository.Fiscal
                         if (objetoEditar != String.Empty)
                         {
                             objetoEditar = "[" + objetoEditar.Trim(new char[] { ',' }) + "]";
-                            var auditoria = auditoriaRepository.CriarAuditoria(AcaoCRUD.Update, "Fórmula de Tributo", path, path, formulaTributo.ID.ToString(), objetoEditar, usuario);
+                            var auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Edicao, "Fórmula de Tributo", path, path, formulaTributo.ID.ToString(), objetoEditar, usuario);
                             auditoriaRepository.Salvar(auditoria, usuario);
                         }
                     }
@@ -247,7 +248,7 @@ namespace Repository.Fiscal
                 formulaTributo.Status = 1;
                 var path = "Fiscal/FormulaTributo";
                 var repositoryAuditoria = new AuditoriaRepository(context);
-                var auditoria = repositoryAuditoria.CriarAuditoria(AcaoCRUD.Delete, "Fórmula de Tributo", path, path, formulaTributo.ID.ToString(), "[{'campo': 'Nome', 'anterior': '', 'atual': '" + formulaTributo.Nome + "'}]", usuario);
+                var auditoria = repositoryAuditoria.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Exclusao, "Fórmula de Tributo", path, path, formulaTributo.ID.ToString(), "[{'campo': 'Nome', 'anterior': '', 'atual': '" + formulaTributo.Nome + "'}]", usuario);
                 repositoryAuditoria.Salvar(auditoria, usuario);
                 context.SaveChangesBasic();
             }
@@ -421,7 +422,7 @@ namespace Repository.Fiscal
                     {
                         formulaTributo.FormulaTributo.SituacaoTributaria = context.SituacaoTributaria.AsNoTracking().FirstOrDefault(f => f.ID == formulaTributo.FormulaTributo.SituacaoTributariaID);
                     }
-                    switch (itemTributo.TributoTipo)
+                    switch ((TributoTipo)itemTributo.TributoTipo)
                     {
                         case TributoTipo.ICMS:
                             itemTributo.CST = formulaTributo.FormulaTributo.SituacaoTributaria.Codigo;
@@ -575,7 +576,7 @@ namespace Repository.Fiscal
                             }
                             break;
 
-                        case TributoTipo.ISSQN:
+                        case TributoTipo.ISS:
                             itemTributo.Tipo = formulaTributo.FormulaTributo.Tipo;
                             itemTributo.Aliquota = formulaTributo.FormulaTributo.Aliquota;
                             if (itemTributo.Aliquota > 0)
@@ -589,7 +590,7 @@ namespace Repository.Fiscal
                             itemTributo.CST = "";
                             break;
 
-                        case TributoTipo.IRRF:
+                        case TributoTipo.IR:
                             itemTributo.Tipo = formulaTributo.FormulaTributo.Tipo;
                             itemTributo.Aliquota = formulaTributo.FormulaTributo.Aliquota;
                             if (itemTributo.Aliquota > 0)
@@ -644,7 +645,7 @@ namespace Repository.Fiscal
                 var itemTributo = regraTributacao.RegraTributacaoFormulaTributo.FirstOrDefault(x => x.FormulaTributo.Tributo.Tipo == formulaTributo.FormulaTributo.Tributo.Tipo);
                 if (itemTributo != null)
                 {
-                    switch (formulaTributo.FormulaTributo.Tributo.Tipo)
+                    switch ((TributoTipo)formulaTributo.FormulaTributo.Tributo.Tipo)
                     {
                         case TributoTipo.ICMS:
                             item.ICMSCST = itemTributo.FormulaTributo.SituacaoTributaria.Codigo;

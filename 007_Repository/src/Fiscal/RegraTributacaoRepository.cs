@@ -1,7 +1,5 @@
 using Models;
 using Models.Fiscal;
-using Models.Fiscal.Extensions;
-using Models.Movimentacao.Extensions;
 using Models.Seguranca;
 using NFe.Utils;
 using Repository.dbo;
@@ -12,7 +10,6 @@ using System.Collections.Concurrent;
 using System.Data.Entity;
 using System.Linq;
 using System.Text;
-using ViewModels.Enumerador;
 using ViewModels.Fiscal;
 
 namespace Repository.Fiscal
@@ -33,7 +30,7 @@ namespace Repository.Fiscal
         /// </summary>
         public IQueryable<RegraTributacao> ObterTodosAtivos(int empresaId)
         {
-            return context.RegraTributacao.Where(w => w.EmpresaID == empresaId && w.Status == (byte)Situacao.Ativo);
+            return context.RegraTributacao.Where(w => w.EmpresaID == empresaId && w.Status == (byte)Enumerador.Geral.StatusCadastro.Normal);
         }
 
         /// <summary>
@@ -73,8 +70,8 @@ namespace Repository.Fiscal
                         // Types must agree unless either side is Geral. Example: a rule of type A
                         // on an operation of type B is rejected, but a Geral rule on a type B
                         // operation is accepted.
-                        if (regra.Tipo != (int)Descricao.EnumTipoRegraTributacao.Geral &&
-                            operacao.Tipo != (int)Descricao.EnumTipoRegraTributacao.Geral &&
+                        if (regra.Tipo != (int)Enumerador.Fiscal.OperacaoTipo.Todos &&
+                            operacao.Tipo != (int)Enumerador.Fiscal.OperacaoTipo.Todos &&
                             regra.Tipo != operacao.Tipo)
                         {
                             throw new Exception("Tipo da Regra Tributação é diferente do Tipo da Operação");
@@ -191,7 +188,7 @@ namespace Repository.Fiscal
                         if (strItemTratado != string.Empty)
                         {
                             strItemTratado = "[" + strItemTratado.Trim(new[] { ',' }) + "]";
-                            var log = auditoriaRepositorio.CriarAuditoria((byte)EnumTipoAuditoria.Inclusao, "Regra de Tributação", controller, controller, regra.ID.ToString(), strItemTratado, usuario);
+                            var log = auditoriaRepositorio.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Inclusao, "Regra de Tributação", controller, controller, regra.ID.ToString(), strItemTratado, usuario);
                             auditoriaRepositorio.Salvar(log, usuario);
                         }
                     }
@@ -758,7 +755,7 @@ namespace Repository.Fiscal
                         if (strItemTratado != string.Empty)
                         {
                             strItemTratado = "[" + strItemTratado.Trim(new[] { ',' }) + "]";
-                            var log = auditoriaRepositorio.CriarAuditoria((byte)EnumTipoAuditoria.Alteracao, "Regra de Tributação", controller, controller, regra.ID.ToString(), strItemTratado, usuario);
+                            var log = auditoriaRepositorio.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Edicao, "Regra de Tributação", controller, controller, regra.ID.ToString(), strItemTratado, usuario);
                             auditoriaRepositorio.Salvar(log, usuario);
                         }
                     }
@@ -789,13 +786,13 @@ namespace Repository.Fiscal
         {
             try
             {
-                regra.Status = (byte)Situacao.Inativo;
+                regra.Status = (byte)Enumerador.Geral.StatusCadastro.Excluido;
 
                 string controller = "Fiscal/RegraTributacao";
                 var auditoriaRepositorio = new AuditoriaRepository(context);
                 // The audit text is built by string concatenation with single quotes. A Nome that
                 // contains a quote ends up inside that text as it is.
-                var log = auditoriaRepositorio.CriarAuditoria((byte)EnumTipoAuditoria.Exclusao, "Regra de Tributação", controller, controller, regra.ID.ToString(), "[{'campo': 'Nome', 'anterior': '', 'atual': '" + regra.Nome + "'}]", usuario);
+                var log = auditoriaRepositorio.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Exclusao, "Regra de Tributação", controller, controller, regra.ID.ToString(), "[{'campo': 'Nome', 'anterior': '', 'atual': '" + regra.Nome + "'}]", usuario);
                 auditoriaRepositorio.Salvar(log, usuario);
 
                 // The status change and the audit entry are saved together through
@@ -898,7 +895,7 @@ namespace Repository.Fiscal
                 .Include(i => i.RegraTributacaoItem)
                 .Include(i => i.RegraTributacaoNCM)
                 .Include(i => i.RegraTributacaoNBS)
-                .Where(w => w.EmpresaID == parametro.EmpresaID && w.Status == (byte)Situacao.Ativo
+                .Where(w => w.EmpresaID == parametro.EmpresaID && w.Status == (byte)Enumerador.Geral.StatusCadastro.Normal
                     && w.Regime == parametro.Regime
                     && w.GrupoTributacaoID == parametro.GrupoTributacaoID
                     && w.OperacaoID == parametro.OperacaoID
@@ -912,7 +909,7 @@ namespace Repository.Fiscal
                 // together: every active rule of the company with the same regime becomes a
                 // candidate. These rules come without Include for Item, NCM or NBS, so the link
                 // checks below depend on how the context loads those collections.
-                regras = this.context.RegraTributacao.AsNoTracking().Where(w => w.EmpresaID == parametro.EmpresaID && w.Status == (byte)Situacao.Ativo
+                regras = this.context.RegraTributacao.AsNoTracking().Where(w => w.EmpresaID == parametro.EmpresaID && w.Status == (byte)Enumerador.Geral.StatusCadastro.Normal
                     && w.Regime == parametro.Regime).ToList();
             }
 
@@ -928,7 +925,7 @@ namespace Repository.Fiscal
             // NCM tier. Unlike the product tier, a Geral rule is accepted as well as one of the
             // exact Tipo. Among several candidates, FirstOrDefault takes whichever the list yields
             // first, so there is no further ranking.
-            item = regras.FirstOrDefault(x => (x.Tipo == parametro.Tipo || x.Tipo == (int)Descricao.EnumTipoRegraTributacao.Geral)
+            item = regras.FirstOrDefault(x => (x.Tipo == parametro.Tipo || x.Tipo == (int)Enumerador.Fiscal.OperacaoTipo.Todos)
                 && x.RegraTributacaoNCM.Any(n => n.NCMID == parametro.NCMID));
             if (item != null)
             {
@@ -936,7 +933,7 @@ namespace Repository.Fiscal
             }
 
             // NBS tier, matched the same way as NCM. It is tried only after no NCM link matched.
-            item = regras.FirstOrDefault(x => (x.Tipo == parametro.Tipo || x.Tipo == (int)Descricao.EnumTipoRegraTributacao.Geral)
+            item = regras.FirstOrDefault(x => (x.Tipo == parametro.Tipo || x.Tipo == (int)Enumerador.Fiscal.OperacaoTipo.Todos)
                 && x.RegraTributacaoNBS.Any(n => n.NBSID == parametro.NBSID));
             if (item != null)
             {
@@ -1009,7 +1006,7 @@ namespace Repository.Fiscal
             // A Geral rule for the tax group is returned only when both UF and municipality were
             // given. Otherwise the lookup falls through to the last tier, and this result is
             // overwritten.
-            item = regras.FirstOrDefault(x => x.Tipo == (int)Descricao.EnumTipoRegraTributacao.Geral
+            item = regras.FirstOrDefault(x => x.Tipo == (int)Enumerador.Fiscal.OperacaoTipo.Todos
                 && x.GrupoTributacaoID == parametro.GrupoTributacaoID);
             if (item != null && parametro.UFID != 0 && parametro.MunicipioID != 0)
             {
@@ -1018,7 +1015,7 @@ namespace Repository.Fiscal
 
             // Last resort: any rule of the exact Tipo or Geral for the same operation. If nothing
             // matches, the exception below is the only failure GetRegra reports.
-            item = regras.FirstOrDefault(x => (x.Tipo == parametro.Tipo || x.Tipo == (int)Descricao.EnumTipoRegraTributacao.Geral)
+            item = regras.FirstOrDefault(x => (x.Tipo == parametro.Tipo || x.Tipo == (int)Enumerador.Fiscal.OperacaoTipo.Todos)
                 && x.OperacaoID == parametro.OperacaoID);
 
             if (item == null)
