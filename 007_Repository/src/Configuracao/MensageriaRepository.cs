@@ -286,7 +286,7 @@ namespace Repository.Configuracao
                     var arquivoCaminho = caminhoDefault + nomeArquivo + "." + extensaoDocumento;
                     System.IO.File.WriteAllText(arquivoCaminho, textoXml);
 
-                    var fileBase64 = Infra.Resource.Imagem.CaminhoToBase64(arquivoCaminho);
+                    var fileBase64 = Library.Utils.Imagem.CaminhoToBase64(arquivoCaminho);
 
                     var nomeArquivoExtensao = nomeArquivo + "." + extensaoDocumento;
 

@@ -146,7 +146,7 @@ namespace Repository.dbo
                         if (!string.IsNullOrEmpty(pessoa.CPF))
                         {
 
-                            if (!Infra.Validation.Validacao.IsCpf(pessoa.CPF))
+                            if (!Infra.Validation.DocumentoValidacao.ValidaCPF(pessoa.CPF))
                                 throw new Exception(" CPF inválido");
 
                             // Duplicates are looked up within the user's company only, excluding
@@ -188,7 +188,7 @@ namespace Repository.dbo
 
                             // A filled CNPJ is always format-checked and checked for duplicates
                             // within the company, mirroring the CPF branch.
-                            if (!Infra.Validation.Validacao.IsCnpj(pessoa.CNPJ))
+                            if (!Infra.Validation.DocumentoValidacao.ValidaCNPJ(pessoa.CNPJ))
                                 throw new Exception(" CNPJ inválido");
 
 
