@@ -1,6 +1,5 @@
 using Models;
 using Infra.Resource;
-using Models.Tributos;
 using System.Data.Entity;
 using System.Data.Entity.Core.Metadata.Edm;
 using System.Data.Entity.Infrastructure;

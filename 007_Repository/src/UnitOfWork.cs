@@ -5,7 +5,6 @@ using Repository.Gerencia;
 using Repository.Gerenciador;
 using Repository.Manufatura;
 using Repository.Movimentacao;
-using Repository.Movimentacao.Access;
 using Repository.Patrimonio;
 using Repository.Pdv;
 using Repository.Ponto;

@@ -2,7 +2,6 @@ using Infra.Resource;
 using Models;
 using Models.Bi;
 using Models.Financeiro;
-using Models.Nfe;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;

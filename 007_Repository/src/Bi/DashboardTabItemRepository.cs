@@ -1,5 +1,4 @@
 using Infra.Resource;
-using Infra.Transaction;
 using Microsoft.AspNet.Identity.EntityFramework;
 using Microsoft.CSharp;
 using Models;

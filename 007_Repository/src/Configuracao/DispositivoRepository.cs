@@ -4,25 +4,17 @@ using Models.Seguranca;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Infra.Transacoes;
-using Repository.Transacoes;
 using Infra;
 using Infra.Resource;
-using ViewModels.Resource;
 using ViewModels.Componente;
 using System.Data.SqlClient;
-using Repository.Integracao;
-using Repository.Cadastro;
 using Repository.Seguranca;
-using Models.Cadastro;
 using Models.Financeiro;
 using Repository.Gerencia;
 using Models.Gerencia;
-using Models.Seguranca.ViewModel;
 using System.Data.Entity;
 using Infra.Security;
 using ViewModels.Configuracao;
-using ViewModels.Enumerador;
 
 namespace Repository.Configuracao
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
 using ViewModels.Movimentacao;
-using static Library._Enum;
 
 namespace Repository.Configuracao
 {

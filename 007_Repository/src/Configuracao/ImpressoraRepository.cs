@@ -1,7 +1,6 @@
 using Enumerador;
 using Enumerador.Configuracao;
 using Infra.Resource;
-using Infra.Utils;
 using Models;
 using Models.Configuracao;
 using Models.dbo;

@@ -2,7 +2,6 @@ using Infra.Security;
 using Models.Configuracao;
 using Models.dbo;
 using Models.Seguranca;
-using NFe.Utils.Email;
 using Repository.Crm;
 using Repository.dbo;
 using Repository.Estoque;

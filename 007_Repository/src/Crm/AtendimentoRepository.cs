@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using ViewModels.Crm;
 using ViewModels.Financeiro;
 using ViewModels.Seguranca;
 

@@ -3,7 +3,6 @@ using Models.Crm;
 using Models.Seguranca;
 using Repository.Seguranca;
 using System.Data.Entity;
-using Utils;
 using ViewModels.Componente;
 
 namespace Repository.Crm

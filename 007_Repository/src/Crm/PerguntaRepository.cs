@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
-using Utils;
 using ViewModels.Componente;
 
 namespace Repository.Crm

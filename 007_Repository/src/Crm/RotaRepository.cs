@@ -1,10 +1,7 @@
 using Models;
 using Models.Crm;
-using Models.Empresa;
 using Models.Seguranca;
 using Newtonsoft.Json;
-using Repository.Cep;
-using Repository.Correios;
 using Repository.Seguranca;
 using System;
 using System.Collections.Generic;
@@ -13,7 +10,6 @@ using System.Data.SqlClient;
 using System.Dynamic;
 using System.Linq;
 using ViewModels.Componente;
-using ViewModels.Crm;
 
 namespace Repository.Crm
 {

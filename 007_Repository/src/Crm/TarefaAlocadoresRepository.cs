@@ -1,8 +1,6 @@
 using Models;
 using Models.Crm;
-using Models.Empresa;
 using Models.Seguranca;
-using Models.Treinamento;
 using Repository.Seguranca;
 using System;
 using System.Data.Entity;

@@ -7,8 +7,6 @@ using Models.Crm;
 using Repository.Configuracao;
 using Repository.Financeiro;
 using Repository.Movimentacao;
-using Repository.Pagamento;
-using Repository.Security;
 using Repository.Seguranca;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,3 @@
-using Infra.Item;
-using Models.Bancos.Empresa;
 using Models.Central;
 using Models.dbo;
 using System;

@@ -1,6 +1,5 @@
 using Enumerador;
 using Infra.Resource;
-using Integration.Financeiro.Oloja;
 using Library;
 using Repository.Aeb;
 using Repository.Financeiro;

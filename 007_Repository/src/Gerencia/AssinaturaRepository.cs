@@ -15,7 +15,6 @@ using System.ComponentModel.DataAnnotations;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Security;
-using Infra.Resource.SefazMonitor;
 using ViewModels.Financeiro;
 using Deployment;
 using RestSharp;
@@ -525,7 +524,7 @@ namespace Repository.Gerencia
                             var aux4 = new AssinaturaHistoricoQtde
                             {
                                 Inicio = DateTime.Now,
-                                LicencaTipoID = (byte)LicencaTipo.Usuario,
+                                LicencaTipoID = (byte)LicencaTipo.UsuarioDesktop,
                                 Qtde = assinatura.UsuarioQuantidade,
                                 Valor = assinatura.UsuarioValor,
                                 ValorRepresentante = assinatura.UsuarioValorRepresentante
@@ -550,7 +549,7 @@ namespace Repository.Gerencia
                                 var aux6 = new AssinaturaHistoricoQtde
                                 {
                                     Inicio = DateTime.Now,
-                                    LicencaTipoID = (byte)LicencaTipo.PDV_Lan,
+                                    LicencaTipoID = (byte)LicencaTipo.PDVDesktop,
                                     Qtde = assinatura.PDVDesktopQuantidade,
                                     Valor = assinatura.PDVDesktopValor,
                                     ValorRepresentante = assinatura.PDVDesktopValorRepresentante
@@ -563,7 +562,7 @@ namespace Repository.Gerencia
                                 var aux7 = new AssinaturaHistoricoQtde
                                 {
                                     Inicio = DateTime.Now,
-                                    LicencaTipoID = (byte)LicencaTipo.PDV_Mobile,
+                                    LicencaTipoID = (byte)LicencaTipo.PDVMobile,
                                     Qtde = assinatura.PDVMobileQuantidade,
                                     Valor = assinatura.PDVMobileValor,
                                     ValorRepresentante = assinatura.PDVMobileValorRepresentante
@@ -996,13 +995,13 @@ namespace Repository.Gerencia
                         }
 
                         var qtdeUsuario = licencaPeriodoAtivo.AssinaturaHistoricoQtde
-                            .FirstOrDefault(x => !x.Conclusao.HasValue && x.LicencaTipoID == (byte)LicencaTipo.Usuario);
+                            .FirstOrDefault(x => !x.Conclusao.HasValue && x.LicencaTipoID == (byte)LicencaTipo.UsuarioDesktop);
 
                         if (qtdeUsuario == null && assinatura.UsuarioQuantidade > 0)
                         {
                             qtdeUsuario = new AssinaturaHistoricoQtde();
                             qtdeUsuario.GUID = Guid.NewGuid();
-                            qtdeUsuario.LicencaTipoID = (byte)LicencaTipo.Usuario;
+                            qtdeUsuario.LicencaTipoID = (byte)LicencaTipo.UsuarioDesktop;
                             qtdeUsuario.Qtde = assinatura.UsuarioQuantidade;
                             qtdeUsuario.Valor = assinatura.UsuarioValor;
                             qtdeUsuario.ValorRepresentante = assinatura.UsuarioValorRepresentante;
@@ -1017,13 +1016,13 @@ namespace Repository.Gerencia
                         }
 
                         var qtdeDesktop = licencaPeriodoAtivo.AssinaturaHistoricoQtde
-                            .FirstOrDefault(x => !x.Conclusao.HasValue && x.LicencaTipoID == (byte)LicencaTipo.PDV_Lan);
+                            .FirstOrDefault(x => !x.Conclusao.HasValue && x.LicencaTipoID == (byte)LicencaTipo.PDVDesktop);
 
                         if (qtdeDesktop == null && assinatura.PDVDesktopQuantidade > 0)
                         {
                             qtdeDesktop = new AssinaturaHistoricoQtde();
                             qtdeDesktop.GUID = Guid.NewGuid();
-                            qtdeDesktop.LicencaTipoID = (byte)LicencaTipo.PDV_Lan;
+                            qtdeDesktop.LicencaTipoID = (byte)LicencaTipo.PDVDesktop;
                             qtdeDesktop.Qtde = assinatura.PDVDesktopQuantidade;
                             qtdeDesktop.Valor = assinatura.PDVDesktopValor;
                             qtdeDesktop.ValorRepresentante = assinatura.PDVDesktopValorRepresentante;
@@ -1060,13 +1059,13 @@ namespace Repository.Gerencia
 
 
                         var qtdePdvMobile = licencaPeriodoAtivo.AssinaturaHistoricoQtde
-                            .FirstOrDefault(x => !x.Conclusao.HasValue && x.LicencaTipoID == (byte)LicencaTipo.PDV_Mobile);
+                            .FirstOrDefault(x => !x.Conclusao.HasValue && x.LicencaTipoID == (byte)LicencaTipo.PDVMobile);
 
                         if (qtdePdvMobile == null && assinatura.PDVMobileQuantidade > 0)
                         {
                             qtdePdvMobile = new AssinaturaHistoricoQtde();
                             qtdePdvMobile.GUID = Guid.NewGuid();
-                            qtdePdvMobile.LicencaTipoID = (byte)LicencaTipo.PDV_Mobile;
+                            qtdePdvMobile.LicencaTipoID = (byte)LicencaTipo.PDVMobile;
                             qtdePdvMobile.Qtde = assinatura.PDVMobileQuantidade;
                             qtdePdvMobile.Valor = assinatura.PDVMobileValor;
                             qtdePdvMobile.ValorRepresentante = assinatura.PDVMobileValorRepresentante;

@@ -1,6 +1,5 @@
 using Models;
 using Models.Gerencia;
-using Repository.Gerencia.Base;
 using System.Collections.Generic;
 using System.Linq;
 using ViewModels.Componente;

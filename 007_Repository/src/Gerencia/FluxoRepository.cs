@@ -6,7 +6,6 @@ using Models.dbo;
 using Models.Gerencia;
 using Models.Seguranca;
 using Repository.Configuracao;
-using Repository.Gerencia.Base;
 using System;
 using System.Collections.Generic;
 using System.Linq;

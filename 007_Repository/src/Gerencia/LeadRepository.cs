@@ -8,7 +8,6 @@ using Models.Financeiro;
 using Models.Gerencia;
 using Models.Movimentacao;
 using Models.Seguranca;
-using Rabbit.Publish;
 using Repository.Movimentacao;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using Models;
 using Models.Gerencia;
-using Repository.Gerencia.Base;
 
 namespace Repository.Gerencia
 {

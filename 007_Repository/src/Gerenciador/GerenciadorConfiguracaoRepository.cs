@@ -1,4 +1,3 @@
-using Infra.Item;
 using Infra.Resource;
 using Models.dbo;
 using Models.Bancos.Gerenciador;

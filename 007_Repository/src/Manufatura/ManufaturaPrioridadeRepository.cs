@@ -1,21 +1,15 @@
 using Dapper;
 using Feature.Business;
-using Feature.ExtensionMethods;
-using Infra.Constants;
-using Infra.ExtensionMethods;
 using Infra.Resource;
 using Models;
 using Models.Manufatura;
 using Models.Seguranca;
-using ModeloXML;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Data.Entity.Validation;
 using System.Linq;
 using ViewModels.Componente;
-using static ModeloXML.TEnviNFe;
-using static ModeloXML.T_retEnviNFe;
 using Repository.Seguranca;
 
 namespace Repository.Manufatura

@@ -2,7 +2,6 @@ using Models;
 using Models.Configuracao;
 using Models.dbo;
 using Models.Financeiro;
-using Models.Financeiro.LancamentoFinanceiroAgrupadorOcean;
 using Models.Movimentacao;
 using System.Data.Entity;
 using System;
@@ -22,10 +21,6 @@ using Repository.Movimentacao;
 using ViewModels.Financeiro;
 using Repository.Seguranca;
 using Feature.Business.Manufatura;
-using Feature.Business.Financeiro;
-using Business.Cache.Financeiro;
-using Business.Cache.Configuracao;
-using Business.Cache.Movimentacao;
 using ViewModels.Configuracao;
 
 namespace Repository.Manufatura

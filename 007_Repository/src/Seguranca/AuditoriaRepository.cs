@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using Models;
 using System.Data.Entity;
-using Models.EF;
 using Models.Seguranca;
 using Enumerador;
 using Enumerador.Seguranca;

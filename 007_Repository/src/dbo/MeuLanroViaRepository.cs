@@ -1,14 +1,11 @@
 using Library;
 using Models;
-using Models.App;
 using Models.dbo;
-using Models.Financeiro.ExtensionMethods;
 using Repository.Movimentacao;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Data.SqlClient;
 using System.Linq;
-using ViewModels.App;
 
 namespace Repository.dbo
 {

@@ -3,14 +3,13 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using Dapper;
-using Infra.Constantes;
+using Infra.Validation;
 using Models.dbo;
 using Repository;
 using ViewModels.Componente;
 using ViewModels.PDV;
 using System.Data.Entity.Infrastructure;
 using NLog;
-using Infra.Validation;
 
 namespace Repository.dbo
 {

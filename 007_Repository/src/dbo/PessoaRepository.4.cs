@@ -1,6 +1,5 @@
 using System;
 using System.Linq.Expressions;
-using Infra.DB;
 using Models.dbo;
 using ViewModels.dbo;
 using Infra.Security;

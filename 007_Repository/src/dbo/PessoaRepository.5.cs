@@ -1,8 +1,6 @@
 using Business.dbo;
-using Business.Seguranca;
 using Dapper;
 using Infra;
-using Infra.Validation;
 using Integration;
 using Models.Seguranca;
 using RestSharp;
@@ -12,11 +10,10 @@ using System.Data;
 using System.Linq;
 using System.Transactions;
 using Repository.Seguranca;
-using ViewModels.View.dbo;
 using System.Text;
 using Repository.Financeiro;
+using Infra.Validation;
 using Models.dbo;
-using Repository.Controller;
 
 namespace Repository.dbo
 {

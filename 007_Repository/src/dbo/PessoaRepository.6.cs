@@ -10,16 +10,8 @@ using Models.dbo;
 using Models.Seguranca;
 using Repository.Seguranca;
 using ViewModels.dbo;
-using ViewModels.Standard;
-using Models.Enumerador;
 using System.Data.Entity;
-using ViewModels.Standard.Vendas;
-using ViewModels.Standard.Rotas;
 using Integration;
-using static ViewModels.Standard.Cadastro.ParticipanteExportacaoCSVViewModel;
-using Cobranca;
-using static ViewModels.Standard.Cadastro.PessoaVenda;
-using Cobranca.Classes.Extrato;
 
 namespace Repository.dbo
 {

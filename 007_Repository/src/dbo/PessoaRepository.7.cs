@@ -1,19 +1,14 @@
 using Dapper;
 using Infra.Resource;
-using Infra.Utilitario;
 using Infra.Validation;
 using Models.dbo;
 using Models.Seguranca;
-using NFe.Classes.Informacoes.Emitente;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
-using Repository.seguranca;
 using ViewModels.Cadastro;
 using ViewModels.Financeiro;
-using Library.Sistema;
-using Infra.Resource.Types;
 using System.Data.Entity;
 using Infra;
 

@@ -7,7 +7,6 @@ using ViewModels.dbo;
 using ViewModels.Migrador;
 using Integration;
 using ViewModels.Cadastro;
-using ViewModels.Atualizador;
 using ViewModels.Componente;
 
 namespace Repository.dbo
