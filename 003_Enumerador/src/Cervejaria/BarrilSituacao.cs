@@ -21,5 +21,9 @@ namespace Enumerador.Cervejaria
         Devolucao = 5,
         [Description("Retornado")]
         Retornado = 6,
+        [Description("Destilação")]
+        Destilacao = 7,
+        [Description("Batimento")]
+        Batimento = 8,
     }
 }

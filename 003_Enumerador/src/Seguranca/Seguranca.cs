@@ -41,5 +41,6 @@ namespace Enumerador.Seguranca
         [Description("Agrupar")] Agrupar = 14,
         [Description("Permissão concedida")] PermissaoConcedida = 15,
         [Description("Negociada")] Negociada = 16,
+        [Description("Recuperação")] Recuperacao = 17,
     }
 }

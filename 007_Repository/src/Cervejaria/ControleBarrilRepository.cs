@@ -3,6 +3,7 @@ using Models;
 using Repository.Seguranca;
 using System;
 using Models.Cervejaria;
+using Enumerador.Cervejaria;
 using Models.Seguranca;
 using Models.Movimentacao;
 using System.Collections.Generic;
@@ -56,30 +57,30 @@ namespace Repository.Cervejaria
                         produto.Situacao = item.Situacao;
                         if (item.PatrimonioAmbienteID != null)
                             produto.BemAmbienteID = item.PatrimonioAmbienteID;
-                        if (model.Situacao == (byte)Enumeradores.SituacaoBarril.Envase)
+                        if (model.Situacao == (byte)BarrilSituacao.Envasado)
                         {
                             if (model.DataValidade != null)
                                 item.DataValidade = Convert.ToDateTime(model.DataValidade.Value.ToShortDateString() + " " + model.DataValidadeHora);
                             produto.BemData = item.DataValidade.Value;
                             produto.ItemOrigemID = item.ProdutoID.Value;
                         }
-                        else if (model.Situacao == (byte)Enumeradores.SituacaoBarril.Destilacao || model.Situacao == (byte)Enumeradores.SituacaoBarril.Batimento)
+                        else if (model.Situacao == (byte)BarrilSituacao.Destilacao || model.Situacao == (byte)BarrilSituacao.Batimento)
                         {
 
                         }
-                        else if (model.Situacao == (byte)Enumeradores.SituacaoBarril.Recolhimento)
+                        else if (model.Situacao == (byte)BarrilSituacao.Devolucao)
                         {
                             if (model.DataRecolhido != null)
                                 item.DataRecolhido = Convert.ToDateTime(model.DataRecolhido.Value.ToShortDateString() + " " + model.DataRecolhidoHora);
                             produto.BemData = item.DataRecolhido.Value;
-                            produto.Localizacao = (byte)Enumeradores.Localizacao.Casa;
+                            produto.Localizacao = (byte)BarrilLocalizacao.Casa;
                         }
-                        else if (model.Situacao == (byte)Enumeradores.SituacaoBarril.Retorno)
+                        else if (model.Situacao == (byte)BarrilSituacao.Retornado)
                         {
                             if (model.DataRetorno != null)
                                 item.DataRetorno = Convert.ToDateTime(model.DataRetorno.Value.ToShortDateString() + " " + model.DataRetornoHora);
                             produto.BemData = item.DataRetorno.Value;
-                            if (model.Localizacao == (byte)Enumeradores.Localizacao.Casa)
+                            if (model.Localizacao == (byte)BarrilLocalizacao.Casa)
                             {
                                 produto.BemAmbienteID = item.PatrimonioAmbienteID.Value;
                                 produto.BemPessoaID = null;
@@ -94,7 +95,7 @@ namespace Repository.Cervejaria
 
                         context.ControleBarril.Add(item);
                         var auditoria = auditoriaRepository.CriarAuditoria
-                                         ((byte)Enumeradores.AuditoriaTipo.Salvar,
+                                         ((byte)Enumerador.Seguranca.AuditoriaTipo.Edicao,
                                            "Produtos",
                                            caminho,
                                            caminho,

@@ -116,7 +116,7 @@ namespace Repository.Configuracao
 
                     if (dispositivo.Tipo == 0)
                         throw new Exception("Campo Tipo Obrigatório");
-                    else if(dispositivo.Tipo == (byte)TipoDispositivo.ApiIntegracao)
+                    else if(dispositivo.Tipo == (byte)Enumerador.Configuracao.TipoDispositivo.ApiIntegracao)
                     {
                         if (string.IsNullOrEmpty(dispositivo.APIEndereco))
                             throw new Exception("Endereço da API Obrigatório");
@@ -132,7 +132,7 @@ namespace Repository.Configuracao
                         if (dispositivo.FinalizarVendaAutomatico && (!dispositivo.FinalizarVendaAutomaticoDispositivoID.HasValue || dispositivo.FinalizarVendaAutomaticoDispositivoID.Value == 0))
                             throw new Exception("Campo Dispositivo automático Obrigatório");
                     }
-                    else if (dispositivo.Tipo == (byte)TipoDispositivo.PDV)
+                    else if (dispositivo.Tipo == (byte)Enumerador.Configuracao.TipoDispositivo.PDV)
                     {
                         // The PDV API name and path are required only when API is on. Otherwise
                         // they are blanked so stale values are not kept.
@@ -183,7 +183,7 @@ namespace Repository.Configuracao
                             }
                         }
                     }
-                    else if (dispositivo.Tipo == (byte)TipoDispositivo.Balanca)
+                    else if (dispositivo.Tipo == (byte)Enumerador.Configuracao.TipoDispositivo.Balanca)
                     {
                         if (string.IsNullOrEmpty(dispositivo.APIEndereco))
                             throw new Exception("Endereço da API Obrigatório");
@@ -210,7 +210,7 @@ namespace Repository.Configuracao
                             throw new Exception("Modelo da Balança Obrigatório");
 
                     }
-                    else if (dispositivo.Tipo == (byte)TipoDispositivo.SelfCheckout)
+                    else if (dispositivo.Tipo == (byte)Enumerador.Configuracao.TipoDispositivo.SelfCheckout)
                     {
                         if (string.IsNullOrEmpty(dispositivo.APIEndereco))
                             throw new Exception("Endereço da API Obrigatório");
@@ -235,7 +235,7 @@ namespace Repository.Configuracao
                         dispositivo.FrenteCaixaID = null;
 
                     // PDV devices are never marked Local.
-                    if (dispositivo.Tipo == (byte)TipoDispositivo.PDV)
+                    if (dispositivo.Tipo == (byte)Enumerador.Configuracao.TipoDispositivo.PDV)
                         dispositivo.Local = false;
 
                     if (dispositivo.VerificaServicoSQLServer)
@@ -339,37 +339,37 @@ namespace Repository.Configuracao
                             // licence validation on, creating such a device always fails, because
                             // the count is at least 1.
                             var quantidadeLicencaAtivaAtual = 0;
-                            if (dispositivo.Tipo == (byte)TipoDispositivo.PDV)
+                            if (dispositivo.Tipo == (byte)Enumerador.Configuracao.TipoDispositivo.PDV)
                             {
                                 quantidadeLicencaAtivaAtual = licencaRepository.GetPDVDesktopQtde(usuario.EmpresaID);
                             }
-                            else if (dispositivo.Tipo == (byte)TipoDispositivo.FrenteCaixaMobile)
+                            else if (dispositivo.Tipo == (byte)Enumerador.Configuracao.TipoDispositivo.FrenteCaixaMobile)
                             {
                                 quantidadeLicencaAtivaAtual = licencaRepository.GetPDVMobileQtde(usuario.EmpresaID);
                             }
-                            else if (dispositivo.Tipo == (byte)TipoDispositivo.Balanca)
+                            else if (dispositivo.Tipo == (byte)Enumerador.Configuracao.TipoDispositivo.Balanca)
                             {
                                 quantidadeLicencaAtivaAtual = licencaRepository.GetPDVBalancaQtde(usuario.EmpresaID);
                             }
-                            else if (dispositivo.Tipo == (byte)TipoDispositivo.ApiIntegracao)
+                            else if (dispositivo.Tipo == (byte)Enumerador.Configuracao.TipoDispositivo.ApiIntegracao)
                             {
                                 quantidadeLicencaAtivaAtual = licencaRepository.GetPDVIntegradorQtde(usuario.EmpresaID);
                             }
-                            else if (dispositivo.Tipo == (byte)TipoDispositivo.SelfCheckout)
+                            else if (dispositivo.Tipo == (byte)Enumerador.Configuracao.TipoDispositivo.SelfCheckout)
                             {
                                 quantidadeLicencaAtivaAtual = licencaRepository.GetPDVAutoAtendimentoQtde(usuario.EmpresaID);
                             }
-                            else if (dispositivo.Tipo == (byte)TipoDispositivo.IStock)
+                            else if (dispositivo.Tipo == (byte)Enumerador.Configuracao.TipoDispositivo.IStock)
                             {
                                 quantidadeLicencaAtivaAtual = licencaRepository.GetIStockQtde(usuario.EmpresaID);
                             }
-                            else if (dispositivo.Tipo == (byte)TipoDispositivo.SincronizadorNuvem)
+                            else if (dispositivo.Tipo == (byte)Enumerador.Configuracao.TipoDispositivo.SincronizadorNuvem)
                             {
                                 // Cloud synchroniser and cloud API devices are not tied to a
                                 // licence query. They use a fixed ceiling of 100 per company.
                                 quantidadeLicencaAtivaAtual = 100;
                             }
-                            else if (dispositivo.Tipo == (byte)TipoDispositivo.APINuvem)
+                            else if (dispositivo.Tipo == (byte)Enumerador.Configuracao.TipoDispositivo.APINuvem)
                             {
                                 quantidadeLicencaAtivaAtual = 100;
                             }
@@ -736,7 +736,7 @@ namespace Repository.Configuracao
             {
                 try
                 {
-                    var entity = context.Dispositivo.FirstOrDefault(f => f.Tipo == (byte)TipoDispositivo.SincronizadorNuvem && f.EstabelecimentoID == estabelecimentoId);
+                    var entity = context.Dispositivo.FirstOrDefault(f => f.Tipo == (byte)Enumerador.Configuracao.TipoDispositivo.SincronizadorNuvem && f.EstabelecimentoID == estabelecimentoId);
                     if (entity == null)
                     {
                         entity = new Dispositivo();
@@ -747,7 +747,7 @@ namespace Repository.Configuracao
                         entity.EmpresaID = empresaId;
                         entity.EstabelecimentoID = estabelecimentoId;
                         entity.Nome = "Sincronizador - " + estabelecimentoNome;
-                        entity.Tipo = (byte)TipoDispositivo.SincronizadorNuvem;
+                        entity.Tipo = (byte)Enumerador.Configuracao.TipoDispositivo.SincronizadorNuvem;
                         entity.Identificacao = "Sincronizador";
                     }
 
@@ -802,7 +802,7 @@ namespace Repository.Configuracao
             {
                 try
                 {
-                    var entity = context.Dispositivo.FirstOrDefault(f => f.Tipo == (byte)TipoDispositivo.APINuvem);
+                    var entity = context.Dispositivo.FirstOrDefault(f => f.Tipo == (byte)Enumerador.Configuracao.TipoDispositivo.APINuvem);
                     if (entity == null)
                     {
                         entity = new Dispositivo();
@@ -812,7 +812,7 @@ namespace Repository.Configuracao
                         entity.EmpresaID = empresaId;
                         entity.EstabelecimentoID = estabelecimentoId;
                         entity.Nome = "WebAPI";
-                        entity.Tipo = (byte)TipoDispositivo.APINuvem;
+                        entity.Tipo = (byte)Enumerador.Configuracao.TipoDispositivo.APINuvem;
                         entity.Identificacao = "WebAPI";
                     }
 
@@ -1003,7 +1003,7 @@ namespace Repository.Configuracao
                 var auditoriaRepository = new AuditoriaRepository(context);
                 // The audit detail is a JSON-like string that records the device name as the
                 // "atual" value.
-                var auditoria = auditoriaRepository.CriarAuditoria((int)AuditoriaAcao.Excluir, "Dispositivo", url, url, model.ID.ToString(), "[{'campo': 'Nome', 'anterior': '', 'atual': '" + model.Nome + "'}]", usuario);
+                var auditoria = auditoriaRepository.CriarAuditoria((int)Enumerador.Seguranca.AuditoriaTipo.Exclusao, "Dispositivo", url, url, model.ID.ToString(), "[{'campo': 'Nome', 'anterior': '', 'atual': '" + model.Nome + "'}]", usuario);
                 auditoriaRepository.Salvar(auditoria, usuario);
 
                 context.SaveChangesBasic();
@@ -1032,7 +1032,7 @@ namespace Repository.Configuracao
                 var url = "Configuracao/Dispositivo";
 
                 var auditoriaRepository = new AuditoriaRepository(context);
-                var auditoria = auditoriaRepository.CriarAuditoria((int)AuditoriaAcao.Recuperar, "Dispositivo", url, url, item.ID.ToString(), "[{'campo': 'Nome', 'anterior': '', 'atual': '" + item.Nome + "'}]", usuario);
+                var auditoria = auditoriaRepository.CriarAuditoria((int)Enumerador.Seguranca.AuditoriaTipo.Recuperacao, "Dispositivo", url, url, item.ID.ToString(), "[{'campo': 'Nome', 'anterior': '', 'atual': '" + item.Nome + "'}]", usuario);
                 auditoriaRepository.Salvar(auditoria, usuario);
 
                 context.SaveChangesBasic();

@@ -123,7 +123,7 @@ namespace Repository.Configuracao
                         // written.
                         if (auditoria_Impressora != string.Empty)
                         {
-                            var Auditoria = auditoriaRepository.CriarAuditoria((byte)AuditoriaOperacao.Novo, "Impressora", operacaoCodigo, operacaoCodigo, impressora.ID.ToString(), auditoria_Impressora, usuario);
+                            var Auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Inclusao, "Impressora", operacaoCodigo, operacaoCodigo, impressora.ID.ToString(), auditoria_Impressora, usuario);
                             auditoriaRepository.Salvar(Auditoria, usuario);
                         }
                     }
@@ -182,7 +182,7 @@ namespace Repository.Configuracao
                         var auditoria_Impressora = propriedadesAuditadas.ToString();
                         if (auditoria_Impressora != string.Empty)
                         {
-                            var Auditoria = auditoriaRepository.CriarAuditoria((byte)AuditoriaOperacao.Alterar, "Impressora", operacaoCodigo, operacaoCodigo, impressora.ID.ToString(), auditoria_Impressora, usuario);
+                            var Auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Edicao, "Impressora", operacaoCodigo, operacaoCodigo, impressora.ID.ToString(), auditoria_Impressora, usuario);
                             auditoriaRepository.Salvar(Auditoria, usuario);
                         }
                     }
@@ -222,7 +222,7 @@ namespace Repository.Configuracao
 
                 if (auditoria_Impressora != string.Empty)
                 {
-                    var Auditoria = auditoriaRepository.CriarAuditoria((byte)AuditoriaOperacao.Excluir, "Impressora", operacaoCodigo, operacaoCodigo, impressora.ID.ToString(), auditoria_Impressora, usuario);
+                    var Auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Exclusao, "Impressora", operacaoCodigo, operacaoCodigo, impressora.ID.ToString(), auditoria_Impressora, usuario);
                     auditoriaRepository.Salvar(Auditoria, usuario);
                 }
             }

@@ -1547,7 +1547,7 @@ namespace Repository.Configuracao
 
                             // The record key is the incoming entity's ID, typed as an Atualizar
                             // audit on the control-panel route.
-                            var auditoria = auditoriaRepository.CriarAuditoria((byte) TipoAuditoria.Atualizar, "Painel de Controle", "/Configuracao/PainelControle", "/Configuracao/PainelControle", painelControle.ID.ToString(), txt_Json, usuario);
+                            var auditoria = auditoriaRepository.CriarAuditoria((byte) Enumerador.Seguranca.AuditoriaTipo.Edicao, "Painel de Controle", "/Configuracao/PainelControle", "/Configuracao/PainelControle", painelControle.ID.ToString(), txt_Json, usuario);
 
                             //Salva os dados na entidade e gera o log
                             auditoriaRepository.Salvar(auditoria, usuario);

@@ -1,3 +1,4 @@
+using Models;
 using Models.Crm;
 
 namespace Repository.Crm

@@ -131,14 +131,14 @@ namespace Repository.Evento
 
                 #region Validar
 
-                if (evento.Situacao == (byte)SituacaoEvento.Encerrado)
+                if (evento.Situacao == (byte)Enumerador.Evento.EventoSituacao.Encerrado)
                 {
                     retorno.Message = "Evento se encontra encerrado";
                     return retorno;
                 }
                 #endregion
 
-                evento.Situacao = (byte)SituacaoEvento.Cancelado;
+                evento.Situacao = (byte)Enumerador.Evento.EventoSituacao.Cancelado;
                 context.SaveChanges(usuario);
                 retorno.Success = true;
             }
@@ -195,7 +195,7 @@ namespace Repository.Evento
                     {
                         var pedidoOrigem = context.Pedido.FirstOrDefault(f => f.ID == item.PedidoID);
 
-                        pedidoOrigem.Situacao = (byte)SituacaoPedidoAeb.Fechado;
+                        pedidoOrigem.Situacao = (byte)Enumerador.Aeb.PedidoSituacao.Encerrada;
                         pedidoOrigem.Fechamento = DateTime.Now;
 
                         var movimento = context.Movimento.FirstOrDefault(f => f.PedidoID == item.PedidoID);
@@ -225,7 +225,7 @@ namespace Repository.Evento
                     #endregion
 
                     evento.PedidoDestinoID = pedido.ID;
-                    evento.Situacao = (byte)SituacaoEvento.Finalizado;
+                    evento.Situacao = (byte)Enumerador.Evento.EventoSituacao.Finalizado;
 
                     context.SaveChanges(usuario);
 

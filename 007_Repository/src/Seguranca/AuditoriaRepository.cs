@@ -439,7 +439,7 @@ namespace Repository.Seguranca
             Infra.Resource.GenericSimpleResult result = new Infra.Resource.GenericSimpleResult();
             try
             {
-                byte tipo = ativar ? (byte)TipoAuditoria.Ativacao : (byte)TipoAuditoria.Desativacao;
+                byte tipo = ativar ? (byte)Enumerador.Seguranca.AuditoriaTipo.Ativar : (byte)Enumerador.Seguranca.AuditoriaTipo.Desativar;
                 // The register id is always "0" here. Name and email are concatenated without
                 // stripping apostrophes, unlike CriarCampoJson.
                 Auditoria auditoria = CriarAuditoria(tipo, "Usuário", "/Seguranca/Usuario", "/Seguranca/Usuario", "0", "[{ 'campo': 'Nome', 'anterior': '', 'atual': '" + usuarioAlterado.Pessoa.Nome + "'},{'campo': 'Email', 'anterior': '', 'atual': '" + usuarioAlterado.Email + "'}]", usuario);

@@ -1265,7 +1265,7 @@ namespace Repository.dbo
 
                             // One audit record is written for the whole save. It is keyed by the
                             // company ID and uses the Alterar type.
-                            var auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.TipoAuditoria.Alterar, "Empresa",
+                            var auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Edicao, "Empresa",
                                        "/Cadastro/Empresa", "/Cadastro/Empresa", empresa.ID.ToString(), t, usuario);
 
                             auditoriaRepository.Salvar(auditoria, usuario);

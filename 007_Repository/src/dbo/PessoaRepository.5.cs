@@ -377,7 +377,7 @@ namespace Repository.dbo
                             propriedades = "[" + propriedades.Trim(',') + "]";
                             // The audit row is tied to the "Participantes" screen path and the
                             // participant's ID.
-                            Models.Seguranca.Auditoria auditoria = auditoriaRepository.CriarAuditoria(Convert.ToByte((int)AuditoriaOperacaoEnum.Inserir), "Participantes", navegacao, navegacao, pessoa.ID.ToString(), propriedades, usuario);
+                            Models.Seguranca.Auditoria auditoria = auditoriaRepository.CriarAuditoria(Convert.ToByte((int)Enumerador.Seguranca.AuditoriaTipo.Inclusao), "Participantes", navegacao, navegacao, pessoa.ID.ToString(), propriedades, usuario);
                             auditoriaRepository.Salvar(auditoria, usuario);
                         }
                     }
@@ -869,7 +869,7 @@ namespace Repository.dbo
                         {
 
                             propriedades = "[" + propriedades.Trim(',') + "]";
-                            Models.Seguranca.Auditoria auditoria = auditoriaRepository.CriarAuditoria(Convert.ToByte((int)AuditoriaOperacaoEnum.Alterar), "Participantes", navegacao, navegacao, pessoa.ID.ToString(), propriedades, usuario);
+                            Models.Seguranca.Auditoria auditoria = auditoriaRepository.CriarAuditoria(Convert.ToByte((int)Enumerador.Seguranca.AuditoriaTipo.Edicao), "Participantes", navegacao, navegacao, pessoa.ID.ToString(), propriedades, usuario);
                             auditoriaRepository.Salvar(auditoria, usuario);
                         }
                     }

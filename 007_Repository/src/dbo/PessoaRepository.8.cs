@@ -435,7 +435,7 @@ namespace Repository.dbo
                 AuditoriaRepository auditoriaRepository = new AuditoriaRepository(context);
                 // The audit entry records the name with an empty previous value, and the record ID
                 // as text.
-                Auditoria auditoria = auditoriaRepository.CriarAuditoria((byte)Acao.Excluir, "Participantes", url, url, pessoa.ID.ToString(), $"[{{'campo': 'Nome', 'anterior': '{anterior}', 'atual': '{pessoa.Nome}'}}]", usuario);
+                Auditoria auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Exclusao, "Participantes", url, url, pessoa.ID.ToString(), $"[{{'campo': 'Nome', 'anterior': '{anterior}', 'atual': '{pessoa.Nome}'}}]", usuario);
                 auditoriaRepository.Salvar(auditoria, usuario);
 
                 // The search index is updated only after the database save succeeds, so a failed
@@ -472,7 +472,7 @@ namespace Repository.dbo
 
                 string url = "/Cadastro/Participante", anterior = null;
                 AuditoriaRepository auditoriaRepository = new AuditoriaRepository(context);
-                Auditoria auditoria = auditoriaRepository.CriarAuditoria((byte)Acao.Recuperar, "Participantes", url, url, pessoa.ID.ToString(), $"[{{'campo': 'Nome', 'anterior': '{anterior}', 'atual': '{pessoa.Nome}'}}]", usuario);
+                Auditoria auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Recuperacao, "Participantes", url, url, pessoa.ID.ToString(), $"[{{'campo': 'Nome', 'anterior': '{anterior}', 'atual': '{pessoa.Nome}'}}]", usuario);
                 auditoriaRepository.Salvar(auditoria, usuario);
 
                 context.SaveChangesBasic();
