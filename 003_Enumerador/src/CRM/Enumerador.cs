@@ -135,6 +135,9 @@ namespace Enumerador.CRM
 
         [Description("Fazer CheckOut")]
         Fazer_CheckOut = 4,
+
+        [Description("Fazer CheckIn/CheckOut com assinatura")]
+        Fazer_CheckIn_CheckOut_com_assinatura = 5,
     }
 
     public enum RotaMapeamentoSituacao

@@ -11,5 +11,9 @@ namespace Enumerador.Movimentacao
 		Delivery = 0,
 		[Description("Retirada")]
 		Retirada,
+		[Description("Balcão")]
+		Balcao,
+		[Description("Viagem")]
+		Viagem,
 	}
 }

@@ -97,5 +97,15 @@ namespace Enumerador.Movimentacao
         ClubePontos = 38,
         [Description("Eu Falo")]
         EuFalo = 39,
+        [Description("PDV")]
+        Pdv = 40,
+        [Description("Zé Delivery")]
+        Zedelivery = 41,
+        [Description("Keeta")]
+        Keeta = 42,
+        [Description("Neemo")]
+        Neemo = 43,
+        [Description("Loggi Food")]
+        LoggiFood = 44,
     }
 }

@@ -18,6 +18,7 @@ namespace Enumerador.Seguranca
         Moeda = 7,
         Percentual = 8,
         Query = 9,
+        Decimal = 10,
     }
 
     /// <summary>

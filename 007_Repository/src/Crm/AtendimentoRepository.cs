@@ -168,7 +168,7 @@ namespace Repository.Crm
                                 throw new Exception("Fluxo de Trabalho não encontrado");
                             }
 
-                            var fluxoTrabalhoAberto = (fluxoTrabalho.VisivelPara == (int)VisivelParaEnum.Todos || fluxoTrabalho.FluxoTrabalhoUsuario.Any(x => x.UsuarioID == usuario.Id));
+                            var fluxoTrabalhoAberto = (fluxoTrabalho.VisivelPara == (int)Enumerador.CRM.FluxoTrabalhoVisivelPara.Publico || fluxoTrabalho.FluxoTrabalhoUsuario.Any(x => x.UsuarioID == usuario.Id));
                             if (atendimento.ID == 0 && !fluxoTrabalhoAberto)
                             {
                                 throw new Exception("Você não tem permissão para criar tarefa nesse fluxo de trabalho");
@@ -236,7 +236,7 @@ namespace Repository.Crm
                                 throw new Exception("Fluxo de Trabalho não encontrado");
                             }
 
-                            var fluxoTrabalhoAberto = (fluxoTrabalho.VisivelPara == (int)VisivelParaEnum.Todos || fluxoTrabalho.FluxoTrabalhoUsuario.Any(x => x.UsuarioID == usuario.Id));
+                            var fluxoTrabalhoAberto = (fluxoTrabalho.VisivelPara == (int)Enumerador.CRM.FluxoTrabalhoVisivelPara.Publico || fluxoTrabalho.FluxoTrabalhoUsuario.Any(x => x.UsuarioID == usuario.Id));
                             if (atendimento.ID == 0 && !fluxoTrabalhoAberto)
                             {
                                 throw new Exception("Você não tem permissão para criar tarefa nesse fluxo de trabalho");
@@ -286,7 +286,7 @@ namespace Repository.Crm
                 throw new Exception("Fluxo de Trabalho não encontrado");
             }
 
-            var fluxoTrabalhoAberto = (fluxoTrabalho.VisivelPara == (int)VisivelParaEnum.Todos || fluxoTrabalho.FluxoTrabalhoUsuario.Any(x => x.UsuarioID == usuario.Id));
+            var fluxoTrabalhoAberto = (fluxoTrabalho.VisivelPara == (int)Enumerador.CRM.FluxoTrabalhoVisivelPara.Publico || fluxoTrabalho.FluxoTrabalhoUsuario.Any(x => x.UsuarioID == usuario.Id));
             if (atendimento.ID == 0 && !fluxoTrabalhoAberto)
             {
                 throw new Exception("Você não tem permissão para criar tarefa nesse fluxo de trabalho");

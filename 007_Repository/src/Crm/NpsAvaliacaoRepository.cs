@@ -18,7 +18,7 @@ namespace Repository.Crm
             return context.NpsAvaliacao.Where(w => w.EmpresaID == empresaId && w.Ativo).Select(s => new ComboBoxGrandeID() { id = s.ID, nome = s.Nome }).OrderBy(o => o.nome);
         }
 
-        public GenericSimpleResult Salvar(NpsAvaliacao model, Seguranca.Usuario usuario)
+        public GenericSimpleResult Salvar(NpsAvaliacao model, Models.Seguranca.Usuario usuario)
         {
             GenericSimpleResult result = new GenericSimpleResult();
             try

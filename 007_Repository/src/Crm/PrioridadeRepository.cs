@@ -17,7 +17,7 @@ namespace Repository.Crm
             return context.Prioridade.Where(w => w.EmpresaID == empresaId).Select(s => new ComboBoxGrandeID() { id = s.ID, nome = s.Nome }).OrderBy(o => o.nome);
         }
 
-        public void Salvar(Prioridade prioridade, Seguranca.Usuario usuario)
+        public void Salvar(Prioridade prioridade, Models.Seguranca.Usuario usuario)
         {
             using (var oTrans = context.Database.BeginTransaction())
             {

@@ -17,7 +17,7 @@ namespace Repository.Crm
             return context.Processo.Where(w => w.EmpresaID == empresaId).Select(s => new ComboBoxGrandeID() { id = s.ID, nome = s.Nome }).OrderBy(o => o.nome);
         }
 
-        public void Salvar(Processo processo, Seguranca.Usuario usuario)
+        public void Salvar(Processo processo, Models.Seguranca.Usuario usuario)
         {
             using (var oTrans = context.Database.BeginTransaction())
             {

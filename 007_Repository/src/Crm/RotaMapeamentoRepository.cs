@@ -11,7 +11,7 @@ namespace Repository.Crm
     {
         public RotaMapeamentoRepository(EntitiesContext context) : base(context) { }
 
-        public void Salvar(RotaMapeamento rotaMapeamento, Seguranca.Usuario usuario)
+        public void Salvar(RotaMapeamento rotaMapeamento, Models.Seguranca.Usuario usuario)
         {
             using (var oTrans = context.Database.BeginTransaction())
             {

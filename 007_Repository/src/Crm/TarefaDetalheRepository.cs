@@ -50,7 +50,7 @@ namespace Repository.Crm
                         var d = ObterPorId(cd.ID);
 
                         // Processo com Requisito CheckIn
-                        if (d.Tarefa.Processo.Requisito == (short)ProcessoRequisitoTipos.CheckIn)
+                        if (d.Tarefa.Processo.Requisito == (short)Enumerador.CRM.ProcessoRequisito.Fazer_CheckIn)
                         {
                             // Check-in counts as done if either coordinate is present. A repeat
                             // call for this requirement is rejected rather than overwriting the
@@ -67,7 +67,7 @@ namespace Repository.Crm
                         }
 
                         // Processo com Requisito CheckIn E CheckOut
-                        if (d.Tarefa.Processo.Requisito == (short)ProcessoRequisitoTipos.CheckInECheckOut)
+                        if (d.Tarefa.Processo.Requisito == (short)Enumerador.CRM.ProcessoRequisito.Fazer_CheckIn_CheckOut)
                         {
                             // These calls are order-dependent. The first stores the check-in, the
                             // second stores the check-out, and a third throws.
@@ -91,7 +91,7 @@ namespace Repository.Crm
                         }
 
                         // Processo com Requisito CheckIn E CheckOut com Assinatura
-                        if (d.Tarefa.Processo.Requisito == (short)ProcessoRequisitoTipos.CheckInECheckOutComAssinatura)
+                        if (d.Tarefa.Processo.Requisito == (short)Enumerador.CRM.ProcessoRequisito.Fazer_CheckIn_CheckOut_com_assinatura)
                         {
                             // The steps match the previous requirement. Only the Assinatura copied
                             // below differs in meaning here.
@@ -112,7 +112,7 @@ namespace Repository.Crm
                         }
 
                         // Processo sem Requisito CheckIn, porém com registro de DataCheckOut
-                        if (d.Tarefa.Processo.Requisito == (short)ProcessoRequisitoTipos.SemCheckInoutSomenteDataDeCheckOut)
+                        if (d.Tarefa.Processo.Requisito == (short)Enumerador.CRM.ProcessoRequisito.Fazer_CheckOut)
                         {
                             // There is no check-in step for this requirement. The first call
                             // records the check-out, and any later call throws.

@@ -372,7 +372,7 @@ namespace Repository.Crm
                     // The service-order integration applies only to processes of type
                     // OrdemServico. For other types the task keeps its assigner and no linked item
                     // is touched.
-                    if (processo.IntegracaoTipo == IntegracaoTipo.OrdemServico)
+                    if (processo.IntegracaoTipo == (byte)Enumerador.CRM.IntegracaoTipo.OrdemServico)
                     {
                         if (processo.IntegracaoStatusID.HasValue)
                         {

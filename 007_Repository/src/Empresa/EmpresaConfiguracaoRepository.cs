@@ -18,7 +18,7 @@ namespace Repository.Empresa
         /// </summary>
         public EntitiesCentralContext GetContexto()
         {
-            var connectionString = Configuracao.GetConexao(ConfigurationManager.ConnectionStrings["EntitiesContext"].ConnectionString, "Empresa");
+            var connectionString = Infra.Information.Configuracao.GetConexao(ConfigurationManager.ConnectionStrings["EntitiesContext"].ConnectionString, "Empresa");
             var dbContext = new EntitiesCentralContext(connectionString);
             return dbContext;
         }

@@ -225,7 +225,7 @@ namespace Repository.Evento
                     #endregion
 
                     evento.PedidoDestinoID = pedido.ID;
-                    evento.Situacao = (byte)Enumerador.Evento.EventoSituacao.Finalizado;
+                    evento.Situacao = (byte)Enumerador.Evento.EventoSituacao.Encerrado;
 
                     context.SaveChanges(usuario);
 

@@ -21,6 +21,7 @@ using RestSharp;
 using Models.Crm;
 using ViewModels.Gerencia;
 using ViewModels.Seguranca;
+using Dispositivo = Models.Configuracao.Dispositivo;
 
 namespace Repository.Gerencia
 {

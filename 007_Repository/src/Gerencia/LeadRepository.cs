@@ -977,7 +977,7 @@ namespace Repository.Gerencia
             string emailDemo = "usuario.demo@demo.example";
             string nomeBanco = ctx.GetNomeBanco(emailDemo);
 
-            var contextLocal = new EntitiesContext(Configuracao.GetConexao(ctn, nomeBanco));
+            var contextLocal = new EntitiesContext(Infra.Information.Configuracao.GetConexao(ctn, nomeBanco));
 
             try
             {
@@ -1124,7 +1124,7 @@ namespace Repository.Gerencia
                             Edicao = DateTime.Now,
                             GUID = Guid.NewGuid(),
                             Emissao = DateTime.Now,
-                            Tipo = (int)ContaTipo.Receber,//RECEBER
+                            Tipo = (int)Enumerador.Financeiro.ContaTipo.ContaReceber,//RECEBER
                             PessoaID = pessoaIds[_random.Next(pessoaIds.Count)],
                             PessoaNome = " ",
                             CentroResultadoID = (long?)centroResultadoID,
@@ -1179,7 +1179,7 @@ namespace Repository.Gerencia
                             Edicao = DateTime.Now,
                             GUID = Guid.NewGuid(),
                             Emissao = DateTime.Now,
-                            Tipo = (int)ContaTipo.Pagar,//PAGAR
+                            Tipo = (int)Enumerador.Financeiro.ContaTipo.ContaPagar,//PAGAR
                             PessoaID = pessoaIds[_random.Next(pessoaIds.Count)],
                             PessoaNome = " ",
                             CentroResultadoID = (long?)centroResultadoID,
@@ -1428,21 +1428,21 @@ namespace Repository.Gerencia
 
                 List<byte> MarketPlaceTipos = new List<byte>()
                 {
-                    (byte)MarketPlaceTipo.Pdv,
-                    (byte)MarketPlaceTipo.Aiqfome,
-                    (byte)MarketPlaceTipo.Zedelivery,
-                    (byte)MarketPlaceTipo.Keeta,
-                    (byte)MarketPlaceTipo.Neemo,
-                    (byte)MarketPlaceTipo.Anotai,
-                    (byte)MarketPlaceTipo.Ifood,
-                    (byte)MarketPlaceTipo.Rappi,
-                    (byte)MarketPlaceTipo.LoggiFood
+                    (byte)Enumerador.Movimentacao.MarketPlaceTipo.Pdv,
+                    (byte)Enumerador.Movimentacao.MarketPlaceTipo.Aiqfome,
+                    (byte)Enumerador.Movimentacao.MarketPlaceTipo.Zedelivery,
+                    (byte)Enumerador.Movimentacao.MarketPlaceTipo.Keeta,
+                    (byte)Enumerador.Movimentacao.MarketPlaceTipo.Neemo,
+                    (byte)Enumerador.Movimentacao.MarketPlaceTipo.AnotaAi,
+                    (byte)Enumerador.Movimentacao.MarketPlaceTipo.Ifood,
+                    (byte)Enumerador.Movimentacao.MarketPlaceTipo.Rappi,
+                    (byte)Enumerador.Movimentacao.MarketPlaceTipo.LoggiFood
                 };
 
                 List<byte> AtendimentoTipos = new List<byte>()
                 {
-                    (byte)MovimentoAtendimentoTipo.Viagem,
-                    (byte)MovimentoAtendimentoTipo.Balcao
+                    (byte)Enumerador.Movimentacao.AtendimentoTipo.Viagem,
+                    (byte)Enumerador.Movimentacao.AtendimentoTipo.Balcao
                 };
 
                 Random _random = new Random();

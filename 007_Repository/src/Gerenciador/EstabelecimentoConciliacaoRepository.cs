@@ -22,7 +22,7 @@ namespace Repository.Gerenciador
         /// </summary>
         public List<EstabelecimentoConciliacao> ObterTodosPorEstabelecimento(Models.Seguranca.Usuario usuario)
         {
-            var connectionString = Configuracao.GetConexao(ConfigurationManager.ConnectionStrings["EntitiesContext"].ConnectionString, "Gerenciador");
+            var connectionString = Infra.Information.Configuracao.GetConexao(ConfigurationManager.ConnectionStrings["EntitiesContext"].ConnectionString, "Gerenciador");
             var contextoInformativo = new EntitiesGerenciadorContext(connectionString);
             var estabelecimento = contextoInformativo.Estabelecimento.FirstOrDefault(f => f.GUID == usuario.Estabelecimento.GUID);
             if (estabelecimento == null)
@@ -33,7 +33,7 @@ namespace Repository.Gerenciador
 
         public EstabelecimentoConciliacao ObterRegistroPorId(long id)
         {
-            var connectionString = Configuracao.GetConexao(ConfigurationManager.ConnectionStrings["EntitiesContext"].ConnectionString, "Gerenciador");
+            var connectionString = Infra.Information.Configuracao.GetConexao(ConfigurationManager.ConnectionStrings["EntitiesContext"].ConnectionString, "Gerenciador");
             var contextoInformativo = new EntitiesGerenciadorContext(connectionString);
             var conciliacao = contextoInformativo.EstabelecimentoConciliacao.FirstOrDefault(f => f.ID == id);
             return conciliacao;
@@ -48,7 +48,7 @@ namespace Repository.Gerenciador
             var oResult = new GenericSimpleResult();
             try
             {
-                var connectionString = Configuracao.GetConexao(ConfigurationManager.ConnectionStrings["EntitiesContext"].ConnectionString, "Gerenciador");
+                var connectionString = Infra.Information.Configuracao.GetConexao(ConfigurationManager.ConnectionStrings["EntitiesContext"].ConnectionString, "Gerenciador");
                 var contextoInformativo = new EntitiesGerenciadorContext(connectionString);
                 var estabelecimento = contextoInformativo.Estabelecimento.FirstOrDefault(f => f.GUID == usuario.Estabelecimento.GUID);
                 var conciliacao = estabelecimento == null
@@ -80,7 +80,7 @@ namespace Repository.Gerenciador
             var oResult = new GenericSimpleResult();
             try
             {
-                var connectionString = Configuracao.GetConexao(ConfigurationManager.ConnectionStrings["EntitiesContext"].ConnectionString, "Gerenciador");
+                var connectionString = Infra.Information.Configuracao.GetConexao(ConfigurationManager.ConnectionStrings["EntitiesContext"].ConnectionString, "Gerenciador");
                 var contextoInformativo = new EntitiesGerenciadorContext(connectionString);
                 // The repository below shares this context, so the new company, store and
                 // credentials are saved by the single SaveChanges further down.

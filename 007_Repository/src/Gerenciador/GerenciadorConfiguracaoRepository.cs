@@ -21,7 +21,7 @@ namespace Repository.Gerenciador
         /// </summary>
         public EntitiesGerenciadorContext GetContexto()
         {
-            var connectionString = Configuracao.GetConexao(ConfigurationManager.ConnectionStrings["EntitiesContext"].ConnectionString, "Gerenciador");
+            var connectionString = Infra.Information.Configuracao.GetConexao(ConfigurationManager.ConnectionStrings["EntitiesContext"].ConnectionString, "Gerenciador");
             var dbContext = new EntitiesGerenciadorContext(connectionString);
             return dbContext;
         }

@@ -36,7 +36,7 @@ namespace Repository.Gerenciador
                 }
 
             }
-            var connectionString = Configuracao.GetConexao(ConfigurationManager.ConnectionStrings["EntitiesContext"].ConnectionString, "Gerenciador");
+            var connectionString = Infra.Information.Configuracao.GetConexao(ConfigurationManager.ConnectionStrings["EntitiesContext"].ConnectionString, "Gerenciador");
             var contextoEstoque = new EntitiesGerenciadorContext(connectionString);
             // modulos is a ';'-separated list such as "1;4;". Each entry is matched with its
             // trailing ';' so that "4;" finds a Modulos value "14;" as well as "4;". A menu in two

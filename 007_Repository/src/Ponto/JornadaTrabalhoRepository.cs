@@ -181,7 +181,7 @@ namespace Repository.Ponto
                     jornadaTrabalhoItem.JornadaTrabalhoID = jornadaTrabalho.ID;
                     jornadaTrabalhoItem.Dia = DateTime.Now;
                     jornadaTrabalhoItem.Entrada = TimeSpan.Parse(DateTime.Now.ToString("HH:mm:ss"));
-                    jornadaTrabalhoItem.DiaSemana = Resource.Data.ObterDiaSemana(DateTime.Now);
+                    jornadaTrabalhoItem.DiaSemana = Infra.Resource.Data.ObterDiaSemana(DateTime.Now);
 
                     jornadaTrabalhoItem.EntradaImagem = ponto.Imagem;
                     jornadaTrabalhoItem.EntradaLatLon = latLon;
@@ -315,7 +315,7 @@ namespace Repository.Ponto
 
                 if (celularSms != null)
                 {
-                    string telefones = Resource.Caracteres.RemoverCaracteresEspeciais(celularSms.Descricao, true);
+                    string telefones = Infra.Resource.Caracteres.RemoverCaracteresEspeciais(celularSms.Descricao, true);
 
                     var envio = bws.EnviarMensagem(urlWhatsappEnvioApiBase, usuarioWhatsappEnvioAPI, telefones, msg.ToString(), null);
 

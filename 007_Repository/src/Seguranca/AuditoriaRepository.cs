@@ -19,6 +19,7 @@ using System.Data;
 using Models.Auditoria;
 using System.ComponentModel.DataAnnotations;
 using Projeto.Models.Auditoria.Extensions;
+using Auditoria = Models.Seguranca.Auditoria;
 
 namespace Repository.Seguranca
 {
@@ -225,7 +226,7 @@ namespace Repository.Seguranca
                     {
                         retorno.Append("[");
                     }
-                    if (tracking != null && tracking.CampoTipo == AuditoriaCampoTipo.Booleano)
+                    if (tracking != null && tracking.CampoTipo == AuditoriaCampoTipo.Logico)
                     {
                         // adicionado chooses the side: true records the value as the current value
                         // of an addition, false records it as the previous value of a removal.
@@ -332,7 +333,7 @@ namespace Repository.Seguranca
                     {
                         retorno.Append("[");
                     }
-                    if (tracking != null && tracking.CampoTipo == AuditoriaCampoTipo.Booleano)
+                    if (tracking != null && tracking.CampoTipo == AuditoriaCampoTipo.Logico)
                     {
                         valorAnterior = valorAnterior ?? false;
                         valorAtual = valorAtual ?? false;

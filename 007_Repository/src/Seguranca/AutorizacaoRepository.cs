@@ -190,7 +190,7 @@ namespace Repository.Seguranca
             // for the screen lists one of the given modules.
             if (!string.IsNullOrEmpty(moduloTelaID))
             {
-                var entitieGerenciadorContext = new EntitiesGerenciadorContext(Configuracao.GetConexao(ConfigurationManager.ConnectionStrings["EntitiesContext"].ConnectionString, "Gerenciador"));
+                var entitieGerenciadorContext = new EntitiesGerenciadorContext(Infra.Information.Configuracao.GetConexao(ConfigurationManager.ConnectionStrings["EntitiesContext"].ConnectionString, "Gerenciador"));
                 var existeMenu = entitieGerenciadorContext.Menu.Where(p => chave.Substring(1, p.Url.Length).Contains(p.Url.Substring(0, p.Url.Length)));
                 if (existeMenu.Any() && moduloTelaID.IsNotNull())
                 {

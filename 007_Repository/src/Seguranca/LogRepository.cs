@@ -21,7 +21,7 @@ namespace Repository.Seguranca
             return context.Log.FirstOrDefault(x => x.EmpresaID == empresaId && x.DataSaida == null && x.UsuarioID == usuarioId);
         }
 
-        public Log ObterUltimoLogin(string usuarioId, int empresaId, long loginAtual)
+        public Log ObterUltimoLogin(string usuarioId, int empresaId, long loginAtual = 0)
         {
             // Highest ID other than the current one, so IDs are assumed to grow in login order.
             return context.Log.OrderByDescending(o => o.ID).FirstOrDefault(x => x.ID != loginAtual && x.EmpresaID == empresaId && x.UsuarioID == usuarioId);
