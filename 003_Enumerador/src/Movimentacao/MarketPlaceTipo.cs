@@ -107,5 +107,7 @@ namespace Enumerador.Movimentacao
         Neemo = 43,
         [Description("Loggi Food")]
         LoggiFood = 44,
+        [Description("Nota Fiscal de Serviço")]
+        NotaFiscalServico = 45,
     }
 }

@@ -205,6 +205,7 @@ namespace Enumerador.Movimentacao
         [Description("Mesa")] Mesa = 5,
         [Description("Orçamento")] Orcamento = 6,
         [Description("Compras")] Compras = 7,
+        [Description("Ponto de Venda")] PontoDeVenda = 8,
     }
 
     public enum VendaOrigem

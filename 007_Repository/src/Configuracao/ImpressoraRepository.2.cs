@@ -128,7 +128,7 @@ namespace Repository.Configuracao
             var itensImpressao = produtoMontagem.ItemAmbienteImpressao.Any() ? produtoMontagem.ItemAmbienteImpressao : context.ItemAmbienteImpressao.Where(w => w.ItemID == produtoMontagem.ID).ToList();
             // Keeps only environments of the order's establishment whose modality equals the
             // order's, or the PontoDeVenda modality, which applies to every order.
-            foreach (var itemImpressao in itensImpressao.Where(w => w.EstabelecimentoID == movimento.EstabelecimentoID && (w.Modalidade == movimento.Modalidade || w.Modalidade == (int)enumModalidadeItemAmbienteImpressaoP.PontoDeVenda)))
+            foreach (var itemImpressao in itensImpressao.Where(w => w.EstabelecimentoID == movimento.EstabelecimentoID && (w.Modalidade == movimento.Modalidade || w.Modalidade == (int)Enumerador.Movimentacao.VendaModalidade.PontoDeVenda)))
             {
                 // Printer and sector are loaded untracked when missing, because the sector name
                 // and the printer are read below.

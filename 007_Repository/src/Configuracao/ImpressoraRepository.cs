@@ -15,7 +15,7 @@ using ViewModels.Componente;
 
 namespace Repository.Configuracao
 {
-    public class ImpressoraRepository : GenericRepository<Models.Configuracao.Impressora>
+    public partial class ImpressoraRepository : GenericRepository<Models.Configuracao.Impressora>
     {
         public ImpressoraRepository(EntitiesContext context) : base(context)
         {

@@ -39,7 +39,7 @@ namespace Repository.Configuracao
                 }
                 // Only the BWS integrator requires URL and token; other integrators may be saved
                 // with either empty.
-                if (model.Integrador == Models.Configuracao.MensageriaIntegrador.BWS)
+                if (model.Integrador == (byte)Enumerador.Configuracao.MensageriaIntegrador.BWS)
                 {
                     if (string.IsNullOrEmpty(model.Url))
                     {
@@ -253,7 +253,7 @@ namespace Repository.Configuracao
 
                 // A setting bound to no establishment applies to all of them; otherwise it must
                 // match the user's establishment. The first match wins if several exist.
-                var mensageria = context.Mensageria.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (byte)Models.Configuracao.MensageriaTipo.Comunicacao && (f.EstabelecimentoID == null || f.EstabelecimentoID.Value == usuario.EstabelecimentoID));
+                var mensageria = context.Mensageria.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (byte)Enumerador.Configuracao.MensageriaTipo.Whatsapp && (f.EstabelecimentoID == null || f.EstabelecimentoID.Value == usuario.EstabelecimentoID));
                 if (mensageria != null)
                 {
                     url = mensageria.Url;
@@ -337,7 +337,7 @@ namespace Repository.Configuracao
                 // description and link are sent as a closing message.
                 if (tipoMovimento == 0)
                 {
-                    var marketPlace = context.MarketPlace.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.EstabelecimentoID == usuario.EstabelecimentoID && f.Tipo == (byte)Models.Enumerador.MarketPlaceTipo.NotaFiscalServico);
+                    var marketPlace = context.MarketPlace.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.EstabelecimentoID == usuario.EstabelecimentoID && f.Tipo == (byte)Enumerador.Movimentacao.MarketPlaceTipo.NotaFiscalServico);
                     if (marketPlace != null)
                     {
                         var mensagemRodape = new StringBuilder();
@@ -372,7 +372,7 @@ namespace Repository.Configuracao
                 var url = "http://203.0.113.10:3020";
                 var token = "TOKEN_PLACEHOLDER";
 
-                var mensageria = context.Mensageria.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (byte)Models.Configuracao.MensageriaTipo.Comunicacao && (f.EstabelecimentoID == null || f.EstabelecimentoID.Value == usuario.EstabelecimentoID));
+                var mensageria = context.Mensageria.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (byte)Enumerador.Configuracao.MensageriaTipo.Whatsapp && (f.EstabelecimentoID == null || f.EstabelecimentoID.Value == usuario.EstabelecimentoID));
                 if (mensageria != null)
                 {
                     url = mensageria.Url;

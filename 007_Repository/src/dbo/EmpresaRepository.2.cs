@@ -11,7 +11,7 @@ namespace Repository.dbo
     /// Repository for companies. Saving covers the partners and every branch with its child
     /// collections, and writes the audit record in the same database transaction.
     /// </summary>
-    public class EmpresaRepository : GenericRepository<Models.dbo.Empresa>
+    public partial class EmpresaRepository : GenericRepository<Models.dbo.Empresa>
     {
         /// <summary>
         /// Inserts when empresa.ID is 0, otherwise updates the stored company. Any rule violation

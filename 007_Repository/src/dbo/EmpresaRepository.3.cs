@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Repository.dbo
 {
-	public class EmpresaRepository : GenericRepository<Models.dbo.Empresa>
+	public partial class EmpresaRepository : GenericRepository<Models.dbo.Empresa>
 	{
 		public object GetJson(List<Models.dbo.Empresa> objetos)
 		{

@@ -17,7 +17,7 @@ using Models.Movimentacao;
 
 namespace Repository.dbo
 {
-    public partial class EmpresaRepository : GenericRepository<Empresa>
+    public partial class EmpresaRepository : GenericRepository<Models.dbo.Empresa>
     {
         /// <summary>
         /// Runs the whole first-use setup for the user's company and branch inside one database

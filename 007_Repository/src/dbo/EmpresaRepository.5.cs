@@ -6,9 +6,9 @@ using System.Linq;
 
 namespace Repository.dbo
 {
-    public partial class EmpresaRepository : GenericRepository<Empresa>
+    public partial class EmpresaRepository : GenericRepository<Models.dbo.Empresa>
     {
-        public Empresa ObterPorGuid(Guid guid)
+        public Models.dbo.Empresa ObterPorGuid(Guid guid)
         {
             // Returns null when no company has this GUID; the lookup is not limited to any one
             // company.

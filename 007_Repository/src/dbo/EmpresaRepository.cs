@@ -5,13 +5,13 @@ using System.Linq;
 
 namespace Repository.dbo
 {
-    public partial class EmpresaRepository : GenericRepository<Empresa>
+    public partial class EmpresaRepository : GenericRepository<Models.dbo.Empresa>
     {
         public EmpresaRepository(Models.EntitiesContext context)
             : base(context)
         {
         }
-        public Empresa ObterPorIdIncludes(int id)
+        public Models.dbo.Empresa ObterPorIdIncludes(int id)
         {
             // Eager-loads the partners, the branches and each branch's child collections in one
             // query. Returns null when no company has this id.
