@@ -557,7 +557,7 @@ namespace Repository
                     newCT.Tipo = tipo;
                     newCT.Inclusao = DateTime.Now;
                     newCT.Edicao = DateTime.Now;
-                    newCT.Situacao = (byte)Situacao.Pendente;
+                    newCT.Situacao = (byte)Enumerador.Gerenciador.CargaTrabalhoSituacao.Pendente;
                     // MAX_TENTATIVAS is stored only on new rows. A re-queued row keeps the maximum
                     // it already had.
                     newCT.MaximoTentativas = MAX_TENTATIVAS;
@@ -568,7 +568,7 @@ namespace Repository
                 {
                     cargaTrabalho.Edicao = DateTime.Now;
                     cargaTrabalho.Tentativas = 0;
-                    cargaTrabalho.Situacao = (byte)Situacao.Pendente;
+                    cargaTrabalho.Situacao = (byte)Enumerador.Gerenciador.CargaTrabalhoSituacao.Pendente;
                 }
 
                 entGerenciador.SaveChanges();
@@ -619,7 +619,7 @@ namespace Repository
                     newDocFila.Tipo = tipo;
                     newDocFila.Inclusao = DateTime.Now;
                     newDocFila.Edicao = DateTime.Now;
-                    newDocFila.Situacao = (byte)SituacaoDocFila.Pendente;
+                    newDocFila.Situacao = (byte)Enumerador.Gerenciador.DocumentoFiscalFilaSituacao.Pendente;
                     newDocFila.Observacao = observacao;
                     // Model 11 uses the ProcessandoDistribuicaoDFe flag and every other model uses
                     // Processando. The two groups lock independently, and
@@ -649,7 +649,7 @@ namespace Repository
                         docFila.Processando = false;
                     }
                     docFila.Observacao = observacao;
-                    docFila.Situacao = (byte)SituacaoDocFila.Finalizado;
+                    docFila.Situacao = (byte)Enumerador.Gerenciador.DocumentoFiscalFilaSituacao.Finalizado;
                 }
 
                 entGerenciador.SaveChanges();

@@ -174,5 +174,7 @@ namespace Enumerador.CRM
         Tabela = 1,
         [Description("Gráfico")]
         Grafico = 2,
+        [Description("Resultado")]
+        Resultado = 3,
     }
 }

@@ -791,7 +791,16 @@ namespace Enumerador.Financeiro
         GanhoMateriaPrima = 2,
 
         [Description("Contas a Pagar/Taxa")]
-        ContasPagarTaxa = 3
+        ContasPagarTaxa = 3,
+
+        [Description("Despesa")]
+        Despesa = 4,
+
+        [Description("Custo")]
+        Custo = 5,
+
+        [Description("Custo Indústria")]
+        CustoIndustria = 6
     }
 
     /// <summary>

@@ -27,6 +27,8 @@ namespace Enumerador.Movimentacao
         [Description("WebAPI")]
         WebAPI,
         [Description("iStock")]
-        iStock
+        iStock,
+        [Description("Sincronizador V13")]
+        SincronizadorV13
     }
 }

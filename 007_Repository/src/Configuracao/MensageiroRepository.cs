@@ -37,7 +37,7 @@ namespace Repository.Configuracao
         {
             var context = new Models.Bancos.Gerenciador.EntitiesGerenciadorContext(Infra.Information.Configuracao.GetConexao(ConfigurationManager.ConnectionStrings["EntitiesContext"].ConnectionString, "Gerenciador"));
 
-            var objetos = context.Mensageiro.Where(w => w.EmpresaGUID == empresaGuid && w.Situacao == (byte)Enumerador.Configuracao.RabbitSituacao.Pendente).ToList();
+            var objetos = context.Mensageiro.Where(w => w.EmpresaGUID == empresaGuid && w.Situacao == (byte)Enumerador.Gerenciador.MensageiroSituacao.Pendente).ToList();
 
             return objetos;
         }
@@ -120,7 +120,7 @@ namespace Repository.Configuracao
                 mensageiroDestino.Inclusao = DateTime.Now;
                 mensageiroDestino.Edicao = DateTime.Now;
                 mensageiroDestino.GUID = Guid.NewGuid();
-                mensageiroDestino.Situacao = (byte)Enumerador.Configuracao.RabbitSituacao.Pendente;
+                mensageiroDestino.Situacao = (byte)Enumerador.Gerenciador.MensageiroSituacao.Pendente;
                 // The ID is still zero here; the link to the parent comes from adding to
                 // model.MensageiroDestino, which Entity Framework resolves on save.
                 mensageiroDestino.MensageiroID = model.ID;

@@ -56,10 +56,10 @@ namespace Repository.Crm
                         modelo.FiltroConclusaoFim = null;
                     }
 
-                    if (modelo.Tipo == Enumerador.CRM.SubModeloDocumentoTipo.Formulario && string.IsNullOrEmpty(modelo.Conteudo))
+                    if (modelo.Tipo == (byte)Enumerador.CRM.SubModeloDocumentoTipo.Formulario && string.IsNullOrEmpty(modelo.Conteudo))
                         throw new Exception("Campo Conteúdo do Formulário Obrigatório");
 
-                    if (modelo.Tipo == Enumerador.CRM.SubModeloDocumentoTipo.Resultado)
+                    if (modelo.Tipo == (byte)Enumerador.CRM.SubModeloDocumentoTipo.Resultado)
                     {
                         if(modelo.Por == 0)
                         {

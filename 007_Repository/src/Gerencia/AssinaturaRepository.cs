@@ -22,6 +22,7 @@ using Models.Crm;
 using ViewModels.Gerencia;
 using ViewModels.Seguranca;
 using Dispositivo = Models.Configuracao.Dispositivo;
+using Estabelecimento = Models.dbo.Estabelecimento;
 
 namespace Repository.Gerencia
 {
@@ -490,7 +491,7 @@ namespace Repository.Gerencia
 
                                 conta.EmpresaID = usuario.EmpresaID;
                                 conta.EstabelecimentoID = usuario.EstabelecimentoID;
-                                conta.Tipo = (byte)TipoConta.Pagar;
+                                conta.Tipo = (byte)Enumerador.Financeiro.ContaTipo.ContaPagar;
                                 conta.PessoaID = assinatura.PessoaID;
                                 conta.PessoaNome = pessoa.Nome;
                                 conta.Situacao = 0;

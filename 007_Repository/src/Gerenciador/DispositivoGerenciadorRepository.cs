@@ -31,7 +31,7 @@ namespace Repository.Gerenciador
                 gerenciadorEntity = new EntitiesGerenciadorContext(Infra.Information.Configuracao.GetConexao(ConfigurationManager.ConnectionStrings["EntitiesContext"].ConnectionString, "Gerenciador"));
             }
 
-            return gerenciadorEntity.Dispositivo.Where(w => ids.Contains(w.EstabelecimentoID) && w.Tipo == (int)DispositivoTipo.SincronizadorV13).ToList();
+            return gerenciadorEntity.Dispositivo.Where(w => ids.Contains(w.EstabelecimentoID) && w.Tipo == (int)Enumerador.Movimentacao.DispositivoTipo.SincronizadorV13).ToList();
         }
 
         public GenericSimpleResult Salvar(Models.Configuracao.Dispositivo dispositivo, Usuario usuario, DispositivoStatusSincronizador modelViewModel = null, Models.dbo.Estabelecimento estabelecimento = null)

@@ -207,7 +207,7 @@ namespace Repository.Manufatura
                 filtro = $" OP.Conclusao BETWEEN '{inicio}' AND '{fim}' ";
 
             // The production map counts concluded orders only.
-            filtro += $" AND OP.Situacao = " + Convert.ToInt32(OrdemProducao.Situacoes.Concluido);
+            filtro += $" AND OP.Situacao = " + Convert.ToInt32(Enumerador.Manufatura.OrdemProducaoSituacao.Finalizado);
 
             if (filtros.AreaId > 0)
             {
@@ -302,7 +302,7 @@ namespace Repository.Manufatura
             {
                 try
                 {
-                    var modelo = (byte)OrdemProducao.Modelos.Modelo1;
+                    var modelo = (byte)Enumerador.Manufatura.OrdemProducaoModelo.Normal;
 
                     // The company control panel is optional. Without it the default model,
                     // sequential numbering and the Planejado start are used.
@@ -355,13 +355,13 @@ namespace Repository.Manufatura
                         // Sequential numbering is the default, also when there is no panel. It
                         // counts the company's orders plus one, so two concurrent saves can get
                         // the same number.
-                        if (painel == null || painel.PainelControleManufatura == null ||  painel.PainelControleManufatura.LoteModelo == (byte)PainelControleManufatura.Lote.Sequencial)
+                        if (painel == null || painel.PainelControleManufatura == null ||  painel.PainelControleManufatura.LoteModelo == (byte)Enumerador.Manufatura.OrdemProducaoLote.Sequencial)
                         {
                             model.Numero = GetUltimoNumero(model.EmpresaID).ToString();
                         }
                         else if (painel != null && painel.PainelControleManufatura != null)
                         {
-                            if (painel.PainelControleManufatura.LoteModelo == (byte)PainelControleManufatura.Lote.SequencialColaborador)
+                            if (painel.PainelControleManufatura.LoteModelo == (byte)Enumerador.Manufatura.OrdemProducaoLote.CodigoResponsavelDiaMesAno)
                             {
                                 var identificacaoColaborador = context.Pessoa.Select(s => new { id = s.ID, identificacao = s.Codigo }).Where(f => f.id == model.ColaboradorID).FirstOrDefault();
                                 // The collaborator code followed by ddMMyyyy. Orders by the same
@@ -369,21 +369,21 @@ namespace Repository.Manufatura
                                 // is not found, the dereference throws.
                                 model.Numero = $"{identificacaoColaborador.identificacao}{DateTime.Now.ToString("ddMMyyyy")}";
                             }
-                            else if (painel.PainelControleManufatura.LoteModelo == (byte)PainelControleManufatura.Lote.DiaMesAno)
+                            else if (painel.PainelControleManufatura.LoteModelo == (byte)Enumerador.Manufatura.OrdemProducaoLote.DiaMesAno)
                             {
                                 // Date-based numbers repeat for every order on the same day, hour
                                 // or minute, depending on the format.
                                 model.Numero = DateTime.Now.ToString("ddMMyyyy");
                             }
-                            else if (painel.PainelControleManufatura.LoteModelo == (byte)PainelControleManufatura.Lote.HoraDiaMesAno)
+                            else if (painel.PainelControleManufatura.LoteModelo == (byte)Enumerador.Manufatura.OrdemProducaoLote.HoraDiaMesAno)
                             {
                                 model.Numero = DateTime.Now.ToString("HHddMMyyyy");
                             }
-                            else if (painel.PainelControleManufatura.LoteModelo == (byte)PainelControleManufatura.Lote.HoraMinutoDiaMesAno)
+                            else if (painel.PainelControleManufatura.LoteModelo == (byte)Enumerador.Manufatura.OrdemProducaoLote.HoraMinutoDiaMesAno)
                             {
                                 model.Numero = DateTime.Now.ToString("HHmmddMMyyyy");
                             }
-                            else if (painel.PainelControleManufatura.LoteModelo == (byte)PainelControleManufatura.Lote.IdentificacaoProdutoAnuMudanca)
+                            else if (painel.PainelControleManufatura.LoteModelo == (byte)Enumerador.Manufatura.OrdemProducaoLote.IdentificadorProdutoSequencialAno)
                             {
                                 // This relies on the first item. With no items FirstOrDefault
                                 // returns null and the next line throws.
@@ -411,7 +411,7 @@ namespace Repository.Manufatura
                         // right away.
                         if (painel != null && painel.PainelControleManufatura != null && painel.PainelControleManufatura.IniciarEmProducao)
                         {
-                            model.Situacao = (byte)OrdemProducao.Situacoes.EmProducao;
+                            model.Situacao = (byte)Enumerador.Manufatura.OrdemProducaoSituacao.EmProducao;
 
                             OrdemProducaoHistorico ordemProducaoHistorico = new OrdemProducaoHistorico();
                             ordemProducaoHistorico.PessoaID = usuario.PessoaID.Value;
@@ -423,7 +423,7 @@ namespace Repository.Manufatura
                         }
                         else
                         {
-                            model.Situacao = (byte)OrdemProducao.Situacoes.Planejado;
+                            model.Situacao = (byte)Enumerador.Manufatura.OrdemProducaoSituacao.Planejado;
                         }
 
 
@@ -494,7 +494,7 @@ namespace Repository.Manufatura
 
                         // Orders past Planejado may be edited only when the panel allows editing
                         // after start.
-                        if (entity.Situacao != (byte)OrdemProducao.Situacoes.Planejado)
+                        if (entity.Situacao != (byte)Enumerador.Manufatura.OrdemProducaoSituacao.Planejado)
                         {
                             if(painel == null || painel.PainelControleManufatura == null || painel.PainelControleManufatura.EditarAposIniciar == false)
                             {
@@ -754,13 +754,13 @@ namespace Repository.Manufatura
                     return retorno;
                 }
 
-                if (ordemProducao.Situacao != (byte)OrdemProducao.Situacoes.Planejado && ordemProducao.Situacao != (byte)OrdemProducao.Situacoes.EmSeparacaoMateriaPrima)
+                if (ordemProducao.Situacao != (byte)Enumerador.Manufatura.OrdemProducaoSituacao.Planejado && ordemProducao.Situacao != (byte)Enumerador.Manufatura.OrdemProducaoSituacao.SeparacaoMateriaPrima)
                 {
                     retorno.Message = "Ordem de produção não se encontra em planejamento";
                     return retorno;
                 }
 
-                ordemProducao.Situacao = (byte)OrdemProducao.Situacoes.EmProducao;
+                ordemProducao.Situacao = (byte)Enumerador.Manufatura.OrdemProducaoSituacao.EmProducao;
 
                 OrdemProducaoHistorico ordemProducaoHistorico = new OrdemProducaoHistorico();
                 ordemProducaoHistorico.OrdemProducaoID = ordemProducao.ID;
@@ -799,7 +799,7 @@ namespace Repository.Manufatura
                     return retorno;
                 }
 
-                if (ordemProducao.Situacao != (byte)OrdemProducao.Situacoes.EmProducao)
+                if (ordemProducao.Situacao != (byte)Enumerador.Manufatura.OrdemProducaoSituacao.EmProducao)
                 {
                     retorno.Message = "Ordem de produção não se encontra em produção";
                     return retorno;
@@ -903,13 +903,13 @@ namespace Repository.Manufatura
                     return retorno;
                 }
 
-                if (ordemProducao.Situacao != (byte)OrdemProducao.Situacoes.EmProducao)
+                if (ordemProducao.Situacao != (byte)Enumerador.Manufatura.OrdemProducaoSituacao.EmProducao)
                 {
                     retorno.Message = "Ordem de produção não se encontra em produção";
                     return retorno;
                 }
 
-                ordemProducao.Situacao = (byte)OrdemProducao.Situacoes.Pausado;
+                ordemProducao.Situacao = (byte)Enumerador.Manufatura.OrdemProducaoSituacao.Pausado;
 
                 OrdemProducaoHistorico ordemProducaoHistorico = new OrdemProducaoHistorico();
                 ordemProducaoHistorico.OrdemProducaoID = ordemProducao.ID;
@@ -944,13 +944,13 @@ namespace Repository.Manufatura
                     return retorno;
                 }
 
-                if (ordemProducao.Situacao != (byte)OrdemProducao.Situacoes.Pausado)
+                if (ordemProducao.Situacao != (byte)Enumerador.Manufatura.OrdemProducaoSituacao.Pausado)
                 {
                     retorno.Message = "Ordem de produção não se encontra pausado";
                     return retorno;
                 }
 
-                ordemProducao.Situacao = (byte)OrdemProducao.Situacoes.EmProducao;
+                ordemProducao.Situacao = (byte)Enumerador.Manufatura.OrdemProducaoSituacao.EmProducao;
 
                 OrdemProducaoHistorico ordemProducaoHistorico = new OrdemProducaoHistorico();
                 ordemProducaoHistorico.OrdemProducaoID = ordemProducao.ID;
@@ -989,19 +989,19 @@ namespace Repository.Manufatura
                     return retorno;
                 }
 
-                if (ordemProducao.Situacao == (byte)OrdemProducao.Situacoes.Concluido)
+                if (ordemProducao.Situacao == (byte)Enumerador.Manufatura.OrdemProducaoSituacao.Finalizado)
                 {
                     retorno.Message = "Ordem de produção se encontra finalizado";
                     return retorno;
                 }
 
-                if (ordemProducao.Situacao == (byte)OrdemProducao.Situacoes.Cancelado)
+                if (ordemProducao.Situacao == (byte)Enumerador.Manufatura.OrdemProducaoSituacao.Cancelado)
                 {
                     retorno.Message = "Ordem de produção se encontra cancelado";
                     return retorno;
                 }
 
-                ordemProducao.Situacao = (byte)OrdemProducao.Situacoes.EmSeparacaoMateriaPrima;
+                ordemProducao.Situacao = (byte)Enumerador.Manufatura.OrdemProducaoSituacao.SeparacaoMateriaPrima;
 
                 OrdemProducaoHistorico ordemProducaoHistorico = new OrdemProducaoHistorico();
                 ordemProducaoHistorico.OrdemProducaoID = ordemProducao.ID;
@@ -1042,7 +1042,7 @@ namespace Repository.Manufatura
                         return retorno;
                     }
 
-                    if (ordemProducao.Situacao != (byte)OrdemProducao.Situacoes.EmProducao)
+                    if (ordemProducao.Situacao != (byte)Enumerador.Manufatura.OrdemProducaoSituacao.EmProducao)
                     {
                         retorno.Message = "Ordem de produção não se encontra em produção";
                         return retorno;
@@ -1058,14 +1058,14 @@ namespace Repository.Manufatura
                     // permanent outflows for the lost quantities.
                     foreach(var grp in context.Estoque.Where(w => w.EmpresaID == ordemProducao.EmpresaID && w.OrdemProducaoID == ordemProducao.ID).ToList())
                     {
-                        grp.Situacao = (byte)Models.Movimentacao.Estoque.SituacoesEstoque.Deletado;
+                        grp.Situacao = (byte)Enumerador.Estoque.EstoqueSituacao.Cancelado;
                     }
 
                     EstoqueRepository estoqueRepository = new EstoqueRepository(context);
                     AtualizaEstoqueParametroViewModel AAEP = new AtualizaEstoqueParametroViewModel();
-                    AAEP.Situacao = (byte)Models.Movimentacao.Estoque.SituacoesEstoque.Permanente;
-                    AAEP.Natureza = (short)Models.Movimentacao.Estoque.Naturezas.Saida;
-                    AAEP.Tipo = Convert.ToByte(Models.Movimentacao.Estoque.Tipos.EntradaSaidaOrdemProducao);
+                    AAEP.Situacao = (byte)Enumerador.Estoque.EstoqueSituacao.Normal;
+                    AAEP.Natureza = (short)Enumerador.Movimentacao.MovimentoNatureza.Saida;
+                    AAEP.Tipo = Convert.ToByte(Enumerador.Estoque.EstoqueTipo.OrdemProducao);
                     AAEP.OrdemProducaoId = ordemProducao.ID;
                     AAEP.EstabelecimentoId = ordemProducao.EstabelecimentoID;
 
@@ -1122,7 +1122,7 @@ namespace Repository.Manufatura
                         {
                             var novoItem = ordemProducaoMateriaPrima.QdeBaixada - item.Qde;
 
-                            AAEPProduto.Natureza = (short)Models.Movimentacao.Estoque.Naturezas.Entrada;
+                            AAEPProduto.Natureza = (short)Enumerador.Movimentacao.MovimentoNatureza.Entrada;
                             AAEPProduto.QtdeNovo = novoItem;
                             var resultProduto = estoqueRepository.AtualizaEstoqueProduto(AAEPProduto, ordemProducaoMateriaPrima.Item);
 
@@ -1170,7 +1170,7 @@ namespace Repository.Manufatura
 
                         // Material losses are posted as an expense only for normal orders.
                         // Resource losses below are posted for every type.
-                        if (ordemProducao.Tipo == (byte)OrdemProducao.Tipos.Normal)
+                        if (ordemProducao.Tipo == (byte)Enumerador.Manufatura.ProducaoTipo.Produzir)
                         {
                             PlanoContaResultado planoContaResultado = new PlanoContaResultado();
                             planoContaResultado.GUID = Guid.NewGuid();
@@ -1180,7 +1180,7 @@ namespace Repository.Manufatura
                             planoContaResultado.EmpresaID = usuario.EmpresaID;
                             planoContaResultado.EstabelecimentoID = ordemProducao.EstabelecimentoID;
                             planoContaResultado.PlanoContaID = painelControle.PainelControleManufatura.PlanoContaPerdaMateriaPrimaID.Value;
-                            planoContaResultado.Tipo = (byte)PlanoContaResultado.Tipos.Despesa;
+                            planoContaResultado.Tipo = (byte)Enumerador.Financeiro.PlanoContaResultadoTipo.Despesa;
                             planoContaResultado.Valor = ordemProducaoMateriaPrima.Item.CustoTotal * item.Qde;
                             context.PlanoContaResultado.Add(planoContaResultado);
                         }
@@ -1217,7 +1217,7 @@ namespace Repository.Manufatura
                         planoContaResultado.EmpresaID = usuario.EmpresaID;
                         planoContaResultado.EstabelecimentoID = ordemProducao.EstabelecimentoID;
                         planoContaResultado.PlanoContaID = painelControle.PainelControleManufatura.PlanoContaPerdaRecursoID.Value;
-                        planoContaResultado.Tipo = (byte)PlanoContaResultado.Tipos.CustoIndustria;
+                        planoContaResultado.Tipo = (byte)Enumerador.Financeiro.PlanoContaResultadoTipo.CustoIndustria;
                         // The value is the resource's CustoTotal times the lost quantity.
                         planoContaResultado.Valor = ordemProducaoRecurso.CustoTotal * item.Qde;
                         context.PlanoContaResultado.Add(planoContaResultado);
@@ -1231,7 +1231,7 @@ namespace Repository.Manufatura
 
                     // The status changes only after every loss has been processed. Any early
                     // return leaves the order in production, because nothing is committed.
-                    ordemProducao.Situacao = (byte)OrdemProducao.Situacoes.Cancelado;
+                    ordemProducao.Situacao = (byte)Enumerador.Manufatura.OrdemProducaoSituacao.Cancelado;
 
                     // The commit happens before the terminal push. The push runs while the
                     // transaction object is still open but already committed.
@@ -1319,7 +1319,7 @@ namespace Repository.Manufatura
                         return retorno;
                     }
 
-                    if (ordemProducao.Situacao != (byte)OrdemProducao.Situacoes.EmProducao)
+                    if (ordemProducao.Situacao != (byte)Enumerador.Manufatura.OrdemProducaoSituacao.EmProducao)
                     {
                         retorno.Message = "Ordem de produção não se encontra em produção";
                         return retorno;
@@ -1335,9 +1335,9 @@ namespace Repository.Manufatura
 
                     EstoqueRepository estoqueRepository = new EstoqueRepository(context);
                     AtualizaEstoqueParametroViewModel AAEP = new AtualizaEstoqueParametroViewModel();
-                    AAEP.Situacao = (byte)Models.Movimentacao.Estoque.SituacoesEstoque.Permanente;
-                    AAEP.Natureza = (short)Models.Movimentacao.Estoque.Naturezas.Saida;
-                    AAEP.Tipo = Convert.ToByte(Models.Movimentacao.Estoque.Tipos.EntradaSaidaOrdemProducao);
+                    AAEP.Situacao = (byte)Enumerador.Estoque.EstoqueSituacao.Normal;
+                    AAEP.Natureza = (short)Enumerador.Movimentacao.MovimentoNatureza.Saida;
+                    AAEP.Tipo = Convert.ToByte(Enumerador.Estoque.EstoqueTipo.OrdemProducao);
                     AAEP.OrdemProducaoId = ordemProducao.ID;
                     AAEP.EstabelecimentoId = ordemProducao.EstabelecimentoID;
 
@@ -1451,7 +1451,7 @@ namespace Repository.Manufatura
                         return retorno;
                     }
 
-                    if (ordemProducao.Situacao != (byte)OrdemProducao.Situacoes.EmProducao)
+                    if (ordemProducao.Situacao != (byte)Enumerador.Manufatura.OrdemProducaoSituacao.EmProducao)
                     {
                         retorno.Message = "Ordem de produção não se encontra em produção";
                         return retorno;
@@ -1464,7 +1464,7 @@ namespace Repository.Manufatura
                     }
 
                     ordemProducao.Conclusao = Convert.ToDateTime(model.ConclusaoData + " " + model.ConclusaoHora);
-                    ordemProducao.Situacao = (byte)OrdemProducao.Situacoes.Concluido;
+                    ordemProducao.Situacao = (byte)Enumerador.Manufatura.OrdemProducaoSituacao.Finalizado;
 
                     // The order's existing stock rows are marked deleted before the new permanent
                     // movements are written. AtualizaEstoque later reads every row of the order,
@@ -1473,16 +1473,16 @@ namespace Repository.Manufatura
 
                     foreach (var grp in estoqueGrp)
                     {
-                        grp.Situacao = (byte)Models.Movimentacao.Estoque.SituacoesEstoque.Deletado;
+                        grp.Situacao = (byte)Enumerador.Estoque.EstoqueSituacao.Cancelado;
                     }
 
                     ItemRepository repositoryItem = new ItemRepository(context);
 
                     EstoqueRepository estoqueRepository = new EstoqueRepository(context);
                     AtualizaEstoqueParametroViewModel AAEP = new AtualizaEstoqueParametroViewModel();
-                    AAEP.Situacao = (byte)Models.Movimentacao.Estoque.SituacoesEstoque.Permanente;
-                    AAEP.Natureza = (short)Models.Movimentacao.Estoque.Naturezas.Entrada;
-                    AAEP.Tipo = Convert.ToByte(Models.Movimentacao.Estoque.Tipos.EntradaSaidaOrdemProducao);
+                    AAEP.Situacao = (byte)Enumerador.Estoque.EstoqueSituacao.Normal;
+                    AAEP.Natureza = (short)Enumerador.Movimentacao.MovimentoNatureza.Entrada;
+                    AAEP.Tipo = Convert.ToByte(Enumerador.Estoque.EstoqueTipo.OrdemProducao);
                     AAEP.OrdemProducaoId = ordemProducao.ID;
                     AAEP.OrdemProducaoGuid = ordemProducao.GUID;
                     AAEP.EstabelecimentoId = ordemProducao.EstabelecimentoID;
@@ -1512,9 +1512,9 @@ namespace Repository.Manufatura
                     // In model 1 the consumed materials are not planned ahead. They arrive with
                     // the finish request and are added as new material rows carrying
                     // QdeFinalizada.
-                    if(painelControle.PainelControleManufatura.Modelo == (byte)PainelControleManufatura.Modelos.Modelo1)
+                    if(painelControle.PainelControleManufatura.Modelo == (byte)Enumerador.Manufatura.OrdemProducaoModelo.Normal)
                     {
-                        if (ordemProducao.Tipo == (byte)OrdemProducao.Tipos.Normal)
+                        if (ordemProducao.Tipo == (byte)Enumerador.Manufatura.ProducaoTipo.Produzir)
                         {
                             // Normal orders read their consumption from the finalize list.
                             // Processing orders take it from the main material list, which is also
@@ -1616,7 +1616,7 @@ namespace Repository.Manufatura
                     // orders each row is a material entering stock.
                     foreach (var item in model.OrdemProducaoMateriaPrimaViewModel)
                     {
-                        if (ordemProducao.Tipo == (byte)OrdemProducao.Tipos.Normal)
+                        if (ordemProducao.Tipo == (byte)Enumerador.Manufatura.ProducaoTipo.Produzir)
                         {
                             OrdemProducaoItem ordemProducaoItem = ordemProducao.OrdemProducaoItem.Where(f => f.ID == item.ID).FirstOrDefault();
 
@@ -1656,7 +1656,7 @@ namespace Repository.Manufatura
                                 planoContaResultado.EmpresaID = usuario.EmpresaID;
                                 planoContaResultado.EstabelecimentoID = ordemProducao.EstabelecimentoID;
                                 planoContaResultado.PlanoContaID = painelControle.PainelControleManufatura.PlanoContaPerdaMateriaPrimaID.Value;
-                                planoContaResultado.Tipo = (byte)PlanoContaResultado.Tipos.Despesa;
+                                planoContaResultado.Tipo = (byte)Enumerador.Financeiro.PlanoContaResultadoTipo.Despesa;
                                 planoContaResultado.Valor = ordemProducaoItem.Item.CustoTotal * novoItem;
                                 context.PlanoContaResultado.Add(planoContaResultado);
 
@@ -1687,13 +1687,13 @@ namespace Repository.Manufatura
                                 planoContaResultado.EmpresaID = usuario.EmpresaID;
                                 planoContaResultado.EstabelecimentoID = ordemProducao.EstabelecimentoID;
                                 planoContaResultado.PlanoContaID = painelControle.PainelControleManufatura.PlanoContaGanhoMateriaPrimaID.Value;
-                                planoContaResultado.Tipo = (byte)PlanoContaResultado.Tipos.Custo;
+                                planoContaResultado.Tipo = (byte)Enumerador.Financeiro.PlanoContaResultadoTipo.Custo;
                                 planoContaResultado.Valor = ordemProducaoItem.Item.CustoTotal * novoItem;
                                 context.PlanoContaResultado.Add(planoContaResultado);
                             }
 
                             AAEPProduto.SetorId = ordemProducaoItem.SetorID;
-                            AAEPProduto.Natureza = (short)Models.Movimentacao.Estoque.Naturezas.Entrada;
+                            AAEPProduto.Natureza = (short)Enumerador.Movimentacao.MovimentoNatureza.Entrada;
                             AAEPProduto.QtdeNovo = item.Qde;
                             ordemProducaoItem.QdeConcluida = item.Qde;
                             // A negative value here means more was produced than planned.
@@ -1746,7 +1746,7 @@ namespace Repository.Manufatura
                             ordemProducaoHistorico2.OrdemProducaoID = ordemProducao.ID;
                             context.OrdemProducaoHistorico.Add(ordemProducaoHistorico2);
                         }
-                        else if (ordemProducao.Tipo == (byte)OrdemProducao.Tipos.Beneficiamento)
+                        else if (ordemProducao.Tipo == (byte)Enumerador.Manufatura.ProducaoTipo.Beneficiar)
                         {
                             OrdemProducaoMateriaPrima ordemProducaoMateriaPrima = ordemProducao.OrdemProducaoMateriaPrima.Where(f => f.ID == item.ID).FirstOrDefault();
 
@@ -1757,7 +1757,7 @@ namespace Repository.Manufatura
                             }
 
                             AAEPProduto.SetorId = ordemProducaoMateriaPrima.SetorID;
-                            AAEPProduto.Natureza = (short)Models.Movimentacao.Estoque.Naturezas.Entrada;
+                            AAEPProduto.Natureza = (short)Enumerador.Movimentacao.MovimentoNatureza.Entrada;
                             AAEPProduto.QtdeNovo = item.Qde;
                             ordemProducaoMateriaPrima.QdeRecusada = ordemProducaoMateriaPrima.QdePlanejada - item.Qde;
                             ordemProducaoMateriaPrima.QdeFinalizada = item.Qde;
@@ -1816,9 +1816,9 @@ namespace Repository.Manufatura
 
                     // From here the shared parameter object is reused for outflows. The consumed
                     // materials leave stock after the finished goods have entered.
-                    AAEP.Natureza = (short)Models.Movimentacao.Estoque.Naturezas.Saida;
+                    AAEP.Natureza = (short)Enumerador.Movimentacao.MovimentoNatureza.Saida;
 
-                   if(ordemProducao.Tipo == (byte)OrdemProducao.Tipos.Normal)
+                   if(ordemProducao.Tipo == (byte)Enumerador.Manufatura.ProducaoTipo.Produzir)
                     {
                         foreach (var ordemMaterialPrima in ordemProducao.OrdemProducaoMateriaPrima)
                         {
@@ -1906,7 +1906,7 @@ namespace Repository.Manufatura
                         ordemProducao.CustoTotalProduto = ordemProducao.OrdemProducaoMateriaPrima.Sum(s => s.QdeFinalizada * s.Custo);
                         ordemProducao.CustoTotal = ordemProducao.CustoTotalProduto + ordemProducao.CustoTotalRecurso;
                     }
-                    else if (ordemProducao.Tipo == (byte)OrdemProducao.Tipos.Beneficiamento)
+                    else if (ordemProducao.Tipo == (byte)Enumerador.Manufatura.ProducaoTipo.Beneficiar)
                     {
                         foreach (var ordemProducaoItem in ordemProducao.OrdemProducaoItem)
                         {
@@ -2009,7 +2009,7 @@ namespace Repository.Manufatura
                     }
 
 
-                    if(ordemProducao.Tipo == (byte)OrdemProducao.Tipos.Normal)
+                    if(ordemProducao.Tipo == (byte)Enumerador.Manufatura.ProducaoTipo.Produzir)
                     {
                         // Planned total across all produced items. It is the base for the unit
                         // cost and for the loss figure below.
@@ -2018,7 +2018,7 @@ namespace Repository.Manufatura
                         var quantidadeItem = quantidadePlanejada;
                         // Models 2 and 3 spread cost over what was actually concluded rather than
                         // what was planned. The loss then comes from the gap between the two.
-                        if(painelControle.PainelControleManufatura.Modelo == (byte)PainelControleManufatura.Modelos.Modelo2 || painelControle.PainelControleManufatura.Modelo == (byte)PainelControleManufatura.Modelos.Modelo3)
+                        if(painelControle.PainelControleManufatura.Modelo == (byte)Enumerador.Manufatura.OrdemProducaoModelo.PorProducao || painelControle.PainelControleManufatura.Modelo == (byte)Enumerador.Manufatura.OrdemProducaoModelo.RatearPerdaGanhoEntreOsProdutos)
                         {
                             quantidadeItem = ordemProducao.OrdemProducaoItem.Sum(s => s.QdeConcluida);
                         }
@@ -2047,7 +2047,7 @@ namespace Repository.Manufatura
                             var qtdePlanejada = ordemProducaoItem.QdePlanejada;
                             // Same model switch as above, applied per item, so each item is
                             // divided by the quantity that matches the order-level divisor.
-                            if (painelControle.PainelControleManufatura.Modelo == (byte)PainelControleManufatura.Modelos.Modelo2 || painelControle.PainelControleManufatura.Modelo == (byte)PainelControleManufatura.Modelos.Modelo3)
+                            if (painelControle.PainelControleManufatura.Modelo == (byte)Enumerador.Manufatura.OrdemProducaoModelo.PorProducao || painelControle.PainelControleManufatura.Modelo == (byte)Enumerador.Manufatura.OrdemProducaoModelo.RatearPerdaGanhoEntreOsProdutos)
                             {
                                 qtdePlanejada = ordemProducaoItem.QdeConcluida;
                             }
@@ -2165,7 +2165,7 @@ namespace Repository.Manufatura
 
                             // A loss is posted to the ledger only for models 2 and 3, which are
                             // also the only models where it can be nonzero.
-                            if (painelControle.PainelControleManufatura.Modelo == (byte)PainelControleManufatura.Modelos.Modelo2 || painelControle.PainelControleManufatura.Modelo == (byte)PainelControleManufatura.Modelos.Modelo3)
+                            if (painelControle.PainelControleManufatura.Modelo == (byte)Enumerador.Manufatura.OrdemProducaoModelo.PorProducao || painelControle.PainelControleManufatura.Modelo == (byte)Enumerador.Manufatura.OrdemProducaoModelo.RatearPerdaGanhoEntreOsProdutos)
                             {
                                 PlanoContaResultado planoContaResultado = new PlanoContaResultado();
                                 planoContaResultado.GUID = Guid.NewGuid();
@@ -2175,7 +2175,7 @@ namespace Repository.Manufatura
                                 planoContaResultado.EmpresaID = usuario.EmpresaID;
                                 planoContaResultado.EstabelecimentoID = ordemProducao.EstabelecimentoID;
                                 planoContaResultado.PlanoContaID = painelControle.PainelControleManufatura.PlanoContaPerdaMateriaPrimaID.Value;
-                                planoContaResultado.Tipo = (byte)PlanoContaResultado.Tipos.Despesa;
+                                planoContaResultado.Tipo = (byte)Enumerador.Financeiro.PlanoContaResultadoTipo.Despesa;
                                 planoContaResultado.Valor = custoPerda;
                                 context.PlanoContaResultado.Add(planoContaResultado);
                             }
@@ -2192,7 +2192,7 @@ namespace Repository.Manufatura
                         }
                     }
 
-                    if (ordemProducao.Tipo == (byte)OrdemProducao.Tipos.Beneficiamento)
+                    if (ordemProducao.Tipo == (byte)Enumerador.Manufatura.ProducaoTipo.Beneficiar)
                     {
                         // Despite its name, this is the sum of the produced items' CustoTotal, a
                         // cost figure and not a quantity. Every formula in this block treats it as
@@ -2204,7 +2204,7 @@ namespace Repository.Manufatura
 
                         // Models 2 and 4 use the planned quantity of all items, Apara included,
                         // instead of the concluded non-Apara quantity.
-                        if(painelControle.PainelControleManufatura.Modelo == (byte)PainelControleManufatura.Modelos.Modelo2 || painelControle.PainelControleManufatura.Modelo == (byte)PainelControleManufatura.Modelos.Modelo4)
+                        if(painelControle.PainelControleManufatura.Modelo == (byte)Enumerador.Manufatura.OrdemProducaoModelo.PorProducao || painelControle.PainelControleManufatura.Modelo == (byte)Enumerador.Manufatura.OrdemProducaoModelo.RatearPerdaGanhoEntreOsProdutosProducao)
                         {
                             quantidadeItem = ordemProducao.OrdemProducaoItem.Sum(s => s.QdePlanejada);
                         }
@@ -2254,7 +2254,7 @@ namespace Repository.Manufatura
                                 var custoTotalRestanteItem = (quantidadePlanejada / 1000m) * (itemParamItemCusto.PesoBruto * 1000m);
                                 var custoTotalFinal = custoTotalRestanteItem;
 
-                                if(painelControle.PainelControleManufatura.Modelo == (byte)PainelControleManufatura.Modelos.Modelo2 || painelControle.PainelControleManufatura.Modelo == (byte)PainelControleManufatura.Modelos.Modelo4)
+                                if(painelControle.PainelControleManufatura.Modelo == (byte)Enumerador.Manufatura.OrdemProducaoModelo.PorProducao || painelControle.PainelControleManufatura.Modelo == (byte)Enumerador.Manufatura.OrdemProducaoModelo.RatearPerdaGanhoEntreOsProdutosProducao)
                                 {
                                     // Models 2 and 4 add the loss spread per output unit before
                                     // weighting. A zero quantityItem throws here, and the catch
@@ -2316,7 +2316,7 @@ namespace Repository.Manufatura
                                     ordemProducaoHistorico.OrdemProducaoID = ordemProducao.ID;
                                     context.OrdemProducaoHistorico.Add(ordemProducaoHistorico);
 
-                                    if (painelControle.PainelControleManufatura.Modelo == (byte)PainelControleManufatura.Modelos.Modelo2 || painelControle.PainelControleManufatura.Modelo == (byte)PainelControleManufatura.Modelos.Modelo4)
+                                    if (painelControle.PainelControleManufatura.Modelo == (byte)Enumerador.Manufatura.OrdemProducaoModelo.PorProducao || painelControle.PainelControleManufatura.Modelo == (byte)Enumerador.Manufatura.OrdemProducaoModelo.RatearPerdaGanhoEntreOsProdutosProducao)
                                     {
                                         PlanoContaResultado planoContaResultado = new PlanoContaResultado();
                                         planoContaResultado.GUID = Guid.NewGuid();
@@ -2326,7 +2326,7 @@ namespace Repository.Manufatura
                                         planoContaResultado.EmpresaID = usuario.EmpresaID;
                                         planoContaResultado.EstabelecimentoID = ordemProducao.EstabelecimentoID;
                                         planoContaResultado.PlanoContaID = painelControle.PainelControleManufatura.PlanoContaPerdaMateriaPrimaID.Value;
-                                        planoContaResultado.Tipo = (byte)PlanoContaResultado.Tipos.Despesa;
+                                        planoContaResultado.Tipo = (byte)Enumerador.Financeiro.PlanoContaResultadoTipo.Despesa;
                                         planoContaResultado.Valor = custoPerda;
                                         context.PlanoContaResultado.Add(planoContaResultado);
                                     }
@@ -2466,7 +2466,7 @@ namespace Repository.Manufatura
                         return retorno;
                     }
 
-                    if (ordemProducao.Situacao != (byte)OrdemProducao.Situacoes.Concluido)
+                    if (ordemProducao.Situacao != (byte)Enumerador.Manufatura.OrdemProducaoSituacao.Finalizado)
                     {
                         retorno.Message = "Ordem de produção não se encontra finalizado";
                         return retorno;
@@ -2478,15 +2478,15 @@ namespace Repository.Manufatura
 
                     foreach (var grp in estoqueGrp)
                     {
-                        grp.Situacao = (byte)Models.Movimentacao.Estoque.SituacoesEstoque.Excluido;
+                        grp.Situacao = (byte)Enumerador.Estoque.EstoqueSituacao.Cancelado;
                     }
 
                     EstoqueRepository estoqueRepository = new EstoqueRepository(context);
 
                     AtualizaEstoqueParametroViewModel AAEP = new AtualizaEstoqueParametroViewModel();
-                    AAEP.Situacao = (byte)Models.Movimentacao.Estoque.SituacoesEstoque.Permanente;
-                    AAEP.Natureza = (short)Models.Movimentacao.Estoque.Naturezas.Saida;
-                    AAEP.Tipo = Convert.ToByte(Models.Movimentacao.Estoque.Tipos.EntradaSaidaOrdemProducao);
+                    AAEP.Situacao = (byte)Enumerador.Estoque.EstoqueSituacao.Normal;
+                    AAEP.Natureza = (short)Enumerador.Movimentacao.MovimentoNatureza.Saida;
+                    AAEP.Tipo = Convert.ToByte(Enumerador.Estoque.EstoqueTipo.OrdemProducao);
                     AAEP.OrdemProducaoId = ordemProducao.ID;
                     AAEP.EstabelecimentoId = ordemProducao.EstabelecimentoID;
 
@@ -2537,7 +2537,7 @@ namespace Repository.Manufatura
                         {
                             var novoItem = ordemProducaoMateriaPrima.QdeBaixada - item.Qde;
 
-                            AAEPProduto.Natureza = (short)Models.Movimentacao.Estoque.Naturezas.Entrada;
+                            AAEPProduto.Natureza = (short)Enumerador.Movimentacao.MovimentoNatureza.Entrada;
                             AAEPProduto.QtdeNovo = novoItem;
                             var resultProduto = estoqueRepository.AtualizaEstoqueProduto(AAEPProduto, ordemProducaoMateriaPrima.Item);
 
@@ -2581,7 +2581,7 @@ namespace Repository.Manufatura
                             return retorno;
                         }
 
-                        if (ordemProducao.Tipo == (byte)OrdemProducao.Tipos.Normal)
+                        if (ordemProducao.Tipo == (byte)Enumerador.Manufatura.ProducaoTipo.Produzir)
                         {
                             PlanoContaResultado planoContaResultado = new PlanoContaResultado();
                             planoContaResultado.GUID = Guid.NewGuid();
@@ -2591,7 +2591,7 @@ namespace Repository.Manufatura
                             planoContaResultado.EmpresaID = usuario.EmpresaID;
                             planoContaResultado.EstabelecimentoID = ordemProducao.EstabelecimentoID;
                             planoContaResultado.PlanoContaID = painelControle.PainelControleManufatura.PlanoContaPerdaMateriaPrimaID.Value;
-                            planoContaResultado.Tipo = (byte)PlanoContaResultado.Tipos.Despesa;
+                            planoContaResultado.Tipo = (byte)Enumerador.Financeiro.PlanoContaResultadoTipo.Despesa;
                             planoContaResultado.Valor = ordemProducaoMateriaPrima.Item.CustoTotal * item.Qde;
                             context.PlanoContaResultado.Add(planoContaResultado);
                         }
@@ -2630,7 +2630,7 @@ namespace Repository.Manufatura
                         planoContaResultado.EmpresaID = usuario.EmpresaID;
                         planoContaResultado.EstabelecimentoID = ordemProducao.EstabelecimentoID;
                         planoContaResultado.PlanoContaID = painelControle.PainelControleManufatura.PlanoContaPerdaRecursoID.Value;
-                        planoContaResultado.Tipo = (byte)PlanoContaResultado.Tipos.CustoIndustria;
+                        planoContaResultado.Tipo = (byte)Enumerador.Financeiro.PlanoContaResultadoTipo.CustoIndustria;
                         planoContaResultado.Valor = ordemProducaoRecurso.CustoTotal * item.Qde;
                         context.PlanoContaResultado.Add(planoContaResultado);
 
@@ -2644,7 +2644,7 @@ namespace Repository.Manufatura
 
                     // Status is set before costs are restored. An early return after this point
                     // leaves it unsaved.
-                    ordemProducao.Situacao = (byte)OrdemProducao.Situacoes.Estornado;
+                    ordemProducao.Situacao = (byte)Enumerador.Manufatura.OrdemProducaoSituacao.Estornado;
 
                     // Each cost row created by this order is undone. The item falls back to its
                     // most recent other cost row, or to all zeros when none exists.
@@ -2774,11 +2774,11 @@ namespace Repository.Manufatura
         {
             return context.OrdemProducaoItem.Where(w => w.OrdemProducao.EmpresaID == usuario.EmpresaID
                && w.OrdemProducao.ColaboradorID == usuario.PessoaID.Value
-               && w.OrdemProducao.Tipo == (byte)OrdemProducao.Tipos.Normal
+               && w.OrdemProducao.Tipo == (byte)Enumerador.Manufatura.ProducaoTipo.Produzir
                && (
-               w.OrdemProducao.Situacao == (byte)OrdemProducao.Situacoes.EmProducao
-               || w.OrdemProducao.Situacao == (byte)OrdemProducao.Situacoes.Pausado
-               || w.OrdemProducao.Situacao == (byte)OrdemProducao.Situacoes.Planejado)).ToList();
+               w.OrdemProducao.Situacao == (byte)Enumerador.Manufatura.OrdemProducaoSituacao.EmProducao
+               || w.OrdemProducao.Situacao == (byte)Enumerador.Manufatura.OrdemProducaoSituacao.Pausado
+               || w.OrdemProducao.Situacao == (byte)Enumerador.Manufatura.OrdemProducaoSituacao.Planejado)).ToList();
         }
 
         /// <summary>
