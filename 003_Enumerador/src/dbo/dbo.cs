@@ -75,6 +75,7 @@ namespace Enumerador.dbo
         [Description("Correspodência")] Correspodencia = 3,
         [Description("Cobrança")] Cobranca = 4,
         [Description("Comercial")] Comercial = 5,
+        [Description("Entrega e Comercial")] EntregaComercial = 6,
     }
 
     #endregion Endereço
@@ -185,6 +186,8 @@ namespace Enumerador.dbo
     {
         [Description("Compra")] Compra = 0,
         [Description("Venda")] Venda = 1,
+        [Description("Crédito de Cliente")] CreditoCliente = 2,
+        [Description("Usar Crédito de Fornecedor")] UsarCreditoFornecedor = 3,
     }
 
     public enum PessoaOrigem
@@ -210,6 +213,7 @@ namespace Enumerador.dbo
     {
         [Description("Masculino")] Masculino = 1,
         [Description("Feminino")] Feminino = 2,
+        [Description("Outro")] Outro = 3,
     }
 
     #endregion Sexo

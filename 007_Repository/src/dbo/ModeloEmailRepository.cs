@@ -107,11 +107,11 @@ namespace Repository.dbo
             // Each template type has its own enum of placeholder names, and the list shown to the
             // user is taken from that enum's names. The names must match the strings replaced by
             // the matching GetModelo method.
-            if (tipo == (byte)ModeloEmailTipo.ContaPagar)
+            if (tipo == (byte)ModeloEmailTipo.Contas_a_Pagar)
             {
                 parametros = Enumerador.GenericEnum<ModeloEmailTipoContaPagar>.EnumList(false).Select(x => x.Name).ToList();
             }
-            else if (tipo == (byte)ModeloEmailTipo.ContaReceber)
+            else if (tipo == (byte)ModeloEmailTipo.Contas_a_Receber)
             {
                 parametros = Enumerador.GenericEnum<ModeloEmailTipoContaReceber>.EnumList(false).Select(x => x.Name).ToList();
             }
@@ -391,8 +391,8 @@ namespace Repository.dbo
             conteudo = conteudo.Replace("#Observação#", CodificarHtml(objeto.Observacao));
             // Parts total example: parts rows with ValorTotal 10 and 25.5 give 35.5, shown as
             // "35,50" under pt-BR. With no parts, Sum returns 0 and prints "0,00".
-            conteudo = conteudo.Replace("#Total Itens/Pecas#", objeto.MovimentoItem.Where(x => x.Item.Tipo == (byte)ItemTipo.Peca).Sum(x => x.ValorTotal).ToString("N"));
-            conteudo = conteudo.Replace("#Total Servicos#", objeto.MovimentoItem.Where(x => x.Item.Tipo == (byte)ItemTipo.Servico).Sum(x => x.ValorTotal).ToString("N"));
+            conteudo = conteudo.Replace("#Total Itens/Pecas#", objeto.MovimentoItem.Where(x => x.Item.Tipo == (byte)Enumerador.Movimentacao.ItemTipo.Produto).Sum(x => x.ValorTotal).ToString("N"));
+            conteudo = conteudo.Replace("#Total Servicos#", objeto.MovimentoItem.Where(x => x.Item.Tipo == (byte)Enumerador.Movimentacao.ItemTipo.Servico).Sum(x => x.ValorTotal).ToString("N"));
             conteudo = conteudo.Replace("#Situação#", CodificarHtml(objeto.SituacaoNome));
             conteudo = conteudo.Replace("#Total#", objeto.Total.ToString("N"));
             conteudo = conteudo.Replace("#Valor#", objeto.SubTotal.ToString("N"));
@@ -413,7 +413,7 @@ namespace Repository.dbo
                 // The parts table lists quantity before value, while the services table lists
                 // value before quantity. Templates that mix both tables show the columns in
                 // different orders.
-                foreach (var item in objeto.MovimentoItem.Where(x => x.Item.Tipo == (byte)ItemTipo.Peca))
+                foreach (var item in objeto.MovimentoItem.Where(x => x.Item.Tipo == (byte)Enumerador.Movimentacao.ItemTipo.Produto))
                 {
                     produtos.Append("<tr><td style='border: 1px solid black;border-collapse: collapse;'>");
                     produtos.Append(CodificarHtml(item.Item.CodigoNome));
@@ -442,7 +442,7 @@ namespace Repository.dbo
                 servicos.Append("<th style='border: 1px solid black;border-collapse: collapse;'>Sub-Valor</th>");
                 servicos.Append("</tr></thead>");
                 servicos.Append("<tbody>");
-                foreach (var item in objeto.MovimentoItem.Where(x => x.Item.Tipo == (byte)ItemTipo.Servico))
+                foreach (var item in objeto.MovimentoItem.Where(x => x.Item.Tipo == (byte)Enumerador.Movimentacao.ItemTipo.Servico))
                 {
                     servicos.Append("<tr><td style='border: 1px solid black;border-collapse: collapse;'>");
                     servicos.Append(CodificarHtml(item.Item.CodigoNome));

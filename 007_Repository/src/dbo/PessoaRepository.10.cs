@@ -40,7 +40,7 @@ namespace Repository.dbo
                 pessoa.Procurador,
                 pessoa.Contador,
                 Administradora = pessoa.Administradora ?? false,
-                Origem = pessoa.Origem == 0 ? (byte)PessoaOrigemTipo.Nacional : pessoa.Origem,
+                Origem = pessoa.Origem == 0 ? (byte)Enumerador.dbo.PessoaOrigem.Nacional : pessoa.Origem,
                 PrecoPadraoID = pessoa.PrecoPadraoID,
                 PessoaGrupoID = pessoa.PessoaGrupoID,
                 PessoaSituacaoID = pessoa.PessoaSituacaoID,
@@ -57,7 +57,7 @@ namespace Repository.dbo
                 pessoa.Responsavel,
                 Nascimento = pessoa.Nascimento == null ? "" : pessoa.Nascimento.Value.ToShortDateString(),
                 Abertura = pessoa.Abertura == null ? "" : pessoa.Abertura.Value.ToShortDateString(),
-                Sexo = pessoa.Sexo ?? (byte)PessoaSexoTipo.Outro,
+                Sexo = pessoa.Sexo ?? (byte)Enumerador.dbo.Sexo.Outro,
                 pessoa.Observacao,
                 pessoa.Crediario,
                 VendedorGUID = pessoa.VendedorObjeto != null ? pessoa.VendedorObjeto.GUID.ToString() : "",
@@ -93,9 +93,9 @@ namespace Repository.dbo
                                     x.Tipo,
                                     x.Descricao,
                                     x.Observacao,
-                                    Mascara = x.Tipo == (byte)PessoaContatoTipo.Celular ||
-                                    x.Tipo == (byte)PessoaContatoTipo.Telefone ||
-                                    x.Tipo == (byte)PessoaContatoTipo.Fax
+                                    Mascara = x.Tipo == (byte)Enumerador.dbo.ContatoTipo.Celular ||
+                                    x.Tipo == (byte)Enumerador.dbo.ContatoTipo.Telefone ||
+                                    x.Tipo == (byte)Enumerador.dbo.ContatoTipo.Fax
                                     ? "(99) ?99999-9999" : ""
                                 },
                 PessoaBanco = from x in pessoa.PessoaBanco

@@ -87,17 +87,17 @@ namespace Repository.dbo
                             // required kind must exist, and All() on an empty contact list is
                             // true, so an empty list fails every enabled check.
                             if (painelControle.PainelControleGeral.ParticipanteContatoCelular)
-                                if (pessoa.PessoaContato.All(x => x.Tipo != (int)ContatoTipo.Celular))
+                                if (pessoa.PessoaContato.All(x => x.Tipo != (int)Enumerador.dbo.ContatoTipo.Celular))
                                     throw new Exception("Obrigatório no minimo um número de celular na aba de contatos");
 
 
                             if (painelControle.PainelControleGeral.ParticipanteContatoEmail)
-                                if (pessoa.PessoaContato.All(x => x.Tipo != (int)ContatoTipo.Email))
+                                if (pessoa.PessoaContato.All(x => x.Tipo != (int)Enumerador.dbo.ContatoTipo.Email))
                                     throw new Exception("Obrigatório no minimo um email na aba de contatos");
 
 
                             if (painelControle.PainelControleGeral.ParticipanteContatoTelefone)
-                                if (pessoa.PessoaContato.All(x => x.Tipo != (int)ContatoTipo.Telefone))
+                                if (pessoa.PessoaContato.All(x => x.Tipo != (int)Enumerador.dbo.ContatoTipo.Telefone))
                                     throw new Exception("Obrigatório no minimo um número de telefone na aba de contatos");
 
 
@@ -118,7 +118,7 @@ namespace Repository.dbo
                         // A non-client may not keep the client-credit payment form, so it is
                         // silently dropped rather than rejected. ToList() takes a snapshot first,
                         // because removing from the collection while enumerating it would throw.
-                        foreach (var p in pessoa.PessoaFormaPagamento.Where(w => w.Tipo == (int)TipoFormaPagamento.CreditoCliente).ToList())
+                        foreach (var p in pessoa.PessoaFormaPagamento.Where(w => w.Tipo == (int)Enumerador.dbo.PessoaFormaPagamentoTipo.CreditoCliente).ToList())
                         {
                             pessoa.PessoaFormaPagamento.Remove(p);
                         }
@@ -129,7 +129,7 @@ namespace Repository.dbo
                         // Same rule for suppliers: the supplier-credit form is removed when the
                         // participant is not a supplier. This runs after the client clean-up, so a
                         // participant that is neither loses both forms.
-                        foreach (var p in pessoa.PessoaFormaPagamento.Where(w => w.Tipo == (int)TipoFormaPagamento.UsarCreditoFornecedor).ToList())
+                        foreach (var p in pessoa.PessoaFormaPagamento.Where(w => w.Tipo == (int)Enumerador.dbo.PessoaFormaPagamentoTipo.UsarCreditoFornecedor).ToList())
                         {
                             pessoa.PessoaFormaPagamento.Remove(p);
                         }
@@ -202,7 +202,7 @@ namespace Repository.dbo
 
                     // A national participant never keeps a foreign identification. It is blanked
                     // before saving, so the value copied on update is the blank one.
-                    if (pessoa.Origem == (int)PessoaOrigem.Nacional)
+                    if (pessoa.Origem == (int)Enumerador.dbo.PessoaOrigem.Nacional)
                         pessoa.IdentificaoEstrangeiro = "";
 
                     
@@ -254,7 +254,7 @@ namespace Repository.dbo
                         if (!string.IsNullOrEmpty(pessoa.Telefone1))
                         {
                             var contato = new PessoaContato();
-                            contato.Tipo = (byte)ContatoTipo.Telefone;
+                            contato.Tipo = (byte)Enumerador.dbo.ContatoTipo.Telefone;
                             contato.Descricao = pessoa.Telefone1;
                             pessoa.PessoaContato.Add(contato);
                         }
@@ -262,7 +262,7 @@ namespace Repository.dbo
                         if (!string.IsNullOrEmpty(pessoa.Telefone2))
                         {
                             var contato = new PessoaContato();
-                            contato.Tipo = (byte)ContatoTipo.Telefone;
+                            contato.Tipo = (byte)Enumerador.dbo.ContatoTipo.Telefone;
                             contato.Descricao = pessoa.Telefone2;
                             pessoa.PessoaContato.Add(contato);
                         }

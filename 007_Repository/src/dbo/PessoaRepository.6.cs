@@ -149,7 +149,7 @@ namespace Repository.dbo
                         entity.Crediario = pessoa.Crediario;
                     }
 
-                    if (entity.Tipo == (int)TipoPessoa.Fisica)
+                    if (entity.Tipo == (int)Enumerador.dbo.PessoaTipo.Fisica)
                     {
                         entity.CPF = pessoa.CPF;
                         entity.RG = pessoa.RG;
@@ -206,15 +206,15 @@ namespace Repository.dbo
                             enderecoModel.GUID = pessoaGuid;
                         }
 
-                        if (enderecoPost.Tipo == (byte)TipoPessoaEndereco.Entrega)
+                        if (enderecoPost.Tipo == (byte)Enumerador.dbo.EnderecoTipo.Entrega)
                         {
                             if (primeiro)
                             {
-                                enderecoModel.Tipo = (byte)TipoPessoaEndereco.EntregaComercial; // Entrega e Comercial
+                                enderecoModel.Tipo = (byte)Enumerador.dbo.EnderecoTipo.EntregaComercial; // Entrega e Comercial
                             }
                             else
                             {
-                                enderecoModel.Tipo = (byte)TipoPessoaEndereco.Entrega;      // Entrega
+                                enderecoModel.Tipo = (byte)Enumerador.dbo.EnderecoTipo.Entrega;      // Entrega
                             }
 
                             primeiro = true;
@@ -373,7 +373,7 @@ namespace Repository.dbo
                         telefoneProcurado.GUID = Guid.NewGuid();
                         telefoneProcurado.Inclusao = DateTime.Now;
                         telefoneProcurado.Edicao = DateTime.Now;
-                        telefoneProcurado.Tipo = (byte)TipoPessoaContato.Telefone;
+                        telefoneProcurado.Tipo = (byte)Enumerador.dbo.ContatoTipo.Telefone;
                         telefoneProcurado.Descricao = telefone;
 
                         pessoa.PessoaContato.Add(telefoneProcurado);
@@ -387,7 +387,7 @@ namespace Repository.dbo
                         telefoneProcurado.GUID = Guid.NewGuid();
                         telefoneProcurado.Inclusao = DateTime.Now;
                         telefoneProcurado.Edicao = DateTime.Now;
-                        telefoneProcurado.Tipo = (byte)TipoPessoaContato.Telefone;
+                        telefoneProcurado.Tipo = (byte)Enumerador.dbo.ContatoTipo.Telefone;
                         telefoneProcurado.Descricao = telefone;
 
                         pessoa.PessoaContato.Add(telefoneProcurado);
@@ -464,7 +464,7 @@ namespace Repository.dbo
 
                     if (!String.IsNullOrEmpty(pessoa.Telefone1))
                     {
-                        var telefoneProcurado = myPessoa.PessoaContato.FirstOrDefault(x => x.Tipo == (byte)TipoPessoaContato.Telefone && x.Descricao == pessoa.Telefone1);
+                        var telefoneProcurado = myPessoa.PessoaContato.FirstOrDefault(x => x.Tipo == (byte)Enumerador.dbo.ContatoTipo.Telefone && x.Descricao == pessoa.Telefone1);
                         if (telefoneProcurado == null)
                         {
                             telefoneProcurado = new PessoaContato();
@@ -473,7 +473,7 @@ namespace Repository.dbo
                             telefoneProcurado.Edicao = DateTime.Now;
                         }
 
-                        telefoneProcurado.Tipo = (byte)TipoPessoaContato.Telefone;
+                        telefoneProcurado.Tipo = (byte)Enumerador.dbo.ContatoTipo.Telefone;
                         if (String.IsNullOrEmpty(telefoneProcurado.Descricao) || telefoneProcurado.Descricao.SomenteNumero() != pessoa.Telefone1.SomenteNumero())
                         {
                             var telefone = String.Format("{0:\\(00\\) 00000\\-0000}", long.Parse(pessoa.Telefone1.SomenteNumero()));
@@ -489,7 +489,7 @@ namespace Repository.dbo
                     if (!String.IsNullOrEmpty(pessoa.Telefone2))
                     {
                         // Se já existe ele vai pegar ele, e não vai trocar de indice
-                        var telefoneProcurado = myPessoa.PessoaContato.FirstOrDefault(x => x.Tipo == (byte)TipoPessoaContato.Telefone && x.Descricao == pessoa.Telefone2);
+                        var telefoneProcurado = myPessoa.PessoaContato.FirstOrDefault(x => x.Tipo == (byte)Enumerador.dbo.ContatoTipo.Telefone && x.Descricao == pessoa.Telefone2);
                         if (telefoneProcurado == null)
                         {
                             telefoneProcurado = new PessoaContato();
@@ -499,7 +499,7 @@ namespace Repository.dbo
                             telefoneProcurado.Edicao = DateTime.Now;
                         }
 
-                        telefoneProcurado.Tipo = (byte)TipoPessoaContato.Telefone;
+                        telefoneProcurado.Tipo = (byte)Enumerador.dbo.ContatoTipo.Telefone;
                         if (String.IsNullOrEmpty(telefoneProcurado.Descricao) || telefoneProcurado.Descricao.SomenteNumero() != pessoa.Telefone2.SomenteNumero())
                         {
                             var telefone = String.Format("{0:\\(00\\) 00000\\-0000}", long.Parse(pessoa.Telefone2.SomenteNumero()));

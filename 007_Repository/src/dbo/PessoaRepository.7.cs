@@ -2,6 +2,7 @@ using Dapper;
 using Infra.Resource;
 using Infra.Validation;
 using Models.dbo;
+using NFe.Classes.Informacoes.Emitente;
 using Models.Seguranca;
 using System;
 using System.Collections.Generic;
@@ -203,7 +204,7 @@ namespace Repository.dbo
         /// </summary>
         public PessoaEndereco ObterEnderecoPrincipalOuOutro(Pessoa pessoa)
         {
-            PessoaEndereco endereco = pessoa.PessoaEndereco.FirstOrDefault(x => x.Tipo == (byte)EnderecoTipo.Principal);
+            PessoaEndereco endereco = pessoa.PessoaEndereco.FirstOrDefault(x => x.Tipo == (byte)Enumerador.dbo.EnderecoTipo.Principal);
             return endereco;
         }
 
@@ -229,13 +230,13 @@ namespace Repository.dbo
             fornecedor.Codigo = this.GetProximoCodigoSQL(usuario.EmpresaID).ToString();
             if (!String.IsNullOrEmpty(emi.CNPJ))
             {
-                fornecedor.Tipo = (byte)TipoPessoa.PessoaJuridica;
+                fornecedor.Tipo = (byte)Enumerador.dbo.PessoaTipo.Juridica;
                 fornecedor.CNPJ = DocumentoValidacao.FormatarCpfCnpj(emi.CNPJ);
                 fornecedor.IE = emi.IE;
             }
             else
             {
-                fornecedor.Tipo = (byte)TipoPessoa.PessoaFisica;
+                fornecedor.Tipo = (byte)Enumerador.dbo.PessoaTipo.Fisica;
                 fornecedor.CPF = DocumentoValidacao.FormatarCpfCnpj(emi.CPF);
             }
             fornecedor.Nome = emi.xNome;
@@ -245,7 +246,7 @@ namespace Repository.dbo
             if (emi.enderEmit != null)
             {
                 var objEnde = new PessoaEndereco();
-                objEnde.Tipo = (byte)EnderecoTipo.Principal;
+                objEnde.Tipo = (byte)Enumerador.dbo.EnderecoTipo.Principal;
                 objEnde.Logradouro = emi.enderEmit.xLgr;
                 objEnde.Bairro = emi.enderEmit.xBairro;
                 if (!String.IsNullOrEmpty(emi.enderEmit.nro))
@@ -286,7 +287,7 @@ namespace Repository.dbo
                 objDB.GUID = Guid.NewGuid();
                 objDB.Principal = true;
                 objDB.Descricao = email;
-                objDB.Tipo = (byte)TipoContato.Email;
+                objDB.Tipo = (byte)Enumerador.dbo.ContatoTipo.Email;
                 objDB.PessoaID = pessoaId;
 
                 Pessoa participante = this.ObterPorId(pessoaId);
@@ -322,7 +323,7 @@ namespace Repository.dbo
                 objDB.GUID = Guid.NewGuid();
                 objDB.Principal = true;
                 objDB.Descricao = celular;
-                objDB.Tipo = (byte)TipoContato.Celular;
+                objDB.Tipo = (byte)Enumerador.dbo.ContatoTipo.Celular;
                 objDB.PessoaID = pessoaId;
 
                 Pessoa participante = this.ObterPorId(pessoaId);

@@ -220,16 +220,16 @@ namespace Repository.dbo
                 // Any other TipoParticipante value, including 0, leaves the role unfiltered.
                 switch (condicoes.TipoParticipante)
                 {
-                    case (byte)TipoParticipante.Cliente:
+                    case (byte)Enumerador.dbo.TipoParticipante.Cliente:
                         sql += " AND P.Cliente = 1";
                         break;
-                    case (byte)TipoParticipante.Fornecedor:
+                    case (byte)Enumerador.dbo.TipoParticipante.Fornecedor:
                         sql += " AND P.Fornecedor = 1";
                         break;
-                    case (byte)TipoParticipante.Transportador:
+                    case (byte)Enumerador.dbo.TipoParticipante.Transportador:
                         sql += " AND P.Transportador = 1";
                         break;
-                    case (byte)TipoParticipante.Contador:
+                    case (byte)Enumerador.dbo.TipoParticipante.Contador:
                         sql += " AND P.Contador = 1";
                         break;
 
@@ -301,16 +301,16 @@ namespace Repository.dbo
 
             switch (condicoes.TipoParticipante)
             {
-                case (byte)TipoParticipante.Cliente:
+                case (byte)Enumerador.dbo.TipoParticipante.Cliente:
                     sql += " AND P.Cliente = 1";
                     break;
-                case (byte)TipoParticipante.Fornecedor:
+                case (byte)Enumerador.dbo.TipoParticipante.Fornecedor:
                     sql += " AND P.Fornecedor = 1";
                     break;
-                case (byte)TipoParticipante.Transportador:
+                case (byte)Enumerador.dbo.TipoParticipante.Transportador:
                     sql += " AND P.Transportador = 1";
                     break;
-                case (byte)TipoParticipante.Contador:
+                case (byte)Enumerador.dbo.TipoParticipante.Contador:
                     sql += " AND P.Contador = 1";
                     break;
 

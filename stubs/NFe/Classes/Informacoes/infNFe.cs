@@ -1,6 +1,7 @@
 // Stand-in for NFe.Classes.Informacoes.infNFe of the NF-e class library (not served by any package
 // registry): the NF-e information group, with the members this program reads.
 using System.Xml.Serialization;
+using NFe.Classes.Informacoes.Emitente;
 using NFe.Classes.Informacoes.Identificacao;
 
 namespace NFe.Classes.Informacoes
@@ -13,5 +14,7 @@ namespace NFe.Classes.Informacoes
         [XmlAttribute] public string Id { get; set; }
 
         public ide ide { get; set; }
+
+        public emit emit { get; set; }
     }
 }
