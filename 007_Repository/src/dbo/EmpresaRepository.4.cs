@@ -347,31 +347,31 @@ namespace Repository.dbo
                             //Libera Venda
                             context.Autorizacao.Add(new Autorizacao
                             {
-                                AutorizavelID = (int)AutorizavelEnum.MoVendaVisualizar,
+                                AutorizavelID = (int)Enumerador.Seguranca.AutorizavelEnum.MoVendaVisualizar,
                                 AutorizavelChave = "/Movimentacao/Venda/Visualizar",
                                 GrupoId = grupoPermissao.Id
                             });
                             context.Autorizacao.Add(new Autorizacao
                             {
-                                AutorizavelID = (int)AutorizavelEnum.MoVendaIncluir,
+                                AutorizavelID = (int)Enumerador.Seguranca.AutorizavelEnum.MoVendaIncluir,
                                 AutorizavelChave = "/Movimentacao/Venda/Novo",
                                 GrupoId = grupoPermissao.Id
                             });
                             context.Autorizacao.Add(new Autorizacao
                             {
-                                AutorizavelID = (int)AutorizavelEnum.MoVendaEditar,
+                                AutorizavelID = (int)Enumerador.Seguranca.AutorizavelEnum.MoVendaEditar,
                                 AutorizavelChave = "/Movimentacao/Venda/Editar",
                                 GrupoId = grupoPermissao.Id
                             });
                             context.Autorizacao.Add(new Autorizacao
                             {
-                                AutorizavelID = (int)AutorizavelEnum.MoVendaCancelar,
+                                AutorizavelID = (int)Enumerador.Seguranca.AutorizavelEnum.MoVendaCancelar,
                                 AutorizavelChave = "/Movimentacao/Venda/Cancelar",
                                 GrupoId = grupoPermissao.Id
                             });
                             context.Autorizacao.Add(new Autorizacao
                             {
-                                AutorizavelID = (int)AutorizavelEnum.MoVendaEditarPreco,
+                                AutorizavelID = (int)Enumerador.Seguranca.AutorizavelEnum.MoVendaEditarPreco,
                                 AutorizavelChave = "/Movimentacao/Venda/EditarPreco",
                                 GrupoId = grupoPermissao.Id
                             });
@@ -379,49 +379,49 @@ namespace Repository.dbo
                             //Libera Orçamento
                             context.Autorizacao.Add(new Autorizacao
                             {
-                                AutorizavelID = (int)AutorizavelEnum.MoOrcamentoVisualizar,
+                                AutorizavelID = (int)Enumerador.Seguranca.AutorizavelEnum.MoOrcamentoVisualizar,
                                 AutorizavelChave = "/Movimentacao/Orcamento/Visualizar",
                                 GrupoId = grupoPermissao.Id
                             });
                             context.Autorizacao.Add(new Autorizacao
                             {
-                                AutorizavelID = (int)AutorizavelEnum.MoOrcamentoIncluir,
+                                AutorizavelID = (int)Enumerador.Seguranca.AutorizavelEnum.MoOrcamentoIncluir,
                                 AutorizavelChave = "/Movimentacao/Orcamento/Novo",
                                 GrupoId = grupoPermissao.Id
                             });
                             context.Autorizacao.Add(new Autorizacao
                             {
-                                AutorizavelID = (int)AutorizavelEnum.MoOrcamentoVisualizar,
+                                AutorizavelID = (int)Enumerador.Seguranca.AutorizavelEnum.MoOrcamentoVisualizar,
                                 AutorizavelChave = "/Movimentacao/Orcamento/Visualizar",
                                 GrupoId = grupoPermissao.Id
                             });
                             context.Autorizacao.Add(new Autorizacao
                             {
-                                AutorizavelID = (int)AutorizavelEnum.MoOrcamentoEditar,
+                                AutorizavelID = (int)Enumerador.Seguranca.AutorizavelEnum.MoOrcamentoEditar,
                                 AutorizavelChave = "/Movimentacao/Orcamento/Editar",
                                 GrupoId = grupoPermissao.Id
                             });
                             context.Autorizacao.Add(new Autorizacao
                             {
-                                AutorizavelID = (int)AutorizavelEnum.MoOrcamentoEditar,
+                                AutorizavelID = (int)Enumerador.Seguranca.AutorizavelEnum.MoOrcamentoEditar,
                                 AutorizavelChave = "/Movimentacao/Orcamento/Excluir",
                                 GrupoId = grupoPermissao.Id
                             });
                             context.Autorizacao.Add(new Autorizacao
                             {
-                                AutorizavelID = (int)AutorizavelEnum.MoOrcamentoAutorizar,
+                                AutorizavelID = (int)Enumerador.Seguranca.AutorizavelEnum.MoOrcamentoAutorizar,
                                 AutorizavelChave = "/Movimentacao/Orcamento/Autorizar",
                                 GrupoId = grupoPermissao.Id
                             });
                             context.Autorizacao.Add(new Autorizacao
                             {
-                                AutorizavelID = (int)AutorizavelEnum.MoOrcamentoCancelar,
+                                AutorizavelID = (int)Enumerador.Seguranca.AutorizavelEnum.MoOrcamentoCancelar,
                                 AutorizavelChave = "/Movimentacao/Orcamento/Cancelar",
                                 GrupoId = grupoPermissao.Id
                             });
                             context.Autorizacao.Add(new Autorizacao
                             {
-                                AutorizavelID = (int)AutorizavelEnum.MoOrcamentoEditarPreco,
+                                AutorizavelID = (int)Enumerador.Seguranca.AutorizavelEnum.MoOrcamentoEditarPreco,
                                 AutorizavelChave = "/Movimentacao/Orcamento/EditarPreco",
                                 GrupoId = grupoPermissao.Id
                             });
@@ -429,55 +429,55 @@ namespace Repository.dbo
                             //Libera Encomenda
                             context.Autorizacao.Add(new Autorizacao
                             {
-                                AutorizavelID = (int)AutorizavelEnum.MoEncomendaVisualizar,
+                                AutorizavelID = (int)Enumerador.Seguranca.AutorizavelEnum.MoEncomendaVisualizar,
                                 AutorizavelChave = "/Movimentacao/Encomenda/Visualizar",
                                 GrupoId = grupoPermissao.Id
                             });
                             context.Autorizacao.Add(new Autorizacao
                             {
-                                AutorizavelID = (int)AutorizavelEnum.MoEncomendaIncluir,
+                                AutorizavelID = (int)Enumerador.Seguranca.AutorizavelEnum.MoEncomendaIncluir,
                                 AutorizavelChave = "/Movimentacao/Encomenda/Novo",
                                 GrupoId = grupoPermissao.Id
                             });
                             context.Autorizacao.Add(new Autorizacao
                             {
-                                AutorizavelID = (int)AutorizavelEnum.MoEncomendaEditar,
+                                AutorizavelID = (int)Enumerador.Seguranca.AutorizavelEnum.MoEncomendaEditar,
                                 AutorizavelChave = "/Movimentacao/Encomenda/Editar",
                                 GrupoId = grupoPermissao.Id
                             });
                             context.Autorizacao.Add(new Autorizacao
                             {
-                                AutorizavelID = (int)AutorizavelEnum.MoEncomendaEmProducao,
+                                AutorizavelID = (int)Enumerador.Seguranca.AutorizavelEnum.MoEncomendaEmProducao,
                                 AutorizavelChave = "/Movimentacao/Encomenda/EmProducao",
                                 GrupoId = grupoPermissao.Id
                             });
                             context.Autorizacao.Add(new Autorizacao
                             {
-                                AutorizavelID = (int)AutorizavelEnum.MoEncomendaProducaoConcluida,
+                                AutorizavelID = (int)Enumerador.Seguranca.AutorizavelEnum.MoEncomendaProducaoConcluida,
                                 AutorizavelChave = "/Movimentacao/Encomenda/ProducaoConcluida",
                                 GrupoId = grupoPermissao.Id
                             });
                             context.Autorizacao.Add(new Autorizacao
                             {
-                                AutorizavelID = (int)AutorizavelEnum.MoEncomendaSaiuParaEntrega,
+                                AutorizavelID = (int)Enumerador.Seguranca.AutorizavelEnum.MoEncomendaSaiuParaEntrega,
                                 AutorizavelChave = "/Movimentacao/Encomenda/SaiuParaEntrega",
                                 GrupoId = grupoPermissao.Id
                             });
                             context.Autorizacao.Add(new Autorizacao
                             {
-                                AutorizavelID = (int)AutorizavelEnum.MoEncomendaFinalizar,
+                                AutorizavelID = (int)Enumerador.Seguranca.AutorizavelEnum.MoEncomendaFinalizar,
                                 AutorizavelChave = "/Movimentacao/Encomenda/Finalizar",
                                 GrupoId = grupoPermissao.Id
                             });
                             context.Autorizacao.Add(new Autorizacao
                             {
-                                AutorizavelID = (int)AutorizavelEnum.MoEncomendaCancelar,
+                                AutorizavelID = (int)Enumerador.Seguranca.AutorizavelEnum.MoEncomendaCancelar,
                                 AutorizavelChave = "/Movimentacao/Encomenda/Cancelar",
                                 GrupoId = grupoPermissao.Id
                             });
                             context.Autorizacao.Add(new Autorizacao
                             {
-                                AutorizavelID = (int)AutorizavelEnum.MoEncomendaEditarPreco,
+                                AutorizavelID = (int)Enumerador.Seguranca.AutorizavelEnum.MoEncomendaEditarPreco,
                                 AutorizavelChave = "/Movimentacao/Encomenda/EditarPreco",
                                 GrupoId = grupoPermissao.Id
                             });
@@ -754,7 +754,7 @@ namespace Repository.dbo
                     {
                         painelControleObjeto.PainelControleMovimentacao.CaixaSincronizacaoAutomatica = true;
                         painelControleObjeto.PainelControleMovimentacao.CaixaSincronizacaoRabbitPor =
-                            (byte)CaixaSincronizacaoRabbitPor.Sala;
+                            (byte)Enumerador.Configuracao.CaixaSincronizacaoRabbitPor.Estabelecimento;
                         painelControleObjeto.PainelControleMovimentacao.CaixaSincronizacaoRabbit =
                             wizardViewModel.PainelControleRabbit;
                     }
@@ -783,11 +783,11 @@ namespace Repository.dbo
                     // The view-model account is found by Guid in the list for the chosen chart
                     // type, then matched to the saved account by Codigo. If the Guid is not in the
                     // list, planoContaObjeto is null and the lookup throws.
-                    if (wizardViewModel.PlanoContaTipo != (int)PlanoContaTipoEnum.Nenhum &&
+                    if (wizardViewModel.PlanoContaTipo != (int)Enumerador.Financeiro.PlanoContaTipoEnum.Nenhum &&
                         wizardViewModel.PainelControlePlanoContaGuid != Guid.Empty)
                     {
                         var planoContaObjeto =
-                            wizardViewModel.PlanoContaTipo == (int)PlanoContaTipoEnum.Manual4Niveis
+                            wizardViewModel.PlanoContaTipo == (int)Enumerador.Financeiro.PlanoContaTipoEnum.Manual4Niveis
                                 ? wizardViewModel.PlanoConta1.FirstOrDefault(f =>
                                     f.Guid == wizardViewModel.PainelControlePlanoContaGuid)
                                 : wizardViewModel.PlanoConta2.FirstOrDefault(f =>

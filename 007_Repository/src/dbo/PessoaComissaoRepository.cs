@@ -140,8 +140,8 @@ namespace Repository.dbo
             // Verifica se tem comissão por realizado
             var porTabelaFixo = comissao.ComissaoTabela
                 // Filtra por tipo
-                .FirstOrDefault(x => (x.MovimentoTipo == modalidade || x.MovimentoTipo == (byte)EnumMovimentoTipo.Geral)
-                    && x.De <= valorVenda && x.Ate >= valorVenda && x.Tipo == (byte)EnumComissaoTabelaTipo.Fixo
+                .FirstOrDefault(x => (x.MovimentoTipo == modalidade || x.MovimentoTipo == (byte)Enumerador.Movimentacao.ComissaoMovimentoModalidade.Todos)
+                    && x.De <= valorVenda && x.Ate >= valorVenda && x.Tipo == (byte)Enumerador.Financeiro.TipoValor.Valor
                 );
             
             if (porTabelaFixo != null)
@@ -152,8 +152,8 @@ namespace Repository.dbo
             {
                 #region Realizado percentual
                 var porTabelaPercentual = comissao.ComissaoTabela
-                .FirstOrDefault(x => (x.MovimentoTipo == modalidade || x.MovimentoTipo == (byte)EnumMovimentoTipo.Geral)
-                    && x.De <= valorVenda && x.Ate >= valorVenda && x.Tipo == (byte)EnumComissaoTabelaTipo.Percentual);
+                .FirstOrDefault(x => (x.MovimentoTipo == modalidade || x.MovimentoTipo == (byte)Enumerador.Movimentacao.ComissaoMovimentoModalidade.Todos)
+                    && x.De <= valorVenda && x.Ate >= valorVenda && x.Tipo == (byte)Enumerador.Financeiro.TipoValor.Porcentagem);
                 if (porTabelaPercentual != null)
                 {
                     // For example, a sale of 1000 in a 3 percent tier gives 30.
@@ -227,10 +227,10 @@ namespace Repository.dbo
                     // #2 Boleto
                     // #5 PagCotacao
                     // #3 Doacao
-                    if (movimento.Modalidade == (byte)EnumMovimentoTipo.Dinheiro ||
-                        movimento.Modalidade == (byte)EnumMovimentoTipo.Boleto ||
-                        movimento.Modalidade == (byte)EnumMovimentoTipo.PagCotacao ||
-                        movimento.Modalidade == (byte)EnumMovimentoTipo.Doacao)
+                    if (movimento.Modalidade == (byte)Enumerador.Movimentacao.ComissaoMovimentoModalidade.Balcao ||
+                        movimento.Modalidade == (byte)Enumerador.Movimentacao.ComissaoMovimentoModalidade.Comanda ||
+                        movimento.Modalidade == (byte)Enumerador.Movimentacao.ComissaoMovimentoModalidade.Mesa ||
+                        movimento.Modalidade == (byte)Enumerador.Movimentacao.ComissaoMovimentoModalidade.Encomenda)
                     {
                         // Only these modalities remove category and item values from the tier
                         // base. The others use the full commissioned total.
@@ -249,7 +249,7 @@ namespace Repository.dbo
                         decimal valorItem = itens.Where(x => x.ItemID == comissaoItem.ItemID).Sum(x => x.ValorTotal);
                         if (valorItem > 0)
                         {
-                            if (comissaoItem.Tipo == (byte)EnumComissaoItemTipo.Percentual)
+                            if (comissaoItem.Tipo == (byte)Enumerador.Financeiro.TipoValor.Porcentagem)
                             {
                                 valorComissaoVendedor += (valorItem * comissaoItem.Valor / 100);
                             }
@@ -367,7 +367,7 @@ namespace Repository.dbo
 
                                 decimal valor = 0;
 
-                                if (item.Tipo == (byte)EnumComissaoRatearTipo.Percentual)
+                                if (item.Tipo == (byte)Enumerador.Financeiro.TipoValor.Porcentagem)
                                 {
                                     valor = ((valorFixoComissaoVendedor) * item.Valor / 100);
                                 }
@@ -415,7 +415,7 @@ namespace Repository.dbo
                             // Only percentage members are counted, so a team of three percentage
                             // members splits the base into thirds. Fixed members still receive
                             // their full amount.
-                            var contEquipe = equipesPessoas.Where(w => w.Tipo == (byte)EnumComissaoRatearTipo.Percentual && w.EquipeID.Value == equipe.Key).Count();
+                            var contEquipe = equipesPessoas.Where(w => w.Tipo == (byte)Enumerador.Financeiro.TipoValor.Porcentagem && w.EquipeID.Value == equipe.Key).Count();
 
                             var valorComissaoVenda = valorFixoComissaoVendedor;
 
@@ -441,7 +441,7 @@ namespace Repository.dbo
 
                                 decimal valor = 0;
 
-                                if (equipePessoa.Tipo == (byte)EnumComissaoRatearTipo.Percentual)
+                                if (equipePessoa.Tipo == (byte)Enumerador.Financeiro.TipoValor.Porcentagem)
                                 {
                                     valor = ((valorComissaoVenda) * equipePessoa.Valor / 100);
                                 }
