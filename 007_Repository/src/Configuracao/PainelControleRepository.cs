@@ -20,6 +20,7 @@ using System.Data.SqlClient;
 using Models;
 using System.IO;
 using Enumerador;
+using Infra.Resource;
 
 namespace Repository.Configuracao
 {
@@ -1649,7 +1650,7 @@ namespace Repository.Configuracao
 
             var modeloEmailRepository = new ModeloEmailRepository(context);
 
-            if (tipo == (byte)TipoModeloEmail.Venda)
+            if (tipo == (byte)Enumerador.Email.ModeloEmailTipo.Venda)
             {
                 // Only a null ID is rejected here. An ID of 0 reaches ObterPorId and is then
                 // caught by the null-template check.
@@ -1666,7 +1667,7 @@ namespace Repository.Configuracao
 
                 corpoHTML = modeloEmail.Conteudo;
             }
-            else if (tipo == (byte)TipoModeloEmail.Orcamento)
+            else if (tipo == (byte)Enumerador.Email.ModeloEmailTipo.Orcamento)
             {
                 if (painelControle.PainelControleMovimentacao == null || !painelControle.PainelControleMovimentacao.OrcamentoModeloEmailID.HasValue)
                 {
@@ -1681,7 +1682,7 @@ namespace Repository.Configuracao
 
                 corpoHTML = modeloEmail.Conteudo;
             }
-            else if (tipo == (byte)TipoModeloEmail.OrdemServico)
+            else if (tipo == (byte)Enumerador.Email.ModeloEmailTipo.OrdemServico)
             {
                 if (painelControle.PainelControleMovimentacao == null || !painelControle.PainelControleMovimentacao.OrdemServicoModeloEmailID.HasValue)
                 {
@@ -1696,7 +1697,7 @@ namespace Repository.Configuracao
 
                 corpoHTML = modeloEmail.Conteudo;
             }
-            else if (tipo == (byte)TipoModeloEmail.PedidoCompra)
+            else if (tipo == (byte)Enumerador.Email.ModeloEmailTipo.PedidoCompra)
             {
                 if (painelControle.PainelControleMovimentacao == null || !painelControle.PainelControleMovimentacao.PedidoCompraModeloEmailID.HasValue)
                 {
@@ -1711,7 +1712,7 @@ namespace Repository.Configuracao
 
                 corpoHTML = modeloEmail.Conteudo;
             }
-            else if (tipo == (byte)TipoModeloEmail.CotacaoCompra)
+            else if (tipo == (byte)Enumerador.Email.ModeloEmailTipo.CotacaoCompra)
             {
                 if (painelControle.PainelControleMovimentacao == null || !painelControle.PainelControleMovimentacao.CotacaoCompraModeloEmailID.HasValue)
                 {
@@ -1726,7 +1727,7 @@ namespace Repository.Configuracao
 
                 corpoHTML = modeloEmail.Conteudo;
             }
-            else if (tipo == (byte)TipoModeloEmail.Encomenda)
+            else if (tipo == (byte)Enumerador.Email.ModeloEmailTipo.Encomenda)
             {
                 if (painelControle.PainelControleMovimentacao == null || !painelControle.PainelControleMovimentacao.EncomendaModeloEmailID.HasValue)
                 {
@@ -1741,7 +1742,7 @@ namespace Repository.Configuracao
 
                 corpoHTML = modeloEmail.Conteudo;
             }
-            else if (tipo == (byte)TipoModeloEmail.Contrato)
+            else if (tipo == (byte)Enumerador.Email.ModeloEmailTipo.Contrato)
             {
                 // Contract and proposal templates live in the Contrato section, not in
                 // Movimentacao.
@@ -1758,7 +1759,7 @@ namespace Repository.Configuracao
 
                 corpoHTML = modeloEmail.Conteudo;
             }
-            else if (tipo == (byte)TipoModeloEmail.Proposta)
+            else if (tipo == (byte)Enumerador.Email.ModeloEmailTipo.Proposta)
             {
                 if (painelControle.PainelControleContrato == null || !painelControle.PainelControleContrato.PropostaModeloEmailID.HasValue)
                 {
@@ -1773,7 +1774,7 @@ namespace Repository.Configuracao
 
                 corpoHTML = modeloEmail.Conteudo;
             }
-            else if (tipo == (byte)TipoModeloEmail.ContaPagar)
+            else if (tipo == (byte)Enumerador.Email.ModeloEmailTipo.Contas_a_Pagar)
             {
                 if (painelControle.PainelControleFinanceiro == null || !painelControle.PainelControleFinanceiro.ContaPagarModeloEmailID.HasValue)
                 {
@@ -1788,7 +1789,7 @@ namespace Repository.Configuracao
 
                 corpoHTML = modeloEmail.Conteudo;
             }
-            else if (tipo == (byte)TipoModeloEmail.ContaReceber)
+            else if (tipo == (byte)Enumerador.Email.ModeloEmailTipo.Contas_a_Receber)
             {
                 if (painelControle.PainelControleFinanceiro == null || !painelControle.PainelControleFinanceiro.ContaReceberModeloEmailID.HasValue)
                 {
@@ -1803,7 +1804,7 @@ namespace Repository.Configuracao
 
                 corpoHTML = modeloEmail.Conteudo;
             }
-            else if (tipo == (byte)TipoModeloEmail.DFeEmail)
+            else if (tipo == (byte)Enumerador.Email.ModeloEmailTipo.DFe)
             {
                 if (painelControle.PainelControleFiscal == null || !painelControle.PainelControleFiscal.DFeModeloEmailID.HasValue)
                 {

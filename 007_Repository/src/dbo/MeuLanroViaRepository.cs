@@ -1,6 +1,7 @@
 using Library;
 using Models;
 using Models.dbo;
+using ViewModels.dbo;
 using Repository.Movimentacao;
 using System.Collections.Generic;
 using System.Data.Entity;
