@@ -1246,7 +1246,7 @@ namespace Repository.Manufatura
 
                         #region Buscando lista de caixas da empresa
 
-                        if (painelControle.PainelControleMovimentacao.CaixaSincronizacaoRabbitPor == (byte)CaixaFastFood.CaixaPor.Estabelecimento)
+                        if (painelControle.PainelControleMovimentacao.CaixaSincronizacaoRabbitPor == (byte)Enumerador.Configuracao.CaixaSincronizacaoRabbitPor.Estabelecimento)
                         {
                             EmpresaRepository empresaRepository = new EmpresaRepository(context);
 
@@ -1276,7 +1276,7 @@ namespace Repository.Manufatura
                                 data,
                                 painelControle.PainelControleMovimentacao.CaixaSincronizacaoRabbit,
                                 estabelecimentosDestino,
-                                nameof(OperacaoMensageiroEnum.produtoatualizarestoque),
+                                nameof(Enumerador.Configuracao.OperacaoMensageiroEnum.produtoatualizarestoque),
                                 usuario,
                                 false,
                                 ordemProducao.GUID
@@ -1992,15 +1992,15 @@ namespace Repository.Manufatura
                         {
                             if (item.ValidadeTipo.HasValue)
                             {
-                                if (item.ValidadeTipo.Value == (byte)Produto.ValidadeTipos.Dias)
+                                if (item.ValidadeTipo.Value == (byte)Enumerador.Movimentacao.ValidadeTipo.Dias)
                                 {
                                     ordemProducaoItem.Validade = ordemProducao.Conclusao.Value.AddDays(item.Validade.Value);
                                 }
-                                else if (item.ValidadeTipo.Value == (byte)Produto.ValidadeTipos.Mes)
+                                else if (item.ValidadeTipo.Value == (byte)Enumerador.Movimentacao.ValidadeTipo.Meses)
                                 {
                                     ordemProducaoItem.Validade = ordemProducao.Conclusao.Value.AddMonths((int)item.Validade.Value);
                                 }
-                                else if (item.ValidadeTipo.Value == (byte)Produto.ValidadeTipos.Ano)
+                                else if (item.ValidadeTipo.Value == (byte)Enumerador.Movimentacao.ValidadeTipo.Anos)
                                 {
                                     ordemProducaoItem.Validade = ordemProducao.Conclusao.Value.AddYears((int)item.Validade.Value);
                                 }
@@ -2098,7 +2098,7 @@ namespace Repository.Manufatura
                             // row, LastOrDefault returns null and the dereference throws.
                             if (painelControle.PainelControleMovimentacao.CustoPorEstabelecimento.GetValueOrDefault())
                             {
-                                custoEsperado = Decimal.Round((item.ItemComposicao.Sum(s => itemRepository.ObterPorIdDetachadoComIncludesComposicao(s.ProdutoID).ItemCusto.LastOrDefault(custo => custo.EstabelecimentoID == ordemProducao.EstabelecimentoID).CustoTotal) + custoRecurso) / rendimento, 2);
+                                custoEsperado = Decimal.Round((item.ItemComposicao.Sum(s => repositoryItem.ObterPorIdDetachadoComIncludesComposicao(s.ProdutoID).ItemCusto.LastOrDefault(custo => custo.EstabelecimentoID == ordemProducao.EstabelecimentoID).CustoTotal) + custoRecurso) / rendimento, 2);
                             }
                             else
                             {
@@ -2373,7 +2373,7 @@ namespace Repository.Manufatura
 
                         #region Buscando lista de caixas da empresa
 
-                        if (painelControle.PainelControleMovimentacao.CaixaSincronizacaoRabbitPor == (byte)CaixaFastFood.CaixaPor.Estabelecimento)
+                        if (painelControle.PainelControleMovimentacao.CaixaSincronizacaoRabbitPor == (byte)Enumerador.Configuracao.CaixaSincronizacaoRabbitPor.Estabelecimento)
                         {
                             EmpresaRepository empresaRepository = new EmpresaRepository(context);
 
@@ -2401,7 +2401,7 @@ namespace Repository.Manufatura
                                 data,
                                 painelControle.PainelControleMovimentacao.CaixaSincronizacaoRabbit,
                                 estabelecimentosDestino,
-                                nameof(OperacaoMensageiroEnum.produtoatualizarestoque),
+                                nameof(Enumerador.Configuracao.OperacaoMensageiroEnum.produtoatualizarestoque),
                                 usuario,
                                 painelControle.PainelControleMovimentacao.GerenciadorFila,
                                 ordemProducao.GUID
@@ -2717,7 +2717,7 @@ namespace Repository.Manufatura
 
                         #region Buscando lista de caixas da empresa
 
-                        if (painelControle.PainelControleMovimentacao.CaixaSincronizacaoRabbitPor == (byte)CaixaFastFood.CaixaPor.Estabelecimento)
+                        if (painelControle.PainelControleMovimentacao.CaixaSincronizacaoRabbitPor == (byte)Enumerador.Configuracao.CaixaSincronizacaoRabbitPor.Estabelecimento)
                         {
                             EmpresaRepository empresaRepository = new EmpresaRepository(context);
 
@@ -2745,7 +2745,7 @@ namespace Repository.Manufatura
                                 data,
                                 painelControle.PainelControleMovimentacao.CaixaSincronizacaoRabbit,
                                 estabelecimentosDestino,
-                                nameof(OperacaoMensageiroEnum.produtoatualizarestoque),
+                                nameof(Enumerador.Configuracao.OperacaoMensageiroEnum.produtoatualizarestoque),
                                 usuario,
                                 false,
                                 ordemProducao.GUID
