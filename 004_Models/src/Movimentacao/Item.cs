@@ -36,7 +36,7 @@ namespace Models.Movimentacao
         public int? CategoriaID { get; set; }
         public int? CestID { get; set; }
         public string Codigo { get; set; }
-        public bool Comissionado { get; set; }
+        public bool? Comissionado { get; set; }
         public decimal Comprimento { get; set; }
         public int? CorID { get; set; }
         public decimal Cubagem { get; set; }
