@@ -133,7 +133,9 @@ namespace Enumerador.Bi
         [Description("Normal")]
         Normal,
         [Description("Calculável")]
-        Calculavel
+        Calculavel,
+        [Description("Enumerador")]
+        Enumerador
     }
 
     public enum Agregar
@@ -217,7 +219,9 @@ namespace Enumerador.Bi
         [Description("Normal")]
         Normal,
         [Description("Comparativo")]
-        Comparativo
+        Comparativo,
+        [Description("Select Personalizado")]
+        SelectPersonalizado
     }
 
     /// <summary>

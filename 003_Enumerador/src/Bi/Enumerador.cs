@@ -26,6 +26,8 @@ namespace Enumerador.Bi
         Texto = 7,
         [Description("Imagem")]
         Imagem = 8,
+        [Description("Lista")]
+        ListBox = 9,
     }
 
     public enum TipoCondicao
@@ -57,5 +59,7 @@ namespace Enumerador.Bi
         Texto = 0,
         [Description("Campo")]
         Campo = 1,
+        [Description("Nenhum")]
+        Nenhum = 2,
     }
 }

@@ -36,42 +36,42 @@ namespace Repository.Bi
         {
             var retorno = new List<ModeloBiViewModel>()
             {
-                new ModeloBiViewModel { GUID = Guid.Parse("7EBAF3A5-2145-4DD0-9EE6-83886D067BD3"), Nome = "Valor total de pedidos hoje", Descricao = "Em forma de cartão será mostrado o valor total dos pedidos referente a hoje", Tipo = (byte) EnumBi.ModeloTipo.Cartao, ModuloID = (byte) Modulo.Movimentacao},
-                new ModeloBiViewModel { GUID = Guid.Parse("D43381EB-1B4B-412C-9F3D-60C8A5C0E631"), Nome = "Quantidade de pedidos hoje", Descricao = "Em forma de cartão será mostrado quantidade dos pedidos referente a hoje", Tipo = (byte) EnumBi.ModeloTipo.Cartao, ModuloID = (byte) Modulo.Movimentacao},
-                new ModeloBiViewModel { GUID = Guid.Parse("6085021A-5D97-4519-B3A0-E0CAB1D946FE"), Nome = "Vendas no Ifood hoje", Descricao = "", Tipo = (byte) EnumBi.ModeloTipo.Cartao, ModuloID = (byte) Modulo.Movimentacao},
-                new ModeloBiViewModel { GUID = Guid.Parse("B97399DD-2C5F-4403-90C2-6DAE96A95DB0"), Nome = "Vendas neste mês por dia", Descricao = "", Tipo = (byte) EnumBi.ModeloTipo.Grafico, ModuloID = (byte) Modulo.Movimentacao},
-                new ModeloBiViewModel { GUID = Guid.Parse("D43381EB-1B4B-412C-9F3D-60C8A5C0E631"), Nome = "Total de pedidos no período hoje", Descricao = "", Tipo = (byte) EnumBi.ModeloTipo.Cartao, ModuloID = (byte) Modulo.Movimentacao},
-                new ModeloBiViewModel { GUID = Guid.Parse("DCD61401-F899-4747-A5DB-D4A8A518B174"), Nome = "Vendas no balcão hoje", Descricao = "", Tipo = (byte) EnumBi.ModeloTipo.Cartao, ModuloID = (byte) Modulo.Movimentacao},
-                new ModeloBiViewModel { GUID = Guid.Parse("62601209-FBB4-49A1-BC48-91A7C81DD4D5"), Nome = "Encomendas vendidas hoje", Descricao = "", Tipo = (byte) EnumBi.ModeloTipo.Cartao, ModuloID = (byte) Modulo.Movimentacao},
-                new ModeloBiViewModel { GUID = Guid.Parse("1F7AEE95-25E4-4F33-AEBC-5B17E0E84DF4"), Nome = "Comandas vendidas hoje", Descricao = "", Tipo = (byte) EnumBi.ModeloTipo.Cartao, ModuloID = (byte) Modulo.Movimentacao},
-                new ModeloBiViewModel { GUID = Guid.Parse("02C24EC3-55D0-4837-B7DB-DE510293E6E1"), Nome = "Mesas vendidas hoje", Descricao = "", Tipo = (byte) EnumBi.ModeloTipo.Cartao, ModuloID = (byte) Modulo.Movimentacao},
-                new ModeloBiViewModel { GUID = Guid.Parse("9CAC08F9-67B4-4213-894E-3AB2F0E78083"), Nome = "10 produtos mais vendidos no ifood", Descricao = "", Tipo = (byte) EnumBi.ModeloTipo.Tabela, ModuloID = (byte) Modulo.Movimentacao} ,
-                new ModeloBiViewModel { GUID = Guid.Parse("5C2E5270-E491-4CA8-B05D-FC3F31A30B80"), Nome = "Meta desse mês", Descricao = "", Tipo = (byte) EnumBi.ModeloTipo.Gauge, ModuloID = (byte) Modulo.Movimentacao} ,
-                new ModeloBiViewModel { GUID = Guid.Parse("481DAC31-4175-4363-BF38-46D7B2744E36"), Nome = "10 produtos menos vendidos nesse mês", Descricao = "", Tipo = (byte) EnumBi.ModeloTipo.Tabela, ModuloID = (byte) Modulo.Movimentacao} ,
-                new ModeloBiViewModel { GUID = Guid.Parse("2037C8B7-C967-4A1E-9E53-16191C977167"), Nome = "Comparativo entre mês atual e mês passado por estabelecimento", Descricao = "", Tipo = (byte) EnumBi.ModeloTipo.Tabela, ModuloID = (byte) Modulo.Movimentacao} ,
-                new ModeloBiViewModel { GUID = Guid.Parse("22D3BFE4-1FFB-4402-B2B6-3EEB210E9DDB"), Nome = "Valor médio de vendas por dia nesse mês", Descricao = "", Tipo = (byte) EnumBi.ModeloTipo.Cartao, ModuloID = (byte) Modulo.Movimentacao} ,
-                new ModeloBiViewModel { GUID = Guid.Parse("C18A24C2-808B-43DF-A702-1CFD553E4031"), Nome = "Vendas nesse mês por dia da semana", Descricao = "", Tipo = (byte) EnumBi.ModeloTipo.Grafico, ModuloID = (byte) Modulo.Movimentacao} ,
-                new ModeloBiViewModel { GUID = Guid.Parse("D9E8B28B-EF66-4423-B49F-4FFCE6FF036E"), Nome = "Total por mês no ano anterior", Descricao = "", Tipo = (byte) EnumBi.ModeloTipo.Grafico, ModuloID = (byte) Modulo.Movimentacao} ,
-                new ModeloBiViewModel { GUID = Guid.Parse("AF1F3457-B2CC-4273-8E41-B3CCA55943C7"), Nome = "Quantidade de vendas hoje", Descricao = "", Tipo = (byte) EnumBi.ModeloTipo.Cartao, ModuloID = (byte) Modulo.Movimentacao} ,
-                new ModeloBiViewModel { GUID = Guid.Parse("E424BAD0-0A71-4E1D-93D5-C712440DAC0A"), Nome = "Meta de hoje com %", Descricao = "", Tipo = (byte) EnumBi.ModeloTipo.Cartao, ModuloID = (byte) Modulo.Movimentacao} ,
-                new ModeloBiViewModel { GUID = Guid.Parse("51609996-7D3E-431C-9C2C-5FECE0849E32"), Nome = "Total por estabelecimento no mês anterior", Descricao = "", Tipo = (byte) EnumBi.ModeloTipo.Grafico, ModuloID = (byte) Modulo.Movimentacao} ,
-                new ModeloBiViewModel { GUID = Guid.Parse("B70C2F6A-54E8-4FB0-8FF1-2E22B4B76867"), Nome = "Quantidade de mesas atendidas hoje", Descricao = "", Tipo = (byte) EnumBi.ModeloTipo.Cartao, ModuloID = (byte) Modulo.Movimentacao} ,
-                new ModeloBiViewModel { GUID = Guid.Parse("E79ABAB3-5789-4036-B58A-F0D9E1CDBA22"), Nome = "10 produtos mais vendidos na encomenda nesse mês", Descricao = "", Tipo = (byte) EnumBi.ModeloTipo.Tabela, ModuloID = (byte) Modulo.Movimentacao} ,
-                new ModeloBiViewModel { GUID = Guid.Parse("64FD2E8E-C179-41A1-B3C7-5CA5352EF783"), Nome = "Total vendido nessa semana", Descricao = "", Tipo = (byte) EnumBi.ModeloTipo.Widget, ModuloID = (byte) Modulo.Movimentacao} ,
-                new ModeloBiViewModel { GUID = Guid.Parse("E396ECF2-FCD4-4600-A57C-93584FCF92C8"), Nome = "Vendas por modalidade nesse mês", Descricao = "", Tipo = (byte) EnumBi.ModeloTipo.Grafico, ModuloID = (byte) Modulo.Movimentacao} ,
-                new ModeloBiViewModel { GUID = Guid.Parse("E9114776-3873-43CC-A938-89BD85578FCD"), Nome = "Por mês no ano anterior por estabelecimento", Descricao = "", Tipo = (byte) EnumBi.ModeloTipo.Grafico, ModuloID = (byte) Modulo.Movimentacao} ,
-                new ModeloBiViewModel { GUID = Guid.Parse("D5AD3C1A-0A71-4D45-8E02-8ED4FFB330BD"), Nome = "Lucro de vendas ", Descricao = "", Tipo = (byte) EnumBi.ModeloTipo.Cartao, ModuloID = (byte) Modulo.Movimentacao} ,
-                new ModeloBiViewModel { GUID = Guid.Parse("A93BF953-8B40-44E5-9187-EC37AA85B097"), Nome = "Quantidade de Pedidos no mês anterior", Descricao = "", Tipo = (byte) EnumBi.ModeloTipo.Cartao, ModuloID = (byte) Modulo.Movimentacao} ,
-                new ModeloBiViewModel { GUID = Guid.Parse("A02DEDFC-3B3D-421F-AF2A-974DF93AE3CB"), Nome = "Faturamento Anual", Descricao = "", Tipo = (byte) EnumBi.ModeloTipo.Cartao, ModuloID = (byte) Modulo.Movimentacao} ,
-                new ModeloBiViewModel { GUID = Guid.Parse("C1686626-FAEE-414D-AAFD-33876636072C"), Nome = "Preço Médio das vendas no mês", Descricao = "", Tipo = (byte) EnumBi.ModeloTipo.Cartao, ModuloID = (byte) Modulo.Movimentacao} ,
-                new ModeloBiViewModel { GUID = Guid.Parse("FDEC1A0F-5C42-41CA-A1FF-103C6A0942EE"), Nome = "10 clientes que comprou mais nesse mês", Descricao = "", Tipo = (byte) EnumBi.ModeloTipo.Tabela, ModuloID = (byte) Modulo.Movimentacao} ,
-                new ModeloBiViewModel { GUID = Guid.Parse("CCDA7303-1B3A-4DA4-9DBB-7888E48A16B0"), Nome = "Total por categoria nesse mês", Descricao = "", Tipo = (byte) EnumBi.ModeloTipo.Grafico, ModuloID = (byte) Modulo.Movimentacao} ,
-                new ModeloBiViewModel { GUID = Guid.Parse("2D3E6253-373D-4D2E-9E02-D208ACC2839A"), Nome = "Vendas por vendedor nesse mês", Descricao = "", Tipo = (byte) EnumBi.ModeloTipo.Grafico, ModuloID = (byte) Modulo.Movimentacao} ,
-                new ModeloBiViewModel { GUID = Guid.Parse("A13B64A8-5140-4A9C-8424-FE2C66126CC5"), Nome = "Total de encomendas em aberto", Descricao = "", Tipo = (byte) EnumBi.ModeloTipo.Cartao, ModuloID = (byte) Modulo.Movimentacao} ,
-                new ModeloBiViewModel { GUID = Guid.Parse("724C7489-A21B-4CE3-BF3A-C3B8EA995181"), Nome = "Total de encomendas cancelado nesse mês", Descricao = "", Tipo = (byte) EnumBi.ModeloTipo.Cartao, ModuloID = (byte) Modulo.Movimentacao} ,
-                new ModeloBiViewModel { GUID = Guid.Parse("80A7DB6A-D2F8-474C-8166-F83EF18462FD"), Nome = "Total de encomendas estornado nesse mês", Descricao = "", Tipo = (byte) EnumBi.ModeloTipo.Cartao, ModuloID = (byte) Modulo.Movimentacao} ,
-                new ModeloBiViewModel { GUID = Guid.Parse("A9C20C27-460C-4BD8-82FC-3CE4B81795B0"), Nome = "Vendas por caixa nesse mês", Descricao = "", Tipo = (byte) EnumBi.ModeloTipo.Cartao, ModuloID = (byte) Modulo.Movimentacao} ,
-                new ModeloBiViewModel { GUID = Guid.Parse("3ED1DE6A-121F-4822-B26F-874FAD1BD529"), Nome = "Valor total de pedidos hoje", Descricao = "", Tipo = (byte) EnumBi.ModeloTipo.Cartao, ModuloID = (byte) Modulo.Movimentacao} ,
+                new ModeloBiViewModel { GUID = Guid.Parse("7EBAF3A5-2145-4DD0-9EE6-83886D067BD3"), Nome = "Valor total de pedidos hoje", Descricao = "Em forma de cartão será mostrado o valor total dos pedidos referente a hoje", Tipo = (byte) Enumerador.Bi.ResultadoTipo.Cartao, ModuloID = (byte)Enumerador.dbo.ModuloID.Movimentacao},
+                new ModeloBiViewModel { GUID = Guid.Parse("D43381EB-1B4B-412C-9F3D-60C8A5C0E631"), Nome = "Quantidade de pedidos hoje", Descricao = "Em forma de cartão será mostrado quantidade dos pedidos referente a hoje", Tipo = (byte) Enumerador.Bi.ResultadoTipo.Cartao, ModuloID = (byte)Enumerador.dbo.ModuloID.Movimentacao},
+                new ModeloBiViewModel { GUID = Guid.Parse("6085021A-5D97-4519-B3A0-E0CAB1D946FE"), Nome = "Vendas no Ifood hoje", Descricao = "", Tipo = (byte) Enumerador.Bi.ResultadoTipo.Cartao, ModuloID = (byte)Enumerador.dbo.ModuloID.Movimentacao},
+                new ModeloBiViewModel { GUID = Guid.Parse("B97399DD-2C5F-4403-90C2-6DAE96A95DB0"), Nome = "Vendas neste mês por dia", Descricao = "", Tipo = (byte) Enumerador.Bi.ResultadoTipo.Grafico, ModuloID = (byte)Enumerador.dbo.ModuloID.Movimentacao},
+                new ModeloBiViewModel { GUID = Guid.Parse("D43381EB-1B4B-412C-9F3D-60C8A5C0E631"), Nome = "Total de pedidos no período hoje", Descricao = "", Tipo = (byte) Enumerador.Bi.ResultadoTipo.Cartao, ModuloID = (byte)Enumerador.dbo.ModuloID.Movimentacao},
+                new ModeloBiViewModel { GUID = Guid.Parse("DCD61401-F899-4747-A5DB-D4A8A518B174"), Nome = "Vendas no balcão hoje", Descricao = "", Tipo = (byte) Enumerador.Bi.ResultadoTipo.Cartao, ModuloID = (byte)Enumerador.dbo.ModuloID.Movimentacao},
+                new ModeloBiViewModel { GUID = Guid.Parse("62601209-FBB4-49A1-BC48-91A7C81DD4D5"), Nome = "Encomendas vendidas hoje", Descricao = "", Tipo = (byte) Enumerador.Bi.ResultadoTipo.Cartao, ModuloID = (byte)Enumerador.dbo.ModuloID.Movimentacao},
+                new ModeloBiViewModel { GUID = Guid.Parse("1F7AEE95-25E4-4F33-AEBC-5B17E0E84DF4"), Nome = "Comandas vendidas hoje", Descricao = "", Tipo = (byte) Enumerador.Bi.ResultadoTipo.Cartao, ModuloID = (byte)Enumerador.dbo.ModuloID.Movimentacao},
+                new ModeloBiViewModel { GUID = Guid.Parse("02C24EC3-55D0-4837-B7DB-DE510293E6E1"), Nome = "Mesas vendidas hoje", Descricao = "", Tipo = (byte) Enumerador.Bi.ResultadoTipo.Cartao, ModuloID = (byte)Enumerador.dbo.ModuloID.Movimentacao},
+                new ModeloBiViewModel { GUID = Guid.Parse("9CAC08F9-67B4-4213-894E-3AB2F0E78083"), Nome = "10 produtos mais vendidos no ifood", Descricao = "", Tipo = (byte) Enumerador.Bi.ResultadoTipo.Tabela, ModuloID = (byte)Enumerador.dbo.ModuloID.Movimentacao} ,
+                new ModeloBiViewModel { GUID = Guid.Parse("5C2E5270-E491-4CA8-B05D-FC3F31A30B80"), Nome = "Meta desse mês", Descricao = "", Tipo = (byte) Enumerador.Bi.ResultadoTipo.Indicador, ModuloID = (byte)Enumerador.dbo.ModuloID.Movimentacao} ,
+                new ModeloBiViewModel { GUID = Guid.Parse("481DAC31-4175-4363-BF38-46D7B2744E36"), Nome = "10 produtos menos vendidos nesse mês", Descricao = "", Tipo = (byte) Enumerador.Bi.ResultadoTipo.Tabela, ModuloID = (byte)Enumerador.dbo.ModuloID.Movimentacao} ,
+                new ModeloBiViewModel { GUID = Guid.Parse("2037C8B7-C967-4A1E-9E53-16191C977167"), Nome = "Comparativo entre mês atual e mês passado por estabelecimento", Descricao = "", Tipo = (byte) Enumerador.Bi.ResultadoTipo.Tabela, ModuloID = (byte)Enumerador.dbo.ModuloID.Movimentacao} ,
+                new ModeloBiViewModel { GUID = Guid.Parse("22D3BFE4-1FFB-4402-B2B6-3EEB210E9DDB"), Nome = "Valor médio de vendas por dia nesse mês", Descricao = "", Tipo = (byte) Enumerador.Bi.ResultadoTipo.Cartao, ModuloID = (byte)Enumerador.dbo.ModuloID.Movimentacao} ,
+                new ModeloBiViewModel { GUID = Guid.Parse("C18A24C2-808B-43DF-A702-1CFD553E4031"), Nome = "Vendas nesse mês por dia da semana", Descricao = "", Tipo = (byte) Enumerador.Bi.ResultadoTipo.Grafico, ModuloID = (byte)Enumerador.dbo.ModuloID.Movimentacao} ,
+                new ModeloBiViewModel { GUID = Guid.Parse("D9E8B28B-EF66-4423-B49F-4FFCE6FF036E"), Nome = "Total por mês no ano anterior", Descricao = "", Tipo = (byte) Enumerador.Bi.ResultadoTipo.Grafico, ModuloID = (byte)Enumerador.dbo.ModuloID.Movimentacao} ,
+                new ModeloBiViewModel { GUID = Guid.Parse("AF1F3457-B2CC-4273-8E41-B3CCA55943C7"), Nome = "Quantidade de vendas hoje", Descricao = "", Tipo = (byte) Enumerador.Bi.ResultadoTipo.Cartao, ModuloID = (byte)Enumerador.dbo.ModuloID.Movimentacao} ,
+                new ModeloBiViewModel { GUID = Guid.Parse("E424BAD0-0A71-4E1D-93D5-C712440DAC0A"), Nome = "Meta de hoje com %", Descricao = "", Tipo = (byte) Enumerador.Bi.ResultadoTipo.Cartao, ModuloID = (byte)Enumerador.dbo.ModuloID.Movimentacao} ,
+                new ModeloBiViewModel { GUID = Guid.Parse("51609996-7D3E-431C-9C2C-5FECE0849E32"), Nome = "Total por estabelecimento no mês anterior", Descricao = "", Tipo = (byte) Enumerador.Bi.ResultadoTipo.Grafico, ModuloID = (byte)Enumerador.dbo.ModuloID.Movimentacao} ,
+                new ModeloBiViewModel { GUID = Guid.Parse("B70C2F6A-54E8-4FB0-8FF1-2E22B4B76867"), Nome = "Quantidade de mesas atendidas hoje", Descricao = "", Tipo = (byte) Enumerador.Bi.ResultadoTipo.Cartao, ModuloID = (byte)Enumerador.dbo.ModuloID.Movimentacao} ,
+                new ModeloBiViewModel { GUID = Guid.Parse("E79ABAB3-5789-4036-B58A-F0D9E1CDBA22"), Nome = "10 produtos mais vendidos na encomenda nesse mês", Descricao = "", Tipo = (byte) Enumerador.Bi.ResultadoTipo.Tabela, ModuloID = (byte)Enumerador.dbo.ModuloID.Movimentacao} ,
+                new ModeloBiViewModel { GUID = Guid.Parse("64FD2E8E-C179-41A1-B3C7-5CA5352EF783"), Nome = "Total vendido nessa semana", Descricao = "", Tipo = (byte) Enumerador.Bi.ResultadoTipo.Widget, ModuloID = (byte)Enumerador.dbo.ModuloID.Movimentacao} ,
+                new ModeloBiViewModel { GUID = Guid.Parse("E396ECF2-FCD4-4600-A57C-93584FCF92C8"), Nome = "Vendas por modalidade nesse mês", Descricao = "", Tipo = (byte) Enumerador.Bi.ResultadoTipo.Grafico, ModuloID = (byte)Enumerador.dbo.ModuloID.Movimentacao} ,
+                new ModeloBiViewModel { GUID = Guid.Parse("E9114776-3873-43CC-A938-89BD85578FCD"), Nome = "Por mês no ano anterior por estabelecimento", Descricao = "", Tipo = (byte) Enumerador.Bi.ResultadoTipo.Grafico, ModuloID = (byte)Enumerador.dbo.ModuloID.Movimentacao} ,
+                new ModeloBiViewModel { GUID = Guid.Parse("D5AD3C1A-0A71-4D45-8E02-8ED4FFB330BD"), Nome = "Lucro de vendas ", Descricao = "", Tipo = (byte) Enumerador.Bi.ResultadoTipo.Cartao, ModuloID = (byte)Enumerador.dbo.ModuloID.Movimentacao} ,
+                new ModeloBiViewModel { GUID = Guid.Parse("A93BF953-8B40-44E5-9187-EC37AA85B097"), Nome = "Quantidade de Pedidos no mês anterior", Descricao = "", Tipo = (byte) Enumerador.Bi.ResultadoTipo.Cartao, ModuloID = (byte)Enumerador.dbo.ModuloID.Movimentacao} ,
+                new ModeloBiViewModel { GUID = Guid.Parse("A02DEDFC-3B3D-421F-AF2A-974DF93AE3CB"), Nome = "Faturamento Anual", Descricao = "", Tipo = (byte) Enumerador.Bi.ResultadoTipo.Cartao, ModuloID = (byte)Enumerador.dbo.ModuloID.Movimentacao} ,
+                new ModeloBiViewModel { GUID = Guid.Parse("C1686626-FAEE-414D-AAFD-33876636072C"), Nome = "Preço Médio das vendas no mês", Descricao = "", Tipo = (byte) Enumerador.Bi.ResultadoTipo.Cartao, ModuloID = (byte)Enumerador.dbo.ModuloID.Movimentacao} ,
+                new ModeloBiViewModel { GUID = Guid.Parse("FDEC1A0F-5C42-41CA-A1FF-103C6A0942EE"), Nome = "10 clientes que comprou mais nesse mês", Descricao = "", Tipo = (byte) Enumerador.Bi.ResultadoTipo.Tabela, ModuloID = (byte)Enumerador.dbo.ModuloID.Movimentacao} ,
+                new ModeloBiViewModel { GUID = Guid.Parse("CCDA7303-1B3A-4DA4-9DBB-7888E48A16B0"), Nome = "Total por categoria nesse mês", Descricao = "", Tipo = (byte) Enumerador.Bi.ResultadoTipo.Grafico, ModuloID = (byte)Enumerador.dbo.ModuloID.Movimentacao} ,
+                new ModeloBiViewModel { GUID = Guid.Parse("2D3E6253-373D-4D2E-9E02-D208ACC2839A"), Nome = "Vendas por vendedor nesse mês", Descricao = "", Tipo = (byte) Enumerador.Bi.ResultadoTipo.Grafico, ModuloID = (byte)Enumerador.dbo.ModuloID.Movimentacao} ,
+                new ModeloBiViewModel { GUID = Guid.Parse("A13B64A8-5140-4A9C-8424-FE2C66126CC5"), Nome = "Total de encomendas em aberto", Descricao = "", Tipo = (byte) Enumerador.Bi.ResultadoTipo.Cartao, ModuloID = (byte)Enumerador.dbo.ModuloID.Movimentacao} ,
+                new ModeloBiViewModel { GUID = Guid.Parse("724C7489-A21B-4CE3-BF3A-C3B8EA995181"), Nome = "Total de encomendas cancelado nesse mês", Descricao = "", Tipo = (byte) Enumerador.Bi.ResultadoTipo.Cartao, ModuloID = (byte)Enumerador.dbo.ModuloID.Movimentacao} ,
+                new ModeloBiViewModel { GUID = Guid.Parse("80A7DB6A-D2F8-474C-8166-F83EF18462FD"), Nome = "Total de encomendas estornado nesse mês", Descricao = "", Tipo = (byte) Enumerador.Bi.ResultadoTipo.Cartao, ModuloID = (byte)Enumerador.dbo.ModuloID.Movimentacao} ,
+                new ModeloBiViewModel { GUID = Guid.Parse("A9C20C27-460C-4BD8-82FC-3CE4B81795B0"), Nome = "Vendas por caixa nesse mês", Descricao = "", Tipo = (byte) Enumerador.Bi.ResultadoTipo.Cartao, ModuloID = (byte)Enumerador.dbo.ModuloID.Movimentacao} ,
+                new ModeloBiViewModel { GUID = Guid.Parse("3ED1DE6A-121F-4822-B26F-874FAD1BD529"), Nome = "Valor total de pedidos hoje", Descricao = "", Tipo = (byte) Enumerador.Bi.ResultadoTipo.Cartao, ModuloID = (byte)Enumerador.dbo.ModuloID.Movimentacao} ,
             };
 
             // Entries are sorted by Nome, so their order in the list above does not matter.
@@ -97,15 +97,15 @@ namespace Repository.Bi
                     Left = 25,
                     LarguraMinimo = 250,
                     AlturaMinimo = 130,
-                    Tipo = (byte) EnumBi.ModeloTipo.Cartao,
+                    Tipo = (byte) Enumerador.Bi.ResultadoTipo.Cartao,
                     Cor = "navy-bg",
                     DashboardTabItemFiltro = new List<DashboardTabItemFiltro>
                     {
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "3AAD8C70-3276-438A-AD30-5DB51695BD7F",
-                            PeriodoEscolhido = (byte) EnumBi.PeriodoTipoCampo.Data,
-                            PeriodoTipo = (byte) EnumBi.PeriodoMomentoTipo.Dia,
+                            PeriodoEscolhido = (byte) Enumerador.Bi.DataEscolhido.Dinamico,
+                            PeriodoTipo = (byte) Enumerador.Componente.DataTipo.Hoje,
                             Sequencia = 1
                         }
                     },
@@ -113,15 +113,15 @@ namespace Repository.Bi
                     {
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Titulo,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Argumento,
                             DashboardResultadoCampoGUID = "",
-                            Agrupamento = (byte) EnumBi.Set.Area,
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area,
                         },
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Valor1,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Valor,
                             DashboardResultadoCampoGUID = "6B436B5C-5EBF-4CFE-AA19-7B38AEBC9773",
-                            Agrupamento = (byte) EnumBi.Set.Area
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area
                         },
                     }
                 },
@@ -135,15 +135,15 @@ namespace Repository.Bi
                     Left = 25,
                     LarguraMinimo = 250,
                     AlturaMinimo = 130,
-                    Tipo = (byte) EnumBi.ModeloTipo.Cartao,
+                    Tipo = (byte) Enumerador.Bi.ResultadoTipo.Cartao,
                     Cor = "blue-bg",
                     DashboardTabItemFiltro = new List<DashboardTabItemFiltro>
                     {
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "3AAD8C70-3276-438A-AD30-5DB51695BD7F",
-                            PeriodoEscolhido = (byte) EnumBi.PeriodoTipoCampo.Data,
-                            PeriodoTipo = (byte) EnumBi.PeriodoMomentoTipo.Dia,
+                            PeriodoEscolhido = (byte) Enumerador.Bi.DataEscolhido.Dinamico,
+                            PeriodoTipo = (byte) Enumerador.Componente.DataTipo.Hoje,
                             Sequencia = 1
                         }
                     },
@@ -151,15 +151,15 @@ namespace Repository.Bi
                     {
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Titulo,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Argumento,
                             DashboardResultadoCampoGUID = "",
-                            Agrupamento = (byte) EnumBi.Set.Area,
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area,
                         },
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Valor1,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Valor,
                             DashboardResultadoCampoGUID = "6B436B5C-5EBF-4CFE-AA19-7B38AEBC9773",
-                            Agrupamento = (byte) EnumBi.Set.Count
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Contar
                         },
                     }
                 },
@@ -173,23 +173,23 @@ namespace Repository.Bi
                     Left = 25,
                     LarguraMinimo = 250,
                     AlturaMinimo = 130,
-                    Tipo = (byte) EnumBi.ModeloTipo.Cartao,
+                    Tipo = (byte) Enumerador.Bi.ResultadoTipo.Cartao,
                     Cor = "red-bg",
                     DashboardTabItemFiltro = new List<DashboardTabItemFiltro>
                     {
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "3AAD8C70-3276-438A-AD30-5DB51695BD7F",
-                            PeriodoEscolhido = (byte) EnumBi.PeriodoTipoCampo.Data,
-                            PeriodoTipo = (byte) EnumBi.PeriodoMomentoTipo.Dia,
+                            PeriodoEscolhido = (byte) Enumerador.Bi.DataEscolhido.Dinamico,
+                            PeriodoTipo = (byte) Enumerador.Componente.DataTipo.Hoje,
                             Sequencia = 1
                         },
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "A4D6DFE6-62FE-438B-8357-29F62C4AF6C4",
-                            PeriodoEscolhido = (byte) EnumBi.PeriodoTipoCampo.Data,
+                            PeriodoEscolhido = (byte) Enumerador.Bi.DataEscolhido.Dinamico,
                             Texto = "Ifood,",
-                            DropDown = ((byte) Modelos.Params.PedidoOrigem.Ifood).ToString(),
+                            DropDown = ((byte) Enumerador.Movimentacao.MarketPlaceTipo.Ifood).ToString(),
                             Sequencia = 2
                         }
                     },
@@ -197,15 +197,15 @@ namespace Repository.Bi
                     {
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Titulo,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Argumento,
                             DashboardResultadoCampoGUID = "",
-                            Agrupamento = (byte) EnumBi.Set.Area,
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area,
                         },
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Valor1,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Valor,
                             DashboardResultadoCampoGUID = "6B436B5C-5EBF-4CFE-AA19-7B38AEBC9773",
-                            Agrupamento = (byte) EnumBi.Set.Area
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area
                         },
                     }
                 },
@@ -219,17 +219,17 @@ namespace Repository.Bi
                     Left = 25,
                     LarguraMinimo = 250,
                     AlturaMinimo = 300,
-                    Tipo = (byte) EnumBi.ModeloTipo.Grafico,
+                    Tipo = (byte) Enumerador.Bi.ResultadoTipo.Grafico,
                     Cor = "white-bg",
-                    DashboardGraficoTipo = (byte) EnumBi.DashboardGraficoTipoFixo.Coluna,
+                    DashboardGraficoTipo = (byte) Enumerador.Bi.EnumBi.DashboardGraficoTipoFixo.Coluna,
                     DashboardGraficoID = 401,
                     DashboardTabItemFiltro = new List<DashboardTabItemFiltro>
                     {
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "3AAD8C70-3276-438A-AD30-5DB51695BD7F",
-                            PeriodoEscolhido = (byte) EnumBi.PeriodoTipoCampo.Data,
-                            PeriodoTipo = (byte) EnumBi.PeriodoMomentoTipo.Mês,
+                            PeriodoEscolhido = (byte) Enumerador.Bi.DataEscolhido.Dinamico,
+                            PeriodoTipo = (byte) Enumerador.Componente.DataTipo.MesAtual,
                             Sequencia = 1
                         }
                     },
@@ -237,15 +237,15 @@ namespace Repository.Bi
                     {
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Valor1,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Valor,
                             DashboardResultadoCampoGUID = "6B436B5C-5EBF-4CFE-AA19-7B38AEBC9773",
-                            Agrupamento = (byte) EnumBi.Set.Area,
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area,
                         },
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Valor2,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Meta,
                             DashboardResultadoCampoGUID = "6DC2CC0C-C126-47F0-AB6A-4E098E962CCA",
-                            Agrupamento = (byte) EnumBi.Set.Dia
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Dia
                         },
                     }
                 },
@@ -259,15 +259,15 @@ namespace Repository.Bi
                     Left = 25,
                     LarguraMinimo = 250,
                     AlturaMinimo = 130,
-                    Tipo = (byte) EnumBi.ModeloTipo.Cartao,
+                    Tipo = (byte) Enumerador.Bi.ResultadoTipo.Cartao,
                     Cor = "navy-bg",
                     DashboardTabItemFiltro = new List<DashboardTabItemFiltro>
                     {
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "3AAD8C70-3276-438A-AD30-5DB51695BD7F",
-                            PeriodoEscolhido = (byte) EnumBi.PeriodoTipoCampo.Data,
-                            PeriodoTipo = (byte) EnumBi.PeriodoMomentoTipo.Dia,
+                            PeriodoEscolhido = (byte) Enumerador.Bi.DataEscolhido.Dinamico,
+                            PeriodoTipo = (byte) Enumerador.Componente.DataTipo.Hoje,
                             Sequencia = 1
                         }
                     },
@@ -275,15 +275,15 @@ namespace Repository.Bi
                     {
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Titulo,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Argumento,
                             DashboardResultadoCampoGUID = "",
-                            Agrupamento = (byte) EnumBi.Set.Area,
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area,
                         },
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Valor1,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Valor,
                             DashboardResultadoCampoGUID = "6B436B5C-5EBF-4CFE-AA19-7B38AEBC9773",
-                            Agrupamento = (byte) EnumBi.Set.Count
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Contar
                         },
                     }
                 },
@@ -297,21 +297,21 @@ namespace Repository.Bi
                     Left = 25,
                     LarguraMinimo = 250,
                     AlturaMinimo = 130,
-                    Tipo = (byte) EnumBi.ModeloTipo.Cartao,
+                    Tipo = (byte) Enumerador.Bi.ResultadoTipo.Cartao,
                     Cor = "navy-bg",
                     DashboardTabItemFiltro = new List<DashboardTabItemFiltro>
                     {
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "3AAD8C70-3276-438A-AD30-5DB51695BD7F",
-                            PeriodoEscolhido = (byte) EnumBi.PeriodoTipoCampo.Data,
-                            PeriodoTipo = (byte) EnumBi.PeriodoMomentoTipo.Dia,
+                            PeriodoEscolhido = (byte) Enumerador.Bi.DataEscolhido.Dinamico,
+                            PeriodoTipo = (byte) Enumerador.Componente.DataTipo.Hoje,
                             Sequencia = 1
                         },
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "8B5A31D3-C7EC-4C73-BCEA-AB2C5B5B7C1B",
-                            DropDown = ((byte) Modelos.Params.PedidoTipo.Balcao).ToString(),
+                            DropDown = ((byte) Enumerador.Movimentacao.VendaModalidade.Balcao).ToString(),
                             Texto = "Balcão,",
                             Sequencia = 2
                         }
@@ -320,15 +320,15 @@ namespace Repository.Bi
                     {
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Titulo,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Argumento,
                             DashboardResultadoCampoGUID = "",
-                            Agrupamento = (byte) EnumBi.Set.Area,
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area,
                         },
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Valor1,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Valor,
                             DashboardResultadoCampoGUID = "6B436B5C-5EBF-4CFE-AA19-7B38AEBC9773",
-                            Agrupamento = (byte) EnumBi.Set.Area
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area
                         },
                     }
                 },
@@ -342,22 +342,22 @@ namespace Repository.Bi
                     Left = 25,
                     LarguraMinimo = 250,
                     AlturaMinimo = 130,
-                    Tipo = (byte) EnumBi.ModeloTipo.Cartao,
+                    Tipo = (byte) Enumerador.Bi.ResultadoTipo.Cartao,
                     Cor = "navy-bg",
                     DashboardTabItemFiltro = new List<DashboardTabItemFiltro>
                     {
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "3AAD8C70-3276-438A-AD30-5DB51695BD7F",
-                            PeriodoEscolhido = (byte) EnumBi.PeriodoTipoCampo.Data,
-                            PeriodoTipo = (byte) EnumBi.PeriodoMomentoTipo.Dia,
+                            PeriodoEscolhido = (byte) Enumerador.Bi.DataEscolhido.Dinamico,
+                            PeriodoTipo = (byte) Enumerador.Componente.DataTipo.Hoje,
                             Sequencia = 1
                         },
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "8B5A31D3-C7EC-4C73-BCEA-AB2C5B5B7C1B",
                             Texto = "Encomenda,",
-                            DropDown = ((byte) Modelos.Params.PedidoTipo.Encomenda).ToString(),
+                            DropDown = ((byte) Enumerador.Movimentacao.VendaModalidade.Encomenda).ToString(),
                             Sequencia = 2
                         }
                     },
@@ -365,15 +365,15 @@ namespace Repository.Bi
                     {
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Titulo,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Argumento,
                             DashboardResultadoCampoGUID = "",
-                            Agrupamento = (byte) EnumBi.Set.Area,
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area,
                         },
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Valor1,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Valor,
                             DashboardResultadoCampoGUID = "6B436B5C-5EBF-4CFE-AA19-7B38AEBC9773",
-                            Agrupamento = (byte) EnumBi.Set.Area
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area
                         },
                     }
                 },
@@ -387,24 +387,24 @@ namespace Repository.Bi
                     Left = 25,
                     LarguraMinimo = 250,
                     AlturaMinimo = 130,
-                    Tipo = (byte) EnumBi.ModeloTipo.Cartao,
+                    Tipo = (byte) Enumerador.Bi.ResultadoTipo.Cartao,
                     Cor = "navy-bg",
                     DashboardTabItemFiltro = new List<DashboardTabItemFiltro>
                     {
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "3AAD8C70-3276-438A-AD30-5DB51695BD7F",
-                            PeriodoEscolhido = (byte) EnumBi.PeriodoTipoCampo.Data,
-                            PeriodoTipo = (byte) EnumBi.PeriodoMomentoTipo.Dia,
+                            PeriodoEscolhido = (byte) Enumerador.Bi.DataEscolhido.Dinamico,
+                            PeriodoTipo = (byte) Enumerador.Componente.DataTipo.Hoje,
                             Sequencia = 1
                         },
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "8B5A31D3-C7EC-4C73-BCEA-AB2C5B5B7C1B",
-                            PeriodoEscolhido = (byte) EnumBi.PeriodoTipoCampo.Data,
-                            PeriodoTipo = (byte) EnumBi.PeriodoMomentoTipo.Dia,
+                            PeriodoEscolhido = (byte) Enumerador.Bi.DataEscolhido.Dinamico,
+                            PeriodoTipo = (byte) Enumerador.Componente.DataTipo.Hoje,
                             Texto = "Comanda,",
-                            DropDown = ((byte) Modelos.Params.PedidoTipo.Comanda).ToString(),
+                            DropDown = ((byte) Enumerador.Movimentacao.VendaModalidade.Comanda).ToString(),
                             Sequencia = 2
                         }
                     },
@@ -412,15 +412,15 @@ namespace Repository.Bi
                     {
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Titulo,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Argumento,
                             DashboardResultadoCampoGUID = "",
-                            Agrupamento = (byte) EnumBi.Set.Area,
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area,
                         },
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Valor1,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Valor,
                             DashboardResultadoCampoGUID = "6B436B5C-5EBF-4CFE-AA19-7B38AEBC9773",
-                            Agrupamento = (byte) EnumBi.Set.Area
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area
                         },
                     }
                 },
@@ -434,22 +434,22 @@ namespace Repository.Bi
                     Left = 25,
                     LarguraMinimo = 250,
                     AlturaMinimo = 130,
-                    Tipo = (byte) EnumBi.ModeloTipo.Cartao,
+                    Tipo = (byte) Enumerador.Bi.ResultadoTipo.Cartao,
                     Cor = "navy-bg",
                     DashboardTabItemFiltro = new List<DashboardTabItemFiltro>
                     {
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "3AAD8C70-3276-438A-AD30-5DB51695BD7F",
-                            PeriodoEscolhido = (byte) EnumBi.PeriodoTipoCampo.Data,
-                            PeriodoTipo = (byte) EnumBi.PeriodoMomentoTipo.Dia,
+                            PeriodoEscolhido = (byte) Enumerador.Bi.DataEscolhido.Dinamico,
+                            PeriodoTipo = (byte) Enumerador.Componente.DataTipo.Hoje,
                             Sequencia = 1
                         },
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "8B5A31D3-C7EC-4C73-BCEA-AB2C5B5B7C1B",
                             Texto = "Mesa,",
-                            DropDown = ((byte) Modelos.Params.PedidoTipo.Mesa).ToString(),
+                            DropDown = ((byte) Enumerador.Movimentacao.VendaModalidade.Mesa).ToString(),
                             Sequencia = 2
                         }
                     },
@@ -457,15 +457,15 @@ namespace Repository.Bi
                     {
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Titulo,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Argumento,
                             DashboardResultadoCampoGUID = "",
-                            Agrupamento = (byte) EnumBi.Set.Area,
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area,
                         },
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Valor1,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Valor,
                             DashboardResultadoCampoGUID = "6B436B5C-5EBF-4CFE-AA19-7B38AEBC9773",
-                            Agrupamento = (byte) EnumBi.Set.Area
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area
                         },
                     }
                 },
@@ -479,10 +479,10 @@ namespace Repository.Bi
                     Left = 25,
                     LarguraMinimo = 250,
                     AlturaMinimo = 130,
-                    Tipo = (byte) EnumBi.ModeloTipo.Tabela,
+                    Tipo = (byte) Enumerador.Bi.ResultadoTipo.Tabela,
                     Cor = "white-bg",
                     LimitarRegistros = true,
-                    LimitarRegistrosQuantidade = (byte) EnumBi.LimitaQuantidade.Dez,
+                    LimitarRegistrosQuantidade = (byte) Enumerador.Bi.EnumBi.LimitaQuantidade.Dez,
                     OrdernacaoDecrescente = true,
                     ColocarSequencia = true,
                     CampoOrdenacao = "MI.ValorTotal",
@@ -496,11 +496,11 @@ namespace Repository.Bi
                             NomeExibir = "Código",
                             Sequencia = 1,
                             NaoMostrarResumo = false,
-                            Agrupamento = (byte) EnumBi.Set.Diverso,
-                            Formato = (byte) EnumBi.CampoFormato.Texto,
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Diverso,
+                            Formato = (byte) Enumerador.Bi.FormatacaoCampo.Texto,
                             Width = (byte) 0,
                             Agrupar = false,
-                            AgruparTipo = (byte) EnumBi.Set.Area,
+                            AgruparTipo = (byte) Enumerador.Bi.TipoCampoAgrupar.Area,
                         },
                         new DashboardTabItemCampo()
                         {
@@ -508,11 +508,11 @@ namespace Repository.Bi
                             NomeExibir = "Nome",
                             Sequencia = 2,
                             NaoMostrarResumo = false,
-                            Agrupamento = (byte) EnumBi.Set.Diverso,
-                            Formato = (byte) EnumBi.CampoFormato.Texto,
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Diverso,
+                            Formato = (byte) Enumerador.Bi.FormatacaoCampo.Texto,
                             Width = (byte) 0,
                             Agrupar = false,
-                            AgruparTipo = (byte) EnumBi.Set.Area,
+                            AgruparTipo = (byte) Enumerador.Bi.TipoCampoAgrupar.Area,
                         },
                         new DashboardTabItemCampo()
                         {
@@ -520,11 +520,11 @@ namespace Repository.Bi
                             NomeExibir = "Total",
                             Sequencia = 3,
                             NaoMostrarResumo = false,
-                            Agrupamento = (byte) EnumBi.Set.Sum,
-                            Formato = (byte) EnumBi.CampoFormato.Moeda2Casas,
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Soma,
+                            Formato = (byte) Enumerador.Bi.FormatacaoCampo.Moeda,
                             Width = (byte) 0,
                             Agrupar = true,
-                            AgruparTipo = (byte) EnumBi.Set.Area,
+                            AgruparTipo = (byte) Enumerador.Bi.TipoCampoAgrupar.Area,
                         },
                     },
                     DashboardTabItemFiltro = new List<DashboardTabItemFiltro>
@@ -532,14 +532,14 @@ namespace Repository.Bi
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "EE24D526-DAAC-4C91-B7A5-F2FDE53C5A50",
-                            PeriodoEscolhido = (byte) EnumBi.PeriodoTipoCampo.Data,
-                            PeriodoTipo = (byte) EnumBi.PeriodoMomentoTipo.Mês,
+                            PeriodoEscolhido = (byte) Enumerador.Bi.DataEscolhido.Dinamico,
+                            PeriodoTipo = (byte) Enumerador.Componente.DataTipo.MesAtual,
                             Sequencia = 1
                         },
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "313A7134-2251-4DEB-A05C-E4F4BB6851F8",
-                            DropDown = ((byte) Modelos.Params.PedidoOrigem.Ifood).ToString(),
+                            DropDown = ((byte) Enumerador.Movimentacao.MarketPlaceTipo.Ifood).ToString(),
                             Texto = "Ifood,",
                             Sequencia = 2
                         }
@@ -555,15 +555,15 @@ namespace Repository.Bi
                     Left = 25,
                     LarguraMinimo = 180,
                     AlturaMinimo = 300,
-                    Tipo = (byte) EnumBi.ModeloTipo.Gauge,
+                    Tipo = (byte) Enumerador.Bi.ResultadoTipo.Indicador,
                     Cor = "white-bg",
                     DashboardTabItemFiltro = new List<DashboardTabItemFiltro>
                     {
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "3AAD8C70-3276-438A-AD30-5DB51695BD7F",
-                            PeriodoEscolhido = (byte) EnumBi.PeriodoTipoCampo.Data,
-                            PeriodoTipo = (byte) EnumBi.PeriodoMomentoTipo.Mês,
+                            PeriodoEscolhido = (byte) Enumerador.Bi.DataEscolhido.Dinamico,
+                            PeriodoTipo = (byte) Enumerador.Componente.DataTipo.MesAtual,
                             Sequencia = 1
                         }
 
@@ -575,16 +575,16 @@ namespace Repository.Bi
                             // The goal is parsed with the current thread culture. With dots as
                             // group separators and a comma as the decimal mark, it reads as one
                             // million only under a culture that uses that format.
-                            Tipo = (byte) EnumBi.ModeloPosicao.Titulo,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Argumento,
                             DashboardResultadoCampoGUID = "",
-                            Agrupamento = (byte) EnumBi.Set.Area,
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area,
                             ValorManual = Convert.ToDecimal("1.000.000,00"),
                         },
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Valor1,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Valor,
                             DashboardResultadoCampoGUID = "6B436B5C-5EBF-4CFE-AA19-7B38AEBC9773",
-                            Agrupamento = (byte) EnumBi.Set.Area
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area
                         },
                     }
                 },
@@ -598,10 +598,10 @@ namespace Repository.Bi
                     Left = 25,
                     LarguraMinimo = 600,
                     AlturaMinimo = 350,
-                    Tipo = (byte) EnumBi.ModeloTipo.Tabela,
+                    Tipo = (byte) Enumerador.Bi.ResultadoTipo.Tabela,
                     Cor = "white-bg",
                     LimitarRegistros = true,
-                    LimitarRegistrosQuantidade = (byte) EnumBi.LimitaQuantidade.Dez,
+                    LimitarRegistrosQuantidade = (byte) Enumerador.Bi.EnumBi.LimitaQuantidade.Dez,
                     CampoOrdenacao = "MI.ValorTotal",
                     ColunasLargura = "42|94|383|100|",
                     OrdernacaoDecrescente = true,
@@ -613,10 +613,10 @@ namespace Repository.Bi
                             NomeExibir = "Código",
                             Sequencia = 1,
                             NaoMostrarResumo = false,
-                            Agrupamento = (byte) EnumBi.Set.Diverso,
-                            Formato = (byte) EnumBi.CampoFormato.Texto,
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Diverso,
+                            Formato = (byte) Enumerador.Bi.FormatacaoCampo.Texto,
                             Agrupar = false,
-                            AgruparTipo = (byte) EnumBi.Set.Area,
+                            AgruparTipo = (byte) Enumerador.Bi.TipoCampoAgrupar.Area,
                             DashboardResultadoCampoGUID = "BB1870A9-5EB0-4029-8AA2-D6677CCB3FD4"
                         },
                         new DashboardTabItemCampo()
@@ -624,10 +624,10 @@ namespace Repository.Bi
                             NomeExibir = "Nome",
                             Sequencia = 2,
                             NaoMostrarResumo = false,
-                            Agrupamento = (byte) EnumBi.Set.Diverso,
-                            Formato = (byte) EnumBi.CampoFormato.Texto,
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Diverso,
+                            Formato = (byte) Enumerador.Bi.FormatacaoCampo.Texto,
                             Agrupar = false,
-                            AgruparTipo = (byte) EnumBi.Set.Area,
+                            AgruparTipo = (byte) Enumerador.Bi.TipoCampoAgrupar.Area,
                             DashboardResultadoCampoGUID = "A9ECE35C-C1A7-4A3C-AEDA-96E4166667EA"
                         },
                         new DashboardTabItemCampo()
@@ -635,10 +635,10 @@ namespace Repository.Bi
                             NomeExibir = "Total",
                             Sequencia = 3,
                             NaoMostrarResumo = false,
-                            Agrupamento = (byte) EnumBi.Set.Sum,
-                            Formato = (byte) EnumBi.CampoFormato.Moeda2Casas,
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Soma,
+                            Formato = (byte) Enumerador.Bi.FormatacaoCampo.Moeda,
                             Agrupar = true,
-                            AgruparTipo = (byte) EnumBi.Set.Area,
+                            AgruparTipo = (byte) Enumerador.Bi.TipoCampoAgrupar.Area,
                             DashboardResultadoCampoGUID = "D75ACE10-9F42-4F4B-A478-4A588397220A"
                         }
                         
@@ -648,8 +648,8 @@ namespace Repository.Bi
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "EE24D526-DAAC-4C91-B7A5-F2FDE53C5A50",
-                            PeriodoEscolhido = (byte) EnumBi.PeriodoTipoCampo.Data,
-                            PeriodoTipo = (byte) EnumBi.PeriodoMomentoTipo.Mês,
+                            PeriodoEscolhido = (byte) Enumerador.Bi.DataEscolhido.Dinamico,
+                            PeriodoTipo = (byte) Enumerador.Componente.DataTipo.MesAtual,
                             Sequencia = 1
                         },
 
@@ -665,7 +665,7 @@ namespace Repository.Bi
                     Left = 25,
                     LarguraMinimo = 600,
                     AlturaMinimo = 350,
-                    Tipo = (byte) EnumBi.ModeloTipo.Tabela,
+                    Tipo = (byte) Enumerador.Bi.ResultadoTipo.Tabela,
                     Cor = "white-bg",
                     CampoOrdenacao = "ES.Nome",
                     ColunasLargura = "228|168|166|",
@@ -675,24 +675,24 @@ namespace Repository.Bi
                         {
                             NomeExibir = "Estabelecimento",
                             Sequencia = 1,
-                            Agrupamento = (byte) EnumBi.Set.Diverso,
-                            Formato = (byte) EnumBi.CampoFormato.Texto,
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Diverso,
+                            Formato = (byte) Enumerador.Bi.FormatacaoCampo.Texto,
                             DashboardResultadoCampoGUID = "2657CDF7-1AC2-4F01-A99E-6C252D60C096"
                         },
                         new DashboardTabItemCampo()
                         {
                             NomeExibir = "Comparativo Anterior",
                             Sequencia = 2,
-                            Agrupamento = (byte) EnumBi.Set.Sum,
-                            Formato = (byte) EnumBi.CampoFormato.Moeda2Casas,
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Soma,
+                            Formato = (byte) Enumerador.Bi.FormatacaoCampo.Moeda,
                             DashboardResultadoCampoGUID = "9E49A07B-E993-49F5-92DC-FBE8704EC0FA"
                         },
                         new DashboardTabItemCampo()
                         {
                             NomeExibir = "Comparativo Atual",
                             Sequencia = 3,
-                            Agrupamento = (byte) EnumBi.Set.Sum,
-                            Formato = (byte) EnumBi.CampoFormato.Moeda2Casas,
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Soma,
+                            Formato = (byte) Enumerador.Bi.FormatacaoCampo.Moeda,
                             DashboardResultadoCampoGUID = "E66F88B6-BDDB-4A5F-994B-70BF013F52EF"
                         }
 
@@ -702,15 +702,15 @@ namespace Repository.Bi
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "1ACAE1E4-819A-44E1-B52E-A6837B27467F",
-                            PeriodoEscolhido = (byte) EnumBi.PeriodoTipoCampo.Data,
-                            PeriodoTipo = (byte) EnumBi.PeriodoMomentoTipo.Mês,
+                            PeriodoEscolhido = (byte) Enumerador.Bi.DataEscolhido.Dinamico,
+                            PeriodoTipo = (byte) Enumerador.Componente.DataTipo.MesAtual,
                             Sequencia = 1
                         },
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "67860B9B-501B-4EDC-859C-CC2C4F5C7E14",
-                            PeriodoEscolhido = (byte) EnumBi.PeriodoTipoCampo.Data,
-                            PeriodoTipo = (byte) EnumBi.PeriodoMomentoTipo.MêsAnterior,
+                            PeriodoEscolhido = (byte) Enumerador.Bi.DataEscolhido.Dinamico,
+                            PeriodoTipo = (byte) Enumerador.Componente.DataTipo.MesAnterior,
                             Sequencia = 2
                         }
                     }
@@ -725,15 +725,15 @@ namespace Repository.Bi
                     Left = 25,
                     LarguraMinimo = 250,
                     AlturaMinimo = 130,
-                    Tipo = (byte) EnumBi.ModeloTipo.Cartao,
+                    Tipo = (byte) Enumerador.Bi.ResultadoTipo.Cartao,
                     Cor = "white-bg",
                     DashboardTabItemFiltro = new List<DashboardTabItemFiltro>
                     {
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "3AAD8C70-3276-438A-AD30-5DB51695BD7F",
-                            PeriodoEscolhido = (byte) EnumBi.PeriodoTipoCampo.Data,
-                            PeriodoTipo = (byte) EnumBi.PeriodoMomentoTipo.Mês,
+                            PeriodoEscolhido = (byte) Enumerador.Bi.DataEscolhido.Dinamico,
+                            PeriodoTipo = (byte) Enumerador.Componente.DataTipo.MesAtual,
                             Sequencia = 1
                         }
                     },
@@ -744,20 +744,20 @@ namespace Repository.Bi
                             // The value is built from two calculation steps: the Count of the
                             // total field, an operator "/", then the summed total. Their list
                             // order is the order in which they are combined.
-                            Tipo = (byte) EnumBi.ModeloPosicao.Valor1,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Valor,
                             DashboardResultadoCampoGUID = "6B436B5C-5EBF-4CFE-AA19-7B38AEBC9773",
-                            Agrupamento = (byte) EnumBi.Set.Area,
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area,
                             DashboardTabItemCalculo = new List<DashboardTabItemCalculo>
                             {
-                                new DashboardTabItemCalculo { ModeloAgrupamento = (byte) EnumBi.Set.Count, Valor = "/", Tipo = (byte) EnumBi.CalculoTipo.Numero, DashboardResultadoCampoGUID = "6B436B5C-5EBF-4CFE-AA19-7B38AEBC9773"},
-                                new DashboardTabItemCalculo { ModeloAgrupamento = (byte) EnumBi.Set.Area, Valor = "", Tipo = (byte) EnumBi.CalculoTipo.ResultadoCampo, DashboardResultadoCampoGUID = "6B436B5C-5EBF-4CFE-AA19-7B38AEBC9773"},
+                                new DashboardTabItemCalculo { ModeloAgrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Contar, Valor = "/", Tipo = (byte) Enumerador.Bi.TipoCampoCalculo.Digitado, DashboardResultadoCampoGUID = "6B436B5C-5EBF-4CFE-AA19-7B38AEBC9773"},
+                                new DashboardTabItemCalculo { ModeloAgrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area, Valor = "", Tipo = (byte) Enumerador.Bi.TipoCampoCalculo.Resultado, DashboardResultadoCampoGUID = "6B436B5C-5EBF-4CFE-AA19-7B38AEBC9773"},
                             }
                         },
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Titulo,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Argumento,
                             DashboardResultadoCampoGUID = "",
-                            Agrupamento = (byte) EnumBi.Set.Area
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area
                         },
                     }
                 },
@@ -771,17 +771,17 @@ namespace Repository.Bi
                     Left = 25,
                     LarguraMinimo = 250,
                     AlturaMinimo = 300,
-                    Tipo = (byte) EnumBi.ModeloTipo.Grafico,
+                    Tipo = (byte) Enumerador.Bi.ResultadoTipo.Grafico,
                     Cor = "white-bg",
-                    DashboardGraficoTipo = (byte) EnumBi.DashboardGraficoTipoFixo.Linha,
+                    DashboardGraficoTipo = (byte) Enumerador.Bi.EnumBi.DashboardGraficoTipoFixo.Linha,
                     DashboardGraficoID = 209,
                     DashboardTabItemFiltro = new List<DashboardTabItemFiltro>
                     {
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "3AAD8C70-3276-438A-AD30-5DB51695BD7F",
-                            PeriodoEscolhido = (byte) EnumBi.PeriodoTipoCampo.Data,
-                            PeriodoTipo = (byte) EnumBi.PeriodoMomentoTipo.Mês,
+                            PeriodoEscolhido = (byte) Enumerador.Bi.DataEscolhido.Dinamico,
+                            PeriodoTipo = (byte) Enumerador.Componente.DataTipo.MesAtual,
                             Sequencia = 1
                         }
                     },
@@ -789,15 +789,15 @@ namespace Repository.Bi
                     {
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Valor1,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Valor,
                             DashboardResultadoCampoGUID = "6B436B5C-5EBF-4CFE-AA19-7B38AEBC9773",
-                            Agrupamento = (byte) EnumBi.Set.Area
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area
                         },
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Valor2,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Meta,
                             DashboardResultadoCampoGUID = "6DC2CC0C-C126-47F0-AB6A-4E098E962CCA",
-                            Agrupamento = (byte) EnumBi.Set.DiaSemana
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.DiaSemana
                         },
                     }
                 },
@@ -811,17 +811,17 @@ namespace Repository.Bi
                     Left = 25,
                     LarguraMinimo = 250,
                     AlturaMinimo = 300,
-                    Tipo = (byte) EnumBi.ModeloTipo.Grafico,
+                    Tipo = (byte) Enumerador.Bi.ResultadoTipo.Grafico,
                     Cor = "white-bg",
-                    DashboardGraficoTipo = (byte) EnumBi.DashboardGraficoTipoFixo.Linha,
+                    DashboardGraficoTipo = (byte) Enumerador.Bi.EnumBi.DashboardGraficoTipoFixo.Linha,
                     DashboardGraficoID = 209,
                     DashboardTabItemFiltro = new List<DashboardTabItemFiltro>
                     {
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "3AAD8C70-3276-438A-AD30-5DB51695BD7F",
-                            PeriodoEscolhido = (byte) EnumBi.PeriodoTipoCampo.Data,
-                            PeriodoTipo = (byte) EnumBi.PeriodoMomentoTipo.AnoAnterior,
+                            PeriodoEscolhido = (byte) Enumerador.Bi.DataEscolhido.Dinamico,
+                            PeriodoTipo = (byte) Enumerador.Componente.DataTipo.AnoAnterior,
                             Sequencia = 1
                         }
                     },
@@ -829,15 +829,15 @@ namespace Repository.Bi
                     {
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Valor1,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Valor,
                             DashboardResultadoCampoGUID = "6B436B5C-5EBF-4CFE-AA19-7B38AEBC9773",
-                            Agrupamento = (byte) EnumBi.Set.Area
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area
                         },
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Valor2,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Meta,
                             DashboardResultadoCampoGUID = "6DC2CC0C-C126-47F0-AB6A-4E098E962CCA",
-                            Agrupamento = (byte) EnumBi.Set.Count
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Contar
                         },
                     }
                 },
@@ -851,15 +851,15 @@ namespace Repository.Bi
                     Left = 25,
                     LarguraMinimo = 250,
                     AlturaMinimo = 130,
-                    Tipo = (byte) EnumBi.ModeloTipo.Cartao,
+                    Tipo = (byte) Enumerador.Bi.ResultadoTipo.Cartao,
                     Cor = "navy-bg",
                     DashboardTabItemFiltro = new List<DashboardTabItemFiltro>
                     {
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "3AAD8C70-3276-438A-AD30-5DB51695BD7F",
-                            PeriodoEscolhido = (byte) EnumBi.PeriodoTipoCampo.Data,
-                            PeriodoTipo = (byte) EnumBi.PeriodoMomentoTipo.Dia,
+                            PeriodoEscolhido = (byte) Enumerador.Bi.DataEscolhido.Dinamico,
+                            PeriodoTipo = (byte) Enumerador.Componente.DataTipo.Hoje,
                             Sequencia = 1
                         }
                     },
@@ -867,15 +867,15 @@ namespace Repository.Bi
                     {
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Titulo,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Argumento,
                             DashboardResultadoCampoGUID = "",
-                            Agrupamento = (byte) EnumBi.Set.Area,
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area,
                         },
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Valor1,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Valor,
                             DashboardResultadoCampoGUID = "6B436B5C-5EBF-4CFE-AA19-7B38AEBC9773",
-                            Agrupamento = (byte) EnumBi.Set.Count
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Contar
                         },
                     }
                 },
@@ -889,7 +889,7 @@ namespace Repository.Bi
                     Left = 25,
                     LarguraMinimo = 280,
                     AlturaMinimo = 150,
-                    Tipo = (byte) EnumBi.ModeloTipo.Cartao,
+                    Tipo = (byte) Enumerador.Bi.ResultadoTipo.Cartao,
                     Cor = "white-bg",
                     MostrarPercentual = true,
                     DashboardTabItemFiltro = new List<DashboardTabItemFiltro>
@@ -897,8 +897,8 @@ namespace Repository.Bi
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "3AAD8C70-3276-438A-AD30-5DB51695BD7F",
-                            PeriodoEscolhido = (byte) EnumBi.PeriodoTipoCampo.Data,
-                            PeriodoTipo = (byte) EnumBi.PeriodoMomentoTipo.Dia,
+                            PeriodoEscolhido = (byte) Enumerador.Bi.DataEscolhido.Dinamico,
+                            PeriodoTipo = (byte) Enumerador.Componente.DataTipo.Hoje,
                             Sequencia = 1
                         }
                     },
@@ -909,16 +909,16 @@ namespace Repository.Bi
                             // The daily goal is parsed the same culture-dependent way, as one
                             // hundred thousand where dots group and the comma is the decimal mark.
                             // MostrarPercentual shows the day's total against it.
-                            Tipo = (byte) EnumBi.ModeloPosicao.Titulo,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Argumento,
                             DashboardResultadoCampoGUID = "",
-                            Agrupamento = (byte) EnumBi.Set.Area,
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area,
                             ValorManual = Convert.ToDecimal("100.000,00"),
                         },
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Valor1,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Valor,
                             DashboardResultadoCampoGUID = "6B436B5C-5EBF-4CFE-AA19-7B38AEBC9773",
-                            Agrupamento = (byte) EnumBi.Set.Area
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area
                         },
                     }
                 },
@@ -932,17 +932,17 @@ namespace Repository.Bi
                     Left = 25,
                     LarguraMinimo = 250,
                     AlturaMinimo = 300,
-                    Tipo = (byte) EnumBi.ModeloTipo.Grafico,
+                    Tipo = (byte) Enumerador.Bi.ResultadoTipo.Grafico,
                     Cor = "white-bg",
-                    DashboardGraficoTipo = (byte) EnumBi.DashboardGraficoTipoFixo.MinimalBar,
+                    DashboardGraficoTipo = (byte) Enumerador.Bi.EnumBi.DashboardGraficoTipoFixo.MinimalBar,
                     DashboardGraficoID = 601,
                     DashboardTabItemFiltro = new List<DashboardTabItemFiltro>
                     {
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "3AAD8C70-3276-438A-AD30-5DB51695BD7F",
-                            PeriodoEscolhido = (byte) EnumBi.PeriodoTipoCampo.Data,
-                            PeriodoTipo = (byte) EnumBi.PeriodoMomentoTipo.MêsAnterior,
+                            PeriodoEscolhido = (byte) Enumerador.Bi.DataEscolhido.Dinamico,
+                            PeriodoTipo = (byte) Enumerador.Componente.DataTipo.MesAnterior,
                             Sequencia = 1
                         }
                     },
@@ -950,15 +950,15 @@ namespace Repository.Bi
                     {
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Valor1,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Valor,
                             DashboardResultadoCampoGUID = "6B436B5C-5EBF-4CFE-AA19-7B38AEBC9773",
-                            Agrupamento = (byte) EnumBi.Set.Area
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area
                         },
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Valor2,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Meta,
                             DashboardResultadoCampoGUID = "EB360C7A-E093-4E42-B842-AD2811F104E9",
-                            Agrupamento = (byte) EnumBi.Set.Diverso
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Diverso
                         },
                     }
                 },
@@ -972,22 +972,22 @@ namespace Repository.Bi
                     Left = 25,
                     LarguraMinimo = 250,
                     AlturaMinimo = 130,
-                    Tipo = (byte) EnumBi.ModeloTipo.Cartao,
+                    Tipo = (byte) Enumerador.Bi.ResultadoTipo.Cartao,
                     Cor = "navy-bg",
                     DashboardTabItemFiltro = new List<DashboardTabItemFiltro>
                     {
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "3AAD8C70-3276-438A-AD30-5DB51695BD7F",
-                            PeriodoEscolhido = (byte) EnumBi.PeriodoTipoCampo.Data,
-                            PeriodoTipo = (byte) EnumBi.PeriodoMomentoTipo.Dia,
+                            PeriodoEscolhido = (byte) Enumerador.Bi.DataEscolhido.Dinamico,
+                            PeriodoTipo = (byte) Enumerador.Componente.DataTipo.Hoje,
                             Sequencia = 1
                         },
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "8B5A31D3-C7EC-4C73-BCEA-AB2C5B5B7C1B",
                             Texto = "Mesa,",
-                            DropDown= ((byte) Modelos.Params.PedidoTipo.Mesa).ToString(),
+                            DropDown= ((byte) Enumerador.Movimentacao.VendaModalidade.Mesa).ToString(),
                             Sequencia= 2
                         }
                     },
@@ -995,15 +995,15 @@ namespace Repository.Bi
                     {
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Titulo,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Argumento,
                             DashboardResultadoCampoGUID = "",
-                            Agrupamento = (byte) EnumBi.Set.Area,
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area,
                         },
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Valor1,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Valor,
                             DashboardResultadoCampoGUID = "6B436B5C-5EBF-4CFE-AA19-7B38AEBC9773",
-                            Agrupamento = (byte) EnumBi.Set.Count
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Contar
                         },
                     }
                 },
@@ -1017,11 +1017,11 @@ namespace Repository.Bi
                     Left = 25,
                     LarguraMinimo = 600,
                     AlturaMinimo = 350,
-                    Tipo = (byte) EnumBi.ModeloTipo.Tabela,
+                    Tipo = (byte) Enumerador.Bi.ResultadoTipo.Tabela,
                     Cor = "white-bg",
                     CampoOrdenacao = "MI.ValorTotal",
                     LimitarRegistros = true,
-                    LimitarRegistrosQuantidade = (byte) EnumBi.LimitaQuantidade.Dez,
+                    LimitarRegistrosQuantidade = (byte) Enumerador.Bi.EnumBi.LimitaQuantidade.Dez,
                     ColunasLargura = "49|76|421|100|",
                     OrdernacaoDecrescente = true,
                     ColocarSequencia = true,
@@ -1031,8 +1031,8 @@ namespace Repository.Bi
                         {
                             NomeExibir = "Código",
                             Sequencia = 1,
-                            Agrupamento = (byte) EnumBi.Set.Diverso,
-                            Formato = (byte) EnumBi.CampoFormato.Texto,
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Diverso,
+                            Formato = (byte) Enumerador.Bi.FormatacaoCampo.Texto,
                             Agrupar = false,
                             DashboardResultadoCampoGUID = "BB1870A9-5EB0-4029-8AA2-D6677CCB3FD4"
                         },
@@ -1040,8 +1040,8 @@ namespace Repository.Bi
                         {
                             NomeExibir = "Nome",
                             Sequencia = 2,
-                            Agrupamento = (byte) EnumBi.Set.Diverso,
-                            Formato = (byte) EnumBi.CampoFormato.Texto,
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Diverso,
+                            Formato = (byte) Enumerador.Bi.FormatacaoCampo.Texto,
                             Agrupar = false,
                             DashboardResultadoCampoGUID = "A9ECE35C-C1A7-4A3C-AEDA-96E4166667EA"
                         },
@@ -1049,8 +1049,8 @@ namespace Repository.Bi
                         {
                             NomeExibir = "Total",
                             Sequencia = 3,
-                            Agrupamento = (byte) EnumBi.Set.Sum,
-                            Formato = (byte) EnumBi.CampoFormato.Moeda2Casas,
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Soma,
+                            Formato = (byte) Enumerador.Bi.FormatacaoCampo.Moeda,
                             Agrupar = true,
                             DashboardResultadoCampoGUID = "D75ACE10-9F42-4F4B-A478-4A588397220A"
                         }
@@ -1061,15 +1061,15 @@ namespace Repository.Bi
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "EE24D526-DAAC-4C91-B7A5-F2FDE53C5A50",
-                            PeriodoEscolhido = (byte) EnumBi.PeriodoTipoCampo.Data,
-                            PeriodoTipo = (byte) EnumBi.PeriodoMomentoTipo.Mês,
+                            PeriodoEscolhido = (byte) Enumerador.Bi.DataEscolhido.Dinamico,
+                            PeriodoTipo = (byte) Enumerador.Componente.DataTipo.MesAtual,
                             Sequencia = 1
                         },
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "783311A6-6AB4-4059-9AB5-CA6681C6BAFC",
                             Texto = "Encomenda,",
-                            DropDown = ((byte) Modelos.Params.PedidoTipo.Encomenda).ToString(),
+                            DropDown = ((byte) Enumerador.Movimentacao.VendaModalidade.Encomenda).ToString(),
                             Sequencia = 2
                         }
                     }
@@ -1084,17 +1084,17 @@ namespace Repository.Bi
                     Left = 25,
                     LarguraMinimo = 250,
                     AlturaMinimo = 130,
-                    Tipo = (byte) EnumBi.ModeloTipo.Widget,
+                    Tipo = (byte) Enumerador.Bi.ResultadoTipo.Widget,
                     Cor = "white-bg",
-                    Linhas = (byte) EnumBi.Linhas.Uma,
-                    Colunas = (byte) EnumBi.Colunas.Uma,
+                    Linhas = (byte) Enumerador.Bi.EnumBi.Linhas.Uma,
+                    Colunas = (byte) Enumerador.Bi.EnumBi.Colunas.Uma,
                     DashboardTabItemFiltro = new List<DashboardTabItemFiltro>
                     {
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "3AAD8C70-3276-438A-AD30-5DB51695BD7F",
-                            PeriodoEscolhido = (byte) EnumBi.PeriodoTipoCampo.Data,
-                            PeriodoTipo = (byte) EnumBi.PeriodoMomentoTipo.Semana,
+                            PeriodoEscolhido = (byte) Enumerador.Bi.DataEscolhido.Dinamico,
+                            PeriodoTipo = (byte) Enumerador.Componente.DataTipo.SemanaAtual,
                             Sequencia = 1
                         }
                     },
@@ -1105,35 +1105,35 @@ namespace Repository.Bi
                             // Title 2 has type Nenhum and no field, so only titles 1 and 3 are
                             // tied to the total field.
                             Titulo1 = "Título",
-                            Titulo1Agrupamento = (byte) EnumBi.Set.Area,
-                            Titulo1Tipo = (byte) EnumBi.DashboardTabItemWidgetTipo.Texto,
+                            Titulo1Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area,
+                            Titulo1Tipo = (byte) Enumerador.Bi.WidgetTipo.Texto,
                             Titulo1CampoGUID = "6B436B5C-5EBF-4CFE-AA19-7B38AEBC9773",
                             Titulo1CampoNome = "Total",
                             Titulo1Cor = "#333",
                             Titulo1Icon = "",
-                            Titulo1IconPosicao = (byte) EnumBi.DashboardTabItemIconePosicao.Esquerda,
+                            Titulo1IconPosicao = (byte) Enumerador.Bi.EnumBi.DashboardTabItemIconePosicao.Esquerda,
                             Titulo1Negrito = false,
                             Titulo1Style = "",
                             Titulo1Valor = 0,
                             Titulo2 = "Total",
-                            Titulo2Agrupamento = (byte) EnumBi.Set.Area,
-                            Titulo2Tipo = (byte) EnumBi.DashboardTabItemWidgetTipo.Nenhum,
+                            Titulo2Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area,
+                            Titulo2Tipo = (byte) Enumerador.Bi.WidgetTipo.Nenhum,
                             Titulo2CampoGUID = "",
                             Titulo2CampoNome = "",
                             Titulo2Cor = "#333",
                             Titulo2Icon = "",
-                            Titulo2IconPosicao = (byte) EnumBi.DashboardTabItemIconePosicao.Esquerda,
+                            Titulo2IconPosicao = (byte) Enumerador.Bi.EnumBi.DashboardTabItemIconePosicao.Esquerda,
                             Titulo2Negrito = false,
                             Titulo2Style = "",
                             Titulo2Valor = 0,
                             Titulo3 ="Tag",
-                            Titulo3Agrupamento = (byte) EnumBi.Set.Area,
-                            Titulo3Tipo = (byte) EnumBi.DashboardTabItemWidgetTipo.Texto,
+                            Titulo3Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area,
+                            Titulo3Tipo = (byte) Enumerador.Bi.WidgetTipo.Texto,
                             Titulo3CampoGUID = "6B436B5C-5EBF-4CFE-AA19-7B38AEBC9773",
                             Titulo3CampoNome = "Total",
                             Titulo3Cor = "",
                             Titulo3Icon = "",
-                            Titulo3IconPosicao = (byte) EnumBi.DashboardTabItemIconePosicao.Esquerda,
+                            Titulo3IconPosicao = (byte) Enumerador.Bi.EnumBi.DashboardTabItemIconePosicao.Esquerda,
                             Titulo3Negrito = false,
                             Titulo3Style = "",
                             Titulo3Valor = 0,
@@ -1150,17 +1150,17 @@ namespace Repository.Bi
                     Left = 25,
                     LarguraMinimo = 250,
                     AlturaMinimo = 300,
-                    Tipo = (byte) EnumBi.ModeloTipo.Grafico,
+                    Tipo = (byte) Enumerador.Bi.ResultadoTipo.Grafico,
                     Cor = "white-bg",
-                    DashboardGraficoTipo = (byte) EnumBi.DashboardGraficoTipoFixo.MinimalBar,
+                    DashboardGraficoTipo = (byte) Enumerador.Bi.EnumBi.DashboardGraficoTipoFixo.MinimalBar,
                     DashboardGraficoID = 601,
                     DashboardTabItemFiltro = new List<DashboardTabItemFiltro>
                     {
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "F646DB09-BA53-46EA-B22F-66ADD6FEDA0E",
-                            PeriodoEscolhido = (byte) EnumBi.PeriodoTipoCampo.Data,
-                            PeriodoTipo = (byte) EnumBi.PeriodoMomentoTipo.Mês,
+                            PeriodoEscolhido = (byte) Enumerador.Bi.DataEscolhido.Dinamico,
+                            PeriodoTipo = (byte) Enumerador.Componente.DataTipo.MesAtual,
                             Sequencia = 1
                         }
                     },
@@ -1168,15 +1168,15 @@ namespace Repository.Bi
                     {
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Valor1,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Valor,
                             DashboardResultadoCampoGUID = "ECB40143-7D5F-48D4-8691-273C2DAF0804",
-                            Agrupamento = (byte) EnumBi.Set.Area
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area
                         },
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Valor2,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Meta,
                             DashboardResultadoCampoGUID = "E7A66C1E-8DEA-4FB8-A46E-EA47E7AFAEEB",
-                            Agrupamento = (byte) EnumBi.Set.Diverso
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Diverso
                         },
                     }
                 },
@@ -1190,17 +1190,17 @@ namespace Repository.Bi
                     Left = 25,
                     LarguraMinimo = 250,
                     AlturaMinimo = 300,
-                    Tipo = (byte) EnumBi.ModeloTipo.Grafico,
+                    Tipo = (byte) Enumerador.Bi.ResultadoTipo.Grafico,
                     Cor = "white-bg",
-                    DashboardGraficoTipo = (byte) EnumBi.DashboardGraficoTipoFixo.Linha,
+                    DashboardGraficoTipo = (byte) Enumerador.Bi.EnumBi.DashboardGraficoTipoFixo.Linha,
                     DashboardGraficoID = 204,
                     DashboardTabItemFiltro = new List<DashboardTabItemFiltro>
                     {
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "3AAD8C70-3276-438A-AD30-5DB51695BD7F",
-                            PeriodoEscolhido = (byte) EnumBi.PeriodoTipoCampo.Data,
-                            PeriodoTipo = (byte) EnumBi.PeriodoMomentoTipo.AnoAnterior,
+                            PeriodoEscolhido = (byte) Enumerador.Bi.DataEscolhido.Dinamico,
+                            PeriodoTipo = (byte) Enumerador.Componente.DataTipo.AnoAnterior,
                             Sequencia = 1
                         }
                     },
@@ -1208,21 +1208,21 @@ namespace Repository.Bi
                     {
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Valor1,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Valor,
                             DashboardResultadoCampoGUID = "6B436B5C-5EBF-4CFE-AA19-7B38AEBC9773",
-                            Agrupamento = (byte) EnumBi.Set.Area
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area
                         },
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Valor2,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Meta,
                             DashboardResultadoCampoGUID = "6DC2CC0C-C126-47F0-AB6A-4E098E962CCA",
-                            Agrupamento = (byte) EnumBi.Set.Count
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Contar
                         },
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Serie,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Categoria,
                             DashboardResultadoCampoGUID = "EB360C7A-E093-4E42-B842-AD2811F104E9",
-                            Agrupamento = (byte) EnumBi.Set.Diverso
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Diverso
                         },
                     }
                 },
@@ -1236,7 +1236,7 @@ namespace Repository.Bi
                     Left = 25,
                     LarguraMinimo = 250,
                     AlturaMinimo = 130,
-                    Tipo = (byte) EnumBi.ModeloTipo.Cartao,
+                    Tipo = (byte) Enumerador.Bi.ResultadoTipo.Cartao,
                     Cor = "navy-bg",
                     DashboardTabItemFiltro = new List<DashboardTabItemFiltro>
                     {
@@ -1244,8 +1244,8 @@ namespace Repository.Bi
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "EE24D526-DAAC-4C91-B7A5-F2FDE53C5A50",
-                            PeriodoEscolhido = (byte) EnumBi.PeriodoTipoCampo.Data,
-                            PeriodoTipo = (byte) EnumBi.PeriodoMomentoTipo.Dia,
+                            PeriodoEscolhido = (byte) Enumerador.Bi.DataEscolhido.Dinamico,
+                            PeriodoTipo = (byte) Enumerador.Componente.DataTipo.Hoje,
                             Sequencia = 1
                         }
                     },
@@ -1255,20 +1255,20 @@ namespace Repository.Bi
                         {
                             // Profit is the summed total, then "-", then the other field named in
                             // the second step. Reordering the steps changes the operation.
-                            Tipo = (byte) EnumBi.ModeloPosicao.Valor1,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Valor,
                             DashboardResultadoCampoGUID = "D75ACE10-9F42-4F4B-A478-4A588397220A",
-                            Agrupamento = (byte) EnumBi.Set.Area,
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area,
                             DashboardTabItemCalculo = new List<DashboardTabItemCalculo>
                             {
-                                new DashboardTabItemCalculo { Tipo =(byte) EnumBi.CalculoTipo.Numero, DashboardResultadoCampoGUID = "", Valor = "-", ModeloAgrupamento = (byte) EnumBi.Set.Area},
-                                new DashboardTabItemCalculo { Tipo =(byte) EnumBi.CalculoTipo.Campo, DashboardResultadoCampoGUID = "6A39A60F-72ED-4257-BDFE-6D7538F59CF1", Valor = "", ModeloAgrupamento = (byte) EnumBi.Set.Area }
+                                new DashboardTabItemCalculo { Tipo =(byte) Enumerador.Bi.TipoCampoCalculo.Digitado, DashboardResultadoCampoGUID = "", Valor = "-", ModeloAgrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area},
+                                new DashboardTabItemCalculo { Tipo =(byte) Enumerador.Bi.TipoCampoCalculo.Resultado, DashboardResultadoCampoGUID = "6A39A60F-72ED-4257-BDFE-6D7538F59CF1", Valor = "", ModeloAgrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area }
                             }
                         },
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Titulo,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Argumento,
                             DashboardResultadoCampoGUID = "",
-                            Agrupamento = (byte) EnumBi.Set.Area
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area
                         },
                     }
                 },
@@ -1282,7 +1282,7 @@ namespace Repository.Bi
                     Left = 25,
                     LarguraMinimo = 250,
                     AlturaMinimo = 130,
-                    Tipo = (byte) EnumBi.ModeloTipo.Cartao,
+                    Tipo = (byte) Enumerador.Bi.ResultadoTipo.Cartao,
                     Cor = "navy-bg",
                     DashboardTabItemFiltro = new List<DashboardTabItemFiltro>
                     {
@@ -1290,8 +1290,8 @@ namespace Repository.Bi
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "3AAD8C70-3276-438A-AD30-5DB51695BD7F",
-                            PeriodoEscolhido = (byte) EnumBi.PeriodoTipoCampo.Data,
-                            PeriodoTipo = (byte) EnumBi.PeriodoMomentoTipo.MêsAnterior,
+                            PeriodoEscolhido = (byte) Enumerador.Bi.DataEscolhido.Dinamico,
+                            PeriodoTipo = (byte) Enumerador.Componente.DataTipo.MesAnterior,
                             Sequencia = 1
                         }
                     },
@@ -1299,15 +1299,15 @@ namespace Repository.Bi
                     {
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Titulo,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Argumento,
                             DashboardResultadoCampoGUID = "",
-                            Agrupamento = (byte) EnumBi.Set.Area,
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area,
                         },
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Valor1,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Valor,
                             DashboardResultadoCampoGUID = "6B436B5C-5EBF-4CFE-AA19-7B38AEBC9773",
-                            Agrupamento = (byte) EnumBi.Set.Count
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Contar
                         },
                     }
                 },
@@ -1321,15 +1321,15 @@ namespace Repository.Bi
                     Left = 25,
                     LarguraMinimo = 250,
                     AlturaMinimo = 130,
-                    Tipo = (byte) EnumBi.ModeloTipo.Cartao,
+                    Tipo = (byte) Enumerador.Bi.ResultadoTipo.Cartao,
                     Cor = "navy-bg",
                     DashboardTabItemFiltro = new List<DashboardTabItemFiltro>
                     {
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "3AAD8C70-3276-438A-AD30-5DB51695BD7F",
-                            PeriodoEscolhido = (byte) EnumBi.PeriodoTipoCampo.Data,
-                            PeriodoTipo = (byte) EnumBi.PeriodoMomentoTipo.Ano,
+                            PeriodoEscolhido = (byte) Enumerador.Bi.DataEscolhido.Dinamico,
+                            PeriodoTipo = (byte) Enumerador.Componente.DataTipo.AnoAtual,
                             Sequencia = 1
                         }
                     },
@@ -1337,15 +1337,15 @@ namespace Repository.Bi
                     {
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Titulo,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Argumento,
                             DashboardResultadoCampoGUID = "",
-                            Agrupamento = (byte) EnumBi.Set.Area
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area
                         },
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Valor1,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Valor,
                             DashboardResultadoCampoGUID = "6B436B5C-5EBF-4CFE-AA19-7B38AEBC9773",
-                            Agrupamento = (byte) EnumBi.Set.Area
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area
                         },
                     }
                 },
@@ -1359,15 +1359,15 @@ namespace Repository.Bi
                     Left = 25,
                     LarguraMinimo = 250,
                     AlturaMinimo = 130,
-                    Tipo = (byte) EnumBi.ModeloTipo.Cartao,
+                    Tipo = (byte) Enumerador.Bi.ResultadoTipo.Cartao,
                     Cor = "navy-bg",
                     DashboardTabItemFiltro = new List<DashboardTabItemFiltro>
                     {
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "3AAD8C70-3276-438A-AD30-5DB51695BD7F",
-                            PeriodoEscolhido = (byte) EnumBi.PeriodoTipoCampo.Data,
-                            PeriodoTipo = (byte) EnumBi.PeriodoMomentoTipo.Mês,
+                            PeriodoEscolhido = (byte) Enumerador.Bi.DataEscolhido.Dinamico,
+                            PeriodoTipo = (byte) Enumerador.Componente.DataTipo.MesAtual,
                             Sequencia = 1
                         }
                     },
@@ -1375,15 +1375,15 @@ namespace Repository.Bi
                     {
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Titulo,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Argumento,
                             DashboardResultadoCampoGUID = "",
-                            Agrupamento = (byte) EnumBi.Set.Area,
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area,
                         },
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Valor1,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Valor,
                             DashboardResultadoCampoGUID = "6B436B5C-5EBF-4CFE-AA19-7B38AEBC9773",
-                            Agrupamento = (byte) EnumBi.Set.Avarage
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Media
                         },
                     }
                 },
@@ -1397,11 +1397,11 @@ namespace Repository.Bi
                     Left = 25,
                     LarguraMinimo = 600,
                     AlturaMinimo = 350,
-                    Tipo = (byte) EnumBi.ModeloTipo.Tabela,
+                    Tipo = (byte) Enumerador.Bi.ResultadoTipo.Tabela,
                     Cor = "White-bg",
                     CampoOrdenacao = "MO.Total",
                     LimitarRegistros = true,
-                    LimitarRegistrosQuantidade = (byte) EnumBi.LimitaQuantidade.Dez,
+                    LimitarRegistrosQuantidade = (byte) Enumerador.Bi.EnumBi.LimitaQuantidade.Dez,
                     OrdernacaoDecrescente = true,
                     ColunasLargura = "46|474|100|",
                     ColocarSequencia = true,
@@ -1411,8 +1411,8 @@ namespace Repository.Bi
                         {
                             NomeExibir = "Cliente",
                             Sequencia = 1,
-                            Agrupamento = (byte) EnumBi.Set.Diverso,
-                            Formato = (byte) EnumBi.CampoFormato.Texto,
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Diverso,
+                            Formato = (byte) Enumerador.Bi.FormatacaoCampo.Texto,
                             Agrupar = false,
                             DashboardResultadoCampoGUID = "71776F9F-4470-4210-8FB5-A2AA3C934B5D",
                         },
@@ -1420,8 +1420,8 @@ namespace Repository.Bi
                         {
                             NomeExibir = "Total",
                             Sequencia = 2,
-                            Agrupamento = (byte) EnumBi.Set.Sum,
-                            Formato = (byte) EnumBi.CampoFormato.Moeda2Casas,
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Soma,
+                            Formato = (byte) Enumerador.Bi.FormatacaoCampo.Moeda,
                             Agrupar = true,
                             DashboardResultadoCampoGUID = "6B436B5C-5EBF-4CFE-AA19-7B38AEBC9773",
                         }
@@ -1431,8 +1431,8 @@ namespace Repository.Bi
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "3AAD8C70-3276-438A-AD30-5DB51695BD7F",
-                            PeriodoEscolhido = (byte) EnumBi.PeriodoTipoCampo.Data,
-                            PeriodoTipo = (byte) EnumBi.PeriodoMomentoTipo.Mês,
+                            PeriodoEscolhido = (byte) Enumerador.Bi.DataEscolhido.Dinamico,
+                            PeriodoTipo = (byte) Enumerador.Componente.DataTipo.MesAtual,
                             Sequencia = 1
                         }
                     }
@@ -1447,9 +1447,9 @@ namespace Repository.Bi
                     Left = 25,
                     LarguraMinimo = 250,
                     AlturaMinimo = 300,
-                    Tipo = (byte) EnumBi.ModeloTipo.Grafico,
+                    Tipo = (byte) Enumerador.Bi.ResultadoTipo.Grafico,
                     Cor = "white-bg",
-                    DashboardGraficoTipo = (byte) EnumBi.DashboardGraficoTipoFixo.Torta,
+                    DashboardGraficoTipo = (byte) Enumerador.Bi.EnumBi.DashboardGraficoTipoFixo.Torta,
                     DashboardGraficoID = 101,
                     DashboardTabItemFiltro = new List<DashboardTabItemFiltro>
                     {
@@ -1457,8 +1457,8 @@ namespace Repository.Bi
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "A6E28781-7D4D-46C2-A7D6-95ACAACA287D",
-                            PeriodoEscolhido = (byte) EnumBi.PeriodoTipoCampo.Data,
-                            PeriodoTipo = (byte) EnumBi.PeriodoMomentoTipo.Mês,
+                            PeriodoEscolhido = (byte) Enumerador.Bi.DataEscolhido.Dinamico,
+                            PeriodoTipo = (byte) Enumerador.Componente.DataTipo.MesAtual,
                             Sequencia = 1
                         }
                     },
@@ -1466,15 +1466,15 @@ namespace Repository.Bi
                     {
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Valor1,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Valor,
                             DashboardResultadoCampoGUID = "967D2213-F395-4666-8685-48B506792021",
-                            Agrupamento = (byte) EnumBi.Set.Area
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area
                         },
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Valor2,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Meta,
                             DashboardResultadoCampoGUID = "5A11DFB6-35E5-49BD-93C4-8917E1F66777",
-                            Agrupamento = (byte) EnumBi.Set.Diverso
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Diverso
                         },
                     }
                 },
@@ -1488,17 +1488,17 @@ namespace Repository.Bi
                     Left = 25,
                     LarguraMinimo = 250,
                     AlturaMinimo = 300,
-                    Tipo = (byte) EnumBi.ModeloTipo.Grafico,
+                    Tipo = (byte) Enumerador.Bi.ResultadoTipo.Grafico,
                     Cor = "white-bg",
-                    DashboardGraficoTipo = (byte) EnumBi.DashboardGraficoTipoFixo.BarHorizontal,
+                    DashboardGraficoTipo = (byte) Enumerador.Bi.EnumBi.DashboardGraficoTipoFixo.BarHorizontal,
                     DashboardGraficoID = 4,
                     DashboardTabItemFiltro = new List<DashboardTabItemFiltro>
                     {
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "3AAD8C70-3276-438A-AD30-5DB51695BD7F",
-                            PeriodoEscolhido = (byte) EnumBi.PeriodoTipoCampo.Data,
-                            PeriodoTipo = (byte) EnumBi.PeriodoMomentoTipo.Mês,
+                            PeriodoEscolhido = (byte) Enumerador.Bi.DataEscolhido.Dinamico,
+                            PeriodoTipo = (byte) Enumerador.Componente.DataTipo.MesAtual,
                             Sequencia = 1
                         }
                     },
@@ -1506,15 +1506,15 @@ namespace Repository.Bi
                     {
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Valor1,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Valor,
                             DashboardResultadoCampoGUID = "6B436B5C-5EBF-4CFE-AA19-7B38AEBC9773",
-                            Agrupamento = (byte) EnumBi.Set.Area
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area
                         },
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Valor2,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Meta,
                             DashboardResultadoCampoGUID = "E89B572A-BDCB-49A3-9EA3-B3D42990ADDE",
-                            Agrupamento = (byte) EnumBi.Set.Diverso
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Diverso
                         },
                     }
                 },
@@ -1528,29 +1528,29 @@ namespace Repository.Bi
                     Left = 25,
                     LarguraMinimo = 250,
                     AlturaMinimo = 130,
-                    Tipo = (byte) EnumBi.ModeloTipo.Cartao,
+                    Tipo = (byte) Enumerador.Bi.ResultadoTipo.Cartao,
                     Cor = "navy-bg",
                     DashboardTabItemFiltro = new List<DashboardTabItemFiltro>
                     {
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "3AAD8C70-3276-438A-AD30-5DB51695BD7F",
-                            PeriodoEscolhido = (byte) EnumBi.PeriodoTipoCampo.Data,
-                            PeriodoTipo = (byte) EnumBi.PeriodoMomentoTipo.Dia,
+                            PeriodoEscolhido = (byte) Enumerador.Bi.DataEscolhido.Dinamico,
+                            PeriodoTipo = (byte) Enumerador.Componente.DataTipo.Hoje,
                             Sequencia = 1
                         },
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "8B5A31D3-C7EC-4C73-BCEA-AB2C5B5B7C1B",
                             Texto = "Encomenda,",
-                            DropDown = ((byte)Modelos.Params.PedidoTipo.Encomenda).ToString(),
+                            DropDown = ((byte)Enumerador.Movimentacao.VendaModalidade.Encomenda).ToString(),
                             Sequencia = 2
                         },
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "F9818015-4D4E-4A14-B001-31AB04CFC9E3",
                             Texto = "Aberta,",
-                            DropDown = ((byte)Modelos.Params.PedidoEncomenda.Aberta).ToString(),
+                            DropDown = ((byte)Enumerador.Movimentacao.VendaSituacao.Aberta).ToString(),
                             Sequencia = 3
                         }
                     },
@@ -1558,15 +1558,15 @@ namespace Repository.Bi
                     {
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Titulo,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Argumento,
                             DashboardResultadoCampoGUID = "",
-                            Agrupamento = (byte) EnumBi.Set.Area,
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area,
                         },
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Valor1,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Valor,
                             DashboardResultadoCampoGUID = "6B436B5C-5EBF-4CFE-AA19-7B38AEBC9773",
-                            Agrupamento = (byte) EnumBi.Set.Area
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area
                         },
                     }
                 },
@@ -1580,29 +1580,29 @@ namespace Repository.Bi
                     Left = 25,
                     LarguraMinimo = 250,
                     AlturaMinimo = 130,
-                    Tipo = (byte) EnumBi.ModeloTipo.Cartao,
+                    Tipo = (byte) Enumerador.Bi.ResultadoTipo.Cartao,
                     Cor = "navy-bg",
                     DashboardTabItemFiltro = new List<DashboardTabItemFiltro>
                     {
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "3AAD8C70-3276-438A-AD30-5DB51695BD7F",
-                            PeriodoEscolhido = (byte) EnumBi.PeriodoTipoCampo.Data,
-                            PeriodoTipo = (byte) EnumBi.PeriodoMomentoTipo.Mês,
+                            PeriodoEscolhido = (byte) Enumerador.Bi.DataEscolhido.Dinamico,
+                            PeriodoTipo = (byte) Enumerador.Componente.DataTipo.MesAtual,
                             Sequencia = 1
                         },
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "F9818015-4D4E-4A14-B001-31AB04CFC9E3",
                             Texto = "Cancelada,",
-                            DropDown = ((byte)Modelos.Params.PedidoEncomenda.Cancelada).ToString(),
+                            DropDown = ((byte)Enumerador.Movimentacao.VendaSituacao.Cancelada).ToString(),
                             Sequencia = 2
                         },
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "8B5A31D3-C7EC-4C73-BCEA-AB2C5B5B7C1B",
                             Texto = "Encomenda,",
-                            DropDown = ((byte)Modelos.Params.PedidoTipo.Encomenda).ToString(),
+                            DropDown = ((byte)Enumerador.Movimentacao.VendaModalidade.Encomenda).ToString(),
                             Sequencia = 3
                         }
                     },
@@ -1610,15 +1610,15 @@ namespace Repository.Bi
                     {
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Titulo,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Argumento,
                             DashboardResultadoCampoGUID = "",
-                            Agrupamento = (byte) EnumBi.Set.Area,
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area,
                         },
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Valor1,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Valor,
                             DashboardResultadoCampoGUID = "6B436B5C-5EBF-4CFE-AA19-7B38AEBC9773",
-                            Agrupamento = (byte) EnumBi.Set.Area
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area
                         },
                     }
                 },
@@ -1632,29 +1632,29 @@ namespace Repository.Bi
                     Left = 25,
                     LarguraMinimo = 250,
                     AlturaMinimo = 130,
-                    Tipo = (byte) EnumBi.ModeloTipo.Cartao,
+                    Tipo = (byte) Enumerador.Bi.ResultadoTipo.Cartao,
                     Cor = "white-bg",
                     DashboardTabItemFiltro = new List<DashboardTabItemFiltro>
                     {
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "3AAD8C70-3276-438A-AD30-5DB51695BD7F",
-                            PeriodoEscolhido = (byte) EnumBi.PeriodoTipoCampo.Data,
-                            PeriodoTipo = (byte) EnumBi.PeriodoMomentoTipo.Mês,
+                            PeriodoEscolhido = (byte) Enumerador.Bi.DataEscolhido.Dinamico,
+                            PeriodoTipo = (byte) Enumerador.Componente.DataTipo.MesAtual,
                             Sequencia = 1
                         },
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "F9818015-4D4E-4A14-B001-31AB04CFC9E3",
                             Texto = "Estornada,",
-                            DropDown = ((byte)Modelos.Params.PedidoEncomenda.Estornada).ToString(),
+                            DropDown = ((byte)Enumerador.Movimentacao.VendaSituacao.Estornada).ToString(),
                             Sequencia = 2
                         },
                         new DashboardTabItemFiltro()
                         {
                             DashboardResultadoFiltroGUID = "8B5A31D3-C7EC-4C73-BCEA-AB2C5B5B7C1B",
                             Texto = "Encomenda,",
-                            DropDown = ((byte)Modelos.Params.PedidoTipo.Encomenda).ToString(),
+                            DropDown = ((byte)Enumerador.Movimentacao.VendaModalidade.Encomenda).ToString(),
                             Sequencia = 3
                         },
                     },
@@ -1662,15 +1662,15 @@ namespace Repository.Bi
                     {
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Titulo,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Argumento,
                             DashboardResultadoCampoGUID = "",
-                            Agrupamento = (byte) EnumBi.Set.Area,
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area,
                         },
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Valor1,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Valor,
                             DashboardResultadoCampoGUID = "6B436B5C-5EBF-4CFE-AA19-7B38AEBC9773",
-                            Agrupamento = (byte) EnumBi.Set.Area
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area
                         },
                     }
                 },
@@ -1684,7 +1684,7 @@ namespace Repository.Bi
                     Left = 25,
                     LarguraMinimo = 250,
                     AlturaMinimo = 300,
-                    Tipo = (byte) EnumBi.ModeloTipo.Cartao,
+                    Tipo = (byte) Enumerador.Bi.ResultadoTipo.Cartao,
                     Cor = "white-bg",
                     DashboardTabItemFiltro = new List<DashboardTabItemFiltro>
                     {
@@ -1693,8 +1693,8 @@ namespace Repository.Bi
                             // This filter reuses the date filter GUID for the closed-cash status,
                             // so both entries resolve to the same DashboardResultadoFiltro row.
                             DashboardResultadoFiltroGUID = "3AAD8C70-3276-438A-AD30-5DB51695BD7F",
-                            PeriodoEscolhido = (byte) EnumBi.PeriodoTipoCampo.Data,
-                            PeriodoTipo = (byte) EnumBi.PeriodoMomentoTipo.Dia,
+                            PeriodoEscolhido = (byte) Enumerador.Bi.DataEscolhido.Dinamico,
+                            PeriodoTipo = (byte) Enumerador.Componente.DataTipo.Hoje,
                             Sequencia = 1
                         },
                         new DashboardTabItemFiltro()
@@ -1702,22 +1702,22 @@ namespace Repository.Bi
                             DashboardResultadoFiltroGUID = "3AAD8C70-3276-438A-AD30-5DB51695BD7F",
                             Texto = "Encerrada,",
                             Sequencia = 2,
-                            DropDown = ((byte)Modelos.Params.CaixaStatus.Encerrado).ToString()
+                            DropDown = ((byte)Enumerador.Movimentacao.CaixaSituacao.Encerrado).ToString()
                         }
                     },
                     DashboardTabItemModelo = new List<DashboardTabItemModelo>
                     {
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Valor1,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Valor,
                             DashboardResultadoCampoGUID = "ECB40143-7D5F-48D4-8691-273C2DAF0804",
-                            Agrupamento = (byte) EnumBi.Set.Area
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Area
                         },
                         new DashboardTabItemModelo()
                         {
-                            Tipo = (byte) EnumBi.ModeloPosicao.Valor2,
+                            Tipo = (byte) Enumerador.Bi.DashboardTabItemModeloTipo.Meta,
                             DashboardResultadoCampoGUID = "52431A59-7247-48F8-ADBC-4BE559B9B9F3",
-                            Agrupamento = (byte) EnumBi.Set.Diverso
+                            Agrupamento = (byte) Enumerador.Bi.TipoCampoAgrupar.Diverso
                         },
                     }
                 },
@@ -1740,7 +1740,7 @@ namespace Repository.Bi
             try
             {
                 DashboardTabItem dashboardModelo = new DashboardTabItem();
-                if(modulo == (byte)Modulo.Movimentacao)
+                if(modulo == (byte)Enumerador.dbo.ModuloID.Movimentacao)
                 {
                     // GetModeloMovimentacao builds a new list on every call, so changing the
                     // returned item here does not alter the catalogue for later calls.

@@ -563,7 +563,7 @@ namespace Repository.Bi
                                     campoCalculo.Sequencia = itemCalculo.Sequencia;
                                     campoCalculo.DashboardResultadoCampoID = itemCalculo.DashboardResultadoCampoID ?? null;
 
-                                    if (itemCalculo.Tipo == (byte)TipoCampoCalculo.Resultado)
+                                    if (itemCalculo.Tipo == (byte)Enumerador.Bi.TipoCampoCalculo.Resultado)
                                     {
                                         if (itemCalculo.DashboardResultadoCampoID == null)
                                         {
@@ -571,7 +571,7 @@ namespace Repository.Bi
                                         }
                                     }
 
-                                    if (itemCalculo.Tipo == (byte)TipoCampoCalculo.Digitado)
+                                    if (itemCalculo.Tipo == (byte)Enumerador.Bi.TipoCampoCalculo.Digitado)
                                     {
                                         if (string.IsNullOrEmpty(itemCalculo.Valor))
                                         {
@@ -706,7 +706,7 @@ namespace Repository.Bi
                                     campoCalculo.Valor = itemCalculo.Valor;
                                     campoCalculo.DashboardResultadoCampoID = itemCalculo.DashboardResultadoCampoID ?? null;
 
-                                    if (itemCalculo.Tipo == (byte)TipoCampoCalculo.Resultado)
+                                    if (itemCalculo.Tipo == (byte)Enumerador.Bi.TipoCampoCalculo.Resultado)
                                     {
                                         if (itemCalculo.DashboardResultadoCampoID == null)
                                         {
@@ -714,7 +714,7 @@ namespace Repository.Bi
                                         }
                                     }
 
-                                    if (itemCalculo.Tipo == (byte)TipoCampoCalculo.Digitado)
+                                    if (itemCalculo.Tipo == (byte)Enumerador.Bi.TipoCampoCalculo.Digitado)
                                     {
                                         if (string.IsNullOrEmpty(itemCalculo.Valor))
                                         {
@@ -949,7 +949,7 @@ namespace Repository.Bi
                         string condicao = Condicao.GetFiltroCondicao(filtro.TipoFiltro);
 
                         string valor = string.Format(" {0} {1} ({2})", filtro.DashboardResultadoFiltro.Nome, condicao, filtro.DropDown);
-                        if(filtro.TipoFiltro == (byte)TipoFiltro.Semelhante)
+                        if(filtro.TipoFiltro == (byte)Enumerador.Bi.TipoFiltro.Semelhante)
                         {
                             valor = string.Format("{0} IS NULL OR {0} {1} ({2})", filtro.DashboardResultadoFiltro.Nome, condicao, filtro.DropDown);
                         }
@@ -970,11 +970,11 @@ namespace Repository.Bi
                         string condicao = Condicao.GetFiltroCondicao(filtro.TipoFiltro);
 
                         string valor = "";
-                        if (filtro.TipoFiltro == (byte)TipoFiltro.IsNull)
+                        if (filtro.TipoFiltro == (byte)Enumerador.Bi.TipoFiltro.IsNull)
                         {
                             valor = string.Format(" {0} {1} ", filtro.DashboardResultadoFiltro.Nome, condicao);
                         }
-                        else if (filtro.TipoFiltro == (byte)TipoFiltro.IsNotNull)
+                        else if (filtro.TipoFiltro == (byte)Enumerador.Bi.TipoFiltro.IsNotNull)
                         {
                             valor = string.Format("NOT {0} {1} ", filtro.DashboardResultadoFiltro.Nome, condicao);
                         }
@@ -1002,11 +1002,11 @@ namespace Repository.Bi
                     {
                         if (!string.IsNullOrEmpty(sqlWhere))
                         {
-                            if (filtro.TipoCondicao == (byte)TipoCondicaoFiltro.E)
+                            if (filtro.TipoCondicao == (byte)Enumerador.Bi.TipoCondicao.E)
                             {
                                 sqlWhere += " AND ";
                             }
-                            else if (filtro.TipoCondicao == (byte)TipoCondicaoFiltro.OU)
+                            else if (filtro.TipoCondicao == (byte)Enumerador.Bi.TipoCondicao.Ou)
                             {
                                 sqlWhere += " OR ";
                             }
@@ -1058,7 +1058,7 @@ namespace Repository.Bi
                         campoVm.CampoID = campo.ID;
                         campoVm.Display = campoDisplay;
                         campoVm.FieldName = campoNome;
-                        if (entity.Tipo == (byte)TipoDashboard.DataGrid)
+                        if (entity.Tipo == (byte)Enumerador.Bi.ResultadoTipo.Tabela)
                         {
                             campoVm.Nome = campo.DashboardResultadoCampo.NomeExibir;
                         }
@@ -1079,7 +1079,7 @@ namespace Repository.Bi
 
                             campoVm.CalculavelFormula = GetCalculo(campo.DashboardTabItemCalculo.ToList(), dataInicio, dataFim, false);
                             campoVm.Calculavel = true;
-                            if (!campo.DashboardTabItemCalculo.Any(a => a.Tipo == (byte)TipoCampoCalculo.Resultado && a.ModeloAgrupamento != 5))
+                            if (!campo.DashboardTabItemCalculo.Any(a => a.Tipo == (byte)Enumerador.Bi.TipoCampoCalculo.Resultado && a.ModeloAgrupamento != 5))
                             {
                                 foreach (CamposViewModel campoCalculo in camposCalculo)
                                 {
@@ -1128,7 +1128,7 @@ namespace Repository.Bi
 
                                 campos.Add(campoVm);
 
-                                if (entity.Tipo == (byte)TipoDashboard.Pivot || entity.Tipo == (byte)TipoDashboard.DataGrid || entity.Tipo == (byte)TipoDashboard.ListBox)
+                                if (entity.Tipo == (byte)Enumerador.Bi.ResultadoTipo.Pivot || entity.Tipo == (byte)Enumerador.Bi.ResultadoTipo.Tabela || entity.Tipo == (byte)Enumerador.Bi.ResultadoTipo.ListBox)
                                 {
                                     var campoVmPivot = new CamposViewModel();
                                     campoVmPivot.CampoID = campo.ID;
@@ -1190,7 +1190,7 @@ namespace Repository.Bi
 
                         campos.Add(campoVm);
 
-                        if (entity.Tipo == (byte)TipoDashboard.Pivot || entity.Tipo == (byte)TipoDashboard.DataGrid || entity.Tipo == (byte)TipoDashboard.ListBox)
+                        if (entity.Tipo == (byte)Enumerador.Bi.ResultadoTipo.Pivot || entity.Tipo == (byte)Enumerador.Bi.ResultadoTipo.Tabela || entity.Tipo == (byte)Enumerador.Bi.ResultadoTipo.ListBox)
                         {
                             var campoVmPivot = new CamposViewModel();
                             campoVmPivot.CampoID = campo.ID;
@@ -1216,19 +1216,19 @@ namespace Repository.Bi
 
                 if (entity.DashboardResultado != null)
                 {
-                    if (entity.DashboardResultado.Retorno == (byte)TipoDadosCampo.Texto)
+                    if (entity.DashboardResultado.Retorno == (byte)Enumerador.Bi.TipoDadosCampo.Texto)
                     {
                         CreateAutoImplementedProperty(builder, "", typeof(string));
                     }
-                    else if (entity.DashboardResultado.Retorno == (byte)TipoDadosCampo.Data)
+                    else if (entity.DashboardResultado.Retorno == (byte)Enumerador.Bi.TipoDadosCampo.Data)
                     {
                         CreateAutoImplementedProperty(builder, "", typeof(DateTime));
                     }
-                    else if (entity.DashboardResultado.Retorno == (byte)TipoDadosCampo.Decimal)
+                    else if (entity.DashboardResultado.Retorno == (byte)Enumerador.Bi.TipoDadosCampo.Decimal)
                     {
                         CreateAutoImplementedProperty(builder, "", typeof(decimal));
                     }
-                    else if (entity.DashboardResultado.Retorno == (byte)TipoDadosCampo.Inteiro)
+                    else if (entity.DashboardResultado.Retorno == (byte)Enumerador.Bi.TipoDadosCampo.Inteiro)
                     {
                         CreateAutoImplementedProperty(builder, "", typeof(long));
                     }
@@ -1316,7 +1316,7 @@ namespace Repository.Bi
                         //substituir as constantes
                         LimpaConstantesSQL(ref sql3);
 
-                        if (modelo.Tipo == (byte)Models.Bi.TipoModelo.Valor)
+                        if (modelo.Tipo == (byte)Enumerador.Bi.DashboardTabItemModeloTipo.Valor)
                         {
                             if (modelo.Agrupamento == 1)
                             {
@@ -1338,7 +1338,7 @@ namespace Repository.Bi
                             }
 
                         }
-                        else if (modelo.Tipo == (byte)Models.Bi.TipoModelo.MetaAnterior)
+                        else if (modelo.Tipo == (byte)Enumerador.Bi.DashboardTabItemModeloTipo.Meta)
                         {
                             if (modelo.Agrupamento == 1)
                             {
@@ -1623,14 +1623,14 @@ namespace Repository.Bi
 
                     foreach (DashboardTabItemModelo modelo in entity.DashboardTabItemModelo)
                     {
-                        if (modelo.Tipo == (byte)Models.Bi.TipoModelo.Referencia)
+                        if (modelo.Tipo == (byte)Enumerador.Bi.DashboardTabItemModeloTipo.Argumento)
                         {
-                            if (modelo.DashboardResultadoCampo.Tipo == (byte)TipoDadosCampo.Data || modelo.DashboardResultadoCampo.Tipo == (byte)TipoDadosCampo.DataTime)
+                            if (modelo.DashboardResultadoCampo.Tipo == (byte)Enumerador.Bi.TipoDadosCampo.Data || modelo.DashboardResultadoCampo.Tipo == (byte)Enumerador.Bi.TipoDadosCampo.DataTime)
                             {
                                 carregarGroupBy = GetAgregacaoData(modelo.Agrupamento, modelo.DashboardResultadoCampo.Nome, false);
                                 chartPossoAgruparItem = false;
                             }
-                            else if (modelo.DashboardResultadoCampo.Tipo == (byte)TipoDadosCampo.Decimal)
+                            else if (modelo.DashboardResultadoCampo.Tipo == (byte)Enumerador.Bi.TipoDadosCampo.Decimal)
                             {
                                 carregarGroupBy = GetAgregacaoValor(modelo.Agrupamento, modelo.DashboardResultadoCampo.Nome, false);
                             }
@@ -1647,14 +1647,14 @@ namespace Repository.Bi
                             tipoSegundoCampo = modelo.DashboardResultadoCampo.Tipo;
                             enumeradorSQLArgumento = modelo.DashboardResultadoCampo.NomeParametro;
                         }
-                        else if (modelo.Tipo == (byte)Models.Bi.TipoModelo.Valor)
+                        else if (modelo.Tipo == (byte)Enumerador.Bi.DashboardTabItemModeloTipo.Valor)
                         {
                             string referenciaSql = "";
-                            if (modelo.DashboardResultadoCampo.Tipo == (byte)TipoDadosCampo.Data || modelo.DashboardResultadoCampo.Tipo == (byte)TipoDadosCampo.DataTime)
+                            if (modelo.DashboardResultadoCampo.Tipo == (byte)Enumerador.Bi.TipoDadosCampo.Data || modelo.DashboardResultadoCampo.Tipo == (byte)Enumerador.Bi.TipoDadosCampo.DataTime)
                             {
                                 referenciaSql = GetAgregacaoData(modelo.Agrupamento, modelo.DashboardResultadoCampo.Nome, false);
                             }
-                            else if (modelo.DashboardResultadoCampo.Tipo == (byte)TipoDadosCampo.Decimal || modelo.DashboardResultadoCampo.Tipo == (byte)TipoDadosCampo.Inteiro || modelo.DashboardResultadoCampo.Tipo == (byte)TipoDadosCampo.InteiroPequeno || modelo.DashboardResultadoCampo.Tipo == (byte)TipoDadosCampo.Inteiro3 || modelo.DashboardResultadoCampo.Tipo == (byte)TipoDadosCampo.Inteiro2)
+                            else if (modelo.DashboardResultadoCampo.Tipo == (byte)Enumerador.Bi.TipoDadosCampo.Decimal || modelo.DashboardResultadoCampo.Tipo == (byte)Enumerador.Bi.TipoDadosCampo.Inteiro || modelo.DashboardResultadoCampo.Tipo == (byte)Enumerador.Bi.TipoDadosCampo.InteiroPequeno || modelo.DashboardResultadoCampo.Tipo == (byte)Enumerador.Bi.TipoDadosCampo.Inteiro3 || modelo.DashboardResultadoCampo.Tipo == (byte)Enumerador.Bi.TipoDadosCampo.Inteiro2)
                             {
                                 referenciaSql = GetAgregacaoValor(modelo.Agrupamento, modelo.DashboardResultadoCampo.Nome, false, "", modelo.DashboardResultadoCampo.Tipo);
                             }
@@ -1678,13 +1678,13 @@ namespace Repository.Bi
 
                             campos.Add(graficoCampo);
                         }
-                        else if (modelo.Tipo == (byte)Models.Bi.TipoModelo.Categoria && modelo.DashboardResultadoCampo != null)
+                        else if (modelo.Tipo == (byte)Enumerador.Bi.DashboardTabItemModeloTipo.Categoria && modelo.DashboardResultadoCampo != null)
                         {
-                            if (modelo.DashboardResultadoCampo.Tipo == (byte)TipoDadosCampo.Data || modelo.DashboardResultadoCampo.Tipo == (byte)TipoDadosCampo.DataTime)
+                            if (modelo.DashboardResultadoCampo.Tipo == (byte)Enumerador.Bi.TipoDadosCampo.Data || modelo.DashboardResultadoCampo.Tipo == (byte)Enumerador.Bi.TipoDadosCampo.DataTime)
                             {
                                 chartCampoData = GetAgregacaoData(modelo.Agrupamento, modelo.DashboardResultadoCampo.Nome, false);
                             }
-                            else if (modelo.DashboardResultadoCampo.Tipo == (byte)TipoDadosCampo.Decimal || modelo.DashboardResultadoCampo.Tipo == (byte)TipoDadosCampo.Inteiro || modelo.DashboardResultadoCampo.Tipo == (byte)TipoDadosCampo.InteiroPequeno || modelo.DashboardResultadoCampo.Tipo == (byte)TipoDadosCampo.Inteiro3 || modelo.DashboardResultadoCampo.Tipo == (byte)TipoDadosCampo.Inteiro2)
+                            else if (modelo.DashboardResultadoCampo.Tipo == (byte)Enumerador.Bi.TipoDadosCampo.Decimal || modelo.DashboardResultadoCampo.Tipo == (byte)Enumerador.Bi.TipoDadosCampo.Inteiro || modelo.DashboardResultadoCampo.Tipo == (byte)Enumerador.Bi.TipoDadosCampo.InteiroPequeno || modelo.DashboardResultadoCampo.Tipo == (byte)Enumerador.Bi.TipoDadosCampo.Inteiro3 || modelo.DashboardResultadoCampo.Tipo == (byte)Enumerador.Bi.TipoDadosCampo.Inteiro2)
                             {
                                 chartCampoData = GetAgregacaoValor(modelo.Agrupamento, modelo.DashboardResultadoCampo.Nome, false, "", modelo.DashboardResultadoCampo.Tipo);
                             }
@@ -1726,7 +1726,7 @@ namespace Repository.Bi
 
                     //order
                     string nomeGrafico = "Nome";
-                    if (tipoSegundoCampo == (byte)TipoDadosCampo.Enumerador)
+                    if (tipoSegundoCampo == (byte)Enumerador.Bi.TipoDadosCampo.Enumerador)
                     {
                         nomeGrafico = "TipoByte";
                     }
@@ -1809,7 +1809,7 @@ namespace Repository.Bi
                     {
                         if (item.DashboardResultadoCampo != null)
                         {
-                            if (item.DashboardResultadoCampo.Tipo == (byte)TipoDadosCampo.Data || item.DashboardResultadoCampo.Tipo == (byte)TipoDadosCampo.DataTime)
+                            if (item.DashboardResultadoCampo.Tipo == (byte)Enumerador.Bi.TipoDadosCampo.Data || item.DashboardResultadoCampo.Tipo == (byte)Enumerador.Bi.TipoDadosCampo.DataTime)
                             {
                                 if (item.Agrupamento == 5)
                                 {
@@ -1845,7 +1845,7 @@ namespace Repository.Bi
                                     }
                                 }
                             }
-                            else if (item.DashboardResultadoCampo.Tipo == (byte)TipoDadosCampo.Enumerador)
+                            else if (item.DashboardResultadoCampo.Tipo == (byte)Enumerador.Bi.TipoDadosCampo.Enumerador)
                             {
                                 lista.ForEach(x => { x.Nome = EnumeradorDinamicoViewModel.Valor(item.DashboardResultadoCampo.NomeParametro, x.TipoByte); });
                             }
@@ -1853,7 +1853,7 @@ namespace Repository.Bi
                     }
 
                     //enumerador no segundo parametro
-                    if (tipoSegundoCampo == (byte)TipoDadosCampo.Enumerador && !enumeradorSQLArgumento.ToUpper().Contains("SELECT"))
+                    if (tipoSegundoCampo == (byte)Enumerador.Bi.TipoDadosCampo.Enumerador && !enumeradorSQLArgumento.ToUpper().Contains("SELECT"))
                     {
                         lista.ForEach(x => { x.Nome = EnumeradorDinamicoViewModel.Valor(enumeradorSQLArgumento, x.TipoByte); });
                     }
@@ -1864,7 +1864,7 @@ namespace Repository.Bi
                 else if (entity.Tipo == 2 || entity.Tipo == 5 || entity.Tipo == 6)
                 {
                     //join
-                    if (entity.DashboardResultado.Tipo == (byte)TipoDashboardResultado.SelectPersonalizado)
+                    if (entity.DashboardResultado.Tipo == (byte)Enumerador.Bi.DashboardResultadoTipo.SelectPersonalizado)
                     {
                         if (string.IsNullOrEmpty(campoBackup))
                         {
@@ -1933,7 +1933,7 @@ namespace Repository.Bi
                             }
                         }
                     }
-                    else if (entity.DashboardResultado.Tipo == (byte)TipoDashboardResultado.DoisPeriodos)
+                    else if (entity.DashboardResultado.Tipo == (byte)Enumerador.Bi.DashboardResultadoTipo.Comparativo)
                     {
                         sql = sql.Replace(SQL_WHERE_FILTRO1, sqlWhereFiltro1);
                         sql = sql.Replace(SQL_WHERE_FILTRO2, sqlWhereFiltro2);
@@ -1979,7 +1979,7 @@ namespace Repository.Bi
                                     formuCal = formuCal.Replace(nomeCampoAux, resultado.ToString());
                                 }
 
-                                d[campoNome] = Moeda.Evaluate(formuCal);
+                                d[campoNome] = Texto.CalculoFormula(formuCal);
                             }
                             else
                             {
@@ -2006,7 +2006,7 @@ namespace Repository.Bi
                                         var campoAux = GetCampo(campoEntity, "") + "Cor";
                                     }
 
-                                    if (campoEntity.DashboardResultadoCampo.Tipo == (byte)TipoDadosCampo.Decimal)
+                                    if (campoEntity.DashboardResultadoCampo.Tipo == (byte)Enumerador.Bi.TipoDadosCampo.Decimal)
                                     {
                                         d[campoNome] = Convert.ToDecimal(dado.GetType().GetProperty(campo.FieldName).GetValue(dado, null));
                                     }
@@ -2102,12 +2102,12 @@ namespace Repository.Bi
             }
 
 
-            if (tipoDado == (byte)TipoDadosCampo.Decimal)
+            if (tipoDado == (byte)Enumerador.Bi.TipoDadosCampo.Decimal)
             {
                 valorDecimal = Convert.ToDecimal(item.GetType().GetProperty(campo).GetValue(item, null));
 
                 //se for grid não coloca o asterisco para maximizar o tamanho do campo
-                if (tabItem.Tipo != (byte)TipoDashboard.DataGrid)
+                if (tabItem.Tipo != (byte)Enumerador.Bi.ResultadoTipo.Tabela)
                 {
                     IDictionary<string, object> d = expando as IDictionary<string, object>;
                     string campoAdicionar = campo + "SemFormatacao";
@@ -2115,11 +2115,11 @@ namespace Repository.Bi
                     objetos.Add(expando);
                 }
 
-                if (campoTabela.Formato == (byte)FormatacaoCampo.Moeda)
+                if (campoTabela.Formato == (byte)Enumerador.Bi.FormatacaoCampo.Moeda)
                 {
                     return "R$ " + valorDecimal.ToString("N");
                 }
-                else if (campoTabela.Formato == (byte)FormatacaoCampo.Porcentagem)
+                else if (campoTabela.Formato == (byte)Enumerador.Bi.FormatacaoCampo.Porcentagem)
                 {
                     return valorDecimal.ToString("N") + " %";
                 }
@@ -2128,12 +2128,12 @@ namespace Repository.Bi
                     return valorDecimal.ToString("N");
                 }
             }
-            else if (tipoDado == (byte)TipoDadosCampo.Data || tipoDado == (byte)TipoDadosCampo.DataTime)
+            else if (tipoDado == (byte)Enumerador.Bi.TipoDadosCampo.Data || tipoDado == (byte)Enumerador.Bi.TipoDadosCampo.DataTime)
             {
                 DateTime a = Convert.ToDateTime(item.GetType().GetProperty(campo).GetValue(item, null));
                 return GetDataFormato(a, campoTabela.Formato);
             }
-            else if (tipoDado == (byte)TipoDadosCampo.Hora)
+            else if (tipoDado == (byte)Enumerador.Bi.TipoDadosCampo.Hora)
             {
                 var valor = item.GetType().GetProperty(campo).GetValue(item);
                 if (valor == null)
@@ -2144,7 +2144,7 @@ namespace Repository.Bi
                 string hora = TimeSpan.Parse(valor.ToString()).ToString(@"hh\:mm");
                 return hora;
             }
-            else if (tipoDado == (byte)TipoDadosCampo.Booleano)
+            else if (tipoDado == (byte)Enumerador.Bi.TipoDadosCampo.Booleano)
             {
                 var valor = Convert.ToBoolean(item.GetType().GetProperty(campo).GetValue(item, null));
                 if (!valor)
@@ -2156,7 +2156,7 @@ namespace Repository.Bi
                     return "Sim";
                 }
             }
-            else if (tipoDado == (byte)TipoDadosCampo.Enumerador)
+            else if (tipoDado == (byte)Enumerador.Bi.TipoDadosCampo.Enumerador)
             {
                 object valorDado = null;
                 if (item.GetType().GetProperty(campo).GetValue(item, null) != null)
@@ -2166,7 +2166,7 @@ namespace Repository.Bi
 
                 return EnumeradorDinamicoViewModel.Valor(campoTabela.DashboardResultadoCampo.NomeParametro, valorDado);
             }
-            else if (tipoDado == (byte)TipoDadosCampo.EnumeradorInteiro)
+            else if (tipoDado == (byte)Enumerador.Bi.TipoDadosCampo.EnumeradorInteiro)
             {
                 short valorDado = Convert.ToInt16(item.GetType().GetProperty(campo).GetValue(item, null));
                 return EnumeradorDinamicoViewModel.Valor(campoTabela.DashboardResultadoCampo.NomeParametro, valorDado);
@@ -2197,11 +2197,11 @@ namespace Repository.Bi
             }
 
             string titulo = "";
-            if (campoBusca.DashboardResultadoCampo.Tipo == (byte)TipoDadosCampo.Decimal)
+            if (campoBusca.DashboardResultadoCampo.Tipo == (byte)Enumerador.Bi.TipoDadosCampo.Decimal)
             {
                 titulo = Convert.ToDecimal(item.GetType().GetProperty(campoBusca.DashboardResultadoCampo.Nome).GetValue(item, null)).ToString("N");
             }
-            else if (campoBusca.DashboardResultadoCampo.Tipo == (byte)TipoDadosCampo.Data)
+            else if (campoBusca.DashboardResultadoCampo.Tipo == (byte)Enumerador.Bi.TipoDadosCampo.Data)
             {
                 titulo = Convert.ToDateTime(item.GetType().GetProperty(campoBusca.DashboardResultadoCampo.Nome).GetValue(item, null)).ToString("dd/MM/yyyy");
             }
@@ -2228,28 +2228,28 @@ namespace Repository.Bi
                 try
                 {
                     var tipoDado = alerta.DashboardResultadoCampo.Tipo;
-                    if (tipoDado == (byte)TipoDadosCampo.Decimal)
+                    if (tipoDado == (byte)Enumerador.Bi.TipoDadosCampo.Decimal)
                     {
-                        if (alerta.Tipo == (byte)TipoAlertaDashboard.Coluna || alerta.Tipo == (byte)TipoAlertaDashboard.Linha || alerta.Tipo == (byte)TipoAlertaDashboard.Texto)
+                        if (alerta.Tipo == (byte)Enumerador.Bi.DashboardTabItemAlertaTipo.Etiqueta || alerta.Tipo == (byte)Enumerador.Bi.DashboardTabItemAlertaTipo.ColorirCorFundo || alerta.Tipo == (byte)Enumerador.Bi.DashboardTabItemAlertaTipo.ColorirCorTexto)
                         {
                             var campoAux = alerta.DashboardResultadoCampo.Nome.Replace(".", "_");
                             var valorPrecisa = Convert.ToDecimal(item.GetType().GetProperty(campoAux).GetValue(item, null));
                             var valorInicio = Convert.ToDecimal(alerta.ValorInicio);
                             var valorFim = Convert.ToDecimal(alerta.ValorFim);
 
-                            if (alerta.RegraInicio == (byte)TipoAlertaDashboardRegraInicio.Igual && valorPrecisa == valorInicio)
+                            if (alerta.RegraInicio == (byte)Enumerador.Bi.DashboardTabItemAlertaRegraInicio.E && valorPrecisa == valorInicio)
                             {
                                 alertado = true;
                             }
-                            else if (alerta.RegraInicio == (byte)TipoAlertaDashboardRegraInicio.Menor && valorPrecisa < 0)
+                            else if (alerta.RegraInicio == (byte)Enumerador.Bi.DashboardTabItemAlertaRegraInicio.ENegativo && valorPrecisa < 0)
                             {
                                 alertado = true;
                             }
-                            else if (alerta.RegraInicio == (byte)TipoAlertaDashboardRegraInicio.Maior && valorPrecisa > valorInicio)
+                            else if (alerta.RegraInicio == (byte)Enumerador.Bi.DashboardTabItemAlertaRegraInicio.EMaiorQue && valorPrecisa > valorInicio)
                             {
                                 alertado = true;
                             }
-                            else if (alerta.RegraInicio == (byte)TipoAlertaDashboardRegraInicio.MaiorIgual && valorPrecisa >= valorInicio)
+                            else if (alerta.RegraInicio == (byte)Enumerador.Bi.DashboardTabItemAlertaRegraInicio.EMaiorQueOuIgualA && valorPrecisa >= valorInicio)
                             {
                                 alertado = true;
                             }
@@ -2260,13 +2260,13 @@ namespace Repository.Bi
                             }
 
 
-                            if (alerta.RegraInicio != (byte)TipoAlertaDashboardRegraInicio.Menor && alerta.RegraFim != (byte)TipoAlertaDashboardRegraFim.Sempre)
+                            if (alerta.RegraInicio != (byte)Enumerador.Bi.DashboardTabItemAlertaRegraInicio.ENegativo && alerta.RegraFim != (byte)Enumerador.Bi.DashboardTabItemAlertaRegraFim.Infinito)
                             {
-                                if (alerta.RegraFim == (byte)TipoAlertaDashboardRegraFim.Menor && valorPrecisa < valorFim)
+                                if (alerta.RegraFim == (byte)Enumerador.Bi.DashboardTabItemAlertaRegraFim.EMenorQue && valorPrecisa < valorFim)
                                 {
                                     alertado = true;
                                 }
-                                else if (alerta.RegraFim == (byte)TipoAlertaDashboardRegraFim.MenorIgual && valorPrecisa <= valorFim)
+                                else if (alerta.RegraFim == (byte)Enumerador.Bi.DashboardTabItemAlertaRegraFim.EMenorQueOuIgualA && valorPrecisa <= valorFim)
                                 {
                                     alertado = true;
                                 }
@@ -2300,19 +2300,19 @@ namespace Repository.Bi
                 var campoLinhaT = "{{row.entity." + retorno.ColunaCor + "}}";
                 var campoTitulo = "{{row.entity." + campo + "}}";
                 string celula = "";
-                if (retorno.Tipo == (byte)TipoAlertaDashboard.Coluna)
+                if (retorno.Tipo == (byte)Enumerador.Bi.DashboardTabItemAlertaTipo.Etiqueta)
                 {
                     celula = string.Format("<div class=\"alignCell\" style=\"margin-left:10px; margin-top:5px\"><span ><i class=\"fa fa-circle\" style=\"color: {0} !important;\"></i> {1}</span></div>", campoLinhaT, campoTitulo);
                 }
-                else if (retorno.Tipo == (byte)TipoAlertaDashboard.Linha)
+                else if (retorno.Tipo == (byte)Enumerador.Bi.DashboardTabItemAlertaTipo.ColorirCorFundo)
                 {
                     celula = string.Format("<div class=\"ui-grid-cell-contents\" style=\"font-weight: bold !important;color: black; background-color: {0} !important;color: white !important;\">{1}</div>", campoLinhaT, campoTitulo);
                 }
-                else if (retorno.Tipo == (byte)TipoAlertaDashboard.Texto)
+                else if (retorno.Tipo == (byte)Enumerador.Bi.DashboardTabItemAlertaTipo.ColorirCorTexto)
                 {
                     celula = string.Format("<div class=\"ui-grid-cell-contents\" style=\"font-weight: bold !important;color: {0} !important;\">{1}</div>", campoLinhaT, campoTitulo);
                 }
-                else if (retorno.Tipo == (byte)TipoAlertaDashboard.Barra) //barra progresso
+                else if (retorno.Tipo == (byte)Enumerador.Bi.DashboardTabItemAlertaTipo.Barra) //barra progresso
                 {
                     celula = string.Format("<div class=\"ui-grid-cell-contents\" style=\"background-color: {0} !important;\">{1}</div>", campoLinhaT, campoTitulo);
                 }
@@ -2324,7 +2324,7 @@ namespace Repository.Bi
             return retorno;
         }
 
-        public string GetAgregacaoValor(byte tipo, string campo, bool colocarApelido = true, string apelido = "", byte tipoCampo = (byte)TipoDadosCampo.Decimal, string parametro = "")
+        public string GetAgregacaoValor(byte tipo, string campo, bool colocarApelido = true, string apelido = "", byte tipoCampo = (byte)Enumerador.Bi.TipoDadosCampo.Decimal, string parametro = "")
         {
             if (string.IsNullOrEmpty(apelido) && campo.Contains("."))
             {
@@ -2349,29 +2349,29 @@ namespace Repository.Bi
 
             string cast = "";
             string castfim = "";
-            if (tipoCampo != (byte)TipoDadosCampo.Decimal)
+            if (tipoCampo != (byte)Enumerador.Bi.TipoDadosCampo.Decimal)
             {
                 cast = "CAST(";
                 castfim = "AS DECIMAL(36,2))";
             }
 
-            if (tipo == (byte)TipoCampoAgrupar.Soma)
+            if (tipo == (byte)Enumerador.Bi.TipoCampoAgrupar.Soma)
             {
                 return cast + "COALESCE(SUM(" + campo + "),0)" + castfim + " " + apelido;
             }
-            else if (tipo == (byte)TipoCampoAgrupar.Contar)
+            else if (tipo == (byte)Enumerador.Bi.TipoCampoAgrupar.Contar)
             {
                 return "COUNT(" + campo + ") " + apelido;
             }
-            else if (tipo == (byte)TipoCampoAgrupar.Minimo)
+            else if (tipo == (byte)Enumerador.Bi.TipoCampoAgrupar.Minimo)
             {
                 return cast + "MIN(" + campo + ")" + castfim + " " + apelido;
             }
-            else if (tipo == (byte)TipoCampoAgrupar.Maximo)
+            else if (tipo == (byte)Enumerador.Bi.TipoCampoAgrupar.Maximo)
             {
                 return cast + "MAX(" + campo + ")" + castfim + " " + apelido;
             }
-            else if (tipo == (byte)TipoCampoAgrupar.Media)
+            else if (tipo == (byte)Enumerador.Bi.TipoCampoAgrupar.Media)
             {
                 return cast + "AVG(" + campo + ")" + castfim + " " + apelido;
             }
@@ -2395,31 +2395,31 @@ namespace Repository.Bi
                 apelido = "";
             }
 
-            if (tipo == (byte)TipoCampoAgrupar.Ano)
+            if (tipo == (byte)Enumerador.Bi.TipoCampoAgrupar.Ano)
             {
                 return "CONVERT(VARCHAR, FORMAT(" + campo + ", 'yyyy'), 103) " + apelido;
             }
-            else if (tipo == (byte)TipoCampoAgrupar.Dia)
+            else if (tipo == (byte)Enumerador.Bi.TipoCampoAgrupar.Dia)
             {
                 return "CONVERT(VARCHAR, FORMAT(" + campo + ", 'dd'), 103) " + apelido;
             }
-            else if (tipo == (byte)TipoCampoAgrupar.DiaCompleto)
+            else if (tipo == (byte)Enumerador.Bi.TipoCampoAgrupar.DiaCompleto)
             {
                 return "CONVERT(VARCHAR, " + campo + ", 103) " + apelido;
             }
-            else if (tipo == (byte)TipoCampoAgrupar.Mes)
+            else if (tipo == (byte)Enumerador.Bi.TipoCampoAgrupar.Mes)
             {
                 return "CONVERT(VARCHAR, FORMAT(" + campo + ", 'MM'), 103) " + apelido;
             }
-            else if (tipo == (byte)TipoCampoAgrupar.MesAno)
+            else if (tipo == (byte)Enumerador.Bi.TipoCampoAgrupar.MesAno)
             {
                 return "CONVERT(VARCHAR, FORMAT(" + campo + ", 'MM/yyyy'), 103) " + apelido;
             }
-            else if (tipo == (byte)TipoCampoAgrupar.DiaSemana)
+            else if (tipo == (byte)Enumerador.Bi.TipoCampoAgrupar.DiaSemana)
             {
                 return "CONVERT(VARCHAR, DATENAME(dw," + campo + ") , 103) " + apelido;
             }
-            else if (tipo == (byte)TipoCampoAgrupar.Hora)
+            else if (tipo == (byte)Enumerador.Bi.TipoCampoAgrupar.Hora)
             {
                 return "CONVERT(VARCHAR, FORMAT(" + campo + ", 'HH'), 103) " + apelido;
             }
@@ -2562,22 +2562,22 @@ namespace Repository.Bi
             string retorno = "";
             switch (tipo)
             {
-                case (byte)FormatacaoCampo.CampoAno:
+                case (byte)Enumerador.Bi.FormatacaoCampo.CampoAno:
                     retorno = data.Year.ToString();
                     break;
-                case (byte)FormatacaoCampo.DataHora:
+                case (byte)Enumerador.Bi.FormatacaoCampo.DataHora:
                     retorno = data.ToString("dd/MM/yyyy HH:mm");
                     break;
-                case (byte)FormatacaoCampo.DataPorExtenso:
+                case (byte)Enumerador.Bi.FormatacaoCampo.DataPorExtenso:
                     retorno = data.ToString("D");
                     break;
-                case (byte)FormatacaoCampo.Dia:
+                case (byte)Enumerador.Bi.FormatacaoCampo.Dia:
                     retorno = data.Day.ToString();
                     break;
-                case (byte)FormatacaoCampo.Mes:
+                case (byte)Enumerador.Bi.FormatacaoCampo.Mes:
                     retorno = data.Month.ToString();
                     break;
-                case (byte)FormatacaoCampo.MesAno:
+                case (byte)Enumerador.Bi.FormatacaoCampo.MesAno:
                     retorno = data.ToString("MM/yyyy");
                     break;
                 default:
@@ -2599,11 +2599,11 @@ namespace Repository.Bi
                     if (!item.DashboardResultadoCampo.Nome.Contains(".ID"))
                     {
                         var campoSql = "";
-                        if (item.DashboardResultadoCampo.Tipo == (byte)TipoDadosCampo.Data || item.DashboardResultadoCampo.Tipo == (byte)TipoDadosCampo.DataTime)
+                        if (item.DashboardResultadoCampo.Tipo == (byte)Enumerador.Bi.TipoDadosCampo.Data || item.DashboardResultadoCampo.Tipo == (byte)Enumerador.Bi.TipoDadosCampo.DataTime)
                         {
                             campoSql = GetAgregacaoData(item.Agrupamento, item.DashboardResultadoCampo.Nome, false);
                         }
-                        else if (item.DashboardResultadoCampo.Tipo == (byte)TipoDadosCampo.Decimal)
+                        else if (item.DashboardResultadoCampo.Tipo == (byte)Enumerador.Bi.TipoDadosCampo.Decimal)
                         {
                             if (item.Agrupamento == 5)
                             {
@@ -2750,36 +2750,36 @@ namespace Repository.Bi
                 fim = DateTime.Now;
             }
 
-            if (tipo == (byte)TipoFuncaoValor.AnoCompleto)
+            if (tipo == (byte)Enumerador.Bi.Funcoes.ObterQuantidadesDiasAno)
             {
                 inicio = Convert.ToDateTime("01/01/" + DateTime.Now.Year.ToString());
                 fim = Convert.ToDateTime("31/12/" + DateTime.Now.Year.ToString());
             }
-            else if (tipo == (byte)TipoFuncaoValor.AnoAtéHoje)
+            else if (tipo == (byte)Enumerador.Bi.Funcoes.ObterQuantidadesDiasAnoAteHoje)
             {
                 inicio = Convert.ToDateTime("01/01/" + DateTime.Now.Year.ToString());
                 fim = DateTime.Now;
             }
-            else if (tipo == (byte)TipoFuncaoValor.MêsCompleto)
+            else if (tipo == (byte)Enumerador.Bi.Funcoes.ObterQuantidadesDiasMes)
             {
                 inicio = Data.ObterPrimeiroDiaMes(DateTime.Now);
                 fim = Data.ObterUltimoDiaMes(DateTime.Now);
             }
-            else if (tipo == (byte)TipoFuncaoValor.MesAtéHoje)
+            else if (tipo == (byte)Enumerador.Bi.Funcoes.ObterQuantidadesDiasMesAteHoje)
             {
                 inicio = Data.ObterPrimeiroDiaMes(DateTime.Now);
                 fim = DateTime.Now;
             }
-            else if (tipo == (byte)TipoFuncaoValor.Semana)
+            else if (tipo == (byte)Enumerador.Bi.Funcoes.ObterQuantidadesDiasSemana)
             {
                 return 7;
             }
-            else if (tipo == (byte)TipoFuncaoValor.SemanaAtéHoje)
+            else if (tipo == (byte)Enumerador.Bi.Funcoes.ObterQuantidadesDiasSemanaAteHoje)
             {
                 inicio = Data.ObterPrimeiroDiaSemana(DateTime.Now);
                 fim = DateTime.Now;
             }
-            else if (tipo == (byte)TipoFuncaoValor.SemestreCompleto)
+            else if (tipo == (byte)Enumerador.Bi.Funcoes.ObterQuantidadesDiasSemestre)
             {
                 var mes = DateTime.Now.Month;
                 if (mes >= 1 && mes <= 6)
@@ -2794,7 +2794,7 @@ namespace Repository.Bi
                     fim = Convert.ToDateTime("31/12/" + DateTime.Now.Year.ToString());
                 }
             }
-            else if (tipo == (byte)TipoFuncaoValor.SemestreAtéHoje)
+            else if (tipo == (byte)Enumerador.Bi.Funcoes.ObterQuantidadesDiasSemestreAteHoje)
             {
                 var mes = DateTime.Now.Month;
                 if (mes >= 1 && mes <= 6)
@@ -2809,13 +2809,13 @@ namespace Repository.Bi
                     fim = DateTime.Now;
                 }
             }
-            else if (tipo == (byte)TipoFuncaoValor.MêsAnterior)
+            else if (tipo == (byte)Enumerador.Bi.Funcoes.ObterQuantidadesDiasMesAnterior)
             {
                 var data = DateTime.Now.AddMonths(-1);
                 inicio = Data.ObterPrimeiroDiaMes(data);
                 fim = Data.ObterUltimoDiaMes(data);
             }
-            else if (tipo == (byte)TipoFuncaoValor.QuantidadeDias)
+            else if (tipo == (byte)Enumerador.Bi.Funcoes.ObterQuantidadesDiasDoPeriodoInformado)
             {
                 if (inicio.Value.Date > DateTime.Now.Date)
                 {
@@ -2832,7 +2832,7 @@ namespace Repository.Bi
                     fim = DateTime.Now;
                 }
             }
-            else if (tipo == (byte)TipoFuncaoValor.MesesPorPeriodo)
+            else if (tipo == (byte)Enumerador.Bi.Funcoes.ObterQuantidadesMesesDoPeriodoInformado)
             {
                 return Data.ObterQuantidadeMesesPorPeriodo(inicio.Value, fim.Value);
             }
@@ -2845,9 +2845,9 @@ namespace Repository.Bi
             string campo = "";
             foreach (var calculo in dashboardTabItemCalculo)
             {
-                if (calculo.Tipo == (byte)TipoCampoCalculo.Resultado)
+                if (calculo.Tipo == (byte)Enumerador.Bi.TipoCampoCalculo.Resultado)
                 {
-                    if (guardarCampoAgregado == false && calculo.ModeloAgrupamento == (byte)TipoCampoAgrupar.Data)
+                    if (guardarCampoAgregado == false && calculo.ModeloAgrupamento == (byte)Enumerador.Bi.TipoCampoAgrupar.Data)
                     {
                         campo = campo + " " + calculo.DashboardResultadoCampo.Nome;
                     }
@@ -2855,15 +2855,15 @@ namespace Repository.Bi
                     {
                         if(calculo.DashboardResultadoCampo != null)
                         {
-                            campo = campo + " " + GetAgregacaoValor(calculo.ModeloAgrupamento, calculo.DashboardResultadoCampo.Nome, false,"", (byte)TipoDadosCampo.Decimal, "");
+                            campo = campo + " " + GetAgregacaoValor(calculo.ModeloAgrupamento, calculo.DashboardResultadoCampo.Nome, false,"", (byte)Enumerador.Bi.TipoDadosCampo.Decimal, "");
                         }
                     }
                 }
-                else if (calculo.Tipo == (byte)TipoCampoCalculo.Funcao)
+                else if (calculo.Tipo == (byte)Enumerador.Bi.TipoCampoCalculo.Funcao)
                 {
                     campo = campo + " " + GetFuncaoValor(calculo.ModeloAgrupamento, inicio, fim).ToString();
                 }
-                else if (calculo.Tipo == (byte)TipoCampoCalculo.Digitado)
+                else if (calculo.Tipo == (byte)Enumerador.Bi.TipoCampoCalculo.Digitado)
                 {
                     campo = campo + " " + calculo.Valor;
                 }
@@ -2877,7 +2877,7 @@ namespace Repository.Bi
             List<CamposViewModel> campos = new List<ViewModels.Bi.CamposViewModel>();
             foreach (var calculo in dashboardTabItemCalculo.OrderBy(o => o.Sequencia))
             {
-                if (calculo.Tipo == (byte)TipoCampoCalculo.Resultado && calculo.DashboardResultadoCampo != null)
+                if (calculo.Tipo == (byte)Enumerador.Bi.TipoCampoCalculo.Resultado && calculo.DashboardResultadoCampo != null)
                 {
                     CamposViewModel camp = new CamposViewModel();
                     camp.CampoID = calculo.DashboardResultadoCampoID.Value;
@@ -2896,18 +2896,18 @@ namespace Repository.Bi
             string campo = "";
             foreach (var calculo in dashboardTabItemCalculo)
             {
-                if (calculo.Tipo == (byte)TipoCampoCalculo.Resultado)
+                if (calculo.Tipo == (byte)Enumerador.Bi.TipoCampoCalculo.Resultado)
                 {
                     if (calculo.DashboardResultadoCampo != null)
                     {
                         continue;
                     }
                 }
-                else if (calculo.Tipo == (byte)TipoCampoCalculo.Funcao)
+                else if (calculo.Tipo == (byte)Enumerador.Bi.TipoCampoCalculo.Funcao)
                 {
                     campo = campo + " " + GetFuncaoValor(calculo.ModeloAgrupamento, inicio, fim).ToString();
                 }
-                else if (calculo.Tipo == (byte)TipoCampoCalculo.Digitado)
+                else if (calculo.Tipo == (byte)Enumerador.Bi.TipoCampoCalculo.Digitado)
                 {
                     campo = campo + " " + calculo.Valor;
                 }
@@ -2919,11 +2919,11 @@ namespace Repository.Bi
 
         private void MontarCampoBuilderObjeto(ref TypeBuilder builder, string nomeCampo, bool agrupar, DashboardResultadoCampo campo)
         {
-            if (campo.Tipo == (byte)TipoDadosCampo.Texto)
+            if (campo.Tipo == (byte)Enumerador.Bi.TipoDadosCampo.Texto)
             {
                 CreateAutoImplementedProperty(builder, nomeCampo, typeof(string));
             }
-            else if (campo.Tipo == (byte)TipoDadosCampo.Data || campo.Tipo == (byte)TipoDadosCampo.DataTime)
+            else if (campo.Tipo == (byte)Enumerador.Bi.TipoDadosCampo.Data || campo.Tipo == (byte)Enumerador.Bi.TipoDadosCampo.DataTime)
             {
                 if (agrupar)
                 {
@@ -2941,7 +2941,7 @@ namespace Repository.Bi
                     }
                 }
             }
-            else if (campo.Tipo == (byte)TipoDadosCampo.Decimal)
+            else if (campo.Tipo == (byte)Enumerador.Bi.TipoDadosCampo.Decimal)
             {
                 if (campo.Nulo)
                 {
@@ -2952,7 +2952,7 @@ namespace Repository.Bi
                     CreateAutoImplementedProperty(builder, nomeCampo, typeof(decimal));
                 }
             }
-            else if (campo.Tipo == (byte)TipoDadosCampo.Inteiro)
+            else if (campo.Tipo == (byte)Enumerador.Bi.TipoDadosCampo.Inteiro)
             {
                 if (campo.Nulo)
                 {
@@ -2963,7 +2963,7 @@ namespace Repository.Bi
                     CreateAutoImplementedProperty(builder, nomeCampo, typeof(long));
                 }
             }
-            else if (campo.Tipo == (byte)TipoDadosCampo.InteiroPequeno)
+            else if (campo.Tipo == (byte)Enumerador.Bi.TipoDadosCampo.InteiroPequeno)
             {
                 if (campo.Nulo)
                 {
@@ -2974,7 +2974,7 @@ namespace Repository.Bi
                     CreateAutoImplementedProperty(builder, nomeCampo, typeof(int));
                 }
             }
-            else if (campo.Tipo == (byte)TipoDadosCampo.Hora)
+            else if (campo.Tipo == (byte)Enumerador.Bi.TipoDadosCampo.Hora)
             {
                 if (campo.Nulo)
                 {
@@ -2985,7 +2985,7 @@ namespace Repository.Bi
                     CreateAutoImplementedProperty(builder, nomeCampo, typeof(TimeSpan));
                 }
             }
-            else if (campo.Tipo == (byte)TipoDadosCampo.Booleano)
+            else if (campo.Tipo == (byte)Enumerador.Bi.TipoDadosCampo.Booleano)
             {
                 if (campo.Nulo)
                 {
@@ -2996,7 +2996,7 @@ namespace Repository.Bi
                     CreateAutoImplementedProperty(builder, nomeCampo, typeof(Boolean));
                 }
             }
-            else if (campo.Tipo == (byte)TipoDadosCampo.Inteiro2 || campo.Tipo == (byte)TipoDadosCampo.EnumeradorInteiro)
+            else if (campo.Tipo == (byte)Enumerador.Bi.TipoDadosCampo.Inteiro2 || campo.Tipo == (byte)Enumerador.Bi.TipoDadosCampo.EnumeradorInteiro)
             {
                 if (campo.Nulo)
                 {
@@ -3007,7 +3007,7 @@ namespace Repository.Bi
                     CreateAutoImplementedProperty(builder, nomeCampo, typeof(Int16));
                 }
             }
-            else if (campo.Tipo == (byte)TipoDadosCampo.Inteiro3 || campo.Tipo == (byte)TipoDadosCampo.Enumerador)
+            else if (campo.Tipo == (byte)Enumerador.Bi.TipoDadosCampo.Inteiro3 || campo.Tipo == (byte)Enumerador.Bi.TipoDadosCampo.Enumerador)
             {
                 if (campo.Nulo)
                 {
@@ -3029,17 +3029,17 @@ namespace Repository.Bi
             }
             else
             {
-                if (campo.Tipo == (byte)TipoDadosCampo.Decimal)
+                if (campo.Tipo == (byte)Enumerador.Bi.TipoDadosCampo.Decimal)
                 {
                     string parametro = "";
-                    if (campo.Modelo == (byte)ModeloCampoSQL.Enumerador)
+                    if (campo.Modelo == (byte)Enumerador.Bi.CampoModelo.Enumerador)
                     {
                         parametro = campo.NomeParametro;
                     }
 
-                    campoAux = GetAgregacaoValor(agruparTipo, campo.Nome, true, nomeCampo, (byte)TipoDadosCampo.Decimal, parametro);
+                    campoAux = GetAgregacaoValor(agruparTipo, campo.Nome, true, nomeCampo, (byte)Enumerador.Bi.TipoDadosCampo.Decimal, parametro);
                 }
-                else if (campo.Tipo == (byte)TipoDadosCampo.Data)
+                else if (campo.Tipo == (byte)Enumerador.Bi.TipoDadosCampo.Data)
                 {
                     campoAux = GetAgregacaoData(agruparTipo, campo.Nome, true, nomeCampo);
                     if (agrupar)
