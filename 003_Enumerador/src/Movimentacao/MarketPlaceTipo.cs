@@ -97,17 +97,17 @@ namespace Enumerador.Movimentacao
         ClubePontos = 38,
         [Description("Eu Falo")]
         EuFalo = 39,
+		[Description("Neem O")]
+		NeemO = 44,
         [Description("PDV")]
-        Pdv = 40,
+        Pdv = 69,
         [Description("Zé Delivery")]
-        Zedelivery = 41,
+        Zedelivery = 70,
         [Description("Keeta")]
-        Keeta = 42,
-        [Description("Neemo")]
-        Neemo = 43,
+        Keeta = 71,
         [Description("Loggi Food")]
-        LoggiFood = 44,
+        LoggiFood = 72,
         [Description("Nota Fiscal de Serviço")]
-        NotaFiscalServico = 45,
+        NotaFiscalServico = 73,
     }
 }

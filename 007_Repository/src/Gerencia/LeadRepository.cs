@@ -1432,7 +1432,7 @@ namespace Repository.Gerencia
                     (byte)Enumerador.Movimentacao.MarketPlaceTipo.Aiqfome,
                     (byte)Enumerador.Movimentacao.MarketPlaceTipo.Zedelivery,
                     (byte)Enumerador.Movimentacao.MarketPlaceTipo.Keeta,
-                    (byte)Enumerador.Movimentacao.MarketPlaceTipo.Neemo,
+                    (byte)Enumerador.Movimentacao.MarketPlaceTipo.NeemO,
                     (byte)Enumerador.Movimentacao.MarketPlaceTipo.AnotaAi,
                     (byte)Enumerador.Movimentacao.MarketPlaceTipo.Ifood,
                     (byte)Enumerador.Movimentacao.MarketPlaceTipo.Rappi,
