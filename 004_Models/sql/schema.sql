@@ -541,7 +541,7 @@ CREATE TABLE "Movimentacao"."Item" (
   "CategoriaID" integer NULL,
   "CestID" integer NULL,
   "Codigo" text NULL,
-  "Comissionado" boolean NOT NULL,
+  "Comissionado" boolean NULL,
   "Comprimento" numeric(18,2) NOT NULL,
   "CorID" integer NULL,
   "Cubagem" numeric(18,2) NOT NULL,
