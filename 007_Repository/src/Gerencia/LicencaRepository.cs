@@ -1,6 +1,5 @@
 using Models.Gerencia;
 using Models.Seguranca;
-using Enumerador.dbo;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -52,29 +51,29 @@ namespace Repository.Gerencia
             ModulosAtivos modulos = new ModulosAtivos();
             try
             {
-                modulos.Administrativo = licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.Administrativo);
-                modulos.AeB = licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.AeB);
-                modulos.API = licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.API);
-                modulos.BI = licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.BI);
-                modulos.CallCenter = licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.CallCenter);
-                modulos.Cervejaria = licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.Cervejaria);
-                modulos.Conciliacao = licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.Conciliacao);
-                modulos.Contrato = licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.Contrato);
-                modulos.CRM = licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.CRM);
-                modulos.Delivery = licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.Delivery);
-                modulos.Estoque = licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.Estoque);
-                modulos.Evento = licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.Evento);
-                modulos.Financeiro = licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.Financeiro);
-                modulos.Fiscal = licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.Fiscal);
-                modulos.Gerenciador = licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.Gerenciador);
-                modulos.Guardiao = licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.Guardiao);
-                modulos.Manufatura = licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.Manufatura);
-                modulos.Movimentacao = licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.Movimentacao);
-                modulos.Patrimonio = licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.Patrimonio);
-                modulos.Ponto = licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.Ponto);
-                modulos.RH = licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.RH);
-                modulos.SPED = licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.SPED);
-                modulos.Smart = licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.Smart);
+                modulos.Administrativo = licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Admin);
+                modulos.AeB = licencaModulos.Any(x => x.ModuloID == (byte)Modulo.AeB);
+                modulos.API = licencaModulos.Any(x => x.ModuloID == (byte)Modulo.API);
+                modulos.BI = licencaModulos.Any(x => x.ModuloID == (byte)Modulo.BI);
+                modulos.CallCenter = licencaModulos.Any(x => x.ModuloID == (byte)Modulo.CallCenter);
+                modulos.Cervejaria = licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Cervejaria);
+                modulos.Conciliacao = licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Conciliacao);
+                modulos.Contrato = licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Contrato);
+                modulos.CRM = licencaModulos.Any(x => x.ModuloID == (byte)Modulo.CRM);
+                modulos.Delivery = licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Delivery);
+                modulos.Estoque = licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Estoque);
+                modulos.Evento = licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Evento);
+                modulos.Financeiro = licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Financeiro);
+                modulos.Fiscal = licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Fiscal);
+                modulos.Gerenciador = licencaModulos.Any(x => x.ModuloID == (byte)Modulo.GerenciadorEstabelecimento);
+                modulos.Guardiao = licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Guardiao);
+                modulos.Manufatura = licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Manufatura);
+                modulos.Movimentacao = licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Movimentacao);
+                modulos.Patrimonio = licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Patrimonio);
+                modulos.Ponto = licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Ponto);
+                modulos.RH = licencaModulos.Any(x => x.ModuloID == (byte)Modulo.RH);
+                modulos.SPED = licencaModulos.Any(x => x.ModuloID == (byte)Modulo.SPED);
+                modulos.Smart = licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Smart);
             }
             catch { }
             return modulos;
@@ -90,50 +89,50 @@ namespace Repository.Gerencia
             Licenca licenca = (licencaDefault ?? GetLicenca(empresaId));
             IEnumerable<LicencaModulo> modulos = GetModulosAtivosPorPeriodo(licenca);
             string modulosMarcados = "1" + ";";
-            if (modulos.Any(x => x.ModuloID == (byte)ModuloID.AeB))
-                modulosMarcados += ((byte)ModuloID.AeB) + ";";
-            if (modulos.Any(x => x.ModuloID == (byte)ModuloID.API))
-                modulosMarcados += ((byte)ModuloID.API) + ";";
-            if (modulos.Any(x => x.ModuloID == (byte)ModuloID.BI))
-                modulosMarcados += ((byte)ModuloID.BI) + ";";
-            if (modulos.Any(x => x.ModuloID == (byte)ModuloID.CallCenter))
-                modulosMarcados += ((byte)ModuloID.CallCenter) + ";";
-            if (modulos.Any(x => x.ModuloID == (byte)ModuloID.Cervejaria))
-                modulosMarcados += ((byte)ModuloID.Cervejaria) + ";";
-            if (modulos.Any(x => x.ModuloID == (byte)ModuloID.Conciliacao))
-                modulosMarcados += ((byte)ModuloID.Conciliacao) + ";";
-            if (modulos.Any(x => x.ModuloID == (byte)ModuloID.Contrato))
-                modulosMarcados += ((byte)ModuloID.Contrato) + ";";
-            if (modulos.Any(x => x.ModuloID == (byte)ModuloID.CRM))
-                modulosMarcados += ((byte)ModuloID.CRM) + ";";
-            if (modulos.Any(x => x.ModuloID == (byte)ModuloID.Delivery))
-                modulosMarcados += ((byte)ModuloID.Delivery) + ";";
-            if (modulos.Any(x => x.ModuloID == (byte)ModuloID.Estoque))
-                modulosMarcados += ((byte)ModuloID.Estoque) + ";";
-            if (modulos.Any(x => x.ModuloID == (byte)ModuloID.Evento))
-                modulosMarcados += ((byte)ModuloID.Evento) + ";";
-            if (modulos.Any(x => x.ModuloID == (byte)ModuloID.Financeiro))
-                modulosMarcados += ((byte)ModuloID.Financeiro) + ";";
-            if (modulos.Any(x => x.ModuloID == (byte)ModuloID.Fiscal))
-                modulosMarcados += ((byte)ModuloID.Fiscal) + ";";
-            if (modulos.Any(x => x.ModuloID == (byte)ModuloID.Gerenciador))
-                modulosMarcados += ((byte)ModuloID.Gerenciador) + ";";
-            if (modulos.Any(x => x.ModuloID == (byte)ModuloID.Guardiao))
-                modulosMarcados += ((byte)ModuloID.Guardiao) + ";";
-            if (modulos.Any(x => x.ModuloID == (byte)ModuloID.Manufatura))
-                modulosMarcados += ((byte)ModuloID.Manufatura) + ";";
-            if (modulos.Any(x => x.ModuloID == (byte)ModuloID.Movimentacao))
-                modulosMarcados += ((byte)ModuloID.Movimentacao) + ";";
-            if (modulos.Any(x => x.ModuloID == (byte)ModuloID.Patrimonio))
-                modulosMarcados += ((byte)ModuloID.Patrimonio) + ";";
-            if (modulos.Any(x => x.ModuloID == (byte)ModuloID.Ponto))
-                modulosMarcados += ((byte)ModuloID.Ponto) + ";";
-            if (modulos.Any(x => x.ModuloID == (byte)ModuloID.RH))
-                modulosMarcados += ((byte)ModuloID.RH) + ";";
-            if (modulos.Any(x => x.ModuloID == (byte)ModuloID.SPED))
-                modulosMarcados += ((byte)ModuloID.SPED) + ";";
-            if (modulos.Any(x => x.ModuloID == (byte)ModuloID.Smart))
-                modulosMarcados += ((byte)ModuloID.Smart) + ";";
+            if (modulos.Any(x => x.ModuloID == (byte)Modulo.AeB))
+                modulosMarcados += ((byte)Modulo.AeB) + ";";
+            if (modulos.Any(x => x.ModuloID == (byte)Modulo.API))
+                modulosMarcados += ((byte)Modulo.API) + ";";
+            if (modulos.Any(x => x.ModuloID == (byte)Modulo.BI))
+                modulosMarcados += ((byte)Modulo.BI) + ";";
+            if (modulos.Any(x => x.ModuloID == (byte)Modulo.CallCenter))
+                modulosMarcados += ((byte)Modulo.CallCenter) + ";";
+            if (modulos.Any(x => x.ModuloID == (byte)Modulo.Cervejaria))
+                modulosMarcados += ((byte)Modulo.Cervejaria) + ";";
+            if (modulos.Any(x => x.ModuloID == (byte)Modulo.Conciliacao))
+                modulosMarcados += ((byte)Modulo.Conciliacao) + ";";
+            if (modulos.Any(x => x.ModuloID == (byte)Modulo.Contrato))
+                modulosMarcados += ((byte)Modulo.Contrato) + ";";
+            if (modulos.Any(x => x.ModuloID == (byte)Modulo.CRM))
+                modulosMarcados += ((byte)Modulo.CRM) + ";";
+            if (modulos.Any(x => x.ModuloID == (byte)Modulo.Delivery))
+                modulosMarcados += ((byte)Modulo.Delivery) + ";";
+            if (modulos.Any(x => x.ModuloID == (byte)Modulo.Estoque))
+                modulosMarcados += ((byte)Modulo.Estoque) + ";";
+            if (modulos.Any(x => x.ModuloID == (byte)Modulo.Evento))
+                modulosMarcados += ((byte)Modulo.Evento) + ";";
+            if (modulos.Any(x => x.ModuloID == (byte)Modulo.Financeiro))
+                modulosMarcados += ((byte)Modulo.Financeiro) + ";";
+            if (modulos.Any(x => x.ModuloID == (byte)Modulo.Fiscal))
+                modulosMarcados += ((byte)Modulo.Fiscal) + ";";
+            if (modulos.Any(x => x.ModuloID == (byte)Modulo.GerenciadorEstabelecimento))
+                modulosMarcados += ((byte)Modulo.GerenciadorEstabelecimento) + ";";
+            if (modulos.Any(x => x.ModuloID == (byte)Modulo.Guardiao))
+                modulosMarcados += ((byte)Modulo.Guardiao) + ";";
+            if (modulos.Any(x => x.ModuloID == (byte)Modulo.Manufatura))
+                modulosMarcados += ((byte)Modulo.Manufatura) + ";";
+            if (modulos.Any(x => x.ModuloID == (byte)Modulo.Movimentacao))
+                modulosMarcados += ((byte)Modulo.Movimentacao) + ";";
+            if (modulos.Any(x => x.ModuloID == (byte)Modulo.Patrimonio))
+                modulosMarcados += ((byte)Modulo.Patrimonio) + ";";
+            if (modulos.Any(x => x.ModuloID == (byte)Modulo.Ponto))
+                modulosMarcados += ((byte)Modulo.Ponto) + ";";
+            if (modulos.Any(x => x.ModuloID == (byte)Modulo.RH))
+                modulosMarcados += ((byte)Modulo.RH) + ";";
+            if (modulos.Any(x => x.ModuloID == (byte)Modulo.SPED))
+                modulosMarcados += ((byte)Modulo.SPED) + ";";
+            if (modulos.Any(x => x.ModuloID == (byte)Modulo.Smart))
+                modulosMarcados += ((byte)Modulo.Smart) + ";";
             return modulosMarcados;
         }
         /// <summary>
@@ -147,52 +146,52 @@ namespace Repository.Gerencia
             Licenca licenca = (licencaDefault ?? GetLicenca(empresaId));
             List<Modulo> modulos = new List<Modulo>();
             IEnumerable<LicencaModulo> licencaModulos = GetModulosAtivosPorPeriodo(licenca);
-            if (licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.Administrativo))
-                modulos.Add(context.Modulo.Find((byte)ModuloID.Administrativo));
-            if (licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.AeB))
-                modulos.Add(context.Modulo.Find((byte)ModuloID.AeB));
-            if (licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.API))
-                modulos.Add(context.Modulo.Find((byte)ModuloID.API));
-            if (licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.BI))
-                modulos.Add(context.Modulo.Find((byte)ModuloID.BI));
-            if (licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.CallCenter))
-                modulos.Add(context.Modulo.Find((byte)ModuloID.CallCenter));
-            if (licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.Cervejaria))
-                modulos.Add(context.Modulo.Find((byte)ModuloID.Cervejaria));
-            if (licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.Conciliacao))
-                modulos.Add(context.Modulo.Find((byte)ModuloID.Conciliacao));
-            if (licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.Contrato))
-                modulos.Add(context.Modulo.Find((byte)ModuloID.Contrato));
-            if (licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.CRM))
-                modulos.Add(context.Modulo.Find((byte)ModuloID.CRM));
-            if (licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.Delivery))
-                modulos.Add(context.Modulo.Find((byte)ModuloID.Delivery));
-            if (licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.Estoque))
-                modulos.Add(context.Modulo.Find((byte)ModuloID.Estoque));
-            if (licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.Evento))
-                modulos.Add(context.Modulo.Find((byte)ModuloID.Evento));
-            if (licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.Financeiro))
-                modulos.Add(context.Modulo.Find((byte)ModuloID.Financeiro));
-            if (licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.Fiscal))
-                modulos.Add(context.Modulo.Find((byte)ModuloID.Fiscal));
-            if (licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.Gerenciador))
-                modulos.Add(context.Modulo.Find((byte)ModuloID.Gerenciador));
-            if (licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.Guardiao))
-                modulos.Add(context.Modulo.Find((byte)ModuloID.Guardiao));
-            if (licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.Manufatura))
-                modulos.Add(context.Modulo.Find((byte)ModuloID.Manufatura));
-            if (licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.Movimentacao))
-                modulos.Add(context.Modulo.Find((byte)ModuloID.Movimentacao));
-            if (licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.Patrimonio))
-                modulos.Add(context.Modulo.Find((byte)ModuloID.Patrimonio));
-            if (licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.Ponto))
-                modulos.Add(context.Modulo.Find((byte)ModuloID.Ponto));
-            if (licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.RH))
-                modulos.Add(context.Modulo.Find((byte)ModuloID.RH));
-            if (licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.Smart))
-                modulos.Add(context.Modulo.Find((byte)ModuloID.Smart));
-            if (licencaModulos.Any(x => x.ModuloID == (byte)ModuloID.SPED))
-                modulos.Add(context.Modulo.Find((byte)ModuloID.SPED));
+            if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Admin))
+                modulos.Add(context.Modulo.Find((short)Models.Seguranca.Modulo.Admin));
+            if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.AeB))
+                modulos.Add(context.Modulo.Find((short)Modulo.AeB));
+            if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.API))
+                modulos.Add(context.Modulo.Find((short)Modulo.API));
+            if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.BI))
+                modulos.Add(context.Modulo.Find((short)Modulo.BI));
+            if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.CallCenter))
+                modulos.Add(context.Modulo.Find((short)Modulo.CallCenter));
+            if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Cervejaria))
+                modulos.Add(context.Modulo.Find((short)Modulo.Cervejaria));
+            if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Conciliacao))
+                modulos.Add(context.Modulo.Find((short)Modulo.Conciliacao));
+            if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Contrato))
+                modulos.Add(context.Modulo.Find((short)Modulo.Contrato));
+            if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.CRM))
+                modulos.Add(context.Modulo.Find((short)Modulo.CRM));
+            if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Delivery))
+                modulos.Add(context.Modulo.Find((short)Modulo.Delivery));
+            if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Estoque))
+                modulos.Add(context.Modulo.Find((short)Modulo.Estoque));
+            if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Evento))
+                modulos.Add(context.Modulo.Find((short)Modulo.Evento));
+            if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Financeiro))
+                modulos.Add(context.Modulo.Find((short)Modulo.Financeiro));
+            if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Fiscal))
+                modulos.Add(context.Modulo.Find((short)Modulo.Fiscal));
+            if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.GerenciadorEstabelecimento))
+                modulos.Add(context.Modulo.Find((short)Modulo.GerenciadorEstabelecimento));
+            if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Guardiao))
+                modulos.Add(context.Modulo.Find((short)Modulo.Guardiao));
+            if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Manufatura))
+                modulos.Add(context.Modulo.Find((short)Modulo.Manufatura));
+            if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Movimentacao))
+                modulos.Add(context.Modulo.Find((short)Modulo.Movimentacao));
+            if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Patrimonio))
+                modulos.Add(context.Modulo.Find((short)Modulo.Patrimonio));
+            if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Ponto))
+                modulos.Add(context.Modulo.Find((short)Modulo.Ponto));
+            if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.RH))
+                modulos.Add(context.Modulo.Find((short)Modulo.RH));
+            if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Smart))
+                modulos.Add(context.Modulo.Find((short)Modulo.Smart));
+            if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.SPED))
+                modulos.Add(context.Modulo.Find((short)Modulo.SPED));
             return modulos;
         }
         /// <summary>
@@ -401,10 +400,10 @@ namespace Repository.Gerencia
 
             // The added Admin entry has default Inicio and Conclusao and no link to the licence;
             // it exists only in this returned list.
-            if (!modulosAtivos.Any(a => a.ModuloID == (int)ModuloID.Administrativo))
+            if (!modulosAtivos.Any(a => a.ModuloID == (int)Modulo.Admin))
             {
                 LicencaModulo admin = new LicencaModulo();
-                admin.ModuloID = (short)ModuloID.Administrativo;
+                admin.ModuloID = (short)Modulo.Admin;
                 modulosAtivos.Add(admin);
             }
 

@@ -226,7 +226,7 @@ namespace Repository.Seguranca
                     {
                         retorno.Append("[");
                     }
-                    if (tracking != null && tracking.CampoTipo == AuditoriaCampoTipo.Logico)
+                    if (tracking != null && tracking.CampoTipo == AuditoriaCampoTipo.Booleano)
                     {
                         // adicionado chooses the side: true records the value as the current value
                         // of an addition, false records it as the previous value of a removal.
@@ -333,7 +333,7 @@ namespace Repository.Seguranca
                     {
                         retorno.Append("[");
                     }
-                    if (tracking != null && tracking.CampoTipo == AuditoriaCampoTipo.Logico)
+                    if (tracking != null && tracking.CampoTipo == AuditoriaCampoTipo.Booleano)
                     {
                         valorAnterior = valorAnterior ?? false;
                         valorAtual = valorAtual ?? false;
