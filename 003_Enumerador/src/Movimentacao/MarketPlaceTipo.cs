@@ -155,5 +155,15 @@ namespace Enumerador.Movimentacao
 		LanroViaV3 = 67,
 		[Description("Easydrop")]
 		Easydrop = 68,
+        [Description("PDV")]
+        Pdv = 69,
+        [Description("Zé Delivery")]
+        Zedelivery = 70,
+        [Description("Keeta")]
+        Keeta = 71,
+        [Description("Loggi Food")]
+        LoggiFood = 72,
+        [Description("Nota Fiscal de Serviço")]
+        NotaFiscalServico = 73,
     }
 }

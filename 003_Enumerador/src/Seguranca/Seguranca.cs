@@ -86,5 +86,6 @@ namespace Enumerador.Seguranca
         [Description("Permissão concedida")] PermissaoConcedida = 15,
         [Description("Negociada")] Negociada = 16,
         [Description("Bloqueio/Desbloqueio")] BloqueioDesbloqueio = 18,
+        [Description("Recuperação")] Recuperacao = 17,
     }
 }

@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using ViewModels.Crm;
 using ViewModels.Financeiro;
 using ViewModels.Seguranca;
 
@@ -169,7 +168,7 @@ namespace Repository.Crm
                                 throw new Exception("Fluxo de Trabalho não encontrado");
                             }
 
-                            var fluxoTrabalhoAberto = (fluxoTrabalho.VisivelPara == (int)VisivelParaEnum.Todos || fluxoTrabalho.FluxoTrabalhoUsuario.Any(x => x.UsuarioID == usuario.Id));
+                            var fluxoTrabalhoAberto = (fluxoTrabalho.VisivelPara == (int)Enumerador.CRM.FluxoTrabalhoVisivelPara.Publico || fluxoTrabalho.FluxoTrabalhoUsuario.Any(x => x.UsuarioID == usuario.Id));
                             if (atendimento.ID == 0 && !fluxoTrabalhoAberto)
                             {
                                 throw new Exception("Você não tem permissão para criar tarefa nesse fluxo de trabalho");
@@ -237,7 +236,7 @@ namespace Repository.Crm
                                 throw new Exception("Fluxo de Trabalho não encontrado");
                             }
 
-                            var fluxoTrabalhoAberto = (fluxoTrabalho.VisivelPara == (int)VisivelParaEnum.Todos || fluxoTrabalho.FluxoTrabalhoUsuario.Any(x => x.UsuarioID == usuario.Id));
+                            var fluxoTrabalhoAberto = (fluxoTrabalho.VisivelPara == (int)Enumerador.CRM.FluxoTrabalhoVisivelPara.Publico || fluxoTrabalho.FluxoTrabalhoUsuario.Any(x => x.UsuarioID == usuario.Id));
                             if (atendimento.ID == 0 && !fluxoTrabalhoAberto)
                             {
                                 throw new Exception("Você não tem permissão para criar tarefa nesse fluxo de trabalho");
@@ -287,7 +286,7 @@ namespace Repository.Crm
                 throw new Exception("Fluxo de Trabalho não encontrado");
             }
 
-            var fluxoTrabalhoAberto = (fluxoTrabalho.VisivelPara == (int)VisivelParaEnum.Todos || fluxoTrabalho.FluxoTrabalhoUsuario.Any(x => x.UsuarioID == usuario.Id));
+            var fluxoTrabalhoAberto = (fluxoTrabalho.VisivelPara == (int)Enumerador.CRM.FluxoTrabalhoVisivelPara.Publico || fluxoTrabalho.FluxoTrabalhoUsuario.Any(x => x.UsuarioID == usuario.Id));
             if (atendimento.ID == 0 && !fluxoTrabalhoAberto)
             {
                 throw new Exception("Você não tem permissão para criar tarefa nesse fluxo de trabalho");

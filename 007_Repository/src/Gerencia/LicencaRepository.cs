@@ -1,4 +1,3 @@
-using Models.Auditoria.Model;
 using Models.Gerencia;
 using Models.Seguranca;
 using System;
@@ -148,51 +147,51 @@ namespace Repository.Gerencia
             List<Modulo> modulos = new List<Modulo>();
             IEnumerable<LicencaModulo> licencaModulos = GetModulosAtivosPorPeriodo(licenca);
             if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Admin))
-                modulos.Add(context.Modulo.Find((byte)Models.Seguranca.Modulo.Admin));
+                modulos.Add(context.Modulo.Find((short)Models.Seguranca.Modulo.Admin));
             if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.AeB))
-                modulos.Add(context.Modulo.Find((byte)Modulo.AeB));
+                modulos.Add(context.Modulo.Find((short)Modulo.AeB));
             if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.API))
-                modulos.Add(context.Modulo.Find((byte)Modulo.API));
+                modulos.Add(context.Modulo.Find((short)Modulo.API));
             if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.BI))
-                modulos.Add(context.Modulo.Find((byte)Modulo.BI));
+                modulos.Add(context.Modulo.Find((short)Modulo.BI));
             if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.CallCenter))
-                modulos.Add(context.Modulo.Find((byte)Modulo.CallCenter));
+                modulos.Add(context.Modulo.Find((short)Modulo.CallCenter));
             if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Cervejaria))
-                modulos.Add(context.Modulo.Find((byte)Modulo.Cervejaria));
+                modulos.Add(context.Modulo.Find((short)Modulo.Cervejaria));
             if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Conciliacao))
-                modulos.Add(context.Modulo.Find((byte)Modulo.Conciliacao));
+                modulos.Add(context.Modulo.Find((short)Modulo.Conciliacao));
             if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Contrato))
-                modulos.Add(context.Modulo.Find((byte)Modulo.Contrato));
+                modulos.Add(context.Modulo.Find((short)Modulo.Contrato));
             if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.CRM))
-                modulos.Add(context.Modulo.Find((byte)Modulo.CRM));
+                modulos.Add(context.Modulo.Find((short)Modulo.CRM));
             if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Delivery))
-                modulos.Add(context.Modulo.Find((byte)Modulo.Delivery));
+                modulos.Add(context.Modulo.Find((short)Modulo.Delivery));
             if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Estoque))
-                modulos.Add(context.Modulo.Find((byte)Modulo.Estoque));
+                modulos.Add(context.Modulo.Find((short)Modulo.Estoque));
             if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Evento))
-                modulos.Add(context.Modulo.Find((byte)Modulo.Evento));
+                modulos.Add(context.Modulo.Find((short)Modulo.Evento));
             if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Financeiro))
-                modulos.Add(context.Modulo.Find((byte)Modulo.Financeiro));
+                modulos.Add(context.Modulo.Find((short)Modulo.Financeiro));
             if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Fiscal))
-                modulos.Add(context.Modulo.Find((byte)Modulo.Fiscal));
+                modulos.Add(context.Modulo.Find((short)Modulo.Fiscal));
             if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.GerenciadorEstabelecimento))
-                modulos.Add(context.Modulo.Find((byte)Modulo.GerenciadorEstabelecimento));
+                modulos.Add(context.Modulo.Find((short)Modulo.GerenciadorEstabelecimento));
             if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Guardiao))
-                modulos.Add(context.Modulo.Find((byte)Modulo.Guardiao));
+                modulos.Add(context.Modulo.Find((short)Modulo.Guardiao));
             if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Manufatura))
-                modulos.Add(context.Modulo.Find((byte)Modulo.Manufatura));
+                modulos.Add(context.Modulo.Find((short)Modulo.Manufatura));
             if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Movimentacao))
-                modulos.Add(context.Modulo.Find((byte)Modulo.Movimentacao));
+                modulos.Add(context.Modulo.Find((short)Modulo.Movimentacao));
             if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Patrimonio))
-                modulos.Add(context.Modulo.Find((byte)Modulo.Patrimonio));
+                modulos.Add(context.Modulo.Find((short)Modulo.Patrimonio));
             if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Ponto))
-                modulos.Add(context.Modulo.Find((byte)Modulo.Ponto));
+                modulos.Add(context.Modulo.Find((short)Modulo.Ponto));
             if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.RH))
-                modulos.Add(context.Modulo.Find((byte)Modulo.RH));
+                modulos.Add(context.Modulo.Find((short)Modulo.RH));
             if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.Smart))
-                modulos.Add(context.Modulo.Find((byte)Modulo.Smart));
+                modulos.Add(context.Modulo.Find((short)Modulo.Smart));
             if (licencaModulos.Any(x => x.ModuloID == (byte)Modulo.SPED))
-                modulos.Add(context.Modulo.Find((byte)Modulo.SPED));
+                modulos.Add(context.Modulo.Find((short)Modulo.SPED));
             return modulos;
         }
         /// <summary>
@@ -349,7 +348,7 @@ namespace Repository.Gerencia
         {
             try
             {
-                IEnumerable<LicencaHistoricoQtde> licencaHistoricoQtde = GetLicencaPeriodoRecente(empresaId).LicencaHistoricoQtde.Where(x => x.LicencaTipoID == (int)LicencaTipo.Integrador && x.Conclusao == null);
+                IEnumerable<LicencaHistoricoQtde> licencaHistoricoQtde = GetLicencaPeriodoRecente(empresaId).LicencaHistoricoQtde.Where(x => x.LicencaTipoID == (int)LicencaTipo.IntegradorIPOS && x.Conclusao == null);
                 if (licencaHistoricoQtde == null)
                     return 0;
                 return licencaHistoricoQtde.Sum(s => s.Qtde);

@@ -4,22 +4,15 @@ using System.Linq;
 using System.Data;
 using Repository;
 using Models;
-using Repository.Bancos;
 using Models.Seguranca;
 using System.Data.Entity;
 using SqlCommand = System.Data.SqlClient.SqlCommand;
 using Models.dbo;
-using Models.dbo.ECF;
-using Models.dbo.ReinfR2099;
 using Models.Bancos.Gerenciador;
 using System.Configuration;
-using Models.dbo.Enum;
 using System.Data.SqlTypes;
-using Models.EMAIL;
 using Models.Financeiro;
 using Infra.Resource;
-using Models.NFCe;
-using Models.Nfe.Enum;
 using Models.Configuracao;
 using ViewModels.Configuracao;
 
@@ -38,7 +31,7 @@ namespace Repository.Gerenciador
                 gerenciadorEntity = new EntitiesGerenciadorContext(Infra.Information.Configuracao.GetConexao(ConfigurationManager.ConnectionStrings["EntitiesContext"].ConnectionString, "Gerenciador"));
             }
 
-            return gerenciadorEntity.Dispositivo.Where(w => ids.Contains(w.EstabelecimentoID) && w.Tipo == (int)DispositivoTipo.SincronizadorV13).ToList();
+            return gerenciadorEntity.Dispositivo.Where(w => ids.Contains(w.EstabelecimentoID) && w.Tipo == (int)Enumerador.Movimentacao.DispositivoTipo.SincronizadorV13).ToList();
         }
 
         public GenericSimpleResult Salvar(Models.Configuracao.Dispositivo dispositivo, Usuario usuario, DispositivoStatusSincronizador modelViewModel = null, Models.dbo.Estabelecimento estabelecimento = null)

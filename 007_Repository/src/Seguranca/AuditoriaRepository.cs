@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using Models;
 using System.Data.Entity;
-using Models.EF;
 using Models.Seguranca;
 using Enumerador;
 using Enumerador.Seguranca;
@@ -20,6 +19,7 @@ using System.Data;
 using Models.Auditoria;
 using System.ComponentModel.DataAnnotations;
 using Projeto.Models.Auditoria.Extensions;
+using Auditoria = Models.Seguranca.Auditoria;
 
 namespace Repository.Seguranca
 {
@@ -440,7 +440,7 @@ namespace Repository.Seguranca
             Infra.Resource.GenericSimpleResult result = new Infra.Resource.GenericSimpleResult();
             try
             {
-                byte tipo = ativar ? (byte)TipoAuditoria.Ativacao : (byte)TipoAuditoria.Desativacao;
+                byte tipo = ativar ? (byte)Enumerador.Seguranca.AuditoriaTipo.Ativar : (byte)Enumerador.Seguranca.AuditoriaTipo.Desativar;
                 // The register id is always "0" here. Name and email are concatenated without
                 // stripping apostrophes, unlike CriarCampoJson.
                 Auditoria auditoria = CriarAuditoria(tipo, "Usuário", "/Seguranca/Usuario", "/Seguranca/Usuario", "0", "[{ 'campo': 'Nome', 'anterior': '', 'atual': '" + usuarioAlterado.Pessoa.Nome + "'},{'campo': 'Email', 'anterior': '', 'atual': '" + usuarioAlterado.Email + "'}]", usuario);

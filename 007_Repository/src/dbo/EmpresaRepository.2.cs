@@ -11,7 +11,7 @@ namespace Repository.dbo
     /// Repository for companies. Saving covers the partners and every branch with its child
     /// collections, and writes the audit record in the same database transaction.
     /// </summary>
-    public class EmpresaRepository : GenericRepository<Models.dbo.Empresa>
+    public partial class EmpresaRepository : GenericRepository<Models.dbo.Empresa>
     {
         /// <summary>
         /// Inserts when empresa.ID is 0, otherwise updates the stored company. Any rule violation
@@ -1265,7 +1265,7 @@ namespace Repository.dbo
 
                             // One audit record is written for the whole save. It is keyed by the
                             // company ID and uses the Alterar type.
-                            var auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.TipoAuditoria.Alterar, "Empresa",
+                            var auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Edicao, "Empresa",
                                        "/Cadastro/Empresa", "/Cadastro/Empresa", empresa.ID.ToString(), t, usuario);
 
                             auditoriaRepository.Salvar(auditoria, usuario);
