@@ -127,6 +127,7 @@ CREATE TABLE "dbo"."Pessoa" (
   "Status" smallint NOT NULL,
   "Ativo" boolean NOT NULL,
   "Sincronizar" boolean NOT NULL,
+  "SincronizacaoExportar" boolean NOT NULL,
   "Codigo" varchar(30) NULL,
   "Nome" varchar(100) NOT NULL,
   "RazaoSocial" varchar(100) NULL,
@@ -2608,7 +2609,7 @@ CREATE TABLE "dbo"."EstabelecimentoConfiguracao" (
   "Modelo" text NULL,
   "Serie" text NULL,
   "Numero" text NULL,
-  "Versao" text NULL,
+  "Versao" numeric(18,2) NOT NULL,
   "Sincronizar" boolean NOT NULL,
   PRIMARY KEY ("ID")
 );
@@ -3424,6 +3425,7 @@ CREATE TABLE "Financeiro"."Conta" (
   "CanceladoMotivo" text NULL,
   "CentroResultadoID" bigint NULL,
   "ComissionadoID" bigint NULL,
+  "CartaoCreditoID" bigint NULL,
   "ConciliacaoBancaria" smallint NOT NULL,
   "ContaOrigemID" bigint NULL,
   "ContratoID" bigint NULL,
@@ -3619,7 +3621,7 @@ CREATE TABLE "Financeiro"."PlanoConta" (
   "PessoaID" bigint NULL,
   "PlanoContaContrapartidaID" bigint NOT NULL,
   "PlanoContaOrigemID" bigint NULL,
-  "QuantidadeContasMinimoMes" integer NULL,
+  "QuantidadeContasMinimoMes" smallint NOT NULL,
   "Tipo" smallint NOT NULL,
   PRIMARY KEY ("ID")
 );
@@ -5288,7 +5290,7 @@ CREATE TABLE "Fiscal"."DocumentoItem" (
   "AliquotaIntUFDestinatario" numeric(18,2) NOT NULL,
   "AliquotaInterestadual" numeric(18,2) NOT NULL,
   "BaseCalculoUFDestinatario" numeric(18,2) NOT NULL,
-  "CFOPID" integer NOT NULL,
+  "CFOPID" integer NULL,
   "CompoeValorTotal" boolean NOT NULL,
   "DescontoPercentual" numeric(18,2) NOT NULL,
   "DescontoValor" numeric(18,2) NOT NULL,
@@ -5361,7 +5363,7 @@ CREATE TABLE "Fiscal"."DocumentoItemTributo" (
   "ClasseEnquadamento" text NULL,
   "CodigoEnquadramento" smallint NULL,
   "DocumentoItemID" bigint NOT NULL,
-  "ExcluirICMSPisCofins" boolean NOT NULL,
+  "ExcluirICMSPisCofins" boolean NULL,
   "FormulaTributoID" integer NULL,
   "ICMSFCPAliquota" numeric(18,2) NOT NULL,
   "ICMSFCPBase" numeric(18,2) NOT NULL,
@@ -5370,7 +5372,7 @@ CREATE TABLE "Fiscal"."DocumentoItemTributo" (
   "ICMSFCPSTValor" numeric(18,2) NOT NULL,
   "ICMSFCPValor" numeric(18,2) NOT NULL,
   "ItemID" bigint NOT NULL,
-  "Modalidade" smallint NULL,
+  "Modalidade" smallint NOT NULL,
   "MotivoDesoneracaoICMS" smallint NULL,
   "Origem" smallint NULL,
   "QdeUnidPadrao" numeric(18,2) NULL,
@@ -8836,6 +8838,7 @@ ALTER TABLE "Gerencia"."AssinaturaUsuario" ADD CONSTRAINT "FK_AssinaturaUsuario_
 ALTER TABLE "Gerencia"."AssinaturaValor" ADD CONSTRAINT "FK_AssinaturaValor_Assinatura" FOREIGN KEY ("AssinaturaID") REFERENCES "Gerencia"."Assinatura" ("ID") ON DELETE CASCADE;
 ALTER TABLE "Financeiro"."CentroResultado" ADD CONSTRAINT "FK_CentroResultado_Empresa" FOREIGN KEY ("EmpresaID") REFERENCES "dbo"."Empresa" ("ID") ON DELETE CASCADE;
 ALTER TABLE "Financeiro"."Conta" ADD CONSTRAINT "FK_Conta_CentroResultado" FOREIGN KEY ("CentroResultadoID") REFERENCES "Financeiro"."CentroResultado" ("ID");
+ALTER TABLE "Financeiro"."ContaComissao" ADD CONSTRAINT "FK_ContaComissao_Comissionado" FOREIGN KEY ("ComissionadoID") REFERENCES "dbo"."Pessoa" ("ID") ON DELETE CASCADE;
 ALTER TABLE "Financeiro"."ContaComissao" ADD CONSTRAINT "FK_ContaComissao_Conta" FOREIGN KEY ("ContaID") REFERENCES "Financeiro"."Conta" ("ID") ON DELETE CASCADE;
 ALTER TABLE "Financeiro"."Cheque" ADD CONSTRAINT "FK_Cheque_Banco" FOREIGN KEY ("BancoID") REFERENCES "dbo"."Banco" ("ID") ON DELETE CASCADE;
 ALTER TABLE "Financeiro"."Cheque" ADD CONSTRAINT "FK_Cheque_ContaFinanceira" FOREIGN KEY ("ContaFinanceiraID") REFERENCES "Financeiro"."ContaFinanceira" ("ID");
@@ -8886,6 +8889,8 @@ ALTER TABLE "Movimentacao"."AtualizaPrecoItem" ADD CONSTRAINT "FK_AtualizaPrecoI
 ALTER TABLE "Movimentacao"."AtualizaPrecoItem" ADD CONSTRAINT "FK_AtualizaPrecoItem_Item" FOREIGN KEY ("ItemID") REFERENCES "Movimentacao"."Item" ("ID");
 ALTER TABLE "Movimentacao"."AtualizaPreco" ADD CONSTRAINT "FK_AtualizaPreco_Empresa" FOREIGN KEY ("EmpresaID") REFERENCES "dbo"."Empresa" ("ID") ON DELETE CASCADE;
 ALTER TABLE "Movimentacao"."AtualizaPreco" ADD CONSTRAINT "FK_AtualizaPreco_Preco" FOREIGN KEY ("PrecoID") REFERENCES "Movimentacao"."Preco" ("ID") ON DELETE CASCADE;
+ALTER TABLE "Seguranca"."Auditoria" ADD CONSTRAINT "FK_Auditoria_Caixa" FOREIGN KEY ("CaixaID") REFERENCES "Movimentacao"."Caixa" ("ID");
+ALTER TABLE "Seguranca"."Auditoria" ADD CONSTRAINT "FK_Auditoria_Dispositivo" FOREIGN KEY ("DispositivoID") REFERENCES "Configuracao"."Dispositivo" ("ID");
 ALTER TABLE "Seguranca"."Auditoria" ADD CONSTRAINT "FK_Auditoria_Estabelecimento" FOREIGN KEY ("EstabelecimentoID") REFERENCES "dbo"."Estabelecimento" ("ID") ON DELETE CASCADE;
 ALTER TABLE "Seguranca"."Autorizacao" ADD CONSTRAINT "FK_Autorizavel_Autorizacao" FOREIGN KEY ("AutorizavelID") REFERENCES "Seguranca"."Autorizavel" ("ID") ON DELETE CASCADE;
 ALTER TABLE "Seguranca"."Autorizavel" ADD CONSTRAINT "FK_Autorizavel_Modulo" FOREIGN KEY ("ModuloID") REFERENCES "Seguranca"."Modulo" ("ID") ON DELETE CASCADE;
@@ -9084,7 +9089,7 @@ ALTER TABLE "Fiscal"."DocumentoInformacaoComplementar" ADD CONSTRAINT "FK_Docume
 ALTER TABLE "Fiscal"."DocumentoInformacaoComplementar" ADD CONSTRAINT "FK_DocumentoInformacaoComplementar_InformacaoComplementar" FOREIGN KEY ("InformacaoComplementarID") REFERENCES "Fiscal"."InformacaoComplementar" ("ID");
 ALTER TABLE "Fiscal"."DocumentoInformacaoComplementar" ADD CONSTRAINT "FK_DocumentoInformacaoComplementar_Movimento" FOREIGN KEY ("MovimentoID") REFERENCES "Movimentacao"."Movimento" ("ID");
 ALTER TABLE "Fiscal"."DocumentoIntegracao" ADD CONSTRAINT "FK_DocumentoIntegracao_Documento" FOREIGN KEY ("DocumentoID") REFERENCES "Fiscal"."Documento" ("ID") ON DELETE CASCADE;
-ALTER TABLE "Fiscal"."DocumentoItem" ADD CONSTRAINT "FK_DocumentoItem_CFOP" FOREIGN KEY ("CFOPID") REFERENCES "Sped"."CFOP" ("ID") ON DELETE CASCADE;
+ALTER TABLE "Fiscal"."DocumentoItem" ADD CONSTRAINT "FK_DocumentoItem_CFOP" FOREIGN KEY ("CFOPID") REFERENCES "Sped"."CFOP" ("ID");
 ALTER TABLE "Fiscal"."DocumentoItem" ADD CONSTRAINT "FK_DocumentoItem_Documento" FOREIGN KEY ("DocumentoID") REFERENCES "Fiscal"."Documento" ("ID") ON DELETE CASCADE;
 ALTER TABLE "Fiscal"."DocumentoItemGrade" ADD CONSTRAINT "FK_DocumentoItemGrade_DocumentoItem" FOREIGN KEY ("DocumentoItemID") REFERENCES "Fiscal"."DocumentoItem" ("ID") ON DELETE CASCADE;
 ALTER TABLE "Fiscal"."DocumentoItemLote" ADD CONSTRAINT "FK_DocumentoItemLote_DocumentoItem" FOREIGN KEY ("DocumentoItemID") REFERENCES "Fiscal"."DocumentoItem" ("ID") ON DELETE CASCADE;

@@ -165,5 +165,7 @@ namespace Enumerador.Movimentacao
         LoggiFood = 72,
         [Description("Nota Fiscal de Serviço")]
         NotaFiscalServico = 73,
+        [Description("Loja")]
+        Loja = 74,
     }
 }

@@ -37,6 +37,7 @@ namespace Enumerador.Pdv
         [Description("Ok")] Ok = 0,
         [Description("Erro")] Erro = 1,
         [Description("Normal")] Normal = 2,
+        [Description("Início")] Inicio = 3,
     }
 
     public enum SincronizadorLogTipo

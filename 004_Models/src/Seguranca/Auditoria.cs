@@ -33,5 +33,9 @@ namespace Models.Seguranca
         public long? CaixaID { get; set; }
 
         public virtual Models.dbo.Estabelecimento Estabelecimento { get; set; }
+        [ForeignKey("CaixaID")]
+        public virtual Models.Movimentacao.Caixa Caixa { get; set; }
+        [ForeignKey("DispositivoID")]
+        public virtual Models.Configuracao.Dispositivo Dispositivo { get; set; }
     }
 }

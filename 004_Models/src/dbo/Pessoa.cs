@@ -45,6 +45,7 @@ namespace Models.dbo
         public byte Status { get; set; }
         public bool Ativo { get; set; }
         public bool Sincronizar { get; set; }
+        public bool SincronizacaoExportar { get; set; }
 
         [StringLength(30, ErrorMessage = "Limite do campo {0} é {1} caracteres")]
         public string Codigo { get; set; }

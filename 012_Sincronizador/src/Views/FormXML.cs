@@ -135,7 +135,7 @@ namespace Sincronizador.Views
                                 {
                                     XmlDocument doc = new XmlDocument();
                                     doc.LoadXml(xml);
-                                    foreach (var docEvento in doc.GetElementsByTagName("procEventoNFe")[0].GetElementsByTagName("evento")[0].GetElementsByTagName("infEvento").OfType<XmlElement>())
+                                    foreach (var docEvento in ((XmlElement)((XmlElement)doc.GetElementsByTagName("procEventoNFe")[0]).GetElementsByTagName("evento")[0]).GetElementsByTagName("infEvento").OfType<XmlElement>())
                                     {
                                         XmlNodeList _chNFe = ((XmlElement)docEvento).GetElementsByTagName("chNFe");
                                         XmlNodeList _dhEvento = ((XmlElement)docEvento).GetElementsByTagName("dhEvento");

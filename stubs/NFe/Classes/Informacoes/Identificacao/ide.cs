@@ -17,6 +17,14 @@ namespace NFe.Classes.Informacoes.Identificacao
         /// <summary>Emission date and time as the XML writes it (dhEmi).</summary>
         [XmlElement("dhEmi")] public string ProxyDhEmi { get; set; }
 
+        /// <summary>Emission date and time read from dhEmi (default when the XML has none).</summary>
+        [XmlIgnore]
+        public DateTimeOffset dhEmi
+        {
+            get { return string.IsNullOrEmpty(ProxyDhEmi) ? default(DateTimeOffset) : DateTimeOffset.Parse(ProxyDhEmi, CultureInfo.InvariantCulture); }
+            set { ProxyDhEmi = value.ToString("yyyy-MM-ddTHH:mm:sszzz", CultureInfo.InvariantCulture); }
+        }
+
         /// <summary>Exit/entry date and time, when the XML has it.</summary>
         [XmlIgnore] public DateTimeOffset? dhSaiEnt { get; set; }
 
