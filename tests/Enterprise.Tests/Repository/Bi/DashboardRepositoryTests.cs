@@ -1,0 +1,76 @@
+using System;
+using System.Data.SqlClient;
+using System.Globalization;
+using System.Linq;
+using System.Threading;
+using Enumerador.Bi;
+using Enumerador.Componente;
+using Models;
+using Repository.Bi;
+using Xunit;
+
+namespace Enterprise.Tests.Repository.Bi
+{
+    public class DashboardRepositoryTests
+    {
+        // The template catalogue and the SQL pieces are built in memory; nothing reaches the database.
+        private static EntitiesContext Contexto()
+        {
+            return new EntitiesContext(new SqlConnection(), false);
+        }
+
+        [Fact]
+        public void Modelo_do_catalogo_abre_um_item_do_mesmo_tipo_com_periodos_conhecidos()
+        {
+            var repositorio = new DashboardRepository(Contexto());
+            var modelos = repositorio.GetModelos();
+            var nomes = modelos.Select(m => m.Nome).ToList();
+            Assert.Equal(nomes.OrderBy(n => n).ToList(), nomes);
+
+            // The templates write their fixed goals as Brazilian numbers ("1.000.000,00").
+            var cultura = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("pt-BR");
+            try
+            {
+                foreach (var modelo in modelos)
+                {
+                    var item = repositorio.GetModeloMovimentacao(modelo.GUID);
+                    if (item == null)
+                        continue; // offered in the catalogue without a template: GetModeloMovimentacao gives null
+
+                    Assert.Equal(modelo.Tipo, item.Tipo);
+                    Assert.All(item.DashboardTabItemFiltro.Where(f => f.PeriodoEscolhido == (byte)DataEscolhido.Dinamico),
+                        f => Assert.True(Enum.IsDefined(typeof(DataTipo), (int)f.PeriodoTipo)));
+                }
+                Assert.Null(repositorio.GetModeloMovimentacao(Guid.Empty));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = cultura;
+            }
+        }
+
+        [Fact]
+        public void Agregacao_monta_a_expressao_sql_com_apelido_e_conversao_para_decimal()
+        {
+            var repositorio = new DashboardTabItemRepository(Contexto());
+
+            Assert.Equal("COALESCE(SUM(M.Total),0)  AS Total", repositorio.GetAgregacaoValor((byte)TipoCampoAgrupar.Soma, "M.Total"));
+            Assert.Equal("CAST(AVG(M.Quantidade)AS DECIMAL(36,2))  AS Qtde", repositorio.GetAgregacaoValor((byte)TipoCampoAgrupar.Media, "M.Quantidade", true, " AS Qtde", (byte)TipoDadosCampo.Inteiro));
+            Assert.Equal("COUNT(M.ID) ", repositorio.GetAgregacaoValor((byte)TipoCampoAgrupar.Contar, "M.ID", false));
+            Assert.Equal("M.Total", repositorio.GetAgregacaoValor((byte)TipoCampoAgrupar.Ano, "M.Total"));
+        }
+
+        [Fact]
+        public void Datas_agrupadas_e_formatadas_pelo_tipo()
+        {
+            var repositorio = new DashboardTabItemRepository(Contexto());
+            var data = new DateTime(2024, 3, 9, 14, 5, 0);
+
+            Assert.Equal("CONVERT(VARCHAR, FORMAT(M.Emissao, 'MM/yyyy'), 103)  AS Emissao", repositorio.GetAgregacaoData((byte)TipoCampoAgrupar.MesAno, "M.Emissao"));
+            Assert.Equal("2024", repositorio.GetDataFormato(data, (byte)FormatacaoCampo.CampoAno));
+            Assert.Equal("03/2024", repositorio.GetDataFormato(data, (byte)FormatacaoCampo.MesAno));
+            Assert.Equal("Março", repositorio.GetDataFormatoMes(3));
+        }
+    }
+}
