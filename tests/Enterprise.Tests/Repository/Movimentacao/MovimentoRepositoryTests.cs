@@ -1,0 +1,119 @@
+using System;
+using System.Linq;
+using Enumerador.Financeiro;
+using Enumerador.Movimentacao;
+using Models;
+using Models.Financeiro;
+using Models.Movimentacao;
+using Models.Seguranca;
+using Repository.Movimentacao;
+using Enterprise.Tests.TillDatabase;
+using Xunit;
+
+namespace Enterprise.Tests.Repository.Movimentacao
+{
+    /// <summary>GeraContasVendas adds the receivables to the context unsaved; the context needs the tests' database only to build its model.</summary>
+    [Collection("TillDatabase")]
+    public class MovimentoRepositoryTests
+    {
+        public MovimentoRepositoryTests(EntitiesDatabase database) { }
+
+        private static readonly DateTime Emissao = new DateTime(2026, 3, 10, 14, 0, 0);
+
+        private static MovimentoFormaPagamento Pagamento(decimal valor, FormaPagamentoTipo tipo, int? dias = null, bool pago = false, bool naoGerarConta = false, params decimal[] parcelas)
+        {
+            var pagamento = new MovimentoFormaPagamento
+            {
+                GUID = Guid.NewGuid(), Valor = valor, Pago = pago, NaoGerarConta = naoGerarConta,
+                FormaPagamento = new FormaPagamento { Tipo = (byte)tipo, Dias = dias }
+            };
+            for (int i = parcelas.Length - 1; i >= 0; i--)
+                pagamento.MovimentoFormaPagamentoParcela.Add(new MovimentoFormaPagamentoParcela { Sequencia = (byte)(i + 1), Valor = parcelas[i], Vencimento = Emissao.AddMonths(i + 1) });
+            return pagamento;
+        }
+
+        private static Movimento Venda(decimal total, params MovimentoFormaPagamento[] pagamentos)
+        {
+            var venda = new Movimento { ID = 5, Codigo = "77", EmpresaID = 1, EstabelecimentoID = 2, PessoaID = 9, Total = total, Emissao = Emissao };
+            foreach (var p in pagamentos)
+                venda.MovimentoFormaPagamento.Add(p);
+            return venda;
+        }
+
+        [Fact]
+        public void SalvarVenda_de_kit_baixa_os_componentes_e_recusa_falta_de_estoque()
+        {
+            var context = new EntitiesContext();
+            var componente = new Item { ID = 41, Nome = "Copo", Tipo = 1, ProdutoTipo = 1 };
+            componente.ItemEstoque.Add(new ItemEstoque { SetorID = 3, Qtde = 10, Qtde1 = 10 });
+            var kit = new Item { ID = 40, Nome = "Combo", Tipo = 1, ProdutoTipo = (byte)ProdutoTipoEnum.Kit };
+            kit.ItemComposicao.Add(new ItemComposicao { ProdutoID = 41, Produto = componente, Qtde = 3 });
+            Func<decimal, Movimento> venda = qtde =>
+            {
+                var v = Venda(50m, Pagamento(50m, FormaPagamentoTipo.Dinheiro));
+                v.ID = 0;
+                v.MovimentoItem.Add(new MovimentoItem { ItemID = 40, Item = kit, Qde = qtde, SetorID = 3 });
+                return v;
+            };
+            var usuario = new Usuario { EmpresaID = 1, EstabelecimentoID = 2 };
+            var repositorio = new MovimentoRepository(context);
+
+            var primeira = venda(2);
+            repositorio.SalvarVenda(primeira, usuario, true, true, false, false, false, null);
+
+            Assert.Equal(4m, componente.ItemEstoque.Single().Qtde);
+            Assert.Same(primeira, context.Movimento.Local.Single());
+            Assert.Equal((byte)VendaSituacao.Aberta, primeira.Situacao);
+            Assert.Equal(1, primeira.MovimentoItem.Single().Sequencial);
+            Assert.Equal(50m, primeira.MovimentoFormaPagamento.Single().Total);
+
+            var falta = Assert.Throws<Exception>(() => repositorio.SalvarVenda(venda(2), usuario, true, true, false, false, false, null));
+            Assert.Contains("Copo sem estoque", falta.Message);
+            Assert.Equal(4m, componente.ItemEstoque.Single().Qtde);
+        }
+
+        [Fact]
+        public void GeraContasVendas_uma_conta_a_receber_por_parcela_dinheiro_e_pago_quitados()
+        {
+            var context = new EntitiesContext();
+            var venda = Venda(100m,
+                Pagamento(20m, FormaPagamentoTipo.Dinheiro),
+                Pagamento(60m, FormaPagamentoTipo.Cartao, parcelas: new[] { 25m, 35m }),
+                Pagamento(15m, FormaPagamentoTipo.Cartao, dias: 30),
+                Pagamento(5m, FormaPagamentoTipo.Cartao, pago: true),
+                Pagamento(10m, FormaPagamentoTipo.Cartao, naoGerarConta: true));
+
+            new MovimentoRepository(context).GeraContasVendas(venda, new PlanoConta { ID = 3 }, new CentroResultado(), null, true, false, false);
+
+            var contas = context.Conta.Local.ToList();
+            Assert.Equal(new[] { 20m, 25m, 35m, 15m, 5m }, contas.Select(c => c.Valor));
+            Assert.Equal(new byte[] { 1, 1, 2, 1, 1 }, contas.Select(c => c.Parcela));
+            Assert.Equal(new byte[] { 1, 2, 2, 1, 1 }, contas.Select(c => c.Parcelas));
+            Assert.Equal(new[] { Emissao, Emissao.AddMonths(1), Emissao.AddMonths(2), Emissao.AddDays(30), Emissao }, contas.Select(c => c.Vencimento));
+            var pago = (byte)ContaSituacao.Pago;
+            Assert.Equal(new[] { true, false, false, false, true }, contas.Select(c => c.Situacao == pago && c.Pagamento == Emissao));
+            Assert.All(contas, c =>
+            {
+                Assert.Equal((byte)ContaTipo.ContaReceber, c.Tipo);
+                Assert.Equal(9, c.PessoaID);
+                Assert.Equal(3, c.PlanoContaID);
+                Assert.Null(c.CentroResultadoID);
+                Assert.Equal(5, c.MovimentoID);
+            });
+        }
+
+        [Fact]
+        public void GeraContasVendas_recusa_venda_sem_pagamento_ou_com_pagamento_menor_que_o_total()
+        {
+            var context = new EntitiesContext();
+            var repositorio = new MovimentoRepository(context);
+
+            var menor = Assert.Throws<Exception>(() => repositorio.GeraContasVendas(Venda(100m, Pagamento(99.99m, FormaPagamentoTipo.Dinheiro)), null, null, null, true, false, false));
+            Assert.Contains("menor que o total", menor.Message);
+            Assert.Throws<Exception>(() => repositorio.GeraContasVendas(Venda(100m), null, null, null, true, false, false));
+
+            repositorio.GeraContasVendas(Venda(100m, Pagamento(50m, FormaPagamentoTipo.Dinheiro)), null, null, null, false, false, false);
+            Assert.Single(context.Conta.Local);
+        }
+    }
+}
