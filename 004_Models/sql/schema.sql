@@ -127,6 +127,7 @@ CREATE TABLE "dbo"."Pessoa" (
   "Status" smallint NOT NULL,
   "Ativo" boolean NOT NULL,
   "Sincronizar" boolean NOT NULL,
+  "SincronizacaoExportar" boolean NOT NULL,
   "Codigo" varchar(30) NULL,
   "Nome" varchar(100) NOT NULL,
   "RazaoSocial" varchar(100) NULL,
@@ -541,7 +542,7 @@ CREATE TABLE "Movimentacao"."Item" (
   "CategoriaID" integer NULL,
   "CestID" integer NULL,
   "Codigo" text NULL,
-  "Comissionado" boolean NOT NULL,
+  "Comissionado" boolean NULL,
   "Comprimento" numeric(18,2) NOT NULL,
   "CorID" integer NULL,
   "Cubagem" numeric(18,2) NOT NULL,
@@ -8888,6 +8889,8 @@ ALTER TABLE "Movimentacao"."AtualizaPrecoItem" ADD CONSTRAINT "FK_AtualizaPrecoI
 ALTER TABLE "Movimentacao"."AtualizaPrecoItem" ADD CONSTRAINT "FK_AtualizaPrecoItem_Item" FOREIGN KEY ("ItemID") REFERENCES "Movimentacao"."Item" ("ID");
 ALTER TABLE "Movimentacao"."AtualizaPreco" ADD CONSTRAINT "FK_AtualizaPreco_Empresa" FOREIGN KEY ("EmpresaID") REFERENCES "dbo"."Empresa" ("ID") ON DELETE CASCADE;
 ALTER TABLE "Movimentacao"."AtualizaPreco" ADD CONSTRAINT "FK_AtualizaPreco_Preco" FOREIGN KEY ("PrecoID") REFERENCES "Movimentacao"."Preco" ("ID") ON DELETE CASCADE;
+ALTER TABLE "Seguranca"."Auditoria" ADD CONSTRAINT "FK_Auditoria_Caixa" FOREIGN KEY ("CaixaID") REFERENCES "Movimentacao"."Caixa" ("ID");
+ALTER TABLE "Seguranca"."Auditoria" ADD CONSTRAINT "FK_Auditoria_Dispositivo" FOREIGN KEY ("DispositivoID") REFERENCES "Configuracao"."Dispositivo" ("ID");
 ALTER TABLE "Seguranca"."Auditoria" ADD CONSTRAINT "FK_Auditoria_Estabelecimento" FOREIGN KEY ("EstabelecimentoID") REFERENCES "dbo"."Estabelecimento" ("ID") ON DELETE CASCADE;
 ALTER TABLE "Seguranca"."Autorizacao" ADD CONSTRAINT "FK_Autorizavel_Autorizacao" FOREIGN KEY ("AutorizavelID") REFERENCES "Seguranca"."Autorizavel" ("ID") ON DELETE CASCADE;
 ALTER TABLE "Seguranca"."Autorizavel" ADD CONSTRAINT "FK_Autorizavel_Modulo" FOREIGN KEY ("ModuloID") REFERENCES "Seguranca"."Modulo" ("ID") ON DELETE CASCADE;

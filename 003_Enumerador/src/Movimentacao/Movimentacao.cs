@@ -18,6 +18,15 @@ namespace Enumerador.Movimentacao
         [Description("Beneficiamento")] Beneficiamento = 9,
         [Description("Imobilizado")] Imobilizado = 10,
         [Description("Consumo")] Consumo = 11,
+        [Description("Serviço")] Servico = 12,
+        [Description("Extra")] Extra = 13,
+        [Description("Revenda")] Revenda = 14,
+        [Description("Embalagem")] Embalagem = 15,
+        [Description("Serviço Composto")] ServicoComposto = 16,
+        [Description("Serviço Prestado")] ServicoPrestado = 17,
+        [Description("Serviço de Uso e Consumo")] ServicoUsoConsumo = 18,
+        [Description("Devolução")] Devolucao = 19,
+        [Description("Sorteio/Brinde")] SorteioBrinde = 20,
         [Description("Armamento")] Armamento = 21,
     }
 
@@ -52,6 +61,7 @@ namespace Enumerador.Movimentacao
     {
         [Description("SolvoLix")] SolvoLix = 0,
         [Description("Call Center")] CallCenter = 1,
+        [Description("Área")] Area = 2,
     }
 
     /// <summary>
@@ -206,6 +216,7 @@ namespace Enumerador.Movimentacao
         [Description("Mesa")] Mesa = 5,
         [Description("Orçamento")] Orcamento = 6,
         [Description("Compras")] Compras = 7,
+        [Description("Ponto de Venda")] PontoDeVenda = 8,
     }
 
     public enum VendaOrigem
@@ -215,6 +226,7 @@ namespace Enumerador.Movimentacao
         [Description("iPOS Call Center")] iPOSCallCenter = 2,
         [Description("iPOS Mobile")] iPOSMobile = 3,
         [Description("MarketPlace")] MarketPlace = 4,
+        [Description("NF-e")] NFe = 5,
     }
 
     /// <summary>

@@ -16,6 +16,8 @@ namespace Enumerador.Pdv
         [Description("Web")] Web = 0,
         [Description("Desktop")] Desktop = 1,
         [Description("Mobile")] Mobile = 2,
+        [Description("Mobile V2")]
+        MobileV2 = 3,
     }
 
     public enum SincronizadorHorario
@@ -35,6 +37,7 @@ namespace Enumerador.Pdv
         [Description("Ok")] Ok = 0,
         [Description("Erro")] Erro = 1,
         [Description("Normal")] Normal = 2,
+        [Description("Início")] Inicio = 3,
     }
 
     public enum SincronizadorLogTipo

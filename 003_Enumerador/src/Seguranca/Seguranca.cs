@@ -85,5 +85,7 @@ namespace Enumerador.Seguranca
         [Description("Agrupar")] Agrupar = 14,
         [Description("Permissão concedida")] PermissaoConcedida = 15,
         [Description("Negociada")] Negociada = 16,
+        [Description("Bloqueio/Desbloqueio")] BloqueioDesbloqueio = 18,
+        [Description("Recuperação")] Recuperacao = 17,
     }
 }

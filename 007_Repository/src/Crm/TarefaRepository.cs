@@ -7,8 +7,6 @@ using Models.Crm;
 using Repository.Configuracao;
 using Repository.Financeiro;
 using Repository.Movimentacao;
-using Repository.Pagamento;
-using Repository.Security;
 using Repository.Seguranca;
 using System;
 using System.Collections.Generic;
@@ -374,7 +372,7 @@ namespace Repository.Crm
                     // The service-order integration applies only to processes of type
                     // OrdemServico. For other types the task keeps its assigner and no linked item
                     // is touched.
-                    if (processo.IntegracaoTipo == IntegracaoTipo.OrdemServico)
+                    if (processo.IntegracaoTipo == (byte)Enumerador.CRM.IntegracaoTipo.OrdemServico)
                     {
                         if (processo.IntegracaoStatusID.HasValue)
                         {

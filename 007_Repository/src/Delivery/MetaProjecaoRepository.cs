@@ -5,14 +5,11 @@ using System.Linq;
 using Infra.Resource;
 using Enumerador.dbo;
 using System.Data;
-using Models.Cobranca;
 using Business.dbo;
 using ViewModels.dbo;
 using System.Data.OleDb;
-using Models.Enum;
 using Models;
 using Models.dbo;
-using ViewModels.NFe;
 using Enumerador;
 using ViewModels;
 using ViewModels.Componente;
@@ -62,14 +59,14 @@ namespace Repository.Delivery
 
                     // Company-wide projections keep no store on their items, and goals keep no
                     // account, so stale keys sent by the client are cleared before saving.
-                    if (metaProjecao.Grupo == (byte)Grupo.Projecao && metaProjecao.SubGrupo == 2)
+                    if (metaProjecao.Grupo == (byte)Enumerador.dbo.MetaProjecaoGrupo.PlanoConta && metaProjecao.SubGrupo == 2)
                     {
                         foreach (var item in metaProjecao.MetaProjecaoItem)
                         {
                             item.EstabelecimentoID = null;
                         }
                     }
-                    else if (metaProjecao.Grupo == (byte)Grupo.Meta)
+                    else if (metaProjecao.Grupo == (byte)Enumerador.dbo.MetaProjecaoGrupo.Venda)
                     {
                         foreach (var item in metaProjecao.MetaProjecaoItem)
                         {
@@ -256,12 +253,12 @@ namespace Repository.Delivery
             }
             else
             {
-                if (filtro == (int)Enumerador.dbo.MetaProjecaoFiltro.valorTotal
-                    || filtro == (int)Enumerador.dbo.MetaProjecaoFiltro.valorTotalMarketPlace)
+                if (filtro == (int)Enumerador.dbo.MetaProjecaoFiltro.Faturamento
+                    || filtro == (int)Enumerador.dbo.MetaProjecaoFiltro.Marketplace)
                     selectData = "CAST(@dataInicio AS DATE) Data, SUM(M.Total) Total, SUM(M.Total) TotalVenda";
-                else if (filtro == (int)Enumerador.dbo.MetaProjecaoFiltro.quantidadePedidos)
+                else if (filtro == (int)Enumerador.dbo.MetaProjecaoFiltro.Atendimento)
                     selectData = "CAST(@dataInicio AS DATE) Data, CAST(COUNT(M.ID) AS MONEY) Total, SUM(M.Total) TotalVenda";
-                else if (filtro == (int)Enumerador.dbo.MetaProjecaoFiltro.ticketMedio)
+                else if (filtro == (int)Enumerador.dbo.MetaProjecaoFiltro.Ticket_Medio)
                     selectData = "CAST(@dataInicio AS DATE) Data, SUM(M.Total) / COUNT(M.ID) Total, SUM(M.Total) TotalVenda, CAST(COUNT(M.ID) AS MONEY) TotalAtendimento";
                 groupByData = "";
                 orderBy = "E.Nome";
@@ -667,7 +664,7 @@ namespace Repository.Delivery
                 {
                     nomeCondicao = planejado.Estabelecimento.Nome;
 
-                    if(metaProjecao.Detalhe == (byte)MetaProjecaoDetalhe.MensalFiltroDia)
+                    if(metaProjecao.Detalhe == (byte)Enumerador.dbo.MetaProjecaoDetalhar.MensalFiltroDia)
                     {
                         // In the monthly-by-day detail the match key becomes the month
                         // ("MM/yyyy"), so actual rows are matched by month and store.
@@ -716,7 +713,7 @@ namespace Repository.Delivery
                     sub.TendenciaAtendimento = (realizado.TotalAtendimento / diasUltimoMes) * DateTime.DaysInMonth(planejado.Data.Value.Year, planejado.Data.Value.Month);
                     sub.TendenciaFaturamento = (realizado.TotalVenda / diasUltimoMes) * DateTime.DaysInMonth(planejado.Data.Value.Year, planejado.Data.Value.Month);
 
-                    if (metaProjecao.Filtro == (byte)Enumerador.dbo.MetaProjecaoFiltro.ticketMedio)
+                    if (metaProjecao.Filtro == (byte)Enumerador.dbo.MetaProjecaoFiltro.Ticket_Medio)
                     {
                         // For average ticket, the trend is projected revenue over projected order
                         // count. Example: 9000 / 300 = 30.
@@ -725,7 +722,7 @@ namespace Repository.Delivery
 
                     if (String.IsNullOrEmpty(sub.Nome))
                     {
-                        if (metaProjecao.Detalhe == (byte)MetaProjecaoDetalhe.MensalFiltroDia)
+                        if (metaProjecao.Detalhe == (byte)Enumerador.dbo.MetaProjecaoDetalhar.MensalFiltroDia)
                         {
                             // In the monthly-by-day detail the sub-row name also carries the
                             // description of the model's filter.

@@ -1,4 +1,3 @@
-using Infra.Item;
 using Infra.Resource;
 using Models.dbo;
 using Models.Bancos.Gerenciador;
@@ -22,7 +21,7 @@ namespace Repository.Gerenciador
         /// </summary>
         public EntitiesGerenciadorContext GetContexto()
         {
-            var connectionString = Configuracao.GetConexao(ConfigurationManager.ConnectionStrings["EntitiesContext"].ConnectionString, "Gerenciador");
+            var connectionString = Infra.Information.Configuracao.GetConexao(ConfigurationManager.ConnectionStrings["EntitiesContext"].ConnectionString, "Gerenciador");
             var dbContext = new EntitiesGerenciadorContext(connectionString);
             return dbContext;
         }

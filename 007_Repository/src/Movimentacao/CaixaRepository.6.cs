@@ -87,7 +87,7 @@ namespace Repository.Movimentacao
                     var pagamento = new Pagamento()
                     {
                         EmpresaID = usuario.EmpresaID,
-                        Situacao = (byte)Models.Financeiro.PaymentSituation.Approved,
+                        Situacao = (byte)Models.Financeiro.Pagamento.Situacoes.Pago,
                         UsuarioAutorizacaoID = usuario.Id,
                         UsuarioCriouID = usuario.Id,
                         DataAutorizacao = conta.Emissao,
@@ -99,7 +99,7 @@ namespace Repository.Movimentacao
                     pagamentoItem.ContaID = conta.ID;
                     pagamentoItem.Total = conta.Total;
                     pagamentoItem.Recebido = conta.Total;
-                    pagamentoItem.Situacao = (byte)Models.Financeiro.PaymentSituation.Approved;
+                    pagamentoItem.Situacao = (byte)Models.Financeiro.Pagamento.Situacoes.Pago;
                     pagamento.PagamentoItem.Add(pagamentoItem);
                     context.Pagamento.Add(pagamento);
                     // This save assigns pagamento.ID, which the ContaPagamento record below refers
@@ -116,7 +116,7 @@ namespace Repository.Movimentacao
                         Valor = conta.Total,
                         PagamentoID = pagamento.ID,
                         Data = conta.Emissao,
-                        Situacao = (byte)ContaPagamentoSituacao.Pago,
+                        Situacao = (byte)Enumerador.Financeiro.ContaPagamentoSituacao.Pago,
                         Total = conta.Total,
                         CaixaID = caixa.ID
                     };
@@ -161,7 +161,7 @@ namespace Repository.Movimentacao
                && x.FormaPagamentoID == formaPagamentoDinheiro.ID
                && x.Conta.EstabelecimentoID == usuario.EstabelecimentoID
                && x.CaixaID.Value == caixa.ID
-               && x.Situacao == (byte)ContaPagamentoSituacao.Pago).Sum(x => (decimal?)x.Total) ?? 0;
+               && x.Situacao == (byte)Enumerador.Financeiro.ContaPagamentoSituacao.Pago).Sum(x => (decimal?)x.Total) ?? 0;
             // The alert fires only when the total is strictly greater than the limit. Reaching the
             // limit exactly does not trigger it.
             if (total > caixa.FrenteCaixa.ValorSangria)
@@ -184,7 +184,7 @@ namespace Repository.Movimentacao
                && x.FormaPagamentoID == formaPagamentoDinheiro.ID
                && x.Conta.EstabelecimentoID == usuario.EstabelecimentoID
                && x.CaixaID.Value == caixa.ID
-               && x.Situacao == (byte)ContaPagamentoSituacao.Pago);
+               && x.Situacao == (byte)Enumerador.Financeiro.ContaPagamentoSituacao.Pago);
             // Returning early on an empty set keeps the non-nullable Sum from running over no
             // rows.
             if (!contas.Any())

@@ -1,6 +1,5 @@
 namespace Repository.Movimentacao
 {
-    using Infra.Enumerador;
     using Infra.Resource;
     using Models.Financeiro;
     using Models.Movimentacao;
@@ -18,7 +17,7 @@ namespace Repository.Movimentacao
     /// Repository for the cash register (Caixa): reverses advance payments, counts a register's
     /// sales and assembles the closing report from the shared context.
     /// </summary>
-    public class CaixaRepository : GenericRepository<Caixa>
+    public partial class CaixaRepository : GenericRepository<Caixa>
     {
         #region Métodos
 

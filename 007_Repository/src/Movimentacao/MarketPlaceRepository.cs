@@ -1,15 +1,12 @@
 using Microsoft.AspNet.Identity;
-using Models.Cardapio;
 using Models.Financeiro;
 using Models.Movimentacao;
 using Models.Seguranca;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ViewModels.Cardapio.DadosCompra;
 using ViewModels.Componente;
-using ViewModels.MarketPlaces;
-using static Enumerador.Movimentacao;
+using Enumerador.Movimentacao;
 
 namespace Repository.Movimentacao
 {
@@ -111,7 +108,7 @@ namespace Repository.Movimentacao
                 // Validation is a chain keyed on Tipo; the first failing rule sets Message and
                 // returns with Success still false, so the caller sees exactly one missing field
                 // at a time. Types with no branch here pass with only the establishment check.
-                if (marketPlace.Tipo == (byte)MarketPlaceTipo.IFood)
+                if (marketPlace.Tipo == (byte)Enumerador.Movimentacao.MarketPlaceTipo.Ifood)
                 {
                     // When NovaApi is true neither user nor password is required, so the inner
                     // password test repeating !NovaApi never changes the outcome.
@@ -197,7 +194,7 @@ namespace Repository.Movimentacao
                 {
                     if (string.IsNullOrEmpty(marketPlace.Token)) { res.Message = "Campo Token Obrigatório"; return res; }
                 }
-                else if (marketPlace.Tipo == (byte)MarketPlaceTipo.Jota)
+                else if (marketPlace.Tipo == (byte)Enumerador.Movimentacao.MarketPlaceTipo.JotaJa)
                 {
                     if (string.IsNullOrEmpty(marketPlace.Usuario)) { res.Message = "Campo Usuário Obrigatório"; return res; }
                     if (string.IsNullOrEmpty(marketPlace.Senha)) { res.Message = "Campo Senha Obrigatório"; return res; }
@@ -235,7 +232,7 @@ namespace Repository.Movimentacao
                     if (string.IsNullOrEmpty(marketPlace.Usuario)) { res.Message = "Campo Email Obrigatório"; return res; }
                     if (string.IsNullOrEmpty(marketPlace.Token)) { res.Message = "Campo Token Obrigatório"; return res; }
                 }
-                else if (marketPlace.Tipo == (byte)MarketPlaceTipo.Ubereats)
+                else if (marketPlace.Tipo == (byte)Enumerador.Movimentacao.MarketPlaceTipo.UberEats)
                 {
                     // For this type MerchandId holds the company code and Usuario holds the store
                     // code.
@@ -247,7 +244,7 @@ namespace Repository.Movimentacao
                 {
                     if (string.IsNullOrEmpty(marketPlace.Senha)) { res.Message = "Campo Token Obrigatório"; return res; }
                 }
-                else if (marketPlace.Tipo == (byte)MarketPlaceTipo.ICard)
+                else if (marketPlace.Tipo == (byte)Enumerador.Movimentacao.MarketPlaceTipo.iCardDigital)
                 {
                     //Nosso Login fixo.
                     marketPlace.Token = "<ICARD_TOKEN>"; 
@@ -414,7 +411,7 @@ namespace Repository.Movimentacao
             {
                 // Deletion is soft: the row stays with the deleted status and is deactivated, so
                 // every query above that filters on Status == 0 stops returning it.
-                marketPlace.Status = (byte)Models.StatusRegistro.Excluido;
+                marketPlace.Status = (byte)Enumerador.Geral.StatusCadastro.Excluido;
                 marketPlace.Ativo = false;
 
                 string content = "Movimentacao/MarketPlace";
@@ -423,7 +420,7 @@ namespace Repository.Movimentacao
 
                 // The audit entry records the type name as the "current" value with an empty
                 // "previous" value, and is saved before the changes are committed.
-                Models.Seguranca.Auditoria auditoria = auditoriaRepository.CriarAuditoria(Models.Seguranca.AuditoriaAcao.Excluir, "MarketPlace", content, content, marketPlace.ID.ToString(), "[{'campo': 'Tipo', 'anterior': '', 'atual': '" + marketPlace.TipoNome + "'}]", usuario);
+                Models.Seguranca.Auditoria auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Exclusao, "MarketPlace", content, content, marketPlace.ID.ToString(), "[{'campo': 'Tipo', 'anterior': '', 'atual': '" + marketPlace.TipoNome + "'}]", usuario);
                 auditoriaRepository.Salvar(auditoria, usuario);
 
                 // The basic save is used here, so the deletion and its audit entry are committed
@@ -501,7 +498,7 @@ namespace Repository.Movimentacao
                                                             && x.ID != 15
                                                             && x.ID != 38
                                                             && x.ID != (byte)MarketPlaceTipo.DijkSoftware
-                                                            && x.ID != (byte)MarketPlaceTipo.Ubereats
+                                                            && x.ID != (byte)Enumerador.Movimentacao.MarketPlaceTipo.UberEats
                                                             && x.ID != (byte)MarketPlaceTipo.Easydrop
                                                             && x.ID != (byte)MarketPlaceTipo.SoCardapio
                                                             && x.ID != (byte)MarketPlaceTipo.Kerftta

@@ -1,7 +1,5 @@
 using Models;
 using Models.dbo;
-using Models.Academia;
-using Models.Administrativo;
 using Models.Seguranca;
 using Models.Movimentacao;
 using Models.Estoque;
@@ -14,75 +12,26 @@ using System.Collections.Generic;
 using System.Linq;
 using Models.Configuracao;
 using Models.Pdv;
-using ViewModels.Relatorios.parametro;
-using Models.Cfe;
-using Infra.Resource.Enum;
-using Models.Seguranca.enumerador;
-using Models.Nfe;
 using System.Drawing.Imaging;
 using NFe.Classes;
 using NFe.Classes.Informacoes;
-using NFe.Classes.Informacoes.Cobranca;
-using NFe.Classes.Informacoes.Destinatario;
-using NFe.Classes.Informacoes.Detalhe;
 using NFe.Classes.Informacoes.Identificacao;
-using NFe.Classes.Informacoes.Identificacao.Tipos;
-using NFe.Classes.Informacoes.Observacoes;
-using NFe.Classes.Informacoes.Pagamento;
-using NFe.Classes.Informacoes.Total;
-using NFe.Classes.Informacoes.Transporte;
-using NFe.Classes.Informacoes.Detalhe.ProdEspecifico;
 using ViewModels.PDV;
 using ViewModels;
-using Infra.Constant;
 using Business;
 using ViewModels.Estoque;
-using Cobranca.Boletos;
-using EFDFiscal;
 using System.IO.Compression;
 using Microsoft.AspNet.Identity.EntityFramework;
-using NFe.Utils.Xml;
-using ViewModels.Relatorios.retorno;
-using NFe.Classes.Informacoes.Detalhe.Tributacao.Estadual;
-using Business.Service;
-using ServicoViewModel.Viewmodel;
-using Cobranca.Cnab.Remessa;
 using Infra;
-using Repository.Academia;
-using Repository.Administrativo;
 using Repository.dbo;
 using Repository.Estoque;
-using Repository.Compras;
-using Repository.Nfe;
-using Repository.Financa;
 using Repository.Seguranca;
-using Repository.Integracao;
 using Repository.Pdv;
-using Repository.Contabilidade;
-using Repository.Cfe;
-using Repository.Integracao.Receiver;
-using Repository.Servico;
-using ViewModels.Servico;
 using Repository.Movimentacao;
-using Business.docNFe;
 using Repository.Configuracao;
-using Business.docNFe.docActionNFe.generico;
-using Pedido.Repository;
-using Boleto2Net;
 using System.Web;
-using Business.Cobranca;
-using WelleVex.Models;
-using Business.Receita;
-using FiscalBr.Common;
 using System.Transactions;
-using Library.DataBase;
-using Business.app.generico.entidades.Movimento;
-using Business.utilitario.serializador;
-using Business.Movimento.views;
-using Integration.PrintMark;
-using Integration.NuvemFiscal;
 using Business.Financeiro;
-using Business.Resource;
 
 namespace Repository.Movimentacao
 {
@@ -101,7 +50,7 @@ namespace Repository.Movimentacao
                 {
                     // The order of these checks decides which message the user sees. A non-open
                     // movement is rejected before its encomenda status is looked at.
-                    if (movimento.Situacao != OperacaoSituacao.Aberto)
+                    if (movimento.Situacao != (byte)Enumerador.Movimentacao.VendaSituacao.Aberta)
                     {
                         throw new Exception("Só pode cancelar uma encomenda, caso esteja aberta");
                     }
@@ -111,12 +60,12 @@ namespace Repository.Movimentacao
                         throw new Exception("Encomenda não encontrado");
                     }
 
-                    if (movimento.Status == EncomendaStatus.EntregaConcluida)
+                    if (movimento.Status == (byte)Enumerador.Movimentacao.EncomendaStatus.Entregue)
                     {
                         throw new Exception("Encomenda já se encontra entregue");
                     }
 
-                    if (movimento.Status == EncomendaStatus.Finalizado)
+                    if (movimento.Status == (byte)Enumerador.Movimentacao.EncomendaStatus.Finalizada)
                     {
                         throw new Exception("Encomenda já se encontra Finalizado");
                     }
@@ -143,9 +92,9 @@ namespace Repository.Movimentacao
                     // Situacao and Status are two separate fields and both must show cancellation.
                     // The sync status is reset so the change is picked up again by
                     // synchronization.
-                    movimento.Situacao = OperacaoSituacao.Cancelado;
-                    movimento.Status = EncomendaStatus.Cancelado;
-                    movimento.SincronizacaoStatus = ImportacaoSincronizacaoStatus.StatusValidacao;
+                    movimento.Situacao = (byte)Enumerador.Movimentacao.VendaSituacao.Cancelada;
+                    movimento.Status = (byte)Enumerador.Movimentacao.EncomendaStatus.Cancelado;
+                    movimento.SincronizacaoStatus = (byte)Models.Movimentacao.Movimento.SincronizacaoMovimentoStatus.NaoSincronizado;
                     movimento.Cancelamento = DateTime.Now;
 
                     // Only the first marketplace order linked to this movement is updated. The
@@ -156,7 +105,7 @@ namespace Repository.Movimentacao
 
                     if (marketplacePedido != null)
                     {
-                        marketplacePedido.Situacao = MarketPlacePedidoSituacao.Cancelado;
+                        marketplacePedido.Situacao = (byte)Enumerador.Movimentacao.MarketPlacePedidoSituacao.Cancelado;
                     }
 
                     var romaneioItem = context.RomaneioItem.FirstOrDefault(f => f.MovimentoID == movimento.ID);
@@ -220,7 +169,7 @@ namespace Repository.Movimentacao
 
                         // Only own-produced items return quantity to a sector stock. Other item
                         // types are validated above but never touch stock here.
-                        if (item.Tipo == TipoItem.Produto_proprio)
+                        if (item.Tipo == (byte)Enumerador.Movimentacao.ItemTipo.Produto)
                         {
                             // An own-produced item without an output sector cannot have its stock
                             // returned, so the whole cancellation fails instead of silently losing
@@ -298,7 +247,7 @@ namespace Repository.Movimentacao
                         throw new Exception("Encomenda não encontrado");
                     }
 
-                    if (movimento.Status == EncomendaStatus.Cancelado)
+                    if (movimento.Status == (byte)Enumerador.Movimentacao.EncomendaStatus.Cancelado)
                     {
                         throw new Exception("Encomenda já se encontra cancelado");
                     }
@@ -309,23 +258,23 @@ namespace Repository.Movimentacao
                     // lets a step be skipped. The cancelled check above applies in every case.
                     if(painelControle == null || painelControle.PainelControleMovimentacao == null || painelControle.PainelControleMovimentacao.EncomendaSeguirStatus)
                     {
-                        if (movimento.Situacao != OperacaoSituacao.Aberto)
+                        if (movimento.Situacao != (byte)Enumerador.Movimentacao.VendaSituacao.Aberta)
                         {
                             throw new Exception("Só pode mudar a situção de uma encomenda, caso esteja aberta");
                         }
 
-                        if (movimento.Status == EncomendaStatus.EntregaConcluida)
+                        if (movimento.Status == (byte)Enumerador.Movimentacao.EncomendaStatus.Entregue)
                         {
                             throw new Exception("Encomenda já se encontra entregue");
                         }
 
-                        if (movimento.Status == EncomendaStatus.Finalizado)
+                        if (movimento.Status == (byte)Enumerador.Movimentacao.EncomendaStatus.Finalizada)
                         {
                             throw new Exception("Encomenda já se encontra Finalizado");
                         }
 
                         // With enforcement on, only a pending encomenda can enter production.
-                        if (movimento.Status != EncomendaStatus.Pendente)
+                        if (movimento.Status != (byte)Enumerador.Movimentacao.EncomendaStatus.Pendente)
                         {
                             throw new Exception("Encomenda não se encontra pendente");
                         }
@@ -338,7 +287,7 @@ namespace Repository.Movimentacao
                         throw new Exception("Usuário sem permissão para esta ação");
                     }
 
-                    movimento.Status = EncomendaStatus.EmProducao;
+                    movimento.Status = (byte)Enumerador.Movimentacao.EncomendaStatus.EmProducao;
 
                     var situacao = new Models.Movimentacao.MovimentoSituacao();
                     situacao.GUID = Guid.NewGuid();
@@ -368,7 +317,7 @@ namespace Repository.Movimentacao
 
                     if (marketplacePedido != null)
                     {
-                        marketplacePedido.Situacao = MarketPlacePedidoSituacao.Producao;
+                        marketplacePedido.Situacao = (byte)Enumerador.Movimentacao.MarketPlacePedidoSituacao.EmProducao;
 
                         if (marketplacePedido.MarketPlace != null)
                         {
@@ -431,7 +380,7 @@ namespace Repository.Movimentacao
                         throw new Exception("Encomenda não encontrado");
                     }
 
-                    if (movimento.Status == EncomendaStatus.Cancelado)
+                    if (movimento.Status == (byte)Enumerador.Movimentacao.EncomendaStatus.Cancelado)
                     {
                         throw new Exception("Encomenda já se encontra cancelado");
                     }
@@ -439,24 +388,24 @@ namespace Repository.Movimentacao
 
                     if (painelControle == null || painelControle.PainelControleMovimentacao == null || painelControle.PainelControleMovimentacao.EncomendaSeguirStatus)
                     {
-                        if (movimento.Situacao != OperacaoSituacao.Aberto)
+                        if (movimento.Situacao != (byte)Enumerador.Movimentacao.VendaSituacao.Aberta)
                         {
                             throw new Exception("Só pode mudar a situção de uma encomenda, caso esteja aberta");
                         }
 
-                        if (movimento.Status == EncomendaStatus.EntregaConcluida)
+                        if (movimento.Status == (byte)Enumerador.Movimentacao.EncomendaStatus.Entregue)
                         {
                             throw new Exception("Encomenda já se encontra entregue");
                         }
 
-                        if (movimento.Status == EncomendaStatus.Finalizado)
+                        if (movimento.Status == (byte)Enumerador.Movimentacao.EncomendaStatus.Finalizada)
                         {
                             throw new Exception("Encomenda já se encontra Finalizado");
                         }
 
                         // With enforcement on, only an encomenda in production can be marked
                         // ready.
-                        if (movimento.Status != EncomendaStatus.EmProducao)
+                        if (movimento.Status != (byte)Enumerador.Movimentacao.EncomendaStatus.EmProducao)
                         {
                             throw new Exception("Encomenda não se encontra em produção");
                         }
@@ -467,7 +416,7 @@ namespace Repository.Movimentacao
                         throw new Exception("Usuário sem permissão para esta ação");
                     }
 
-                    movimento.Status = EncomendaStatus.ProducaoConcluida;
+                    movimento.Status = (byte)Enumerador.Movimentacao.EncomendaStatus.PedidoPronto;
 
                     var situacao = new Models.Movimentacao.MovimentoSituacao();
                     situacao.GUID = Guid.NewGuid();
@@ -497,7 +446,7 @@ namespace Repository.Movimentacao
 
                     if (marketplacePedido != null)
                     {
-                        marketplacePedido.Situacao = MarketPlacePedidoSituacao.PedidoPronto;
+                        marketplacePedido.Situacao = (byte)Enumerador.Movimentacao.MarketPlacePedidoSituacao.Pedido_Pronto;
 
                         if (marketplacePedido.MarketPlace != null)
                         {
@@ -565,30 +514,30 @@ namespace Repository.Movimentacao
                     var painelControleRepository = new PainelControleRepository(context);
                     var painelControle = painelControleRepository.ObterPorEmpresa(usuario.EmpresaID);
 
-                    if (movimento.Status == EncomendaStatus.Cancelado)
+                    if (movimento.Status == (byte)Enumerador.Movimentacao.EncomendaStatus.Cancelado)
                     {
                         throw new Exception("Encomenda já se encontra cancelado");
                     }
 
                     if(painelControle == null || painelControle.PainelControleMovimentacao == null || painelControle.PainelControleMovimentacao.EncomendaSeguirStatus)
                     {
-                        if (movimento.Situacao != OperacaoSituacao.Aberto)
+                        if (movimento.Situacao != (byte)Enumerador.Movimentacao.VendaSituacao.Aberta)
                         {
                             throw new Exception("Só pode mudar a situção de uma encomenda, caso esteja aberta");
                         }
 
-                        if (movimento.Status == EncomendaStatus.EntregaConcluida)
+                        if (movimento.Status == (byte)Enumerador.Movimentacao.EncomendaStatus.Entregue)
                         {
                             throw new Exception("Encomenda já se encontra entregue");
                         }
 
-                        if (movimento.Status == EncomendaStatus.Finalizado)
+                        if (movimento.Status == (byte)Enumerador.Movimentacao.EncomendaStatus.Finalizada)
                         {
                             throw new Exception("Encomenda já se encontra Finalizado");
                         }
 
                         // With enforcement on, only a ready encomenda can leave for delivery.
-                        if (movimento.Status != EncomendaStatus.ProducaoConcluida)
+                        if (movimento.Status != (byte)Enumerador.Movimentacao.EncomendaStatus.PedidoPronto)
                         {
                             throw new Exception("Encomenda não se encontra com pedido pronto");
                         }
@@ -632,7 +581,7 @@ namespace Repository.Movimentacao
                     movimento.Entrega = entrega;
                     // This step writes no MovimentoLog entry, unlike the other status changes, and
                     // records only the status history.
-                    movimento.Status = EncomendaStatus.SaiuParaEntrega;
+                    movimento.Status = (byte)Enumerador.Movimentacao.EncomendaStatus.SaiuParaEntrega;
 
                     var situacao = new Models.Movimentacao.MovimentoSituacao();
                     situacao.GUID = Guid.NewGuid();
@@ -651,7 +600,7 @@ namespace Repository.Movimentacao
 
                     if (marketplacePedido != null)
                     {
-                        marketplacePedido.Situacao = MarketPlacePedidoSituacao.SaiuParaEntrega;
+                        marketplacePedido.Situacao = (byte)Enumerador.Movimentacao.MarketPlacePedidoSituacao.SaiuParaEntrega;
 
                         if (marketplacePedido.MarketPlace != null)
                         {

@@ -3,12 +3,8 @@ using Infra.Resource;
 using Integration;
 using Microsoft.AspNet.Identity;
 using Models.dbo;
-using Models.EFD;
-using Models.Emissao;
 using Models.Financeiro;
-using Models.Geral;
 using Models.Seguranca;
-using Repository.Emissao;
 using Repository.Financeiro;
 using Repository.Seguranca;
 using RestSharp;
@@ -224,16 +220,16 @@ namespace Repository.dbo
                 // Any other TipoParticipante value, including 0, leaves the role unfiltered.
                 switch (condicoes.TipoParticipante)
                 {
-                    case (byte)TipoParticipante.Cliente:
+                    case (byte)Enumerador.dbo.TipoParticipante.Cliente:
                         sql += " AND P.Cliente = 1";
                         break;
-                    case (byte)TipoParticipante.Fornecedor:
+                    case (byte)Enumerador.dbo.TipoParticipante.Fornecedor:
                         sql += " AND P.Fornecedor = 1";
                         break;
-                    case (byte)TipoParticipante.Transportador:
+                    case (byte)Enumerador.dbo.TipoParticipante.Transportador:
                         sql += " AND P.Transportador = 1";
                         break;
-                    case (byte)TipoParticipante.Contador:
+                    case (byte)Enumerador.dbo.TipoParticipante.Contador:
                         sql += " AND P.Contador = 1";
                         break;
 
@@ -305,16 +301,16 @@ namespace Repository.dbo
 
             switch (condicoes.TipoParticipante)
             {
-                case (byte)TipoParticipante.Cliente:
+                case (byte)Enumerador.dbo.TipoParticipante.Cliente:
                     sql += " AND P.Cliente = 1";
                     break;
-                case (byte)TipoParticipante.Fornecedor:
+                case (byte)Enumerador.dbo.TipoParticipante.Fornecedor:
                     sql += " AND P.Fornecedor = 1";
                     break;
-                case (byte)TipoParticipante.Transportador:
+                case (byte)Enumerador.dbo.TipoParticipante.Transportador:
                     sql += " AND P.Transportador = 1";
                     break;
-                case (byte)TipoParticipante.Contador:
+                case (byte)Enumerador.dbo.TipoParticipante.Contador:
                     sql += " AND P.Contador = 1";
                     break;
 
@@ -439,7 +435,7 @@ namespace Repository.dbo
                 AuditoriaRepository auditoriaRepository = new AuditoriaRepository(context);
                 // The audit entry records the name with an empty previous value, and the record ID
                 // as text.
-                Auditoria auditoria = auditoriaRepository.CriarAuditoria((byte)Acao.Excluir, "Participantes", url, url, pessoa.ID.ToString(), $"[{{'campo': 'Nome', 'anterior': '{anterior}', 'atual': '{pessoa.Nome}'}}]", usuario);
+                Auditoria auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Exclusao, "Participantes", url, url, pessoa.ID.ToString(), $"[{{'campo': 'Nome', 'anterior': '{anterior}', 'atual': '{pessoa.Nome}'}}]", usuario);
                 auditoriaRepository.Salvar(auditoria, usuario);
 
                 // The search index is updated only after the database save succeeds, so a failed
@@ -476,7 +472,7 @@ namespace Repository.dbo
 
                 string url = "/Cadastro/Participante", anterior = null;
                 AuditoriaRepository auditoriaRepository = new AuditoriaRepository(context);
-                Auditoria auditoria = auditoriaRepository.CriarAuditoria((byte)Acao.Recuperar, "Participantes", url, url, pessoa.ID.ToString(), $"[{{'campo': 'Nome', 'anterior': '{anterior}', 'atual': '{pessoa.Nome}'}}]", usuario);
+                Auditoria auditoria = auditoriaRepository.CriarAuditoria((byte)Enumerador.Seguranca.AuditoriaTipo.Recuperacao, "Participantes", url, url, pessoa.ID.ToString(), $"[{{'campo': 'Nome', 'anterior': '{anterior}', 'atual': '{pessoa.Nome}'}}]", usuario);
                 auditoriaRepository.Salvar(auditoria, usuario);
 
                 context.SaveChangesBasic();
