@@ -57,9 +57,9 @@ namespace Boleto2Net
             var campo1 = CodigoBarra.Substring(0, 4) + CodigoBarra.Substring(19, 5);
             var campo2 = CodigoBarra.Substring(24, 10);
             var campo3 = CodigoBarra.Substring(34, 10);
-            campo1 += Banco_Modulo10(campo1);
-            campo2 += Banco_Modulo10(campo2);
-            campo3 += Banco_Modulo10(campo3);
+            campo1 += DigitoCampo(campo1);
+            campo2 += DigitoCampo(campo2);
+            campo3 += DigitoCampo(campo3);
             LinhaDigitavel = string.Format("{0}.{1} {2}.{3} {4}.{5} {6} {7}", campo1.Substring(0, 5), campo1.Substring(5), campo2.Substring(0, 5), campo2.Substring(5),
                 campo3.Substring(0, 5), campo3.Substring(5), CodigoBarra[4], CodigoBarra.Substring(5, 14));
         }
@@ -83,7 +83,7 @@ namespace Boleto2Net
             return soma;
         }
 
-        private static int Banco_Modulo10(string numero) { return Boleto2Net.Banco.Modulo10(numero); }
+        private static int DigitoCampo(string numero) { return Boleto2Net.Banco.Modulo10(numero); }
 
         private static string Digitos(string texto, int tamanho)
         {
