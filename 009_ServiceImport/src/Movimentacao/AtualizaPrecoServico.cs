@@ -47,9 +47,11 @@ namespace ServiceImport.Movimentacao
                     objetoExiste.Observacoes = item.Observacoes;
                     objetoExiste.PrecoID = item.PrecoID;
 
-                    // Add is called for existing rows too; the Save right after gives a new header
-                    // its ID, which the item lines below need as AtualizaPrecoID.
-                    _context.AtualizaPreco.Add(objetoExiste);
+                    // Only a new header is added (Add on a tracked row would insert it again); the
+                    // Save right after gives it its ID, which the item lines below need as
+                    // AtualizaPrecoID.
+                    if (objetoExiste.ID == 0)
+                        _context.AtualizaPreco.Add(objetoExiste);
                     _context.Save();
 
                     // Walks backwards so removing lines does not shift the indexes still to be

@@ -1,0 +1,252 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Threading;
+using Enterprise.Tests.TillDatabase;
+using Models;
+using Models.dbo;
+using Models.Estoque;
+using Models.Movimentacao;
+using Models.Seguranca;
+using Newtonsoft.Json;
+using ServiceImport.Evento;
+using ServiceImport.Financeiro;
+using ServiceImport.Movimentacao;
+using ServiceImport.Seguranca;
+using ViewModels.Estoque;
+using Xunit;
+using EventoSituacao = Enumerador.Evento.EventoSituacao;
+
+namespace Enterprise.Tests.Services
+{
+    /// <summary>
+    /// 009_ServiceImport's services end to end: the central API is an in-process listener serving the
+    /// test's JSON, the rows land in the tests' till database.
+    /// </summary>
+    [Collection("TillDatabase")]
+    public class ServiceImportTests : IDisposable
+    {
+        // The till runs under pt-BR: the models' formatted dates (dd/MM/yyyy) are parsed back with it.
+        readonly CultureInfo cultura = Thread.CurrentThread.CurrentCulture;
+
+        public ServiceImportTests(EntitiesDatabase database)
+        {
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("pt-BR");
+        }
+
+        public void Dispose() { Thread.CurrentThread.CurrentCulture = cultura; }
+
+        /// <summary>A company with one establishment, sector, product, price table and person, all new.</summary>
+        class Base
+        {
+            public Empresa Empresa; public Estabelecimento Estabelecimento; public Setor Setor;
+            public Item Item; public Preco Preco; public Pessoa Pessoa;
+
+            public Base()
+            {
+                using (var ctx = new EntitiesContext())
+                {
+                    Empresa = new Empresa { Nome = "Empresa" };
+                    ctx.Empresa.Add(Empresa);
+                    ctx.SaveChanges();
+                    Estabelecimento = new Estabelecimento { Nome = "Loja", EmpresaID = Empresa.ID };
+                    ctx.Estabelecimento.Add(Estabelecimento);
+                    ctx.SaveChanges();
+                    Setor = new Setor { Nome = "Setor", EmpresaID = Empresa.ID, EstabelecimentoID = Estabelecimento.ID };
+                    Item = new Item { Nome = "Produto", EmpresaID = Empresa.ID, BemEstabelecimentoID = Estabelecimento.ID };
+                    Preco = new Preco { Nome = "Tabela", EmpresaID = Empresa.ID };
+                    Pessoa = new Pessoa { Nome = "Responsável", EmpresaID = Empresa.ID };
+                    ctx.Setor.Add(Setor); ctx.Item.Add(Item); ctx.Preco.Add(Preco); ctx.Pessoa.Add(Pessoa);
+                    // The price update acts as the till's first user.
+                    if (!ctx.Users.Any())
+                        ctx.Users.Add(new Usuario { Id = Guid.NewGuid().ToString(), UserName = "operador", Email = "operador@empresa.example", EmpresaID = Empresa.ID, EstabelecimentoID = Estabelecimento.ID });
+                    ctx.SaveChanges();
+                }
+            }
+        }
+
+        static string Json(object objeto) => JsonConvert.SerializeObject(objeto);
+
+        [Fact]
+        public void FormaPagamento_importa_do_api_guarda_a_inclusao_e_remove_os_estabelecimentos_que_sairam()
+        {
+            var b = new Base();
+            var guid = Guid.NewGuid();
+            var fica = Guid.NewGuid();
+            var sai = Guid.NewGuid();
+            Func<string, string, Guid[], string> forma = (nome, inclusao, links) => Json(new[] { new
+            {
+                GUID = guid, Nome = nome, InclusaoFormatado = inclusao, EdicaoFormatado = inclusao,
+                FormaPagamentoCondicaoPagamento = new object[0],
+                FormaPagamentoEstabelecimento = links.Select(l => new { GUID = l, EstabelecimentoGuid = b.Estabelecimento.GUID.ToString() })
+            } });
+            using (var api = new ApiFalsa())
+            {
+                api.Rota("/api/SincronizaFormaPagamento/GetTodos", forma("Dinheiro", "2020-01-02 03:04:05", new[] { fica, sai }));
+                using (var ctx = new EntitiesContext())
+                    new FormaPagamentoServico(ctx, api.Url, b.Empresa.GUID.ToString(), "tk").Sincroniza(b.Empresa, new List<global::Models.Financeiro.FormaPagamento>());
+                var pedido = api.Pedidos.Single();
+                Assert.Equal("?guid=" + b.Empresa.GUID, pedido.Query);
+                Assert.Equal("bearer tk", pedido.Autorizacao);
+
+                api.Rota("/api/SincronizaFormaPagamento/GetTodos", forma("Dinheiro novo", "2021-05-06 07:08:09", new[] { fica }));
+                using (var ctx = new EntitiesContext())
+                    new FormaPagamentoServico(ctx, api.Url, b.Empresa.GUID.ToString(), "tk").Sincroniza(b.Empresa, new List<global::Models.Financeiro.FormaPagamento>());
+            }
+            using (var ctx = new EntitiesContext())
+            {
+                var salva = ctx.FormaPagamento.Single(x => x.GUID == guid);
+                Assert.Equal("Dinheiro novo", salva.Nome);
+                Assert.Equal(b.Empresa.ID, salva.EmpresaID);
+                Assert.Equal(new DateTime(2020, 1, 2, 3, 4, 5), salva.Inclusao);
+                Assert.Equal(new[] { fica }, salva.FormaPagamentoEstabelecimento.Select(x => x.GUID));
+                Assert.Equal(b.Estabelecimento.ID, salva.FormaPagamentoEstabelecimento.Single().EstabelecimentoID);
+            }
+        }
+
+        [Fact]
+        public void GrupoPermissao_para_no_primeiro_grupo_sem_nome_e_falha_do_api_vira_excecao()
+        {
+            var b = new Base();
+            string[] ids = { Guid.NewGuid().ToString(), Guid.NewGuid().ToString(), Guid.NewGuid().ToString() };
+            string[] nomes = { "Caixa " + ids[0], "", "Gerente " + ids[2] };
+            using (var api = new ApiFalsa())
+            {
+                api.Rota("/api/SincronizaGrupoPermissao/GetTodos", Json(ids.Select((id, i) => new { Id = id, Name = nomes[i], Descricao = "Grupo", AcessoHoraInicioFormatado = "08:00", AcessoHoraFimFormatado = "18:30", AcessoSegunda = true })));
+                using (var ctx = new EntitiesContext())
+                    new GrupoPermissaoServico(ctx, api.Url, b.Empresa.GUID.ToString(), "tk").Sincroniza(b.Empresa, new List<GrupoPermissao>());
+
+                using (var ctx = new EntitiesContext())
+                {
+                    var grupos = ctx.GrupoPermissao.Where(x => ids.Contains(x.Id)).ToList();
+                    var grupo = Assert.Single(grupos);
+                    Assert.Equal(nomes[0], grupo.Name);
+                    Assert.Equal(b.Empresa.ID, grupo.EmpresaID);
+                    Assert.Equal(new TimeSpan(18, 30, 0), grupo.AcessoHoraFim);
+                    Assert.True(grupo.AcessoSegunda);
+                }
+
+                api.Status = 500;
+                using (var ctx = new EntitiesContext())
+                {
+                    var erro = Assert.Throws<Exception>(() => new GrupoPermissaoServico(ctx, api.Url, b.Empresa.GUID.ToString(), "tk").Sincroniza(b.Empresa, new List<GrupoPermissao>()));
+                    Assert.StartsWith("Grupo de Permissão: ", erro.Message);
+                }
+            }
+        }
+
+        [Fact]
+        public void AtualizaPreco_grava_preco_so_quando_muda_e_remove_linhas_que_sairam()
+        {
+            var b = new Base();
+            var cabecalho = Guid.NewGuid();
+            Action<Guid, decimal> lote = (linha, preco) =>
+            {
+                var atualiza = new AtualizaPreco { GUID = cabecalho, NomeArquivo = "precos.csv", PrecoID = b.Preco.ID, InclusaoFormatado = "2020-01-02", EdicaoFormatado = "2020-01-02" };
+                atualiza.AtualizaPrecoItem.Add(new AtualizaPrecoItem { GUID = linha, ItemGuid = b.Item.GUID.ToString(), ItemID = b.Item.ID, Preco = preco, PrecoMinimo = 1 });
+                // A line for a product this till does not have is skipped.
+                atualiza.AtualizaPrecoItem.Add(new AtualizaPrecoItem { GUID = Guid.NewGuid(), ItemGuid = Guid.NewGuid().ToString(), Preco = 99 });
+                using (var ctx = new EntitiesContext())
+                    new AtualizaPrecoServico(ctx, null, b.Empresa.GUID.ToString(), "tk").Sincroniza(b.Empresa, new List<AtualizaPreco> { atualiza });
+            };
+            Func<EntitiesContext, int> historicos = ctx => ctx.ItemPrecoHistorico.Count(x => x.ItemID == b.Item.ID);
+            var primeira = Guid.NewGuid();
+
+            lote(primeira, 10m);
+            lote(primeira, 10m);
+            using (var ctx = new EntitiesContext())
+            {
+                var itemPreco = ctx.ItemPreco.Single(x => x.ItemID == b.Item.ID && x.PrecoID == b.Preco.ID);
+                Assert.Equal(new[] { 10m, 10m }, new[] { itemPreco.Preco, itemPreco.PrecoMinimo });
+                Assert.Equal(1, historicos(ctx));
+                var atualiza = ctx.AtualizaPreco.Single(x => x.GUID == cabecalho);
+                Assert.Equal(new[] { primeira }, atualiza.AtualizaPrecoItem.Select(x => x.GUID));
+            }
+
+            var segunda = Guid.NewGuid();
+            lote(segunda, 12m);
+            using (var ctx = new EntitiesContext())
+            {
+                Assert.Equal(12m, ctx.ItemPreco.Single(x => x.ItemID == b.Item.ID && x.PrecoID == b.Preco.ID).Preco);
+                Assert.Equal(2, historicos(ctx));
+                var linha = ctx.AtualizaPreco.Single(x => x.GUID == cabecalho).AtualizaPrecoItem.Single();
+                Assert.Equal(segunda, linha.GUID);
+                Assert.Equal(12m, linha.Preco);
+            }
+        }
+
+        [Fact]
+        public void AtualizaEstoque_natureza_1_soma_menos_1_subtrai_outra_nao_mexe()
+        {
+            var b = new Base();
+            using (var ctx = new EntitiesContext())
+            {
+                ctx.ItemEstoque.Add(new ItemEstoque { ItemID = b.Item.ID, EstabelecimentoID = b.Estabelecimento.ID, SetorID = b.Setor.ID, Qtde = 10, Qtde1 = 10 });
+                ctx.SaveChanges();
+            }
+            Func<short, decimal, AtualizarEstoqueViewModel> mov = (natureza, qtde) => new AtualizarEstoqueViewModel
+            {
+                Guid = Guid.NewGuid(), Natureza = natureza, Quantidade = qtde, Fator = 1, Emissao = "2020-01-02 10:30:00", Situacao = 1,
+                ItemGuid = b.Item.GUID.ToString(), EstabelecimentoGuid = b.Estabelecimento.GUID.ToString(), SetorGuid = b.Setor.GUID.ToString()
+            };
+            var lote = new List<AtualizarEstoqueViewModel> { mov(1, 5), mov(-1, 3), mov(0, 100) };
+            using (var api = new ApiFalsa())
+            {
+                // A movement with Natureza 0 is read again from the API, which gives its real nature.
+                api.Rota("/api/SincronizaEstoque/ObterPorGuid", Json(new { Success = true, Result = new[] { new { Natureza = 1, Emissao = "2020-01-03 11:00:00" } } }));
+                using (var ctx = new EntitiesContext())
+                    new ProdutoServico(ctx, api.Url, b.Empresa.GUID.ToString(), "tk").AtualizaEstoque(lote, Guid.NewGuid().ToString(), b.Estabelecimento.ID);
+                Assert.Contains("guid=" + lote[2].Guid, api.Pedidos.Single().Query);
+            }
+            using (var ctx = new EntitiesContext())
+            {
+                var estoque = ctx.ItemEstoque.Single(x => x.ItemID == b.Item.ID);
+                Assert.Equal(new[] { 12m, 12m }, new[] { estoque.Qtde, estoque.Qtde1 });
+                var guids = lote.Select(x => x.Guid).ToList();
+                var movimentos = ctx.Estoque.Where(x => guids.Contains(x.GUID)).ToList().OrderBy(x => guids.IndexOf(x.GUID)).ToList();
+                Assert.Equal(new short[] { 1, -1, 1 }, movimentos.Select(x => (short)x.Natureza));
+                Assert.Equal(new DateTime(2020, 1, 3, 11, 0, 0), movimentos[2].Emissao);
+                Assert.All(movimentos, m => Assert.Equal(b.Setor.ID, m.SetorID));
+            }
+        }
+
+        [Fact]
+        public void Evento_so_passa_para_Aberto_e_nunca_reabre_encerrado()
+        {
+            var b = new Base();
+            var antes = new DateTime(2020, 1, 2, 3, 4, 5);
+            Func<EventoSituacao, Guid> evento = situacao =>
+            {
+                using (var ctx = new EntitiesContext())
+                {
+                    var e = new global::Models.Evento.Evento { Nome = "Festa", EmpresaID = b.Empresa.ID, EstabelecimentoID = b.Estabelecimento.ID, ResponsavelID = b.Pessoa.ID, Situacao = (byte)situacao, Inclusao = antes };
+                    ctx.Evento.Add(e);
+                    ctx.SaveChanges();
+                    return e.GUID;
+                }
+            };
+            var iniciado = evento(EventoSituacao.Iniciado);
+            var encerrado = evento(EventoSituacao.Encerrado);
+            var outro = evento(EventoSituacao.Iniciado);
+            var novo = Guid.NewGuid();
+            var chegam = new[] { Tuple.Create(iniciado, EventoSituacao.Aberto), Tuple.Create(encerrado, EventoSituacao.Aberto), Tuple.Create(outro, EventoSituacao.Cancelado), Tuple.Create(novo, EventoSituacao.Iniciado) };
+            using (var api = new ApiFalsa())
+            {
+                api.Rota("/api/SincronizaEvento/GetTodos", Json(chegam.Select(c => new { GUID = c.Item1, Nome = "Festa", Situacao = (byte)c.Item2, EstabelecimentoGUID = b.Estabelecimento.GUID.ToString(), ResponsavelGUID = b.Pessoa.GUID.ToString() })));
+                using (var ctx = new EntitiesContext())
+                    new EventoServico(ctx, api.Url, b.Empresa.GUID.ToString(), "tk").Sincroniza(b.Empresa, new List<global::Models.Evento.Evento>());
+            }
+            using (var ctx = new EntitiesContext())
+            {
+                Func<Guid, global::Models.Evento.Evento> ler = g => ctx.Evento.Single(x => x.GUID == g);
+                Assert.Equal((byte)EventoSituacao.Aberto, ler(iniciado).Situacao);
+                Assert.Equal((byte)EventoSituacao.Encerrado, ler(encerrado).Situacao);
+                Assert.Equal((byte)EventoSituacao.Iniciado, ler(outro).Situacao);
+                Assert.Equal((byte)EventoSituacao.Aberto, ler(novo).Situacao);
+                Assert.Equal(antes, ler(iniciado).Inclusao);
+                Assert.Equal(b.Pessoa.ID, ler(novo).ResponsavelID);
+            }
+        }
+    }
+}
