@@ -50,7 +50,7 @@ namespace ServiceImport.Movimentacao
                 int totalPaginas = 1;
                 if (!retornoObjetos.Any())
                 {
-                    RestClient restClient = new RestClient(_caminhoServidor + "api/SincronizaProduto/GetTodosTotais?guid=" + _guid);
+                    RestClient restClient = new RestClient(_caminhoServidor + "/api/SincronizaProduto/GetTodosTotais?guid=" + _guid);
                     RestRequest request = new RestRequest(Method.GET);
                     request.AddHeader("Content-Type", "application/json");
                     request.AddHeader("Authorization", string.Format("bearer {0}", (object)_token));

@@ -177,6 +177,36 @@ namespace Enterprise.Tests.Services
         }
 
         [Fact]
+        public void Produto_importa_todas_as_paginas_do_api_e_so_guarda_balanca_de_fracionado()
+        {
+            var b = new Base();
+            var guids = new[] { Guid.NewGuid(), Guid.NewGuid() };
+            Func<int, object> produto = i => new
+            {
+                GUID = guids[i], Nome = "Produto " + i, InclusaoFormatado = "2020-01-02 03:04:05", EdicaoFormatado = "2020-01-02 03:04:05",
+                QuantidadeFracionada = i == 1, Balanca = true,
+                ItemPreco = new[] { new { GUID = Guid.NewGuid(), PrecoGuid = b.Preco.GUID.ToString(), Preco = 7.5m } }
+            };
+            var empresa = b.Empresa.GUID.ToString();
+            using (var api = new ApiFalsa())
+            {
+                api.Rota("/api/SincronizaProduto/GetTodosTotais", "2");
+                api.Rotas["/api/SincronizaProduto/GetTodosLote"] = p => Json(new[] { produto(p.Query.Contains("skip=0") ? 0 : 1) });
+                using (var ctx = new EntitiesContext())
+                    new ProdutoServico(ctx, api.Url, empresa, "tk").Sincroniza(b.Empresa, new List<Item>(), 1);
+                Assert.Equal(new[] { "?guid=" + empresa, "?guid=" + empresa + "&skip=0&take=1", "?guid=" + empresa + "&skip=1&take=1" }, api.Pedidos.Select(x => x.Query));
+            }
+            using (var ctx = new EntitiesContext())
+            {
+                var itens = guids.Select(g => ctx.Item.Single(x => x.GUID == g)).ToList();
+                Assert.Equal(new[] { false, true }, itens.Select(x => x.Balanca));
+                Assert.All(itens, x => Assert.Equal(new DateTime(2020, 1, 2, 3, 4, 5), x.Inclusao));
+                Assert.All(itens, x => Assert.Equal(b.Empresa.ID, x.EmpresaID));
+                Assert.All(itens, x => Assert.Equal(new[] { b.Preco.ID }, x.ItemPreco.Select(p => p.PrecoID)));
+            }
+        }
+
+        [Fact]
         public void AtualizaEstoque_natureza_1_soma_menos_1_subtrai_outra_nao_mexe()
         {
             var b = new Base();
