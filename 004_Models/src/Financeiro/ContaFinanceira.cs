@@ -47,6 +47,10 @@ namespace Models.Financeiro
         public virtual ICollection<ContaFinanceiraAgenteCobrador> ContaFinanceiraAgenteCobrador { get; set; }
         public virtual ICollection<ContaFinanceiraEstabelecimento> ContaFinanceiraEstabelecimento { get; set; }
         public virtual ICollection<ContaFinanceiraUsuario> ContaFinanceiraUsuario { get; set; }
+        /// <summary>
+        /// Payments made through this account (ContaPagamento.ContaFinanceira).
+        /// </summary>
+        public virtual ICollection<ContaPagamento> Contas { get; set; }
 
         [NotMapped]
         public string EdicaoFormatado

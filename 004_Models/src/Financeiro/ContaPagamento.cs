@@ -114,6 +114,8 @@ namespace Models.Financeiro
         public virtual Models.Financeiro.Pagamento Pagamento { get; set; }
 
         public virtual Models.Financeiro.Estorno Estorno { get; set; }
+        [NotMapped]
+        public bool IsTransferencia { get; set; }
 
         public virtual Models.Seguranca.Usuario UsuarioPagamento { get; set; }
         

@@ -58,6 +58,7 @@ namespace Models.Financeiro
         public virtual Models.dbo.Pessoa Pessoa { get; set; }
         public virtual ICollection<FormaPagamentoCondicaoPagamento> FormaPagamentoCondicaoPagamento { get; set; }
         public virtual ICollection<FormaPagamentoEstabelecimento> FormaPagamentoEstabelecimento { get; set; }
+        public virtual ICollection<Models.Localizacao.Unidade> Unidades { get; set; }
 
         [NotMapped]
         public string AdministradoraNome { get; set; }

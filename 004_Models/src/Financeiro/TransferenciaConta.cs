@@ -76,6 +76,8 @@ namespace Models.Financeiro
         /// </summary>
         [SkipTracking(false)]
         public long? CaixaID { get; set; }
+        public long? CaixaOrigemID { get; set; }
+        public long? CaixaDestinoID { get; set; }
 
         [SkipTracking(false)]
         public byte SincronizacaoStatus { get; set; }
@@ -114,6 +116,10 @@ namespace Models.Financeiro
         public virtual Usuario CanceladoUsuario { get; set; }
 
         public virtual Caixa Caixa { get; set; }
+        [ForeignKey("CaixaOrigemID")]
+        public virtual Caixa CaixaOrigem { get; set; }
+        [ForeignKey("CaixaDestinoID")]
+        public virtual Caixa CaixaDestino { get; set; }
 
         [NotMapped]
         public string SituacaoNome

@@ -4,6 +4,7 @@ using Enumerador.Pdv;
 using Models.Configuracao;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.ComponentModel.DataAnnotations;
 using Models.dbo;
@@ -26,6 +27,10 @@ namespace Models.Movimentacao
         {
             this.CaixaHistorico = new HashSet<CaixaHistorico>();
             this.CaixaValor = new HashSet<CaixaValor>();
+            this.Movimentos = new HashSet<Movimento>();
+            this.Contas = new HashSet<Models.Financeiro.Conta>();
+            this.Precos = new HashSet<Preco>();
+            this.PosicaoTransferenciaFormaPagamentos = new List<ViewModels.Movimentacao.PosicaoTransferenciaFormaPagamentoViewModel>();
         }
 
         //Atributos
@@ -67,6 +72,40 @@ namespace Models.Movimentacao
         /// </summary>
         public bool RecalcularCaixa { get; set; } = false;
         public bool CaixaRecalculado { get; set; } = false;
+        public string UsuarioID { get; set; }
+        public int? UnidadeID { get; set; }
+        public DateTime? Fechamento { get; set; }
+        public decimal ValorInicial { get; set; }
+        //Posição do caixa, gravada por SalvarSaldo
+        public decimal SaldoInicial { get; set; }
+        public decimal? SaldoDinheiro { get; set; }
+        public decimal SaldoDinheiroEsperado { get; set; }
+        public decimal Saldo { get; set; }
+        public decimal Recebimento { get; set; }
+        public decimal Pagamento { get; set; }
+        public decimal ValoresInformados { get; set; }
+        public decimal SuprimentosSangriasNegativo { get; set; }
+        public decimal VendaPorPreco { get; set; }
+        public int RetornosEstornos { get; set; }
+        public int OcorrenciaDevolucaoIndevida { get; set; }
+        public decimal NroProdutos { get; set; }
+        public decimal ProdutosSemImpressao { get; set; }
+        public int NroSemImpressao { get; set; }
+        public int NroCancelamentos { get; set; }
+        public int NroPedido { get; set; }
+        public decimal NroVenda { get; set; }
+        public decimal NroLancamento { get; set; }
+        public int NroPedidoBalcao { get; set; }
+        public decimal NroTotalPedidoBalcao { get; set; }
+        public int NroPedidoMesa { get; set; }
+        public decimal NroTotalPedidoMesa { get; set; }
+        public int NroPedidoComanda { get; set; }
+        public decimal NroTotalPedidoComanda { get; set; }
+        public int NroPedidoDelivery { get; set; }
+        public decimal NroTotalPedidoDelivery { get; set; }
+        public decimal TotalAPagar { get; set; }
+        public decimal TotalAReceber { get; set; }
+        public decimal TotalAdquirenteLiquido { get; set; }
 
         //Relacionamento
         public virtual Models.Configuracao.Dispositivo Dispositivo { get; set; }
@@ -85,6 +124,12 @@ namespace Models.Movimentacao
 
         public virtual ICollection<CaixaHistorico> CaixaHistorico { get; set; }
         public virtual ICollection<CaixaValor> CaixaValor { get; set; }
+        [ForeignKey("UsuarioID")]
+        public virtual Models.Seguranca.Usuario Usuario { get; set; }
+        public virtual Models.Localizacao.Unidade Unidade { get; set; }
+        public virtual ICollection<Movimento> Movimentos { get; set; }
+        public virtual ICollection<Models.Financeiro.Conta> Contas { get; set; }
+        public virtual ICollection<Preco> Precos { get; set; }
 
         //Não Mapeados
         [NotMapped]
@@ -126,5 +171,42 @@ namespace Models.Movimentacao
         public bool CaixaAutomatico { get; set; } = false;
         [NotMapped]
         public bool CaixaFechamentoManual { get; set; } = false;
+        /// <summary>
+        /// Payments and receipts of this register's accounts (Conta.Tipos Saida / Entrada), as
+        /// CaixaRepository.CarregaContaPagamento selects them.
+        /// </summary>
+        [NotMapped]
+        public IEnumerable<ContaPagamento> ContasPagamento => Contas.Where(w => w.Tipo == (int)Conta.Tipos.Saida).SelectMany(s => s.ContaPagamento);
+        [NotMapped]
+        public IEnumerable<ContaPagamento> ContasRecebimento => Contas.Where(w => w.Tipo == (int)Conta.Tipos.Entrada).SelectMany(s => s.ContaPagamento);
+        //Posição do caixa (listas montadas por CaixaRepository.PosicaoCaixa)
+        [NotMapped]
+        public List<ViewModels.Movimentacao.PosicaoCaixaMovimentoViewModel> PosicaoCaixaMovimento { get; set; }
+        [NotMapped]
+        public List<ViewModels.Movimentacao.PosicaoCaixaSangriasSuprimentoViewModel> PosicaoCaixaSangriasSuprimento { get; set; }
+        [NotMapped]
+        public List<ViewModels.Movimentacao.PosicaoCaixaLancamentoViewModel> PosicaoCaixaPagamento { get; set; }
+        [NotMapped]
+        public List<ViewModels.Movimentacao.PosicaoCaixaLancamentoViewModel> PosicaoCaixaRecebimento { get; set; }
+        [NotMapped]
+        public List<ViewModels.Movimentacao.PosicaoCaixaProdutoViewModel> PosicaoCaixaProduto { get; set; }
+        [NotMapped]
+        public List<ViewModels.Movimentacao.PosicaoCaixaCategoriaViewModel> PosicaoCaixaCategoria { get; set; }
+        [NotMapped]
+        public List<ViewModels.Movimentacao.PosicaoCaixaModalidadeViewModel> PosicaoCaixaModalidade { get; set; }
+        [NotMapped]
+        public List<ViewModels.Movimentacao.PosicaoCaixaPrecoViewModel> PosicaoCaixaPreco { get; set; }
+        [NotMapped]
+        public List<ViewModels.Movimentacao.PosicaoCaixaCancelamentoViewModel> PosicaoCaixaCancelamento { get; set; }
+        [NotMapped]
+        public List<ViewModels.Movimentacao.PosicaoCaixaEstornoViewModel> PosicaoCaixaEstorno { get; set; }
+        [NotMapped]
+        public List<ViewModels.Movimentacao.PosicaoCaixaFormaPagamentoViewModel> PosicaoCaixaFormaPagamento { get; set; }
+        [NotMapped]
+        public List<ViewModels.Movimentacao.PosicaoCaixaSaldoInicialViewModel> PosicaoCaixaSaldoInicial { get; set; }
+        [NotMapped]
+        public List<ViewModels.Movimentacao.PosicaoCaixaAquirenteViewModel> PosicaoCaixaAdquirente { get; set; }
+        [NotMapped]
+        public List<ViewModels.Movimentacao.PosicaoTransferenciaFormaPagamentoViewModel> PosicaoTransferenciaFormaPagamentos { get; set; }
     }
 }

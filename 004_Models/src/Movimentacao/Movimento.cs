@@ -33,6 +33,9 @@ namespace Models.Movimentacao
         public string CPFCNPJ { get; set; }
         public long? CaixaID { get; set; }
         public DateTime? Cancelamento { get; set; }
+        public string CanceladoPor { get; set; }
+        public DateTime? Devolvido { get; set; }
+        public string DevolvidoPor { get; set; }
         public byte? CashbackMarketPlaceTipo { get; set; }
         public string Celular { get; set; }
         public string Codigo { get; set; }
@@ -130,6 +133,7 @@ namespace Models.Movimentacao
         public virtual ICollection<MovimentoObjeto> MovimentoObjeto { get; set; }
         public virtual ICollection<MovimentoOrcamento> MovimentoOrcamento { get; set; }
         public virtual ICollection<MovimentoSituacao> MovimentoSituacao { get; set; }
+        public virtual ICollection<Models.Financeiro.Conta> Contas { get; set; }
 
         [NotMapped]
         public string AtendimentoAbertura { get; set; }
@@ -245,6 +249,14 @@ namespace Models.Movimentacao
             Entrada = 1
         }
         #endregion
+
+        /// <summary>
+        /// Closes the movement with its register: Status becomes MovimentoStatus.Finalizado.
+        /// </summary>
+        public void Close()
+        {
+            Status = (byte)MovimentoStatus.Finalizado;
+        }
 
         public Movimento()
         {

@@ -50,6 +50,18 @@ namespace Models.Movimentacao
         /// </summary>
         [SkipTracking(false)]
         public byte Status { get; set; }
+        [SkipTracking(false)]
+        public byte Situacao { get; set; } = (byte)Situacoes.Ativo;
+
+        /// <summary>
+        /// Values of Situacao: closing a register sets the prices none of its movements used to
+        /// Inativo.
+        /// </summary>
+        public enum Situacoes : byte
+        {
+            Inativo = 0,
+            Ativo = 1
+        }
 
         /// <summary>
         /// Not virtual, so unlike the collections it is never lazy-loaded and must be included

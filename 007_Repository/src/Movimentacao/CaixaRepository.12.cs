@@ -32,7 +32,7 @@ namespace Repository.Movimentacao
 
                 // Returns null when the user has no open register (no Fechamento). & on two
                 // booleans evaluates both sides and is translated to an SQL AND.
-                caixa = db.Caixa.Include(i => i.Usuario).Where(w => w.UsuarioID == usuario.ID & w.Fechamento == null).FirstOrDefault();
+                caixa = db.Caixa.Include(i => i.Usuario).Where(w => w.UsuarioID == usuario.Id & w.Fechamento == null).FirstOrDefault();
 
                 return caixa;
             }
@@ -124,12 +124,12 @@ namespace Repository.Movimentacao
                 caixa.NroPedidoDelivery = caixa.PosicaoCaixaModalidade.Where(w => w.Modalidade == 3).Count();
                 caixa.NroTotalPedidoDelivery = caixa.PosicaoCaixaModalidade.Where(w => w.Modalidade == 3).Sum(s => s.Total);
 
-                caixa.TotalAPagar = caixa.PosicaoCaixaPagamento.Sum(s => s.Total);
-                caixa.TotalAReceber = caixa.PosicaoCaixaRecebimento.Sum(s => s.Total);
+                caixa.TotalAPagar = caixa.PosicaoCaixaPagamento.Sum(s => s.Valor);
+                caixa.TotalAReceber = caixa.PosicaoCaixaRecebimento.Sum(s => s.Valor);
 
                 db.Entry(caixa).State = EntityState.Modified;
 
-                SaveChanges(caixa.Unidade, true, true);
+                context.SaveChanges();
 
             }
             catch (Exception ex)
@@ -188,18 +188,18 @@ namespace Repository.Movimentacao
             try
             {
                 caixa.Inclusao = DateTime.Now;
-                caixa.UsuarioID = usuario.ID;
+                caixa.UsuarioID = usuario.Id;
                 // ValorInicial sums every opening value, including zeros.
                 caixa.ValorInicial = caixa.CaixaValor.Sum(s => s.ValorInicio);
 
                 // Only methods with a positive opening value are persisted.
-                new CaixaValorRepository().SalvarFormaPagamento(caixa.CaixaValor.Where(w => w.ValorInicio > 0).ToList(), caixa.Unidade, usuario);
+                new CaixaValorRepository(context).SalvarFormaPagamento(caixa.CaixaValor.Where(w => w.ValorInicio > 0).ToList(), caixa.Unidade, usuario);
 
                 // Reloads CaixaValor from the database by this register's ID, so the returned
                 // register reflects what was saved.
                 caixa.CaixaValor = db.CaixaValor.Where(w => w.CaixaID == caixa.ID).ToList();
 
-                SaveChanges(caixa.Unidade, true, true);
+                context.SaveChanges(usuario);
 
                 return caixa;
             }
@@ -257,7 +257,7 @@ namespace Repository.Movimentacao
                 SalvarSaldo(caixa);
 
                 //Close dos Movimentos
-                caixa.OcorrenciaDevolucaoIndevida = db.Movimento.Where(w => w.Modalidade == (int)Movimento.Modalidades.Pedido && w.CaixaID == caixa.ID && (w.Situacao == (int)Movimento.Situacoes.Devolvido) && (w.Contas.Where(ww => ww.Conta.Situacao == 0 && ww.Conta.Tipo == 0).Count() > 0)).ToList().Count();
+                caixa.OcorrenciaDevolucaoIndevida = db.Movimento.Where(w => w.Modalidade == (int)Movimento.Modalidades.Pedido && w.CaixaID == caixa.ID && (w.Situacao == (int)Movimento.Situacoes.Devolvido) && (w.Contas.Where(ww => ww.Situacao == 0 && ww.Tipo == 0).Count() > 0)).ToList().Count();
 
                 // Movements in situation Devolvido are left out of Close.
                 foreach (Movimento mov in caixa.Movimentos.Where(w => w.Situacao != (int)Movimento.Situacoes.Devolvido))
@@ -265,7 +265,7 @@ namespace Repository.Movimentacao
                     mov.Close();
                 }
 
-                SaveChanges(caixa.Unidade, true, true);
+                context.SaveChanges(usuario);
 
                 return caixa;
             }
@@ -540,7 +540,7 @@ namespace Repository.Movimentacao
                     Total = x.Total,
                     Modalidade = x.Modalidade,
                     CanceladoPor = x.CanceladoPor,
-                    CanceladoEm = x.CanceladoEm
+                    CanceladoEm = x.Cancelamento
                 }).ToList() ?? new List<PosicaoCaixaCancelamentoViewModel>();
 
                 #endregion
@@ -550,7 +550,7 @@ namespace Repository.Movimentacao
                 // A refund entry requires a Pedido movement in situation Devolvido that has at
                 // least one linked Conta with Situacao 0 and Tipo 0. FecharCaixa repeats the same
                 // rule against the database.
-                caixa.PosicaoCaixaEstorno = caixa.Movimentos?.Where(w => w.Modalidade == (int)Movimento.Modalidades.Pedido && w.Situacao == (int)Movimento.Situacoes.Devolvido && (w.Contas.Where(ww => ww.Conta.Situacao == 0 && ww.Conta.Tipo == 0).Count() > 0)).Select(x => new PosicaoCaixaEstornoViewModel
+                caixa.PosicaoCaixaEstorno = caixa.Movimentos?.Where(w => w.Modalidade == (int)Movimento.Modalidades.Pedido && w.Situacao == (int)Movimento.Situacoes.Devolvido && (w.Contas.Where(ww => ww.Situacao == 0 && ww.Tipo == 0).Count() > 0)).Select(x => new PosicaoCaixaEstornoViewModel
                 {
                     Emissao = x.Emissao,
                     Codigo = x.Codigo,
@@ -558,7 +558,7 @@ namespace Repository.Movimentacao
                     Total = x.Total,
                     Modalidade = x.Modalidade,
                     DevolvidoPor = x.DevolvidoPor,
-                    DevolvidoEm = x.DevolvidoEm
+                    DevolvidoEm = x.Devolvido
                 }).ToList() ?? new List<PosicaoCaixaEstornoViewModel>();
 
                 #endregion
@@ -603,7 +603,7 @@ namespace Repository.Movimentacao
 
                 // Only acquirer entries with a positive value are kept. They are then matched
                 // against the two names in filtro by exact string equality.
-                List<FormaPagamentoViewModel> listaAdquirentesFiltrada = new AdquirenteRepository().CarregaFormaPagamento().Where(w => (w.Valor > 0)).ToList();
+                List<FormaPagamentoViewModel> listaAdquirentesFiltrada = new AdquirenteRepository(context).CarregaFormaPagamento().Where(w => (w.Valor > 0)).ToList();
 
                 caixa.PosicaoCaixaAdquirente = listaAdquirentesFiltrada
                     .Where(w => filtro.Contains(w.Nome))

@@ -9,6 +9,8 @@ namespace ViewModels.Financeiro
         public byte Tipo { get; set; }
         public string Nome { get; set; }
         public decimal Valor { get; set; }
+        public decimal Taxa { get; set; }
+        public decimal TaxaValor { get; set; }
         public decimal Receber { get; set; }
         public decimal Pagar { get; set; }
         public string CondicaoPagamentoNome { get; set; }

@@ -600,6 +600,10 @@ namespace ViewModels.Movimentacao
         public decimal Total { get; set; }
         public DateTime Emissao { get; set; }
         public string Codigo { get; set; }
+        public string PessoaNome { get; set; }
+        public byte Modalidade { get; set; }
+        public string DevolvidoPor { get; set; }
+        public DateTime? DevolvidoEm { get; set; }
 
         #region Formatado
 
@@ -678,6 +682,7 @@ namespace ViewModels.Movimentacao
         public decimal Total { get; set; }
         public List<PosicaoCaixaMovimentacaoModalidadeViewModel> Movimentos { get; set; }
         public byte Tipo { get; set; }
+        public byte Modalidade { get; set; }
 
         #region Formatado
 
@@ -746,6 +751,7 @@ namespace ViewModels.Movimentacao
         }
         public int ID { get; set; }
         public string Nome { get; set; }
+        public string ContaFinanceira { get; set; }
         public DateTime Inclusao { get; set; }
         public decimal Total { get; set; }
         public List<PosicaoCaixaMovimentacaoPorFormaPagamentoViewModel> Movimentos { get; set; }
