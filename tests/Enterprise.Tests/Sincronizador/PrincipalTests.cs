@@ -42,8 +42,9 @@ namespace Enterprise.Tests.Sincronizador
         [Fact]
         public void Reinicio_diario_so_na_hora_e_minuto_do_config()
         {
-            // The restart logs first; without the console that log throws, which stops the test
-            // before Application.Restart.
+            // Program.Main puts RestartHour/RestartMinutes in these; the main timer's tick checks them.
+            // A due restart logs first; without the console that log throws, which stops the test
+            // before Application.Restart. At hour 0 or minute 0 the check is off, so only the first half runs.
             var principal = SemJanela();
             try
             {
