@@ -187,16 +187,16 @@ namespace Models.Movimentacao
         }
 
         /// <summary>
-        /// Values of Modalidade.
+        /// Values of Modalidade, numbered as Enumerador.Movimentacao.VendaModalidade.
         /// </summary>
         public enum ModalidadeMovimento : byte
         {
-            Balcao = 0,
-            OrdemServico = 1,
-            Comanda = 2,
-            Encomenda = 3,
-            Mesa = 4,
-            Orcamento = 5
+            Balcao = (byte)global::Enumerador.Movimentacao.VendaModalidade.Balcao,
+            OrdemServico = (byte)global::Enumerador.Movimentacao.VendaModalidade.OrdemServico,
+            Comanda = (byte)global::Enumerador.Movimentacao.VendaModalidade.Comanda,
+            Encomenda = (byte)global::Enumerador.Movimentacao.VendaModalidade.Encomenda,
+            Mesa = (byte)global::Enumerador.Movimentacao.VendaModalidade.Mesa,
+            Orcamento = (byte)global::Enumerador.Movimentacao.VendaModalidade.Orcamento
         }
 
         public enum Modalidades : byte
