@@ -30,8 +30,7 @@ namespace Repository.Gerencia
                 return 0;
         }
         /// <summary>
-        /// Items with Versao equal to versaoAtual are run again, because the test is &lt;=; a
-        /// script already recorded at the current version runs a second time.
+        /// Runs, in version order, only the items newer than versaoAtual.
         /// </summary>
         public void AtualizaBanco(string conexao, List<AtualizacaoPDV.AtualizacaoItem> itens, int versaoAtual)
         {
@@ -43,7 +42,7 @@ namespace Repository.Gerencia
 
                     foreach (var item in itens.OrderBy(x => x.Versao))
                     {
-                        if (versaoAtual <= item.Versao)
+                        if (versaoAtual < item.Versao)
                         {
                             // Each script runs and is recorded one at a time; a failure stops the
                             // loop, so earlier scripts stay applied and recorded while later ones

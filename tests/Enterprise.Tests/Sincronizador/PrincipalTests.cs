@@ -64,21 +64,31 @@ namespace Enterprise.Tests.Sincronizador
             }
         }
 
+        /// <summary>
+        /// Without a display the timer's start fails (caught by StartThreadPrincipal), and its
+        /// finalizer would throw the same error on Mono's finalizer thread and end the test host.
+        /// </summary>
+        static void IniciarTimer(Principal principal)
+        {
+            principal.StartThreadPrincipal();
+            GC.SuppressFinalize(principal.timerPrincipal);
+        }
+
         [Fact]
         public void Intervalo_do_timer_principal_segue_o_modo_de_horario()
         {
             var principal = SemJanela();
 
             principal.parametros = new global::Models.Pdv.Parametro { Horario = 0, HorarioMinutos = 30 };
-            principal.StartThreadPrincipal();
+            IniciarTimer(principal);
             Assert.Equal(60000, principal.timerPrincipal.Interval);
 
             principal.parametros = new global::Models.Pdv.Parametro { Horario = 1, HorarioMinutos = 15 };
-            principal.StartThreadPrincipal();
+            IniciarTimer(principal);
             Assert.Equal(15 * 60000, principal.timerPrincipal.Interval);
 
             principal.parametros = new global::Models.Pdv.Parametro { Horario = 1, HorarioMinutos = 7 };
-            principal.StartThreadPrincipal();
+            IniciarTimer(principal);
             Assert.Equal(60000, principal.timerPrincipal.Interval);
             Assert.Equal(1, principal.parametros.HorarioMinutos);
         }
