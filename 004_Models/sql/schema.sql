@@ -1626,7 +1626,7 @@ CREATE TABLE "Configuracao"."Dispositivo" (
   "VisualizarCategorias" smallint NOT NULL,
   "Equipamento" smallint NOT NULL,
   "FinalizarVendaAutomatico" boolean NOT NULL,
-  "FinalizarVendaAutomaticoDispositivoID" integer NOT NULL,
+  "FinalizarVendaAutomaticoDispositivoID" integer NULL,
   "FinalizarVendaAutomaticoAbrirCaixa" boolean NOT NULL,
   "FinalizarVendaAutomaticoFecharCaixa" boolean NOT NULL,
   "EmitirCupomNaSaidaDoEntregador" boolean NOT NULL,

@@ -912,10 +912,11 @@ namespace Models
             #endregion FINANCEIRO
             #region CONFIGURACAO
             #region DISPOSITIVO
-            // Required self-reference: each Dispositivo points to another Dispositivo, or itself,
-            // through FinalizarVendaAutomaticoDispositivoID.
+            // Optional self-reference: a Dispositivo may point to another Dispositivo, or itself,
+            // through FinalizarVendaAutomaticoDispositivoID; the repository leaves it null when none
+            // finishes its sales automatically.
             modelBuilder.Entity<Dispositivo>()
-                  .HasRequired(h => h.FinalizarVendaAutomaticoDispositivo)
+                  .HasOptional(h => h.FinalizarVendaAutomaticoDispositivo)
                   .WithMany()
                   .HasForeignKey(h => h.FinalizarVendaAutomaticoDispositivoID);
             #endregion DISPOSITIVO

@@ -1,12 +1,16 @@
 using System.Data.Entity;
 using System.Linq;
+using Models;
+using Models.Configuracao;
+using Models.dbo;
 using Models.Pdv;
+using Sincronizador.Services.Pdv;
 using Repository;
 using Xunit;
 
 namespace Enterprise.Tests.TillDatabase
 {
-    /// <summary>The till's Parametro row, written and read through UnitOfWork's repositories.</summary>
+    /// <summary>The till's Parametro and device rows, written and read through UnitOfWork's repositories.</summary>
     [Collection("TillDatabase")]
     public class UnitOfWorkTests
     {
@@ -34,6 +38,37 @@ namespace Enterprise.Tests.TillDatabase
             {
                 using (var uow = new UnitOfWork())
                     uow._context.Database.ExecuteSqlCommand("DELETE FROM \"Pdv\".\"Parametro\"");
+            }
+        }
+    
+        [Fact]
+        public void Registro_do_computador_na_partida_grava_um_Dispositivo_e_a_segunda_partida_o_atualiza()
+        {
+            Estabelecimento loja;
+            using (var ctx = new EntitiesContext())
+            {
+                var empresa = ctx.Empresa.Add(new Empresa { Nome = "Empresa do computador" });
+                ctx.SaveChanges();
+                loja = ctx.Estabelecimento.Add(new Estabelecimento { Nome = "Loja do computador", EmpresaID = empresa.ID });
+                ctx.SaveChanges();
+            }
+            // As Principal_Load records the machine it runs on.
+            Dispositivo Partida()
+            {
+                using (var uow = new UnitOfWork())
+                    return uow.DispositivoRepository.SalvarDadosSincronizadorComputadorLocal("1.0.0.0", Maquina.GetOSInformation(),
+                        Maquina.GetProcessorInformation(), Maquina.GetPhysicalMemory(), loja.EmpresaID, loja.ID, loja.Nome);
+            }
+            var primeira = Partida();
+            var segunda = Partida();
+
+            using (var ctx = new EntitiesContext())
+            {
+                var gravado = ctx.Dispositivo.Where(x => x.EstabelecimentoID == loja.ID).ToList();
+                Assert.Single(gravado);
+                Assert.Equal(primeira.GUID, segunda.GUID);
+                Assert.Equal(new object[] { "1.0.0.0", Maquina.GetOSInformation(), Maquina.GetProcessorInformation(), Maquina.GetPhysicalMemory(), null },
+                    new object[] { gravado[0].VersaoAtual, gravado[0].SO, gravado[0].CPU, gravado[0].Memoria, gravado[0].FinalizarVendaAutomaticoDispositivoID });
             }
         }
     }
