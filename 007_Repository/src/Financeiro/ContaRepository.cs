@@ -234,7 +234,7 @@ namespace Repository.Financeiro
             var conta = pagamento.Conta;
             var estornoConta = conta.Tipo == (byte)ContaTipo.ContaPagar ? ConferenciaTipo.EstornoContaPagar : ConferenciaTipo.EstornoContaReceber;
 
-            pagamento.Situacao = (byte)estornoConta;
+            pagamento.Situacao = (byte)ContaPagamentoSituacao.Estornada;
             pagamento.EstornoData = data;
             pagamento.UsuarioEstornoID = usuario.Id;
             pagamento.Historico = string.IsNullOrEmpty(pagamento.Historico) ? observacao : pagamento.Historico + " - " + observacao;

@@ -1,0 +1,98 @@
+using System;
+using Enterprise.Tests.TillDatabase;
+using Enumerador.Financeiro;
+using Models;
+using Models.dbo;
+using Models.Financeiro;
+using Models.Seguranca;
+using Repository.Financeiro;
+using ViewModels.Financeiro;
+using Xunit;
+
+namespace Enterprise.Tests.Repository.Financeiro
+{
+    [Collection("TillDatabase")]
+    public class ConciliacaoBancariaRepositoryTests
+    {
+        public ConciliacaoBancariaRepositoryTests(EntitiesDatabase database) { }
+
+        [Fact]
+        public void Estornar_marca_estornados_os_pagamentos_a_receber_e_a_pagar_e_reabre_as_contas()
+        {
+            int conciliacaoId, empresaId;
+            long recebidoId, pagoId;
+            using (var ctx = new EntitiesContext())
+            {
+                var empresa = new Empresa { Nome = "Loja Conciliação" };
+                var estabelecimento = new Estabelecimento { Empresa = empresa, Nome = "Matriz" };
+                var pessoa = new Pessoa { Empresa = empresa, Nome = "Cliente e fornecedor" };
+                var banco = new Banco { Nome = "Banco Teste" };
+                var contaFinanceira = new ContaFinanceira { Nome = "Conta corrente", Banco = banco, ContaBancaria = true, Ativo = true };
+                var formaPagamento = new FormaPagamento { Nome = "Boleto", Ativo = true };
+                ctx.Estabelecimento.Add(estabelecimento);
+                ctx.Pessoa.Add(pessoa);
+                ctx.SaveChanges();
+                contaFinanceira.EmpresaID = formaPagamento.EmpresaID = empresa.ID;
+                ctx.ContaFinanceira.Add(contaFinanceira);
+                ctx.FormaPagamento.Add(formaPagamento);
+                ctx.SaveChanges();
+
+                Func<ContaTipo, ContaPagamento> contaPaga = tipo =>
+                {
+                    var conta = new Conta
+                    {
+                        EmpresaID = empresa.ID, EstabelecimentoID = estabelecimento.ID, PessoaID = pessoa.ID, FormaPagamentoID = formaPagamento.ID,
+                        Tipo = (byte)tipo, Valor = 100m, Total = 100m, TotalConta = 100m, Parcela = 1, Parcelas = 1,
+                        Emissao = new DateTime(2026, 3, 1), Vencimento = new DateTime(2026, 3, 10), Pagamento = new DateTime(2026, 3, 10),
+                        Situacao = (byte)ContaSituacao.Pago
+                    };
+                    // No financial account on the payment, so the reversal writes no conference entry.
+                    var pagamento = new ContaPagamento
+                    {
+                        FormaPagamentoID = formaPagamento.ID, Data = new DateTime(2026, 3, 10),
+                        Valor = 100m, Total = 100m, Situacao = (byte)ContaPagamentoSituacao.Pago
+                    };
+                    conta.ContaPagamento.Add(pagamento);
+                    ctx.Conta.Add(conta);
+                    return pagamento;
+                };
+                var recebido = contaPaga(ContaTipo.ContaReceber);
+                var pago = contaPaga(ContaTipo.ContaPagar);
+                ctx.SaveChanges();
+
+                var transacao = new ConciliacaoBancariaTransacao { Data = new DateTime(2026, 3, 10), Descricao = "Extrato", Valor = 0m };
+                foreach (var pagamento in new[] { recebido, pago })
+                    transacao.ConciliacaoBancariaTransacaoReferencia.Add(new ConciliacaoBancariaTransacaoReferencia { ContaID = pagamento.ContaID, ContaPagamentoID = pagamento.ID, Valor = 100m });
+                var conciliacao = new ConciliacaoBancaria
+                {
+                    EmpresaID = empresa.ID, EstabelecimentoID = estabelecimento.ID, ContaFinanceiraID = contaFinanceira.ID, BancoID = banco.ID,
+                    UsuarioID = pessoa.ID, Inicio = new DateTime(2026, 3, 1), Fim = new DateTime(2026, 3, 31),
+                    Situacao = (byte)ConciliacaoBancariaViewModel.TiposSituacao.Finalizado
+                };
+                conciliacao.ConciliacaoBancariaTransacao.Add(transacao);
+                ctx.ConciliacaoBancaria.Add(conciliacao);
+                ctx.SaveChanges();
+                conciliacaoId = conciliacao.ID;
+                empresaId = empresa.ID;
+                recebidoId = recebido.ID;
+                pagoId = pago.ID;
+            }
+
+            using (var ctx = new EntitiesContext())
+            {
+                var resultado = new ConciliacaoBancariaRepository(ctx).Estornar(conciliacaoId, new Usuario { EmpresaID = empresaId });
+                Assert.True(resultado.Success, resultado.Message);
+            }
+
+            using (var ctx = new EntitiesContext())
+            {
+                foreach (var pagamento in new[] { ctx.ContaPagamento.Find(recebidoId), ctx.ContaPagamento.Find(pagoId) })
+                {
+                    Assert.Equal((byte)ContaPagamentoSituacao.Estornada, pagamento.Situacao);
+                    Assert.Equal((byte)ContaSituacao.Aberto, ctx.Conta.Find(pagamento.ContaID).Situacao);
+                }
+                Assert.Equal((byte)ConciliacaoBancariaViewModel.TiposSituacao.Estornado, ctx.ConciliacaoBancaria.Find(conciliacaoId).Situacao);
+            }
+        }
+    }
+}
