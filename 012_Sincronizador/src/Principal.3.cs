@@ -115,7 +115,8 @@ namespace Sincronizador
                             while (_iniciadoSincronizado)
                             {
                                 BasicDeliverEventArgs eventArgs;
-                                if (!consumer.Queue.Dequeue(-1, out eventArgs))
+                                // Waits at most a second, so the loop sees Parar clear the flag.
+                                if (!consumer.Queue.Dequeue(1000, out eventArgs))
                                 {
                                     continue;
                                 }

@@ -15,6 +15,7 @@ using Sincronizador.Utils;
 using Sincronizador.Views;
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Data.Entity;
 using System.Diagnostics;
 using System.Linq;
@@ -40,7 +41,7 @@ namespace Sincronizador
             {
                 using (var client = new WebClient())
                 {
-                    using (client.OpenRead("http://www.google.com"))
+                    using (client.OpenRead(ConfigurationManager.AppSettings["EnderecoVerificaInternet"]))
                     {
                         return true;
                     }
@@ -249,7 +250,8 @@ namespace Sincronizador
                 {
                     return Parallel.ForEach(list, po, item =>
                     {
-
+                        // The RabbitMQ consumer runs here until Parar clears _iniciadoSincronizado.
+                        rabbit("INICIADO");
                     });
                 });
 
@@ -264,9 +266,14 @@ namespace Sincronizador
             {
                 this._iniciadoSincronizado = false;
                 cts.Dispose();
-                Thread.Sleep(10000);
-                timerPrincipal.Stop();
-                this.IniciarSincronizador();
+                // The consumer ended on its own while still started: start again after 10 s. After
+                // Parar (Iniciar enabled again) it stays stopped.
+                if (!btnIniciar.Enabled)
+                {
+                    Thread.Sleep(10000);
+                    timerPrincipal.Stop();
+                    this.IniciarSincronizador();
+                }
             }
         }
         #endregion

@@ -10,8 +10,8 @@ using System.Threading;
 namespace Enterprise.Tests.Services
 {
     /// <summary>
-    /// The central API for the tests: an HttpListener on a free loopback port answering each path with the
-    /// test's own JSON (404 for any other), and keeping every request it got.
+    /// The central API for the tests: an HttpListener on a free loopback port (or the one given) answering
+    /// each path with the test's own JSON (404 for any other), and keeping every request it got.
     /// </summary>
     public class ApiFalsa : IDisposable
     {
@@ -24,9 +24,9 @@ namespace Enterprise.Tests.Services
         public int Status = 200;
         public string Url { get; }
 
-        public ApiFalsa()
+        public ApiFalsa(int portaFixa = 0)
         {
-            var tcp = new TcpListener(IPAddress.Loopback, 0);
+            var tcp = new TcpListener(IPAddress.Loopback, portaFixa);
             tcp.Start();
             var porta = ((IPEndPoint)tcp.LocalEndpoint).Port;
             tcp.Stop();
