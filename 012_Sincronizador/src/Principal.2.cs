@@ -24,6 +24,10 @@ using Models.Seguranca;
 using Microsoft.AspNet.Identity;
 using Models.dbo;
 using ViewModels.Estoque;
+using ViewModels.Configuracao;
+using Repository.Movimentacao;
+using Repository.Financeiro;
+using Repository.Fiscal;
 
 namespace Sincronizador
 {
@@ -85,6 +89,171 @@ namespace Sincronizador
             // there was none.
             return tabela;
         }
+        /// <summary>
+        /// One sync pass, run by the main timer's tick and by Exportar: the cash sessions first, so
+        /// that their withdrawals, supplies and receipts find them sent, then every other kind of
+        /// pending row, then the participants. A failure in one kind is logged and the pass goes on.
+        /// While it runs, the timers' ticks are skipped.
+        /// </summary>
+        internal void ExportarPendentes(SincronizadorExportar sincronizadorExportar, Usuario usuarioLogado)
+        {
+            exportandoAgora = true;
+            try
+            {
+                ExportarEmContexto("Caixa", context => ExportaCaixaAbertos(context, sincronizadorExportar, ""));
+                ExportarEmContexto("Vendas", context => ExportarVendas(context, sincronizadorExportar, usuarioLogado));
+                ExportarEmContexto("Documentos", context => ExportarDocumentos(context, sincronizadorExportar, usuarioLogado));
+                ExportarEmContexto("Lançamentos do caixa", context => ExportarLancamentosCaixa(context, sincronizadorExportar, usuarioLogado));
+                ExportarEmContexto("Orçamentos", context => ExportarOrcamentos(context, sincronizadorExportar, usuarioLogado));
+                ExportarEmContexto("Numeração", context => ExportarNumeracoes(context, sincronizadorExportar, usuarioLogado));
+                ExportarParticipantes(sincronizadorExportar, usuarioLogado, false);
+            }
+            finally
+            {
+                exportandoAgora = false;
+            }
+        }
+
+        /// <summary>
+        /// Runs one export on a context of its own, so rows a failed save left changed don't ride
+        /// along with the next kind's saves; its exception is logged under nome.
+        /// </summary>
+        private void ExportarEmContexto(string nome, Action<EntitiesContext> exportar)
+        {
+            try
+            {
+                using (var context = ServiceContext.GetContext())
+                    exportar(context);
+            }
+            catch (Exception ex)
+            {
+                criaLog($"{nome}: {Infra.Resource.InnerException.Exception(ex)}", true);
+            }
+        }
+
+        /// <summary>
+        /// Sends each pending row in turn. A row the API accepts is marked by marcar and saved on
+        /// its own, so rows sent before a later failure stay sent; a refused row is logged and stays
+        /// pending for the next pass. With apiTeste set nothing is sent.
+        /// </summary>
+        private void EnviarPendentes<T>(EntitiesContext context, List<T> pendentes, string descricao, Func<T, ObjetoRetornoViewModel> enviar, Action<T, ObjetoRetornoViewModel> marcar)
+        {
+            if (apiTeste || !pendentes.Any())
+                return;
+
+            if (logExterno)
+                Program.logger.Info($"Exportação: {pendentes.Count} {descricao}");
+
+            notification.BalloonTipText = $"Atualizando {descricao}...";
+            foreach (var pendente in pendentes)
+            {
+                var retorno = enviar(pendente);
+                if (retorno.retorno)
+                {
+                    marcar(pendente, retorno);
+                    context.SaveChanges();
+                }
+                else
+                {
+                    criaLog($"{descricao}: {retorno.mensagem}", true);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The mark of a sent sale: the server's id when the reply carries one, and the
+        /// synchronised status.
+        /// </summary>
+        private static void MarcaVenda(Models.Movimentacao.Movimento movimento, ObjetoRetornoViewModel retorno)
+        {
+            if (retorno.id != 0)
+                movimento.SincronizacaoID = retorno.id;
+            movimento.SincronizacaoStatus = Enumerador.SincronizacaoStatus.Sincronizado;
+        }
+
+        /// <summary>
+        /// Closed sales, reversed sales and cancelled orders. A reversal or a cancellation re-sends
+        /// the sale itself first (the senders do it).
+        /// </summary>
+        internal void ExportarVendas(EntitiesContext context, SincronizadorExportar sincronizadorExportar, Usuario usuarioLogado)
+        {
+            var movimentoRepository = new MovimentoRepository(context);
+            EnviarPendentes(context, movimentoRepository.GetVendasEncerradaFaltandoSincronizar(usuarioLogado.EmpresaID), "Venda encerrada",
+                movimento => sincronizadorExportar.VendaEncerradas(movimento, usuarioLogado.Id), MarcaVenda);
+            EnviarPendentes(context, movimentoRepository.GetVendasEstornadaFaltandoSincronizar(usuarioLogado.EmpresaID), "Venda estornada",
+                movimento => sincronizadorExportar.VendaEstornar(movimento, usuarioLogado.Id), MarcaVenda);
+            EnviarPendentes(context, movimentoRepository.GetEncomendasCanceladaFaltandoSincronizar(usuarioLogado.EmpresaID), "Encomenda cancelada",
+                movimento => sincronizadorExportar.VendaCancelar(movimento, usuarioLogado.Id), MarcaVenda);
+        }
+
+        /// <summary>
+        /// Authorised and cancelled fiscal documents. Their replies carry no id, so only the status
+        /// is set.
+        /// </summary>
+        internal void ExportarDocumentos(EntitiesContext context, SincronizadorExportar sincronizadorExportar, Usuario usuarioLogado)
+        {
+            var documentoRepository = new DocumentoRepository(context);
+            Action<Models.Fiscal.Documento, ObjetoRetornoViewModel> marcar = (documento, retorno) =>
+                documento.SincronizacaoStatus = Enumerador.SincronizacaoStatus.Sincronizado;
+            EnviarPendentes(context, documentoRepository.ObterTodosAutorizadoFaltandoSincronizar(usuarioLogado.EmpresaID), "Documento autorizado",
+                documento => sincronizadorExportar.Documento(documento, usuarioLogado.Id), marcar);
+            EnviarPendentes(context, documentoRepository.ObterTodosCanceladosFaltandoSincronizar(usuarioLogado.EmpresaID), "Documento cancelado",
+                documento => sincronizadorExportar.DocumentoCancelado(documento, usuarioLogado.Id), marcar);
+        }
+
+        /// <summary>
+        /// Withdrawals, supplies and account receipts of each open cash session the server already
+        /// knows (it has a SincronizacaoID, which the withdrawal and supply payloads carry).
+        /// </summary>
+        internal void ExportarLancamentosCaixa(EntitiesContext context, SincronizadorExportar sincronizadorExportar, Usuario usuarioLogado)
+        {
+            var caixaRepository = new CaixaRepository(context);
+            var transferenciaContaRepository = new TransferenciaContaRepository(context);
+            Action<Models.Financeiro.TransferenciaConta, ObjetoRetornoViewModel> marcar = (transferencia, retorno) =>
+                transferencia.SincronizacaoStatus = Enumerador.SincronizacaoStatus.Sincronizado;
+
+            foreach (var caixa in caixaRepository.GetCaixasAbertos(usuarioLogado.EmpresaID).Where(x => x.SincronizacaoID != null && x.SincronizacaoID.Value != 0))
+            {
+                var caixaID = caixa.SincronizacaoID.Value;
+                EnviarPendentes(context, transferenciaContaRepository.ObterTodasSangriaPorCaixaFaltandoSincronizar(caixa.ID, caixa.EmpresaID), "Sangria",
+                    transferencia => sincronizadorExportar.CaixaSangria(transferencia, caixaID), marcar);
+                EnviarPendentes(context, transferenciaContaRepository.ObterTodasSuprimentoPorCaixaFaltandoSincronizar(caixa.ID, caixa.EmpresaID), "Suprimento",
+                    transferencia => sincronizadorExportar.CaixaSuprimento(transferencia, caixaID), marcar);
+                EnviarPendentes(context, caixaRepository.GetLancamentoPorCaixaSemEstaSincronizado(caixa.ID, usuarioLogado), "Lançamento",
+                    conta => sincronizadorExportar.CaixaLancamentoRecebimentoConta(conta, caixa.GUID.ToString(), usuarioLogado.Id), (conta, retorno) =>
+                    {
+                        if (retorno.id != 0)
+                            conta.SincronizacaoID = retorno.id;
+                        conta.SincronizacaoStatus = Enumerador.SincronizacaoStatus.Sincronizado;
+                    });
+            }
+        }
+
+        internal void ExportarOrcamentos(EntitiesContext context, SincronizadorExportar sincronizadorExportar, Usuario usuarioLogado)
+        {
+            EnviarPendentes(context, new OrcamentoRepository(context).ObterTodosNaoSincronizado(usuarioLogado.EmpresaID), "Orçamento",
+                orcamento => sincronizadorExportar.Orcamento(orcamento, usuarioLogado.Id), (orcamento, retorno) =>
+                {
+                    if (retorno.id != 0)
+                        orcamento.SincronizacaoID = retorno.id;
+                    orcamento.SincronizacaoStatus = Enumerador.SincronizacaoStatus.Sincronizado;
+                });
+        }
+
+        /// <summary>
+        /// The document numbers an establishment or a till moved on (SalvarEstabelecimentoConfiguracao
+        /// and SalvarFrenteCaixaConfiguracao flag them Sincronizar); the flag is cleared once sent.
+        /// </summary>
+        internal void ExportarNumeracoes(EntitiesContext context, SincronizadorExportar sincronizadorExportar, Usuario usuarioLogado)
+        {
+            EnviarPendentes(context, context.EstabelecimentoConfiguracao.Where(x => x.Sincronizar && x.Estabelecimento.EmpresaID == usuarioLogado.EmpresaID).ToList(), "Numeração do estabelecimento",
+                configuracao => sincronizadorExportar.EstabelecimentoConfiguracao(configuracao.GUID.ToString(), configuracao.Numero, usuarioLogado.Id),
+                (configuracao, retorno) => configuracao.Sincronizar = false);
+            EnviarPendentes(context, context.FrenteCaixaConfiguracao.Where(x => x.Sincronizar && x.FrenteCaixa.EmpresaID == usuarioLogado.EmpresaID).ToList(), "Numeração da frente de caixa",
+                configuracao => sincronizadorExportar.FrenteCaixaConfiguracao(configuracao.GUID.ToString(), configuracao.Numero, usuarioLogado.Id),
+                (configuracao, retorno) => configuracao.Sincronizar = false);
+        }
+
         /// <summary>
         /// Writes one log line per ID, and only when Program.ShowLog is on; an empty list logs
         /// nothing.

@@ -355,12 +355,19 @@ namespace Sincronizador
 
                 try
                 {
+                    SincronizadorExportar export = new SincronizadorExportar(parametros.EnderecoHash, token);
+                    Usuario usuarioLogado = ServiceContext.GetContext().Users.FirstOrDefault(x => x.Email == parametros.UsuarioEmail);
+                    if (usuarioLogado == null)
+                        throw new Exception("Usuário Logado não encontrado");
+
                     var list = new List<byte>(new byte[] { 0 });
                     await Task.Run(() =>
                     {
                         return Parallel.ForEach(list, po, item =>
                         {
+                            this.ExportarPendentes(export, usuarioLogado);
 
+                            po.CancellationToken.ThrowIfCancellationRequested();
                         });
                     });
                     return;

@@ -270,11 +270,14 @@ namespace Npgsql
             var q = new Query { Out = new Cols() };
             var leaves = TypeLeaves(((CollectionType)e.ResultType.EdmType).TypeUsage);
             foreach (var leaf in leaves) q.Out.Add(leaf.Key, Name(leaf.Key));
+            // The sides line up by position, as in SQL: the right one may name its columns otherwise
+            // (two collections included side by side come as a union of differently named rows).
             string Side(DbExpression side)
             {
                 var s = Rel(side);
+                var own = TypeLeaves(((CollectionType)side.ResultType.EdmType).TypeUsage);
                 var alias = "set" + (++counter);
-                return "SELECT " + string.Join(", ", leaves.Select(l => Column(alias, s.Out[l.Key]) + " AS " + Quote(q.Out[l.Key]))) + " FROM " + FromItem(s, alias);
+                return "SELECT " + string.Join(", ", leaves.Select((l, i) => Column(alias, s.Out[own[i].Key]) + " AS " + Quote(q.Out[l.Key]))) + " FROM " + FromItem(s, alias);
             }
             q.Raw = Side(e.Left) + op + Side(e.Right);
             return q;

@@ -53,7 +53,7 @@ namespace Repository.Financeiro
         /// </summary>
         public List<TransferenciaConta> ObterTodasSangriaPorCaixaFaltandoSincronizar(long caixaId, int empresaId)
         {
-            return context.TransferenciaConta.Where(x => x.CaixaID != null && x.EmpresaID == empresaId && x.CaixaID.Value == caixaId
+            return context.TransferenciaConta.Include(x => x.ContaFinanceiraDestino).Include(x => x.Caixa).Where(x => x.CaixaID != null && x.EmpresaID == empresaId && x.CaixaID.Value == caixaId
                 && x.Natureza == (byte)Enumerador.Financeiro.TransferenciaContaNatureza.Sangria && x.SincronizacaoStatus == 0).ToList();
         }
 
@@ -65,7 +65,7 @@ namespace Repository.Financeiro
 
         public List<TransferenciaConta> ObterTodasSuprimentoPorCaixaFaltandoSincronizar(long caixaId, int empresaId)
         {
-            return context.TransferenciaConta.Where(x => x.CaixaID != null && x.EmpresaID == empresaId && x.CaixaID.Value == caixaId
+            return context.TransferenciaConta.Include(x => x.ContaFinanceiraOrigem).Include(x => x.Caixa).Where(x => x.CaixaID != null && x.EmpresaID == empresaId && x.CaixaID.Value == caixaId
                 && x.Natureza == (byte)Enumerador.Financeiro.TransferenciaContaNatureza.Suprimento && x.SincronizacaoStatus == 0).ToList();
         }
 

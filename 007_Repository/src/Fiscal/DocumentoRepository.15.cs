@@ -5,6 +5,7 @@ using Models.Seguranca;
 using NLog;
 using System;
 using System.Collections.Generic;
+using System.Data.Entity;
 using System.Linq;
 
 namespace Repository.Fiscal
@@ -21,7 +22,7 @@ namespace Repository.Fiscal
         /// </summary>
         public List<Documento> ObterTodosAutorizadoFaltandoSincronizar(int empresaId)
         {
-            return context.Documento.Where(x => x.EmpresaID == empresaId &&
+            return ParaSincronizar().Where(x => x.EmpresaID == empresaId &&
                                                 x.Situacao == 4 &&
                                                 x.SincronizacaoStatus == (int)Enumerador.Fiscal.SincronizacaoStatus.aguardandoSincronizacao).ToList();
         }
@@ -32,9 +33,18 @@ namespace Repository.Fiscal
         /// </summary>
         public List<Documento> ObterTodosCanceladosFaltandoSincronizar(int empresaId)
         {
-            return context.Documento.Where(x => x.EmpresaID == empresaId &&
+            return ParaSincronizar().Where(x => x.EmpresaID == empresaId &&
                                                 x.Situacao == 5 &&
                                                 x.SincronizacaoStatus == (int)Enumerador.Fiscal.SincronizacaoStatus.aguardandoSincronizacao).ToList();
+        }
+
+        /// <summary>
+        /// Documents with what DocumentoObjeto reads without a null check: each line's item and
+        /// each linked sale.
+        /// </summary>
+        private IQueryable<Documento> ParaSincronizar()
+        {
+            return context.Documento.Include(x => x.DocumentoItem.Select(i => i.Item)).Include(x => x.DocumentoMovimento.Select(m => m.Movimento));
         }
 
         /// <summary>

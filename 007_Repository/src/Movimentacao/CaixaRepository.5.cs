@@ -406,7 +406,7 @@ namespace Repository.Movimentacao
         /// </summary>
         public List<Conta> GetLancamentoPorCaixaSemEstaSincronizado(long caixaId, Usuario usuario)
         {
-            var Original = context.Conta.Where(x => x.CaixaID != null && x.CaixaID.Value == caixaId && x.EmpresaID == usuario.EmpresaID && (x.SincronizacaoID == null || x.SincronizacaoID.Value == 0 || x.SincronizacaoStatus == 0)).ToList();
+            var Original = context.Conta.Include("Pessoa").Include("PlanoConta").Include("ContaPagamento.FormaPagamento").Where(x => x.CaixaID != null && x.CaixaID.Value == caixaId && x.EmpresaID == usuario.EmpresaID && (x.SincronizacaoID == null || x.SincronizacaoID.Value == 0 || x.SincronizacaoStatus == 0)).ToList();
             return Original;
         }
 

@@ -2,6 +2,7 @@ using Models.Movimentacao;
 using Models.Seguranca;
 using System;
 using System.Collections.Generic;
+using System.Data.Entity;
 using System.Linq;
 using Dapper;
 
@@ -154,11 +155,47 @@ namespace Repository.Movimentacao
         /// </summary>
         public List<Movimento> GetVendasEstornadaFaltandoSincronizar(int empresaId)
         {
-            return context.Movimento.Where(x => x.EmpresaID == empresaId && 
+            return VendasParaSincronizar().Where(x => x.EmpresaID == empresaId && 
                                                 x.Natureza == (int)Enumerador.Movimentacao.MovimentoNatureza.Saida &&
                                                 x.Situacao == (int)Enumerador.Movimentacao.VendaSituacao.Estornada &&
                                                 x.SincronizacaoStatus == (int)Models.Movimentacao.Movimento.SincronizacaoMovimentoStatus.NaoSincronizado &&
                                                 (x.Status == null || x.Status.Value == (int)Models.Movimentacao.Movimento.MovimentoStatus.Finalizado)).ToList();
+        }
+
+        /// <summary>
+        /// The closed sales still to be sent: the rows VendaFechar leaves (an Entrada sale, as it
+        /// accepts no other, Encerrada, Finalizado and NaoSincronizado), scoped only by empresaId.
+        /// </summary>
+        public List<Movimento> GetVendasEncerradaFaltandoSincronizar(int empresaId)
+        {
+            return VendasParaSincronizar().Where(x => x.EmpresaID == empresaId &&
+                                                x.Natureza == (int)Enumerador.Movimentacao.MovimentoNatureza.Entrada &&
+                                                x.Situacao == (int)Enumerador.Movimentacao.VendaSituacao.Encerrada &&
+                                                x.SincronizacaoStatus == (int)Models.Movimentacao.Movimento.SincronizacaoMovimentoStatus.NaoSincronizado &&
+                                                (x.Status == null || x.Status.Value == (int)Models.Movimentacao.Movimento.MovimentoStatus.Finalizado)).ToList();
+        }
+
+        /// <summary>
+        /// The cancelled orders still to be sent: the rows CancelarEncomenda leaves (Cancelada,
+        /// Status Cancelado, NaoSincronizado).
+        /// </summary>
+        public List<Movimento> GetEncomendasCanceladaFaltandoSincronizar(int empresaId)
+        {
+            return VendasParaSincronizar().Where(x => x.EmpresaID == empresaId &&
+                                                x.Situacao == (int)Enumerador.Movimentacao.VendaSituacao.Cancelada &&
+                                                x.SincronizacaoStatus == (int)Models.Movimentacao.Movimento.SincronizacaoMovimentoStatus.NaoSincronizado &&
+                                                x.Status != null && x.Status.Value == (int)Enumerador.Movimentacao.EncomendaStatus.Cancelado).ToList();
+        }
+
+        /// <summary>
+        /// Sales with what the sync's payload (VendaEncerradasObjeto) reads without a null check:
+        /// each line's item and each complement's own item.
+        /// </summary>
+        private IQueryable<Movimento> VendasParaSincronizar()
+        {
+            return context.Movimento.Include(x => x.MovimentoItem.Select(i => i.Item))
+                .Include(x => x.MovimentoItem.Select(i => i.MovimentoItemComplemento.Select(c => c.ItemComplemento)))
+                .Include(x => x.MovimentoItem.Select(i => i.MovimentoItemComplemento.Select(c => c.MovimentoItemComplementoItem.Select(ci => ci.Item))));
         }
 
         /// <summary>

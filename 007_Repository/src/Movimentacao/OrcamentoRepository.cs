@@ -92,7 +92,7 @@ namespace Repository.Movimentacao
 
         public List<Orcamento> ObterTodosNaoSincronizado(long empresaId)
         {
-            return context.Orcamento.Where(x => x.EmpresaID == empresaId && x.SincronizacaoStatus == (byte)Enumerador.Pdv.SincronizacaoRegistroStatus.Todos).ToList();
+            return context.Orcamento.Include(x => x.OrcamentoItem.Select(i => i.Item)).Where(x => x.EmpresaID == empresaId && x.SincronizacaoStatus == (byte)Enumerador.Pdv.SincronizacaoRegistroStatus.Todos).ToList();
         }
 
         /// <summary>

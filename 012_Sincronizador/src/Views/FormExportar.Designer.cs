@@ -34,7 +34,7 @@ namespace Sincronizador.Views
             this.lblSituacao.Location = new System.Drawing.Point(15, 50);
             this.lblSituacao.Name = "lblSituacao";
             this.lblSituacao.Size = new System.Drawing.Size(390, 40);
-            this.lblSituacao.Text = "Participantes e caixas pendentes serão enviados ao servidor.";
+            this.lblSituacao.Text = "Os registros pendentes serão enviados ao servidor.";
             // 
             // btnExportar
             // 

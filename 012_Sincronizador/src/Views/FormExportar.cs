@@ -6,9 +6,8 @@ using ServiceExport;
 namespace Sincronizador.Views
 {
     /// <summary>
-    /// Sends what is waiting in the local database to the central server on demand: the
-    /// participants flagged for sync and the open mobile cash sessions, through Principal's own
-    /// export routines, which also write the log.
+    /// Sends what is waiting in the local database to the central server on demand, through the
+    /// same pass as the main timer's tick (Principal.ExportarPendentes), which also writes the log.
     /// </summary>
     public partial class FormExportar : Form
     {
@@ -39,13 +38,9 @@ namespace Sincronizador.Views
                     if (usuarioLogado == null)
                         throw new Exception("Usuário Logado não encontrado");
 
-                    lblSituacao.Text = "Exportando participantes...";
+                    lblSituacao.Text = "Exportando...";
                     Application.DoEvents();
-                    principal.ExportarParticipantes(exportar, usuarioLogado, false);
-
-                    lblSituacao.Text = "Exportando caixas...";
-                    Application.DoEvents();
-                    principal.ExportaCaixaAbertos(context, exportar, "");
+                    principal.ExportarPendentes(exportar, usuarioLogado);
                 }
                 lblSituacao.Text = "Exportação concluída";
             }
