@@ -126,14 +126,15 @@ namespace Sincronizador.Views
             principal.estabelecimento = principal.estabelecimento ?? ctx.Estabelecimento.FirstOrDefault(x => x.GUID == guidEstabelecimento);
         }
 
+        /// <summary>Principal's company, read when each step runs: on a fresh database the first step finds it.</summary>
+        private Empresa empresa => principal.empresa;
+
         private IEnumerable<(string, Action<EntitiesContext>)> Passos()
         {
             var guid = principal.empresaGUID;
-            var empresa = principal.empresa;
             int Lote(short quantidade) => quantidade > 0 ? quantidade : 1;
 
             yield return ("Empresa", ctx => { new EmpresaServico(ctx, caminhoServidor, guid, token).Sincroniza(new List<Empresa>()); CarregaEmpresa(ctx); });
-            empresa = principal.empresa;
             yield return ("Painel de Controle", ctx => new PainelControleServico(ctx, caminhoServidor, guid, token).Sincroniza(empresa, new List<PainelControle>()));
             yield return ("Grupos de permissão", ctx => new GrupoPermissaoServico(ctx, caminhoServidor, guid, token).Sincroniza(empresa, new List<GrupoPermissao>()));
             yield return ("Usuários", ctx => new UsuarioServico(ctx, caminhoServidor, guid, token).Sincroniza(empresa, new List<Usuario>(), principal.estabelecimento.ID));
