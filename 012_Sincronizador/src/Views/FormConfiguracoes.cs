@@ -326,6 +326,9 @@ namespace Sincronizador.Views
                     parametros.MonitoramentoHash = txtMonitorarIntegracoes.Text;
 
                     context.SaveChanges();
+                    // The till is loaded while this context is open: principal reads
+                    // parametros.FrenteCaixa (the RabbitMQ queue's name) after it is disposed.
+                    context.Entry(parametros).Reference(x => x.FrenteCaixa).Load();
                     // principal receives the saved entity only after SaveChanges succeeds; an
                     // exception skips this.
                     principal.parametros = parametros;
