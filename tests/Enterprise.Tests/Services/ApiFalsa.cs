@@ -26,15 +26,21 @@ namespace Enterprise.Tests.Services
 
         public ApiFalsa(int portaFixa = 0)
         {
-            var tcp = new TcpListener(IPAddress.Loopback, portaFixa);
-            tcp.Start();
-            var porta = ((IPEndPoint)tcp.LocalEndpoint).Port;
-            tcp.Stop();
-            Url = "http://127.0.0.1:" + porta;
+            Url = "http://127.0.0.1:" + PortaLivre(portaFixa);
             listener.Prefixes.Add(Url + "/");
             listener.Start();
             thread = new Thread(Atender) { IsBackground = true };
             thread.Start();
+        }
+
+        /// <summary>A loopback port free now (or the one given, once it is checked free).</summary>
+        internal static int PortaLivre(int porta = 0)
+        {
+            var tcp = new TcpListener(IPAddress.Loopback, porta);
+            tcp.Start();
+            porta = ((IPEndPoint)tcp.LocalEndpoint).Port;
+            tcp.Stop();
+            return porta;
         }
 
         public void Rota(string caminho, string json) { Rotas[caminho] = p => json; }

@@ -2,12 +2,11 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using ApiCentral;
+using Enterprise.Tests.Services;
 using Enterprise.Tests.TillDatabase;
 using Infra.Security;
 using Models;
@@ -34,10 +33,7 @@ namespace Enterprise.Tests.Sincronizador
         {
             // The till runs under pt-BR (the README's start command): the services parse dates with it.
             Thread.CurrentThread.CurrentCulture = new CultureInfo("pt-BR");
-            var tcp = new TcpListener(IPAddress.Loopback, 0);
-            tcp.Start();
-            url = "http://127.0.0.1:" + ((IPEndPoint)tcp.LocalEndpoint).Port;
-            tcp.Stop();
+            url = "http://127.0.0.1:" + ApiFalsa.PortaLivre();
             api = new ServidorApi(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "dados"), Senha, url);
         }
 
@@ -45,18 +41,6 @@ namespace Enterprise.Tests.Sincronizador
         {
             api.Dispose();
             Thread.CurrentThread.CurrentCulture = cultura;
-        }
-
-        static object Chamar(object objeto, string metodo, params object[] argumentos)
-        {
-            try
-            {
-                return objeto.GetType().GetMethod(metodo, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(objeto, argumentos);
-            }
-            catch (TargetInvocationException e)
-            {
-                throw e.InnerException;
-            }
         }
 
         [Fact]
@@ -82,14 +66,14 @@ namespace Enterprise.Tests.Sincronizador
                     var form = Application.OpenForms.OfType<FormImportar>().FirstOrDefault();
                     if (form == null) return;
                     usuario.Stop();
-                    Chamar(form, "Importar");
+                    PrincipalTests.Chamar(form, "Importar");
                     form.Close();
                 };
                 usuario.Start();
                 // Load retries a failed login every 30 s without end: a broken login ends it here instead.
                 var teste = Thread.CurrentThread;
                 using (new System.Threading.Timer(_ => teste.Interrupt(), null, 300000, Timeout.Infinite))
-                    Chamar(principal, "Principal_Load", null, EventArgs.Empty);
+                    PrincipalTests.Chamar(principal, "Principal_Load", null, EventArgs.Empty);
 
                 Assert.Contains("Empresa: Mercado Exemplo / Estabelecimento: Loja Centro", principal.Text);
                 var console = (ListBox)typeof(Principal).GetField("lstConsole", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(principal);
@@ -118,7 +102,7 @@ namespace Enterprise.Tests.Sincronizador
                 principal.parametros = new global::Models.Pdv.Parametro { UsuarioEmail = (string)api.Registros("SincronizaUsuario")[0]["Email"], UsuarioSenha = Cryptography.Codificar("errada") };
                 principal.caminhoServidor = url;
 
-                Assert.False((bool)Chamar(principal, "login"));
+                Assert.False((bool)PrincipalTests.Chamar(principal, "login"));
                 Assert.Equal("", principal.token);
                 Assert.EndsWith("Usuário: Não conectado ===", principal.Text);
             }

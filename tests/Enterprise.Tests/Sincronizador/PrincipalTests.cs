@@ -27,11 +27,12 @@ namespace Enterprise.Tests.Sincronizador
             return principal;
         }
 
-        static object Chamar(Principal principal, string metodo, params object[] argumentos)
+        /// <summary>Runs a private method of a form (Principal's, FormImportar's) as the program's own events do.</summary>
+        internal static object Chamar(object objeto, string metodo, params object[] argumentos)
         {
             try
             {
-                return typeof(Principal).GetMethod(metodo, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(principal, argumentos);
+                return objeto.GetType().GetMethod(metodo, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(objeto, argumentos);
             }
             catch (TargetInvocationException e)
             {

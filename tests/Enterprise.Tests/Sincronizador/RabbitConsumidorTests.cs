@@ -2,7 +2,6 @@ using System;
 using System.Configuration;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -75,7 +74,7 @@ namespace Enterprise.Tests.Sincronizador
                     principal.IniciarSincronizador();
                     Esperar(() => { using (var ctx = new EntitiesContext()) return pronto(ctx); });
 
-                    typeof(Principal).GetMethod("PararSincronizador", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(principal, null);
+                    PrincipalTests.Chamar(principal, "PararSincronizador");
                     // The consumer leaves its connection once it sees the flag cleared; an unacked message would go back to the queue.
                     Esperar(() => canal.QueueDeclarePassive(fila).ConsumerCount == 0);
                     return canal.QueueDeclarePassive(fila).MessageCount;
