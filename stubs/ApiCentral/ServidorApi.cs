@@ -48,8 +48,8 @@ namespace ApiCentral
 
         static bool Igual(JToken valor, string texto) => string.Equals((string)valor, texto, StringComparison.OrdinalIgnoreCase);
 
-        /// <summary>A record is found by its GUID (users and permission groups by their Id).</summary>
-        static bool TemGuid(JToken registro, string guid) => Igual(registro["GUID"], guid) || Igual(registro["Id"], guid);
+        /// <summary>A record is found by its GUID, in any case ("Guid" in a stock movement; users and permission groups by their Id).</summary>
+        static bool TemGuid(JToken registro, string guid) => Igual(((JObject)registro).GetValue("GUID", StringComparison.OrdinalIgnoreCase), guid) || Igual(registro["Id"], guid);
 
         /// <summary>The records of a kind for the company asked for: none for a company it doesn't hold.</summary>
         JArray DaEmpresa(string tipo, string guidEmpresa)
@@ -149,6 +149,14 @@ namespace ApiCentral
                     // ObterPorGuid?guidEmpresa=…&guid=…; SincronizaProduto/GetPorGuid?guid=<company>&guidProduto=…
                     var guidEmpresa = query["guidEmpresa"] ?? query["guid"];
                     var guid = query["guidEmpresa"] != null ? query["guid"] : query["guidProduto"];
+                    // Stock movements (ProdutoServico.AtualizaEstoque, AtualizaEstoqueMovimentacoes) are read as a
+                    // GenericResult of a list: the one with that guid, or all of them without one.
+                    if (tipo.Equals("SincronizaEstoque", StringComparison.OrdinalIgnoreCase))
+                    {
+                        var movimentacoes = DaEmpresa(tipo, guidEmpresa).Where(r => guid == null || TemGuid(r, guid));
+                        Escrever(resposta, 200, JsonConvert.SerializeObject(new { Success = true, Message = "", Result = new JArray(movimentacoes) }));
+                        return;
+                    }
                     var registro = DaEmpresa(tipo, guidEmpresa).FirstOrDefault(r => TemGuid(r, guid));
                     if (registro == null)
                         Escrever(resposta, 404, JsonConvert.SerializeObject(new { Message = tipo + " não encontrado: " + guid }));

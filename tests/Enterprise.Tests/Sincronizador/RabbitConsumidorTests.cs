@@ -1,14 +1,19 @@
 using System;
 using System.Configuration;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
+using ApiCentral;
 using Enterprise.Tests.Services;
+using Infra.Security;
 using Models;
 using Models.Configuracao;
 using Models.dbo;
+using Models.Estoque;
+using Models.Movimentacao;
 using RabbitMQ.Client;
 using Sincronizador;
 using Sincronizador.Services;
@@ -47,9 +52,10 @@ namespace Enterprise.Tests.Sincronizador
 
         /// <summary>
         /// Publishes one message to this till's queue, starts the sync as Iniciar does (with what Load sets),
-        /// waits until pronto holds, stops it as Parar does and returns the messages left in the queue.
+        /// waits until pronto holds, stops it as Parar does and returns the messages left in the queue. Given the
+        /// central API's address, the till logs in there first (as user "caixa", password "s3nha").
         /// </summary>
-        uint Consumir(string routingKey, string corpo, Func<EntitiesContext, bool> pronto)
+        uint Consumir(string routingKey, string corpo, Func<EntitiesContext, bool> pronto, string caminhoServidor = null)
         {
             var fila = estabelecimento.GUID.ToString();
             var cultura = CultureInfo.DefaultThreadCurrentCulture;
@@ -59,13 +65,14 @@ namespace Enterprise.Tests.Sincronizador
             using (var canal = conexao.CreateModel())
             using (var principal = new Principal(new EntityContext())
             {
-                parametros = new global::Models.Pdv.Parametro(), empresa = empresa, estabelecimento = estabelecimento,
-                empresaGUID = empresa.GUID.ToString(), estabelecimentoGUID = fila, caminhoServidor = api.Url, token = "tk"
+                parametros = new global::Models.Pdv.Parametro { UsuarioEmail = "caixa", UsuarioSenha = Cryptography.Codificar("s3nha") }, empresa = empresa, estabelecimento = estabelecimento,
+                empresaGUID = empresa.GUID.ToString(), estabelecimentoGUID = fila, caminhoServidor = caminhoServidor ?? api.Url, token = "tk"
             })
             {
                 try
                 {
                     api.Rota("/", "");
+                    if (caminhoServidor != null) Assert.True((bool)PrincipalTests.Chamar(principal, "login"));
                     canal.QueueDeclare(fila, false, false, false, null);
                     canal.QueueBind(fila, "amq.direct", routingKey);
                     canal.BasicPublish("amq.direct", routingKey, null, Encoding.UTF8.GetBytes(corpo));
@@ -117,6 +124,38 @@ namespace Enterprise.Tests.Sincronizador
                 ctx => ctx.SincronizadorLog.Any(x => x.EstabelecimentoID == estabelecimento.ID && x.Situacao == 1 && x.Mensagem == "Não encontrato routingkey: desconhecida"));
 
             Assert.Equal(0u, restantes);
+        }
+
+        [Fact]
+        public void Estoque_com_natureza_0_e_importado_com_natureza_e_emissao_que_a_api_tem_e_confirmado()
+        {
+            Guid movimento = Guid.NewGuid(), produto = Guid.NewGuid(), setor = Guid.NewGuid();
+            using (var ctx = new EntitiesContext())
+            {
+                ctx.Item.Add(new Item { GUID = produto, Nome = "Produto", EmpresaID = empresa.ID, BemEstabelecimentoID = estabelecimento.ID });
+                ctx.Setor.Add(new Setor { GUID = setor, Nome = "Setor", EmpresaID = empresa.ID, EstabelecimentoID = estabelecimento.ID });
+                ctx.SaveChanges();
+            }
+            // The central API's stand-in with this company, its user and the movement as the server holds it.
+            var pasta = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(pasta);
+            File.WriteAllText(Path.Combine(pasta, "SincronizaEmpresa.json"), "[{\"GUID\":\"" + empresa.GUID + "\"}]");
+            File.WriteAllText(Path.Combine(pasta, "SincronizaUsuario.json"), "[{\"UserName\":\"caixa\"}]");
+            File.WriteAllText(Path.Combine(pasta, "SincronizaEstoque.json"), "[{\"Guid\":\"" + Guid.NewGuid() + "\",\"Natureza\":1},{\"Guid\":\"" + movimento + "\",\"Natureza\":-1,\"Emissao\":\"14/02/2024 10:30:00\"}]");
+            var url = "http://127.0.0.1:" + ApiFalsa.PortaLivre();
+            using (new ServidorApi(pasta, "s3nha", url))
+            {
+                var restantes = Consumir("produtoatualizarestoque", "[{\"Guid\":\"" + movimento + "\",\"EstabelecimentoGuid\":\"" + estabelecimento.GUID + "\",\"ItemGuid\":\"" + produto +
+                    "\",\"SetorGuid\":\"" + setor + "\",\"Natureza\":0,\"Quantidade\":2,\"Emissao\":\"13/02/2024 09:00:00\"}]", ctx => ctx.Estoque.Any(x => x.GUID == movimento), url);
+
+                Assert.Equal(0u, restantes);
+            }
+            using (var ctx = new EntitiesContext())
+            {
+                var estoque = ctx.Estoque.Single(x => x.GUID == movimento);
+                Assert.Equal(-1, estoque.Natureza);
+                Assert.Equal(new DateTime(2024, 2, 14, 10, 30, 0), estoque.Emissao);
+            }
         }
     }
 }
