@@ -209,10 +209,11 @@ namespace Repository.Financeiro
         }
 
         /// <summary>
-        /// Reverses one paid payment: it is marked reversed with date, user and note, the reversal
-        /// is entered in the ledger of its financial account, and the bill's situation is set again
-        /// from its balance. Runs in the caller's transaction; a payment not found, of another
-        /// company or not paid gives Success false with the reason.
+        /// Reverses one paid payment: an Estorno is recorded for it (the note as its reason), the
+        /// payment is marked reversed with date, user and note and points at it, the reversal is
+        /// entered in the ledger of its financial account linked to it, and the bill's situation is
+        /// set again from its balance. Runs in the caller's transaction; a payment not found, of
+        /// another company or not paid gives Success false with the reason.
         /// </summary>
         public GenericSimpleResult EstornarPagamentoSemTransacao(long contaPagamentoId, Usuario usuario, string observacao, DateTime data)
         {
@@ -234,7 +235,22 @@ namespace Repository.Financeiro
             var conta = pagamento.Conta;
             var estornoConta = conta.Tipo == (byte)ContaTipo.ContaPagar ? ConferenciaTipo.EstornoContaPagar : ConferenciaTipo.EstornoContaReceber;
 
+            var estorno = new Estorno
+            {
+                EmpresaID = usuario.EmpresaID,
+                EstabelecimentoID = conta.EstabelecimentoID,
+                Tipo = conta.Tipo,
+                QtdeContas = 1,
+                Total = pagamento.Total,
+                Motivo = observacao,
+                UsuarioAutorizacaoID = usuario.Id,
+            };
+            context.Estorno.Add(estorno);
+            // Saved first so that estorno.ID exists before the payment and the ledger entry refer to it.
+            context.SaveChanges();
+
             pagamento.Situacao = (byte)ContaPagamentoSituacao.Estornada;
+            pagamento.EstornoID = estorno.ID;
             pagamento.EstornoData = data;
             pagamento.UsuarioEstornoID = usuario.Id;
             pagamento.Historico = string.IsNullOrEmpty(pagamento.Historico) ? observacao : pagamento.Historico + " - " + observacao;
@@ -243,7 +259,7 @@ namespace Repository.Financeiro
             if (pagamento.ContaFinanceiraID.HasValue)
             {
                 var conferenciaRepository = new ConferenciaRepository(context);
-                context.Conferencia.Add(conferenciaRepository.CarregarDados(pagamento.ContaFinanceiraID.Value, (byte)estornoConta, pagamento.Total, pagamento.ID, observacao, usuario, data));
+                context.Conferencia.Add(conferenciaRepository.CarregarDados(pagamento.ContaFinanceiraID.Value, (byte)estornoConta, pagamento.Total, estorno.ID, observacao, usuario, data));
             }
 
             conta.Situacao = conta.Conferir();

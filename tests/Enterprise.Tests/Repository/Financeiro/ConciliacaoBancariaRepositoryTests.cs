@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Enterprise.Tests.TillDatabase;
 using Enumerador.Financeiro;
 using Models;
@@ -46,10 +47,11 @@ namespace Enterprise.Tests.Repository.Financeiro
                         Emissao = new DateTime(2026, 3, 1), Vencimento = new DateTime(2026, 3, 10), Pagamento = new DateTime(2026, 3, 10),
                         Situacao = (byte)ContaSituacao.Pago
                     };
-                    // No financial account on the payment, so the reversal writes no conference entry.
+                    // Only the payable's payment names the financial account, so only its reversal writes a conference entry.
                     var pagamento = new ContaPagamento
                     {
                         FormaPagamentoID = formaPagamento.ID, Data = new DateTime(2026, 3, 10),
+                        ContaFinanceiraID = tipo == ContaTipo.ContaPagar ? contaFinanceira.ID : (int?)null,
                         Valor = 100m, Total = 100m, Situacao = (byte)ContaPagamentoSituacao.Pago
                     };
                     conta.ContaPagamento.Add(pagamento);
@@ -80,7 +82,7 @@ namespace Enterprise.Tests.Repository.Financeiro
 
             using (var ctx = new EntitiesContext())
             {
-                var resultado = new ConciliacaoBancariaRepository(ctx).Estornar(conciliacaoId, new Usuario { EmpresaID = empresaId });
+                var resultado = new ConciliacaoBancariaRepository(ctx).Estornar(conciliacaoId, new Usuario { Id = null, EmpresaID = empresaId });
                 Assert.True(resultado.Success, resultado.Message);
             }
 
@@ -92,6 +94,11 @@ namespace Enterprise.Tests.Repository.Financeiro
                     Assert.Equal((byte)ContaSituacao.Aberto, ctx.Conta.Find(pagamento.ContaID).Situacao);
                 }
                 Assert.Equal((byte)ConciliacaoBancariaViewModel.TiposSituacao.Estornado, ctx.ConciliacaoBancaria.Find(conciliacaoId).Situacao);
+                var estorno = ctx.Estorno.Find(ctx.ContaPagamento.Find(pagoId).EstornoID);
+                Assert.Equal("Conta estornada pela conciliação bancaria", estorno.Motivo);
+                Assert.Equal(100m, estorno.Total);
+                var conferencia = ctx.Conferencia.Single(c => c.EstornoID == estorno.ID);
+                Assert.Equal((byte)ConferenciaTipo.EstornoContaPagar, conferencia.Tipo);
             }
         }
     }

@@ -1,13 +1,23 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
+using Enterprise.Tests.TillDatabase;
+using Enumerador.Financeiro;
 using Models;
+using Models.dbo;
 using Models.Financeiro;
+using Models.Seguranca;
 using Repository.Financeiro;
+using ViewModels.Financeiro;
 using Xunit;
 
 namespace Enterprise.Tests.Repository.Financeiro
 {
+    [Collection("TillDatabase")]
     public class PagamentoRepositoryTests
     {
+        public PagamentoRepositoryTests(EntitiesDatabase database) { }
+
         [Fact]
         public void RatearPagamento_completa_cada_rateio_em_ordem_e_deixa_o_resto_no_seguinte()
         {
@@ -23,6 +33,56 @@ namespace Enterprise.Tests.Repository.Financeiro
             new PagamentoRepository(new EntitiesContext("Data Source=sem-banco")).RatearPagamento(ref rateios, 150m);
 
             Assert.Equal(new[] { 100m, 30m, 80m, 10m, 0m }, rateios.ConvertAll(r => r.ValorPago));
+        }
+
+        /// <summary>A permission group granted the keys, in a module of that name (made once).</summary>
+        public static GrupoPermissao Grupo(EntitiesContext ctx, int empresaId, params string[] chaves)
+        {
+            var grupo = new GrupoPermissao { Name = "Financeiro " + empresaId, Descricao = "Financeiro", EmpresaID = empresaId };
+            var modulo = ctx.Modulo.Find(Modulo.Financeiro) ?? new Modulo { ID = Modulo.Financeiro, Nome = "Financeiro" };
+            foreach (var chave in chaves)
+                ctx.Autorizacao.Add(new Autorizacao { GrupoPermissao = grupo, Autorizavel = new Autorizavel { Chave = chave, Modulo = modulo } });
+            return grupo;
+        }
+
+        [Fact]
+        public void Salvar_lanca_o_pagamento_de_uma_conta_a_pagar_na_conferencia_ligado_ao_pagamento()
+        {
+            using (var ctx = new EntitiesContext())
+            {
+                var empresa = new Empresa { Nome = "Loja Pagamento" };
+                var estabelecimento = new Estabelecimento { Empresa = empresa, Nome = "Matriz" };
+                var pessoa = new Pessoa { Empresa = empresa, Nome = "Fornecedor" };
+                ctx.Estabelecimento.Add(estabelecimento);
+                ctx.Pessoa.Add(pessoa);
+                ctx.SaveChanges();
+                var contaFinanceira = new ContaFinanceira { EmpresaID = empresa.ID, Nome = "Conta corrente", Ativo = true };
+                var formaPagamento = new FormaPagamento { EmpresaID = empresa.ID, Nome = "Boleto", Ativo = true };
+                var conta = new Conta
+                {
+                    EmpresaID = empresa.ID, EstabelecimentoID = estabelecimento.ID, PessoaID = pessoa.ID,
+                    Tipo = (byte)ContaTipo.ContaPagar, Valor = 100m, Total = 100m, TotalConta = 100m, Parcela = 1, Parcelas = 1,
+                    Emissao = new DateTime(2026, 3, 1), Vencimento = new DateTime(2026, 3, 10), Situacao = (byte)ContaSituacao.Aberto
+                };
+                var grupo = Grupo(ctx, empresa.ID, "/Financeiro/Pagamento/Novo", "/Financeiro/ContaPagar/Pagar");
+                ctx.ContaFinanceira.Add(contaFinanceira);
+                ctx.FormaPagamento.Add(formaPagamento);
+                ctx.Conta.Add(conta);
+                ctx.SaveChanges();
+
+                var modelo = new PagamentoViewModel { PagamentoTipo = (byte)PagamentoTipo.Individual };
+                modelo.Itens.Add(new ContaPagamentoViewModel { ID = conta.ID });
+                modelo.Itens[0].Items.Add(new ContaPagamentoItemsViewModel { FormaPagamentoID = formaPagamento.ID, ContaFinanceiraID = contaFinanceira.ID, Pagamento = new DateTime(2026, 3, 10), Valor = 100m });
+                var usuario = new Usuario { Id = null, EmpresaID = empresa.ID, EstabelecimentoID = estabelecimento.ID, GrupoPermissaoID = grupo.Id };
+
+                var resultado = new PagamentoRepository(ctx).Salvar(modelo, usuario);
+
+                Assert.True(resultado.Success, resultado.Message);
+                var conferencia = ctx.Conferencia.AsNoTracking().Single(c => c.ContaFinanceiraID == contaFinanceira.ID);
+                Assert.Equal((byte)ConferenciaTipo.ContaPagar, conferencia.Tipo);
+                Assert.Equal(ctx.Pagamento.Single(p => p.EmpresaID == empresa.ID).ID, conferencia.PagamentoID);
+                Assert.Null(conferencia.EstornoID);
+            }
         }
     }
 }
