@@ -222,10 +222,14 @@ namespace Models.Movimentacao
             IntegracaoAiqfome = 119
         }
 
+        /// <summary>
+        /// Values of Status, the order status that EncomendaStatus names: a delivery run closes
+        /// an order with 5 (Finalizada) and a cancellation writes 6.
+        /// </summary>
         public enum MovimentoStatus : byte
         {
             Aberto = 0,
-            Finalizado = 1
+            Finalizado = 5
         }
 
         public enum SincronizacaoMovimentoStatus : byte

@@ -17,11 +17,15 @@ namespace Repository.Sped
 
         public static class Cadastro
         {
+            /// <summary>
+            /// Compared with Estabelecimento.Regime, numbered as Enumerador.Fiscal.Regime
+            /// (Tributação Normal 1, Simples Nacional 2); the column never holds Presumido.
+            /// </summary>
             public enum RegimeCalculo
             {
-                Simples = 0,
-                Presumido = 1,
-                Real = 2
+                Real = 1,
+                Simples = 2,
+                Presumido = 3
             }
         }
 

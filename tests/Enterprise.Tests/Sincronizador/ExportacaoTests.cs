@@ -1,11 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Enterprise.Tests.Services;
 using Models;
+using Models.Configuracao;
 using Models.dbo;
+using Models.Financeiro;
 using Models.Fiscal;
 using Models.Movimentacao;
 using Models.Seguranca;
+using Repository.Movimentacao;
 using ServiceExport;
 using Sincronizador;
 using Sincronizador.Services;
@@ -121,6 +125,39 @@ namespace Enterprise.Tests.Sincronizador
                     Assert.Contains(ctx.SincronizadorLog.Where(x => x.EmpresaID == empresa.ID && x.Situacao == 1).Select(x => x.Mensagem).ToList(),
                         m => m == "Venda encerrada: Venda recusada pelo servidor");
                 }
+            }
+        }
+
+        [Fact]
+        public void Venda_fechada_no_caixa_e_a_fechada_pelo_romaneio_estao_entre_as_encerradas_a_enviar()
+        {
+            using (var ctx = new EntitiesContext())
+            {
+                var conta = new ContaFinanceira { EmpresaID = empresa.ID, Nome = "Caixa" };
+                // Every account needs a counterpart account (EntitiesContext), which EF can't insert as the account itself.
+                var planoID = ctx.Database.SqlQuery<long>("INSERT INTO \"Financeiro\".\"PlanoConta\" (\"ID\", \"PlanoContaContrapartidaID\", \"GUID\", \"Inclusao\", \"Edicao\", \"Status\", " +
+                    "\"EmpresaID\", \"Analitica\", \"ExibirNaCompra\", \"ExibirNoPDV\", \"Natureza\", \"QuantidadeContasMinimoMes\", \"Tipo\") SELECT n, n, gen_random_uuid(), now(), now(), 0, @p0, " +
+                    "true, false, false, 0, 0, 0 FROM nextval(pg_get_serial_sequence('\"Financeiro\".\"PlanoConta\"', 'ID')) n RETURNING \"ID\"", empresa.ID).Single();
+                ctx.PainelControle.Add(new PainelControle { EmpresaID = empresa.ID, PainelControleMovimentacao = new PainelControleMovimentacao { VendaPlanoContaID = planoID } });
+                ctx.Caixa.Add(new Caixa { EmpresaID = empresa.ID, PessoaID = encerrada.PessoaID, ContaFinanceira = conta, Inicio = DateTime.Today,
+                    FrenteCaixa = new FrenteCaixa { EmpresaID = empresa.ID, Numero = "1", Nome = "Caixa 1", ContaFinanceira = conta } });
+                var dinheiro = new FormaPagamento { EmpresaID = empresa.ID, Nome = "Dinheiro" };
+                Func<Movimento> aberta = () => new Movimento { EmpresaID = empresa.ID, EstabelecimentoID = encerrada.EstabelecimentoID, PessoaID = encerrada.PessoaID,
+                    Natureza = (short)Movimento.NaturezaOperacao.Entrada, Emissao = DateTime.Now, Total = 10 };
+                var balcao = aberta();
+                var romaneio = new Romaneio { EmpresaID = empresa.ID, PessoaID = encerrada.PessoaID, RomaneioItem = { new RomaneioItem { Movimento = aberta() } } };
+                ctx.FormaPagamento.Add(dinheiro); ctx.Movimento.Add(balcao); ctx.Romaneio.Add(romaneio);
+                ctx.SaveChanges();
+                usuario.PessoaID = encerrada.PessoaID;
+                var repositorio = new MovimentoRepository(ctx);
+
+                balcao.MovimentoFormaPagamento.Add(new MovimentoFormaPagamento { FormaPagamentoID = dinheiro.ID, Valor = 10 });
+                repositorio.VendaFechar(balcao, usuario);
+                new RomaneioRepository(ctx).MovimentosFechar(romaneio.ID, new List<MovimentoFormaPagamento> { new MovimentoFormaPagamento { FormaPagamentoID = dinheiro.ID, Valor = 10, Total = 10 } }, usuario);
+
+                var enviadas = repositorio.GetVendasEncerradaFaltandoSincronizar(empresa.ID).Select(m => m.ID).ToList();
+                Assert.Contains(balcao.ID, enviadas);
+                Assert.Contains(romaneio.RomaneioItem.Single().MovimentoID, enviadas);
             }
         }
     }

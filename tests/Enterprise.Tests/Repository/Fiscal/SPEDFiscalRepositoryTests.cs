@@ -70,6 +70,33 @@ namespace Enterprise.Tests.Repository.Fiscal
             }
         }
 
+        /// <summary>An unsaved NF-e of output of a new company: items of 100 and 50 at CST 00 and 18 %, one of 80 at CST 40.</summary>
+        internal static Documento NotaDeSaida()
+        {
+            var empresa = new Empresa { Nome = "Loja Saída", RazaoSocial = "Loja Saída Ltda", CNPJBase = "12.345.678" };
+            var municipio = new Municipio { Nome = "Campinas", UF = new UF { Sigla = "SP", Nome = "São Paulo" } };
+            var estabelecimento = new Estabelecimento { Empresa = empresa, Nome = "Matriz", CNPJ = "0001-95", CEP = "13010-000", Logradouro = "Rua A", Numero = "1", Municipio = municipio, Regime = 2 };
+            var cliente = new Pessoa { Empresa = empresa, Codigo = "C01", Nome = "Cliente", RazaoSocial = "Cliente SA", Tipo = 2, CNPJ = "11.222.333/0001-81", Cliente = true };
+            var operacao = new Operacao { Empresa = empresa, Nome = "Venda", Modelo = "55", Preco = new Preco { Empresa = empresa, Nome = "Tabela" } };
+            var un = new Medida { EmpresaID = 0, Codigo = "UN", Sigla = "UN", Nome = "Unidade" };
+            var produto = new Item { Codigo = "P1", Nome = "Produto", Descricao = "Produto um" };
+            var cfop = new CFOP { Codigo = "5102" };
+            Func<short, decimal, string, decimal?, DocumentoItem> item = (seq, valor, cst, aliquota) => new DocumentoItem
+            {
+                ItemSequencia = seq, Item = produto, Medida = un, CFOP = cfop, Quantidade = 1, Preco = valor, PrecoTotal = valor, SubTotal = valor,
+                DocumentoItemTributo = { new DocumentoItemTributo { Item = produto, TributoTipo = 1, CST = cst, Aliquota = aliquota,
+                    BaseCalculo = aliquota > 0 ? valor : 0, Valor = Math.Round(valor * (aliquota ?? 0) / 100, 2) } }
+            };
+            return new Documento
+            {
+                Empresa = empresa, Estabelecimento = estabelecimento, Operacao = operacao, Pessoa = cliente,
+                Modelo = "55", Serie = "1", NF = 10, Situacao = 4, Natureza = -1, TipoEmissao = 0,
+                Emissao = new DateTime(2023, 3, 15), EntradaSaida = new DateTime(2023, 3, 15),
+                TotalItens = 230m, TotalNota = 230m, ICMSBase = 150m, ICMSValor = 27m,
+                DocumentoItem = { item(1, 100m, "00", 18m), item(2, 50m, "00", 18m), item(3, 80m, "40", 0m) }
+            };
+        }
+
         [Fact]
         public void Salvar_com_uma_NFe_de_saida_agrupa_o_ICMS_dos_itens_por_CST_CFOP_e_aliquota_no_C190()
         {
@@ -79,29 +106,10 @@ namespace Enterprise.Tests.Repository.Fiscal
             {
                 using (var ctx = new EntitiesContext())
                 {
-                    var empresa = new Empresa { Nome = "Loja Saída", RazaoSocial = "Loja Saída Ltda", CNPJBase = "12.345.678" };
-                    var municipio = new Municipio { Nome = "Campinas", UF = new UF { Sigla = "SP", Nome = "São Paulo" } };
-                    var estabelecimento = new Estabelecimento { Empresa = empresa, Nome = "Matriz", CNPJ = "0001-95", CEP = "13010-000", Logradouro = "Rua A", Numero = "1", Municipio = municipio, Regime = 2 };
+                    var nota = NotaDeSaida();
+                    var empresa = nota.Empresa;
+                    var estabelecimento = nota.Estabelecimento;
                     var contador = new Pessoa { Empresa = empresa, Nome = "Contador", Tipo = 1, Contador = true };
-                    var cliente = new Pessoa { Empresa = empresa, Codigo = "C01", Nome = "Cliente", RazaoSocial = "Cliente SA", Tipo = 2, CNPJ = "11.222.333/0001-81", Cliente = true };
-                    var operacao = new Operacao { Empresa = empresa, Nome = "Venda", Modelo = "55", Preco = new Preco { Empresa = empresa, Nome = "Tabela" } };
-                    var un = new Medida { EmpresaID = 0, Codigo = "UN", Sigla = "UN", Nome = "Unidade" };
-                    var produto = new Item { Codigo = "P1", Nome = "Produto", Descricao = "Produto um" };
-                    var cfop = new CFOP { Codigo = "5102" };
-                    Func<short, decimal, string, decimal?, DocumentoItem> item = (seq, valor, cst, aliquota) => new DocumentoItem
-                    {
-                        ItemSequencia = seq, Item = produto, Medida = un, CFOP = cfop, Quantidade = 1, Preco = valor, PrecoTotal = valor, SubTotal = valor,
-                        DocumentoItemTributo = { new DocumentoItemTributo { Item = produto, TributoTipo = 1, CST = cst, Aliquota = aliquota,
-                            BaseCalculo = aliquota > 0 ? valor : 0, Valor = Math.Round(valor * (aliquota ?? 0) / 100, 2) } }
-                    };
-                    var nota = new Documento
-                    {
-                        Empresa = empresa, Estabelecimento = estabelecimento, Operacao = operacao, Pessoa = cliente,
-                        Modelo = "55", Serie = "1", NF = 10, Situacao = 4, Natureza = -1, TipoEmissao = 0,
-                        Emissao = new DateTime(2023, 3, 15), EntradaSaida = new DateTime(2023, 3, 15),
-                        TotalItens = 230m, TotalNota = 230m, ICMSBase = 150m, ICMSValor = 27m,
-                        DocumentoItem = { item(1, 100m, "00", 18m), item(2, 50m, "00", 18m), item(3, 80m, "40", 0m) }
-                    };
                     ctx.Documento.Add(nota);
                     ctx.Pessoa.Add(contador);
                     ctx.SaveChanges();
