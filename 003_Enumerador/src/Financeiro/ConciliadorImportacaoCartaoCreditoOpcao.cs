@@ -3,17 +3,18 @@ using System.ComponentModel;
 namespace Enumerador
 {
     /// <summary>
-    /// Acquirer whose card statement a reconciliation imports.
+    /// Acquirer whose card statement a reconciliation imports (ConciliacaoFinanceira.Conciliador):
+    /// Rede as in ConciliacaoFinanceiraConciliador; Banrisul and Safra, which that enum lacks, after its last.
     /// </summary>
     public enum ConciliadorImportacaoCartaoCreditoOpcao
     {
         [Description("Rede")]
-        Rede = 0,
+        Rede = 5,
 
         [Description("Banrisul")]
-        Banrisul = 1,
+        Banrisul = 18,
 
         [Description("Safra")]
-        Safra = 2
+        Safra = 19
     }
 }

@@ -58,7 +58,7 @@ namespace Enterprise.Tests.Repository.Bi
             Assert.Equal("COALESCE(SUM(M.Total),0)  AS Total", repositorio.GetAgregacaoValor((byte)TipoCampoAgrupar.Soma, "M.Total"));
             Assert.Equal("CAST(AVG(M.Quantidade)AS DECIMAL(36,2))  AS Qtde", repositorio.GetAgregacaoValor((byte)TipoCampoAgrupar.Media, "M.Quantidade", true, " AS Qtde", (byte)TipoDadosCampo.Inteiro));
             Assert.Equal("COUNT(M.ID) ", repositorio.GetAgregacaoValor((byte)TipoCampoAgrupar.Contar, "M.ID", false));
-            Assert.Equal("M.Total", repositorio.GetAgregacaoValor((byte)TipoCampoAgrupar.Ano, "M.Total"));
+            Assert.Equal("M.Total", repositorio.GetAgregacaoValor((byte)TipoCampoAgrupar.Hora, "M.Total"));
         }
 
         [Fact]
@@ -68,6 +68,7 @@ namespace Enterprise.Tests.Repository.Bi
             var data = new DateTime(2024, 3, 9, 14, 5, 0);
 
             Assert.Equal("CONVERT(VARCHAR, FORMAT(M.Emissao, 'MM/yyyy'), 103)  AS Emissao", repositorio.GetAgregacaoData((byte)TipoCampoAgrupar.MesAno, "M.Emissao"));
+            Assert.Equal("CONVERT(VARCHAR, DATENAME(dw,M.Emissao) , 103) ", repositorio.GetAgregacaoData((byte)DataAgrupar.DiaSemana, "M.Emissao", false));
             Assert.Equal("2024", repositorio.GetDataFormato(data, (byte)FormatacaoCampo.CampoAno));
             Assert.Equal("03/2024", repositorio.GetDataFormato(data, (byte)FormatacaoCampo.MesAno));
             Assert.Equal("Março", repositorio.GetDataFormatoMes(3));

@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Enterprise.Tests.TillDatabase;
+using Enumerador.Financeiro;
 using Models;
+using Models.Financeiro;
+using Models.Seguranca;
 using Repository.Financeiro;
 using ViewModels.Financeiro;
 using ViewModels.Integration;
@@ -9,8 +13,11 @@ using Xunit;
 
 namespace Enterprise.Tests.Repository.Financeiro
 {
+    [Collection("TillDatabase")]
     public class ConciliacaoFinanceiraRepositoryTests
     {
+        public ConciliacaoFinanceiraRepositoryTests(EntitiesDatabase database) { }
+
         private static BoaVistaViewModelPagamento Pagamento(string rede, string produto, string nsu)
         {
             return new BoaVistaViewModelPagamento
@@ -66,6 +73,32 @@ namespace Enterprise.Tests.Repository.Financeiro
             finally
             {
                 File.Delete(caminho);
+            }
+        }
+
+        [Fact]
+        public void Finalizar_sem_administradora_nao_pede_agente_cobrador_a_Stone_e_a_Rede()
+        {
+            var usuario = new Usuario { EmpresaID = 23, GrupoPermissaoID = Guid.NewGuid().ToString() };
+            var conta = new ContaFinanceira { Nome = "Cartões", EmpresaID = usuario.EmpresaID, Ativo = true };
+            using (var ctx = new EntitiesContext())
+            {
+                ctx.Autorizacao.Add(new Autorizacao
+                {
+                    GrupoPermissao = new GrupoPermissao { Id = usuario.GrupoPermissaoID, Name = "Financeiro", Descricao = "Financeiro" },
+                    Autorizavel = new Autorizavel { Chave = "/Financeiro/ConciliacaoFinanceira/Finalizar", Modulo = new Modulo { ID = Modulo.Conciliacao } }
+                });
+                ctx.ContaFinanceira.Add(conta);
+                ctx.SaveChanges();
+            }
+
+            foreach (var conciliador in new[] { ConciliacaoFinanceiraConciliador.Stone, ConciliacaoFinanceiraConciliador.Rede })
+            {
+                var conciliacao = new ConciliacaoFinanceira { Finalizar = true, Conciliador = (byte)conciliador, ContaFinanceiraID = conta.ID };
+                conciliacao.ConciliacaoFinanceiraItem.Add(new ConciliacaoFinanceiraItem());
+                using (var ctx = new EntitiesContext())
+                    Assert.Equal("Campo Administradora Obrigatório",
+                        Assert.Throws<Exception>(() => new ConciliacaoFinanceiraRepository(ctx).Salvar(conciliacao, usuario)).Message);
             }
         }
     }
