@@ -39,13 +39,11 @@ namespace Enterprise.Tests.Sincronizador
                 ctx.Empresa.Add(empresa);
                 ctx.SaveChanges();
                 ctx.Estabelecimento.Add(estabelecimento = new Estabelecimento { Nome = "Loja", EmpresaID = empresa.ID });
-                // The control panel the consumer reads its address from, as the import brings it.
-                if (!ctx.PainelControle.Any())
-                    ctx.PainelControle.Add(new PainelControle
-                    {
-                        EmpresaID = empresa.ID,
-                        PainelControleMovimentacao = new PainelControleMovimentacao { CaixaSincronizacaoAutomatica = true, CaixaSincronizacaoRabbit = "amqp://guest:guest@127.0.0.1:5672/" }
-                    });
+                // The control panel the consumer reads its address from (the first, as Principal reads it), as the import brings it.
+                var painel = ctx.PainelControle.FirstOrDefault() ?? ctx.PainelControle.Add(new PainelControle { EmpresaID = empresa.ID });
+                painel.PainelControleMovimentacao = painel.PainelControleMovimentacao ?? new PainelControleMovimentacao();
+                painel.PainelControleMovimentacao.CaixaSincronizacaoAutomatica = true;
+                painel.PainelControleMovimentacao.CaixaSincronizacaoRabbit = "amqp://guest:guest@127.0.0.1:5672/";
                 ctx.SaveChanges();
             }
         }
