@@ -79,15 +79,11 @@ namespace Enterprise.Tests.Repository.Financeiro
         [Fact]
         public void Finalizar_sem_administradora_nao_pede_agente_cobrador_a_Stone_e_a_Rede()
         {
-            var usuario = new Usuario { EmpresaID = 23, GrupoPermissaoID = Guid.NewGuid().ToString() };
+            var usuario = new Usuario { EmpresaID = 23 };
             var conta = new ContaFinanceira { Nome = "Cartões", EmpresaID = usuario.EmpresaID, Ativo = true };
             using (var ctx = new EntitiesContext())
             {
-                ctx.Autorizacao.Add(new Autorizacao
-                {
-                    GrupoPermissao = new GrupoPermissao { Id = usuario.GrupoPermissaoID, Name = "Financeiro", Descricao = "Financeiro" },
-                    Autorizavel = new Autorizavel { Chave = "/Financeiro/ConciliacaoFinanceira/Finalizar", Modulo = new Modulo { ID = Modulo.Conciliacao } }
-                });
+                usuario.GrupoPermissaoID = PagamentoRepositoryTests.Grupo(ctx, usuario.EmpresaID, "/Financeiro/ConciliacaoFinanceira/Finalizar").Id;
                 ctx.ContaFinanceira.Add(conta);
                 ctx.SaveChanges();
             }
