@@ -1085,7 +1085,7 @@ namespace ServiceImport.Movimentacao
 
                     // One stock row per product, establishment and sector. The first movement for
                     // that combination creates the row at zero before applying the quantity.
-                    var itemEstoque = this._context.ItemEstoque.FirstOrDefault(f => f.ItemID == produto.ID && f.EstabelecimentoID == estabelecimento.ID && f.SetorID == setor.ID);
+                    var itemEstoque = this._context.ItemEstoque.Local.FirstOrDefault(f => f.ItemID == produto.ID && f.EstabelecimentoID == estabelecimento.ID && f.SetorID == setor.ID) ?? this._context.ItemEstoque.FirstOrDefault(f => f.ItemID == produto.ID && f.EstabelecimentoID == estabelecimento.ID && f.SetorID == setor.ID);
 
                     if (itemEstoque == null)
                     {
@@ -1367,7 +1367,7 @@ namespace ServiceImport.Movimentacao
                             throw new Exception("Setor não encontrada!");
                     }
 
-                    var itemEstoque = this._context.ItemEstoque.FirstOrDefault(f => f.ItemID == produto.ID && f.EstabelecimentoID == estabelecimento.ID && f.SetorID == setor.ID);
+                    var itemEstoque = this._context.ItemEstoque.Local.FirstOrDefault(f => f.ItemID == produto.ID && f.EstabelecimentoID == estabelecimento.ID && f.SetorID == setor.ID) ?? this._context.ItemEstoque.FirstOrDefault(f => f.ItemID == produto.ID && f.EstabelecimentoID == estabelecimento.ID && f.SetorID == setor.ID);
 
                     if (itemEstoque == null)
                     {

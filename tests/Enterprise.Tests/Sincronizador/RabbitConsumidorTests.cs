@@ -155,5 +155,29 @@ namespace Enterprise.Tests.Sincronizador
                 Assert.Equal(new DateTime(2024, 2, 14, 10, 30, 0), estoque.Emissao);
             }
         }
+
+        [Fact]
+        public void Estoque_com_dois_movimentos_do_mesmo_produto_e_setor_deixa_uma_linha_de_estoque()
+        {
+            Guid produto = Guid.NewGuid(), setor = Guid.NewGuid(), ultimo = Guid.NewGuid();
+            using (var ctx = new EntitiesContext())
+            {
+                ctx.Item.Add(new Item { GUID = produto, Nome = "Produto", EmpresaID = empresa.ID, BemEstabelecimentoID = estabelecimento.ID });
+                ctx.Setor.Add(new Setor { GUID = setor, Nome = "Setor", EmpresaID = empresa.ID, EstabelecimentoID = estabelecimento.ID });
+                ctx.SaveChanges();
+            }
+            var movimento = "{{\"Guid\":\"{0}\",\"EstabelecimentoGuid\":\"" + estabelecimento.GUID + "\",\"ItemGuid\":\"" + produto + "\",\"SetorGuid\":\"" + setor +
+                "\",\"Natureza\":{1},\"Quantidade\":{2},\"Emissao\":\"13/02/2024 09:15:30\"}}";
+            var restantes = Consumir("produtoatualizarestoque", "[" + string.Format(movimento, Guid.NewGuid(), 1, 9) + "," + string.Format(movimento, ultimo, -1, 4) + "]",
+                ctx => ctx.Estoque.Any(x => x.GUID == ultimo));
+
+            Assert.Equal(0u, restantes);
+            using (var ctx = new EntitiesContext())
+            {
+                var itemEstoque = ctx.ItemEstoque.Single(x => x.Item.GUID == produto);
+                Assert.Equal(5m, itemEstoque.Qtde);
+                Assert.Equal(5m, itemEstoque.Qtde1);
+            }
+        }
     }
 }
