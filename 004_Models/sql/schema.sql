@@ -1378,7 +1378,7 @@ CREATE TABLE "Financeiro"."PlanoConta" (
   "Natureza" smallint NOT NULL,
   "Nome" text NULL,
   "PessoaID" bigint NULL,
-  "PlanoContaContrapartidaID" bigint NOT NULL,
+  "PlanoContaContrapartidaID" bigint NULL,
   "PlanoContaOrigemID" bigint NULL,
   "QuantidadeContasMinimoMes" smallint NOT NULL,
   "Tipo" smallint NOT NULL,

@@ -902,10 +902,11 @@ namespace Models
 
             #region FINANCEIRO
             #region PLANOCONTA
-            // Every PlanoConta needs a counterpart account, which can be any PlanoConta, possibly
-            // itself. There is no inverse collection.
+            // Optional counterpart account: a PlanoConta may point to any PlanoConta, possibly
+            // itself; the import and the repository leave it null when none is chosen. There is no
+            // inverse collection.
             modelBuilder.Entity<PlanoConta>()
-                  .HasRequired(h => h.PlanoContaContrapartida)
+                  .HasOptional(h => h.PlanoContaContrapartida)
                   .WithMany()
                   .HasForeignKey(h => h.PlanoContaContrapartidaID);
             #endregion PLANOCONTA

@@ -125,6 +125,19 @@ namespace Enterprise.Tests.Sincronizador
         }
 
         [Fact]
+        public void Plano_de_conta_e_filho_sem_contrapartida_sao_importados_e_confirmados()
+        {
+            Guid pai = Guid.NewGuid(), filho = Guid.NewGuid();
+            var restantes = Consumir("planoconta", "[{\"GUID\":\"" + pai + "\",\"Codigo\":\"1\",\"Nome\":\"Receitas Operacionais\",\"InclusaoFormatado\":\"13/01/2024 08:00:00\"," +
+                "\"EdicaoFormatado\":\"13/01/2024 08:00:00\"},{\"GUID\":\"" + filho + "\",\"Codigo\":\"1.01\",\"Nome\":\"Vendas no caixa (PDV)\",\"PlanoContaOrigemGUID\":\"" + pai +
+                "\",\"InclusaoFormatado\":\"13/01/2024 08:00:00\",\"EdicaoFormatado\":\"13/01/2024 08:00:00\"}]", ctx => ctx.PlanoConta.Any(x => x.GUID == filho));
+
+            Assert.Equal(0u, restantes);
+            using (var ctx = new EntitiesContext())
+                Assert.Equal(ctx.PlanoConta.Single(x => x.GUID == pai).ID, ctx.PlanoConta.Single(x => x.GUID == filho).PlanoContaOrigemID);
+        }
+
+        [Fact]
         public void Estoque_com_natureza_0_e_importado_com_natureza_e_emissao_que_a_api_tem_e_confirmado()
         {
             Guid movimento = Guid.NewGuid(), produto = Guid.NewGuid(), setor = Guid.NewGuid();
