@@ -128,16 +128,21 @@ namespace Enterprise.Tests.Sincronizador
             }
         }
 
+        /// <summary>An account of the chart, its own counterpart: every account needs one (EntitiesContext), which EF can't insert as the account itself.</summary>
+        public static long PlanoConta(EntitiesContext ctx, int empresaId)
+        {
+            return ctx.Database.SqlQuery<long>("INSERT INTO \"Financeiro\".\"PlanoConta\" (\"ID\", \"PlanoContaContrapartidaID\", \"GUID\", \"Inclusao\", \"Edicao\", \"Status\", " +
+                "\"EmpresaID\", \"Analitica\", \"ExibirNaCompra\", \"ExibirNoPDV\", \"Natureza\", \"QuantidadeContasMinimoMes\", \"Tipo\") SELECT n, n, gen_random_uuid(), now(), now(), 0, @p0, " +
+                "true, false, false, 0, 0, 0 FROM nextval(pg_get_serial_sequence('\"Financeiro\".\"PlanoConta\"', 'ID')) n RETURNING \"ID\"", empresaId).Single();
+        }
+
         [Fact]
         public void Venda_fechada_no_caixa_e_a_fechada_pelo_romaneio_estao_entre_as_encerradas_a_enviar()
         {
             using (var ctx = new EntitiesContext())
             {
                 var conta = new ContaFinanceira { EmpresaID = empresa.ID, Nome = "Caixa" };
-                // Every account needs a counterpart account (EntitiesContext), which EF can't insert as the account itself.
-                var planoID = ctx.Database.SqlQuery<long>("INSERT INTO \"Financeiro\".\"PlanoConta\" (\"ID\", \"PlanoContaContrapartidaID\", \"GUID\", \"Inclusao\", \"Edicao\", \"Status\", " +
-                    "\"EmpresaID\", \"Analitica\", \"ExibirNaCompra\", \"ExibirNoPDV\", \"Natureza\", \"QuantidadeContasMinimoMes\", \"Tipo\") SELECT n, n, gen_random_uuid(), now(), now(), 0, @p0, " +
-                    "true, false, false, 0, 0, 0 FROM nextval(pg_get_serial_sequence('\"Financeiro\".\"PlanoConta\"', 'ID')) n RETURNING \"ID\"", empresa.ID).Single();
+                var planoID = PlanoConta(ctx, empresa.ID);
                 ctx.PainelControle.Add(new PainelControle { EmpresaID = empresa.ID, PainelControleMovimentacao = new PainelControleMovimentacao { VendaPlanoContaID = planoID } });
                 ctx.Caixa.Add(new Caixa { EmpresaID = empresa.ID, PessoaID = encerrada.PessoaID, ContaFinanceira = conta, Inicio = DateTime.Today,
                     FrenteCaixa = new FrenteCaixa { EmpresaID = empresa.ID, Numero = "1", Nome = "Caixa 1", ContaFinanceira = conta } });

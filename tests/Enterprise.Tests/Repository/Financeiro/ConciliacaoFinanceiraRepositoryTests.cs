@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Enterprise.Tests.TillDatabase;
 using Enumerador.Financeiro;
 using Models;
+using Models.dbo;
 using Models.Financeiro;
 using Models.Seguranca;
 using Repository.Financeiro;
@@ -95,6 +97,48 @@ namespace Enterprise.Tests.Repository.Financeiro
                 using (var ctx = new EntitiesContext())
                     Assert.Equal("Campo Administradora Obrigatório",
                         Assert.Throws<Exception>(() => new ConciliacaoFinanceiraRepository(ctx).Salvar(conciliacao, usuario)).Message);
+            }
+        }
+
+        [Fact]
+        public void Finalizar_lanca_o_recebimento_na_conferencia_como_conta_a_receber_ligado_ao_pagamento()
+        {
+            var conciliacao = new ConciliacaoFinanceira { Finalizar = true, Conciliador = (byte)ConciliacaoFinanceiraConciliador.Rede, DataConciliacao = new DateTime(2026, 4, 9) };
+            Usuario usuario;
+            ContaPagamento receber;
+            using (var ctx = new EntitiesContext())
+            {
+                var empresa = new Empresa { Nome = "Loja Cartões" };
+                var estabelecimento = new Estabelecimento { Empresa = empresa, Nome = "Matriz" };
+                var administradora = new Pessoa { Empresa = empresa, Nome = "Rede" };
+                ctx.Estabelecimento.Add(estabelecimento);
+                ctx.Pessoa.Add(administradora);
+                ctx.SaveChanges();
+                var conta = new ContaFinanceira { Nome = "Cartões", EmpresaID = empresa.ID, Ativo = true };
+                var formaPagamento = new FormaPagamento { EmpresaID = empresa.ID, Nome = "Cartão", Ativo = true };
+                receber = new ContaPagamento { FormaPagamento = formaPagamento, Data = new DateTime(2026, 4, 9), Valor = 100m, Total = 100m, Conta = new Conta
+                {
+                    EmpresaID = empresa.ID, EstabelecimentoID = estabelecimento.ID, PessoaID = administradora.ID, Tipo = (byte)ContaTipo.ContaReceber, Valor = 100m, Total = 100m, TotalConta = 100m,
+                    Parcela = 1, Parcelas = 1, Emissao = new DateTime(2026, 3, 10), Vencimento = new DateTime(2026, 4, 9), Situacao = (byte)ContaSituacao.Aberto
+                } };
+                var grupo = PagamentoRepositoryTests.Grupo(ctx, empresa.ID, "/Financeiro/ConciliacaoFinanceira/Finalizar", "/Financeiro/ConciliacaoFinanceira/Novo");
+                ctx.ContaFinanceira.Add(conta);
+                ctx.ContaPagamento.Add(receber);
+                ctx.SaveChanges();
+                usuario = new Usuario { Id = null, EmpresaID = empresa.ID, EstabelecimentoID = estabelecimento.ID, GrupoPermissaoID = grupo.Id };
+                conciliacao.ContaFinanceiraID = conta.ID;
+                conciliacao.AdministradoraID = administradora.ID;
+                conciliacao.PlanoContaID = Sincronizador.ExportacaoTests.PlanoConta(ctx, empresa.ID);
+            }
+            conciliacao.ConciliacaoFinanceiraItem.Add(new ConciliacaoFinanceiraItem { ContaPagamentoID = receber.ID, Valor = 100m, ValorReceber = 100m });
+
+            using (var ctx = new EntitiesContext())
+            {
+                new ConciliacaoFinanceiraRepository(ctx).Salvar(conciliacao, usuario);
+
+                var conferencia = ctx.Conferencia.AsNoTracking().Single(c => c.ContaFinanceiraID == conciliacao.ContaFinanceiraID);
+                Assert.Equal((byte)ConferenciaTipo.ContaReceber, conferencia.Tipo);
+                Assert.Equal(ctx.ContaPagamento.AsNoTracking().Single(p => p.ID == receber.ID).PagamentoID.Value, conferencia.PagamentoID);
             }
         }
     }
