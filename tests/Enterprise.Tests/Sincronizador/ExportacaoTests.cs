@@ -128,12 +128,12 @@ namespace Enterprise.Tests.Sincronizador
             }
         }
 
-        /// <summary>An account of the chart, its own counterpart: every account needs one (EntitiesContext), which EF can't insert as the account itself.</summary>
+        /// <summary>An account of the chart, without a counterpart.</summary>
         public static long PlanoConta(EntitiesContext ctx, int empresaId)
         {
-            return ctx.Database.SqlQuery<long>("INSERT INTO \"Financeiro\".\"PlanoConta\" (\"ID\", \"PlanoContaContrapartidaID\", \"GUID\", \"Inclusao\", \"Edicao\", \"Status\", " +
-                "\"EmpresaID\", \"Analitica\", \"ExibirNaCompra\", \"ExibirNoPDV\", \"Natureza\", \"QuantidadeContasMinimoMes\", \"Tipo\") SELECT n, n, gen_random_uuid(), now(), now(), 0, @p0, " +
-                "true, false, false, 0, 0, 0 FROM nextval(pg_get_serial_sequence('\"Financeiro\".\"PlanoConta\"', 'ID')) n RETURNING \"ID\"", empresaId).Single();
+            var plano = ctx.PlanoConta.Add(new PlanoConta { GUID = Guid.NewGuid(), Inclusao = DateTime.Now, Edicao = DateTime.Now, EmpresaID = empresaId, Analitica = true });
+            ctx.SaveChanges();
+            return plano.ID;
         }
 
         [Fact]
