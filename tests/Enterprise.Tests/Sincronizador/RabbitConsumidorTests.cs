@@ -137,16 +137,22 @@ namespace Enterprise.Tests.Sincronizador
                 Assert.Equal(ctx.PlanoConta.Single(x => x.GUID == pai).ID, ctx.PlanoConta.Single(x => x.GUID == filho).PlanoContaOrigemID);
         }
 
-        [Fact]
-        public void Estoque_com_natureza_0_e_importado_com_natureza_e_emissao_que_a_api_tem_e_confirmado()
+        /// <summary>A product and a sector of this till's company and establishment, saved.</summary>
+        void ProdutoESetor(Guid produto, Guid setor)
         {
-            Guid movimento = Guid.NewGuid(), produto = Guid.NewGuid(), setor = Guid.NewGuid();
             using (var ctx = new EntitiesContext())
             {
                 ctx.Item.Add(new Item { GUID = produto, Nome = "Produto", EmpresaID = empresa.ID, BemEstabelecimentoID = estabelecimento.ID });
                 ctx.Setor.Add(new Setor { GUID = setor, Nome = "Setor", EmpresaID = empresa.ID, EstabelecimentoID = estabelecimento.ID });
                 ctx.SaveChanges();
             }
+        }
+
+        [Fact]
+        public void Estoque_com_natureza_0_e_importado_com_natureza_e_emissao_que_a_api_tem_e_confirmado()
+        {
+            Guid movimento = Guid.NewGuid(), produto = Guid.NewGuid(), setor = Guid.NewGuid();
+            ProdutoESetor(produto, setor);
             // The central API's stand-in with this company, its user and the movement as the server holds it.
             var pasta = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             Directory.CreateDirectory(pasta);
@@ -173,12 +179,7 @@ namespace Enterprise.Tests.Sincronizador
         public void Estoque_com_dois_movimentos_do_mesmo_produto_e_setor_deixa_uma_linha_de_estoque()
         {
             Guid produto = Guid.NewGuid(), setor = Guid.NewGuid(), ultimo = Guid.NewGuid();
-            using (var ctx = new EntitiesContext())
-            {
-                ctx.Item.Add(new Item { GUID = produto, Nome = "Produto", EmpresaID = empresa.ID, BemEstabelecimentoID = estabelecimento.ID });
-                ctx.Setor.Add(new Setor { GUID = setor, Nome = "Setor", EmpresaID = empresa.ID, EstabelecimentoID = estabelecimento.ID });
-                ctx.SaveChanges();
-            }
+            ProdutoESetor(produto, setor);
             var movimento = "{{\"Guid\":\"{0}\",\"EstabelecimentoGuid\":\"" + estabelecimento.GUID + "\",\"ItemGuid\":\"" + produto + "\",\"SetorGuid\":\"" + setor +
                 "\",\"Natureza\":{1},\"Quantidade\":{2},\"Emissao\":\"13/02/2024 09:15:30\"}}";
             var restantes = Consumir("produtoatualizarestoque", "[" + string.Format(movimento, Guid.NewGuid(), 1, 9) + "," + string.Format(movimento, ultimo, -1, 4) + "]",

@@ -24,15 +24,11 @@ namespace Enterprise.Tests.Repository.Financeiro
             long recebidoId, pagoId;
             using (var ctx = new EntitiesContext())
             {
-                var empresa = new Empresa { Nome = "Loja Conciliação" };
-                var estabelecimento = new Estabelecimento { Empresa = empresa, Nome = "Matriz" };
-                var pessoa = new Pessoa { Empresa = empresa, Nome = "Cliente e fornecedor" };
+                var estabelecimento = PagamentoRepositoryTests.Matriz(ctx, "Loja Conciliação", "Cliente e fornecedor", out var pessoa);
+                var empresa = estabelecimento.Empresa;
                 var banco = new Banco { Nome = "Banco Teste" };
                 var contaFinanceira = new ContaFinanceira { Nome = "Conta corrente", Banco = banco, ContaBancaria = true, Ativo = true };
                 var formaPagamento = new FormaPagamento { Nome = "Boleto", Ativo = true };
-                ctx.Estabelecimento.Add(estabelecimento);
-                ctx.Pessoa.Add(pessoa);
-                ctx.SaveChanges();
                 contaFinanceira.EmpresaID = formaPagamento.EmpresaID = empresa.ID;
                 ctx.ContaFinanceira.Add(contaFinanceira);
                 ctx.FormaPagamento.Add(formaPagamento);

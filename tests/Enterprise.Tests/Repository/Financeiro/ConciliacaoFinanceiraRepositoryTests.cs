@@ -108,12 +108,8 @@ namespace Enterprise.Tests.Repository.Financeiro
             ContaPagamento receber;
             using (var ctx = new EntitiesContext())
             {
-                var empresa = new Empresa { Nome = "Loja Cartões" };
-                var estabelecimento = new Estabelecimento { Empresa = empresa, Nome = "Matriz" };
-                var administradora = new Pessoa { Empresa = empresa, Nome = "Rede" };
-                ctx.Estabelecimento.Add(estabelecimento);
-                ctx.Pessoa.Add(administradora);
-                ctx.SaveChanges();
+                var estabelecimento = PagamentoRepositoryTests.Matriz(ctx, "Loja Cartões", "Rede", out var administradora);
+                var empresa = estabelecimento.Empresa;
                 var conta = new ContaFinanceira { Nome = "Cartões", EmpresaID = empresa.ID, Ativo = true };
                 var formaPagamento = new FormaPagamento { EmpresaID = empresa.ID, Nome = "Cartão", Ativo = true };
                 receber = new ContaPagamento { FormaPagamento = formaPagamento, Data = new DateTime(2026, 4, 9), Valor = 100m, Total = 100m, Conta = new Conta

@@ -45,17 +45,23 @@ namespace Enterprise.Tests.Repository.Financeiro
             return grupo;
         }
 
+        /// <summary>A new company of that name with its establishment "Matriz" and a person of that name, saved.</summary>
+        public static Estabelecimento Matriz(EntitiesContext ctx, string loja, string nomePessoa, out Pessoa pessoa)
+        {
+            var estabelecimento = new Estabelecimento { Empresa = new Empresa { Nome = loja }, Nome = "Matriz" };
+            pessoa = ctx.Pessoa.Add(new Pessoa { Empresa = estabelecimento.Empresa, Nome = nomePessoa });
+            ctx.Estabelecimento.Add(estabelecimento);
+            ctx.SaveChanges();
+            return estabelecimento;
+        }
+
         [Fact]
         public void Salvar_lanca_o_pagamento_de_uma_conta_a_pagar_na_conferencia_ligado_ao_pagamento()
         {
             using (var ctx = new EntitiesContext())
             {
-                var empresa = new Empresa { Nome = "Loja Pagamento" };
-                var estabelecimento = new Estabelecimento { Empresa = empresa, Nome = "Matriz" };
-                var pessoa = new Pessoa { Empresa = empresa, Nome = "Fornecedor" };
-                ctx.Estabelecimento.Add(estabelecimento);
-                ctx.Pessoa.Add(pessoa);
-                ctx.SaveChanges();
+                var estabelecimento = Matriz(ctx, "Loja Pagamento", "Fornecedor", out var pessoa);
+                var empresa = estabelecimento.Empresa;
                 var contaFinanceira = new ContaFinanceira { EmpresaID = empresa.ID, Nome = "Conta corrente", Ativo = true };
                 var formaPagamento = new FormaPagamento { EmpresaID = empresa.ID, Nome = "Boleto", Ativo = true };
                 var conta = new Conta
