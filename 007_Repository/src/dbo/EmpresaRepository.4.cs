@@ -560,8 +560,15 @@ namespace Repository.dbo
                     novaTabelaPrecoID = tabelaPreco.ID;
                 }
 
-                // Every new operation points at novaTabelaPrecoID, which can still be 0 when no
-                // price table was created in this run.
+                // Every new operation points at novaTabelaPrecoID. When no price table was created
+                // in this run, an existing company table with Status 0 is used instead.
+                if (novaTabelaPrecoID == 0)
+                {
+                    var precoExistenteObjeto = context.Preco.FirstOrDefault(f =>
+                        f.EmpresaID == usuario.EmpresaID && f.Status == 0);
+                    if (precoExistenteObjeto != null)
+                        novaTabelaPrecoID = precoExistenteObjeto.ID;
+                }
                 var operacaoExiste = this.context.Operacao.AsNoTracking().Where(w => w.EmpresaID == usuario.EmpresaID);
                 //GeralOperacao
                 foreach (var item in wizardViewModel.Operacao.Where(w => w.Selecionado))
@@ -742,11 +749,14 @@ namespace Repository.dbo
                     context.SaveChanges();
                     var painelControleObjeto = context.PainelControle.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID);
                     if (painelControleObjeto == null)
+                    {
                         painelControleObjeto = new PainelControle
                         {
                             EmpresaID = usuario.EmpresaID,
                             PainelControleMovimentacao = new PainelControleMovimentacao()
                         };
+                        context.PainelControle.Add(painelControleObjeto);
+                    }
 
                     // Automatic till synchronisation is switched on only when a Rabbit value was
                     // given, and sync is set to be by room (Sala).
@@ -1002,10 +1012,9 @@ namespace Repository.dbo
                                             context.CFOP.FirstOrDefault(f => f.Codigo == _formulaTributoCFOP.CFOP.Codigo);
                                         formulaTributoCFOP.CFOPID = cfopObjeto.ID;
                                         formulaTributoCFOP.Principal = _formulaTributoCFOP.Principal;
-                                        // CFOP rows are added without a formula reference being
-                                        // set. This SaveChanges writes them together with the
-                                        // formula.
-                                        context.FormulaTributoCFOP.Add(formulaTributoCFOP);
+                                        // CFOP rows are added to the formula's collection. This
+                                        // SaveChanges writes them together with the formula.
+                                        formulaTributo.FormulaTributoCFOP.Add(formulaTributoCFOP);
                                     }
 
                                     context.FormulaTributo.Add(formulaTributo);

@@ -1,16 +1,20 @@
+using System;
 using System.Data.Entity;
 using System.Linq;
 using Models;
 using Models.Configuracao;
 using Models.dbo;
+using Models.Movimentacao;
 using Models.Pdv;
+using Models.Seguranca;
 using Sincronizador.Services.Pdv;
 using Repository;
+using ViewModels.Cadastro;
 using Xunit;
 
 namespace Enterprise.Tests.TillDatabase
 {
-    /// <summary>The till's Parametro and device rows, written and read through UnitOfWork's repositories.</summary>
+    /// <summary>The till's Parametro and device rows and the company's setup, written and read through UnitOfWork's repositories.</summary>
     [Collection("TillDatabase")]
     public class UnitOfWorkTests
     {
@@ -69,6 +73,35 @@ namespace Enterprise.Tests.TillDatabase
                 Assert.Equal(primeira.GUID, segunda.GUID);
                 Assert.Equal(new object[] { "1.0.0.0", Maquina.GetOSInformation(), Maquina.GetProcessorInformation(), Maquina.GetPhysicalMemory(), null },
                     new object[] { gravado[0].VersaoAtual, gravado[0].SO, gravado[0].CPU, gravado[0].Memoria, gravado[0].FinalizarVendaAutomaticoDispositivoID });
+            }
+        }
+
+        [Fact]
+        public void Wizard_repetido_grava_a_operacao_nova_na_tabela_de_preco_existente_e_cria_o_painel()
+        {
+            Preco varejo;
+            var usuario = new Usuario { Id = null };
+            using (var ctx = new EntitiesContext())
+            {
+                var empresa = ctx.Empresa.Add(new Empresa { Nome = "Empresa do assistente" });
+                ctx.SaveChanges();
+                var loja = ctx.Estabelecimento.Add(new Estabelecimento { Nome = "Matriz", EmpresaID = empresa.ID });
+                varejo = ctx.Preco.Add(new Preco { EmpresaID = empresa.ID, Nome = "Varejo", Tipo = 1 });
+                ctx.SaveChanges();
+                usuario.EmpresaID = empresa.ID;
+                usuario.EstabelecimentoID = loja.ID;
+            }
+            // A rerun: the chosen price table is already there, the operation is new, and there is no control panel yet.
+            var assistente = new WizardViewModel { Nome = "Empresa do assistente", EstabelecimentoNome = "Matriz", Movimentacao = true, ParticipanteConsumidorFinal = true };
+            assistente.TabelaPreco.Add(new WizardItemViewModel { Selecionado = true, Nome = "Varejo" });
+            assistente.Operacao.Add(new WizardItemViewModel { Selecionado = true, Nome = "Compra Normal", Guid = Guid.NewGuid() });
+            using (var uow = new UnitOfWork())
+                uow.EmpresaRepository.Wizard(assistente, usuario);
+
+            using (var ctx = new EntitiesContext())
+            {
+                Assert.Equal(varejo.ID, ctx.Operacao.Single(x => x.EmpresaID == usuario.EmpresaID).PrecoID);
+                Assert.NotNull(ctx.PainelControle.Single(x => x.EmpresaID == usuario.EmpresaID).PainelControleMovimentacao.VendaClientePadraoID);
             }
         }
     }
