@@ -71,10 +71,11 @@ namespace Repository.dbo
         {
             foreach(var item in comissao.ComissaoCategoria)
             {
-                // itens is reassigned at each step, so each later category filters the already
-                // narrowed list. Only the first category sees all items.
-                itens = itens.Where(x => x.Item.CategoriaID.HasValue && x.Item.CategoriaID.Value == item.CategoriaID).ToList();
-                valorTotalVenda -= itens.Sum(x => x.ValorTotal);
+                // Items of each category are subtracted once and removed from itens, so later
+                // rules only see the remaining items.
+                var itensCategoria = itens.Where(x => x.Item.CategoriaID.HasValue && x.Item.CategoriaID.Value == item.CategoriaID).ToList();
+                valorTotalVenda -= itensCategoria.Sum(x => x.ValorTotal);
+                itens = itens.Except(itensCategoria).ToList();
             }
 
             // se já retornou o total inicial, significa que não tem mais itens restantes na venda
@@ -89,8 +90,9 @@ namespace Repository.dbo
             foreach (var item in comissao.ComissaoItem)
             {
                 // Item rules filter the list left after the category step, not the original list.
-                itens = itens.Where(x => x.ItemID == item.ItemID).ToList();
-                valorTotalVenda -= itens.Sum(x => x.ValorTotal);
+                var itensItem = itens.Where(x => x.ItemID == item.ItemID).ToList();
+                valorTotalVenda -= itensItem.Sum(x => x.ValorTotal);
+                itens = itens.Except(itensItem).ToList();
             }
 
             return valorTotalVenda;
@@ -270,9 +272,8 @@ namespace Repository.dbo
                         comissaoVendedor.PessoaID = vendedor.ID;
                         comissaoVendedor.PessoaNome = vendedor.Nome;
                         comissaoVendedor.Valor = valorComissaoVendedor;
-                        // This divides by the tier base. When that base is 0 and item bonuses
-                        // produced a value, it throws DivideByZeroException.
-                        comissaoVendedor.Percentual = decimal.Round(valorComissaoVendedor * 100 / valorTotalSemCategoriaNemItem, 2);
+                        // This divides by the tier base. When that base is 0 the percentage is 0.
+                        comissaoVendedor.Percentual = valorTotalSemCategoriaNemItem != 0 ? decimal.Round(valorComissaoVendedor * 100 / valorTotalSemCategoriaNemItem, 2) : 0;
 
                         if (criaRateamento)
                         {
@@ -289,7 +290,7 @@ namespace Repository.dbo
 
                                     // The percentage is recomputed after the split so that it
                                     // matches the reduced seller value.
-                                    comissaoVendedor.Percentual = decimal.Round(comissaoVendedor.Valor * 100 / valorTotalSemCategoriaNemItem, 2);
+                                    comissaoVendedor.Percentual = valorTotalSemCategoriaNemItem != 0 ? decimal.Round(comissaoVendedor.Valor * 100 / valorTotalSemCategoriaNemItem, 2) : 0;
 
                                     resultado.AddRange(comissaoRatear.Result);
                                 }
@@ -335,9 +336,8 @@ namespace Repository.dbo
                 // Obtém o dia da semana
                 var diaSemana = Data.DiaSemana((byte)data.DayOfWeek);
 
-                // This is the product of value and percentage, not a currency value. For example,
-                // 30 at 3 percent gives 90, and the split percentages apply to that.
-                decimal valorFixoComissaoVendedor = (valorComissaoVendedor * percentualComissaoVendedor);
+                // This is the seller's commission value, and the split percentages apply to that.
+                decimal valorFixoComissaoVendedor = valorComissaoVendedor;
 
                 // Obtém a comissão do vendedor
                 var comissao = GetPorDia(diaSemana, vendedor);
