@@ -51,7 +51,7 @@ namespace Repository.dbo
 
         public override long GetProximoCodigo(int empresaID)
         {
-            return Convert.ToInt64(ObterTodos().Any(x => x.EmpresaID == empresaID) ? ObterTodos().Where(x => x.EmpresaID == empresaID).ToList().Max(x => Convert.ToInt64(x.Codigo)) : 0) + 1;
+            return Convert.ToInt64(ObterTodos().Any(x => x.EmpresaID == empresaID) ? ObterTodos().Where(x => x.EmpresaID == empresaID).ToList().Max(x => { long n; return long.TryParse(x.Codigo, out n) ? n : 0L; }) : 0) + 1;
         }
 
         public Int64 GetProximoCodigoSQL(int empresaId)

@@ -104,5 +104,22 @@ namespace Enterprise.Tests.TillDatabase
                 Assert.NotNull(ctx.PainelControle.Single(x => x.EmpresaID == usuario.EmpresaID).PainelControleMovimentacao.VendaClientePadraoID);
             }
         }
+
+        [Fact]
+        public void Proximo_codigo_de_pessoa_passa_por_cima_de_codigo_nao_numerico()
+        {
+            int empresaID;
+            using (var ctx = new EntitiesContext())
+            {
+                var empresa = ctx.Empresa.Add(new Empresa { Nome = "Empresa dos códigos" });
+                ctx.SaveChanges();
+                empresaID = empresa.ID;
+                ctx.Pessoa.Add(new Pessoa { EmpresaID = empresaID, Nome = "Cliente migrado", Codigo = "C-01" });
+                ctx.Pessoa.Add(new Pessoa { EmpresaID = empresaID, Nome = "Cliente", Codigo = "7" });
+                ctx.SaveChanges();
+            }
+            using (var uow = new UnitOfWork())
+                Assert.Equal(8, uow.PessoaRepository.GetProximoCodigo(empresaID));
+        }
     }
 }
