@@ -70,7 +70,7 @@ namespace Repository.dbo
                     return returnValue;
                 }
 
-                colaborador.Senha = Cryptography.Codificar("123456");
+                colaborador.Senha = Cryptography.Codificar(AppSettings.SettingString("ColaboradorSenhaPadrao") ?? "123456");
 
                 context.SaveChangesBasic();
 
