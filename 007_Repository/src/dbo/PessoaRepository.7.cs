@@ -239,9 +239,9 @@ namespace Repository.dbo
                 fornecedor.Tipo = (byte)Enumerador.dbo.PessoaTipo.Fisica;
                 fornecedor.CPF = DocumentoValidacao.FormatarCpfCnpj(emi.CPF);
             }
-            fornecedor.Nome = emi.xNome;
-            // The issuer's trade name is stored in RazaoSocial, and xNome goes to Nome.
-            fornecedor.RazaoSocial = emi.xFant;
+            fornecedor.Nome = String.IsNullOrEmpty(emi.xFant) ? emi.xNome : emi.xFant;
+            // The issuer's legal name (xNome) is stored in RazaoSocial, and the trade name goes to Nome when present.
+            fornecedor.RazaoSocial = emi.xNome;
 
             if (emi.enderEmit != null)
             {
