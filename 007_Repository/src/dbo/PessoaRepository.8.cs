@@ -193,13 +193,13 @@ namespace Repository.dbo
                 if (!string.IsNullOrEmpty(condicoes.CPF) && !string.IsNullOrWhiteSpace(condicoes.CPF))
                 {
                     var cpf = String.Format(@"{0:000\.000\.000\-00}", Convert.ToInt64(Caracteres.RemoverCaracteresEspeciais(condicoes.CPF, true)));
-                    sql += $@" AND ((P.CPF LIKE '%{ Caracteres.RemoverCaracteresEspeciais(condicoes.CPF, true) }%' OR P.CPF = '{cpf}' )";
+                    sql += $@" AND ((P.CPF LIKE '%{ Caracteres.RemoverCaracteresEspeciais(condicoes.CPF, true) }%' OR P.CPF = '{cpf}' )" + (string.IsNullOrWhiteSpace(condicoes.CNPJ) ? ")" : "");
                 }
 
                 if (!string.IsNullOrEmpty(condicoes.CNPJ) && !string.IsNullOrWhiteSpace(condicoes.CNPJ))
                 {
                     var cnpj = String.Format(@"{0:00\.000\.000\/0000\-00}", Convert.ToInt64(Caracteres.RemoverCaracteresEspeciais(condicoes.CNPJ, true)));
-                    sql += $@" OR (P.CNPJ LIKE '%{ Caracteres.RemoverCaracteresEspeciais(condicoes.CNPJ, true) }%' OR P.CNPJ = '{cnpj}' ))";
+                    sql += (string.IsNullOrWhiteSpace(condicoes.CPF) ? " AND (" : " OR ") + $@"(P.CNPJ LIKE '%{ Caracteres.RemoverCaracteresEspeciais(condicoes.CNPJ, true) }%' OR P.CNPJ = '{cnpj}' ))";
                 }
 
 
