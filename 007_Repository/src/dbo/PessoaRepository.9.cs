@@ -413,7 +413,7 @@ namespace Repository.dbo
 
                 if (!String.IsNullOrEmpty(item.EnderecoEntregaLogradouro))
                 {
-                    var pessoaEndereco = entity.PessoaEndereco.FirstOrDefault(f => f.Tipo == 1 && f.Logradouro.ToLower() == item.EnderecoEntregaLogradouro.ToLower());
+                    var pessoaEndereco = entity.PessoaEndereco.FirstOrDefault(f => f.Tipo == 2 && f.Logradouro.ToLower() == item.EnderecoEntregaLogradouro.ToLower());
                     if (pessoaEndereco == null)
                     {
                         pessoaEndereco = new PessoaEndereco();
@@ -421,7 +421,7 @@ namespace Repository.dbo
                         pessoaEndereco.Edicao = DateTime.Now;
                         pessoaEndereco.GUID = Guid.NewGuid();
                     }
-                    pessoaEndereco.Tipo = 1;
+                    pessoaEndereco.Tipo = 2;
                     pessoaEndereco.Logradouro = item.EnderecoEntregaLogradouro;
                     pessoaEndereco.Numero = item.EnderecoEntregaNumero;
                     pessoaEndereco.Complemento = item.EnderecoEntregaComplemento;
