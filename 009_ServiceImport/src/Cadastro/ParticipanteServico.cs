@@ -17,6 +17,8 @@ namespace ServiceImport.Cadastro
 {
     public class ParticipanteServico : BaseServico
     {
+        private readonly HashSet<Guid> _pessoasEmSincronizacao = new HashSet<Guid>();
+
         public ParticipanteServico(ref EntitiesContext context, string caminhoServidor, string guid, string token)
             : base(context, caminhoServidor, guid, token)
         {
@@ -89,6 +91,7 @@ namespace ServiceImport.Cadastro
                     foreach (var item in retornoObjetosPessoa)
                     {
                         var guid = Guid.Parse(item.GUID.ToString());
+                        bool marcadoEmSincronizacao = _pessoasEmSincronizacao.Add(guid);
                         // Matches by GUID alone, not by company, so a person that already exists
                         // locally is reused and reassigned to the given company at line 98.
                         Pessoa objetoExiste = _context.Pessoa.FirstOrDefault(x => x.GUID == guid);
@@ -263,8 +266,9 @@ namespace ServiceImport.Cadastro
                             var itemGUID = Guid.Parse(item.VendedorGUID);
                             // Can recurse into Sincroniza for the seller when it is not yet local.
                             // That nested call saves before returning, so the seller's ID is
-                            // available here. A seller GUID that the server does not return leaves
-                            // VendedorID null.
+                            // available here. A seller GUID that the server does not return, or a
+                            // seller still being synced further up (such as the person itself),
+                            // leaves VendedorID null.
                             Pessoa pessoaEncontrado = BuscaOuCriacaoPorGuid(empresa, itemGUID);
                             if (pessoaEncontrado != null)
                             {
@@ -528,6 +532,10 @@ namespace ServiceImport.Cadastro
                         // run names it as seller through BuscaOuCriacaoPorGuid. Anything saved
                         // before a later exception stays in the database.
                         _context.Save();
+                        if (marcadoEmSincronizacao)
+                        {
+                            _pessoasEmSincronizacao.Remove(guid);
+                        }
                         cont++;
                     }
                     // Emptying the list here is what makes the next pass fetch the next page.
@@ -540,6 +548,7 @@ namespace ServiceImport.Cadastro
                 // Every failure, including the ones raised for a missing establishment or payment
                 // method, is rethrown with this prefix. Persons already saved in this run are not
                 // undone.
+                _pessoasEmSincronizacao.Clear();
                 throw new Exception("Participante :" + InnerException.Exception(exception, false));
             }
         }
@@ -669,9 +678,17 @@ namespace ServiceImport.Cadastro
             {
                 return retorno;
             }
+            if (_pessoasEmSincronizacao.Contains(guid))
+            {
+                return null;
+            }
 
             var registroEncontrado = ObterPorGuid("SincronizaParticipante", empresa.GUID, guid);
             var retornoObjetosPessoa = JsonConvert.DeserializeObject<List<Pessoa>>(registroEncontrado);
+            if (!retornoObjetosPessoa.Any())
+            {
+                return null;
+            }
             // A non-empty list makes Sincroniza process just these records in one pass, without
             // asking for totals or batches.
             Sincroniza(empresa, retornoObjetosPessoa.ToList(), 1);
@@ -694,6 +711,8 @@ namespace ServiceImport.Cadastro
 
             var registroEncontrado = ObterPorGuid("SincronizaPessoaSituacao", empresa.GUID, guid);
             var retornoObjetosPessoa = JsonConvert.DeserializeObject<List<PessoaSituacao>>(registroEncontrado);
+            if (!retornoObjetosPessoa.Any())
+                return null;
             SincronizaPessoaSituacao(empresa, retornoObjetosPessoa.ToList());
             return _context.PessoaSituacao.FirstOrDefault(x => x.GUID == guid);
         }
@@ -711,6 +730,8 @@ namespace ServiceImport.Cadastro
 
             var registroEncontrado = ObterPorGuid("SincronizaPessoaGrupo", empresa.GUID, guid);
             var retornoObjetosPessoa = JsonConvert.DeserializeObject<List<PessoaGrupo>>(registroEncontrado);
+            if (!retornoObjetosPessoa.Any())
+                return null;
             SincronizaPessoaGrupo(empresa, retornoObjetosPessoa.ToList());
             return _context.PessoaGrupo.FirstOrDefault(x => x.GUID == guid);
         }

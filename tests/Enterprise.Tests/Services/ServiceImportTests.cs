@@ -10,6 +10,7 @@ using Models.Estoque;
 using Models.Movimentacao;
 using Models.Seguranca;
 using Newtonsoft.Json;
+using ServiceImport.Cadastro;
 using ServiceImport.Evento;
 using ServiceImport.Financeiro;
 using ServiceImport.Movimentacao;
@@ -276,6 +277,34 @@ namespace Enterprise.Tests.Services
                 Assert.Equal((byte)EventoSituacao.Aberto, ler(novo).Situacao);
                 Assert.Equal(antes, ler(iniciado).Inclusao);
                 Assert.Equal(b.Pessoa.ID, ler(novo).ResponsavelID);
+            }
+        }
+
+        [Fact]
+        public void Participante_novo_vendedor_de_si_mesmo_ou_que_o_api_nao_conhece_fica_sem_vendedor()
+        {
+            var b = new Base();
+            var proprio = Guid.NewGuid();
+            var desconhecido = Guid.NewGuid();
+            var pessoas = new[] { proprio, desconhecido }.Select((vendedor, i) => new
+            {
+                GUID = i == 0 ? proprio : Guid.NewGuid(), Nome = "Vendedor " + i, Vendedor = true,
+                InclusaoFormatado = "2020-01-02 03:04:05", EdicaoFormatado = "2020-01-02 03:04:05", VendedorGUID = vendedor.ToString()
+            }).ToList();
+            using (var api = new ApiFalsa())
+            {
+                // The API knows the first person and answers an empty list for a GUID it does not know.
+                // After a few requests it answers no JSON, so a lookup loop ends in an error, not a stack overflow.
+                api.Rotas["/api/SincronizaParticipante/ObterPorGuid"] = p => api.Pedidos.Count > 5 ? "Too Many Requests" : p.Query.Contains(proprio.ToString()) ? Json(pessoas.Take(1)) : "[]";
+                using (var ctx = new EntitiesContext())
+                    new ParticipanteServico(ctx, api.Url, b.Empresa.GUID.ToString(), "tk").Sincroniza(b.Empresa, JsonConvert.DeserializeObject<List<Pessoa>>(Json(pessoas)));
+                Assert.Contains("guid=" + desconhecido, api.Pedidos.Single().Query);
+            }
+            using (var ctx = new EntitiesContext())
+            {
+                var salvas = pessoas.Select(p => ctx.Pessoa.Single(x => x.GUID == p.GUID)).ToList();
+                Assert.All(salvas, x => Assert.Null(x.VendedorID));
+                Assert.All(salvas, x => Assert.Equal(b.Empresa.ID, x.EmpresaID));
             }
         }
     }
