@@ -25,9 +25,7 @@ namespace ServiceImport.Configuracao
         {
             try
             {
-                // An empty list means "fetch every device from the server". When
-                // BuscaOuCriacaoPorGuid gets an empty server answer, it also lands here and
-                // fetches every device.
+                // An empty list means "fetch every device from the server".
                 if (!retornoObjetos.Any())
                 {
                     var result = ObterDados("/api/SincronizaDispositivo/GetTodos?guid=");
@@ -169,7 +167,7 @@ namespace ServiceImport.Configuracao
                         // Calls this class's own lookup, which can run a nested Sincroniza and
                         // save on the same context while the current device is still unsaved and,
                         // if new, not yet attached.
-                        var dispositivoDFeExiste = BuscaOuCriacaoPorGuid(empresa, DispositivoDFeGuid);
+                        var dispositivoDFeExiste = DispositivoDFeGuid == item.GUID ? (isNew ? null : objetoExiste) : BuscaOuCriacaoPorGuid(empresa, DispositivoDFeGuid);
 
                         // If the lookup returns null, the previous DispositivoDFeID is left in
                         // place. For a new device it stays unset.
@@ -320,7 +318,7 @@ namespace ServiceImport.Configuracao
                         // Same self-lookup as for the DFe device. A device that points to itself
                         // is found only if it was saved on an earlier pass, because this one is
                         // not attached yet.
-                        var dispositivoExiste = BuscaOuCriacaoPorGuid(empresa, FinalizarVendaAutomaticoDispositivoGuid);
+                        var dispositivoExiste = FinalizarVendaAutomaticoDispositivoGuid == item.GUID ? (isNew ? null : objetoExiste) : BuscaOuCriacaoPorGuid(empresa, FinalizarVendaAutomaticoDispositivoGuid);
 
                         if (dispositivoExiste != null)
                             objetoExiste.FinalizarVendaAutomaticoDispositivoID = dispositivoExiste.ID;
@@ -772,6 +770,8 @@ namespace ServiceImport.Configuracao
             {
                 // The server answers with a list even for a single GUID.
                 var jsonDispositivo = JsonConvert.DeserializeObject<List<Dispositivo>>(this.ObterPorGuid("SincronizaDispositivo", empresa.GUID, guid));
+                if (jsonDispositivo == null || !jsonDispositivo.Any())
+                    return null;
                 Sincroniza(empresa, jsonDispositivo.ToList());
                 // Re-queries instead of using the JSON object, so the caller gets the tracked row
                 // with its database ID.

@@ -5,12 +5,14 @@ using System.Linq;
 using System.Threading;
 using Enterprise.Tests.TillDatabase;
 using Models;
+using Models.Configuracao;
 using Models.dbo;
 using Models.Estoque;
 using Models.Movimentacao;
 using Models.Seguranca;
 using Newtonsoft.Json;
 using ServiceImport.Cadastro;
+using ServiceImport.Configuracao;
 using ServiceImport.Evento;
 using ServiceImport.Financeiro;
 using ServiceImport.Movimentacao;
@@ -305,6 +307,31 @@ namespace Enterprise.Tests.Services
                 var salvas = pessoas.Select(p => ctx.Pessoa.Single(x => x.GUID == p.GUID)).ToList();
                 Assert.All(salvas, x => Assert.Null(x.VendedorID));
                 Assert.All(salvas, x => Assert.Equal(b.Empresa.ID, x.EmpresaID));
+            }
+        }
+
+        [Fact]
+        public void Dispositivo_novo_que_aponta_para_si_ou_para_um_que_o_api_nao_conhece_importa_sem_o_vinculo()
+        {
+            var b = new Base();
+            var proprio = Guid.NewGuid();
+            var desconhecido = Guid.NewGuid();
+            var json = Json(new[] { new { GUID = proprio, Nome = "Caixa 01", EstabelecimentoGuid = b.Estabelecimento.GUID.ToString(),
+                DispositivoDFeGuid = desconhecido.ToString(), FinalizarVendaAutomaticoDispositivoGuid = proprio.ToString() } });
+            using (var api = new ApiFalsa())
+            {
+                // As for persons: the device itself, an empty list for an unknown GUID, no JSON after a few requests.
+                api.Rotas["/api/SincronizaDispositivo/ObterPorGuid"] = p => api.Pedidos.Count > 5 ? "Too Many Requests" : p.Query.Contains(proprio.ToString()) ? json : "[]";
+                using (var ctx = new EntitiesContext())
+                    new DispositivoServico(ctx, api.Url, b.Empresa.GUID.ToString(), "tk").Sincroniza(b.Empresa, JsonConvert.DeserializeObject<List<Dispositivo>>(json));
+                Assert.Contains("guid=" + desconhecido, api.Pedidos.Single().Query);
+            }
+            using (var ctx = new EntitiesContext())
+            {
+                var dispositivo = ctx.Dispositivo.Single(x => x.GUID == proprio);
+                Assert.Equal(b.Estabelecimento.ID, dispositivo.EstabelecimentoID);
+                Assert.Null(dispositivo.DispositivoDFeID);
+                Assert.Null(dispositivo.FinalizarVendaAutomaticoDispositivoID);
             }
         }
     }
