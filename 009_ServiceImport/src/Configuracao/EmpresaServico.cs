@@ -76,6 +76,7 @@ namespace ServiceImport.Configuracao
                         var empresaSocio = objetoExiste.EmpresaSocio.FirstOrDefault(x => x.GUID == socio.GUID);
                         if (empresaSocio == null)
                             empresaSocio = new EmpresaSocio();
+                        empresaSocio.GUID = socio.GUID;
                         empresaSocio.Percentual = socio.Percentual;
                         if (!string.IsNullOrEmpty(socio.PessoaGUID))
                         {
