@@ -54,10 +54,10 @@ namespace ServiceImport.Configuracao
                     objetoExiste.Nome = item.Nome;
 
                     // Walks backwards so removals do not shift the indexes still to be visited;
-                    // members are matched by ID here but by GUID below.
+                    // members are matched by GUID here as they are below.
                     for (int i = objetoExiste.EquipePessoa.Count - 1; i >= 0; i--)
                     {
-                        if (item.EquipePessoa.All(x => x.ID != objetoExiste.EquipePessoa.ElementAt(i).ID))
+                        if (item.EquipePessoa.All(x => x.GUID != objetoExiste.EquipePessoa.ElementAt(i).GUID))
                         {
                             _context.EquipePessoa.Remove(objetoExiste.EquipePessoa.ElementAt(i));
                         }
@@ -132,7 +132,8 @@ namespace ServiceImport.Configuracao
 
             List<Equipe> retorno = JsonConvert.DeserializeObject<List<Equipe>>(result);
 
-
+            if (!retorno.Any())
+                return null;
             Sincroniza(empresa, retorno.ToList());
 
             return _context.Equipe.FirstOrDefault(x => x.GUID == guid);

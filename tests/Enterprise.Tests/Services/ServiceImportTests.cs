@@ -334,5 +334,26 @@ namespace Enterprise.Tests.Services
                 Assert.Null(dispositivo.FinalizarVendaAutomaticoDispositivoID);
             }
         }
+
+        [Fact]
+        public void Equipe_mantem_o_membro_que_o_api_ainda_manda_com_outro_ID()
+        {
+            var b = new Base();
+            var equipe = new Equipe { Nome = "Equipe", EmpresaID = b.Empresa.ID };
+            var membro = new EquipePessoa { PessoaID = b.Pessoa.ID };
+            equipe.EquipePessoa.Add(membro);
+            using (var ctx = new EntitiesContext())
+            {
+                ctx.Equipe.Add(equipe);
+                ctx.SaveChanges();
+            }
+            // The server's member carries its own ID (here none), matched by GUID.
+            var chega = new Equipe { GUID = equipe.GUID, Nome = "Equipe" };
+            chega.EquipePessoa.Add(new EquipePessoa { GUID = membro.GUID, PessoaGuid = b.Pessoa.GUID.ToString() });
+            using (var ctx = new EntitiesContext())
+                new EquipeServico(ctx, null, b.Empresa.GUID.ToString(), "tk").Sincroniza(b.Empresa, new List<Equipe> { chega });
+            using (var ctx = new EntitiesContext())
+                Assert.Equal(new[] { membro.ID }, ctx.Equipe.Single(x => x.GUID == equipe.GUID).EquipePessoa.Select(x => x.ID));
+        }
     }
 }
