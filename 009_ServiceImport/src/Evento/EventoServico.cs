@@ -62,10 +62,9 @@ namespace ServiceImport.Evento
                     evento.EmpresaID = empresa.ID;
                     evento.Nome = item.Nome;
                     evento.Tipo = item.Tipo;
-                    // Start and end are set to the import time, not to the service's values, on
-                    // every sync.
-                    evento.Inicio = DateTime.Now;
-                    evento.Fim = DateTime.Now;
+                    // Start and end are taken from the service's values on every sync.
+                    evento.Inicio = item.Inicio;
+                    evento.Fim = item.Fim;
                     evento.PessoasQuantidade = item.PessoasQuantidade;
                     evento.PessoasValor = item.PessoasValor;
                     evento.PessoasValorTotal = item.PessoasValorTotal;
@@ -139,6 +138,8 @@ namespace ServiceImport.Evento
 
             var retornoConvertido = JsonConvert.DeserializeObject<List<Models.Evento.Evento>>(objeto);
 
+            if (!retornoConvertido.Any())
+                return null;
             Sincroniza(empresa, retornoConvertido.ToList());
 
             return _context.Evento.FirstOrDefault(x => x.GUID == guid);

@@ -355,5 +355,21 @@ namespace Enterprise.Tests.Services
             using (var ctx = new EntitiesContext())
                 Assert.Equal(new[] { membro.ID }, ctx.Equipe.Single(x => x.GUID == equipe.GUID).EquipePessoa.Select(x => x.ID));
         }
+
+        [Fact]
+        public void Evento_guarda_inicio_e_fim_do_api()
+        {
+            var b = new Base();
+            var inicio = new DateTime(2020, 3, 4, 19, 0, 0);
+            var fim = new DateTime(2020, 3, 5, 2, 0, 0);
+            var evento = new global::Models.Evento.Evento { GUID = Guid.NewGuid(), Nome = "Festa", Inicio = inicio, Fim = fim, EstabelecimentoGUID = b.Estabelecimento.GUID.ToString(), ResponsavelGUID = b.Pessoa.GUID.ToString() };
+            using (var ctx = new EntitiesContext())
+                new EventoServico(ctx, null, b.Empresa.GUID.ToString(), "tk").Sincroniza(b.Empresa, new List<global::Models.Evento.Evento> { evento });
+            using (var ctx = new EntitiesContext())
+            {
+                var salvo = ctx.Evento.Single(x => x.GUID == evento.GUID);
+                Assert.Equal(new[] { inicio, fim }, new[] { salvo.Inicio, salvo.Fim });
+            }
+        }
     }
 }
