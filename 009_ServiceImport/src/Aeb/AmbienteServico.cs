@@ -125,8 +125,9 @@ namespace ServiceImport.Aeb
             List<Ambiente> retorno = JsonConvert.DeserializeObject<List<Ambiente>>(result);
 
 
-            // If the server returns an empty list, Sincroniza falls back to fetching every service
-            // area.
+            // An empty server reply would make Sincroniza fetch every service area.
+            if (!retorno.Any())
+                return null;
             Sincroniza(empresa, retorno.ToList());
 
             return _context.Ambiente.FirstOrDefault(x => x.GUID == guid);

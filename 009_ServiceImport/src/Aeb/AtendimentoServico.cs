@@ -141,6 +141,8 @@ namespace ServiceImport.Aeb
             List<AtendimentoAeb> retorno = JsonConvert.DeserializeObject<List<AtendimentoAeb>>(result);
 
 
+            if (!retorno.Any())
+                return null;
             Sincroniza(empresa, retorno.ToList());
 
             return _context.AtendimentoAeb.FirstOrDefault(x => x.GUID == guid);

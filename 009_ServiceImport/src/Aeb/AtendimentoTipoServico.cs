@@ -80,6 +80,8 @@ namespace ServiceImport.Aeb
             List<AtendimentoTipo> retorno = JsonConvert.DeserializeObject<List<AtendimentoTipo>>(result);
 
 
+            if (!retorno.Any())
+                return null;
             Sincroniza(empresa, retorno.ToList());
 
             return _context.AtendimentoTipo.FirstOrDefault(x => x.GUID == guid);

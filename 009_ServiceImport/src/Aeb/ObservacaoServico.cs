@@ -99,6 +99,8 @@ namespace ServiceImport.Aeb
             List<Observacao> retorno = JsonConvert.DeserializeObject<List<Observacao>>(result);
 
 
+            if (!retorno.Any())
+                return null;
             Sincroniza(empresa, retorno.ToList());
 
             return _context.Observacao.FirstOrDefault(x => x.GUID == guid);

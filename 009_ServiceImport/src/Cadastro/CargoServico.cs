@@ -85,6 +85,10 @@ namespace ServiceImport.Cadastro
             }
             // If the service returns no job title with this GUID, null is returned.
             var response = JsonConvert.DeserializeObject<List<Models.dbo.Cargo>>(ObterPorGuid("SincronizaCargo", empresa.GUID, guid));
+            if (!response.Any())
+            {
+                return null;
+            }
             Sincroniza(empresa, response.ToList());
 
             return _context.Cargo.FirstOrDefault(x => x.GUID == guid);

@@ -93,8 +93,11 @@ namespace ServiceImport.Cadastro
             var jsonDepartamento = ObterPorGuid("SincronizaDepartamento",empresa.GUID, guid);
             var listaDepartamento = JsonConvert.DeserializeObject<List<Departamento>>(jsonDepartamento);
 
-            // When the service returns an empty list, Sincroniza fetches every department instead,
-            // and the lookup below may still return null.
+            // An empty server reply would make Sincroniza fetch every department instead.
+            if (!listaDepartamento.Any())
+            {
+                return null;
+            }
             Sincroniza(empresa, listaDepartamento.ToList());
 
             return _context.Departamento.FirstOrDefault(x => x.GUID == guid);

@@ -124,8 +124,11 @@ namespace ServiceImport.Cadastro
             var jsonHorario = ObterPorGuid("SincronizaHorario",empresa.GUID, guid);
             var listaHorario = JsonConvert.DeserializeObject<List<Horario>>(jsonHorario);
 
-            // If the lookup by GUID returns an empty list, Sincroniza falls back to importing all
-            // schedules, and the final query can still return null.
+            // An empty server reply would make Sincroniza import all schedules.
+            if (!listaHorario.Any())
+            {
+                return null;
+            }
             Sincroniza(empresa, listaHorario.ToList());
 
             return _context.Horario.FirstOrDefault(x => x.GUID == guid);

@@ -91,6 +91,8 @@ namespace ServiceImport.Configuracao
 
             List<Banco> retorno = JsonConvert.DeserializeObject<List<Banco>>(result);
 
+            if (!retorno.Any())
+                return null;
             Sincroniza(empresa, retorno.ToList());
 
             return _context.Banco.FirstOrDefault(x => x.GUID == guid);

@@ -114,6 +114,10 @@ namespace ServiceImport.Configuracao
             // copy, or null if the server did not return it.
             var retornoObjetos = JsonConvert.DeserializeObject<List<Impressora>>(ObterPorGuid("SincronizaImpressora", empresa.GUID, guid));
 
+            if (!retornoObjetos.Any())
+            {
+                return null;
+            }
             Sincroniza(empresa, retornoObjetos.ToList());
 
 

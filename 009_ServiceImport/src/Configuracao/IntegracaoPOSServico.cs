@@ -110,6 +110,10 @@ namespace ServiceImport.Configuracao
             // Sincroniza, then re-reads it locally.
             var retornoObjetos = JsonConvert.DeserializeObject<List<IntegracaoPOS>>(ObterPorGuid("SincronizaIntegracaoPOS", empresa.GUID, guid));
 
+            if (!retornoObjetos.Any())
+            {
+                return null;
+            }
             Sincroniza(empresa, retornoObjetos.ToList());
 
 

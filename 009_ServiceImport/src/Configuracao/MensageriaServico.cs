@@ -121,6 +121,10 @@ namespace ServiceImport.Configuracao
             // upsert path, then re-reads it from the context.
             var retornoObjetos = JsonConvert.DeserializeObject<List<Mensageria>>(ObterPorGuid("SincronizaMensageria", empresa.GUID, guid));
 
+            if (!retornoObjetos.Any())
+            {
+                return null;
+            }
             Sincroniza(empresa, retornoObjetos.ToList());
 
 

@@ -92,6 +92,10 @@ namespace ServiceImport.Configuracao
             // if the server had none.
             var retornoObjetos = JsonConvert.DeserializeObject<List<ModeloEmail>>(ObterPorGuid("SincronizaModeloEmail", empresa.GUID, guid));
 
+            if (!retornoObjetos.Any())
+            {
+                return null;
+            }
             Sincroniza(empresa, retornoObjetos.ToList());
 
 

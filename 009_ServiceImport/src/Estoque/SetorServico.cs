@@ -110,6 +110,10 @@ namespace ServiceImport.Estoque
 
             string jsonText = ObterPorGuid("SincronizaSetor", empresa.GUID, guid);
             var objetos = JsonConvert.DeserializeObject<List<Setor>>(jsonText);
+            if (!objetos.Any())
+            {
+                return null;
+            }
             Sincroniza(empresa, objetos.ToList());
             return _context.Setor.FirstOrDefault(x => x.GUID == guid);
         }

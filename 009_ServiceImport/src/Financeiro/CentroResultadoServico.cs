@@ -95,6 +95,10 @@ namespace ServiceImport.Financeiro
             {
                 var result = JsonConvert.DeserializeObject<List<CentroResultado>>(ObterPorGuid("SincronizaCentroResultado", empresa.GUID, guid));
 
+                if (!result.Any())
+                {
+                    return null;
+                }
                 Sincroniza(empresa, result.ToList());
 
                 return _context.CentroResultado.FirstOrDefault(x => x.GUID == guid);

@@ -445,6 +445,10 @@ namespace ServiceImport.Financeiro
             {
                 var result = JsonConvert.DeserializeObject<List<Comissao>>(ObterPorGuid("SincronizaComissao", empresa.GUID, guid));
 
+                if (!result.Any())
+                {
+                    return null;
+                }
                 Sincroniza(empresa, result.ToList());
 
                 return _context.Comissao.FirstOrDefault(x => x.GUID == guid);

@@ -160,8 +160,10 @@ namespace ServiceImport.Financeiro
             var dadosPessoaServidor = ObterPorGuid("SincronizaCondicaoPagamento", empresa.GUID, guid);
             var retornoDadosPessoa = JsonConvert.DeserializeObject<List<CondicaoPagamento>>(dadosPessoaServidor);
 
-            // The server reply is passed as an explicit list. If the reply is empty, Sincroniza
-            // falls back to a full fetch of every record.
+            // The server reply is passed as an explicit list. An empty reply would make
+            // Sincroniza fetch every record.
+            if (!retornoDadosPessoa.Any())
+                return null;
             Sincroniza(empresa, retornoDadosPessoa.ToList());
 
             // This is queried again after the sync. It is null if the server still had no record

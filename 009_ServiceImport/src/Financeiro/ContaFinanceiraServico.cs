@@ -247,10 +247,12 @@ namespace ServiceImport.Financeiro
                 return objeto;
 
             // The single account is pulled by GUID and written through Sincroniza. An empty reply
-            // makes Sincroniza fetch every account.
+            // would make Sincroniza fetch every account.
             var dadosPessoaServidor = ObterPorGuid("SincronizaContaFinanceira", empresa.GUID, guid);
             var retornoDadosPessoa = JsonConvert.DeserializeObject<List<ContaFinanceira>>(dadosPessoaServidor);
 
+            if (!retornoDadosPessoa.Any())
+                return null;
             Sincroniza(empresa, retornoDadosPessoa.ToList());
 
             return _context.ContaFinanceira.FirstOrDefault(x => x.GUID == guid);

@@ -121,7 +121,9 @@ namespace ServiceImport.Financeiro
             var dadosPessoaServidor = ObterPorGuid("SincronizaDescontoEncargo", empresa.GUID, guid);
             var retornoDadosPessoa = JsonConvert.DeserializeObject<List<DescontoEncargo>>(dadosPessoaServidor);
 
-            // An empty server reply makes Sincroniza fall back to a full fetch of all rules.
+            // An empty server reply would make Sincroniza fall back to a full fetch of all rules.
+            if (!retornoDadosPessoa.Any())
+                return null;
             Sincroniza(empresa, retornoDadosPessoa.ToList());
 
             // Returns null if the server has no rule with this GUID. Callers then keep their

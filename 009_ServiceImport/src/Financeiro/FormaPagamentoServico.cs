@@ -287,6 +287,10 @@ namespace ServiceImport.Financeiro
 
             var retornoConvertido = JsonConvert.DeserializeObject<List<FormaPagamento>>(objeto);
 
+            if (!retornoConvertido.Any())
+            {
+                return null;
+            }
             Sincroniza(empresa, retornoConvertido.ToList());
 
             return _context.FormaPagamento.FirstOrDefault(x => x.GUID == guid);

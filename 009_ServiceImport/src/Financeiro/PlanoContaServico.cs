@@ -139,6 +139,11 @@ namespace ServiceImport.Financeiro
 
             var retornoConvertido = JsonConvert.DeserializeObject<List<PlanoConta>>(objeto);
 
+            if (!retornoConvertido.Any())
+            {
+                return null;
+            }
+
             Sincroniza(empresa, retornoConvertido.ToList());
 
             return _context.PlanoConta.FirstOrDefault(x => x.GUID == guid);

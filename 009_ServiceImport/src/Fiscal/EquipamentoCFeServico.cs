@@ -148,6 +148,10 @@ namespace ServiceImport.Fiscal
             var lista = JsonConvert.DeserializeObject<List<Models.Fiscal.EquipamentoCFe>>(json);
             // The fetched list must be non-empty here, or Sincroniza would fall back to importing
             // every device.
+            if (!lista.Any())
+            {
+                return null;
+            }
             Sincroniza(empresa, lista.ToList());
 
             return _context.EquipamentoCFe.FirstOrDefault(x => x.GUID == guid);

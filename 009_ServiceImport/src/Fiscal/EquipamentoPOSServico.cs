@@ -118,6 +118,10 @@ namespace ServiceImport.Fiscal
             var json = ObterPorGuid("SincronizaEquipamentoPOS", empresa.GUID, guid);
             var lista = JsonConvert.DeserializeObject<List<Models.Fiscal.EquipamentoPOS>>(json);
             // A non-empty list keeps Sincroniza from falling back to the full fetch.
+            if (!lista.Any())
+            {
+                return null;
+            }
             Sincroniza(empresa, lista.ToList());
 
             return _context.EquipamentoPOS.FirstOrDefault(x => x.GUID == guid);

@@ -160,6 +160,10 @@ namespace ServiceImport.Fiscal
 
             var json = ObterPorGuid("SincronizaFormulaTributo", empresa.GUID, guid);
             var lista = JsonConvert.DeserializeObject<List<Models.Fiscal.FormulaTributo>>(json);
+            if (!lista.Any())
+            {
+                return null;
+            }
             Sincroniza(empresa, lista.ToList());
 
             return _context.FormulaTributo.FirstOrDefault(x => x.GUID == guid);

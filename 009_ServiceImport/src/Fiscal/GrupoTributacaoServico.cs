@@ -93,6 +93,10 @@ namespace ServiceImport.Fiscal
             var json = ObterPorGuid("SincronizaGrupoTributacao", empresa.GUID, guid);
             var lista = JsonConvert.DeserializeObject<List<Models.Fiscal.GrupoTributacao>>(json);
             // The list is expected to be non-empty; an empty one would import every group.
+            if (!lista.Any())
+            {
+                return null;
+            }
             Sincroniza(empresa, lista.ToList());
 
             return _context.GrupoTributacao.FirstOrDefault(x => x.GUID == guid);

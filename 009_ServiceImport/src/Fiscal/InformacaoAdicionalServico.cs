@@ -95,6 +95,10 @@ namespace ServiceImport.Fiscal
             var json = ObterPorGuid("SincronizaInformacaoAdicional", empresa.GUID, guid);
             var lista = JsonConvert.DeserializeObject<List<Models.Fiscal.InformacaoAdicional>>(json);
             // An empty fetched list would make Sincroniza import all notes.
+            if (!lista.Any())
+            {
+                return null;
+            }
             Sincroniza(empresa, lista.ToList());
 
             return _context.InformacaoAdicional.FirstOrDefault(x => x.GUID == guid);

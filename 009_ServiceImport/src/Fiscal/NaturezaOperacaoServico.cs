@@ -96,7 +96,11 @@ namespace ServiceImport.Fiscal
 
             var json = ObterPorGuid("SincronizaNaturezaOperacao", empresa.GUID, guid);
             var lista = JsonConvert.DeserializeObject<List<Models.Fiscal.NaturezaOperacao>>(json);
-            // The fetched list should be non-empty; otherwise the full fetch runs.
+            // The fetched list should be non-empty; otherwise the full fetch would run.
+            if (!lista.Any())
+            {
+                return null;
+            }
             Sincroniza(empresa, lista.ToList());
 
             return _context.NaturezaOperacao.FirstOrDefault(x => x.GUID == guid);

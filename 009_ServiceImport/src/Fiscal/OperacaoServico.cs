@@ -146,6 +146,10 @@ namespace ServiceImport.Fiscal
 
             var retornoOperacao = JsonConvert.DeserializeObject<List<Operacao>>(resultado);
 
+            if (!retornoOperacao.Any())
+            {
+                return null;
+            }
             Sincroniza(empresa, retornoOperacao.ToList());
 
             return _context.Operacao.FirstOrDefault(x => x.GUID == guid);

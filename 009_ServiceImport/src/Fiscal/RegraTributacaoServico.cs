@@ -277,6 +277,10 @@ namespace ServiceImport.Fiscal
 
             var retornoRegraTributacao = JsonConvert.DeserializeObject<List<RegraTributacao>>(resultado);
 
+            if (!retornoRegraTributacao.Any())
+            {
+                return null;
+            }
             Sincroniza(empresa, retornoRegraTributacao.ToList());
 
             return _context.RegraTributacao.FirstOrDefault(x => x.GUID == guid);

@@ -90,6 +90,10 @@ namespace ServiceImport.Fiscal
 
             var retornoTributo = JsonConvert.DeserializeObject<List<Tributo>>(resultado);
 
+            if (!retornoTributo.Any())
+            {
+                return null;
+            }
             Sincroniza(empresa, retornoTributo.ToList());
 
             return _context.Tributo.FirstOrDefault(x => x.GUID == guid);

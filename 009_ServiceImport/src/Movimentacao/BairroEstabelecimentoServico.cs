@@ -153,6 +153,10 @@ namespace ServiceImport.Movimentacao
 
             string jsonText = ObterPorGuid("SincronizaBairroEstabelecimento", empresa.GUID, guid);
             var objetos = JsonConvert.DeserializeObject<List<BairroEstabelecimento>>(jsonText);
+            if (!objetos.Any())
+            {
+                return null;
+            }
             Sincroniza(empresa, objetos.ToList());
             return _context.BairroEstabelecimento.FirstOrDefault(x => x.GUID == guid);
         }

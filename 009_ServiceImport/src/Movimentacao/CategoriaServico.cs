@@ -89,6 +89,10 @@ namespace ServiceImport.Movimentacao
 
             string jsonText = ObterPorGuid("SincronizaCategoria", empresa.GUID, guid);
             var objetos = JsonConvert.DeserializeObject<List<Categoria>>(jsonText);
+            if (!objetos.Any())
+            {
+                return null;
+            }
             Sincroniza(empresa, objetos.ToList());
             return _context.Categoria.FirstOrDefault(x => x.GUID == guid);
         }

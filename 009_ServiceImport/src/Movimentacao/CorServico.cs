@@ -110,6 +110,10 @@ namespace ServiceImport.Movimentacao
 
             // The list must hold at least one item, because an empty list would make Sincroniza
             // import every colour instead.
+            if (!listaCoresServidor.Any())
+            {
+                return null;
+            }
             Sincroniza(empresa, listaCoresServidor.ToList());
 
             return _context.Cor.FirstOrDefault(x => x.GUID == guid);

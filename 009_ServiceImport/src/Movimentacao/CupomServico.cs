@@ -245,6 +245,10 @@ namespace ServiceImport.Movimentacao
             var listaServidor = JsonConvert.DeserializeObject<List<Cupom>>(buscaServidor);
 
             // The server result must not be empty, or Sincroniza would import every coupon.
+            if (!listaServidor.Any())
+            {
+                return null;
+            }
             Sincroniza(empresa, listaServidor.ToList());
 
             return _context.Cupom.FirstOrDefault(x => x.GUID == guid);

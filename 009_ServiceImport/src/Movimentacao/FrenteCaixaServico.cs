@@ -301,7 +301,9 @@ namespace ServiceImport.Movimentacao
             var json = ObterPorGuid("SincronizaFrenteCaixa", empresa.GUID, guid);
             var objetos = JsonConvert.DeserializeObject<List<FrenteCaixa>>(json);
             // Passing the fetched list stops Sincroniza from downloading every register. If the
-            // server returns an empty list, Sincroniza downloads all of them instead.
+            // server returns an empty list, Sincroniza would download all of them instead.
+            if (!objetos.Any())
+                return null;
             Sincroniza(empresa, objetos.ToList());
             // Queried again because Sincroniza does not return the stored entity; this is null if
             // the server did not send the GUID.

@@ -85,7 +85,9 @@ namespace ServiceImport.Movimentacao
 
             var json = ObterPorGuid("SincronizaMarca", empresa.GUID, guid);
             var objetos = JsonConvert.DeserializeObject<List<Marca>>(json);
-            // An empty server reply makes Sincroniza download every brand.
+            // An empty server reply would make Sincroniza download every brand.
+            if (!objetos.Any())
+                return null;
             Sincroniza(empresa, objetos.ToList());
             return _context.Marca.FirstOrDefault(x => x.GUID == guid);
         }

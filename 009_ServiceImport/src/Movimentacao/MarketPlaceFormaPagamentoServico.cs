@@ -116,7 +116,9 @@ namespace ServiceImport.Movimentacao
 
             var json = ObterPorGuid("SincronizaMarketPlaceFormaPagamento", empresa.GUID, guid);
             var objetos = JsonConvert.DeserializeObject<List<MarketPlaceFormaPagamento>>(json);
-            // An empty server reply makes Sincroniza download every mapping.
+            // An empty server reply would make Sincroniza download every mapping.
+            if (!objetos.Any())
+                return null;
             Sincroniza(empresa, objetos.ToList());
             return _context.MarketPlaceFormaPagamento.FirstOrDefault(x => x.GUID == guid);
         }

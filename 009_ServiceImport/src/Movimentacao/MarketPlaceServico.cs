@@ -172,10 +172,12 @@ namespace ServiceImport.Movimentacao
             if (objetoExiste != null)
                 return objetoExiste;
 
-            // If the cloud returns an empty list, Sincroniza treats it as "fetch all" and imports
-            // every marketplace record, not just this one.
+            // An empty list from the cloud would make Sincroniza import every marketplace record,
+            // not just this one.
             var resultado = JsonConvert.DeserializeObject<List<MarketPlace>>(ObterPorGuid("SincronizaMarketPlace", empresa.GUID, guid));
             //Atualiza os registros conforme os dados do servidor na nuvem
+            if (!resultado.Any())
+                return null;
             Sincroniza(empresa, resultado.ToList());
             //Procura novamente
             return _context.MarketPlace.FirstOrDefault(x => x.GUID == guid);

@@ -83,9 +83,11 @@ namespace ServiceImport.Movimentacao
             if(objetoExiste != null)
                 return objetoExiste;
 
-            // An empty response makes Sincroniza import all units, not just the requested one.
+            // An empty response would make Sincroniza import all units, not just this one.
             var resultado = JsonConvert.DeserializeObject<List<Medida>>(ObterPorGuid("SincronizaMedida", empresa.GUID, guid));
             //Atualiza os registros conforme os dados do servidor na nuvem
+            if (!resultado.Any())
+                return null;
             Sincroniza(empresa, resultado.ToList());
             //Procura novamente
             return _context.Medida.FirstOrDefault(x => x.GUID == guid);

@@ -152,9 +152,11 @@ namespace ServiceImport.Movimentacao
             if (objetoExiste != null)
                 return objetoExiste;
 
-            // An empty response makes Sincroniza fetch and import every branch menu.
+            // An empty response would make Sincroniza fetch and import every branch menu.
             var resultado = JsonConvert.DeserializeObject<List<MenuEstabelecimento>>(ObterPorGuid("SincronizaMenuEstabelecimento", empresa.GUID, guid));
             //Atualiza os registros conforme os dados do servidor na nuvem
+            if (!resultado.Any())
+                return null;
             Sincroniza(empresa, resultado.ToList());
             //Procura novamente
             return _context.MenuEstabelecimento.FirstOrDefault(x => x.GUID == guid);

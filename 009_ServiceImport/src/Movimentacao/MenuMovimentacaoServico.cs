@@ -215,6 +215,8 @@ namespace ServiceImport.Movimentacao
             var objeto = JsonConvert.DeserializeObject<List<MenuMovimentacao>>(ObterPorGuid("SincronizaMenuMovimentacao", empresa.GUID, guid));
             // The list must not be empty here, otherwise Sincroniza would import every menu
             // instead of this one.
+            if (!objeto.Any())
+                return null;
             Sincroniza(empresa, objeto.ToList());
             return _context.MenuMovimentacao.FirstOrDefault(x => x.GUID == guid);
         }

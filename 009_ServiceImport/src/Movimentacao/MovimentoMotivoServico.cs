@@ -87,6 +87,8 @@ namespace ServiceImport.Movimentacao
             var objeto = JsonConvert.DeserializeObject<List<MovimentoMotivo>>(ObterPorGuid("SincronizaMovimentoMotivo", empresa.GUID, guid));
             // With an unknown GUID the server may return an empty list, which would make
             // Sincroniza import every reason.
+            if (!objeto.Any())
+                return null;
             Sincroniza(empresa, objeto.ToList());
             return _context.MovimentoMotivo.FirstOrDefault(x => x.GUID == guid);
         }

@@ -322,6 +322,10 @@ namespace ServiceImport.Movimentacao
             var retornoObjeto = JsonConvert.DeserializeObject<System.Collections.Generic.List<Promocao>>(_listaParse);
             // An empty list from the server would make Sincroniza fetch every promotion instead of
             // none.
+            if (!retornoObjeto.Any())
+            {
+                return null;
+            }
             Sincroniza(empresa, retornoObjeto.ToList());
             return _context.Promocao.FirstOrDefault(x => x.GUID == guid);
         }

@@ -381,9 +381,11 @@ namespace ServiceImport.Movimentacao
             {
                 var retorno = JsonConvert.DeserializeObject<List<RegraPromocao>>(ObterPorGuid("SincronizaRegraPromocao", empresa.GUID, guid));
 
-                // If the server returns an empty list for this GUID, Sincroniza takes the
-                // empty-list path and pulls every rule. The final lookup below then returns null
-                // if the rule is still absent.
+                // An empty server reply for this GUID would make Sincroniza pull every rule.
+                if (!retorno.Any())
+                {
+                    return null;
+                }
                 Sincroniza(empresa, retorno.ToList());
             }
             return _context.RegraPromocao.FirstOrDefault(x => x.GUID == guid);

@@ -92,6 +92,10 @@ namespace ServiceImport.Movimentacao
             // The lookup by GUID can return zero rows; then null is returned by the final query
             // rather than an error.
             var response = JsonConvert.DeserializeObject<List<Secao>>(ObterPorGuid("SincronizaSecao", empresa.GUID, guid));
+            if (!response.Any())
+            {
+                return null;
+            }
             Sincroniza(empresa, response.ToList());
 
             return _context.Secao.FirstOrDefault(x => x.GUID == guid);

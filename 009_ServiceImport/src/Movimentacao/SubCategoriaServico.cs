@@ -110,6 +110,10 @@ namespace ServiceImport.Movimentacao
             }
             // Returns null if the service has no subcategory with this GUID.
             var response = JsonConvert.DeserializeObject<List<SubCategoria>>(ObterPorGuid("SincronizaSubCategoria", empresa.GUID, guid));
+            if (!response.Any())
+            {
+                return null;
+            }
             Sincroniza(empresa, response.ToList());
 
             return _context.SubCategoria.FirstOrDefault(x => x.GUID == guid);

@@ -90,6 +90,10 @@ namespace ServiceImport.Movimentacao
 
             // If the remote lookup yields no item, the final query returns null.
             var response = JsonConvert.DeserializeObject<List<Tamanho>>(ObterPorGuid("SincronizaTamanho", empresa.GUID, guid));
+            if (!response.Any())
+            {
+                return null;
+            }
             Sincroniza(empresa, response.ToList());
 
             return _context.Tamanho.FirstOrDefault(x => x.GUID == guid);

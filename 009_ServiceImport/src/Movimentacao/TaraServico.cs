@@ -85,6 +85,10 @@ namespace ServiceImport.Movimentacao
             }
             // When the service returns no tare for this GUID, null is returned.
             var response = JsonConvert.DeserializeObject<List<Tara>>(ObterPorGuid("SincronizaTara", empresa.GUID, guid));
+            if (!response.Any())
+            {
+                return null;
+            }
             Sincroniza(empresa, response.ToList());
 
             return _context.Tara.FirstOrDefault(x => x.GUID == guid);

@@ -98,6 +98,10 @@ namespace ServiceImport.Movimentacao
 
             string jsonText = ObterPorGuid("SincronizaTaxaEntregaDistancia", empresa.GUID, guid);
             var objetos = JsonConvert.DeserializeObject<List<TaxaEntregaDistancia>>(jsonText);
+            if (!objetos.Any())
+            {
+                return null;
+            }
             Sincroniza(empresa, objetos.ToList());
             return _context.TaxaEntregaDistancia.FirstOrDefault(x => x.GUID == guid);
         }

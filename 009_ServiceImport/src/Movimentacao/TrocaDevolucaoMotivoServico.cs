@@ -158,6 +158,10 @@ namespace ServiceImport.Movimentacao
                 return retorno;
             }
             var response = JsonConvert.DeserializeObject<List<TrocaDevolucaoMotivo>>(ObterPorGuid("SincronizaTrocaDevolucaoMotivo", empresa.GUID, guid));
+            if (!response.Any())
+            {
+                return null;
+            }
             Sincroniza(empresa, response.ToList());
 
             return _context.TrocaDevolucaoMotivo.FirstOrDefault(x => x.GUID == guid);

@@ -88,6 +88,10 @@ namespace ServiceImport.Seguranca
             }
 
             var objetoRetorno = JsonConvert.DeserializeObject<List<GrupoPermissao>>(ObterPorGuid("SincronizaGrupoPermissao", empresa.GUID, guid));
+            if (!objetoRetorno.Any())
+            {
+                return null;
+            }
             Sincroniza(empresa, objetoRetorno.ToList());
             grupoPermissao = _context.GrupoPermissao.FirstOrDefault(x => x.Id == guid.ToString());
             return grupoPermissao;

@@ -121,6 +121,10 @@ namespace ServiceImport.Seguranca
 
             var estabelecimento = _context.Estabelecimento.FirstOrDefault();
             var objetoRetorno = JsonConvert.DeserializeObject<List<Usuario>>(ObterPorId("SincronizaUsuario", empresa.GUID, guid));
+            if (!objetoRetorno.Any())
+            {
+                return null;
+            }
             Sincroniza(empresa, objetoRetorno.ToList(), estabelecimento.ID);
             usuario = _context.Users.FirstOrDefault(x => x.Id == guid);
             return usuario;
