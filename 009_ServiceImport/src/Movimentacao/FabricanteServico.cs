@@ -108,6 +108,11 @@ namespace ServiceImport.Movimentacao
 
             // An empty server result would make Sincroniza import all manufacturers rather than
             // none.
+            if (!listaServidor.Any())
+            {
+                return null;
+            }
+
             Sincroniza(empresa, listaServidor.ToList());
 
             return _context.Fabricante.FirstOrDefault(x => x.GUID == guid);

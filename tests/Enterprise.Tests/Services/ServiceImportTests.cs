@@ -245,6 +245,20 @@ namespace Enterprise.Tests.Services
         }
 
         [Fact]
+        public void Fabricante_que_o_api_nao_conhece_volta_null_sem_importar_todos()
+        {
+            var b = new Base();
+            using (var api = new ApiFalsa())
+            {
+                api.Rota("/api/SincronizaFabricante/ObterPorGuid", "[]");
+                api.Rota("/api/SincronizaFabricante/GetTodos", Json(new[] { new { GUID = Guid.NewGuid(), Nome = "Outro", InclusaoFormatado = "2020-01-02", EdicaoFormatado = "2020-01-02" } }));
+                using (var ctx = new EntitiesContext())
+                    Assert.Null(new FabricanteServico(ctx, api.Url, b.Empresa.GUID.ToString(), "tk").BuscaOuCriacaoPorGuid(b.Empresa, Guid.NewGuid()));
+                Assert.Equal(new[] { "/api/SincronizaFabricante/ObterPorGuid" }, api.Pedidos.Select(x => x.Caminho));
+            }
+        }
+
+        [Fact]
         public void Evento_so_passa_para_Aberto_e_nunca_reabre_encerrado()
         {
             var b = new Base();
