@@ -48,11 +48,11 @@ namespace ServiceImport.Movimentacao
                     objetoExiste.Nome = item.Nome;
                     objetoExiste.EmpresaID = empresa.ID;
 
-                    // Items are matched here by ID, but below by GUID. Local items whose ID is not
+                    // Items are matched here by GUID, as below. Local items whose GUID is not
                     // in the server list get status 1 instead of being deleted.
                     for (var i = objetoExiste.GradeItem.Count - 1; i >= 0; i--)
                     {
-                        if (item.GradeItem.All(x => x.ID != objetoExiste.GradeItem.ElementAt(i).ID))
+                        if (item.GradeItem.All(x => x.GUID != objetoExiste.GradeItem.ElementAt(i).GUID))
                             objetoExiste.GradeItem.ElementAt(i).Status = 1;
                     }
                     foreach (var gradeItem in item.GradeItem)
@@ -107,7 +107,9 @@ namespace ServiceImport.Movimentacao
 
             var json = ObterPorGuid("SincronizaGrade", empresa.GUID, guid);
             var objetos = JsonConvert.DeserializeObject<List<Grade>>(json);
-            // An empty server reply makes Sincroniza download every grid.
+            // An empty server reply would make Sincroniza download every grid.
+            if (!objetos.Any())
+                return null;
             Sincroniza(empresa, objetos.ToList());
             return _context.Grade.FirstOrDefault(x => x.GUID == guid);
         }
