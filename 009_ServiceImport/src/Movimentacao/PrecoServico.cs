@@ -74,9 +74,9 @@ namespace ServiceImport.Movimentacao
                         var objetoItemPreco = objetoExiste.PrecoEstabelecimento.FirstOrDefault(x => x.GUID == itemPreco.GUID);
                         if (objetoItemPreco == null)
                         {
-                            // A new link gets no GUID here, so on the next import it will not
-                            // match the server GUID and will be deleted and re-created.
+                            // A new link takes the server GUID so later imports match it.
                             objetoItemPreco = new PrecoEstabelecimento();
+                            objetoItemPreco.GUID = itemPreco.GUID;
                         }
 
                         var EstabelecimentoGuid = Guid.Parse(itemPreco.EstabelecimentoGuid);
@@ -108,6 +108,7 @@ namespace ServiceImport.Movimentacao
                         if (objetoItemPreco == null)
                         {
                             objetoItemPreco = new PrecoFormaPagamento();
+                            objetoItemPreco.GUID = itemPreco.GUID;
                         }
 
                         var FormaPagamentoGuid = Guid.Parse(itemPreco.FormaPagamentoGuid);
@@ -140,6 +141,7 @@ namespace ServiceImport.Movimentacao
                         if (objetoItemPreco == null)
                         {
                             objetoItemPreco = new PrecoUsuario();
+                            objetoItemPreco.GUID = itemPreco.GUID;
                         }
                         // UsuarioID is copied as the server sends it, with no lookup by GUID.
                         objetoItemPreco.UsuarioID = itemPreco.UsuarioID;
@@ -180,8 +182,9 @@ namespace ServiceImport.Movimentacao
             if (retorno != null)
                 return retorno;
             var objeto = JsonConvert.DeserializeObject<List<Preco>>(ObterPorGuid("SincronizaPreco", empresa.GUID, guid));
-            // The one-GUID list keeps Sincroniza from falling back to a full import, as long as
-            // the server returns the record.
+            // An empty server reply would make Sincroniza fall back to a full import.
+            if (!objeto.Any())
+                return null;
             Sincroniza(empresa, objeto.ToList());
             return _context.Preco.FirstOrDefault(x => x.GUID == guid);
         }
