@@ -161,6 +161,7 @@ namespace ServiceImport.Movimentacao
                                 retornoObjeto.NCM.Codigo = retornoObjeto.NCMCodigo;
                                 retornoObjeto.NCM.Nome = retornoObjeto.NCMNome;
                                 this._context.NCM.Add(retornoObjeto.NCM);
+                                ((System.Data.Entity.DbContext)_context).SaveChanges();
                                 objetoExiste.NCMID = retornoObjeto.NCM.ID;
                                 objetoExiste.NCMNome = retornoObjeto.NCM.Nome;
                             }
@@ -252,6 +253,8 @@ namespace ServiceImport.Movimentacao
                                 cest.NCM = retornoObjeto.NCM != null ? retornoObjeto.NCM.Codigo : "NENHUM";
 
                                 _context.Cest.Add(cest);
+
+                                ((System.Data.Entity.DbContext)_context).SaveChanges();
 
                                 objetoExiste.CestID = cest.ID;
                                 objetoExiste.CestNome = cest.Descricao;
@@ -428,7 +431,7 @@ namespace ServiceImport.Movimentacao
                                 itemEstoqueExiste.GUID = itemEstoque.GUID;
                                 Guid estabelecimentoGuid = Guid.Parse(itemEstoque.EstabelecimentoGuid);
 
-                                var empresaServico = new Configuracao.EmpresaServico(_context, _caminhoServidor, produtoGuid.ToString(), _token);
+                                var empresaServico = new Configuracao.EmpresaServico(_context, _caminhoServidor, _guid, _token);
 
                                 Estabelecimento estabelecimento = empresaServico.BuscaOuCriacaoEstabelecimentoPorGuid(empresa, estabelecimentoGuid);                                
                                 if (estabelecimento != null)
@@ -439,7 +442,7 @@ namespace ServiceImport.Movimentacao
                                 if (estabelecimento == null)
                                     throw new Exception("Problema ao sincronizar produto, por favor sincronize os estabelecimentos antes");
                                 Guid setorGuid = Guid.Parse(itemEstoque.SetorGuid);
-                                Estoque.SetorServico setorServico = new Estoque.SetorServico(_context, _caminhoServidor, produtoGuid.ToString(), _token);
+                                Estoque.SetorServico setorServico = new Estoque.SetorServico(_context, _caminhoServidor, _guid, _token);
 
                                 Models.Estoque.Setor setor = setorServico.BuscaOuCriacaoPorGuid(empresa, setorGuid);                                
                                 if (setor != null)
@@ -715,6 +718,8 @@ namespace ServiceImport.Movimentacao
                                     cfop.Codigo = itemTributoCFOP.CFOP.Codigo;
                                     cfop.Nome = itemTributoCFOP.CFOP.Nome;
                                     this._context.CFOP.Add(cfop);
+                                    ((System.Data.Entity.DbContext)_context).SaveChanges();
+                                    itemTributoCfopViewModel.CFOPID = cfop.ID;
                                 }
                                 if (itemTributoCfopViewModel.ID == 0L)
                                     itemTributoViewModel.ItemTributoCFOP.Add(itemTributoCfopViewModel);
@@ -908,7 +913,8 @@ namespace ServiceImport.Movimentacao
                                     subItemViewModel.Status = complementoProdutoSubItem.Status;
                                     if (String.IsNullOrEmpty(complementoProdutoSubItem.NomeExibir))
                                     {
-                                        subItemViewModel.NomeExibir = itemSubItemExiste.Nome;
+                                        if (itemSubItemExiste != null)
+                                            subItemViewModel.NomeExibir = itemSubItemExiste.Nome;
                                     }
                                     else
                                         subItemViewModel.NomeExibir = complementoProdutoSubItem.NomeExibir;
@@ -1055,12 +1061,13 @@ namespace ServiceImport.Movimentacao
                             List<Item> retorno = JsonConvert.DeserializeObject<List<Item>>(response.Content);
                             if (empresa != null)
                             {
-                                Sincroniza(empresa, retorno);
-                                // The missing product has just been synchronised, so the whole
-                                // batch is replayed from its first entry. The return stops this
-                                // loop so entries are not handled twice in the same call.
-                                AtualizaEstoque(estoques, destinoGuid, estabelecimentoID);
-                                return; //sincronizamos o produto, e recursivamente atualizamos os estoques
+                                if (retorno.Any())
+                                    Sincroniza(empresa, retorno);
+                                // The missing product has just been synchronised, so it is read
+                                // back and this entry carries on.
+                                produto = this._context.Item.AsNoTracking().FirstOrDefault(f => f.GUID == itemGuid);
+                                if (produto == null)
+                                    throw new Exception("Produto não encontrado: " + itemGuid);
                             }
                         }
                         else
@@ -1130,8 +1137,8 @@ namespace ServiceImport.Movimentacao
 
                         // A zero nature or a midnight timestamp is treated as incomplete data. The
                         // movement is then re-read from the server, and its nature and emission
-                        // date replace the incoming ones before the record is stored. The stock
-                        // quantity above has already been applied using the original nature.
+                        // date replace the incoming ones before the record is stored. When the
+                        // original nature was 0, the stock quantity is adjusted with the corrected one.
                         if (item.Natureza == 0 || item.Emissao.Contains("00:00"))
                         {
                             string parameter = string.Format("guidEmpresa={0}&guidEstabelecimento={1}&guid={2}", (object)estabelecimento.Empresa.GUID.ToString(), (object)estabelecimento.GUID.ToString(), (object)item.Guid);
@@ -1146,6 +1153,16 @@ namespace ServiceImport.Movimentacao
                                 if (movimentacoes.Success && movimentacoes.Result.Any())
                                 {
                                     var movimentacao = movimentacoes.Result[0];
+                                    if (item.Natureza == 0 && movimentacao.Natureza == 1)
+                                    {
+                                        itemEstoque.Qtde += item.Quantidade;
+                                        itemEstoque.Qtde1 += item.Quantidade;
+                                    }
+                                    else if (item.Natureza == 0 && movimentacao.Natureza == -1)
+                                    {
+                                        itemEstoque.Qtde -= item.Quantidade;
+                                        itemEstoque.Qtde1 -= item.Quantidade;
+                                    }
                                     item.Natureza = movimentacao.Natureza;
                                     item.Emissao = movimentacao.Emissao;
                                 }
@@ -1481,7 +1498,8 @@ namespace ServiceImport.Movimentacao
 
             List<Item> produtos = SincronizaPorGuid(empresa, guid.ToString());
             //Criação da entidade em caso de não encontrar
-            Sincroniza(empresa, produtos.ToList());
+            if (produtos.Any())
+                Sincroniza(empresa, produtos.ToList());
 
             return _context.Item.FirstOrDefault(x => x.GUID == guid);
         }

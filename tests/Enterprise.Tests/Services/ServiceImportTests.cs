@@ -210,7 +210,7 @@ namespace Enterprise.Tests.Services
         }
 
         [Fact]
-        public void AtualizaEstoque_natureza_1_soma_menos_1_subtrai_outra_nao_mexe()
+        public void AtualizaEstoque_natureza_1_soma_menos_1_subtrai_0_segue_a_natureza_do_servidor()
         {
             var b = new Base();
             using (var ctx = new EntitiesContext())
@@ -226,7 +226,7 @@ namespace Enterprise.Tests.Services
             var lote = new List<AtualizarEstoqueViewModel> { mov(1, 5), mov(-1, 3), mov(0, 100) };
             using (var api = new ApiFalsa())
             {
-                // A movement with Natureza 0 is read again from the API, which gives its real nature.
+                // A movement with Natureza 0 is read again from the API, which gives its real nature, and moves the stock by it.
                 api.Rota("/api/SincronizaEstoque/ObterPorGuid", Json(new { Success = true, Result = new[] { new { Natureza = 1, Emissao = "2020-01-03 11:00:00" } } }));
                 using (var ctx = new EntitiesContext())
                     new ProdutoServico(ctx, api.Url, b.Empresa.GUID.ToString(), "tk").AtualizaEstoque(lote, Guid.NewGuid().ToString(), b.Estabelecimento.ID);
@@ -235,7 +235,7 @@ namespace Enterprise.Tests.Services
             using (var ctx = new EntitiesContext())
             {
                 var estoque = ctx.ItemEstoque.Single(x => x.ItemID == b.Item.ID);
-                Assert.Equal(new[] { 12m, 12m }, new[] { estoque.Qtde, estoque.Qtde1 });
+                Assert.Equal(new[] { 112m, 112m }, new[] { estoque.Qtde, estoque.Qtde1 });
                 var guids = lote.Select(x => x.Guid).ToList();
                 var movimentos = ctx.Estoque.Where(x => guids.Contains(x.GUID)).ToList().OrderBy(x => guids.IndexOf(x.GUID)).ToList();
                 Assert.Equal(new short[] { 1, -1, 1 }, movimentos.Select(x => (short)x.Natureza));
@@ -255,6 +255,56 @@ namespace Enterprise.Tests.Services
                 using (var ctx = new EntitiesContext())
                     Assert.Null(new FabricanteServico(ctx, api.Url, b.Empresa.GUID.ToString(), "tk").BuscaOuCriacaoPorGuid(b.Empresa, Guid.NewGuid()));
                 Assert.Equal(new[] { "/api/SincronizaFabricante/ObterPorGuid" }, api.Pedidos.Select(x => x.Caminho));
+            }
+        }
+
+        [Fact]
+        public void Produto_com_NCM_Cest_e_CFOP_que_o_caixa_nao_tem_e_importado_ligado_a_eles()
+        {
+            var b = new Base();
+            var situacao = new global::Models.Sped.SituacaoTributaria { GUID = Guid.NewGuid(), Codigo = "00" };
+            using (var ctx = new EntitiesContext()) { ctx.SituacaoTributaria.Add(situacao); ctx.SaveChanges(); }
+            var guid = Guid.NewGuid();
+            var ncm = guid.ToString("N").Substring(0, 8);
+            var produto = Json(new[] { new
+            {
+                GUID = guid, Nome = "Produto", InclusaoFormatado = "2020-01-02 03:04:05", EdicaoFormatado = "2020-01-02 03:04:05",
+                NCMCodigo = ncm, NCMNome = "NCM novo", CestGuid = Guid.NewGuid().ToString(), CestCodigo = "0100100", CestNome = "Cest novo",
+                ItemTributo = new[] { new { GUID = Guid.NewGuid(), SituacaoTributariaGuid = situacao.GUID.ToString(),
+                    ItemTributoCFOP = new[] { new { GUID = Guid.NewGuid(), CfopGuid = Guid.NewGuid().ToString(), CFOP = new { ID = 5102, Codigo = "5102", Nome = "Venda" } } } } }
+            } });
+            using (var ctx = new EntitiesContext())
+                new ProdutoServico(ctx, null, b.Empresa.GUID.ToString(), "tk").Sincroniza(b.Empresa, JsonConvert.DeserializeObject<List<Item>>(produto));
+            using (var ctx = new EntitiesContext())
+            {
+                var item = ctx.Item.Single(x => x.GUID == guid);
+                Assert.Equal(ncm, item.NCM.Codigo);
+                Assert.Equal("0100100", item.Cest.Codigo);
+                Assert.Equal("5102", item.ItemTributo.Single().ItemTributoCFOP.Single().CFOP.Codigo);
+            }
+        }
+
+        [Fact]
+        public void AtualizaEstoque_com_produto_que_falta_no_meio_do_lote_soma_cada_movimento_uma_vez()
+        {
+            var b = new Base();
+            var novo = Guid.NewGuid();
+            Func<Guid, AtualizarEstoqueViewModel> mov = item => new AtualizarEstoqueViewModel
+            {
+                Guid = Guid.NewGuid(), Natureza = 1, Quantidade = 5, Fator = 1, Emissao = "2020-01-02 10:30:00", Situacao = 1,
+                ItemGuid = item.ToString(), EstabelecimentoGuid = b.Estabelecimento.GUID.ToString(), SetorGuid = b.Setor.GUID.ToString()
+            };
+            using (var api = new ApiFalsa())
+            {
+                // The second movement's product is not in the till yet: the API gives it.
+                api.Rota("/api/SincronizaProduto/GetPorGuid", Json(new[] { new { GUID = novo, Nome = "Novo", InclusaoFormatado = "2020-01-02 03:04:05", EdicaoFormatado = "2020-01-02 03:04:05" } }));
+                using (var ctx = new EntitiesContext())
+                    new ProdutoServico(ctx, api.Url, b.Empresa.GUID.ToString(), "tk").AtualizaEstoque(new List<AtualizarEstoqueViewModel> { mov(b.Item.GUID), mov(novo) }, Guid.NewGuid().ToString(), b.Estabelecimento.ID);
+            }
+            using (var ctx = new EntitiesContext())
+            {
+                Assert.Equal(5m, ctx.ItemEstoque.Single(x => x.ItemID == b.Item.ID).Qtde);
+                Assert.Equal(5m, ctx.ItemEstoque.Single(x => x.Item.GUID == novo).Qtde);
             }
         }
 
