@@ -131,9 +131,8 @@ namespace ServiceImport.Movimentacao
                     // deleta os retornos comissaoTabela que não existem mais dentro da regra desconto
                     for (int i = objetoExiste.RegraDescontoTabela.Count - 1; i >= 0; i--)
                     {
-                        // Value tiers are compared on ID here, while the update loop below matches
-                        // them on GUID.
-                        if (item.RegraDescontoTabela.All(x => x.ID != objetoExiste.RegraDescontoTabela.ElementAt(i).ID))
+                        // Value tiers are compared on GUID here, as in the update loop below.
+                        if (item.RegraDescontoTabela.All(x => x.GUID != objetoExiste.RegraDescontoTabela.ElementAt(i).GUID))
                         {
                             _context.RegraDescontoTabela.Remove(objetoExiste.RegraDescontoTabela.ElementAt(i));
                         }
@@ -255,8 +254,9 @@ namespace ServiceImport.Movimentacao
                 return regraDesconto;
 
             var regraDescontoRetorno = JsonConvert.DeserializeObject<System.Collections.Generic.List<RegraDesconto>>(ObterPorGuid("SincronizaRegraDesconto", empresa.GUID, guid));
-            // If the server returns an empty list, Sincroniza receives an empty list and fetches
-            // all rules instead of just this one.
+            // An empty server reply would make Sincroniza fetch all rules instead of just this one.
+            if (!regraDescontoRetorno.Any())
+                return null;
             Sincroniza(empresa, regraDescontoRetorno.ToList());
 
             // This is null when the server did not provide a rule with this GUID.

@@ -309,6 +309,25 @@ namespace Enterprise.Tests.Services
         }
 
         [Fact]
+        public void RegraDesconto_reimportada_guarda_as_faixas_que_o_servidor_ainda_manda()
+        {
+            var b = new Base();
+            var regra = new RegraDesconto { GUID = Guid.NewGuid(), Nome = "Atacado" };
+            regra.RegraDescontoTabela.Add(new RegraDescontoTabela { GUID = Guid.NewGuid(), De = 10, Ate = 100, Valor = 5 });
+            Func<List<int>> faixas = () =>
+            {
+                using (var ctx = new EntitiesContext())
+                {
+                    new RegraDescontoServico(ctx, null, b.Empresa.GUID.ToString(), "tk").Sincroniza(b.Empresa, new List<RegraDesconto> { regra });
+                    return ctx.RegraDescontoTabela.Where(x => x.RegraDesconto.GUID == regra.GUID).Select(x => x.ID).ToList();
+                }
+            };
+            var primeira = faixas();
+            Assert.Single(primeira);
+            Assert.Equal(primeira, faixas());
+        }
+
+        [Fact]
         public void Evento_so_passa_para_Aberto_e_nunca_reabre_encerrado()
         {
             var b = new Base();
