@@ -18,7 +18,7 @@ namespace ServiceImport.Seguranca
 
         public PermissaoServico(ref EntitiesContext context, string caminhoServidor, string guid, string token) : base(context, caminhoServidor, guid, token) { }
 
-        public void Sincroniza(Empresa empresa, List<Autorizacao> retornoObjetos)
+        public void Sincroniza(Empresa empresa, List<Autorizacao> retornoObjetos, bool removerAusentes = true)
         {
             try
             {
@@ -39,7 +39,7 @@ namespace ServiceImport.Seguranca
                 {
                     foreach (var item in _context.Autorizacao.Where(x => x.GrupoId == grupo.Key).ToList())
                     {
-                        if (!retornoObjetos.Any(t => t.AutorizavelChave == item.AutorizavelChave && t.GrupoId == item.GrupoId))
+                        if (removerAusentes && !retornoObjetos.Any(t => t.AutorizavelChave == item.AutorizavelChave && t.GrupoId == item.GrupoId))
                         {
                             _context.Autorizacao.Remove(item);
                         }
@@ -88,7 +88,12 @@ namespace ServiceImport.Seguranca
             }
 
             var objetoRetorno = JsonConvert.DeserializeObject<List<Autorizacao>>(ObterPorGuid("SincronizaAutorizacao", empresa.GUID, guid));
-            Sincroniza(empresa, objetoRetorno.ToList());
+            if (!objetoRetorno.Any())
+            {
+                return null;
+            }
+
+            Sincroniza(empresa, objetoRetorno.ToList(), false);
             autorizacao = _context.Autorizacao.FirstOrDefault(x => x.GUID == guid);
             return autorizacao;
         }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading;
+using Enterprise.Tests.Repository.Financeiro;
 using Enterprise.Tests.TillDatabase;
 using Models;
 using Models.Configuracao;
@@ -325,6 +326,30 @@ namespace Enterprise.Tests.Services
             var primeira = faixas();
             Assert.Single(primeira);
             Assert.Equal(primeira, faixas());
+        }
+
+        [Fact]
+        public void Permissao_buscada_por_guid_nao_remove_as_outras_autorizacoes_do_grupo()
+        {
+            var b = new Base();
+            GrupoPermissao grupo;
+            Autorizavel suprimento;
+            using (var ctx = new EntitiesContext())
+            {
+                grupo = PagamentoRepositoryTests.Grupo(ctx, b.Empresa.ID, "Caixa", "Sangria");
+                ctx.SaveChanges();
+                suprimento = ctx.Autorizavel.Add(new Autorizavel { Chave = "Suprimento", ModuloID = Modulo.Financeiro });
+                ctx.SaveChanges();
+            }
+            var nova = Guid.NewGuid();
+            using (var api = new ApiFalsa())
+            {
+                api.Rota("/api/SincronizaAutorizacao/ObterPorGuid", Json(new[] { new { GUID = nova, GrupoId = grupo.Id, AutorizavelChave = "Suprimento", AutorizavelID = suprimento.ID, InclusaoFormatado = "2020-01-02", EdicaoFormatado = "2020-01-02" } }));
+                using (var ctx = new EntitiesContext())
+                    Assert.NotNull(new PermissaoServico(ctx, api.Url, b.Empresa.GUID.ToString(), "tk").BuscaOuCriacaoPorGuid(b.Empresa, nova));
+            }
+            using (var ctx = new EntitiesContext())
+                Assert.Equal(new[] { "Caixa", "Sangria", "Suprimento" }, ctx.Autorizacao.Where(x => x.GrupoId == grupo.Id).Select(x => x.Autorizavel.Chave).OrderBy(x => x));
         }
 
         [Fact]
