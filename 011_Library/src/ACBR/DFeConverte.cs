@@ -199,7 +199,7 @@ namespace Library.ACBR
                     dfe.Destinatario.ISUF = model.DestinatarioSUFRAMA;
             }
 
-            dfe.Destinatario.xNome = "NF-E EMITIDA EM AMBIENTE DE HOMOLOGACAO - SEM VALOR FISCAL";
+            dfe.Destinatario.xNome = model.DestinatarioNome;
 
             if (NFe.Config.Ambiente == TipoAmbiente.taHomologacao)
             {
@@ -594,7 +594,7 @@ namespace Library.ACBR
                         produto.ICMS.pICMSST = icms.STAliquota;
                         produto.ICMS.vBCST = icms.STBaseCalculo;
                         produto.ICMS.vICMSST = icms.STValor;
-                        produto.ICMS.pRedBC = icms.STReducaoBase;
+                        produto.ICMS.pRedBCST = icms.STReducaoBase;
                         produto.ICMS.vBCFCP = icms.ICMSFCPBase;
                         produto.ICMS.pFCP = icms.ICMSFCPAliquota;
                         produto.ICMS.vFCP = icms.ICMSFCPValor;

@@ -39,6 +39,34 @@ namespace Enterprise.Tests.Library
         }
 
         [Fact]
+        public void Simples_Nacional_manda_a_reducao_da_base_ST_como_pRedBCST()
+        {
+            var model = NotaExemplo.Modelo();
+            model.EmpresaRegime = 2;
+            model.Itens[0].Impostos[0].CST = "201";
+            model.Itens[0].Impostos[0].STReducaoBase = 30m;
+
+            var icms = Converter(model).Produtos[0].ICMS;
+
+            Assert.Equal(30m, icms.pRedBCST);
+            Assert.Equal(0m, icms.pRedBC);
+        }
+
+        [Fact]
+        public void Producao_sem_nome_de_destinatario_nao_leva_o_texto_de_homologacao()
+        {
+            var model = NotaExemplo.Modelo();
+            model.Homologacao = false;
+            model.DestinatarioNome = null;
+            var componente = NotaExemplo.Componente();
+            componente.Config.Ambiente = TipoAmbiente.taProducao;
+
+            var nota = new DFeConverte().ToNFeNFCe(model, componente);
+
+            Assert.True(string.IsNullOrEmpty(nota.Destinatario.xNome), nota.Destinatario.xNome);
+        }
+
+        [Fact]
         public void Modelo_configurado_NFCe_prevalece_e_forca_consumidor_final_presencial_sem_frete()
         {
             var model = NotaExemplo.Modelo();
