@@ -326,7 +326,8 @@ namespace Library.ACBR
                     if (resposta.XMotivo != null)
                     {
                         retorno.Message = resposta.XMotivo;
-                        retorno.XML = resposta.Items[0].XML;
+                        if (resposta.Items != null && resposta.Items.Count() > 0)
+                            retorno.XML = resposta.Items[0].XML;
                     }
                     return retorno;
                 }
@@ -442,6 +443,7 @@ namespace Library.ACBR
                         if (retorno.DataAutorizacao == DateTime.MinValue)
                             retorno.DataAutorizacao = retornoDFeResposta.DhRecbto;
                         retorno.Success = true;
+                        return retorno;
                     }
                     else
                     {
@@ -461,9 +463,9 @@ namespace Library.ACBR
                         return retorno;
                     }
                 }
-                // This is also reached after a successful receipt lookup above. The outcome here
-                // still depends on the first query's status, which can replace Message and append
-                // event XML.
+                // This is reached when the first query returned 100, or when no receipt is stored.
+                // The outcome here depends on the first query's status, which can replace Message
+                // and append event XML.
                 if (resposta.CStat == 100 || resposta.CStat == 150)
                 {
                     retorno.XML = NFe.ObterXml(0);
@@ -868,7 +870,6 @@ namespace Library.ACBR
                 {
                     retorno.Message = "Não foi possível gerar impressão." + pdf;
                 }
-                retorno.Success = true;
             }
             catch (Exception e)
             {
@@ -1263,8 +1264,6 @@ namespace Library.ACBR
                         if (resposta.XMotivo != null)
                         {
                             retorno.Message = resposta.XMotivo;
-                            retorno.XML = resposta.Items[0].XML;
-                            retorno.Chave = resposta.Items[0].chNFe;
                         }
                     }
                     if (resposta.Items != null && resposta.Items.Count() > 0)

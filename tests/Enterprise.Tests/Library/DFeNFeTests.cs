@@ -182,6 +182,20 @@ namespace Enterprise.Tests.Library
         }
 
         [Fact]
+        public void GerarPdfNFCe_sem_o_arquivo_no_caminho_esperado_nao_da_sucesso()
+        {
+            var model = NotaExemplo.Modelo();
+            model.XML = Servico(model).Emitir().XML;
+            model.CaminhoPDF = Path.GetTempPath().TrimEnd(Path.DirectorySeparatorChar);
+            model.NomePDF = Guid.NewGuid().ToString("N") + ".pdf";
+
+            var retorno = Servico(model).GerarPdfNFCe();
+
+            Assert.False(retorno.Success);
+            Assert.StartsWith("Não foi possível gerar impressão.", retorno.Message);
+        }
+
+        [Fact]
         public void Configurar_grava_o_que_ConfigLer_devolve_e_forma_emissao_fora_da_lista_mantem_a_gravada()
         {
             var arquivo = NotaExemplo.ArquivoConfig();
