@@ -476,7 +476,7 @@ namespace Library.Utils
         }
 
         /// <summary>
-        /// Codes 2 and 3 both map to the disabled-person reason; unlisted values such as 0 or 14
+        /// Code 2 maps to the disabled-person reason and 3 to the farm-producer reason; unlisted values such as 0 or 14
         /// become Other, the same result as 9.
         /// </summary>
         public static MotivoDesoneracaoICMS byteToMotivoDesoneracaoICMS(this byte motivoDesoneracao)
@@ -490,7 +490,7 @@ namespace Library.Utils
                     return MotivoDesoneracaoICMS.mdiDeficienteFisico;
 
                 case 3:
-                    return MotivoDesoneracaoICMS.mdiDeficienteFisico;
+                    return MotivoDesoneracaoICMS.mdiProdutorAgropecuario;
 
                 case 4:
                     return MotivoDesoneracaoICMS.mdiFrotistaLocadora;

@@ -35,6 +35,7 @@ namespace ACBrLib.NFe
     {
         mdiTaxi = 1,
         mdiDeficienteFisico = 2,
+        mdiProdutorAgropecuario = 3,
         mdiFrotistaLocadora = 4,
         mdiDiplomaticoConsular = 5,
         mdiAmazoniaLivreComercio = 6,
