@@ -615,6 +615,7 @@ namespace Sincronizador
                                             Erro = erro,
                                         };
                                         mensagemFilaRepository.Novo(mensagemFila);
+                                        channel.BasicAck(eventArgs.DeliveryTag, false);
                                     }
                                     catch (Exception exe)
                                     {
@@ -622,7 +623,7 @@ namespace Sincronizador
                                     }
                                     finally
                                     {
-                                        throw ex;
+                                        Importando = false;
                                     }
 
                                 }

@@ -125,6 +125,15 @@ namespace Enterprise.Tests.Sincronizador
         }
 
         [Fact]
+        public void Mensagem_cuja_importacao_falha_vai_para_MensagemFila_e_e_confirmada()
+        {
+            var corpo = "produto sem JSON " + Guid.NewGuid();
+            var restantes = Consumir("produto", corpo, ctx => ctx.MensagemFila.Any(x => x.JSON == corpo && x.Tela == "produto"));
+
+            Assert.Equal(0u, restantes);
+        }
+
+        [Fact]
         public void Plano_de_conta_e_filho_sem_contrapartida_sao_importados_e_confirmados()
         {
             Guid pai = Guid.NewGuid(), filho = Guid.NewGuid();
