@@ -305,10 +305,13 @@ namespace Sincronizador
 
                 // The machine's version, OS, processor and memory are recorded against the
                 // establishment. The returned GUID identifies this device.
-                var dispositivo = Geral.DispositivoRepository.SalvarDadosSincronizadorComputadorLocal(
-                    Versao, osInformation, processorInformation, physicalMemory, estabelecimento.EmpresaID, estabelecimento.ID, estabelecimento.Nome);
+                if (estabelecimento != null)
+                {
+                    var dispositivo = Geral.DispositivoRepository.SalvarDadosSincronizadorComputadorLocal(
+                        Versao, osInformation, processorInformation, physicalMemory, estabelecimento.EmpresaID, estabelecimento.ID, estabelecimento.Nome);
 
-                dispositivoGuid = dispositivo.GUID;
+                    dispositivoGuid = dispositivo.GUID;
+                }
 
                 // This blocks until login succeeds, retrying every 30 seconds. The sleep runs on
                 // the UI thread, so the form does not respond between attempts. Automatic start is

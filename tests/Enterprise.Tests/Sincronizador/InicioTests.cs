@@ -95,6 +95,33 @@ namespace Enterprise.Tests.Sincronizador
         }
 
         [Fact]
+        public void Estabelecimento_guardado_que_o_caixa_nao_tem_ainda_assim_loga_na_api()
+        {
+            using (var ctx = new EntitiesContext())
+            {
+                ctx.Parametro.RemoveRange(ctx.Parametro.ToList());
+                ctx.SaveChanges();
+                FormConfiguracao.Salvar(ctx, Cryptography.Codificar(((Guid)api.Registros("SincronizaEmpresa")[0]["GUID"]).ToString()), Cryptography.Codificar(Guid.NewGuid().ToString()),
+                    Cryptography.Codificar(url), (string)api.Registros("SincronizaUsuario")[0]["Email"], Senha);
+            }
+
+            using (var principal = new Principal(new EntityContext()))
+            using (var usuario = new System.Windows.Forms.Timer { Interval = 100 })
+            {
+                // A first run opens FormImportar: the user closes it without importing.
+                usuario.Tick += (s, e) => Application.OpenForms.OfType<FormImportar>().FirstOrDefault()?.Close();
+                usuario.Start();
+                var teste = Thread.CurrentThread;
+                using (new System.Threading.Timer(_ => teste.Interrupt(), null, 300000, Timeout.Infinite))
+                    PrincipalTests.Chamar(principal, "Principal_Load", null, EventArgs.Empty);
+
+                var console = ((ListBox)typeof(Principal).GetField("lstConsole", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(principal)).Items.Cast<string>().ToList();
+                Assert.DoesNotContain(console, l => l.Contains("Sua base de dados precisa ser atualizada"));
+                Assert.Contains(console, l => l.EndsWith("Logado na API LanroVia com sucesso"));
+            }
+        }
+
+        [Fact]
         public void Senha_errada_nao_loga_e_o_titulo_diz_nao_conectado()
         {
             using (var principal = new Principal(new EntityContext()))
