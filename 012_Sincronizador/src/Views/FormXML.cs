@@ -20,6 +20,7 @@ namespace Sincronizador.Views
         Models.dbo.Estabelecimento estabelecimento;
         public int quantidadePaginas = 0;
         public int paginaAtual = 0;
+        private int pendentesMantidos = 0;
 
         public FormXML()
         {
@@ -145,6 +146,7 @@ namespace Sincronizador.Views
                                         dataEvento = Convert.ToDateTime(_dhEvento[0].InnerText);
                                     }
                                     evento = xml;
+                                    chave = cancelamentoChave;
                                     tipoEmissao = 5;
                                 }
                                 catch
@@ -156,8 +158,8 @@ namespace Sincronizador.Views
 
                             if (string.IsNullOrEmpty(chave))
                             {
-                                // Reached whenever the NF-e parse set no key, including after an
-                                // event was read. If this load throws, the outer catch reports the
+                                // Reached whenever neither the NF-e parse nor the event parse set
+                                // a key. If this load throws, the outer catch reports the
                                 // file and moves on.
                                 var ret = ACBr.Net.DFe.Core.Document.DFeDocument<ACBr.Net.Sat.CFe>.Load(new MemoryStream(Encoding.UTF8.GetBytes(xml)), Encoding.UTF8);
 
@@ -306,8 +308,9 @@ namespace Sincronizador.Views
                     }
                 }
             }
-            // Page numbers are 1-based, since ExecutaXML skips (paginaAtual - 1) * 25 rows.
+            // Page numbers are 1-based. ExecutaXML skips the rows earlier pages left pending.
             paginaAtual = 1;
+            pendentesMantidos = 0;
             lblQuantidade.Visible = true;
             if (quantidadePaginas == 0)
             {
@@ -334,7 +337,7 @@ namespace Sincronizador.Views
                                          ((w.XMLDocumentoAutorizado != null && (w.XMLDocumentoAutorizadoSituacao == null || w.XMLDocumentoAutorizadoSituacao == false)) ||
                                          (w.XMLDocumentoCancelado != null && (w.XMLDocumentoCanceladoSituacao == null || w.XMLDocumentoCanceladoSituacao == false)))
                                  orderby w.Emissao ascending
-                                 select w).Skip((paginaAtual-1) * 25).Take(25).ToList();
+                                 select w).Skip(pendentesMantidos).Take(25).ToList();
 
                 APIService api = new APIService();
                 foreach (var doc in documento)
@@ -379,6 +382,11 @@ namespace Sincronizador.Views
                         // Saving per document keeps earlier marks if a later send in the page
                         // fails. A failed send leaves the flags unset and the document pending.
                         context.SaveChangesBasic();
+                    }
+                    if ((doc.XMLDocumentoAutorizado != null && doc.XMLDocumentoAutorizadoSituacao != true) ||
+                        (doc.XMLDocumentoCancelado != null && doc.XMLDocumentoCanceladoSituacao != true))
+                    {
+                        pendentesMantidos++;
                     }
                 }
             }
