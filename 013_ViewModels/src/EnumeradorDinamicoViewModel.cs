@@ -415,6 +415,11 @@ namespace ViewModels
                 return GenericEnum<ContaSituacao>.GetDescription(valor);
 
             }
+            else if (enumerador == "ContaTipo")
+            {
+                return GenericEnum<ContaTipo>.GetDescription(valor);
+
+            }
             else if (enumerador == "EstornoSituacao")
             {
                 return GenericEnum<EstornoSituacao>.GetDescription(valor);
