@@ -29,5 +29,19 @@ namespace ViewModels.Notificacao
                 return false;
             }
         }
+
+        public override int GetHashCode()
+        {
+            unchecked
+            {
+                int hash = 17;
+                hash = hash * 31 + (Title != null ? Title.GetHashCode() : 0);
+                hash = hash * 31 + (Contents != null ? Contents.GetHashCode() : 0);
+                hash = hash * 31 + (Location != null ? Location.GetHashCode() : 0);
+                hash = hash * 31 + StartTime.GetHashCode();
+                hash = hash * 31 + EndTime.GetHashCode();
+                return hash;
+            }
+        }
     }
 }
