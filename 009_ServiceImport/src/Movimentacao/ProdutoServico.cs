@@ -1108,16 +1108,20 @@ namespace ServiceImport.Movimentacao
                     // Natureza 1 adds the quantity and -1 subtracts it; any other value, including
                     // 0, leaves both counters unchanged. Example: Qtde 10 with Natureza -1 and
                     // Quantidade 3 gives 7. Qtde and Qtde1 always move together.
-                    if (item.Natureza == 1)
+                    void AplicaNatureza(short natureza)
                     {
-                        itemEstoque.Qtde += item.Quantidade;
-                        itemEstoque.Qtde1 += item.Quantidade;
+                        if (natureza == 1)
+                        {
+                            itemEstoque.Qtde += item.Quantidade;
+                            itemEstoque.Qtde1 += item.Quantidade;
+                        }
+                        else if (natureza == -1)
+                        {
+                            itemEstoque.Qtde -= item.Quantidade;
+                            itemEstoque.Qtde1 -= item.Quantidade;
+                        }
                     }
-                    else if (item.Natureza == -1)
-                    {
-                        itemEstoque.Qtde -= item.Quantidade;
-                        itemEstoque.Qtde1 -= item.Quantidade;
-                    }
+                    AplicaNatureza(item.Natureza);
 
                     if (itemEstoque.ID == 0)
                     {
@@ -1153,16 +1157,8 @@ namespace ServiceImport.Movimentacao
                                 if (movimentacoes.Success && movimentacoes.Result.Any())
                                 {
                                     var movimentacao = movimentacoes.Result[0];
-                                    if (item.Natureza == 0 && movimentacao.Natureza == 1)
-                                    {
-                                        itemEstoque.Qtde += item.Quantidade;
-                                        itemEstoque.Qtde1 += item.Quantidade;
-                                    }
-                                    else if (item.Natureza == 0 && movimentacao.Natureza == -1)
-                                    {
-                                        itemEstoque.Qtde -= item.Quantidade;
-                                        itemEstoque.Qtde1 -= item.Quantidade;
-                                    }
+                                    if (item.Natureza == 0)
+                                        AplicaNatureza(movimentacao.Natureza);
                                     item.Natureza = movimentacao.Natureza;
                                     item.Emissao = movimentacao.Emissao;
                                 }
