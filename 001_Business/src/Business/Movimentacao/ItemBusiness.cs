@@ -85,9 +85,9 @@ namespace Business.Movimentacao
                     return result;
                 }
 
-                // Runs for every entry, including types whose length check passed, so length and
-                // check digit are both required.
-                bool isValido = itemBusiness.ValidarGtin(codigo, tipo);
+                // Runs for every numbered GTIN entry, including types whose length check passed, so
+                // length and check digit are both required; a reference code is taken as it is.
+                bool isValido = tipo == (byte)ItemGTINTipo.Referencia || itemBusiness.ValidarGtin(codigo, tipo);
                 if (!isValido)
                 {
                     result.Message = "codigo " + codigo + " invalido";
