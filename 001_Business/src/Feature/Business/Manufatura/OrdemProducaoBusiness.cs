@@ -105,9 +105,9 @@ namespace Feature.Business.Manufatura
                 }
             }
 
-            // The raw material count is checked before zero-quantity lines are removed. An order
-            // made only of zero-quantity materials therefore passes and ends up with none.
-            if (!model.OrdemProducaoMateriaPrima.Any() && modelo != (byte)OrdemProducaoModelo.Venda)
+            // Only raw materials with a nonzero quantity count here, because zero-quantity lines
+            // are removed below.
+            if (!model.OrdemProducaoMateriaPrima.Any(w => w.QdePlanejada != decimal.Zero) && modelo != (byte)OrdemProducaoModelo.Venda)
             {
                 result.Message = "Obrigatório no mínimo uma matéria prima";
                 return result;
