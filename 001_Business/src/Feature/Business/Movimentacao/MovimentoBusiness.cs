@@ -149,6 +149,7 @@ namespace Feature.Business.Movimentacao
             catch(Exception ex)
             {
                 result.Message = InnerException.Exception(ex);
+                result.Success = false;
             }
 
             return result;
