@@ -289,11 +289,11 @@ namespace Deployment.PrimeirosPassos
             telas.Add(paginas.Servicos(35));
             telas.Add(paginas.OrdemServico(36));
             telas.Add(paginas.Encomendas(37));
-            telas.Add(paginas.FrenteCaixa(37));
-            telas.Add(paginas.Caixa(38));
-            telas.Add(paginas.GestaoCaixa(39));
-            telas.Add(paginas.ConferenciaCaixa(40));
-            telas.Add(paginas.FechamentoComissaoMovimentacao(41));
+            telas.Add(paginas.FrenteCaixa(38));
+            telas.Add(paginas.Caixa(39));
+            telas.Add(paginas.GestaoCaixa(40));
+            telas.Add(paginas.ConferenciaCaixa(41));
+            telas.Add(paginas.FechamentoComissaoMovimentacao(42));
         }
     }
 }
