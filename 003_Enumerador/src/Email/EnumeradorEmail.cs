@@ -4,8 +4,7 @@ namespace Enumerador.Email
 {
     /// <summary>
     /// Each member's Description is the placeholder token written in an e-mail template. The
-    /// numeric values are not unique: Vencimento and Emissao both equal 2, so a lookup by value
-    /// cannot tell them apart.
+    /// numeric values are unique, so a lookup by value selects a single member.
     /// </summary>
     public enum ModeloEmailTipoContaPagar
     {
@@ -14,12 +13,11 @@ namespace Enumerador.Email
         [Description("#Vencimento#")]
         Vencimento = 2,
         /// <summary>
-        /// Shares value 2 with Vencimento. Enum.GetName or ToString on value 2 returns only one of
-        /// the two names, so the Description read back by value may be "#Vencimento#" rather than
+        /// Uses value 10, apart from Vencimento, so the Description read back by value is
         /// "#Emissão#".
         /// </summary>
         [Description("#Emissão#")]
-        Emissao = 2,
+        Emissao = 10,
         [Description("#Situação#")]
         Situacao = 3,
         [Description("#Valor Pago#")]
@@ -41,8 +39,8 @@ namespace Enumerador.Email
     }
 
     /// <summary>
-    /// Same layout and values as ModeloEmailTipoContaPagar, including Vencimento and Emissao both
-    /// being 2. A value saved for one of the two enums reads back as the same member in the other.
+    /// Same layout and values as ModeloEmailTipoContaPagar, including Emissao being 10. A value
+    /// saved for one of the two enums reads back as the same member in the other.
     /// </summary>
     public enum ModeloEmailTipoContaReceber
     {
@@ -51,11 +49,11 @@ namespace Enumerador.Email
         [Description("#Vencimento#")]
         Vencimento = 2,
         /// <summary>
-        /// Duplicate value 2, as in the payable enum; a value-based lookup of the Description
-        /// cannot select this token reliably.
+        /// Value 10, as in the payable enum, so a value-based lookup of the Description
+        /// selects this token.
         /// </summary>
         [Description("#Emissão#")]
-        Emissao = 2,
+        Emissao = 10,
         [Description("#Situação#")]
         Situacao = 3,
         [Description("#Valor Pago#")]
@@ -132,8 +130,8 @@ namespace Enumerador.Email
     }
 
     /// <summary>
-    /// ExibirFinanceiro reuses value 4, the same as ExibirProdutos. Parsing or storing by value
-    /// cannot tell the two options apart.
+    /// ExibirFinanceiro uses value 9, apart from ExibirProdutos (4), so parsing or storing by
+    /// value tells the two options apart.
     /// </summary>
     public enum ModeloEmailTipoEncomenda
     {
@@ -154,11 +152,10 @@ namespace Enumerador.Email
         [Description("#Acrescimo#")]
         Acrescimo = 8,
         /// <summary>
-        /// Equal to ExibirProdutos (4), so a stored 4 can resolve to either name depending on how
-        /// the lookup is done.
+        /// Distinct from ExibirProdutos (4), so a stored 9 resolves to this name only.
         /// </summary>
         [Description("#Exibir Financeiro#")]
-        ExibirFinanceiro = 4,
+        ExibirFinanceiro = 9,
     }
 
     /// <summary>
