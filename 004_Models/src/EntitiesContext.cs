@@ -981,14 +981,18 @@ namespace Models
         }
 
         /// <summary>
-        /// Reloads every tracked entry from the database, discarding unsaved in-memory changes.
+        /// Reloads every tracked entry from the database and detaches entries that were never
+        /// saved, discarding unsaved in-memory changes.
         /// This costs one query per tracked entity.
         /// </summary>
         public void ReloadContext()
         {
-            foreach (var entity in this.ChangeTracker.Entries())
+            foreach (var entity in this.ChangeTracker.Entries().ToList())
             {
-                entity.Reload();
+                if (entity.State == EntityState.Added)
+                    entity.State = EntityState.Detached;
+                else
+                    entity.Reload();
             }
         }
 

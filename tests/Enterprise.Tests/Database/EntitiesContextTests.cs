@@ -87,5 +87,16 @@ namespace Enterprise.Tests.TillDatabase
                 Assert.Contains("FK_Grade_Empresa", e.Message);
             }
         }
+
+        [Fact]
+        public void ReloadContext_solta_o_que_nao_foi_gravado()
+        {
+            using (var ctx = new EntitiesContext())
+            {
+                var log = ctx.SincronizadorLog.Add(new SincronizadorLog { Mensagem = "novo" });
+                ctx.ReloadContext();
+                Assert.Equal(System.Data.Entity.EntityState.Detached, ctx.Entry(log).State);
+            }
+        }
     }
 }
