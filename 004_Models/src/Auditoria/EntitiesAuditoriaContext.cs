@@ -42,13 +42,13 @@ namespace Models.Auditoria
         public List<Auditoria> ObterTodosPorPeriodo(DateTime inicio, DateTime fim, Guid empresaguid)
         {
             // The format and parse round trip drops seconds and milliseconds, so a start of
-            // 10:15:42 becomes 10:15:00. Parsing must read the day first, so the current culture
-            // has to use dd/MM order.
-            var dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy HH:mm:00.000"));
+            // 10:15:42 becomes 10:15:00. The text is read as pt-BR (day first) whatever the
+            // current culture.
+            var dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy HH:mm:00.000"), System.Globalization.CultureInfo.GetCultureInfo("pt-BR"));
             // The end is pushed to the last moment of its minute, so 10:20:05 becomes
             // 10:20:59.997. The .997 is the highest millisecond a SQL Server datetime holds below
             // the next second.
-            var datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy HH:mm:59.997"));
+            var datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy HH:mm:59.997"), System.Globalization.CultureInfo.GetCultureInfo("pt-BR"));
 
             // AsNoTracking means edits to these rows are not saved by SaveChanges on this context.
             return Auditoria.AsNoTracking().Where(x => x.EmpresaGUID == empresaguid && x.Data.CompareTo(dataInicio) >= 0 && x.Data.CompareTo(datafim) <= 0).ToList();

@@ -904,11 +904,11 @@ namespace Models.Configuracao
             }
             set
             {
-                // Convert.ToDateTime parses with the current culture. A value written by the
-                // getter ("dd/MM/yyyy HH:mm:ss") only parses back correctly where that culture
-                // reads the day first. A null string gives DateTime.MinValue, and an empty or
-                // malformed string throws FormatException.
-                Inclusao = Convert.ToDateTime(value);
+                // The text is read as pt-BR (day first) whatever the current culture, so a value
+                // written by the getter ("dd/MM/yyyy HH:mm:ss") parses back correctly. A null
+                // string gives DateTime.MinValue, and an empty or malformed string throws
+                // FormatException.
+                Inclusao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR"));
             }
         }
         /// <summary>
@@ -923,10 +923,10 @@ namespace Models.Configuracao
             }
             set
             {
-                // This setter parses the same way as InclusaoFormatado: it uses the current
-                // culture, gives DateTime.MinValue for null and throws FormatException for empty
+                // This setter parses the same way as InclusaoFormatado: it reads pt-BR (day
+                // first), gives DateTime.MinValue for null and throws FormatException for empty
                 // or unparsable text.
-                Edicao = Convert.ToDateTime(value);
+                Edicao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR"));
             }
         }
         [NotMapped]

@@ -85,16 +85,16 @@ namespace Models.Configuracao
             // Fixed day/month/year format that does not depend on the culture, e.g. 05/03/2024
             // 14:07:09.
             get { return Inclusao.ToString("dd/MM/yyyy HH:mm:ss"); }
-            // Parsing uses the current culture, so a string written by the getter reads back
-            // correctly only where that culture expects day first.
-            set { Inclusao = Convert.ToDateTime(value); }
+            // Parsing reads pt-BR (day first) whatever the current culture, so a string written
+            // by the getter reads back correctly.
+            set { Inclusao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); }
         }
 
         [NotMapped]
         public string EdicaoFormatado
         {
             get { return Edicao.ToString("dd/MM/yyyy HH:mm:ss"); }
-            set { Edicao = Convert.ToDateTime(value); }
+            set { Edicao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); }
         }
 
         [NotMapped]

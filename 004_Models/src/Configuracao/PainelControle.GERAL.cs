@@ -139,17 +139,17 @@ namespace Models.Configuracao
 
 		/// <summary>
 		/// Display-only text for the grid and forms. The getter always yields day/month/year with
-		/// 24-hour time, e.g. 05/03/2024 14:07:09. The setter parses with Convert.ToDateTime under
-		/// the current culture, so a string written in another order can be misread or throw.
+		/// 24-hour time, e.g. 05/03/2024 14:07:09. The setter reads the text as pt-BR (day first)
+		/// whatever the current culture, so the getter's text reads back the same.
 		/// </summary>
 		[NotMapped]
-		public String InclusaoFormatado { get { return Inclusao.ToString("dd/MM/yyyy HH:mm:ss"); } set { this.Inclusao = Convert.ToDateTime(value); } }
+		public String InclusaoFormatado { get { return Inclusao.ToString("dd/MM/yyyy HH:mm:ss"); } set { this.Inclusao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); } }
 
 		/// <summary>
 		/// Same text round-trip as InclusaoFormatado, applied to Edicao.
 		/// </summary>
 		[NotMapped]
-		public String EdicaoFormatado { get { return Edicao.ToString("dd/MM/yyyy HH:mm:ss"); } set { this.Edicao = Convert.ToDateTime(value); } }
+		public String EdicaoFormatado { get { return Edicao.ToString("dd/MM/yyyy HH:mm:ss"); } set { this.Edicao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); } }
 
 		#endregion
 

@@ -41,13 +41,13 @@ namespace Models.Configuracao
 		#region Camada de Negócio
 
 		/// <summary>
-		/// Fixed dd/MM/yyyy HH:mm:ss output; input is parsed with the current culture.
+		/// Fixed dd/MM/yyyy HH:mm:ss output; input is parsed as pt-BR (day first) whatever the culture.
 		/// </summary>
 		[NotMapped]
-		public String InclusaoFormatado { get { return Inclusao.ToString("dd/MM/yyyy HH:mm:ss"); } set { this.Inclusao = Convert.ToDateTime(value); } }
+		public String InclusaoFormatado { get { return Inclusao.ToString("dd/MM/yyyy HH:mm:ss"); } set { this.Inclusao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); } }
 
 		[NotMapped]
-		public String EdicaoFormatado { get { return Edicao.ToString("dd/MM/yyyy HH:mm:ss"); } set { this.Edicao = Convert.ToDateTime(value); } }
+		public String EdicaoFormatado { get { return Edicao.ToString("dd/MM/yyyy HH:mm:ss"); } set { this.Edicao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); } }
 
 		#endregion
 

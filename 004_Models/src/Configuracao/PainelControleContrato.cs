@@ -74,14 +74,14 @@ namespace Models.Configuracao
         public string InclusaoFormatado
         {
             get { return Inclusao.ToString("dd/MM/yyyy HH:mm:ss"); }
-            set { Inclusao = Convert.ToDateTime(value); }
+            set { Inclusao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); }
         }
 
         [NotMapped]
         public string EdicaoFormatado
         {
             get { return Edicao.ToString("dd/MM/yyyy HH:mm:ss"); }
-            set { Edicao = Convert.ToDateTime(value); }
+            set { Edicao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); }
         }
     }
 }

@@ -66,10 +66,9 @@ namespace Models.Estoque
 
            set
             {
-                // Parsing goes through Convert.ToDateTime, which uses the current culture, so the
-                // string written back must match that culture's format; null yields
-                // DateTime.MinValue.
-                this.Inclusao = Convert.ToDateTime(value);
+                // The text is read as pt-BR (day first), whatever the current culture, so the
+                // getter's text reads back the same; null yields DateTime.MinValue.
+                this.Inclusao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR"));
             }
         }
 
@@ -82,7 +81,7 @@ namespace Models.Estoque
             }
             set
             {
-                this.Edicao = Convert.ToDateTime(value);
+                this.Edicao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR"));
             }
         }
 

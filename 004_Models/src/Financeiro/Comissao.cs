@@ -64,16 +64,16 @@ namespace Models.Financeiro
         {
             // Same pattern as other entities, e.g. 05/03/2024 14:07:09.
             get { return Inclusao.ToString("dd/MM/yyyy HH:mm:ss"); }
-            // Parsed with the current culture, so the text must match its date order.
-            set { Inclusao = Convert.ToDateTime(value); }
+            // Parsed as pt-BR (day first) whatever the current culture, like the getter's text.
+            set { Inclusao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); }
         }
 
         [NotMapped]
         public string EdicaoFormatado
         {
             get { return Edicao.ToString("dd/MM/yyyy HH:mm:ss"); }
-            // Parsing uses the current culture, like InclusaoFormatado.
-            set { Edicao = Convert.ToDateTime(value); }
+            // Parsing reads pt-BR (day first), like InclusaoFormatado.
+            set { Edicao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); }
         }
     }
 }

@@ -26,14 +26,14 @@ namespace Models.Financeiro
         public Guid GUID { get; set; }
 
         /// <summary>
-        /// Round-trips Inclusao as text; the setter parses with the current culture, so a string in
-        /// another day/month order may be misread or throw.
+        /// Round-trips Inclusao as text; the setter reads it as pt-BR (day first) whatever the
+        /// current culture.
         /// </summary>
         [NotMapped]
         public String InclusaoFormatado
         {
             get { return this.Inclusao.ToString("dd/MM/yyyy HH:mm:ss"); }
-            set { this.Inclusao = Convert.ToDateTime(value); }
+            set { this.Inclusao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); }
         }
 
         public DateTime Inclusao { get; set; }
@@ -45,7 +45,7 @@ namespace Models.Financeiro
         public String EdicaoFormatado
         {
             get { return this.Edicao.ToString("dd/MM/yyyy HH:mm:ss"); }
-            set { this.Edicao = Convert.ToDateTime(value); }
+            set { this.Edicao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); }
         }
 
         public DateTime Edicao { get; set; }

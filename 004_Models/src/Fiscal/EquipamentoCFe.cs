@@ -40,7 +40,7 @@ namespace Models.Fiscal
         public string EdicaoFormatado
         {
             get { return this.Edicao.ToString("dd/MM/yyyy HH:mm:ss"); }
-            set { this.Edicao = Convert.ToDateTime(value); }
+            set { this.Edicao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); }
         }
         [NotMapped]
         public string EstabelecimentoGuid { get; set; }
@@ -48,7 +48,7 @@ namespace Models.Fiscal
         public string InclusaoFormatado
         {
             get { return this.Inclusao.ToString("dd/MM/yyyy HH:mm:ss"); }
-            set { this.Inclusao = Convert.ToDateTime(value); }
+            set { this.Inclusao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); }
         }
     }
 }

@@ -67,20 +67,19 @@ namespace Models.Fiscal
         [NotMapped]
         public string InclusaoFormatado
         {
-            // The getter uses a fixed day-first pattern, while the setter parses with the current
-            // culture, so a culture that is not day-first can read "03/04/2024" back as a
-            // different date.
+            // The getter uses a fixed day-first pattern, and the setter reads it as pt-BR (day
+            // first) whatever the current culture, so "03/04/2024" reads back as 3 April.
             get { return this.Inclusao.ToString("dd/MM/yyyy HH:mm:ss"); }
             // Convert.ToDateTime returns DateTime.MinValue for null and throws FormatException for
             // text it cannot parse.
-            set { this.Inclusao = Convert.ToDateTime(value); }
+            set { this.Inclusao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); }
         }
 
         [NotMapped]
         public string EdicaoFormatado
         {
             get { return this.Edicao.ToString("dd/MM/yyyy HH:mm:ss"); }
-            set { this.Edicao = Convert.ToDateTime(value); }
+            set { this.Edicao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); }
         }
         #endregion
 

@@ -182,14 +182,14 @@ namespace Models.Fiscal
         public string InclusaoFormatado
         {
             get { return this.Inclusao.ToString("dd/MM/yyyy HH:mm:ss"); }
-            set { this.Inclusao = Convert.ToDateTime(value); }
+            set { this.Inclusao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); }
         }
 
         [NotMapped]
         public string EdicaoFormatado
         {
             get { return this.Edicao.ToString("dd/MM/yyyy HH:mm:ss"); }
-            set { this.Edicao = Convert.ToDateTime(value); }
+            set { this.Edicao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); }
         }
         #endregion
 

@@ -44,17 +44,17 @@ namespace Models.Fiscal
         [NotMapped]
         public string InclusaoFormatado
         {
-            // Same day-first display format as the other fiscal models; the setter parses with the
-            // current culture and returns DateTime.MinValue for null.
+            // Same day-first display format as the other fiscal models; the setter parses it as
+            // pt-BR (day first) whatever the culture and returns DateTime.MinValue for null.
             get { return this.Inclusao.ToString("dd/MM/yyyy HH:mm:ss"); }
-            set { this.Inclusao = Convert.ToDateTime(value); }
+            set { this.Inclusao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); }
         }
 
         [NotMapped]
         public string EdicaoFormatado
         {
             get { return this.Edicao.ToString("dd/MM/yyyy HH:mm:ss"); }
-            set { this.Edicao = Convert.ToDateTime(value); }
+            set { this.Edicao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); }
         }
         #endregion
 

@@ -40,17 +40,17 @@ namespace Models.Fiscal
         [NotMapped]
         public string InclusaoFormatado
         {
-            // Same format and parsing behaviour as the other models; round-tripping depends on the
-            // server culture being day-first.
+            // Same format and parsing behaviour as the other models; the setter reads pt-BR (day
+            // first) whatever the server culture.
             get { return this.Inclusao.ToString("dd/MM/yyyy HH:mm:ss"); }
-            set { this.Inclusao = Convert.ToDateTime(value); }
+            set { this.Inclusao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); }
         }
 
         [NotMapped]
         public string EdicaoFormatado
         {
             get { return this.Edicao.ToString("dd/MM/yyyy HH:mm:ss"); }
-            set { this.Edicao = Convert.ToDateTime(value); }
+            set { this.Edicao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); }
         }
         #endregion
 

@@ -147,15 +147,15 @@ namespace Models.Fiscal
         public string ModeloNome => GenericEnum<OperacaoModelo>.GetTabelaAttributeByField(TabelaField.Descricao, Modelo).Descricao;
 
         /// <summary>
-        /// Uses the day-first format. The setter parses with Convert.ToDateTime under the current
-        /// culture, which may read the string differently from this format.
+        /// Uses the day-first format. The setter reads the text as pt-BR (day first) whatever the
+        /// current culture.
         /// </summary>
         [NotMapped]
         public string InclusaoFormatado
         {
             get { return Inclusao.ToString("dd/MM/yyyy HH:mm:ss"); }
 
-            set { Inclusao = Convert.ToDateTime(value); }
+            set { Inclusao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); }
         }
 
         [NotMapped]
@@ -163,7 +163,7 @@ namespace Models.Fiscal
         {
             get { return Edicao.ToString("dd/MM/yyyy HH:mm:ss"); }
 
-            set { Edicao = Convert.ToDateTime(value); }
+            set { Edicao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); }
         }
 
         [NotMapped]

@@ -114,7 +114,7 @@ namespace Models.Fiscal
         {
             get { return Inclusao.ToString("dd/MM/yyyy HH:mm:ss"); }
 
-            set { Inclusao = Convert.ToDateTime(value); }
+            set { Inclusao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); }
         }
 
         [NotMapped]
@@ -122,7 +122,7 @@ namespace Models.Fiscal
         {
             get { return Edicao.ToString("dd/MM/yyyy HH:mm:ss"); }
 
-            set { Edicao = Convert.ToDateTime(value); }
+            set { Edicao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); }
         }
 
         /// <summary>

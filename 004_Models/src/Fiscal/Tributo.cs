@@ -76,16 +76,15 @@ namespace Models.Fiscal
             // Formats with the current culture's separators under this pattern, e.g. 05/03/2024
             // 14:07:09.
             get { return Inclusao.ToString("dd/MM/yyyy HH:mm:ss"); }
-            // Parsing uses the current culture, so the text must be in a day-month order that
-            // culture accepts.
-            set { Inclusao = Convert.ToDateTime(value); }
+            // Parsing reads pt-BR (day first) whatever the current culture.
+            set { Inclusao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); }
         }
 
         [NotMapped]
         public string EdicaoFormatado
         {
             get { return Edicao.ToString("dd/MM/yyyy HH:mm:ss"); }
-            set { Edicao = Convert.ToDateTime(value); }
+            set { Edicao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); }
         }
     }
     #endregion

@@ -63,8 +63,8 @@ namespace Models.Frota
         public virtual ICollection<VeiculoCondutor> VeiculoCondutor { get; set; }
         public virtual ICollection<VeiculoEstabelecimento> VeiculoEstabelecimento { get; set; }
         /// <summary>
-        /// The setter parses with Convert.ToDateTime under the current culture, so text not in that
-        /// culture's format throws FormatException, and a null yields DateTime.MinValue.
+        /// The setter reads the text as pt-BR (day first) whatever the current culture; text it
+        /// cannot parse throws FormatException, and a null yields DateTime.MinValue.
         /// </summary>
         [NotMapped]
         public string InclusaoFormatado
@@ -75,11 +75,11 @@ namespace Models.Frota
             }
             set
             {
-                this.Inclusao = Convert.ToDateTime(value);
+                this.Inclusao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR"));
             }
         }
         /// <summary>
-        /// Same culture-dependent parsing as InclusaoFormatado applies to the edit timestamp.
+        /// Same pt-BR (day first) parsing as InclusaoFormatado applies to the edit timestamp.
         /// </summary>
         [NotMapped]
         public string EdicaoFormatado
@@ -90,7 +90,7 @@ namespace Models.Frota
             }
             set
             {
-                this.Edicao = Convert.ToDateTime(value);
+                this.Edicao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR"));
             }
         }
     }

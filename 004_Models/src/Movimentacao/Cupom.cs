@@ -79,9 +79,9 @@ namespace Models.Movimentacao
 
         //Não mapeados
         [NotMapped]
-        public string InclusaoFormatado { get { return Convert.ToDateTime(this.Inclusao).ToString("dd/MM/yyyy HH:mm:ss"); } set { this.Inclusao = Convert.ToDateTime(value); } }
+        public string InclusaoFormatado { get { return Convert.ToDateTime(this.Inclusao).ToString("dd/MM/yyyy HH:mm:ss"); } set { this.Inclusao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); } }
         [NotMapped]
-        public string EdicaoFormatado { get { return Convert.ToDateTime(this.Edicao).ToString("dd/MM/yyyy HH:mm:ss"); } set { this.Edicao = Convert.ToDateTime(value); } }
+        public string EdicaoFormatado { get { return Convert.ToDateTime(this.Edicao).ToString("dd/MM/yyyy HH:mm:ss"); } set { this.Edicao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); } }
         [NotMapped]
         public string AtivoFormatado { get { return this.Ativo ? "Sim" : "Não"; } }
         [NotMapped]

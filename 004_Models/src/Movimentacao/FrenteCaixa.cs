@@ -119,16 +119,15 @@ namespace Models.Movimentacao
         public string AtivoNome { get { return Ativo ? "Sim" : "Não"; } }
 
         /// <summary>
-        /// Display uses a fixed day/month pattern, but Convert.ToDateTime parses with the current
-        /// culture, so a read-then-write round trip holds only where that culture reads day first;
-        /// for example "03/04/2024" may come back as 4 March. A null value yields DateTime.MinValue
-        /// instead of an exception.
+        /// Display uses a fixed day/month pattern, and the setter reads it as pt-BR (day first)
+        /// whatever the current culture, so "03/04/2024" comes back as 3 April. A null value
+        /// yields DateTime.MinValue instead of an exception.
         /// </summary>
         [NotMapped]
-        public string InclusaoFormatado { get { return Inclusao.ToString("dd/MM/yyyy HH:mm:ss"); } set { Inclusao = Convert.ToDateTime(value); } }
+        public string InclusaoFormatado { get { return Inclusao.ToString("dd/MM/yyyy HH:mm:ss"); } set { Inclusao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); } }
 
         [NotMapped]
-        public string EdicaoFormatado { get { return Edicao.ToString("dd/MM/yyyy HH:mm:ss"); } set { Edicao = Convert.ToDateTime(value); } }
+        public string EdicaoFormatado { get { return Edicao.ToString("dd/MM/yyyy HH:mm:ss"); } set { Edicao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); } }
 
         /// <summary>
         /// The "hh" custom format shows hours modulo 24 and drops days, so a span of one day or

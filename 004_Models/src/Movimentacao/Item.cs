@@ -170,7 +170,7 @@ namespace Models.Movimentacao
         [NotMapped]
         public string CorNome { get; set; }
         [NotMapped]
-        public string EdicaoFormatado { get { return Edicao.ToString("dd/MM/yyyy HH:mm:ss"); } set { Edicao = Convert.ToDateTime(value); } }
+        public string EdicaoFormatado { get { return Edicao.ToString("dd/MM/yyyy HH:mm:ss"); } set { Edicao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); } }
         [NotMapped]
         public string FabricanteGuid { get; set; }
         [NotMapped]
@@ -186,7 +186,7 @@ namespace Models.Movimentacao
         [NotMapped]
         public string GrupoTributacaoNome { get; set; }
         [NotMapped]
-        public string InclusaoFormatado { get { return Inclusao.ToString("dd/MM/yyyy HH:mm:ss"); } set { Inclusao = Convert.ToDateTime(value); } }
+        public string InclusaoFormatado { get { return Inclusao.ToString("dd/MM/yyyy HH:mm:ss"); } set { Inclusao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); } }
         [NotMapped]
         public string MarcaGuid { get; set; }
         [NotMapped]

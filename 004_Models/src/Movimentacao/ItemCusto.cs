@@ -47,12 +47,12 @@ namespace Models.Movimentacao
 
         /// <summary>
         /// The formatted string drops the time of day. Reading back through the setter therefore
-        /// sets the time to midnight, and Convert.ToDateTime parses with the current culture.
+        /// sets the time to midnight; the text is read as pt-BR (day first) whatever the culture.
         /// </summary>
         [NotMapped]
-        public string InclusaoFormatado { get { return this.Inclusao.ToString("dd/MM/yyyy"); } set { this.Inclusao = Convert.ToDateTime(value); } }
+        public string InclusaoFormatado { get { return this.Inclusao.ToString("dd/MM/yyyy"); } set { this.Inclusao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); } }
         [NotMapped]
-        public string EdicaoFormatado { get { return this.Edicao.ToString("dd/MM/yyyy"); } set { this.Edicao = Convert.ToDateTime(value); } }
+        public string EdicaoFormatado { get { return this.Edicao.ToString("dd/MM/yyyy"); } set { this.Edicao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); } }
         
     }
 }

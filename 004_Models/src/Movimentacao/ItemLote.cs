@@ -53,10 +53,10 @@ namespace Models.Movimentacao
             set
             {
                 // Setting null or "" leaves the stored date unchanged; it does not clear it. Other
-                // text is parsed with the current culture and throws if invalid.
+                // text is parsed as pt-BR (day first) and throws if invalid.
                 if (!String.IsNullOrEmpty(value))
                 {
-                    this.DataVencimento = Convert.ToDateTime(value);
+                    this.DataVencimento = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR"));
                 }
             }
         }

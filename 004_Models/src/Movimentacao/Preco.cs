@@ -77,9 +77,9 @@ namespace Models.Movimentacao
         [NotMapped]
         public string TipoNome { get { return Enumerador.GenericEnum<ItemTipo>.GetDescription(this.Tipo); } }
         [NotMapped]
-        public string InclusaoFormatado { get { return Inclusao.ToString("dd/MM/yyyy HH:mm:ss"); } set { Inclusao = Convert.ToDateTime(value); } }
+        public string InclusaoFormatado { get { return Inclusao.ToString("dd/MM/yyyy HH:mm:ss"); } set { Inclusao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); } }
         [NotMapped]
-        public string EdicaoFormatado { get { return Edicao.ToString("dd/MM/yyyy HH:mm:ss"); } set { Edicao = Convert.ToDateTime(value); } }
+        public string EdicaoFormatado { get { return Edicao.ToString("dd/MM/yyyy HH:mm:ss"); } set { Edicao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); } }
         [NotMapped]
         public string EstabelecimentoGuid { get; set; }
     }

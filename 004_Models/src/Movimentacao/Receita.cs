@@ -44,21 +44,20 @@ namespace Models.Movimentacao
 
         /// <summary>
         /// Not stored. Reading gives day/month/year with seconds, for example "05/03/2024
-        /// 14:07:09". Writing parses with the current culture, so the text must match that
-        /// culture's date order.
+        /// 14:07:09". Writing reads the text as pt-BR (day first) whatever the current culture.
         /// </summary>
         [NotMapped]
         public string InclusaoFormatado
         {
             get { return Inclusao.ToString("dd/MM/yyyy HH:mm:ss"); }
-            set { Inclusao = Convert.ToDateTime(value); }
+            set { Inclusao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); }
         }
 
         [NotMapped]
         public string EdicaoFormatado
         {
             get { return Edicao.ToString("dd/MM/yyyy HH:mm:ss"); }
-            set { Edicao = Convert.ToDateTime(value); }
+            set { Edicao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); }
         }
 	}
 }

@@ -68,31 +68,31 @@ namespace Models.Movimentacao
         public virtual Empresa Empresa { get; set; }
 
         /// <summary>
-        /// Not stored. Reads as day/month/year with seconds; a write parses with the current
-        /// culture.
+        /// Not stored. Reads as day/month/year with seconds; a write parses the text as pt-BR (day
+        /// first) whatever the culture.
         /// </summary>
         [NotMapped]
         public string InclusaoFormatado
         {
             get { return Inclusao.ToString("dd/MM/yyyy HH:mm:ss"); }
-            set { Inclusao = Convert.ToDateTime(value); }
+            set { Inclusao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); }
         }
 
         [NotMapped]
         public string EdicaoFormatado
         {
             get { return Edicao.ToString("dd/MM/yyyy HH:mm:ss"); }
-            set { Edicao = Convert.ToDateTime(value); }
+            set { Edicao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); }
         }
 
         /// <summary>
-        /// Date only, for example "01/06/2024". A write parses the text with the current culture.
+        /// Date only, for example "01/06/2024". A write parses the text as pt-BR (day first).
         /// </summary>
         [NotMapped]
         public string InicioFormatado
         {
             get { return Inicio.ToString("dd/MM/yyyy"); }
-            set { Inicio = Convert.ToDateTime(value); }
+            set { Inicio = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); }
         }
 
         /// <summary>

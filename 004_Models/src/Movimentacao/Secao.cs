@@ -32,7 +32,7 @@ namespace Models.Movimentacao
         public Models.dbo.Empresa Empresa { get; set; }
 
         /// <summary>
-        /// Not mapped, so never stored. The setter parses with Convert.ToDateTime under the current
+        /// Not mapped, so never stored. The setter parses the text as pt-BR (day first) whatever the
         /// culture and throws on text it cannot parse; a null string gives DateTime.MinValue.
         /// </summary>
         [NotMapped]
@@ -44,7 +44,7 @@ namespace Models.Movimentacao
             }
             set
             {
-                Inclusao = Convert.ToDateTime(value);
+                Inclusao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR"));
             }
         }
 
@@ -61,7 +61,7 @@ namespace Models.Movimentacao
             }
             set
             {
-                Edicao = Convert.ToDateTime(value);
+                Edicao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR"));
             }
         }
     }

@@ -42,8 +42,8 @@ namespace Models.Movimentacao
         public virtual Models.dbo.Empresa Empresa { get; set; }
 
         /// <summary>
-        /// Round-trips Inclusao as text; the setter uses the current culture, so input in another
-        /// format can parse differently or throw.
+        /// Round-trips Inclusao as text; the setter reads it as pt-BR (day first) whatever the
+        /// culture, and throws on text it cannot parse.
         /// </summary>
         [NotMapped]
         public string InclusaoFormatado
@@ -54,7 +54,7 @@ namespace Models.Movimentacao
             }
             set
             {
-                Inclusao = Convert.ToDateTime(value);
+                Inclusao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR"));
             }
         }
 
@@ -67,7 +67,7 @@ namespace Models.Movimentacao
             }
             set
             {
-                Edicao = Convert.ToDateTime(value);
+                Edicao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR"));
             }
         }
 

@@ -44,7 +44,7 @@ namespace Models.Movimentacao
             }
             set
             {
-                Inclusao = Convert.ToDateTime(value);
+                Inclusao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR"));
             }
         }
 
@@ -60,7 +60,7 @@ namespace Models.Movimentacao
             }
             set
             {
-                Edicao = Convert.ToDateTime(value);
+                Edicao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR"));
             }
         }
     }

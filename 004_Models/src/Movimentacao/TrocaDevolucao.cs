@@ -72,8 +72,8 @@ namespace Models.Movimentacao
         }
 
         /// <summary>
-        /// Setter parses with the current culture; the getter always uses a fixed day/month/year
-        /// pattern, so both must agree for a round-trip.
+        /// Setter parses as pt-BR (day first) whatever the culture, matching the getter's fixed
+        /// day/month/year pattern.
         /// </summary>
         [NotMapped]
         public string InclusaoFormatado
@@ -84,7 +84,7 @@ namespace Models.Movimentacao
             }
             set
             {
-                Inclusao = Convert.ToDateTime(value);
+                Inclusao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR"));
             }
         }
 
@@ -97,7 +97,7 @@ namespace Models.Movimentacao
             }
             set
             {
-                Edicao = Convert.ToDateTime(value);
+                Edicao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR"));
             }
         }
 

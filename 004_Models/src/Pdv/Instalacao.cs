@@ -46,12 +46,11 @@ namespace Models.Pdv
                 return Inclusao.ToString("dd/MM/yyyy HH:mm");
             }
 
-            // The setter parses with Convert.ToDateTime, which uses the current culture. The
-            // getter always writes dd/MM/yyyy, so the round trip is exact only under a day-first
-            // culture. Seconds are lost either way.
+            // The setter reads the text as pt-BR (day first) whatever the current culture, as the
+            // getter writes dd/MM/yyyy. Seconds are lost.
             set
             {
-                this.Inclusao = Convert.ToDateTime(value);
+                this.Inclusao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR"));
             }
 
         }

@@ -124,14 +124,13 @@ namespace Models.Seguranca
             }
         }
         /// <summary>
-        /// The setter parses with the current culture through Convert.ToDateTime, while the getter
-        /// always writes day first, so a round trip can swap day and month under a month-first
-        /// culture.
+        /// The getter always writes day first, and the setter reads the text as pt-BR (day first)
+        /// whatever the current culture.
         /// </summary>
         [NotMapped]
-        public String InclusaoFormatado { get { return this.Inclusao.ToString("dd/MM/yyyy HH:mm:ss"); } set { this.Inclusao = Convert.ToDateTime(value); } }
+        public String InclusaoFormatado { get { return this.Inclusao.ToString("dd/MM/yyyy HH:mm:ss"); } set { this.Inclusao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); } }
         [NotMapped]
-        public String EdicaoFormatado { get { return this.Edicao.ToString("dd/MM/yyyy HH:mm:ss"); } set { this.Edicao = Convert.ToDateTime(value); } }
+        public String EdicaoFormatado { get { return this.Edicao.ToString("dd/MM/yyyy HH:mm:ss"); } set { this.Edicao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); } }
         [NotMapped]
         public String PessoaGUID { get; set; }
         [NotMapped]

@@ -27,16 +27,16 @@ namespace Models.dbo
         public virtual Empresa Empresa { get; set; }
 
         /// <summary>
-        /// Display string in day-first order, for example 05/03/2024 14:07:09; the setter parses
-        /// with Convert.ToDateTime, which follows the current culture, so the text must match it.
+        /// Display string in day-first order, for example 05/03/2024 14:07:09; the setter reads it
+        /// as pt-BR (day first) whatever the current culture.
         /// </summary>
         [NotMapped]
-        public string InclusaoFormatado { get => Inclusao.ToString("dd/MM/yyyy HH:mm:ss"); set => Inclusao = Convert.ToDateTime(value); }
+        public string InclusaoFormatado { get => Inclusao.ToString("dd/MM/yyyy HH:mm:ss"); set => Inclusao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); }
 
         /// <summary>
         /// Same format and round trip as InclusaoFormatado, applied to Edicao.
         /// </summary>
         [NotMapped]
-        public string EdicaoFormatado { get => Edicao.ToString("dd/MM/yyyy HH:mm:ss"); set => Edicao = Convert.ToDateTime(value); }
+        public string EdicaoFormatado { get => Edicao.ToString("dd/MM/yyyy HH:mm:ss"); set => Edicao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); }
     }
 }

@@ -23,13 +23,13 @@ namespace Models.dbo
         public virtual Empresa Empresa { get; set; }
 
         /// <summary>
-        /// Not stored; reads and writes Inclusao as dd/MM/yyyy HH:mm:ss, parsing with the current
-        /// culture.
+        /// Not stored; reads and writes Inclusao as dd/MM/yyyy HH:mm:ss, parsing as pt-BR (day
+        /// first) whatever the culture.
         /// </summary>
         [NotMapped]
-        public string InclusaoFormatado { get => Inclusao.ToString("dd/MM/yyyy HH:mm:ss"); set => Inclusao = Convert.ToDateTime(value); }
+        public string InclusaoFormatado { get => Inclusao.ToString("dd/MM/yyyy HH:mm:ss"); set => Inclusao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); }
 
         [NotMapped]
-        public string EdicaoFormatado { get => Edicao.ToString("dd/MM/yyyy HH:mm:ss"); set => Edicao = Convert.ToDateTime(value); }
+        public string EdicaoFormatado { get => Edicao.ToString("dd/MM/yyyy HH:mm:ss"); set => Edicao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); }
     }
 }

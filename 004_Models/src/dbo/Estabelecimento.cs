@@ -219,14 +219,14 @@ namespace Models.dbo
         public string InclusaoFormatado
         {
             get { return Inclusao.ToString("dd/MM/yyyy HH:mm:ss"); }
-            set { Inclusao = Convert.ToDateTime(value); }
+            set { Inclusao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); }
         }
 
         [NotMapped]
         public string EdicaoFormatado
         {
             get { return Edicao.ToString("dd/MM/yyyy HH:mm:ss"); }
-            set { Edicao = Convert.ToDateTime(value); }
+            set { Edicao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); }
         }
 
         /// <summary>Empty when there is no start date; the setter takes an empty text as none.</summary>
@@ -234,7 +234,7 @@ namespace Models.dbo
         public string InicioAtividadeFormatado
         {
             get { return InicioAtividade.HasValue ? InicioAtividade.Value.ToString("dd/MM/yyyy") : ""; }
-            set { InicioAtividade = string.IsNullOrEmpty(value) ? (DateTime?)null : Convert.ToDateTime(value); }
+            set { InicioAtividade = string.IsNullOrEmpty(value) ? (DateTime?)null : Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); }
         }
 
         /// <summary>

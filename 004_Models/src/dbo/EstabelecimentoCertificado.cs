@@ -33,14 +33,14 @@ namespace Models.dbo
         public string EmissaoFormatado
         {
             get { return Emissao.ToString("dd/MM/yyyy HH:mm:ss"); }
-            set { Emissao = Convert.ToDateTime(value); }
+            set { Emissao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); }
         }
 
         [NotMapped]
         public string VencimentoFormatado
         {
             get { return Vencimento.ToString("dd/MM/yyyy HH:mm:ss"); }
-            set { Vencimento = Convert.ToDateTime(value); }
+            set { Vencimento = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); }
         }
 
         public virtual Estabelecimento Estabelecimento { get; set; }
@@ -49,14 +49,14 @@ namespace Models.dbo
         public string InclusaoFormatado
         {
             get { return Inclusao.ToString("dd/MM/yyyy HH:mm:ss"); }
-            set { Inclusao = Convert.ToDateTime(value); }
+            set { Inclusao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); }
         }
 
         [NotMapped]
         public string EdicaoFormatado
         {
             get { return Edicao.ToString("dd/MM/yyyy HH:mm:ss"); }
-            set { Edicao = Convert.ToDateTime(value); }
+            set { Edicao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR")); }
         }
     }
 }

@@ -64,8 +64,8 @@ namespace Models.dbo
         public string PessoaGuid { get; set; }
 
         /// <summary>
-        /// The setter parses with the current culture, so a text produced by the getter only
-        /// round-trips when that culture reads dd/MM/yyyy.
+        /// The setter reads the text as pt-BR (day first) whatever the current culture, so a text
+        /// produced by the getter round-trips.
         /// </summary>
         [NotMapped]
         public string InclusaoFormatado
@@ -73,7 +73,7 @@ namespace Models.dbo
             // Example: 5 March 2024 14:07:09 gives "05/03/2024 14:07:09".
             get{ return Inclusao.ToString("dd/MM/yyyy HH:mm:ss"); }
             set{
-                Inclusao = Convert.ToDateTime(value);
+                Inclusao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR"));
             }
         }
         
@@ -82,7 +82,7 @@ namespace Models.dbo
         {
             get{ return Edicao.ToString("dd/MM/yyyy HH:mm:ss"); }
             set{
-                Edicao = Convert.ToDateTime(value);
+                Edicao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR"));
             }
         }
     }

@@ -24,15 +24,15 @@ namespace Models.dbo
         public virtual Empresa Empresa { get; set; }
 
         /// <summary>
-        /// The setter parses with the current culture, so it only accepts the getter's dd/MM/yyyy
-        /// text when that culture reads that format.
+        /// The setter reads the text as pt-BR (day first) whatever the current culture, so it
+        /// accepts the getter's dd/MM/yyyy text.
         /// </summary>
         [NotMapped]
         public string InclusaoFormatado
         {
             get{ return Inclusao.ToString("dd/MM/yyyy HH:mm:ss"); }
             set{
-                Inclusao = Convert.ToDateTime(value);
+                Inclusao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR"));
             }
         }
         
@@ -41,7 +41,7 @@ namespace Models.dbo
         {
             get{ return Edicao.ToString("dd/MM/yyyy HH:mm:ss"); }
             set{
-                Edicao = Convert.ToDateTime(value);
+                Edicao = Convert.ToDateTime(value, System.Globalization.CultureInfo.GetCultureInfo("pt-BR"));
             }
         }
     }
