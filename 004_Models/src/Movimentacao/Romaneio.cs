@@ -81,11 +81,15 @@ namespace Models.Movimentacao
         {
             get
             {
-                // With no return date the text is empty. If a date is set, DataRetornoHora must
-                // also be set, because .Value throws on null.
+                // With no return date the text is empty. With a date but no DataRetornoHora, only
+                // the date is shown.
                 if (DataRetorno == null)
                 {
                     return String.Empty;
+                }
+                if (DataRetornoHora == null)
+                {
+                    return DataRetorno.Value.ToShortDateString();
                 }
                 return DataRetorno.Value.ToShortDateString() + " " + DataRetornoHora.Value.ToString(@"hh\:mm");
             }
