@@ -32,14 +32,14 @@ namespace System.ComponentModel.DataAnnotations
 
         /// <summary>
         /// A module is marked inactive when its number followed by a semicolon appears in the list,
-        /// e.g. "2;9;" clears Imobiliaria and Estoque. Matching is by substring, so "11;" also
-        /// matches "1;" and clears Administrativo. A null list throws.
+        /// e.g. "2;9;" clears Imobiliaria and Estoque. Each number is matched as a whole entry, so
+        /// "11;" does not clear Administrativo. A null list throws.
         /// </summary>
         public SkipTrackingAttribute(string modulosInativos, string query = null)
         {
             this.Enabled = true;
             this.CampoTipo = global::Enumerador.Seguranca.AuditoriaCampoTipo.Nenhum;
-            Administrativo = !modulosInativos.Contains("1;");
+            Administrativo = !(";" + modulosInativos).Contains(";1;");
             Imobiliaria = !modulosInativos.Contains("2;");
             Condominio = !modulosInativos.Contains("3;");
             Financeiro = !modulosInativos.Contains("4;");
@@ -101,7 +101,7 @@ namespace System.ComponentModel.DataAnnotations
         {
             this.Enabled = true;
             this.CampoTipo = campoTipo;
-            Administrativo = !modulosInativos.Contains("1;");
+            Administrativo = !(";" + modulosInativos).Contains(";1;");
             Imobiliaria = !modulosInativos.Contains("2;");
             Condominio = !modulosInativos.Contains("3;");
             Financeiro = !modulosInativos.Contains("4;");
@@ -121,7 +121,7 @@ namespace System.ComponentModel.DataAnnotations
             this.Enabled = true;
             this.CampoTipo = campoTipo;
             this.Enumerador = enumerador;
-            Administrativo = !modulosInativos.Contains("1;");
+            Administrativo = !(";" + modulosInativos).Contains(";1;");
             Imobiliaria = !modulosInativos.Contains("2;");
             Condominio = !modulosInativos.Contains("3;");
             Financeiro = !modulosInativos.Contains("4;");
