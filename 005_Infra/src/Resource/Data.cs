@@ -79,15 +79,15 @@ namespace Infra.Resource
         }
 
         /// <summary>
-        /// Rounds to a month boundary. ultimoDiaMes carries the same time of day, so the difference
-        /// counts whole days. It reaches 30 only on day 1 of a 31-day month. Example: 1 Jan gives
+        /// Rounds to a month boundary. The difference is taken between dates only, so it counts
+        /// whole days. It reaches 30 only on day 1 of a 31-day month. Example: 1 Jan gives
         /// 30 days left, so the result is 1 Jan at midnight. 10 Jan gives 21 days left, so the
         /// result is 1 Feb with the 10 Jan time of day.
         /// </summary>
         public static DateTime ArredondarData(DateTime data)
         {
             var ultimoDiaMes = ObterUltimoDiaMes(data);
-            var qtdeDiasRestantesMesAtual = ultimoDiaMes.Subtract(data).Days;
+            var qtdeDiasRestantesMesAtual = ultimoDiaMes.Date.Subtract(data.Date).Days;
             var dataArredondada = new DateTime();
 
             if (qtdeDiasRestantesMesAtual >= 30)
@@ -833,7 +833,7 @@ namespace Infra.Resource
                 dias = horas / Data.QUANTIDADE_HORAS_DIA;
                 int horasDias = dias * Data.QUANTIDADE_HORAS_DIA;
 
-                if (horas > horasDias)
+                if (horas >= horasDias)
                 {
                     horas = horas - horasDias;
                 }

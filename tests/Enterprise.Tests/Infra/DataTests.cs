@@ -28,5 +28,11 @@ namespace Enterprise.Tests.Infra
             Assert.Equal(new DateTime(2024, 2, 1), Data.ObterPrimeiroDiaMes(new DateTime(2024, 2, 17)).Date);
             Assert.Equal(new DateTime(2024, 2, 29), Data.ObterUltimoDiaMes(new DateTime(2024, 2, 17)).Date);
         }
+
+        [Fact]
+        public void Minutos_de_dias_inteiros_nao_repetem_as_horas()
+        {
+            Assert.Equal("2 dia(s)  ", Data.TempoMinutosParaHoras(2880));
+        }
     }
 }
