@@ -210,7 +210,7 @@ namespace Infra.Resource
                 }
                 texto = texto.Replace("{{usuario}}", "Fulano");
                 texto = texto.Replace("{{email}}", WebUtility.HtmlEncode(pEmail));
-                texto = texto.Replace("{{linkativacao}}", "http://localhost:5846/");
+                texto = texto.Replace("{{linkativacao}}", WebUtility.HtmlEncode(urlAtivacao));
 
                 Message.Body = texto;
 
