@@ -139,6 +139,9 @@ namespace Infra.Resource
             catch (WebException webEx)
             {
                 string str = ((FtpWebResponse)webEx.Response).StatusDescription;
+                // 550: the folder is missing (first publication), so there is nothing to remove.
+                if (((FtpWebResponse)webEx.Response).StatusCode != FtpStatusCode.ActionNotTakenFileUnavailable)
+                    throw;
             }
         }
         public void Upload(string url, string localFile)
@@ -166,8 +169,11 @@ namespace Infra.Resource
                 #endregion
 
                 #region Update.rar
+                ftpClient = (FtpWebRequest)FtpWebRequest.Create(url);
+                ftpClient.Credentials = new System.Net.NetworkCredential(this._usuario, this._senha);
+                ftpClient.Method = WebRequestMethods.Ftp.UploadFile;
                 var fileStream2 = ftpClient.GetRequestStream();
-                var file = new FileStream(localFile, FileMode.Create);
+                var file = new FileStream(localFile, FileMode.Open, FileAccess.Read);
                 var buffer2 = new byte[this._bufferSize];
                 int bytesRead = file.Read(buffer2, 0, this._bufferSize);
                 try
@@ -223,6 +229,7 @@ namespace Infra.Resource
             catch (Exception ex)
             {
                 string str = ex.Message;
+                throw;
             }
         }
         /// <summary>
