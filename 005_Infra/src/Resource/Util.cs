@@ -165,7 +165,7 @@ namespace Infra.Resource
                 int num2 = Texto.IndexOf(StrFinal, num1);
                 if ((num1 == num2) | num2 == -1)
                     num2 = Texto.Length;
-                if (num1 > 0)
+                if (num1 >= 0)
                     num1 += StrInicio.Length;
                 if (num2 > 0)
                     num2 += StrFinal.Length;
