@@ -4,6 +4,7 @@ using ViewModels.Integration;
 using Infra.Resource;
 using RestSharp;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace Integration.CarteiraDigital
 {
@@ -42,9 +43,9 @@ namespace Integration.CarteiraDigital
                 request.AddParameter("application/json", json, ParameterType.RequestBody);
                 IRestResponse response = client.Execute(request);
                 if (response.StatusCode == HttpStatusCode.OK) {
-                    // A 200 can still carry an error body; any "error" substring, even inside
-                    // normal data, takes the error path.
-                    if (response.Content.Contains("error")) {
+                    // A 200 can still carry an error body; a top-level "error" field takes the
+                    // error path.
+                    if (ContemErro(response.Content)) {
                         var s = JsonConvert.DeserializeObject<FixpayErroViewModel>(response.Content);
                         resultado.Message = s.error;
                     }
@@ -89,7 +90,7 @@ namespace Integration.CarteiraDigital
                 request.AddHeader("Content-Type", "application/json");
                 IRestResponse response = client.Execute(request);
                 if (response.StatusCode == HttpStatusCode.OK) {
-                    if (response.Content.Contains("error")) {
+                    if (ContemErro(response.Content)) {
                         var s = JsonConvert.DeserializeObject<FixpayErroViewModel>(response.Content);
                         resultado.Message = s.error;
                     }
@@ -127,7 +128,7 @@ namespace Integration.CarteiraDigital
                 request.AddHeader("Content-Type", "application/json");
                 IRestResponse response = client.Execute(request);
                 if (response.StatusCode == HttpStatusCode.OK) {
-                    if (response.Content.Contains("error")) {
+                    if (ContemErro(response.Content)) {
                         var s = JsonConvert.DeserializeObject<FixpayErroViewModel>(response.Content);
                         resultado.Message = s.error;
                     }
@@ -174,7 +175,7 @@ namespace Integration.CarteiraDigital
                 request.AddHeader("Content-Type", "application/json");
                 IRestResponse response = client.Execute(request);
                 if (response.StatusCode == HttpStatusCode.OK) {
-                    if (response.Content.Contains("error")) {
+                    if (ContemErro(response.Content)) {
                         var s = JsonConvert.DeserializeObject<FixpayErroViewModel>(response.Content);
                         resultado.Message = s.error;
                     }
@@ -197,6 +198,12 @@ namespace Integration.CarteiraDigital
             }
 
             return resultado;
+        }
+
+        private static bool ContemErro(string content) {
+            if (string.IsNullOrEmpty(content)) return false;
+            var o = JToken.Parse(content) as JObject;
+            return o != null && o["error"] != null && o["error"].Type != JTokenType.Null;
         }
     }
 }
