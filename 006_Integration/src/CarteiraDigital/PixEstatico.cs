@@ -58,12 +58,10 @@ namespace Integration.CarteiraDigital
 
 			sb.Append(ID_00);
 
-			// Merchant account template: the length is fixed at 58, so this holds only while the
-			// GUI plus key subfield add up to 58 characters.
-			sb.Append("26580014BR.GOV.BCB.PIX");
-
+			// Merchant account template: the length is computed from the GUI plus key subfield.
 			string colChave = GetColunas(_chave);
-			sb.Append("01" + colChave + _chave);
+			string conta = "0014BR.GOV.BCB.PIX" + "01" + colChave + _chave;
+			sb.Append(ID_26 + GetColunas(conta) + conta);
 
 			sb.Append(ID_52);
 
@@ -82,11 +80,13 @@ namespace Integration.CarteiraDigital
 			sb.Append(ID_60);
 
 			_id = GetCaracteresId(_id);
-			string colId = GetColunas(_id);
+			string referencia = _id + "***";
+			string colId = GetColunas(referencia);
 
-			// The "***" is appended after the length prefix is computed, so it is not counted in
-			// that length.
-			sb.Append(ID_62 + colId + _id + "***");
+			// The reference label subfield 05 carries the id followed by "***", and the field
+			// length counts the whole subfield.
+			string adicional = "05" + colId + referencia;
+			sb.Append(ID_62 + GetColunas(adicional) + adicional);
 
 			// The CRC is computed over the text including "6304", as the checksum field requires.
 			sb.Append(ID_63);
