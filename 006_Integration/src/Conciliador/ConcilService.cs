@@ -23,7 +23,7 @@ namespace Integration.Conciliador
             {
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
-                var client = new RestClient(URL_BASE + "mock/received?offset=0&limit=10000&searchDate=" + data.ToString("yyyyMMdd") + "&branch=" + cnpj);
+                var client = new RestClient(URL_BASE + "received?offset=0&limit=10000&searchDate=" + data.ToString("yyyyMMdd") + "&branch=" + cnpj);
                 var request = new RestRequest(Method.GET);
 
                 request.AddHeader("accept", "application/json");
@@ -59,7 +59,7 @@ namespace Integration.Conciliador
             {
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
-                var client = new RestClient(URL_BASE + "mock/adjustment?offset=0&limit=10000&searchDate=" + data.ToString("yyyyMMdd") + "&branch=" + cnpj);
+                var client = new RestClient(URL_BASE + "adjustment?offset=0&limit=10000&searchDate=" + data.ToString("yyyyMMdd") + "&branch=" + cnpj);
                 var request = new RestRequest(Method.GET);
 
                 request.AddHeader("accept", "application/json");
@@ -94,7 +94,7 @@ namespace Integration.Conciliador
             {
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
-                var client = new RestClient(URL_BASE + "mock/entity/brands");
+                var client = new RestClient(URL_BASE + "entity/brands");
                 var request = new RestRequest(Method.GET);
 
                 request.AddHeader("accept", "application/json");
@@ -130,7 +130,7 @@ namespace Integration.Conciliador
             {
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
-                var client = new RestClient(URL_BASE + "mock/entity/products");
+                var client = new RestClient(URL_BASE + "entity/products");
                 var request = new RestRequest(Method.GET);
 
                 request.AddHeader("accept", "application/json");
