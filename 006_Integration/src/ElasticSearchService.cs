@@ -110,10 +110,6 @@ namespace Integration
             {
                 var cnpj = Infra.Resource.Caracteres.RemoverCaracteresEspeciais(filtros.CNPJ, true);
                 query &= new MatchPhraseQuery() { Field = Infer.Field<ViewModels.dbo.PessoaConsultaIndexada>(f => f.CNPJ), Query = filtros.CNPJ } || new MatchPhraseQuery() { Field = Infer.Field<ViewModels.dbo.PessoaConsultaIndexada>(f => f.CNPJ), Query = cnpj };
-                // This extra AND on the raw CNPJ means that, as the query stands, a document must
-                // also match the typed form, so a match on the stripped form alone does not
-                // satisfy the filter.
-                query &= new MatchPhraseQuery() { Field = Infer.Field<ViewModels.dbo.PessoaConsultaIndexada>(f => f.CNPJ), Query = filtros.CNPJ };
             }
             if (!string.IsNullOrEmpty(filtros.ContatoTelefone))
             {
