@@ -81,18 +81,17 @@ namespace Integration.Gerenciador
                 versaoAtualRevisao = Convert.ToInt32(versaoAtualValores[3]);
             }
 
-            // Each part is compared alone without checking that the higher parts are equal:
-            // "1-0-2" against "1.5.0" gives true because 1 > 0 in the middle part.
+            // Each part is compared only when all higher parts are equal.
             if (versaoNovaMaior > versaoAtualMaior) {
                 return true;
             }
-            else if (versaoNovaIntermediaria > versaoAtualIntermediaria) {
+            else if (versaoNovaMaior == versaoAtualMaior && versaoNovaIntermediaria > versaoAtualIntermediaria) {
                 return true;
             }
-            else if (versaoNovaMenor > versaoAtualMenor) {
+            else if (versaoNovaMaior == versaoAtualMaior && versaoNovaIntermediaria == versaoAtualIntermediaria && versaoNovaMenor > versaoAtualMenor) {
                 return true;
             }
-            else if (versaoNovaRevisao > versaoAtualRevisao) {
+            else if (versaoNovaMaior == versaoAtualMaior && versaoNovaIntermediaria == versaoAtualIntermediaria && versaoNovaMenor == versaoAtualMenor && versaoNovaRevisao > versaoAtualRevisao) {
                 return true;
             }
 
