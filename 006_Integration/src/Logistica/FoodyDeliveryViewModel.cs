@@ -20,9 +20,9 @@ namespace Integration.Logistica
         public string complement { get; set; }
 
         /// <summary>
-        /// Never serialized, so lat and lng are not sent even when coordinates is filled.
+        /// Serialized as coordinates, so lat and lng are sent when coordinates is filled; left out when unset.
         /// </summary>
-        [JsonIgnore]
+        [JsonProperty("coordinates", NullValueHandling = NullValueHandling.Ignore)]
         public FoodyDeliveryOrderCreatedeliveryPointCoordinatesViewModel coordinates { get; set; }
     }
 
