@@ -40,9 +40,9 @@ namespace Integration.Message
             var result = new GenericResult<CupomVerdeOKViewModel>();
             try
             {
-                // ASCII turns non-ASCII characters into '?', so an accented XML declared as UTF-8
-                // will not round-trip.
-                var xmlBase64 = Convert.ToBase64String(Encoding.ASCII.GetBytes(xml));
+                // UTF-8 keeps non-ASCII characters intact, so an accented XML declared as UTF-8
+                // round-trips.
+                var xmlBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(xml));
                 var requestBody = JsonConvert.SerializeObject(new { xml = xmlBase64, cpf = cpf });
                 // Sets a process-wide setting, affecting every other connection in the
                 // application.
