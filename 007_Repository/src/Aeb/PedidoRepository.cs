@@ -597,7 +597,7 @@ namespace Repository.Aeb
                         pedidoQuery.AtendimentoID = pedido.AtendimentoID;
                         pedidoQuery.CatracaStatus = false;
                         pedidoQuery.CatracaLivre = true;
-                        pedido.Tipo = atendimento.AtendimentoTipo.Tipo;
+                        pedidoQuery.Tipo = atendimento.AtendimentoTipo.Tipo;
 
                         if (!string.IsNullOrEmpty(atendimento.Senha))
                         {
@@ -614,7 +614,7 @@ namespace Repository.Aeb
 
                     if (usuario.Estabelecimento.CardapioDigitalTerceiro)
                     {
-                        pedido.AtualizarExterno = true;
+                        pedidoQuery.AtualizarExterno = true;
                     }
 
                     var repItem = new Repository.Movimentacao.ItemRepository(context);
@@ -658,12 +658,12 @@ namespace Repository.Aeb
                         pedidoQuery.PedidoItem.Add(itemCheio);
                     }
 
-                    pedido.SubTotal = pedido.PedidoItem.Where(y => y.Status == 0).Sum(x => x.ValorTotal);
-                    pedido.Total = (pedido.SubTotal + pedido.Acrescimo) - pedido.Desconto;
+                    pedidoQuery.SubTotal = pedidoQuery.PedidoItem.Where(y => y.Status == 0).Sum(x => x.ValorTotal);
+                    pedidoQuery.Total = (pedidoQuery.SubTotal + pedidoQuery.Acrescimo) - pedidoQuery.Desconto;
 
-                    if (pedido.ID == 0)
+                    if (pedidoQuery.ID == 0)
                     {
-                        Novo(pedido, usuario);
+                        Novo(pedidoQuery, usuario);
                     }
                     else
                     {
@@ -672,7 +672,7 @@ namespace Repository.Aeb
 
                     transaction.Complete();
 
-                    return pedido;
+                    return pedidoQuery;
                 }
                 catch (Exception ex)
                 {
@@ -1284,7 +1284,7 @@ namespace Repository.Aeb
                             pedidoItemOrigem.ValorTotal = pedidoItemOrigem.Valor * pedidoItemOrigem.Qde;
                         }
 
-                        var pedidoItemDestino = pedidoDestino.PedidoItem.FirstOrDefault(f => f.ItemID == pedidoItemOrigem.ItemID
+                        var pedidoItemDestino = pedidoDestino.PedidoItem.FirstOrDefault(f => f.ItemID == pedidoItemOrigem.ItemID && f.Valor == pedidoItemOrigem.Valor
                             && (string.IsNullOrEmpty(localizacao) || f.Localizacao == localizacao));
 
                         if (pedidoItemDestino == null || pedidoItemDestino.Comanda.Any(a => a.Comissionado))
@@ -1435,9 +1435,9 @@ namespace Repository.Aeb
 
                         }
 
-                        pedidoOrigem.Desconto = pedidoItemDescontoOrigem.Where(p => p.PedidoID == pedidoOrigem.ID).Sum(p => p.Qde * p.Valor);
+                        pedidoOrigem.Desconto = pedidoOrigem.Desconto - pedidoItemDescontoDestino.Sum(p => p.Qde * p.Valor);
 
-                        pedidoDestino.Desconto = pedidoItemDescontoDestino.Where(p => p.PedidoID == pedidoDestino.ID).Sum(p => p.Qde * p.Valor);
+                        pedidoDestino.Desconto = pedidoDestino.Desconto + pedidoItemDescontoDestino.Where(p => p.PedidoID == pedidoDestino.ID).Sum(p => p.Qde * p.Valor);
 
                         if (pedidoItemDescontoDestino.Any())
                         {
@@ -2162,7 +2162,10 @@ namespace Repository.Aeb
             {
                 result.Message = Infra.Resource.InnerException.Exception(ex, false);
             }
-            context.Configuration.AutoDetectChangesEnabled = true;
+            finally
+            {
+                context.Configuration.AutoDetectChangesEnabled = true;
+            }
             return result;
         }
 
@@ -2634,11 +2637,8 @@ namespace Repository.Aeb
             if (pedido != null)
             {
 
-                movimento.Acrescimo = pedido.GetComissaoTotal();
-                if (movimento.Acrescimo > 0)
-                {
-                    movimento.Total = (movimento.SubTotal + movimento.Acrescimo) - movimento.Desconto;
-                }
+                movimento.Acrescimo = movimento.Acrescimo + pedido.GetComissaoTotal();
+                movimento.Total = (movimento.SubTotal + movimento.Acrescimo) - movimento.Desconto;
                 var listaComissaoOrigem = new List<MovimentoComissao>();
 
                 var repItem = new Repository.Movimentacao.ItemRepository(context);
@@ -2693,7 +2693,7 @@ namespace Repository.Aeb
 
                     if (item.PedidoItemComplemento.Any())
                     {
-                        var complementoTemplate = item.Item.ItemComplemento.FirstOrDefault(f => f.Status == 0);
+                        var complementoTemplate = movimentoItem.Item.ItemComplemento.FirstOrDefault(f => f.Status == 0);
 
                         if (complementoTemplate != null)
                         {
@@ -2725,6 +2725,10 @@ namespace Repository.Aeb
                                 movimentoComissao.Percentual = comissao.ComissaoPercentual;
                             }
                             movimentoComissao.Valor = movimentoComissao.Valor + comissao.ComissaoValor;
+                            if (novaComissao)
+                            {
+                                listaComissaoOrigem.Add(movimentoComissao);
+                            }
                         }
                     }
                 }
