@@ -411,6 +411,8 @@ namespace Repository.Bi
                 // modelCampo2. It starts again at 1 for each collection because each collection
                 // uses its own variable prefix.
                 short X1 = 1;
+                short XC = 1;
+                short XA = 1;
                 //salva os campos
                 foreach (var campo in cxt.DashboardTabItemCampo)
                 {
@@ -426,10 +428,8 @@ namespace Repository.Bi
                     retorno.AppendLine(string.Format("modelCampo{0}.Sequencia = " + campo.Sequencia.ToString() + ";", X1));
                     retorno.AppendLine(string.Format("modelCampo{0}.Width = " + campo.Width.ToString() + ";", X1));
 
-                    // XC and XA start again at 1 for every field. A second field therefore
-                    // declares modelCalculo1 and modelAlerta1 again, and the combined snippet then
-                    // defines the same variable names twice.
-                    short XC = 1;
+                    // XC and XA are declared before the field loop and keep counting across
+                    // fields, so every calculation and alert variable gets its own name.
                     //salva os calculos
                     foreach (var calculo in campo.DashboardTabItemCalculo)
                     {
@@ -439,12 +439,11 @@ namespace Repository.Bi
                         retorno.AppendLine(string.Format("modelCalculo{0}.Tipo = " + calculo.Tipo.ToString() + ";", XC));
                         retorno.AppendLine(string.Format("modelCalculo{0}.Valor = \"" + calculo.Valor + "\";", XC));
                         if (calculo.DashboardResultadoCampo != null)
-                            retorno.AppendLine(string.Format("modelCalculo{0}.DashboardResultadoCampoGUID = " + calculo.DashboardResultadoCampo.GUID.ToString() + ";", XC));
+                            retorno.AppendLine(string.Format("modelCalculo{0}.DashboardResultadoCampoGUID = \"" + calculo.DashboardResultadoCampo.GUID.ToString() + "\";", XC));
                         retorno.AppendLine(string.Format("modelCampo{0}.DashboardTabItemCalculo.Add(modelCalculo{1});", X1, XC));
                         XC++;
                     }
 
-                    short XA = 1;
                     //salva os alertas
                     foreach (var alerta in campo.DashboardTabItemCampoAlerta)
                     {
@@ -472,7 +471,7 @@ namespace Repository.Bi
                     }
 
                     retorno.AppendLine("");
-                    retorno.AppendLine(string.Format("modelo.DashboardCampo.Add({0});", X1));
+                    retorno.AppendLine(string.Format("modelo.DashboardTabItemCampo.Add(modelCampo{0});", X1));
                     X1++;
                 }
 
@@ -550,7 +549,7 @@ namespace Repository.Bi
                     retorno.AppendLine(string.Format("modelWidget{0}.Titulo1Tipo = " + widget.Titulo1Tipo.ToString() + ";", X1));
                     retorno.AppendLine(string.Format("modelWidget{0}.Titulo1Valor = " + widget.Titulo1Valor.ToString() + ";", X1));
                     if (widget.Titulo1Campo != null)
-                        retorno.AppendLine(string.Format("modelModelo{0}.Titulo1CampoGUID = \"" + widget.Titulo1Campo.GUID.ToString() + "\";", X1));
+                        retorno.AppendLine(string.Format("modelWidget{0}.Titulo1CampoGUID = \"" + widget.Titulo1Campo.GUID.ToString() + "\";", X1));
                     retorno.AppendLine(string.Format("modelWidget{0}.Titulo2 = \"" + widget.Titulo2 + "\";", X1));
                     retorno.AppendLine(string.Format("modelWidget{0}.Titulo2Agrupamento = " + widget.Titulo2Agrupamento.ToString() + ";", X1));
                     retorno.AppendLine(string.Format("modelWidget{0}.Titulo2CampoNome = \"" + widget.Titulo2CampoNome + "\";", X1));
@@ -562,7 +561,7 @@ namespace Repository.Bi
                     retorno.AppendLine(string.Format("modelWidget{0}.Titulo2Tipo = " + widget.Titulo2Tipo.ToString() + ";", X1));
                     retorno.AppendLine(string.Format("modelWidget{0}.Titulo2Valor = " + widget.Titulo2Valor.ToString() + ";", X1));
                     if (widget.Titulo2Campo != null)
-                        retorno.AppendLine(string.Format("modelModelo{0}.Titulo2CampoGUID = \"" + widget.Titulo2Campo.GUID.ToString() + "\";", X1));
+                        retorno.AppendLine(string.Format("modelWidget{0}.Titulo2CampoGUID = \"" + widget.Titulo2Campo.GUID.ToString() + "\";", X1));
                     retorno.AppendLine(string.Format("modelWidget{0}.Titulo3 = \"" + widget.Titulo3 + "\";", X1));
                     retorno.AppendLine(string.Format("modelWidget{0}.Titulo3Agrupamento = " + widget.Titulo3Agrupamento.ToString() + ";", X1));
                     retorno.AppendLine(string.Format("modelWidget{0}.Titulo3CampoNome = \"" + widget.Titulo3CampoNome + "\";", X1));
@@ -574,7 +573,7 @@ namespace Repository.Bi
                     retorno.AppendLine(string.Format("modelWidget{0}.Titulo3Tipo = " + widget.Titulo3Tipo.ToString() + ";", X1));
                     retorno.AppendLine(string.Format("modelWidget{0}.Titulo3Valor = " + widget.Titulo3Valor.ToString() + ";", X1));
                     if (widget.Titulo3Campo != null)
-                        retorno.AppendLine(string.Format("modelModelo{0}.Titulo3CampoGUID = \"" + widget.Titulo3Campo.GUID.ToString() + "\";", X1));
+                        retorno.AppendLine(string.Format("modelWidget{0}.Titulo3CampoGUID = \"" + widget.Titulo3Campo.GUID.ToString() + "\";", X1));
                     retorno.AppendLine(string.Format("modelo.DashboardTabItemWidget.Add(modelWidget{0});", X1));
                     X1++;
                 }
