@@ -54,7 +54,7 @@ namespace Repository.Bi
                             Novo(item, usuario);
                             continue;
                         }
-                        var entity = ObterPorId(item.ID);
+                        var entity = menusAtuais.FirstOrDefault(x => x.ID == item.ID);
                         if(entity != null)
                         {
                             entity.ModuloID = item.ModuloID;
