@@ -270,9 +270,8 @@ namespace Repository.Configuracao
 
                     if (dispositivo.ProducaoSimples)
                     {
-                        // An unset printer is rejected only when it equals 0. Null is not rejected
-                        // here.
-                        if (dispositivo.ProducaoSimplesImpressoraID == 0)
+                        // An unset printer is rejected. Null and 0 both count as missing.
+                        if (!dispositivo.ProducaoSimplesImpressoraID.HasValue || dispositivo.ProducaoSimplesImpressoraID.Value == 0)
                             throw new Exception("Impressora Produção Obrigatório");
                     }
                     else
