@@ -83,7 +83,7 @@ namespace Repository.Configuracao
                 {
                     var itemMontagem = new ImpressaoItemProducaoMontagemViewModel();
 
-                    var itemProduto = movimentoComplementoItem.Item ?? context.Item.AsNoTracking().FirstOrDefault(f => f.ID == movimentoComplementoItem.Item.ID);
+                    var itemProduto = movimentoComplementoItem.Item ?? context.Item.AsNoTracking().FirstOrDefault(f => f.ID == movimentoComplementoItem.ItemID);
 
                     // Every item of the same add-on group carries that group's observation.
                     itemMontagem.Observacao = movimentoComplemento.Observacao;
