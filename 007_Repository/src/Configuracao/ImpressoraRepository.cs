@@ -24,9 +24,9 @@ namespace Repository.Configuracao
         public int ObterProximoCodigo(int empresaId)
         {
             // Next code is the highest numeric Codigo for the company plus one, or 1 when it has
-            // none. Example: codes "3" and "7" give 8. Every Codigo must parse as an integer or
-            // Convert.ToInt32 throws, and two concurrent saves can compute the same number.
-            return Convert.ToInt32(ObterTodos().Any(x => x.EmpresaID == empresaId) ? ObterTodos().Where(x => x.EmpresaID == empresaId).ToList().Max(x => Convert.ToInt32(x.Codigo)) : 0) + 1;
+            // none. Example: codes "3" and "7" give 8. A Codigo that does not parse as an integer
+            // counts as zero, and two concurrent saves can compute the same number.
+            return Convert.ToInt32(ObterTodos().Any(x => x.EmpresaID == empresaId) ? ObterTodos().Where(x => x.EmpresaID == empresaId).ToList().Max(x => { int numero; return int.TryParse(x.Codigo, out numero) ? numero : 0; }) : 0) + 1;
         }
 
         public IEnumerable<Impressora> ObterPorEstabelecimento(int empresaId, long estabelecimentoId)
