@@ -193,6 +193,7 @@ namespace Repository.Configuracao
                     }
                     catch (Exception ex)
                     {
+                        model1.Enviado = false;
                         result.Result.Add(Infra.Resource.InnerException.Exception(ex, true));
                     }
                 }
