@@ -314,6 +314,27 @@ namespace Repository.Configuracao
                     // audit entry.
                     if(painelControleEncontrado != null)
                     {
+                        //caso seja null
+                        if (painelControleEncontrado.PainelControleContrato == null)
+                        {
+                            painelControleEncontrado.PainelControleContrato = new PainelControleContrato();
+                        }
+                        if (painelControleEncontrado.PainelControleMovimentacao == null)
+                        {
+                            painelControleEncontrado.PainelControleMovimentacao = new PainelControleMovimentacao();
+                        }
+                        if (painelControleEncontrado.PainelControleFinanceiro == null)
+                        {
+                            painelControleEncontrado.PainelControleFinanceiro = new PainelControleFinanceiro();
+                        }
+                        if (painelControleEncontrado.PainelControleFiscal == null)
+                        {
+                            painelControleEncontrado.PainelControleFiscal = new PainelControleFiscal();
+                        }
+                        if (painelControleEncontrado.PainelControleManufatura == null)
+                        {
+                            painelControleEncontrado.PainelControleManufatura = new PainelControleManufatura();
+                        }
 
                         // Both the stored and the incoming objects get display names filled from
                         // their IDs. The audit diff then shows readable names next to the changed
