@@ -133,12 +133,12 @@ namespace Repository.Contratos
                     // inside the same transaction.
                     contratos.Inclusao = DateTime.Now;
                     contratos.Edicao = DateTime.Now;
-                    contratos.GUID = new Guid();
+                    contratos.GUID = Guid.NewGuid();
                     foreach (var item in contratos.Contratos)
                     {
                         item.Inclusao = DateTime.Now;
                         item.Edicao = DateTime.Now;
-                        item.GUID = new Guid();
+                        item.GUID = Guid.NewGuid();
                         item.ContratoID = item.ContratoID;
                         // The renewal ID is still unset here before insertion; the link relies on
                         // the navigation from the renewal to its items.
@@ -169,13 +169,13 @@ namespace Repository.Contratos
             {
                 // Occurrence type 0 services count as the joining fee, type 1 as the recurring
                 // total.
-                entity.TotalContrato = contrato.ContratoServico.Where(p => p.TipoOcorrencia == 1).Sum(p => p.Valor);
-                entity.TotalAdesao = contrato.ContratoServico.Where(p => p.TipoOcorrencia == 0).Sum(p => p.Valor);
+                entity.TotalContrato = entity.ContratoServico.Where(p => p.TipoOcorrencia == 1).Sum(p => p.Valor);
+                entity.TotalAdesao = entity.ContratoServico.Where(p => p.TipoOcorrencia == 0).Sum(p => p.Valor);
                 return;
             }
             else
             {
-                entity.TotalAdesao = contrato.ContratoServico.Where(p => p.TipoOcorrencia == 0)
+                entity.TotalAdesao = entity.ContratoServico.Where(p => p.TipoOcorrencia == 0)
                 .Sum(p => p.Valor);
             }
 
