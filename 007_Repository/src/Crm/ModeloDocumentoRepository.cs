@@ -199,9 +199,9 @@ namespace Repository.Crm
                 resultado = resultado.Replace("##IM##", "");
             }
 
-            if (resultado.Contains("##IE##") && usuario.Estabelecimento.IM != null)
+            if (resultado.Contains("##IE##") && usuario.Estabelecimento.IE != null)
             {
-                resultado = resultado.Replace("##IE##", usuario.Estabelecimento.IM);
+                resultado = resultado.Replace("##IE##", usuario.Estabelecimento.IE);
             }
             else
             {
