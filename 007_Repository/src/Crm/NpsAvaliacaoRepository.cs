@@ -62,6 +62,8 @@ namespace Repository.Crm
                         throw new Exception("Atenção: Você não tem autorização para esta ação");
 
                     var entity = ObterPorId(model.ID);
+                    if (entity == null || entity.EmpresaID != usuario.EmpresaID)
+                        throw new Exception("Atenção: Você não tem autorização para esta ação");
                     entity.Nome = model.Nome;
                     entity.Edicao = DateTime.Now;
                     entity.Ativo = model.Ativo;
