@@ -49,6 +49,8 @@ namespace Repository.Crm
                             throw new Exception("Atenção: Você não tem autorização para esta ação");
 
                         var entity = ObterPorId(processo.ID);
+                        if (entity == null || entity.EmpresaID != usuario.EmpresaID)
+                            throw new Exception("Processo não encontrado");
                         entity.Nome = processo.Nome;
                         entity.Edicao = DateTime.Now;
                         entity.Cor = processo.Cor;
