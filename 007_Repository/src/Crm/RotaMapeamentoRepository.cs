@@ -63,8 +63,15 @@ namespace Repository.Crm
                         entity.Conclusao = rotaMapeamento.Conclusao;
                         entity.Partida = rotaMapeamento.Partida;
                         entity.Chegada = rotaMapeamento.Chegada;
+                        entity.RotaID = rotaMapeamento.RotaID;
                         if (entity.Tipo == 1)
-                            entity.AlocadorID = entity.Rota.AlocadorID;
+                        {
+                            var rota = repositoryRota.ObterPorId(rotaMapeamento.RotaID);
+                            if (rota == null)
+                                throw new Exception("Rota não localizado. Tente novamente");
+
+                            entity.AlocadorID = rota.AlocadorID;
+                        }
                                                 
                         for (int i = entity.RotaMapeamentoItens.Count - 1; i >= 0; i--)
                             if (rotaMapeamento.RotaMapeamentoItens.All(x => x.ID != entity.RotaMapeamentoItens.ElementAt(i).ID))
