@@ -655,6 +655,7 @@ namespace Repository.Crm
                             {
                                 throw new Exception("Tarefa não encontrada");
                             }
+                            podeManterTarefa = (atual.FluxoTrabalho.VisivelPara == 1 || atual.FluxoTrabalho.FluxoTrabalhoUsuario.Any(x => x.UsuarioID == usuario.Id));
                             if (podeManterTarefa)
                             {
                                 atual.Titulo = tarefa.Titulo;
@@ -864,7 +865,7 @@ namespace Repository.Crm
                             // adds a line.
                             PreencheHistorico(tarefa, usuario, atual);
 
-                            ManterAnexosTarefa(tarefa, atual);
+                            ManterAnexosTarefa(atual, tarefa);
 
                             // The single SaveChanges writes the header and all child changes
                             // together. PreencheHistorico has already saved once before it.
@@ -994,6 +995,7 @@ namespace Repository.Crm
                         {
                             throw new Exception("Tarefa não encontrada");
                         }
+                        podeManterTarefa = (atual.FluxoTrabalho.VisivelPara == 1 || atual.FluxoTrabalho.FluxoTrabalhoUsuario.Any(x => x.UsuarioID == usuario.Id));
                         if (podeManterTarefa)
                         {
                             atual.Titulo = tarefa.Titulo;
@@ -1184,7 +1186,7 @@ namespace Repository.Crm
 
                         PreencheHistorico(tarefa, usuario, atual);
 
-                        ManterAnexosTarefa(tarefa, atual);
+                        ManterAnexosTarefa(atual, tarefa);
 
                         context.SaveChanges(usuario);
                     }
@@ -1342,8 +1344,8 @@ namespace Repository.Crm
 
         /// <summary>
         /// Syncs attachments. Items of the first argument whose ID is absent from the second are
-        /// removed, and items of the second with ID 0 are added to the first. Callers pass the
-        /// incoming task first.
+        /// removed, and items of the second with ID 0 are added to the first. The create path
+        /// passes the incoming task first, the update path the stored task.
         /// </summary>
         private void ManterAnexosTarefa(Models.Crm.Tarefa atual, Models.Crm.Tarefa novo)
         {
