@@ -110,15 +110,17 @@ namespace Repository.Delivery
                     {
                         bool autorizacao = false;
 
-                        if (horario.Tipo == 0)
+                        HorarioFuncionamento horarioupdt = ObterPorId(horario.ID);
+
+                        if (horarioupdt.Tipo == 0)
                         {
                             autorizacao = autz.Autorizar(usuario.GrupoPermissaoID, "/Delivery/HorarioFuncionamento/Editar");
                         }
-                        else if (horario.Tipo == 1)
+                        else if (horarioupdt.Tipo == 1)
                         {
                             autorizacao = autz.Autorizar(usuario.GrupoPermissaoID, "/CallCenter/HorarioFuncionamento/Editar");
                         }
-                        else if (horario.Tipo == 2)
+                        else if (horarioupdt.Tipo == 2)
                         {
                             autorizacao = autz.Autorizar(usuario.GrupoPermissaoID, "/Movimentacao/HorarioFuncionamento/Editar");
                         }
@@ -128,8 +130,6 @@ namespace Repository.Delivery
                             Result.Message = "Atenção: Você não tem autorização para esta ação";
                             return Result;
                         }
-
-                        HorarioFuncionamento horarioupdt = ObterPorId(horario.ID);
 
                         if (horarioupdt.EmpresaID != usuario.EmpresaID)
                         {
