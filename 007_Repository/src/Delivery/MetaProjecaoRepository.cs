@@ -354,9 +354,9 @@ namespace Repository.Delivery
             // the list must be non-empty and all items should belong to the same model.
             var subGrupo = planejados.FirstOrDefault().MetaProjecao.SubGrupo;
 
-            // Starts at the number of days in the first planned month and is decremented once per
-            // matched actual row and once per store filled in below. It serves as the count of
-            // days still to project.
+            // Set for each matched actual row, and for each store filled in below, to the days
+            // left in the month of its planned date. It serves as the count of days still to
+            // project.
             int qtdDias = 0;
             // Items are visited in date order so rows are added chronologically and the running
             // totals below only see earlier dates.
@@ -405,7 +405,7 @@ namespace Repository.Delivery
 
                     sub.Planejado = planejado.Valor;
                     sub.Realizado += realizado.Total;
-                    qtdDias--;
+                    qtdDias = dia - planejado.Data.Value.Day;
 
                     int month = DateTime.Now.Month;
                     int monthDoCadastro = planejado.Data.Value.Month;
@@ -426,15 +426,15 @@ namespace Repository.Delivery
                     // Linear month projection. With 3000 sold after 10 days of a 30-day month:
                     // 3000 / 10 * 30 = 9000, and against a plan of 10000, TendenciaPercentual =
                     // 90.00. Tendencia is replaced further down, so this value only feeds the
-                    // percentage. A zero plan makes the division throw.
+                    // percentage. A zero plan gives a percentage of 0.
                     sub.Tendencia = (sub.Realizado / diasUltimoMes) * (DateTime.DaysInMonth(planejado.Data.Value.Year, planejado.Data.Value.Month));
-                    sub.TendenciaPercentual = decimal.Round((sub.Tendencia / sub.Planejado * 100), 2);
+                    sub.TendenciaPercentual = sub.Planejado != 0 ? decimal.Round((sub.Tendencia / sub.Planejado * 100), 2) : 0;
                     sub.TendenciaFaturamento  = (  sub.TotalVenda / diasUltimoMes) * (DateTime.DaysInMonth(planejado.Data.Value.Year, planejado.Data.Value.Month));
 
                     decimal totalRealizados = 0;
-                    // Adds the actuals of the dates already processed to the current row.
+                    // Adds this name's actuals of the earlier dates to the current row.
                     if(retornoViewModel.Itens != null && retornoViewModel.Itens.Count() > 0)
-                        totalRealizados = retornoViewModel.Itens.Sum(x => x.RealizadoTotal) + sub.Realizado;
+                        totalRealizados = retornoViewModel.Itens.Where(x => x.Data < planejado.Data.Value).Sum(x => x.SubItens.Where(s => s.Nome == nomeCondicao).Sum(s => s.Realizado)) + sub.Realizado;
 
 
 
@@ -443,7 +443,7 @@ namespace Repository.Delivery
                         // Averages the running total over the processed dates plus the current
                         // one, then projects it over the remaining days. Example: total 2000, 3
                         // earlier dates, 20 days left: 2000 / 4 * 20 + 2000 = 12000.
-                        totalRealizados = (totalRealizados / (retornoViewModel.Itens.Count() + 1) * qtdDias) + totalRealizados;
+                        totalRealizados = (totalRealizados / (retornoViewModel.Itens.Count(x => x.Data < planejado.Data.Value) + 1) * qtdDias) + totalRealizados;
                     }
                     else
                     {
@@ -491,7 +491,7 @@ namespace Repository.Delivery
                             var pp = planejados.FirstOrDefault(f => f.Data.Value.Date == item.Data && f.Estabelecimento.Nome == parametro);
                             n.Planejado = pp.Valor;
 
-                            qtdDias--;
+                            qtdDias = DateTime.DaysInMonth(item.Data.Year, item.Data.Month) - item.Data.Day;
 
                             int diasUltimoMes = 0;
                             // Uses the day-of-month of the planned date as the divisor, not the
@@ -499,7 +499,7 @@ namespace Repository.Delivery
                             diasUltimoMes = Convert.ToInt32(pp.Data.Value.ToString("dd"));
 
                             decimal totalRealizados = 0;
-                            totalRealizados = retornoViewModel.Itens.Sum(x => x.RealizadoTotal) + n.Realizado;
+                            totalRealizados = retornoViewModel.Itens.Where(x => x.Data < item.Data).Sum(x => x.SubItens.Where(s => s.Nome == parametro).Sum(s => s.Realizado)) + n.Realizado;
 
                             if (retornoViewModel.Itens != null && retornoViewModel.Itens.Count() > 0)
                             { 
@@ -671,7 +671,7 @@ namespace Repository.Delivery
                         nomeCondicao = planejado.Data.Value.ToString("MM/yyyy");
                     }
 
-                    _realizados = realizados.Where(w => w.Data.ToString("MM/yyyy") == nomeCondicao && w.Nome ==  planejado.Estabelecimento.Nome).ToList();
+                    _realizados = realizados.Where(w => w.Data.ToString("MM/yyyy") == planejado.Data.Value.ToString("MM/yyyy") && w.Nome ==  planejado.Estabelecimento.Nome).ToList();
                 }
                 else if (subGrupo == 1)
                 {
@@ -707,7 +707,7 @@ namespace Repository.Delivery
                     // Same projection as the daily version: actual over elapsed days times the
                     // days of the month. Example: 4500 after 15 of 30 days gives 9000.
                     sub.Tendencia = sub.Realizado / diasUltimoMes * DateTime.DaysInMonth(planejado.Data.Value.Year, planejado.Data.Value.Month);
-                    sub.TendenciaPercentual = decimal.Round((sub.Tendencia / sub.Planejado * 100), 2);
+                    sub.TendenciaPercentual = sub.Planejado != 0 ? decimal.Round((sub.Tendencia / sub.Planejado * 100), 2) : 0;
                     // TotalAtendimento is filled only when the query ran with the average-ticket
                     // filter. For other filters it keeps its default.
                     sub.TendenciaAtendimento = (realizado.TotalAtendimento / diasUltimoMes) * DateTime.DaysInMonth(planejado.Data.Value.Year, planejado.Data.Value.Month);
