@@ -714,6 +714,7 @@ namespace Repository.Estoque
                                     estoqueGrade.SetorID = balanco.SetorID;
                                     estoqueGrade.EstabelecimentoID = balanco.EstabelecimentoID;
                                 }
+                                var qtdeGradeAtual = estoqueGrade.Qtde;
                                 estoqueGrade.Qtde = itemGrade.Qtde;
 
                                 if (estoqueGrade.ID == 0)
@@ -723,15 +724,15 @@ namespace Repository.Estoque
 
                                 Models.Movimentacao.Estoque estoque1 = new Models.Movimentacao.Estoque();
 
-                                if (itemGrade.Qtde > estoqueAtual.Quantidade)//se a qtde do contado for maior q a qtde do estoque, é agregação
+                                if (itemGrade.Qtde > qtdeGradeAtual)//se a qtde do contado for maior q a qtde do estoque, é agregação
                                 {
-                                    decimal diferenca = itemGrade.Qtde - estoqueAtual.Quantidade;
+                                    decimal diferenca = itemGrade.Qtde - qtdeGradeAtual;
                                     estoque1.Qde = diferenca;
                                     estoque1.Natureza = 1;
                                 }
                                 else//se a qtde do estado for maior do que o a contagem, é redução
                                 {
-                                    decimal diferenca = estoqueAtual.Quantidade - itemGrade.Qtde;
+                                    decimal diferenca = qtdeGradeAtual - itemGrade.Qtde;
                                     estoque1.Qde = diferenca;
                                     estoque1.Natureza = -1;
                                 }
@@ -1354,7 +1355,7 @@ namespace Repository.Estoque
                 cmd.Parameters.AddWithValue("@Serie", estoque.Serie ?? (object)DBNull.Value);
                 cmd.Parameters.AddWithValue("@Vencimento", estoque.Vencimento ?? (object)DBNull.Value);
                 cmd.Parameters.AddWithValue("@Tipo", estoque.Tipo);
-                cmd.Parameters.AddWithValue("@TransacaoGUID", estoque.TransacaoGUID);
+                cmd.Parameters.AddWithValue("@TransacaoGUID", estoque.TransacaoGUID ?? (object)DBNull.Value);
                 cmd.Parameters.AddWithValue("@TransacaoPaiGUID", estoque.TransacaoPaiGUID);
                 cmd.Parameters.AddWithValue("@LinhaID", estoque.LinhaID ?? (object)DBNull.Value);
                 cmd.Parameters.AddWithValue("@ColunaID", estoque.ColunaID ?? (object)DBNull.Value);
@@ -1366,7 +1367,7 @@ namespace Repository.Estoque
                 }
                 catch (Exception)
                 {
-
+                    throw;
                 }
 
             }
