@@ -72,8 +72,8 @@ namespace Repository.Estoque
         /// </summary>
         public long ObterProximoCodigo(int empresaId, long estabelecimentoId)
         {
-            return Convert.ToInt64((context.PedidoCompra.Any(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId)) ?
-            context.PedidoCompra.Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId).ToList().Max(x => Convert.ToInt32(x.Codigo)) : 0) + 1;
+            return Convert.ToInt64((context.CotacaoCompra.Any(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId)) ?
+            context.CotacaoCompra.Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId).ToList().Max(x => Convert.ToInt32(x.Codigo)) : 0) + 1;
         }
 
         /// <summary>
