@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
+using System.Globalization;
 using System.Linq;
 using System.Transactions;
 using Deployment;
@@ -165,13 +166,13 @@ namespace Repository.Estoque
 
         /// <summary>
         /// Stock as of dtInventario; the date is sent as text, e.g. 2024-03-05 14:30:00 becomes
-        /// '2024/03/05 14:30:00'.
+        /// '20240305 14:30:00'.
         /// </summary>
         public List<ConsultaEstoqueViewModel> GetConsultaEstoque(int empresaId, long estabelecimentoId, long setorId, long itemId, DateTime dtInventario)
         {
-            // ToString uses the current culture, so the date separator written here depends on the
+            // ToString uses the invariant culture, so the text written here does not depend on the
             // thread culture.
-            var data = dtInventario.ToString("yyyy/MM/dd") + " " + dtInventario.ToString("HH:mm:ss");
+            var data = dtInventario.ToString("yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture);
 
             string sql = string.Format(@"SELECT
 			                            ItemID,
@@ -221,7 +222,7 @@ namespace Repository.Estoque
         /// </summary>
         public List<ConsultaEstoqueViewModel> GetConsultaEstoqueBalanco(int empresaId, long itemId, DateTime data)
         {
-            var dataInv = data.ToString("yyyyMMdd HH:mm:ss");
+            var dataInv = data.ToString("yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture);
 
             string sql = string.Format(@"SELECT
 			                            ItemID,
@@ -247,7 +248,7 @@ namespace Repository.Estoque
         /// </summary>
         public List<ConsultaEstoqueViewModel> GetConsultaEstoqueBalanco(int empresaId, long itemId, long setorId, DateTime data)
         {
-            var dataInv = data.ToString("yyyyMMdd HH:mm:ss");
+            var dataInv = data.ToString("yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture);
 
             string sql = string.Format(@"SELECT
 			                            ItemID,
@@ -274,7 +275,7 @@ namespace Repository.Estoque
         /// </summary>
         public List<ConsultaEstoqueViewModel> GetConsultaEstoqueBalancoFuncaoPDV(int empresaId, long estabelecimentoId, long setorId, DateTime data)
         {
-            var dataInv = data.ToString("yyyyMMdd HH:mm:ss");
+            var dataInv = data.ToString("yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture);
 
             string sql = string.Format(@"SELECT
 			                            ItemID,
@@ -306,7 +307,7 @@ namespace Repository.Estoque
         /// </summary>
         public List<ConsultaEstoqueViewModel> GetConsultaEstoqueAtual(int empresaId, long estabelecimentoId, long setorId, long itemId, DateTime data)
         {
-            var dataInv = data.ToString("yyyyMMdd HH:mm:ss");
+            var dataInv = data.ToString("yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture);
             string sql = string.Format(@"SELECT
 			                            ItemID,
 			                            ItemNome,
