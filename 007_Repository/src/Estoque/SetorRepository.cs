@@ -19,10 +19,9 @@ namespace Repository.Estoque
         public long ObterProximoCodigo(int empresaId)
         {
             // Next code is one past the highest Codigo of the company, or 1 when it has none; for
-            // codes "3" and "12" it returns 13. Every Codigo is parsed with Convert.ToInt32 in
-            // memory after ToList, so a non-numeric code throws FormatException and a value above
-            // int range overflows.
-            return Convert.ToInt64(ObterTodos().Any(x => x.EmpresaID == empresaId) ? ObterTodos().Where(x => x.EmpresaID == empresaId).ToList().Max(x => Convert.ToInt32(x.Codigo)) : 0) + 1;
+            // codes "3" and "12" it returns 13. Every Codigo is parsed with int.TryParse in
+            // memory after ToList, so a code that is not a valid int counts as 0.
+            return Convert.ToInt64(ObterTodos().Any(x => x.EmpresaID == empresaId) ? ObterTodos().Where(x => x.EmpresaID == empresaId).ToList().Max(x => { int numero; return int.TryParse(x.Codigo, out numero) ? numero : 0; }) : 0) + 1;
         }
 
         public List<Setor> ObterTodosPorEmpresaEstabelecimento(int empresaId, long estabelecimentoId)
