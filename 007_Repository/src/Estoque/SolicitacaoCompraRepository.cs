@@ -245,6 +245,9 @@ namespace Repository.Estoque
                         item.EmpresaID = usuario.EmpresaID;
                         item.EstabelecimentoID = usuario.EstabelecimentoID;
 
+                        if (!context.Setor.Any(f => f.ID == item.SetorID && f.EmpresaID == usuario.EmpresaID && f.EstabelecimentoID == usuario.EstabelecimentoID))
+                            throw new Exception("Atenção: Setor não encontrado, sequência :" + sequencia);
+
                         var produto = context.Item.AsNoTracking().FirstOrDefault(x => x.ID == item.ItemID && x.EmpresaID == usuario.EmpresaID);
                         if (produto == null)
                             throw new Exception("Atenção: Produto não encontrado, sequência :" + sequencia);
@@ -255,8 +258,13 @@ namespace Repository.Estoque
                         if (autAprovarComprar)
                         {
                             item.AprovadoID = usuario.PessoaID.Value;
-                            // Without approve permission Situacao is left as it came in.
                             item.Situacao = 1; // aprovado
+                        }
+                        else
+                        {
+                            // Without approve permission the request starts pending, with no approver.
+                            item.AprovadoID = null;
+                            item.Situacao = 0;
                         }
 
                         Novo(item, usuario);
