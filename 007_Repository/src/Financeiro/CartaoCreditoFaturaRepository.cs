@@ -97,10 +97,10 @@ namespace Repository.Financeiro
                     var repConta = new ContaRepository(context);
                     var contas = repConta.GetContaPagarPorPeriodoVencimentoCartaoCredito(competencia, usuario.EmpresaID, cartaoCreditoId);
                     var total = contas.Sum(x => x.Saldo());
-                    // The amount already paid on an existing bill for the same month also counts
+                    // Unused credit left on an existing bill for the same month also counts
                     // toward closing.
                     var totalFaturaAnterior = faturaCompetenciaMesAnterior == null ? 0 : faturaCompetenciaMesAnterior.Saldo;
-                    if (fatura != null) totalFaturaAnterior += fatura.ValorPago;
+                    if (fatura != null) totalFaturaAnterior += fatura.Saldo;
 
                     if (valor == 0)
                         valor = total;
@@ -233,12 +233,12 @@ namespace Repository.Financeiro
                                             rateio.ValorPago = rateio.ValorPago + totalParcial;
                                             totalParcial = totalParcial - totalParcial;
                                         }
-                                        else if (rateio.Valor < (rateio.ValorPago + contaPagamento.Total)) //Valor do rateio menor que o valor que ta recebendo
+                                        else if (rateio.Valor < (rateio.ValorPago + totalParcial)) //Valor do rateio menor que o valor que ta recebendo
                                         {
-                                            // This branch and the next use contaPagamento.Total,
-                                            // the whole amount paid on this payable, not the
-                                            // remaining totalParcial.
-                                            totalParcial = contaPagamento.Total - rateio.Valor + rateio.ValorPago;
+                                            // This branch takes from the remaining totalParcial.
+                                            // The next uses contaPagamento.Total, the whole
+                                            // amount paid on this payable.
+                                            totalParcial = totalParcial - rateio.Valor + rateio.ValorPago;
                                             rateio.ValorPago = rateio.Valor;
                                         }
                                         else if (rateio.Valor > (rateio.ValorPago + contaPagamento.Total))  //Valor do rateio maior que o valor que ta recebendo

@@ -1,0 +1,54 @@
+using System;
+using System.Linq;
+using Enterprise.Tests.TillDatabase;
+using Enumerador.Financeiro;
+using Models;
+using Models.Financeiro;
+using Models.Seguranca;
+using Repository.Financeiro;
+using Xunit;
+
+namespace Enterprise.Tests.Repository.Financeiro
+{
+    [Collection("TillDatabase")]
+    public class CartaoCreditoFaturaRepositoryTests
+    {
+        public CartaoCreditoFaturaRepositoryTests(EntitiesDatabase database) { }
+
+        [Fact]
+        public void Pagar_em_duas_parcelas_nao_fecha_a_fatura_enquanto_resta_divida()
+        {
+            var competencia = new DateTime(2026, 3, 1);
+            Usuario usuario;
+            CartaoCredito cartao;
+            ContaFinanceira contaFinanceira;
+            FormaPagamento formaPagamento;
+            using (var ctx = new EntitiesContext())
+            {
+                var estabelecimento = PagamentoRepositoryTests.Matriz(ctx, "Loja Cartão", "Operadora", out var pessoa);
+                var e = estabelecimento.EmpresaID;
+                contaFinanceira = ctx.ContaFinanceira.Add(new ContaFinanceira { EmpresaID = e, Nome = "Conta corrente", Ativo = true });
+                formaPagamento = ctx.FormaPagamento.Add(new FormaPagamento { EmpresaID = e, Nome = "Débito", Ativo = true });
+                cartao = ctx.CartaoCredito.Add(new CartaoCredito { EmpresaID = e, EstabelecimentoID = estabelecimento.ID, Nome = "Cartão", Ativo = true, Limite = 1000m, DiaFechamento = 1, DiaPagamento = 10 });
+                var grupo = PagamentoRepositoryTests.Grupo(ctx, e, "/Financeiro/CartaoCredito/Pagar");
+                ctx.SaveChanges();
+                ctx.Conta.Add(new Conta { EmpresaID = e, EstabelecimentoID = estabelecimento.ID, PessoaID = pessoa.ID, CartaoCreditoID = cartao.ID,
+                    Tipo = (byte)ContaTipo.ContaPagar, Valor = 100m, Total = 100m, TotalConta = 100m, Parcela = 1, Parcelas = 1,
+                    Emissao = competencia, Vencimento = competencia.AddDays(9), Situacao = (byte)ContaSituacao.Aberto });
+                ctx.SaveChanges();
+                usuario = new Usuario { Id = null, EmpresaID = e, EstabelecimentoID = estabelecimento.ID, PessoaID = pessoa.ID, GrupoPermissaoID = grupo.Id };
+            }
+
+            foreach (var valor in new[] { 40m, 30m })
+                using (var ctx = new EntitiesContext())
+                    new CartaoCreditoFaturaRepository(ctx).Pagar(competencia.AddDays(9), competencia, cartao.ID, contaFinanceira.ID, formaPagamento.ID, valor, usuario);
+
+            using (var ctx = new EntitiesContext())
+            {
+                // 70 of 100 paid: both bills stay open (Situacao 2).
+                var faturas = ctx.CartaoCreditoFatura.AsNoTracking().Where(x => x.CartaoCreditoID == cartao.ID).OrderBy(x => x.ID).ToList();
+                Assert.Equal(new[] { "40 2", "30 2" }, faturas.Select(x => x.ValorPago.ToString("0.##") + " " + x.Situacao));
+            }
+        }
+    }
+}
