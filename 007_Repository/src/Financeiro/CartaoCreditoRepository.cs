@@ -57,9 +57,9 @@ namespace Repository.Financeiro
                 texto.BandeiraNome = cartao.BandeiraNome;
 
                 var faturaAberto = repCartaoCreditoFatura.GetFaturaCompetenciaCartaoCredito(data, cartao.ID, empresaId);
-                // This query uses the same date as faturaAberto, so it returns the same bill.
-                // ValorFaturaAnterior therefore reflects the current month.
-                var faturaAnterior = repCartaoCreditoFatura.GetFaturaCompetenciaCartaoCredito(data, cartao.ID, empresaId);
+                // This query uses the month before data, so it returns the previous bill.
+                // ValorFaturaAnterior therefore reflects the previous month.
+                var faturaAnterior = repCartaoCreditoFatura.GetFaturaCompetenciaCartaoCredito(data.AddMonths(-1), cartao.ID, empresaId);
                 var contasCompetencia = repConta.GetContaPagarPorPeriodoVencimentoCartaoCredito(data, empresaId, cartao.ID);
                 var contas = repConta.GetContaPagarCartaoCredito(empresaId, cartao.ID);
 
