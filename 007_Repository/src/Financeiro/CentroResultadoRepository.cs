@@ -47,7 +47,7 @@ namespace Repository.Financeiro
         }
         public IEnumerable<ComboBoxGrandeID> ObterTodosAtivoComboBox(int empresaId)
         {
-            return context.CentroResultado.Where(w => w.EmpresaID == empresaId && w.Ativo == true)
+            return context.CentroResultado.Where(w => w.EmpresaID == empresaId && w.Status == 0 && w.Ativo == true)
                 .Select(s => new ComboBoxGrandeID { id = s.ID, nome = s.Codigo + " - " + s.Nome, codigo = s.Codigo }).OrderBy(o => o.nome);
         }
 
@@ -88,6 +88,7 @@ namespace Repository.Financeiro
 
                         update.Ativo = centroResultado.Ativo;
                         update.Nome = centroResultado.Nome;
+                        update.Codigo = centroResultado.Codigo;
 
                         context.SaveChanges(usuario);
                     }
