@@ -66,8 +66,8 @@ namespace Repository.Financeiro
 						// A cheque from another company is reported as not found.
 						if (entity == null || entity.EmpresaID != usuario.EmpresaID) throw new Exception("Cheque não encontrado");
 						entity.Numero = cheque.Numero;
-						// Situacao here already holds 0, set above, so an edit resets the status.
-						entity.Situacao = cheque.Situacao;
+						// An edit keeps the stored status; status changes go through AlterarStatus.
+						cheque.Situacao = entity.Situacao;
 						entity.TitularID = cheque.TitularID;
 						entity.TitularNome = cheque.TitularNome;
 						entity.Valor = cheque.Valor;
@@ -80,9 +80,9 @@ namespace Repository.Financeiro
 						entity.CPF = cheque.CPF;
 						entity.CNPJ = cheque.CNPJ;
 						entity.Observacao = cheque.Observacao;
-						// This normalises the incoming object, which is not copied to entity, so
-						// the stored account stays unchanged.
+						// 0 is normalised to null before the account is copied to entity.
 						if (cheque.ContaFinanceiraID == null || cheque.ContaFinanceiraID == 0) cheque.ContaFinanceiraID = null;
+						entity.ContaFinanceiraID = cheque.ContaFinanceiraID;
 
 						context.SaveChanges(usuario);
 					}
