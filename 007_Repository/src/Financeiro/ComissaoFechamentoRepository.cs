@@ -470,10 +470,10 @@ namespace Repository.Financeiro
                         }
                         else
                         {
-                            // Without per-item Kanban, the base is the order total minus its
+                            // Without per-item Kanban, the base is the sum of the order's
                             // service lines. For example, an order of 500 with 200 in services
-                            // gives a base of 300.
-                            integracaoIds.Add(new IntegracaoIds() { ID = movimento.ID, Valor = movimento.Total - movimento.MovimentoItem.Where(x => x.Item.Tipo == (byte)ItemTipo.Servico).Sum(x => x.ValorTotal) });
+                            // gives a base of 200.
+                            integracaoIds.Add(new IntegracaoIds() { ID = movimento.ID, Valor = movimento.MovimentoItem.Where(x => x.Item.Tipo == (byte)ItemTipo.Servico).Sum(x => x.ValorTotal) });
                         }
                     }
 
