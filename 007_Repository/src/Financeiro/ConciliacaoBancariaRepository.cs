@@ -86,6 +86,7 @@ namespace Repository.Financeiro
 										INNER JOIN Pessoa P ON CB.UsuarioID = P.ID
                                     WHERE 
 	                                    CB.EmpresaID = @empresaId
+	                                    AND CB.Status = 0
 	                                    AND CB.EstabelecimentoID = @estabelecimentoId	                                    
 	                                    AND {0} BETWEEN @inicio + ' 00:00:00.000' AND @fim + ' 23:59:59.997'
 	                                    {1}", campoData, condition);
@@ -418,9 +419,9 @@ namespace Repository.Financeiro
                         // Referencia Transferencia
                         else if (referencia.TransferenciaContaID.HasValue && referencia.TransferenciaContaID.Value != 0)
                         {
-                            // The transfer is read with AsNoTracking, so the Finalizado flag set
-                            // on it below is not saved by SaveChanges.
-                            var _transferencia = context.TransferenciaConta.AsNoTracking().FirstOrDefault(f => f.ID == referencia.TransferenciaContaID.Value && f.EmpresaID == usuario.EmpresaID);
+                            // The transfer is read with tracking, so the Finalizado flag set
+                            // on it below is saved by SaveChanges.
+                            var _transferencia = context.TransferenciaConta.FirstOrDefault(f => f.ID == referencia.TransferenciaContaID.Value && f.EmpresaID == usuario.EmpresaID);
                             if (_transferencia == null)
                             {
                                 result.Message = "Transferência não encontrada.";
@@ -464,9 +465,9 @@ namespace Repository.Financeiro
                         // Referencia Conta Pagamento
                         else if (referencia.ContaPagamentoID.HasValue && referencia.ContaPagamentoID.Value != 0)
                         {
-                            // The parent Conta is reached through a no-tracking query, so the flag
-                            // written to it here is not saved by SaveChanges.
-                            var _contaPagamento = context.ContaPagamento.AsNoTracking().FirstOrDefault(f => f.ID == referencia.ContaPagamentoID.Value && f.Conta.EmpresaID == usuario.EmpresaID);
+                            // The parent Conta is reached through a tracked query, so the flag
+                            // written to it here is saved by SaveChanges.
+                            var _contaPagamento = context.ContaPagamento.FirstOrDefault(f => f.ID == referencia.ContaPagamentoID.Value && f.Conta.EmpresaID == usuario.EmpresaID);
                             if (_contaPagamento == null)
                             {
                                 result.Message = "Pagamento parcial não encontrado.";
@@ -740,8 +741,11 @@ namespace Repository.Financeiro
             var retornoViewModel = new ConciliacaoBancariaViewModel();
             var repBanco = new BancoRepository(context);
 
-            // Here the bank code is used as a bank ID, and a null result is not checked.
-            var banco = repBanco.ObterPorId(extraxt.BankAccount.Bank.Code);
+            // The bank is looked up by its code as a string, as in ConvertBancaria.
+            var banco = repBanco.ObterPorCodigo(extraxt.BankAccount.Bank.Code.ToString());
+
+            if (banco == null)
+                throw new Exception("Banco não encontrado, código banco: " + extraxt.BankAccount.Bank.Code.ToString());
 
             retornoViewModel.EstabelecimentoNome = usuario.Estabelecimento.Nome;
             retornoViewModel.BancoID = banco.ID;
@@ -755,7 +759,7 @@ namespace Repository.Financeiro
 
                 #region Converte Tipos 
 
-                if (banco.ID == 33)
+                if (banco.Codigo == "33")
                 {
                     if (extractTransaction.Type == "OTHER" && (decimal)extractTransaction.TransactionValue < 0)
                         extractTransaction.Type = "DEBIT";
@@ -772,9 +776,13 @@ namespace Repository.Financeiro
                 transaction.Descricao = extractTransaction.Description;
                 transaction.CodigoSeguranca = extractTransaction.Checksum.ToString();
 
-                // A contaId of 0 only matches reconciled transactions that have a reference whose
-                // ContaID is 0.
-                var conciliacaoBancariaTransacao = VerificaSeTransacaoJaFoiConciliada(extractTransaction.Id, transaction.DataImportada, transaction.Valor, usuario, 0);
+                // Any Importado transaction with the same identifier, date and value matches,
+                // whatever bill its references point to.
+                var _identificador = extractTransaction.Id;
+                var _dataImportada = transaction.DataImportada;
+                var _valor = transaction.Valor;
+                var conciliacaoBancariaTransacao = context.ConciliacaoBancariaTransacao.FirstOrDefault(a => a.ConciliacaoBancaria.EmpresaID == usuario.EmpresaID
+                            && a.ConciliacaoBancaria.Situacao == (byte)ConciliacaoBancariaViewModel.TiposSituacao.Importado && a.Identificador != null && a.Identificador == _identificador && a.Valor == _valor && a.Data == _dataImportada);
 
                 if (conciliacaoBancariaTransacao != null && conciliacaoBancariaTransacao.ID > 0)
                     transaction.AuditoriaConciliacaoBancariaTransacaoID = conciliacaoBancariaTransacao.ID;

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Enterprise.Tests.TillDatabase;
 using Enumerador.Financeiro;
+using Integration.ConciliacaoBancaria.Modelos;
 using Models;
 using Models.dbo;
 using Models.Financeiro;
@@ -95,6 +96,95 @@ namespace Enterprise.Tests.Repository.Financeiro
                 Assert.Equal(100m, estorno.Total);
                 var conferencia = ctx.Conferencia.Single(c => c.EstornoID == estorno.ID);
                 Assert.Equal((byte)ConferenciaTipo.EstornoContaPagar, conferencia.Tipo);
+            }
+        }
+
+        [Fact]
+        public void Finalizar_grava_a_conciliacao_na_transferencia_e_na_conta_do_pagamento_parcial()
+        {
+            var usuario = new Usuario { Id = null };
+            long transferenciaId, contaId;
+            var transacao = new ConciliacaoBancariaTransacao { Data = new DateTime(2026, 3, 10), Valor = 150m };
+            using (var ctx = new EntitiesContext())
+            {
+                var estabelecimento = PagamentoRepositoryTests.Matriz(ctx, "Loja Finalizar Conciliação", "Cliente", out var pessoa);
+                usuario.EmpresaID = estabelecimento.Empresa.ID;
+                var contaFinanceira = new ContaFinanceira { EmpresaID = usuario.EmpresaID, Nome = "Conta corrente", Ativo = true };
+                var transferencia = new TransferenciaConta
+                {
+                    EmpresaID = usuario.EmpresaID, EstabelecimentoOrigem = estabelecimento, EstabelecimentoDestino = estabelecimento,
+                    ContaFinanceiraOrigem = contaFinanceira, ContaFinanceiraDestino = contaFinanceira, Data = new DateTime(2026, 3, 10), Valor = 50m
+                };
+                var pagamento = new ContaPagamento { FormaPagamento = new FormaPagamento { EmpresaID = usuario.EmpresaID, Nome = "Boleto", Ativo = true },
+                    Data = new DateTime(2026, 3, 10), Valor = 100m, Total = 100m, Situacao = (byte)ContaPagamentoSituacao.Pago, Conta = new Conta
+                {
+                    EmpresaID = usuario.EmpresaID, EstabelecimentoID = estabelecimento.ID, PessoaID = pessoa.ID, Tipo = (byte)ContaTipo.ContaReceber, Valor = 100m, Total = 100m, TotalConta = 100m,
+                    Parcela = 1, Parcelas = 1, Emissao = new DateTime(2026, 3, 1), Vencimento = new DateTime(2026, 3, 10), Situacao = (byte)ContaSituacao.Pago
+                } };
+                ctx.TransferenciaConta.Add(transferencia);
+                ctx.ContaPagamento.Add(pagamento);
+                ctx.SaveChanges();
+                transferenciaId = transferencia.ID;
+                contaId = pagamento.ContaID;
+                transacao.ConciliacaoBancariaTransacaoReferencia.Add(new ConciliacaoBancariaTransacaoReferencia { TransferenciaContaID = transferencia.ID, Valor = 50m });
+                transacao.ConciliacaoBancariaTransacaoReferencia.Add(new ConciliacaoBancariaTransacaoReferencia { ContaPagamentoID = pagamento.ID, Valor = 100m });
+            }
+            var conciliacao = new ConciliacaoBancaria { Finalizar = true };
+            conciliacao.ConciliacaoBancariaTransacao.Add(transacao);
+
+            using (var ctx = new EntitiesContext())
+            {
+                var resultado = new ConciliacaoBancariaRepository(ctx).Finalizar(ref conciliacao, usuario);
+                Assert.True(resultado.Success, resultado.Message);
+                ctx.SaveChanges();
+            }
+
+            using (var ctx = new EntitiesContext())
+            {
+                var finalizado = (byte)ConciliacaoBancariaViewModel.TiposSituacao.Finalizado;
+                Assert.Equal(finalizado, ctx.TransferenciaConta.Find(transferenciaId).ConciliacaoBancaria);
+                Assert.Equal(finalizado, ctx.Conta.Find(contaId).ConciliacaoBancaria);
+            }
+        }
+
+        [Fact]
+        public void AuditoriaBancaria_acha_o_banco_pelo_codigo_e_liga_a_transacao_importada_de_uma_conta()
+        {
+            var usuario = new Usuario();
+            int transacaoId;
+            using (var ctx = new EntitiesContext())
+            {
+                var estabelecimento = PagamentoRepositoryTests.Matriz(ctx, "Loja Auditoria", "Cliente", out var pessoa);
+                usuario.EmpresaID = estabelecimento.Empresa.ID;
+                usuario.Estabelecimento = estabelecimento;
+                var banco = new Banco { Codigo = "341", Nome = "Itaú" };
+                var contaFinanceira = new ContaFinanceira { EmpresaID = usuario.EmpresaID, Nome = "Conta corrente", Banco = banco, ContaBancaria = true, Ativo = true };
+                var conta = new Conta
+                {
+                    EmpresaID = usuario.EmpresaID, EstabelecimentoID = estabelecimento.ID, PessoaID = pessoa.ID, Tipo = (byte)ContaTipo.ContaReceber, Valor = 80m, Total = 80m, TotalConta = 80m,
+                    Parcela = 1, Parcelas = 1, Emissao = new DateTime(2026, 3, 1), Vencimento = new DateTime(2026, 3, 12), Situacao = (byte)ContaSituacao.Pago
+                };
+                var transacao = new ConciliacaoBancariaTransacao { Identificador = "FIT-80", Data = new DateTime(2026, 3, 12), Valor = 80m, Descricao = "Depósito" };
+                transacao.ConciliacaoBancariaTransacaoReferencia.Add(new ConciliacaoBancariaTransacaoReferencia { Conta = conta, Valor = 80m });
+                var importada = new ConciliacaoBancaria
+                {
+                    EmpresaID = usuario.EmpresaID, EstabelecimentoID = estabelecimento.ID, ContaFinanceira = contaFinanceira, Banco = banco, UsuarioID = pessoa.ID,
+                    Inicio = new DateTime(2026, 3, 1), Fim = new DateTime(2026, 3, 31), Situacao = (byte)ConciliacaoBancariaViewModel.TiposSituacao.Importado
+                };
+                importada.ConciliacaoBancariaTransacao.Add(transacao);
+                ctx.ConciliacaoBancaria.Add(importada);
+                ctx.SaveChanges();
+                transacaoId = transacao.ID;
+            }
+            var extrato = new Extract { BankAccount = new BankAccount { Bank = new Bank { Code = 341 } }, InitialDate = new DateTime(2026, 3, 1), FinalDate = new DateTime(2026, 3, 31) };
+            extrato.Transactions.Add(new Transaction { Id = "FIT-80", Type = "CREDIT", Date = new DateTime(2026, 3, 12), TransactionValue = 80 });
+
+            using (var ctx = new EntitiesContext())
+            {
+                var auditoria = new ConciliacaoBancariaRepository(ctx).AuditoriaBancaria(extrato, usuario);
+
+                Assert.Equal("Itaú", auditoria.BancoNome);
+                Assert.Equal(transacaoId, auditoria.ConciliacaoBancariaTransacao.Single().AuditoriaConciliacaoBancariaTransacaoID);
             }
         }
     }
