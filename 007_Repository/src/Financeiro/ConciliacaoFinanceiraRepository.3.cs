@@ -349,10 +349,10 @@ namespace Repository.Financeiro
 
                         item.ContaPagamento.Conta.ContaPagamento.Add(pagamentoCancelar);
 
-                        // The linked payment record is looked up by receivable ID only, and the
-                        // first match is taken. When none exists, the throw rolls back the whole
-                        // reversal.
-                        PagamentoItem pagto = context.PagamentoItem.FirstOrDefault(x => x.ContaID == item.ContaPagamento.ContaID);
+                        // The linked payment record is looked up by receivable ID and by the
+                        // payment this item was settled in. When none exists, the throw rolls back
+                        // the whole reversal.
+                        PagamentoItem pagto = context.PagamentoItem.FirstOrDefault(x => x.ContaID == item.ContaPagamento.ContaID && x.PagamentoID == item.ContaPagamento.PagamentoID);
                         if (pagto == null)
                         {
                             throw new Exception("Pagamento não encontrado para ser estornado");

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using Enterprise.Tests.TillDatabase;
 using Enumerador.Financeiro;
 using Models;
@@ -135,6 +137,53 @@ namespace Enterprise.Tests.Repository.Financeiro
                 var conferencia = ctx.Conferencia.AsNoTracking().Single(c => c.ContaFinanceiraID == conciliacao.ContaFinanceiraID);
                 Assert.Equal((byte)ConferenciaTipo.ContaReceber, conferencia.Tipo);
                 Assert.Equal(ctx.ContaPagamento.AsNoTracking().Single(p => p.ID == receber.ID).PagamentoID.Value, conferencia.PagamentoID);
+            }
+        }
+
+        [Fact]
+        public void Estornar_de_uma_conta_ja_estornada_antes_estorna_o_pagamento_desta_conciliacao()
+        {
+            long conciliacaoId, pagamentoAtualId;
+            Usuario usuario;
+            using (var ctx = new EntitiesContext())
+            {
+                var estabelecimento = PagamentoRepositoryTests.Matriz(ctx, "Loja Estorno Cartões", "Rede", out var administradora);
+                var empresa = estabelecimento.Empresa;
+                var contaFinanceira = new ContaFinanceira { Nome = "Cartões", EmpresaID = empresa.ID, Ativo = true };
+                var formaPagamento = new FormaPagamento { EmpresaID = empresa.ID, Nome = "Cartão", Ativo = true };
+                var conta = new Conta
+                {
+                    EmpresaID = empresa.ID, EstabelecimentoID = estabelecimento.ID, PessoaID = administradora.ID, Tipo = (byte)ContaTipo.ContaReceber, Valor = 100m, Total = 100m, TotalConta = 100m,
+                    Parcela = 1, Parcelas = 1, Emissao = new DateTime(2026, 3, 10), Vencimento = new DateTime(2026, 4, 9), Situacao = (byte)ContaSituacao.Pago
+                };
+                // Paid by an earlier reconciliation that was reversed, then paid again by this one.
+                Func<byte, ContaPagamento> pagamento = situacao =>
+                {
+                    var geral = new Pagamento { EmpresaID = empresa.ID, EstabelecimentoID = estabelecimento.ID, Situacao = situacao, Total = 100m };
+                    geral.PagamentoItem.Add(new PagamentoItem { Conta = conta, Total = 100m, Recebido = 100m, Situacao = situacao });
+                    var item = new ContaPagamento { Conta = conta, Pagamento = geral, FormaPagamento = formaPagamento, ContaFinanceira = contaFinanceira, Data = new DateTime(2026, 4, 9), Valor = 100m, Total = 100m, Situacao = situacao };
+                    ctx.ContaPagamento.Add(item);
+                    ctx.SaveChanges();
+                    return item;
+                };
+                pagamento(4);
+                var atual = pagamento(1);
+                var conciliacao = new ConciliacaoFinanceira { EmpresaID = empresa.ID, EstabelecimentoID = estabelecimento.ID, Situacao = 1, ContaFinanceiraID = contaFinanceira.ID, Inicio = new DateTime(2026, 4, 1), Fim = new DateTime(2026, 4, 30) };
+                conciliacao.ConciliacaoFinanceiraItem.Add(new ConciliacaoFinanceiraItem { ContaPagamento = atual, Valor = 100m, ValorReceber = 100m });
+                ctx.ConciliacaoFinanceira.Add(conciliacao);
+                var grupo = PagamentoRepositoryTests.Grupo(ctx, empresa.ID, "/Financeiro/ConciliacaoFinanceira/Estornar");
+                ctx.SaveChanges();
+                usuario = new Usuario { Id = null, EmpresaID = empresa.ID, EstabelecimentoID = estabelecimento.ID, GrupoPermissaoID = grupo.Id };
+                conciliacaoId = conciliacao.ID;
+                pagamentoAtualId = atual.PagamentoID.Value;
+            }
+
+            using (var ctx = new EntitiesContext())
+            {
+                var resultado = new ConciliacaoFinanceiraRepository(ctx).Estornar(conciliacaoId, usuario);
+                Assert.True(resultado.Success, resultado.Message);
+
+                Assert.Equal((byte)4, ctx.PagamentoItem.AsNoTracking().Single(i => i.PagamentoID == pagamentoAtualId).Situacao);
             }
         }
     }
