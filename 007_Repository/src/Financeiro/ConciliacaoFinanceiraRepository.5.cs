@@ -119,13 +119,10 @@ namespace Repository.Financeiro
                                 item.Bandeira = linhaSplitada[4];
                                 item.Parcela = Convert.ToByte(1);
                                 item.Plano = Convert.ToByte(1);
-                                // Gross and fee values go through the currency formatter, but the
-                                // net value in column 8 is converted directly with the current
-                                // culture. A mismatch in decimal separators can therefore throw or
-                                // scale that value.
+                                // Gross, fee and net values go through the currency formatter.
                                 item.ValorBruto = Convert.ToDecimal(Moeda.FormatParaMoeda(linhaSplitada[7]));
                                 item.TaxaADM = Convert.ToDecimal(Moeda.FormatParaMoeda(linhaSplitada[9]));
-                                item.ValorLiquido = Convert.ToDecimal(linhaSplitada[8]);
+                                item.ValorLiquido = Convert.ToDecimal(Moeda.FormatParaMoeda(linhaSplitada[8]));
                                 item.ValorPago = item.ValorLiquido;
                                 item.Situacao = linhaSplitada[10];
                                 // Parsing as a double drops leading zeros and can switch a long
@@ -286,6 +283,7 @@ namespace Repository.Financeiro
                             if (!ajustes.Success)
                             {
                                 gRetorno.Message = ajustes.Message;
+                                gRetorno.Success = false;
                                 return gRetorno;
                             }
                             var d = StatixAjustes(ajustes.Result.lancamentos);

@@ -141,6 +141,31 @@ namespace Enterprise.Tests.Repository.Financeiro
         }
 
         [Fact]
+        public void ImportarArquivoPagSeguro_le_o_liquido_com_ponto_decimal_como_o_bruto_e_a_taxa()
+        {
+            var caminho = Path.GetTempFileName();
+            File.WriteAllLines(caminho, new[]
+            {
+                "cartao;c1;venda;natureza;bandeira;c5;autorizacao;bruto;liquido;taxa;situacao;nsu",
+                "****1234;x;10/03/2026;Crédito;Visa;x;A1;100.00;97.50;2.50;Paga;123",
+            });
+            var cultura = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("pt-BR");
+            try
+            {
+                var dados = new ConciliacaoFinanceiraRepository(new EntitiesContext("Data Source=sem-banco")).ImportarArquivoPagSeguro(caminho, "09/04/2026");
+
+                Assert.Equal(100m, dados.Single().ValorBruto);
+                Assert.Equal(97.50m, dados.Single().ValorLiquido);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = cultura;
+                File.Delete(caminho);
+            }
+        }
+
+        [Fact]
         public void Estornar_de_uma_conta_ja_estornada_antes_estorna_o_pagamento_desta_conciliacao()
         {
             long conciliacaoId, pagamentoAtualId;
