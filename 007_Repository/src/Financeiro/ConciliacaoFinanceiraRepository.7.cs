@@ -82,6 +82,7 @@ namespace Repository.Financeiro
                     int index = 1;
                     foreach (DateTime dia in dias)
                     {
+                        dados = new List<ConciliacaoFinanceiraArquivoViewModel>();
                         var response = concilService.GetPagamentos(senha, cnpj, dia, index, administradores);
 
                         if (response.Success)
@@ -93,6 +94,7 @@ namespace Repository.Financeiro
                             var response1 = concilService.GetAjustes(senha, cnpj, dia, 1, administradores);
                             if (!response1.Success)
                             {
+                                result.Success = false;
                                 result.Message = response1.Message;
                                 return result;
                             }
@@ -134,6 +136,7 @@ namespace Repository.Financeiro
                                 var response1 = concilService.GetAjustes(senha, cnpj, dia, 1, administradoresFiltro);
                                 if (!response1.Success)
                                 {
+                                    result.Success = false;
                                     result.Message = response1.Message;
                                     return result;
                                 }
@@ -353,7 +356,7 @@ namespace Repository.Financeiro
             string nsu2 = "00" + nsu;
             string nsu3 = "000" + nsu;
             string nsu4 = "0000" + nsu;
-            string value = valor.ToString("N").Replace(",", ".");
+            string value = valor.ToString("F2", System.Globalization.CultureInfo.InvariantCulture).Replace(",", ".");
             string data_1 = Convert.ToDateTime(emissao).ToString("yyyyMMdd");
             string data_2 = Convert.ToDateTime(vencimento).ToString("yyyyMMdd");
 
