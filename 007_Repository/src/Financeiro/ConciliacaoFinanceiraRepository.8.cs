@@ -46,8 +46,8 @@ namespace Repository.Financeiro
             };
 
             // Adjustments are kept as an absolute net. Credit 50 and debit 80 give 30, and credit
-            // 80 and debit 50 also give 30. Either way, the net is then subtracted from the liquid
-            // total.
+            // 80 and debit 50 also give 30. The liquid total then takes off the debits and adds
+            // the credits.
             if (ajustes != null)
             {
                 resultado.TotalArquivoAjustesDebito = ajustes.Sum(s => s.ValorDebito);
@@ -66,9 +66,9 @@ namespace Repository.Financeiro
             }
 
 
-            // With no adjustments, TotalArquivoAjustes keeps its default, so the liquid total is
-            // only the sum of ValorLiquido.
-            resultado.TotalArquivoLiquido = extratos.Sum(s => s.ValorLiquido) - resultado.TotalArquivoAjustes;
+            // With no adjustments, the debit and credit totals keep their defaults, so the liquid
+            // total is only the sum of ValorLiquido.
+            resultado.TotalArquivoLiquido = extratos.Sum(s => s.ValorLiquido) - resultado.TotalArquivoAjustesDebito + resultado.TotalArquivoAjustesCredito;
 
             resultado.TotalArquivoQtde = extratos.Count();
 
@@ -268,8 +268,8 @@ namespace Repository.Financeiro
 
                     // A slip that was paid with a surcharge, or with a different amount, has its
                     // account rewritten through CriarOuEditarConta with the gross value plus the
-                    // surcharge. The difference computed before the rewrite is still used for the
-                    // tolerance check just after.
+                    // surcharge. After the rewrite the account matches the line, so the difference
+                    // is cleared before the tolerance check just after.
                     if (conciliador == 4 || conciliador == 8)
                     {
                         diferenca = 0;
@@ -293,6 +293,8 @@ namespace Repository.Financeiro
                             };
 
                             CriarOuEditarConta(contaPagamento, usuario);
+
+                            diferenca = 0;
                         }
                     }
 
@@ -354,9 +356,9 @@ namespace Repository.Financeiro
                     }
                 }
 
-                // A line that claimed no account is always shown as not found, even if all its
-                // candidates were confirmed.
-                if (!achouContaParaSeguirEntente)
+                // A line that claimed no account and is not flagged to be dropped is shown as not
+                // found.
+                if (!achouContaParaSeguirEntente && !continuarSemProcesso)
                 {
                     extratoViewModel.Situacao = (byte)ConciliacaoFinanceiraContasItemViewModel.situacaoTipo.ContaNaoEncontrada;
 
@@ -364,8 +366,7 @@ namespace Repository.Financeiro
                 }
 
                 // A line is dropped only when its last value-matching candidate was confirmed and
-                // nothing was claimed, which the block above prevents. Every line is therefore
-                // added.
+                // nothing was claimed. Every other line is added.
                 if (continuarSemProcesso == false)
                 {
                     resultado.Contas.Add(extratoViewModel);

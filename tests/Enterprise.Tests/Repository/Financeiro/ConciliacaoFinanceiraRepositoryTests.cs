@@ -166,6 +166,25 @@ namespace Enterprise.Tests.Repository.Financeiro
         }
 
         [Fact]
+        public void ConciliarContas_soma_ao_liquido_do_arquivo_os_ajustes_a_credito_e_tira_os_a_debito()
+        {
+            var extratos = new List<ConciliacaoFinanceiraArquivoViewModel> { new ConciliacaoFinanceiraArquivoViewModel { ValorBruto = 102.5m, ValorLiquido = 100m } };
+            var ajustes = new List<ConciliacaoFinanceiroArquivoAjustesViewModel>
+            {
+                new ConciliacaoFinanceiroArquivoAjustesViewModel { ValorCredito = 80m },
+                new ConciliacaoFinanceiroArquivoAjustesViewModel { ValorDebito = 50m },
+            };
+
+            using (var ctx = new EntitiesContext())
+            {
+                // Conciliator 14 with no matching payment method in the company returns the file totals only.
+                var resultado = new ConciliacaoFinanceiraRepository(ctx).ConciliarContas(extratos, 0, "2026-03-01", "2026-03-31", 0, 14, 0, new Usuario { EmpresaID = 0 }, ajustes);
+
+                Assert.Equal(130m, resultado.TotalArquivoLiquido);
+            }
+        }
+
+        [Fact]
         public void Estornar_de_uma_conta_ja_estornada_antes_estorna_o_pagamento_desta_conciliacao()
         {
             long conciliacaoId, pagamentoAtualId;
