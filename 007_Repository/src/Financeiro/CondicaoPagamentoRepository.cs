@@ -208,7 +208,7 @@ namespace Repository.Financeiro
 
                         // Desconto e Encargo
                         condicaoPagamentoEntity.DescontoEncargoNome = condicaoPagamento.DescontoEncargoNome;
-                        if (condicaoPagamento.DescontoEncargoID != null)
+                        if (condicaoPagamento.DescontoEncargoID != null && condicaoPagamento.DescontoEncargoID != 0)
                         {
                             condicaoPagamentoEntity.DescontoEncargoID = condicaoPagamento.DescontoEncargoID;
                             condicaoPagamentoEntity.DescontoEncargoNome = condicaoPagamento.DescontoEncargoNome;
@@ -355,9 +355,9 @@ namespace Repository.Financeiro
                 objeto.Vencimento = data.AddDays(item.NumeroDias);
                 if (item.Tipo == (byte)ParcelaTipo.ValorFixo)
                 {
-                    // A fixed value is checked against the full total, not against what remains
-                    // after the earlier instalments.
-                    if (valorTotal < item.Parametro)
+                    // A fixed value is checked against what remains after the earlier
+                    // instalments.
+                    if (valorRestante < item.Parametro)
                     {
                         result.Message = "Valor colocado no parametro da parcelas da condição de pagamento é maior que o valor da parcela";
                         return result;

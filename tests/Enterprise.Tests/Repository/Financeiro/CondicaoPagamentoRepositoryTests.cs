@@ -56,5 +56,16 @@ namespace Enterprise.Tests.Repository.Financeiro
             Assert.False(r.Success);
             Assert.Empty(r.Result);
         }
+
+        [Fact]
+        public void GetParcelas_valores_fixos_que_somados_passam_do_total_param_com_mensagem()
+        {
+            var forma = Forma(7, (ParcelaTipo.ValorFixo, 600m, 0), (ParcelaTipo.ValorFixo, 600m, 30), (ParcelaTipo.Saldo, 0m, 60));
+
+            var r = Repositorio().GetParcelas(Data, 1000m, forma, 7);
+
+            Assert.False(r.Success);
+            Assert.Contains("maior que o valor da parcela", r.Message);
+        }
     }
 }
