@@ -68,7 +68,7 @@ namespace Repository.Financeiro
         }
         public List<Conferencia> ObterTodosPorContaFinanceiraPorPeriodo(int contaFinanceiraId, int empresaId, DateTime inicio, DateTime fim)
         {
-            return context.Conferencia.Where(x => x.EmpresaID == empresaId && x.ContaFinanceiraID == contaFinanceiraId && x.Data <= fim.Date).ToList();
+            return context.Conferencia.Where(x => x.EmpresaID == empresaId && x.ContaFinanceiraID == contaFinanceiraId && x.Data >= inicio.Date && x.Data <= fim.Date).ToList();
         }
         /// <summary>
         /// Same account and company filter, with payments, their items' people, reversals and the
@@ -81,7 +81,7 @@ namespace Repository.Financeiro
                 .Include(i => i.Estorno)
                 .Include(i => i.Usuario)
                 .Include(i => i.Usuario.Pessoa)
-                .Where(x => x.EmpresaID == empresaId && x.ContaFinanceiraID == contaFinanceiraId && x.Data >= inicio && x.Data <= fim && x.Hora <= fim.TimeOfDay).ToList();
+                .Where(x => x.EmpresaID == empresaId && x.ContaFinanceiraID == contaFinanceiraId && x.Data >= inicio && x.Data <= fim && (x.Data < fim.Date || x.Hora <= fim.TimeOfDay)).ToList();
         }
     }
 }
