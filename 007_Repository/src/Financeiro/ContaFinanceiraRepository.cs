@@ -224,7 +224,10 @@ namespace Repository.Financeiro
                                 }
                                 item.Carteira = "0";
                                 item.CedenteNome = "0";
-                                item.Token = Cryptography.Codificar(item.Token);
+                                if (item.ID == 0 || context.ContaFinanceiraAgenteCobrador.Where(x => x.ID == item.ID).Select(x => x.Token).FirstOrDefault() != item.Token)
+                                {
+                                    item.Token = Cryptography.Codificar(item.Token);
+                                }
                             }
                         }
                     }
