@@ -181,7 +181,7 @@ namespace Repository.Financeiro
 	                        MA.Ordem,
 	                        MAI.DREModeloAgrupadorAgrupadorGUID,
 	                        MAA.Nome AgrupadorAgrupador,
-                            MAI.Ordem ResumoTipo,
+                            MAI.Ordem OrdemItem,
 	                        MAI.Operacao,
 	                        MAA.ID,
 	                        MAI.ResumoTipo,
