@@ -49,8 +49,8 @@ namespace Repository.Financeiro
                     }
 
 
-                    // Only the first account sets the permission path, status code and reason, so
-                    // all selected accounts are treated as that account's type.
+                    // The first account sets the initial permission check; each account's own type
+                    // is checked again, with its status code and reason, when it is reversed.
                     var conta = contasDebsEstornando.FirstOrDefault();
                     if (conta == null || conta.EmpresaID != usuario.EmpresaID)
                     {
@@ -92,7 +92,7 @@ namespace Repository.Financeiro
                     // Convert.ToByte throws an OverflowException when more than 255 accounts are
                     // selected.
                     estorno.QtdeContas = Convert.ToByte(contasDebsEstornando.Count());
-                    estorno.Total = contasDebsEstornando.Sum(x => x.Total);
+                    estorno.Total = 0;
                     estorno.Motivo = model.Motivo;
                     estorno.UsuarioAutorizacaoID = usuario.Id;
                     context.Estorno.Add(estorno);
@@ -112,6 +112,13 @@ namespace Repository.Financeiro
                         // the whole reversal.
                         var contasPagamentoAEstornar = conta2.ContaPagamento.Where(x => x.Situacao == 1);
 
+                        var situacaoConta = conta2.Tipo == 1 ? (byte)4 : (byte)3;
+                        var descMotivoConta = conta2.Tipo == 1 ? "Estorno de Contas a Pagar" : "Estorno de Contas a Receber";
+                        if (!arep.Autorizar(usuario.GrupoPermissaoID, conta2.Tipo == 1 ? "/Financeiro/ContaPagar/Estornar" : "/Financeiro/ContaReceber/Estornar"))
+                        {
+                            throw new Exception("Você não tem autorização para estornar");
+                        }
+
                         if (contasPagamentoAEstornar == null || !contasPagamentoAEstornar.Any())
                         {
                             throw new Exception("Conta de Participante " + conta2.Pessoa.CodigoNome + " não tem nenhuma conta para estornar");
@@ -122,9 +129,9 @@ namespace Repository.Financeiro
                             contaPagamento.Situacao = (byte)4;
                             contaPagamento.EstornoID = estorno.ID;
 
-                            // Takes the first payment item of the account, not one tied to this
+                            // Takes the payment item of the account that belongs to this
                             // particular payment.
-                            var pagamentoItem = context.PagamentoItem.FirstOrDefault(x => x.ContaID == conta2.ID);
+                            var pagamentoItem = context.PagamentoItem.FirstOrDefault(x => x.ContaID == conta2.ID && x.PagamentoID == contaPagamento.PagamentoID);
                             if (pagamentoItem == null)
                             {
                                 throw new Exception("Pagamento não encontrado para ser estornado");
@@ -135,14 +142,13 @@ namespace Repository.Financeiro
                             
 
 
-                            var conferenciaSaida = conferenciaRepository.CarregarDados(contaPagamento.ContaFinanceiraID.Value, situacao, conta.Valor, estorno.ID, descMotivo, usuario, DateTime.Now);
+                            var conferenciaSaida = conferenciaRepository.CarregarDados(contaPagamento.ContaFinanceiraID.Value, situacaoConta, conta.Valor, estorno.ID, descMotivoConta, usuario, DateTime.Now);
                             context.Conferencia.Add(conferenciaSaida);
 
                         }
 
-                        // The total was already set from the account totals at creation, and this
-                        // adds the payment totals on top of it.
-                        estorno.Total += conta2.ContaPagamento.Sum(x => x.Total);
+                        // The total starts at zero and accumulates the payments reversed here.
+                        estorno.Total += conta2.ContaPagamento.Where(x => x.EstornoID == estorno.ID).Sum(x => x.Total);
 
                         context.Save();
                     }
