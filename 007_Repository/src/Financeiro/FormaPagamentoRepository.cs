@@ -386,8 +386,8 @@ namespace Repository.Financeiro
                     else if (formaPagamento.Tipo == (byte)FormaPagamentoTipo.Boleto) //Boleto
                     {
                         // A boleto linked to a financial account does not need an administrator.
-                        // In that branch PessoaID is not checked at all, and the administrator
-                        // looked up here is not used.
+                        // In that branch a given administrator and the account must belong to the
+                        // user's company.
                         if (formaPagamento.ContaFinanceiraID != null)
                         {
                             // Boleto methods tied to an account are never TEF.
@@ -397,6 +397,16 @@ namespace Repository.Financeiro
 
                             PessoaRepository pessoaRepository = new PessoaRepository(context);
                             var administradora = pessoaRepository.ObterPorId(formaPagamento.PessoaID);
+                            if (formaPagamento.PessoaID != null && (administradora == null || administradora.EmpresaID != usuario.EmpresaID))
+                            {
+                                result.Message = "Administradora não encontrada";
+                                return result;
+                            }
+                            if (contaFinanceira != null && contaFinanceira.EmpresaID != usuario.EmpresaID)
+                            {
+                                result.Message = "Conta Financeira não encontrada";
+                                return result;
+                            }
                             if (contaFinanceira != null)
                             {
                                 // The account name and the collecting agent's name are copied onto
@@ -569,7 +579,7 @@ namespace Repository.Financeiro
                         }
 
                         // Only one non-deleted cash method may exist per company when creating. On
-                        // edit the check below also counts deleted rows.
+                        // edit the check below applies the same rule.
                         if (formaPagamento.Tipo == (byte)FormaPagamentoTipo.Dinheiro)
                         {
                             var formaPagamentos = ObterTodosTipoDinheiro(usuario.EmpresaID);
@@ -660,9 +670,9 @@ namespace Repository.Financeiro
 
                         if (formaPagamento.Tipo == (byte)FormaPagamentoTipo.Dinheiro)
                         {
-                            // Excludes the method being edited. Status is not filtered here, so a
-                            // deleted cash method also blocks changing another method to cash.
-                            if (context.FormaPagamento.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.ID != formaPagamento.ID && f.Tipo == (byte)FormaPagamentoTipo.Dinheiro) != null)
+                            // Excludes the method being edited. Only non-deleted cash methods
+                            // block changing another method to cash.
+                            if (context.FormaPagamento.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.ID != formaPagamento.ID && f.Tipo == (byte)FormaPagamentoTipo.Dinheiro && f.Status == 0) != null)
                             {
                                 result.Message = "Já existe uma forma de pagamento do tipo Dinheiro";
                                 return result;
@@ -873,8 +883,8 @@ namespace Repository.Financeiro
                         }
 
                         entity.Dias = formaPagamento.Dias;
-                        // This copies the incoming Modelo again, after the TEF rule above.
-                        entity.Modelo = formaPagamento.Modelo;
+                        // For non-TEF methods this copies the incoming Modelo again.
+                        if (!entity.TEF) entity.Modelo = formaPagamento.Modelo;
                         entity.Operadora = formaPagamento.Operadora;
                         entity.Fintech = formaPagamento.Fintech;
 
