@@ -395,7 +395,7 @@ namespace Repository.Financeiro
                     bool autorizado = false;
                     if (itemPagamento.Conta.Tipo == 1)
                     {
-                        autorizado = autorizacaoRepository.Autorizar(usuario.GrupoPermissaoID, "/Financeiro/ContaReceber/Autorizar");
+                        autorizado = autorizacaoRepository.Autorizar(usuario.GrupoPermissaoID, "/Financeiro/ContaPagar/Autorizar");
                     }
                     else
                     {
@@ -501,7 +501,7 @@ namespace Repository.Financeiro
             var planoConta = (parametros.FirstOrDefault(x => x.Key == "pPlanoContaID").Value != "0") ? string.Format("AND C.PlanoContaID IN ({0})", SomenteNumeros(parametros.FirstOrDefault(x => x.Key == "pPlanoContaID").Value)) : "";
             var contaFinanceira = (parametros.FirstOrDefault(x => x.Key == "pContaFinanceiraID").Value != "0") ? string.Format("AND CP.ContaFinanceiraID IN ({0})", SomenteNumeros(parametros.FirstOrDefault(x => x.Key == "pContaFinanceiraID").Value)) : "";
             var formaPagamento = (parametros.FirstOrDefault(x => x.Key == "pFormaPagamentoID").Value != "0") ? string.Format("AND (cp.FormaPagamentoID IN ({0}) OR c.PrevisaoFormaPagamentoID IN ({0}))", SomenteNumeros(parametros.FirstOrDefault(x => x.Key == "pFormaPagamentoID").Value)) : "";
-            var movimentoNatureza = (parametros.FirstOrDefault(x => x.Key == "pMovimentoNatureza").Value == "10") ? string.Format("AND M.Natureza = {0}", SomenteNumeros(parametros.FirstOrDefault(x => x.Key == "pMovimentoNatureza").Value)) : (parametros.FirstOrDefault(x => x.Key == "pMovimentoNatureza").Value == "1") ? string.Format("AND ({0} = -1  OR C.MovimentoID IS NULL)", SomenteNumeros(parametros.FirstOrDefault(x => x.Key == "pMovimentoNatureza").Value)) : "";
+            var movimentoNatureza = (parametros.FirstOrDefault(x => x.Key == "pMovimentoNatureza").Value != "10") ? string.Format("AND M.Natureza = {0}", SomenteNumeros(parametros.FirstOrDefault(x => x.Key == "pMovimentoNatureza").Value)) : (parametros.FirstOrDefault(x => x.Key == "pMovimentoNatureza").Value == "1") ? string.Format("AND ({0} = -1  OR C.MovimentoID IS NULL)", SomenteNumeros(parametros.FirstOrDefault(x => x.Key == "pMovimentoNatureza").Value)) : "";
             var previsaoFormaPagamento = (parametros.FirstOrDefault(x => x.Key == "pPrevisaoFormaPagamentoID").Value != "0") ? string.Format("AND c.PrevisaoFormaPagamentoID IN ({0})", SomenteNumeros(parametros.FirstOrDefault(x => x.Key == "pPrevisaoFormaPagamentoID").Value)) : "";
             var orderBy = parametros.FirstOrDefault(x => x.Key == "pOrdenar").Value;
 
@@ -641,6 +641,8 @@ namespace Repository.Financeiro
 
         public IEnumerable<dynamic> DynamicListFromSql( string Sql)
         {
+            if (context.Database.Connection.State != ConnectionState.Open)
+                context.Database.Connection.Open();
             using (var cmd = context.Database.Connection.CreateCommand())
             {
                 cmd.CommandText = Sql;

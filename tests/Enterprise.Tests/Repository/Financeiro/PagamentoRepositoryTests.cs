@@ -90,5 +90,38 @@ namespace Enterprise.Tests.Repository.Financeiro
                 Assert.Null(conferencia.EstornoID);
             }
         }
+
+        [Fact]
+        public void Autorizar_o_pagamento_de_uma_conta_a_pagar_pede_o_direito_de_contas_a_pagar()
+        {
+            using (var ctx = new EntitiesContext())
+            {
+                var estabelecimento = Matriz(ctx, "Loja Autorizar Pagamento", "Fornecedor", out var pessoa);
+                var empresa = estabelecimento.Empresa;
+                var contaFinanceira = new ContaFinanceira { EmpresaID = empresa.ID, Nome = "Conta corrente", Ativo = true };
+                var formaPagamento = new FormaPagamento { EmpresaID = empresa.ID, Nome = "Boleto", Ativo = true };
+                var conta = new Conta
+                {
+                    EmpresaID = empresa.ID, EstabelecimentoID = estabelecimento.ID, PessoaID = pessoa.ID,
+                    Tipo = (byte)ContaTipo.ContaPagar, Valor = 100m, Total = 100m, TotalConta = 100m, Parcela = 1, Parcelas = 1,
+                    Emissao = new DateTime(2026, 3, 1), Vencimento = new DateTime(2026, 3, 10), Situacao = (byte)ContaSituacao.Aberto
+                };
+                var grupo = Grupo(ctx, empresa.ID, "/Financeiro/Pagamento/Novo", "/Financeiro/ContaPagar/Autorizar");
+                ctx.ContaFinanceira.Add(contaFinanceira);
+                ctx.FormaPagamento.Add(formaPagamento);
+                ctx.Conta.Add(conta);
+                ctx.SaveChanges();
+                var modelo = new PagamentoViewModel { PagamentoTipo = (byte)PagamentoTipo.Individual };
+                modelo.Itens.Add(new ContaPagamentoViewModel { ID = conta.ID });
+                modelo.Itens[0].Items.Add(new ContaPagamentoItemsViewModel { FormaPagamentoID = formaPagamento.ID, ContaFinanceiraID = contaFinanceira.ID, Pagamento = new DateTime(2026, 3, 10), Valor = 100m });
+                var usuario = new Usuario { Id = null, EmpresaID = empresa.ID, EstabelecimentoID = estabelecimento.ID, GrupoPermissaoID = grupo.Id };
+                var repositorio = new PagamentoRepository(ctx);
+                Assert.True(repositorio.Salvar(modelo, usuario).Success);
+
+                repositorio.Autorizar(ctx.Pagamento.Single(p => p.EmpresaID == empresa.ID).ID, usuario);
+
+                Assert.Equal((byte)ContaSituacao.Pago, ctx.Conta.AsNoTracking().Single(c => c.ID == conta.ID).Situacao);
+            }
+        }
     }
 }
