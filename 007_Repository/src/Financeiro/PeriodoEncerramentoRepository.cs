@@ -28,11 +28,11 @@ namespace Repository.Financeiro
             {
                 // With a branch, only that branch's periods are compared. Without one, every
                 // period of the company is compared, whatever its branch. A clash means the new
-                // start or end falls inside an existing range, bounds included.
+                // range overlaps an existing range, bounds included.
                 if (entity.EstabelecimentoID.HasValue)
-                    pe = context.PeriodoEncerramento.FirstOrDefault(x => x.EmpresaID == entity.EmpresaID && x.EstabelecimentoID == entity.EstabelecimentoID.Value && ((entity.Inicio >= x.Inicio && entity.Inicio <= x.Fim) || (entity.Fim >= x.Inicio && entity.Fim <= x.Fim)));
+                    pe = context.PeriodoEncerramento.FirstOrDefault(x => x.EmpresaID == entity.EmpresaID && x.EstabelecimentoID == entity.EstabelecimentoID.Value && (entity.Inicio <= x.Fim && entity.Fim >= x.Inicio));
                 else
-                    pe = context.PeriodoEncerramento.FirstOrDefault(x => x.EmpresaID == entity.EmpresaID && ((entity.Inicio >= x.Inicio && entity.Inicio <= x.Fim) || (entity.Fim >= x.Inicio && entity.Fim <= x.Fim)));
+                    pe = context.PeriodoEncerramento.FirstOrDefault(x => x.EmpresaID == entity.EmpresaID && (entity.Inicio <= x.Fim && entity.Fim >= x.Inicio));
 
                 if (pe != null && pe.ID != 0)
                     throw new Exception("Já existe cadastro para este mesmo período");
@@ -43,9 +43,9 @@ namespace Repository.Financeiro
                 // Same check as for a new record, but the record being edited is excluded so it
                 // does not clash with itself.
                 if (entity.EstabelecimentoID.HasValue)
-                    pe = context.PeriodoEncerramento.FirstOrDefault(x => x.EmpresaID == entity.EmpresaID && x.EstabelecimentoID == entity.EstabelecimentoID.Value && ((entity.Inicio >= x.Inicio && entity.Inicio <= x.Fim) || (entity.Fim >= x.Inicio && entity.Fim <= x.Fim)) && x.ID != entity.ID);
+                    pe = context.PeriodoEncerramento.FirstOrDefault(x => x.EmpresaID == entity.EmpresaID && x.EstabelecimentoID == entity.EstabelecimentoID.Value && (entity.Inicio <= x.Fim && entity.Fim >= x.Inicio) && x.ID != entity.ID);
                 else
-                    pe = context.PeriodoEncerramento.FirstOrDefault(x => x.EmpresaID == entity.EmpresaID && ((entity.Inicio >= x.Inicio && entity.Inicio <= x.Fim) || (entity.Fim >= x.Inicio && entity.Fim <= x.Fim)) && x.ID != entity.ID);
+                    pe = context.PeriodoEncerramento.FirstOrDefault(x => x.EmpresaID == entity.EmpresaID && (entity.Inicio <= x.Fim && entity.Fim >= x.Inicio) && x.ID != entity.ID);
 
                 if (pe != null && pe.ID != 0)
                     throw new Exception("Já existe cadastro para este mesmo período");
@@ -89,6 +89,7 @@ namespace Repository.Financeiro
                         pe.BloquearCartaoCredito = model.BloquearCartaoCredito;
                         pe.UsuarioID = usuario.Id;
 
+                        this.ValidarEntidade(pe);
                         context.SaveChanges(usuario);
                     }
                     // Reached only after the save succeeds. Any earlier throw leaves the
