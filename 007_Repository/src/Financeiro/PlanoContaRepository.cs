@@ -535,11 +535,12 @@ namespace Repository.Financeiro
             }
 
             var wEmpenho = "";
-            // This adds rows from PlanoContaResultado to the per-account union. It inserts the
-            // estabelecimentos list into IN () without checking it, so with no branch selected
-            // this produces "IN ()". Its dates have no time suffix, unlike the other date filters.
+            // This adds rows from PlanoContaResultado to the per-account union. With no branch
+            // selected, it applies no establishment filter. Its dates have no time suffix, unlike
+            // the other date filters.
             if (dreFiltro.MostrarPlanoContaResultado)
             {
+                var wEmpenhoEstabelecimento = string.IsNullOrEmpty(estabelecimentos) ? "" : $"AND Pr.EstabelecimentoID IN ({estabelecimentos})";
                 wEmpenho = $@"
 							        UNION ALL
 							        SELECT 
@@ -549,7 +550,7 @@ namespace Repository.Financeiro
 								        LEFT JOIN Financeiro.PlanoConta P ON pR.PlanoContaID = P.ID
 							        WHERE
 								        Pr.EmpresaID = {empresaId}
-								        AND Pr.EstabelecimentoID IN ({estabelecimentos})
+								        {wEmpenhoEstabelecimento}
 								        AND Pr.Emissao BETWEEN '{dreFiltro.GetInicioMMDDYYYY()}' AND '{dreFiltro.GetFimMMDDYYYY()}'--Data
 								        AND Pr.PlanoContaID = LA.ID
                         ";
