@@ -94,7 +94,7 @@ namespace Repository.Financeiro
                     if (regraRateio.Codigo == null && regraRateio.Codigo != null) 
                         throw new Exception("Campo código Obrigatório.");
 
-                    if (regraRateio.Nome == null && regraRateio.Nome != null) 
+                    if (regraRateio.Nome == null) 
                         throw new Exception("Campo nome Obrigatório.");
 
                     // The sum is only enforced for type 1; for establishments at 60 and 40 the
