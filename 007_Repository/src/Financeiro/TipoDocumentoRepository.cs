@@ -82,7 +82,7 @@ namespace Repository.Financeiro
                     }
                     else
                     {
-                        if (!autorizacaoRepository.Autorizar(usuario.GrupoPermissaoID, "/Financeiro/CentroResultado/Editar"))
+                        if (!autorizacaoRepository.Autorizar(usuario.GrupoPermissaoID, "/Financeiro/TipoDocumento/Editar"))
                             throw new Exception("Atenção: Você não tem autorização para esta ação");
 
                         TipoDocumento objeto = ObterPorId(tipoDocumento.ID);
@@ -93,6 +93,7 @@ namespace Repository.Financeiro
                             if (ExisteCodigo(tipoDocumento.Codigo, tipoDocumento.GUID, usuario.EmpresaID))
                                 throw new Exception("Já existe código cadastrado");
 
+                        objeto.Codigo = tipoDocumento.Codigo;
                         objeto.Nome = tipoDocumento.Nome;
 
                         context.SaveChanges(usuario);
