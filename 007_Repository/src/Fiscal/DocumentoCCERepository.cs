@@ -46,6 +46,10 @@ namespace Repository.Fiscal
                     {
                         if (!autorizacaoRepo.Autorizar(usuario.GrupoPermissaoID, "/Fiscal/DocumentoCCE/Novo")) { throw new Exception("Atenção: Você não tem autorização para esta ação"); }
 
+                        var documentoIdNovo = cce.DocumentoID;
+                        if (!context.Documento.Any(x => x.ID == documentoIdNovo && x.EmpresaID == usuario.EmpresaID))
+                            throw new Exception("Registro não encontrado");
+
                         cce.Sequencia = ObterProximaSequencia(cce.DocumentoID);
                         cce.Situacao = 1; //Pendente
 
