@@ -68,9 +68,8 @@ namespace Repository.Fiscal
                     }
 
                     // A new manifest gets the company's placeholder participant with code
-                    // "000000000", created on first use. When it is created here its ID is still 0
-                    // until the context saves, so PessoaID takes the value the entity has at this
-                    // point.
+                    // "000000000", created on first use. When it is created here the context is
+                    // saved at once so that PessoaID takes the generated key.
                     if (documento.ID == 0)
                     {
                         string pessoaCodigo = "000000000";
@@ -85,6 +84,7 @@ namespace Repository.Fiscal
                             pessoa.Nome = pessoaCodigo;
                             pessoa.Status = 1;
                             context.Pessoa.Add(pessoa);
+                            context.Save();
                         }
                         documento.PessoaID = pessoa.ID;
                     }
