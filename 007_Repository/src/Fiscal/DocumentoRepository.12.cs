@@ -454,7 +454,7 @@ namespace Repository.Fiscal
 
             // Only the date part of Inclusao is compared, so the time of day plays no part in the
             // range.
-            return context.Documento.Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId && x.Operacao != null && x.Operacao.Modelo == nfse && x.Inclusao.Date.CompareTo(dataInicio) >= 0 && x.Inclusao.Date.CompareTo(datafim) <= 0).ToList();
+            return context.Documento.Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId && x.Operacao != null && x.Operacao.Modelo == nfse && DbFunctions.TruncateTime(x.Inclusao) >= dataInicio && DbFunctions.TruncateTime(x.Inclusao) <= datafim).ToList();
         }
 
         public List<Models.Fiscal.Documento> GetNFSePeriodoPorPrestacao(DateTime inicio, DateTime fim, int empresaId, long estabelecimentoId)
@@ -466,7 +466,7 @@ namespace Repository.Fiscal
 
             // The service-provision date is taken from EntradaSaida and compared by its date part
             // only.
-            return context.Documento.Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId && x.Operacao != null && x.Operacao.Modelo == nfse && x.EntradaSaida.Date.CompareTo(dataInicio) >= 0 && x.EntradaSaida.Date.CompareTo(datafim) <= 0).ToList();
+            return context.Documento.Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId && x.Operacao != null && x.Operacao.Modelo == nfse && DbFunctions.TruncateTime(x.EntradaSaida) >= dataInicio && DbFunctions.TruncateTime(x.EntradaSaida) <= datafim).ToList();
         }
     }
 }
