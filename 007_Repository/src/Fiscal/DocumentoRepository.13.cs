@@ -110,6 +110,7 @@ namespace Repository.Fiscal
 						var documentoNFSE = new DocumentoNFS()
 						{
 							OptanteSimplesNacional = documento.OptanteSimplesNacional,
+							Exigibilidade = documento.Exigibilidade,
 							IncetivadorCultural = documento.IncetivadorCultural,
 							RegimeEspecialTributacao = documento.RegimeEspecialTributacao,
 							RPSTipo = documento.RPSTipo,
@@ -293,6 +294,7 @@ namespace Repository.Fiscal
 								itemNota.SubTotal = item.SubTotal;
 								itemNota.Frete = item.Frete;
 								itemNota.Seguro = item.Seguro;
+								itemNota.OutrasDespesasValor = item.OutrasDespesasValor;
 								itemNota.DescontoValor = item.DescontoValor;
 
 								itemNota.PrecoTotal = itemNota.Quantidade * itemNota.Preco;
@@ -361,6 +363,7 @@ namespace Repository.Fiscal
 						entity.TotalOutrasDespesas = documento.DocumentoItem.Sum(x => x.OutrasDespesasValor);
 						// This uses the same total formula as a new invoice, with the discount
 						// taken from the incoming document.
+						entity.TotalDesconto = documento.TotalDesconto;
 						entity.TotalNota = entity.TotalItens + ipiValor + entity.TotalFrete + entity.TotalOutrasDespesas + entity.TotalSeguro - documento.TotalDesconto;
 
 						if (entity.TotalNota <= 0)
