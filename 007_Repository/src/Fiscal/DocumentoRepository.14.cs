@@ -61,8 +61,9 @@ namespace Repository.Fiscal
                     throw new Exception(string.Format("Produto {0} está sem tabela de preço", produto.CodigoNome));
 
                 // The table price goes into PrecoTotal, not Preco, so the unit price later is
-                // derived from the total and the quantity.
-                documentoItem.PrecoTotal = itemPreco.Preco;
+                // derived from the total and the quantity. On the smart path the quantity is set
+                // below, so the total is the table price times that quantity.
+                documentoItem.PrecoTotal = tributacaoInteligente ? itemPreco.Preco * quantidade : itemPreco.Preco;
             }
             else
             {
