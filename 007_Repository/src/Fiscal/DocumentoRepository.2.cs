@@ -354,9 +354,9 @@ namespace Repository.Fiscal
                                 documento.Situacao = (byte)Enumerador.Fiscal.DocumentoDFESituacao.Pendente;
                             documento.TipoEmissao = (byte)Enumerador.Fiscal.TipoEmissao.EmissaoPropria;
                             Random random = new Random();
-                            // The numeric code is a random value from 99999999 to 999999998. The
-                            // upper bound of Next is exclusive, so the code has 8 or 9 digits.
-                            documento.CodigoNumericoNF = random.Next(99999999, 999999999).ToString();
+                            // The numeric code is a random value from 10000000 to 99999999. The
+                            // upper bound of Next is exclusive, so the code always has 8 digits.
+                            documento.CodigoNumericoNF = random.Next(10000000, 100000000).ToString();
 
                             TabelaAttribute attModelo55 = GenericEnum<OperacaoModelo>.GetTabelaAttributeByField(TabelaField.Codigo, "55");
                             // Model 55 requires the participant to have at least one address. The
