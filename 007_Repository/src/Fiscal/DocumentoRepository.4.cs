@@ -192,11 +192,11 @@ namespace Repository.Fiscal
                     movimento.InformacaoAdicionalInteresseContribuinteDescricao += "  Infor: " + movimento.Observacao;
                 }
 
-                // When the operation has a message not yet in the note, the message replaces the
-                // whole note.
+                // When the operation has a message not yet in the note, the message is appended
+                // to the note.
                 if (documento.Operacao != null && !string.IsNullOrEmpty(documento.Operacao.Mensagem) && !movimento.InformacaoAdicionalInteresseContribuinteDescricao.Contains(documento.Operacao.Mensagem))
                 {
-                    movimento.InformacaoAdicionalInteresseContribuinteDescricao = documento.Operacao.Mensagem;
+                    movimento.InformacaoAdicionalInteresseContribuinteDescricao += "  " + documento.Operacao.Mensagem;
                 }
 
                 if (movimento.PedidoID != null)
@@ -800,7 +800,7 @@ namespace Repository.Fiscal
                         var docId = documento.DocumentoItem.FirstOrDefault(w => w.DescontoValor > 0 && w.SubTotal > (w.DescontoValor + valorRestante));
                         if (docId != null)
                         {
-                            docId.DescontoValor -= valorRestante;
+                            docId.DescontoValor += valorRestante;
                             docId.PrecoTotal = docId.SubTotal - Math.Round(docId.DescontoValor, 2) + docId.Frete + docId.Seguro + docId.OutrasDespesasValor;
                         }
                     }
