@@ -421,8 +421,8 @@ namespace Repository.Fiscal
                     docItemIPI.CST = tributacao.IPICST;
                     docItemIPI.Aliquota = tributacao.IPIAliquota;
                     docItemIPI.Valor = tributacao.IPIValor ?? 0;
-                    // On a new line, IPI BaseCalculo is never set, so it keeps the entity's
-                    // default.
+                    // On a new line, IPI BaseCalculo is set as in the update branch.
+                    docItemIPI.BaseCalculo = tributacao.IPIBaseCalculo ?? 0;
                     docItemIPI.STModalidade = tributacao.IPIModalidadeDeterminacaoBaseCalculoST.HasValue ? tributacao.IPIModalidadeDeterminacaoBaseCalculoST.Value : (byte)0;
                     docItemIPI.TributoID = tributacao.IPITributoID;
 
