@@ -121,10 +121,16 @@ namespace Repository.Fiscal
 							throw new Exception("Forma de Pagamento não encontrado, por isso não pode gerar o documento fiscal");
 						}
 
-						DocumentoFormaPagamento documentoFormaPagamento = new DocumentoFormaPagamento();
-						documentoFormaPagamento.Inclusao = DateTime.Now;
-						documentoFormaPagamento.Edicao = DateTime.Now;
-						documentoFormaPagamento.GUID = item.GUID;
+						DocumentoFormaPagamento documentoFormaPagamento = documento.DocumentoFormaPagamento.FirstOrDefault(x => x.GUID == item.GUID);
+
+						if (documentoFormaPagamento == null)
+						{
+							documentoFormaPagamento = new DocumentoFormaPagamento();
+							documentoFormaPagamento.Inclusao = DateTime.Now;
+							documentoFormaPagamento.Edicao = DateTime.Now;
+							documentoFormaPagamento.GUID = item.GUID;
+						}
+
 						documentoFormaPagamento.FormaPagamentoID = formaPagamento.ID;
 						documentoFormaPagamento.FormaPagamentoTipo = formaPagamento.Tipo;
 						documentoFormaPagamento.FormaPagamentoOperacao = formaPagamento.OperacaoTipo == null ? (byte)0x0 : formaPagamento.OperacaoTipo.Value;
@@ -147,7 +153,7 @@ namespace Repository.Fiscal
 
 						foreach (var parcela in item.MovimentoFormaPagamentoParcela)
 						{
-							DocumentoFormaPagamentoParcela documentoFormaPagamentoParcela = new DocumentoFormaPagamentoParcela();
+							DocumentoFormaPagamentoParcela documentoFormaPagamentoParcela = documentoFormaPagamento.DocumentoFormaPagamentoParcela.FirstOrDefault(x => x.Parcela == parcela.Sequencia) ?? new DocumentoFormaPagamentoParcela();
 
 							if (documentoFormaPagamentoParcela != null)
 							{
@@ -169,7 +175,10 @@ namespace Repository.Fiscal
 							}
 						}
 
-						documento.DocumentoFormaPagamento.Add(documentoFormaPagamento);
+						if (!documento.DocumentoFormaPagamento.Contains(documentoFormaPagamento))
+						{
+							documento.DocumentoFormaPagamento.Add(documentoFormaPagamento);
+						}
 					}
 				}
 			}
