@@ -706,9 +706,9 @@ namespace Repository.Fiscal
                         // throws.
                         if (unidade == null)
                         {
-                            if (documentoItem.Item.ItemMedida.Any())
+                            if (item.ItemMedida.Any())
                             {
-                                Models.Movimentacao.ItemMedida medida = documentoItem.Item.ItemMedida.FirstOrDefault(x => x.Principal == true);
+                                Models.Movimentacao.ItemMedida medida = item.ItemMedida.FirstOrDefault(x => x.Principal == true);
                                 if (medida != null)
                                     unidade = medida.Medida;
                             }
