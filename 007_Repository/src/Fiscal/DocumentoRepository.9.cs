@@ -279,6 +279,7 @@ namespace Repository.Fiscal
                 {
                     var documentoAutorizado = context.Documento.FirstOrDefault(f => f.EmpresaID == documento.EmpresaID && 
                     f.EstabelecimentoID == documento.EstabelecimentoID && 
+                    f.ID != documento.ID &&
                     f.Modelo == documento.Modelo &&
                     f.Serie == retornoDFeViewModel.Serie && 
                     f.NF == retornoDFeViewModel.Numero && 

@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Data.Entity;
 using System.Linq;
 using Enterprise.Tests.TillDatabase;
 using Enumerador.Fiscal;
+using Library.Utils;
 using Models;
+using Models.Fiscal;
 using Models.Seguranca;
 using Repository.Fiscal;
 using Xunit;
@@ -35,6 +38,28 @@ namespace Enterprise.Tests.Repository.Fiscal
                 const string semCST = "Campo CSTB/CSOSN Obrigatório, Item: 1 - Produto";
                 Assert.Contains(semCST, validar(Regime.TributacaoNormal));
                 Assert.DoesNotContain(semCST, validar(Regime.SimplesNacional));
+            }
+        }
+
+        [Fact]
+        public void SalvarInformacoesXML_autoriza_e_depois_cancela_a_nota_com_a_sua_propria_serie_e_numero()
+        {
+            using (var ctx = new EntitiesContext())
+            {
+                var nota = SPEDFiscalRepositoryTests.NotaDeSaida();
+                nota.Estabelecimento.Municipio.UF.ID = 151;
+                nota.Situacao = (byte)Documento.SituacaoEnum.Pendente;
+                nota.Ambiente = 2;
+                ctx.Documento.Add(nota);
+                ctx.SaveChanges();
+                var repositorio = new DocumentoRepository(ctx);
+                var retorno = new RetornoDFeViewModel { Serie = "1", Numero = 10, Ambiente = 2, Chave = "35230312345678000195550010000000101000000107", XML = "<nfeProc/>" };
+
+                var autorizacao = repositorio.SalvarInformacoesXML(nota.ID, retorno, false);
+                Assert.True(autorizacao.Success, autorizacao.Message);
+                var cancelamento = repositorio.SalvarInformacoesXML(nota.ID, retorno, true);
+                Assert.True(cancelamento.Success, cancelamento.Message);
+                Assert.Equal((byte)Documento.SituacaoEnum.Cancelado, ctx.Documento.AsNoTracking().Single(x => x.ID == nota.ID).Situacao);
             }
         }
     }
