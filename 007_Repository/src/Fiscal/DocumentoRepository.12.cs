@@ -127,13 +127,13 @@ namespace Repository.Fiscal
         public List<Models.Fiscal.Documento> GetPeriodoPorEmissao(DateTime inicio, DateTime fim, int empresaId, long estabelecimentoId)
         {
 
-            // The dates are turned into day-only text and parsed back, which widens the range to
-            // whole days from the start of the first day to the end of the last.
-            DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
+            // The times are dropped, which widens the range to whole days from the start of the
+            // first day to the end of the last.
+            DateTime dataInicio = inicio.Date;
             // The end of day is 23:59:59.997 because SQL Server datetime stores time in steps of
             // 1/300 s. A value of .999 would round up to midnight of the next day and pull in its
             // documents. The same end bound is used by the other period queries.
-            DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            DateTime datafim = fim.Date.AddDays(1).AddMilliseconds(-3);
 
             return context.Documento.Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId && x.Emissao.CompareTo(dataInicio) >= 0 && x.Emissao.CompareTo(datafim) <= 0).ToList();
         }
@@ -141,8 +141,8 @@ namespace Repository.Fiscal
         public List<Models.Fiscal.Documento> GetPeriodoPorEmissao(DateTime inicio, DateTime fim, int empresaId)
         {
 
-            DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            DateTime dataInicio = inicio.Date;
+            DateTime datafim = fim.Date.AddDays(1).AddMilliseconds(-3);
 
             return context.Documento.Where(x => x.EmpresaID == empresaId && x.Emissao.CompareTo(dataInicio) >= 0 && x.Emissao.CompareTo(datafim) <= 0).ToList();
         }
@@ -290,8 +290,8 @@ namespace Repository.Fiscal
         public List<Models.Fiscal.Documento> GetPeriodoPorEntradaSaida(DateTime inicio, DateTime fim, int empresaId, long estabelecimentoId)
         {
 
-            DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            DateTime dataInicio = inicio.Date;
+            DateTime datafim = fim.Date.AddDays(1).AddMilliseconds(-3);
 
             return context.Documento.Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId && x.EntradaSaida.CompareTo(dataInicio) >= 0 && x.EntradaSaida.CompareTo(datafim) <= 0).ToList();
         }
@@ -299,8 +299,8 @@ namespace Repository.Fiscal
         public List<Models.Fiscal.Documento> GetPeriodoPorEntradaSaida(DateTime inicio, DateTime fim, int empresaId)
         {
 
-            DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            DateTime dataInicio = inicio.Date;
+            DateTime datafim = fim.Date.AddDays(1).AddMilliseconds(-3);
 
             return context.Documento.Where(x => x.EmpresaID == empresaId && x.EntradaSaida.CompareTo(dataInicio) >= 0 && x.EntradaSaida.CompareTo(datafim) <= 0).ToList();
         }
@@ -438,8 +438,8 @@ namespace Repository.Fiscal
             // operation are excluded.
             String nfse = "54";
 
-            DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            DateTime dataInicio = inicio.Date;
+            DateTime datafim = fim.Date.AddDays(1).AddMilliseconds(-3);
 
             return context.Documento.Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId && x.Operacao != null && x.Operacao.Modelo == nfse && x.Emissao.CompareTo(dataInicio) >= 0 && x.Emissao.CompareTo(datafim) <= 0).ToList();
         }
@@ -449,8 +449,8 @@ namespace Repository.Fiscal
         {
             String nfse = "54";
 
-            DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            DateTime dataInicio = inicio.Date;
+            DateTime datafim = fim.Date.AddDays(1).AddMilliseconds(-3);
 
             // Only the date part of Inclusao is compared, so the time of day plays no part in the
             // range.
@@ -461,8 +461,8 @@ namespace Repository.Fiscal
         {
             String nfse = "54";
 
-            DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            DateTime dataInicio = inicio.Date;
+            DateTime datafim = fim.Date.AddDays(1).AddMilliseconds(-3);
 
             // The service-provision date is taken from EntradaSaida and compared by its date part
             // only.

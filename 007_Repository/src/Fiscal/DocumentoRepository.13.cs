@@ -116,7 +116,7 @@ namespace Repository.Fiscal
 							RPSTipo = documento.RPSTipo,
 							OutrasInformacoes = documento.OutrasInformacoes,
 							Prestacao = Convert.ToDateTime(documento.Prestacao),
-							Competencia = Convert.ToDateTime("01/" + documento.Prestacao.Value.Month.ToString() + "/" + documento.Prestacao.Value.Year.ToString()),
+							Competencia = new DateTime(documento.Prestacao.Value.Year, documento.Prestacao.Value.Month, 1),
 							NaturezaOperacao = documento.NaturezaOperacaoNFSE
 						};
 
@@ -250,7 +250,7 @@ namespace Repository.Fiscal
 						documentoNFSE.RPSTipo = documento.RPSTipo;
 						documentoNFSE.OutrasInformacoes = documento.OutrasInformacoes;
 						documentoNFSE.Prestacao = Convert.ToDateTime(documento.Prestacao);
-						documentoNFSE.Competencia = Convert.ToDateTime("01/" + documento.Prestacao.Value.Month.ToString() + "/" + documento.Prestacao.Value.Year.ToString());
+						documentoNFSE.Competencia = new DateTime(documento.Prestacao.Value.Year, documento.Prestacao.Value.Month, 1);
 						documentoNFSE.NaturezaOperacao = documento.NaturezaOperacaoNFSE;
 
 						// The record is attached only when it is new, so an existing one is not
@@ -386,10 +386,10 @@ namespace Repository.Fiscal
 
 		public List<Documento> GetPeriodoPorEmissaoSPED(DateTime inicio, DateTime fim, int empresaId, long estabelecimentoId)
 		{
-			var emissaoInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
+			var emissaoInicio = inicio.Date;
 			// The range includes both whole days. The end stops at .997 because SQL Server
 			// datetime rounds milliseconds, and .999 would round up to the next midnight.
-			var emissaoFim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+			var emissaoFim = fim.Date.AddDays(1).AddMilliseconds(-3);
 
 			// The company and establishment must both match, so one establishment's documents
 			// never mix with another's.

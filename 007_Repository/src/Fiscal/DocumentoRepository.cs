@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.Linq;
 using System.Net.Sockets;
 using ViewModels;
@@ -38,34 +39,32 @@ namespace Repository.Fiscal
         public List<Documento> GetDFEPeriodoPorEmissao(DateTime inicio, DateTime fim, int empresaId, long estabelecimentoId)
         {
             // Strips the time and rebuilds the range as the whole first day through 23:59:59.997
-            // of the last day. The "dd/MM/yyyy" round trip through Convert.ToDateTime relies on
-            // the current culture reading day-first; with month-first parsing, 03/04 would come
-            // back as March 4 and days above 12 would throw.
-            var dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            var datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            // of the last day, without depending on the current culture.
+            var dataInicio = inicio.Date;
+            var datafim = fim.Date.AddDays(1).AddMilliseconds(-3);
 
             // Only TipoEmissao 0 documents are listed. The range is inclusive at both ends.
             return context.Documento.Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId && x.TipoEmissao == 0 && x.Emissao.CompareTo(dataInicio) >= 0 && x.Emissao.CompareTo(datafim) <= 0).ToList();
         }
         public List<Documento> GetDFEPeriodoPorEmissaoModelo(DateTime inicio, DateTime fim, int empresaId, long estabelecimentoId, string modelo)
         {
-            var dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            var datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            var dataInicio = inicio.Date;
+            var datafim = fim.Date.AddDays(1).AddMilliseconds(-3);
 
             return context.Documento.Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId && x.TipoEmissao == 0 && x.Emissao.CompareTo(dataInicio) >= 0 && x.Emissao.CompareTo(datafim) <= 0 && x.Modelo == modelo).ToList();
         }
 
         public List<Documento> GetDFEPeriodoPorEntradaSaida(DateTime inicio, DateTime fim, int empresaId, long estabelecimentoId)
         {
-            var dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            var datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            var dataInicio = inicio.Date;
+            var datafim = fim.Date.AddDays(1).AddMilliseconds(-3);
 
             return context.Documento.Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId && x.TipoEmissao == 0 && x.EntradaSaida.CompareTo(dataInicio) >= 0 && x.EntradaSaida.CompareTo(datafim) <= 0).ToList();
         }
         public List<Documento> GetDFEPeriodoPorEntradaSaidaModelo(DateTime inicio, DateTime fim, int empresaId, long estabelecimentoId, string modelo)
         {
-            var dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            var datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            var dataInicio = inicio.Date;
+            var datafim = fim.Date.AddDays(1).AddMilliseconds(-3);
 
             return context.Documento.Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId && x.TipoEmissao == 0 && x.EntradaSaida.CompareTo(dataInicio) >= 0 && x.EntradaSaida.CompareTo(datafim) <= 0 && x.Modelo == modelo).ToList();
         }
@@ -87,12 +86,12 @@ namespace Repository.Fiscal
 
         public List<Documento> GetDFEGerenciadorXMLPesquisa(DateTime inicio, DateTime fim, Usuario usuario, string chave)
         {
-            // The dates are formatted month-first and spliced into the SQL text as literals, so
-            // the string the server parses depends on its date format setting. The 23:59:59.997
+            // The dates are formatted in ISO 8601 and spliced into the SQL text as literals, so
+            // the server reads them the same whatever its date format setting. The 23:59:59.997
             // end is the last instant a SQL datetime can store before midnight, which makes
             // BETWEEN cover the whole final day.
-            var dataInicio = Convert.ToDateTime(inicio).ToString("MM/dd/yyyy 00:00:00.000");
-            var datafim = Convert.ToDateTime(fim).ToString("MM/dd/yyyy 23:59:59.997");
+            var dataInicio = Convert.ToDateTime(inicio).ToString("yyyy-MM-dd'T'00':'00':'00'.'000", CultureInfo.InvariantCulture);
+            var datafim = Convert.ToDateTime(fim).ToString("yyyy-MM-dd'T'23':'59':'59'.'997", CultureInfo.InvariantCulture);
             var parametros = new List<object>();
 
             var condicao = string.Format("D.MovimentoFiscal BETWEEN '{0}' AND '{1}' ", dataInicio, datafim);

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using Enterprise.Tests.TillDatabase;
 using Enumerador.Fiscal;
 using Library.Utils;
@@ -60,6 +62,35 @@ namespace Enterprise.Tests.Repository.Fiscal
                 var cancelamento = repositorio.SalvarInformacoesXML(nota.ID, retorno, true);
                 Assert.True(cancelamento.Success, cancelamento.Message);
                 Assert.Equal((byte)Documento.SituacaoEnum.Cancelado, ctx.Documento.AsNoTracking().Single(x => x.ID == nota.ID).Situacao);
+            }
+        }
+
+        [Fact]
+        public void Listagens_por_periodo_acham_a_nota_do_dia_31_numa_cultura_que_le_o_mes_primeiro()
+        {
+            var cultura = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+            try
+            {
+                using (var ctx = new EntitiesContext())
+                {
+                    var nota = SPEDFiscalRepositoryTests.NotaDeSaida();
+                    nota.Estabelecimento.Municipio.UF.ID = 152;
+                    nota.Emissao = new DateTime(2023, 3, 31, 15, 0, 0);
+                    ctx.Documento.Add(nota);
+                    ctx.SaveChanges();
+                    var repositorio = new DocumentoRepository(ctx);
+
+                    Assert.Equal(nota.ID, repositorio.GetDFEPeriodoPorEmissao(new DateTime(2023, 3, 1), new DateTime(2023, 3, 31), nota.EmpresaID, nota.EstabelecimentoID).Single().ID);
+
+                    nota.Operacao.Modelo = "54";
+                    ctx.SaveChanges();
+                    Assert.Equal(nota.ID, repositorio.GetNFSEePeriodoPorInclusao(nota.Inclusao, nota.Inclusao, nota.EmpresaID, nota.EstabelecimentoID).Single().ID);
+                }
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = cultura;
             }
         }
     }
