@@ -463,10 +463,9 @@ namespace Repository.Fiscal
                                 itemTributo.Valor = 0;
                             }
 
-                            // This also runs when the item already has an ST rate while the
-                            // formula has none. In that case the rate and MVA are copied from the
-                            // formula as they are, possibly zero.
-                            if (formulaTributo.FormulaTributo.STAliquota > 0 || itemTributo.STAliquota > 0)
+                            // This runs only when the formula has an ST rate. Otherwise the ST
+                            // base and value are cleared below.
+                            if (formulaTributo.FormulaTributo.STAliquota > 0)
                             {
                                 itemTributo.STModalidade = formulaTributo.FormulaTributo.STModalidade;
                                 itemTributo.STAliquota = formulaTributo.FormulaTributo.STAliquota;
