@@ -1471,7 +1471,7 @@ namespace Repository.Fiscal
                             ICMSSTBase = d.Sum(x => Math.Round(Convert.ToDecimal(x.STBaseCalculo), 2)),
                             ICMSSTValor = d.Sum(x => Math.Round(Convert.ToDecimal(x.ValorST), 2)),
                             ReducaoBaseCalculoValor = d.Sum(x => Math.Round(Convert.ToDecimal(x.ReducaoBase), 2)),
-                            IPIValor = analiticosIPI.Where(y => y.DocumentoItem.CFOP.Codigo == d.Key.Codigo).Sum(y => y.Valor),
+                            IPIValor = analiticosIPI.Where(y => d.Any(x => x.DocumentoItem == y.DocumentoItem)).Sum(y => y.Valor),
                             CodigoObservacao = ""
                         }))
                         {

@@ -140,5 +140,47 @@ namespace Enterprise.Tests.Repository.Fiscal
                 Directory.Delete(pasta, true);
             }
         }
+
+        [Fact]
+        public void Salvar_poe_o_IPI_de_cada_item_so_no_C190_do_grupo_de_ICMS_do_item()
+        {
+            var pasta = Path.Combine(Path.GetTempPath(), "sped-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(pasta);
+            try
+            {
+                using (var ctx = new EntitiesContext())
+                {
+                    var nota = NotaDeSaida();
+                    var empresa = nota.Empresa;
+                    var estabelecimento = nota.Estabelecimento;
+                    estabelecimento.Municipio.UF.ID = 153;
+                    estabelecimento.EstabelecimentoHistorico.Add(new EstabelecimentoHistorico { Inicio = new DateTime(2023, 1, 1), Regime = 2, ContribuinteIPI = true });
+                    var primeiro = nota.DocumentoItem.First();
+                    primeiro.DocumentoItemTributo.Add(new DocumentoItemTributo { Item = primeiro.Item, TributoTipo = 2, CST = "50", Aliquota = 10m, BaseCalculo = 100m, Valor = 10m });
+                    var contador = new Pessoa { Empresa = empresa, Nome = "Contador", Tipo = 1, Contador = true };
+                    ctx.Documento.Add(nota);
+                    ctx.Pessoa.Add(contador);
+                    ctx.SaveChanges();
+
+                    var usuario = new Usuario { Empresa = empresa, EmpresaID = empresa.ID, Estabelecimento = estabelecimento, EstabelecimentoID = estabelecimento.ID };
+                    var sped = new SPEDFiscal
+                    {
+                        EmpresaID = empresa.ID, EstabelecimentoID = estabelecimento.ID, Estabelecimento = estabelecimento, Saidas = true,
+                        PessoaID = contador.ID, ContadorID = contador.ID, Nome = "Março",
+                        Inicio = new DateTime(2023, 3, 1), Fim = new DateTime(2023, 3, 31), Caminho = pasta
+                    };
+
+                    new SPEDFiscalRepository(ctx).Salvar(sped, usuario);
+
+                    var c190 = File.ReadAllLines(Path.Combine(pasta, sped.Caminho)).Where(l => l.StartsWith("|C190|")).ToList();
+                    Assert.StartsWith("|C190|000|5102|18,00|160,00|", c190[0]);
+                    Assert.StartsWith("|C190|040|5102|0,00|80,00|", c190[1]);
+                }
+            }
+            finally
+            {
+                Directory.Delete(pasta, true);
+            }
+        }
     }
 }
