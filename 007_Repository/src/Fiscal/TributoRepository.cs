@@ -71,6 +71,8 @@ namespace Repository.Fiscal
                             throw new Exception("Atenção: Você não tem autorização para esta ação");
 
                         Tributo tributoBanco = ObterPorId(tributo.ID);
+                        if (tributoBanco == null || tributoBanco.EmpresaID != usuario.EmpresaID)
+                            throw new Exception("Atenção: Registro não encontrado");
                         tributoBanco.Nome = tributo.Nome;
                         tributoBanco.Tipo = tributo.Tipo;
                         tributoBanco.Competencia = tributo.Competencia;
