@@ -40,7 +40,7 @@ namespace Repository.Frota
         public int ObterProximoCodigo(int empresaId)
         {
             return Convert.ToInt32(ObterTodos().Any(x => x.EmpresaID == empresaId)
-                            ? (ObterTodos().Where(x => x.EmpresaID == empresaId).ToList().Max(x => Convert.ToInt32(x.Codigo))) : 0) + 1;
+                            ? (ObterTodos().Where(x => x.EmpresaID == empresaId).ToList().Max(x => { int n; return int.TryParse(x.Codigo, out n) ? n : 0; })) : 0) + 1;
         }
 
         public GenericSimpleResult Salvar(Models.Frota.Veiculo veiculo, Usuario usuario)
