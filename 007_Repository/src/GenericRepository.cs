@@ -370,12 +370,13 @@ namespace Repository
             // filtro builds the same selector as lambda; the ordering and the projection both use
             // Codigo.
             Expression<Func<T, string>> filtro = System.Linq.Expressions.Expression.Lambda<Func<T, string>>(System.Linq.Expressions.Expression.Property(parameter, info.Name), parameter);
+            Expression<Func<T, int>> tamanho = System.Linq.Expressions.Expression.Lambda<Func<T, int>>(System.Linq.Expressions.Expression.Property(System.Linq.Expressions.Expression.Property(parameter, info.Name), "Length"), parameter);
 
-            string ret = ObterTodos().OrderByDescending(filtro).Select(lambda).FirstOrDefault();
+            string ret = ObterTodos().OrderByDescending(tamanho).ThenByDescending(filtro).Select(lambda).FirstOrDefault();
 
-            // Codigo is read as a string, so this is the greatest value in string order, not
-            // numeric order: with codes "9" and "10" it picks "9" and returns 10, which already
-            // exists. An empty table gives null, Convert.ToInt64(null) is 0, and the result is 1.
+            // Codigo is read as a string, so codes are ordered by length and then by value: with
+            // codes "9" and "10" it picks "10" and returns 11.
+            // An empty table gives null, Convert.ToInt64(null) is 0, and the result is 1.
             // A non-numeric code throws FormatException.
             return (Convert.ToInt64(ret) + 1);
         }
@@ -391,9 +392,10 @@ namespace Repository
 
             var conditionLambdaExpression = GetConditionLambdaExpression(propEmpresaID, empresaID);
 
-            // Max over a string column also compares in string order, so "9" beats "10" here too.
+            // Codes are ordered by length and then by value, so "10" beats "9" here too.
             // With no rows for the company the result is null, and the method returns 1.
-            string ret = ObterTodos().Where(conditionLambdaExpression).Max(lambda);
+            Expression<Func<T, int>> tamanho = System.Linq.Expressions.Expression.Lambda<Func<T, int>>(System.Linq.Expressions.Expression.Property(System.Linq.Expressions.Expression.Property(parameter, info.Name), "Length"), parameter);
+            string ret = ObterTodos().Where(conditionLambdaExpression).OrderByDescending(tamanho).ThenByDescending(filtro).Select(lambda).FirstOrDefault();
 
             return (Convert.ToInt64(ret) + 1);
         }
@@ -411,9 +413,10 @@ namespace Repository
             var conditionLambdaExpression = GetConditionLambdaExpression(propEmpresaID, empresaID);
             var conditionTipoExpression = GetConditionLambdaExpression(propTipo, tipo);
 
-            // Same string-order rule as the other overloads: the top code among rows of this
+            // Same ordering rule as the other overloads: the top code among rows of this
             // company and Tipo, plus one. With no such rows it returns 1.
-            string ret = ObterTodos().Where(conditionLambdaExpression).Where(conditionTipoExpression).OrderByDescending(filtro).Select(lambda).FirstOrDefault();
+            Expression<Func<T, int>> tamanho = System.Linq.Expressions.Expression.Lambda<Func<T, int>>(System.Linq.Expressions.Expression.Property(System.Linq.Expressions.Expression.Property(parameter, info.Name), "Length"), parameter);
+            string ret = ObterTodos().Where(conditionLambdaExpression).Where(conditionTipoExpression).OrderByDescending(tamanho).ThenByDescending(filtro).Select(lambda).FirstOrDefault();
 
             return (Convert.ToInt64(ret) + 1);
         }
@@ -606,9 +609,9 @@ namespace Repository
                 }
 
                 // Still null here means either a start call for a new document, or a finishing
-                // call with nothing to release. In both cases a new row is inserted with its
-                // processing flag set, so a finishing call with no row left creates a lock.
-                if (docFila == null)
+                // call with nothing to release. Only a start call inserts a new row with its
+                // processing flag set; a finishing call with no row left changes nothing.
+                if (docFila == null && processando)
                 {
                     DocumentoFiscalFila newDocFila = new DocumentoFiscalFila();
                     newDocFila.EmpresaGUID = empresaguid;
@@ -637,7 +640,7 @@ namespace Repository
 
                     entGerenciador.DocumentoFiscalFila.Add(newDocFila);
                 }
-                else
+                else if (docFila != null)
                 {
                     docFila.Edicao = DateTime.Now;
                     if (modelo == 11)

@@ -3,6 +3,7 @@ using System.Linq;
 using Enumerador.Financeiro;
 using Enumerador.Movimentacao;
 using Models;
+using Models.dbo;
 using Models.Financeiro;
 using Models.Movimentacao;
 using Models.Seguranca;
@@ -70,6 +71,28 @@ namespace Enterprise.Tests.Repository.Movimentacao
             var falta = Assert.Throws<Exception>(() => repositorio.SalvarVenda(venda(2), usuario, true, true, false, false, false, null));
             Assert.Contains("Copo sem estoque", falta.Message);
             Assert.Equal(4m, componente.ItemEstoque.Single().Qtde);
+        }
+
+        [Fact]
+        public void SalvarVenda_sem_codigo_numera_apos_o_maior_codigo_da_empresa()
+        {
+            using (var context = new EntitiesContext())
+            {
+                var empresa = new Empresa { Nome = "Loja dos códigos" };
+                var loja = new Estabelecimento { Empresa = empresa, Nome = "Matriz" };
+                var cliente = new Pessoa { Empresa = empresa, Nome = "Cliente" };
+                context.Estabelecimento.Add(loja);
+                context.Pessoa.Add(cliente);
+                context.SaveChanges();
+                foreach (var codigo in new[] { "9", "10" })
+                    context.Movimento.Add(new Movimento { Codigo = codigo, EmpresaID = empresa.ID, EstabelecimentoID = loja.ID, PessoaID = cliente.ID, Emissao = Emissao });
+                context.SaveChanges();
+
+                var venda = new Movimento { EmpresaID = empresa.ID, EstabelecimentoID = loja.ID, PessoaID = cliente.ID, Emissao = Emissao };
+                new MovimentoRepository(context).SalvarVenda(venda, new Usuario { EmpresaID = empresa.ID, EstabelecimentoID = loja.ID }, false, false, false, false, false, null);
+
+                Assert.Equal("11", venda.Codigo);
+            }
         }
 
         [Fact]
