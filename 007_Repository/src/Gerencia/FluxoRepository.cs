@@ -539,8 +539,8 @@ namespace Repository.Gerencia
                     ri.EnviarWhatsapp(entity.ClienteResponsavelTelefone, cpf, usuario);
                 }
 
-                // lik is set only when a test fails. The post reads DesenvolvimentoPessoaID.Value,
-                // which throws if no developer was ever assigned.
+                // lik is set only when a test fails. The developer line is added only when a
+                // developer was assigned.
                 if(!String.IsNullOrEmpty(lik))
                 {                    
                     var urlIMG = "https://cdn-icons-png.flaticon.com/512/7141/7141724.png";
@@ -562,8 +562,11 @@ namespace Repository.Gerencia
                         dscrd.AppendLine("Responsável Cliente: " + entity.ClienteResponsavel);
                     }
 
-                    var pessoa = context.Pessoa.FirstOrDefault(f => f.ID == entity.DesenvolvimentoPessoaID.Value);
-                    dscrd.AppendLine("Desenvolvedor: " + pessoa.ApelidoOuNome);
+                    if (entity.DesenvolvimentoPessoaID != null)
+                    {
+                        var pessoa = context.Pessoa.FirstOrDefault(f => f.ID == entity.DesenvolvimentoPessoaID.Value);
+                        dscrd.AppendLine("Desenvolvedor: " + pessoa.ApelidoOuNome);
+                    }
                     dscrd.AppendLine("Erro: " + lik);
                     dscrd.AppendLine("--------------------------------------------------------------------------");
                     service.Enviar("https://discord.com/api/webhooks/FLUXO_ERRO_WEBHOOK_ID/FLUXO_ERRO_WEBHOOK_TOKEN", urlIMG, titulo, dscrd.ToString());
