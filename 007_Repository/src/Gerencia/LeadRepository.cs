@@ -213,9 +213,10 @@ namespace Repository.Gerencia
                             if (_entity != null)
                             {
                                 _entity.LeadID = model.ID;
-                                // Inclusao is reset to now on every save, even for comments that
-                                // already exist.
-                                _entity.Inclusao = DateTime.Now;
+                                // Inclusao is set only for new comments. Existing comments keep
+                                // their original date.
+                                if (item.ID == 0)
+                                    _entity.Inclusao = DateTime.Now;
                                 _entity.Edicao = DateTime.Now;
                                 _entity.Descricao = item.Descricao;
 
@@ -682,7 +683,8 @@ namespace Repository.Gerencia
                     if (_entity != null)
                     {
                         _entity.LeadID = model.ID;
-                        _entity.Inclusao = DateTime.Now;
+                        if (item.ID == 0)
+                            _entity.Inclusao = DateTime.Now;
                         _entity.Edicao = DateTime.Now;
                         _entity.Descricao = item.Descricao;
 
@@ -715,13 +717,13 @@ namespace Repository.Gerencia
                 }
                 #endregion
 
-                // Changes are saved only when the implementer changed. Without a history entry,
-                // the observation and new comments stay in the context unsaved.
+                // Changes are always saved. A history entry is added only when the implementer
+                // changed.
                 if (!string.IsNullOrEmpty(nomeHistorico))
                 {
                     CriaHistorico(entity, nomeHistorico, 3, usuario);
-                    context.SaveChanges(usuario);
                 }
+                context.SaveChanges(usuario);
 
                 #region ENVIAR MENSAGEM PARA O DEV QUE FOI SELECIONADO
                 if (!string.IsNullOrEmpty(ano))
