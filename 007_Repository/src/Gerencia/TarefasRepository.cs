@@ -16,12 +16,12 @@ namespace Repository.Gerencia
         public TarefasRepository(EntitiesContext context) : base(context) { }
 
         /// <summary>
-        /// Excludes Status 3 only; tasks archived by Arquivar get Status 5 and are still returned.
+        /// Excludes Status 3 and tasks archived by Arquivar (Status 5).
         /// </summary>
         public List<Models.Gerencia.Tarefas> GetDadosSemArquivado()
         {
             // Reads from the shared context, unlike the other lists, and has no catch.
-            var result = context.Tarefas.Where(w => w.Status != 3).OrderByDescending(o => o.ID).ToList();
+            var result = context.Tarefas.Where(w => w.Status != 3 && w.Status != 5).OrderByDescending(o => o.ID).ToList();
             return result;
         }
 
