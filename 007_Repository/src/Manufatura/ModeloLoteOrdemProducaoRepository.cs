@@ -197,9 +197,8 @@ namespace Repository.Manufatura
 
                 opMatPrima.ItemID = comp.ProdutoID;
                 opMatPrima.SetorID = item.SetorSaidaID;
-                // The composition quantity is copied as is and is not multiplied by the line
-                // quantity Qde.
-                opMatPrima.QdePlanejada = comp.Qtde;
+                // The composition quantity is multiplied by the line quantity Qde.
+                opMatPrima.QdePlanejada = comp.Qtde * item.Qde;
                 opMatPrima.Custo = comp.Item.CustoTotal;
                 var imPrincMat = comp.Item.ItemMedida.FirstOrDefault(f => f.Principal == true);
                 opMatPrima.MedidaID = imPrincMat.MedidaID;
