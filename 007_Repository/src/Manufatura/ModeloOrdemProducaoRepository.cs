@@ -87,6 +87,12 @@ namespace Repository.Manufatura
 
                         var entity = ObterPorId(model.ID);
 
+                        if (entity == null || entity.EmpresaID != usuario.EmpresaID)
+                        {
+                            result.Message = "Atenção: Você não tem autorização para esta ação";
+                            return result;
+                        }
+
                         entity.Ativo = model.Ativo;
                         entity.Nome = model.Nome;
                         entity.EstabelecimentoID = model.EstabelecimentoID;
