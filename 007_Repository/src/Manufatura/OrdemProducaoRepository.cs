@@ -843,10 +843,10 @@ namespace Repository.Manufatura
                                 context.OrdemProducaoHistorico.Add(ordemProducaoHistorico);
                             }
 
-                            // Product cost is overwritten by each adjusted material in turn, so
-                            // after the loop it holds only the last one's value. Example: (10 + 2
+                            // Product cost is recomputed as the sum over all materials of
+                            // (planned + added - reduced) * cost. Example row: (10 + 2
                             // - 1) * 3.00 = 33.00.
-                            ordemProducao.CustoTotalProduto = (ordemProducaoMateriaPrima.QdePlanejada + ordemProducaoMateriaPrima.QdeAdicionada - ordemProducaoMateriaPrima.QdeDiminuida) * ordemProducaoMateriaPrima.Custo;
+                            ordemProducao.CustoTotalProduto = ordemProducao.OrdemProducaoMateriaPrima.Sum(s => (s.QdePlanejada + s.QdeAdicionada - s.QdeDiminuida) * s.Custo);
                         }
                     }
                 }
@@ -866,8 +866,8 @@ namespace Repository.Manufatura
                             ordemProducaoHistorico.OrdemProducaoID = ordemProducao.ID;
                             context.OrdemProducaoHistorico.Add(ordemProducaoHistorico);
 
-                            // The same applies to resources: the last adjusted row sets the value.
-                            ordemProducao.CustoTotalRecurso = (ordemProducaoRecurso.Qde + ordemProducaoRecurso.QdeAdicionada) * ordemProducaoRecurso.Custo;
+                            // The same applies to resources: the value is the sum over all rows.
+                            ordemProducao.CustoTotalRecurso = ordemProducao.OrdemProducaoRecurso.Sum(s => (s.Qde + s.QdeAdicionada) * s.Custo);
                         }
                     }
                 }
@@ -2096,7 +2096,7 @@ namespace Repository.Manufatura
                             // With per-establishment costing, each component's cost is the last
                             // ItemCusto row of this establishment. If that component has no such
                             // row, LastOrDefault returns null and the dereference throws.
-                            if (painelControle.PainelControleMovimentacao.CustoPorEstabelecimento.GetValueOrDefault())
+                            if (painelControle.PainelControleMovimentacao != null && painelControle.PainelControleMovimentacao.CustoPorEstabelecimento.GetValueOrDefault())
                             {
                                 custoEsperado = Decimal.Round((item.ItemComposicao.Sum(s => repositoryItem.ObterPorIdDetachadoComIncludesComposicao(s.ProdutoID).ItemCusto.LastOrDefault(custo => custo.EstabelecimentoID == ordemProducao.EstabelecimentoID).CustoTotal) + custoRecurso) / rendimento, 2);
                             }
@@ -2229,6 +2229,7 @@ namespace Repository.Manufatura
                         }
 
                         decimal custoTotalRestante = 0;
+                        var perdaLancada = false;
 
                         foreach (var item in ordemProducao.OrdemProducaoMateriaPrima)
                         {
@@ -2306,11 +2307,11 @@ namespace Repository.Manufatura
                                     }
                                 }
 
-                                // This sits inside the material loop, so each qualifying material
-                                // adds another history line and another ledger entry for the same
-                                // custoPerda.
-                                if(custoPerda > 0)
+                                // This sits inside the material loop, but only the first qualifying
+                                // material adds the history line and ledger entry for custoPerda.
+                                if(custoPerda > 0 && !perdaLancada)
                                 {
+                                    perdaLancada = true;
                                     var historico = string.Format("Perda no beneficiamento de R$ {0}", custoPerda.ToString("N"));
                                     OrdemProducaoHistorico ordemProducaoHistorico = CriaHistorico(historico, usuario);
                                     ordemProducaoHistorico.OrdemProducaoID = ordemProducao.ID;
