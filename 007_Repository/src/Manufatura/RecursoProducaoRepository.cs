@@ -94,7 +94,7 @@ namespace Repository.Manufatura
                     AutorizacaoRepository autorizacaoRepository = new AutorizacaoRepository(this.context);
                     if (model.ID != 0)
                     {
-                        if (autorizacaoRepository.Autorizar(usuario.GrupoPermissaoID, "/Manufatura/Area/Editar", ""))
+                        if (autorizacaoRepository.Autorizar(usuario.GrupoPermissaoID, "/Manufatura/RecursoProducao/Editar", ""))
                         {
                             RecursoProducao recursoProducao = this.ObterPorId(model.ID);
                             // A record from another company is reported as not found, so it can't
@@ -119,7 +119,7 @@ namespace Repository.Manufatura
                             return instance;
                         }
                     }
-                    else if (autorizacaoRepository.Autorizar(usuario.GrupoPermissaoID, "/Manufatura/Area/Novo", ""))
+                    else if (autorizacaoRepository.Autorizar(usuario.GrupoPermissaoID, "/Manufatura/RecursoProducao/Novo", ""))
                     {
                         this.Novo(model, usuario);
                     }
