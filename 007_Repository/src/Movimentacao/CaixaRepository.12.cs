@@ -453,12 +453,11 @@ namespace Repository.Movimentacao
 
                 #region PosicaoCaixaCategoria
 
-                // Groups by Item, not by category, so two items in the same category produce two
-                // rows.
-                caixa.PosicaoCaixaCategoria = listaItens.GroupBy(g => g.Item, g => g)
+                // Groups by category, so items of the same category share one row.
+                caixa.PosicaoCaixaCategoria = listaItens.GroupBy(g => g.Item.Categoria, g => g)
                      .Select(x => new PosicaoCaixaCategoriaViewModel
                      {
-                         Categoria = x.Key.Categoria != null ? x.Key.Categoria.Nome : "Nenhum",
+                         Categoria = x.Key != null ? x.Key.Nome : "Nenhum",
                          Quantidade = x.Sum(t => t.Qde),
                          Total = x.Sum(t => t.ValorTotal)
                      }).ToList();
@@ -732,10 +731,10 @@ namespace Repository.Movimentacao
         {
             try
             {
-                // Selects movements emitted that day with situation Devolvido, grouped by emission
+                // Selects movements emitted that day with situation Finalizado, grouped by emission
                 // hour.
                 var temp = db.Movimento.Where(w => (DbFunctions.TruncateTime(w.Emissao) == (data))
-                                                    && ((byte)Movimento.Situacoes.Devolvido == w.Situacao)).Select(s => s).ToList();
+                                                    && ((byte)Movimento.Situacoes.Finalizado == w.Situacao)).Select(s => s).ToList();
 
                 List<PosicaoCaixaPedidosPorHoraViewModel> resultado = new List<PosicaoCaixaPedidosPorHoraViewModel>();
 
@@ -936,7 +935,7 @@ namespace Repository.Movimentacao
         {
             try
             {
-                List<MovimentoItem> temp = db.MovimentoItem.Include(i => i.Movimento).Where(w => w.Situacao == (byte)Movimento.Situacoes.Finalizado
+                List<MovimentoItem> temp = db.MovimentoItem.Include(i => i.Movimento).Where(w => w.Situacao == (byte)Movimento.Situacoes.Devolvido
                     && (DbFunctions.TruncateTime(w.Movimento.Emissao)) == (data)).Include(i => i.Item).Include(i => i.Item.Categoria).ToList();
 
                 List<PosicaoCaixaProdutoViewModel> resultado = new List<PosicaoCaixaProdutoViewModel>();
@@ -1009,7 +1008,7 @@ namespace Repository.Movimentacao
         {
             try
             {
-                List<MovimentoItem> temp = db.MovimentoItem.Include(i => i.Movimento).Where(w => w.Situacao == (byte)Movimento.Situacoes.Finalizado
+                List<MovimentoItem> temp = db.MovimentoItem.Include(i => i.Movimento).Where(w => w.Situacao == (byte)Movimento.Situacoes.EmAberto
                     && (DbFunctions.TruncateTime(w.Movimento.Emissao)) == (data)).Include(i => i.Item).Include(i => i.Item.Categoria).ToList();
 
                 List<PosicaoCaixaProdutoViewModel> resultado = new List<PosicaoCaixaProdutoViewModel>();
