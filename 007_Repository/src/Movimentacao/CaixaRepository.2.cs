@@ -52,6 +52,7 @@ namespace Repository.Movimentacao
                     // The ID is reassigned from the loaded entity only after the company check has
                     // passed.
                     model.FrenteCaixaID = frente.ID; //somente pra confirmar a empresa e estabelecimento
+                    model.FrenteCaixa = frente;
                 }
                 else
                     model.FrenteCaixaID = model.FrenteCaixa.ID;
@@ -218,6 +219,8 @@ namespace Repository.Movimentacao
                     && f.EstabelecimentoID == caixa.EstabelecimentoID
                     && f.PessoaID == caixa.PessoaID
                     && f.ID != caixa.ID
+                    && f.ContaFinanceiroDestinoID != null
+                    && f.Inicio < caixa.Inicio
                     );
                     if (caixaanterior == null)
                     {
@@ -351,6 +354,7 @@ namespace Repository.Movimentacao
                             // this session for that method. This replaces the conclusion computed
                             // above, but only when such payments exist.
                             caixavalor.ValorConclusao = pagamentos.Sum(s => s.Valor);
+                            caixavalor.ValorDiferenca = caixavalor.ValorInformado - caixavalor.ValorConclusao;
                         }
                     }
 
