@@ -25,7 +25,7 @@ namespace Repository.Movimentacao
                     throw new Exception("Valor não pode ser zero ou menor que zero");
                 }
                 var caixa = transferenciaConta.CaixaID.HasValue && transferenciaConta.CaixaID.Value != 0 ? ObterPorId(transferenciaConta.CaixaID.Value) : GetCaixaAbertoPorPessoa(usuario.PessoaID.Value, usuario.EmpresaID, caixaTipo);
-                if (caixa == null)
+                if (caixa == null || caixa.EmpresaID != usuario.EmpresaID)
                 {
                     throw new Exception("Caixa não encontrado");
                 }
@@ -142,6 +142,10 @@ namespace Repository.Movimentacao
             var caixaRepository = new CaixaRepository(context);
             var caixaHistoricoRepository = new CaixaHistoricoRepository(context);
             var caixa = caixaRepository.ObterPorIdComIncludes(p => p.ID == id);
+            if (caixa == null || caixa.EmpresaID != usuario.EmpresaID)
+            {
+                throw new Exception("Caixa não encontrado");
+            }
             var caixaValorRef = caixa.CaixaValor.FirstOrDefault(p => p.ID == caixaValor);
             if (caixaValorRef != null)
             {
@@ -180,15 +184,40 @@ namespace Repository.Movimentacao
                 {
                     throw new Exception("Sangria não encontrada");
                 }
+                if (transferenciaConta.Valor <= 0)
+                {
+                    throw new Exception("Valor não pode ser zero ou menor que zero");
+                }
                 var valorAntigo = transferenciaContaRef.Valor;
                 transferenciaContaRef.Valor = transferenciaConta.Valor;
+                var contaFinanceiraRepository = new ContaFinanceiraRepository(context);
                 if (TransferenciaTipo == "Sangria")
                 {
+                    var contaFinanceiraDestino = contaFinanceiraRepository.ObterPorId(transferenciaConta.ContaFinanceiraDestinoID);
+                    if (contaFinanceiraDestino == null || contaFinanceiraDestino.EmpresaID != usuario.EmpresaID)
+                    {
+                        throw new Exception("Conta Financeira não encontrado");
+                    }
+                    if (!contaFinanceiraDestino.Ativo && contaFinanceiraDestino.ID != transferenciaContaRef.ContaFinanceiraDestinoID)
+                    {
+                        throw new Exception("Conta Financeira não se encontra ativa");
+                    }
                     transferenciaContaRef.ContaFinanceiraDestinoID = transferenciaConta.ContaFinanceiraDestinoID;
+                    transferenciaContaRef.ContaFinanceiraDestinoNome = contaFinanceiraDestino.Nome;
                 }
                 else if (TransferenciaTipo == "Suprimento")
                 {
+                    var contaFinanceiraOrigem = contaFinanceiraRepository.ObterPorId(transferenciaConta.ContaFinanceiraOrigemID);
+                    if (contaFinanceiraOrigem == null || contaFinanceiraOrigem.EmpresaID != usuario.EmpresaID)
+                    {
+                        throw new Exception("Conta Financeira não encontrado");
+                    }
+                    if (!contaFinanceiraOrigem.Ativo && contaFinanceiraOrigem.ID != transferenciaContaRef.ContaFinanceiraOrigemID)
+                    {
+                        throw new Exception("Conta Financeira não se encontra ativa");
+                    }
                     transferenciaContaRef.ContaFinanceiraOrigemID = transferenciaConta.ContaFinanceiraOrigemID;
+                    transferenciaContaRef.ContaFinanceiraOrigemNome = contaFinanceiraOrigem.Nome;
                 }
                 var caixaRef = caixaRepository.ObterPorId(transferenciaContaRef.CaixaID);
                 if (caixaRef != null)
@@ -229,7 +258,7 @@ namespace Repository.Movimentacao
                 }
                 var caixaHistorico = new CaixaHistoricoRepository(context);
                 var caixa = transferenciaConta.CaixaID.HasValue && transferenciaConta.CaixaID.Value != 0 ? ObterPorId(transferenciaConta.CaixaID.Value) : GetCaixaAbertoPorPessoa(usuario.PessoaID.Value, usuario.EmpresaID, caixaTipo);
-                if (caixa == null)
+                if (caixa == null || caixa.EmpresaID != usuario.EmpresaID)
                 {
                     throw new Exception("Caixa não encontrado...");
                 }
