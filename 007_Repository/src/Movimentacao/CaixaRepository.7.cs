@@ -37,6 +37,12 @@ namespace Repository.Movimentacao
             }
 
             var wUsuario = this.context.Users.FirstOrDefault(f => f.PessoaID != null && f.PessoaID == wCaixa.PessoaID && f.EmpresaID == filtros.EmpresaId);
+            if (wUsuario == null)
+            {
+                wResult.Message = "Usuário não encontrado";
+
+                return wResult;
+            }
             // The session's establishment takes priority over the user's own. The item queries for
             // products and categories filter by this value. The change is made only on the loaded
             // user object and is not saved here.
