@@ -84,23 +84,21 @@ namespace Repository.Movimentacao
                 // A recalculated drawer reports its re-entered amount instead of the amount first
                 // entered.
                 if (item.CaixaRecalculado)
-                    detalheRelatorio.Valor = item.ValorReInformado;
+                    detalheRelatorio.Valor += item.ValorReInformado;
                 else
-                    detalheRelatorio.Valor = item.ValorInformado;
+                    detalheRelatorio.Valor += item.ValorInformado;
 
                 // The Dia field is still MinValue only on a new object, so this tells a new entry
                 // from one already in the list. It is added once. On later rows of the same day
-                // and method, the value is replaced, not added to.
+                // and method, the value is added to.
                 if (detalheRelatorio.Dia == DateTime.MinValue)
                 {
                     detalheRelatorio.Dia = item.Inicio;
                     pagamentoRelatorio.Dias.Add(detalheRelatorio);
                 }
 
-                // The day total adds every row, while the per-method entry keeps only the last row
-                // of that day. The two can therefore differ when a day has several drawer
-                // openings.
-                diaRelatorio.Valor += detalheRelatorio.Valor;
+                // The day total adds every row, as the per-method entry does for its method.
+                diaRelatorio.Valor += item.CaixaRecalculado ? item.ValorReInformado : item.ValorInformado;
                 if (diaRelatorio.Dia == DateTime.MinValue)
                 {
                     diaRelatorio.Dia = item.Inicio;
