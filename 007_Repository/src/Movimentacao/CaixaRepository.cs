@@ -77,18 +77,20 @@ namespace Repository.Movimentacao
 
         public List<Caixa> GetCaixasPorPeriodo(DateTime inicio, DateTime fim, int empresaId, IEnumerable<long> estabelecimentosId)
         {
-            // Only closed sessions are returned. fim.Date is midnight, so sessions concluded later
-            // on the final day are left out.
+            // Only closed sessions are returned, including those concluded at any time on the
+            // final day.
+            DateTime fimExclusivo = fim.Date.AddDays(1);
             return context.Caixa.Where(w => w.Conclusao != null &&
-            w.Inicio >= inicio.Date && w.Conclusao.Value <= fim.Date &&
+            w.Inicio >= inicio.Date && w.Conclusao.Value < fimExclusivo &&
             w.EmpresaID == empresaId && w.EstabelecimentoID != null && estabelecimentosId.Contains(w.EstabelecimentoID.Value)).OrderByDescending(x => x.Inicio).ToList();
         }
 
         public List<Caixa> GetCaixasPorPeriodoPendentes(DateTime inicio, DateTime fim, int empresaId, IEnumerable<long> estabelecimentosId)
         {
             // As GetCaixasPorPeriodo, further limited to sessions with Situacao 0.
+            DateTime fimExclusivo = fim.Date.AddDays(1);
             return context.Caixa.Where(w => w.Conclusao != null &&
-            w.Inicio >= inicio.Date && w.Conclusao.Value <= fim.Date && w.EmpresaID == empresaId && w.Situacao == 0 && w.EstabelecimentoID != null && estabelecimentosId.Contains(w.EstabelecimentoID.Value)).OrderByDescending(x => x.Inicio).ToList();
+            w.Inicio >= inicio.Date && w.Conclusao.Value < fimExclusivo && w.EmpresaID == empresaId && w.Situacao == 0 && w.EstabelecimentoID != null && estabelecimentosId.Contains(w.EstabelecimentoID.Value)).OrderByDescending(x => x.Inicio).ToList();
         }
 
         public List<Caixa> GetTodosCaixasPorPeriodoInicio(DateTime inicio, DateTime fim, int empresaId)
@@ -144,8 +146,8 @@ namespace Repository.Movimentacao
 
         public List<Caixa> GetCaixasSemSincronizarTotalmente(int empresaId)
         {
-            // The filter uses only SincronizacaoFecharStatus; empresaId is not applied.
-            return context.Caixa.Where(x => x.SincronizacaoFecharStatus == 0).ToList();
+            // The filter uses SincronizacaoFecharStatus and empresaId.
+            return context.Caixa.Where(x => x.SincronizacaoFecharStatus == 0 && x.EmpresaID == empresaId).ToList();
         }
 
         /// <summary>
@@ -338,6 +340,7 @@ namespace Repository.Movimentacao
                     }
 
                     model.FrenteCaixaID = frenteCaixa.ID;
+                    model.FrenteCaixa = frenteCaixa;
 
                     if (!VerificaCaixaAberto(usuario, frenteCaixa.Tipo))
                     {
