@@ -42,6 +42,10 @@ namespace Repository.Movimentacao
                     }
 
                     var entity = ObterPorId(model.ID);
+                    if (entity.EmpresaID != usuario.EmpresaID)
+                    {
+                        throw new Exception("Atenção: Você não tem autorização para esta ação");
+                    }
                     entity.FormaPagamentoID = model.FormaPagamentoID;
                     context.SaveChanges(usuario);
                 }
