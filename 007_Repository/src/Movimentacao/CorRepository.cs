@@ -21,12 +21,11 @@ namespace Repository.Movimentacao
         public int ObterProximoCodigo(int empresaId)
         {
             // Unlike categories, all colours of the company count, because Cor has no Status
-            // filter here. Every colour is loaded and then filtered in memory. A non-numeric code
-            // makes Convert.ToInt32 throw, and here that error is not caught with a clearer
-            // message.
+            // filter here. Every colour is loaded and then filtered in memory. Non-numeric codes
+            // are ignored when looking for the highest code.
             var codigoList = ObterTodos().Where(x => x.EmpresaID.Equals(empresaId)).ToList();
 
-            var resultado = codigoList.Any() ? codigoList.Max(x => Convert.ToInt32(x.Codigo)) : 0;
+            var resultado = codigoList.Select(x => { int n; return int.TryParse(x.Codigo, out n) ? (int?)n : null; }).Max() ?? 0;
 
             return resultado + 1;
         }
