@@ -273,7 +273,7 @@ namespace Repository.Movimentacao
                     {
                         var usados = context.Movimento.AsNoTracking().Count(c => c.EmpresaID == usuario.EmpresaID && c.Cupom == parametros.Cupom);
 
-                        if (usados > cupom.TemQuantidadeMaximaUsadoParaValidadeQuantidade)
+                        if (usados >= cupom.TemQuantidadeMaximaUsadoParaValidadeQuantidade)
                         {
                             response.Message = "Quantidade de cupom já ultrapassou o limite";
                             return response;
