@@ -168,7 +168,7 @@ namespace Repository.Movimentacao
                                             }
                                             paramEstoque.QtdeNovo = parametros.QtdeNovo * item.Qtde;
 
-                                            var itemComposicao = item.Item ?? context.Item.AsNoTracking().FirstOrDefault(f => f.ID == item.ItemID);
+                                            var itemComposicao = item.Item ?? context.Item.FirstOrDefault(f => f.ID == item.ItemID);
                                             var r = AtualizaEstoqueProduto(paramEstoque, itemComposicao);
                                             if (!r.Success)
                                             {
@@ -266,8 +266,8 @@ namespace Repository.Movimentacao
                             {
                                 // A negative delta means the quantity went down, so the difference
                                 // is added back to the balance. For example, old 10 and new 7 add
-                                // 3. A positive delta is taken off the balance whatever the
-                                // nature.
+                                // 3. A positive delta is added for an entry and taken off the
+                                // balance otherwise.
                                 if (qtde < 0)
                                 {
                                     if (parametros.QtdeVelho > parametros.QtdeNovo)
@@ -285,8 +285,16 @@ namespace Repository.Movimentacao
                                 {
                                     if (parametros.QtdeVelho != parametros.QtdeNovo)
                                     {
-                                        itemEstoque.Qtde -= qtde;
-                                        itemEstoque.Qtde1 -= qtde;
+                                        if (parametros.Natureza == PEstoqueNatureza.Entrada)
+                                        {
+                                            itemEstoque.Qtde += qtde;
+                                            itemEstoque.Qtde1 += qtde;
+                                        }
+                                        else
+                                        {
+                                            itemEstoque.Qtde -= qtde;
+                                            itemEstoque.Qtde1 -= qtde;
+                                        }
                                     }
                                 }
 
@@ -1109,7 +1117,7 @@ namespace Repository.Movimentacao
 	                                    Movimentacao.Movimento M
 	                                    INNER JOIN Movimentacao.MovimentoItem MI ON M.ID = MI.MovimentoID
 	                                    INNER JOIN Movimentacao.Item I ON I.ID = MI.ItemID
-	                                    LEFT JOIN Estoque.fn_ConsultaEstoque({0}, {1}, GETDATE(), {2}, 0) Et ON ET.ItemID = MI.ItemID
+	                                    LEFT JOIN (SELECT ItemID, MAX(Quantidade) Quantidade FROM Estoque.fn_ConsultaEstoque({0}, {1}, GETDATE(), {2}, 0) GROUP BY ItemID) Et ON ET.ItemID = MI.ItemID
 	                                    LEFT JOIN Movimentacao.ItemEstoque IE ON I.ID = IE.ItemID AND IE.EstabelecimentoID = {1} AND IE.SetorID = {2}
                                     WHERE	                                    
 	                                    M.EmpresaID = {0}   
