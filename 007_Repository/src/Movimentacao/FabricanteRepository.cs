@@ -23,12 +23,12 @@ namespace Repository.Movimentacao
         {
             // Codes are stored as strings but read as integers here: a company whose codes are "3"
             // and "12" gets 13, and a company with none gets 1. Any code that is not a whole
-            // number makes Convert.ToInt32 throw.
+            // number is counted as 0.
             return Convert.ToInt32(ObterTodos()
                 .Any(x => x.EmpresaID == empresaId) ? ObterTodos()
                 .Where(x => x.EmpresaID == empresaId)
                 .ToList()
-                .Max(x => Convert.ToInt32(x.Codigo)) + 1 : 1);
+                .Max(x => { int n; return int.TryParse(x.Codigo, out n) ? n : 0; }) + 1 : 1);
         }
 
         public Fabricante ObterPorCodigo(int empresaId, string codigo)
