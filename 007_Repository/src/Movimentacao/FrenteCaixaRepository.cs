@@ -104,6 +104,8 @@ namespace Repository.Movimentacao
                     // Validation runs before any write. Each failure throws, and the catch below
                     // rethrows it with the inner message flattened.
                     if (frenteCaixa.EstabelecimentoID == null || frenteCaixa.EstabelecimentoID == 0) { throw new Exception("Campo Estabelecimento Obrigatório"); }
+                    var estabelecimentoId = frenteCaixa.EstabelecimentoID.Value;
+                    if (!context.Estabelecimento.Any(e => e.ID == estabelecimentoId && e.EmpresaID == usuario.EmpresaID)) { throw new Exception("Estabelecimento não encontrado"); }
                     if (!frenteCaixa.FrenteCaixaUsuario.Any()) { throw new Exception("É obrigatório no mínimo um usuário com autorização"); }
                     // A cash account may be linked to only one terminal per company. The
                     // terminal's own ID is excluded so that an edit does not collide with itself.
