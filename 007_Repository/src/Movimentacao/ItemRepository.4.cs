@@ -72,7 +72,7 @@ namespace Repository.Movimentacao
 	                        LEFT JOIN Movimentacao.ItemMedida IM ON IM.ItemID = I.ID  AND IM.Principal = 1
 	                        --LEFT JOIN Movimentacao.ItemSetorSaida ISS ON ISS.ItemID = I.ID  
                             --LEFT JOIN Estoque.Setor ES ON ISS.SetorID = ES.ID
-                            LEFT JOIN Movimentacao.Categoria ISB ON ISB.ID = I.CategoriaID
+                            LEFT JOIN Movimentacao.SubCategoria ISB ON ISB.ID = I.SubCategoriaID
                             LEFT JOIN Movimentacao.Marca IMa ON IMa.ID = I.MarcaID
                             LEFT JOIN Movimentacao.Fabricante IFa ON IFa.ID = I.FabricanteID
                             LEFT JOIN Movimentacao.Secao ISe ON ISe.ID = I.SecaoID
