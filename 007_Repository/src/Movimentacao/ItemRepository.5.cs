@@ -69,6 +69,7 @@ namespace Repository.Movimentacao
                             throw new Exception("Já existe código cadastrado");
                         }
 
+                        itemBanco.Codigo = item.Codigo;
                         itemBanco.ProdutoTipo = item.ProdutoTipo;
                         itemBanco.Ativo = item.Ativo;
                         itemBanco.Nome = item.Nome;
