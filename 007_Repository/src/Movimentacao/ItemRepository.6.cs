@@ -1196,7 +1196,10 @@ namespace Repository.Movimentacao
                                 else
                                 {
                                     var medida = medidaRepository.ObterPorId(entityItemGTIN.MedidaID);
-                                    entityItemGTIN.MedidaNome = medida.Nome;
+                                    if (medida != null)
+                                    {
+                                        entityItemGTIN.MedidaNome = medida.Nome;
+                                    }
                                 }
                                 registroLog.Append(auditoriaRepository.ComparaPropriedadesCriarCampoJson(entityItemGTIN, itemItemGTIN));
                             }
@@ -1231,7 +1234,10 @@ namespace Repository.Movimentacao
                                 else
                                 {
                                     var medida = medidaRepository.ObterPorId(entityItemFornecedor.MedidaID);
-                                    entityItemFornecedor.MedidaNome = medida.Nome;
+                                    if (medida != null)
+                                    {
+                                        entityItemFornecedor.MedidaNome = medida.Nome;
+                                    }
                                 }
                                 registroLog.Append(auditoriaRepository.ComparaPropriedadesCriarCampoJson(entityItemFornecedor, itemItemFornecedor));
                             }
@@ -1267,7 +1273,10 @@ namespace Repository.Movimentacao
                                 else
                                 {
                                     var medida = medidaRepository.ObterPorId(entityItemFornecedor.MedidaID);
-                                    entityItemFornecedor.MedidaNome = medida.Nome;
+                                    if (medida != null)
+                                    {
+                                        entityItemFornecedor.MedidaNome = medida.Nome;
+                                    }
                                 }
                                 registroLog.Append(auditoriaRepository.ComparaPropriedadesCriarCampoJson(entityItemFornecedor, itemItemFornecedor));
                             }
@@ -2119,7 +2128,7 @@ namespace Repository.Movimentacao
                                     temp.ReducaoBase = itemTributo.ReducaoBase;
 
                                     temp.STAliquota = itemTributo.STAliquota;
-                                    temp.STMVA = itemTributo.STAliquota;
+                                    temp.STMVA = itemTributo.STMVA;
                                     temp.STModalidade = itemTributo.STModalidade;
                                     temp.STReducaoBase = itemTributo.STReducaoBase;
 
@@ -2168,9 +2177,9 @@ namespace Repository.Movimentacao
                                     {
                                         temp.Origem = null;
 
-                                        for (int i = itemTributo.ItemTributoCFOP.Count - 1; i >= 0; i--)
+                                        for (int i = temp.ItemTributoCFOP.Count - 1; i >= 0; i--)
                                         {
-                                            context.ItemTributoCFOP.Remove(itemTributo.ItemTributoCFOP.ElementAt(i));
+                                            context.ItemTributoCFOP.Remove(temp.ItemTributoCFOP.ElementAt(i));
                                         }
 
                                     }
@@ -2429,11 +2438,11 @@ namespace Repository.Movimentacao
                                         // The flag to hide the value from the final customer only
                                         // holds when montagem items are printed separately.
                                         temp.NaoMostrarValorClienteFinal = item.ImprimirProdutoMontagemSeparado && itemComplemento.NaoMostrarValorClienteFinal;
-                                        // A required complement gets at least 1 when the stored
+                                        // A required complement gets at least 1 when the given
                                         // minimum is 0. When the complement is split into parts,
                                         // both bounds come from QtdePartes, and the minimum is 0
                                         // if the complement is optional.
-                                        if (itemComplemento.Obrigatorio && temp.QtdeMinima == 0)
+                                        if (itemComplemento.Obrigatorio && itemComplemento.QtdeMinima == 0)
                                         {
                                             temp.QtdeMinima = 1;
                                         }
