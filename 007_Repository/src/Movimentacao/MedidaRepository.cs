@@ -27,9 +27,9 @@ namespace Repository.Movimentacao
         public int ObterProximoCodigo(int empresaId)
         {
             // Codigo is a string, so the maximum is taken in memory after ToList; any stored code
-            // that is not numeric makes Convert.ToInt32 throw. With codes "1", "2" and "7" the
+            // that is not numeric counts as 0. With codes "1", "2" and "7" the
             // next code is 8; a company with no records gets 1.
-            int retorno = ObterTodos().Any(x => x.EmpresaID == empresaId) ? Convert.ToInt32(ObterTodos().Where(x => x.EmpresaID == empresaId).ToList().Max(x => Convert.ToInt32(x.Codigo))) : 0;
+            int retorno = ObterTodos().Any(x => x.EmpresaID == empresaId) ? Convert.ToInt32(ObterTodos().Where(x => x.EmpresaID == empresaId).ToList().Max(x => { int codigo; return int.TryParse(x.Codigo, out codigo) ? codigo : 0; })) : 0;
 
             return Convert.ToInt32(retorno + 1);
         }
