@@ -112,7 +112,7 @@ namespace Repository.Movimentacao
                         ? caixaRepository.ObterPorId(movimento.CaixaID.Value)
                         : caixaRepository.GetCaixaAbertoPorPessoa((long)usuario.PessoaID, usuario.EmpresaID, caixaTipo);
 
-                    if (caixa == null)
+                    if (caixa == null || caixa.EmpresaID != usuario.EmpresaID)
                     {
                         throw new Exception("Caixa não encontrado");
                     }
@@ -261,15 +261,15 @@ namespace Repository.Movimentacao
                         {
                             var pagamentoFinalizado = entity.MovimentoFormaPagamento.ElementAt(i);
 
-                            // The first already-paid payment in these modalities stops the whole
-                            // removal loop through break, not just that item, unless the register
-                            // is being recalculated.
+                            // An already-paid payment in these modalities is kept and the loop
+                            // moves on to the next item, unless the register is being
+                            // recalculated.
                             if ((movimento.Modalidade == (byte)Movimento.MovimentoModalidade.Delivery ||
                                     movimento.Modalidade == (byte)Movimento.MovimentoModalidade.Presencial ||
                                     movimento.Modalidade == (byte)Movimento.MovimentoModalidade.MarketPlace) &&
                                 (pagamentoFinalizado.Pago == true && !recalculaCaixa))
                             {
-                                break;
+                                continue;
                             }
 
                             context.MovimentoFormaPagamento.Remove(entity.MovimentoFormaPagamento.ElementAt(i));
