@@ -256,6 +256,7 @@ namespace Repository.Movimentacao
                             context.SaveChanges(usuario);
                             medidaItem = novoMedida;
                             listaMedidaCriada.Add(novoMedida);
+                            compraItem.MedidaID = novoMedida.ID;
                             compraItem.MedidaSigla = novoMedida.Sigla;
                         }
                         // FatorMedida starts as the XML unit. It is replaced below only when the
@@ -681,9 +682,9 @@ namespace Repository.Movimentacao
                         nfe.total.ICMSTot.vOutro += item.Acrescimo;
                         nfe.total.ICMSTot.vIPI += item.IPIValor;
                         nfe.total.ICMSTot.vProd += item.ValorBruto;
-                        // The invoice total per line is ValorTotal + ST + freight + insurance +
-                        // Acrescimo + IPI − discount.
-                        nfe.total.ICMSTot.vNF += item.ValorTotal + item.ICMSValorST + item.Frete + item.Seguro + item.Acrescimo + item.IPIValor - item.Desconto;
+                        // The invoice total per line is ValorTotal + ST + Acrescimo + IPI, since
+                        // ValorTotal already carries freight, insurance and discount.
+                        nfe.total.ICMSTot.vNF += item.ValorTotal + item.ICMSValorST + item.Acrescimo + item.IPIValor;
                         nfe.total.ICMSTot.vPIS += item.PISValor;
                         nfe.total.ICMSTot.vCOFINS += item.COFINSValor;
 
@@ -704,23 +705,14 @@ namespace Repository.Movimentacao
                         }
                     }
 
-                    // The surcharge is applied once more on the rebuilt totals. For example, vProd
-                    // 1000 with 10% shows 1100.
+                    // The rebuilt totals already carry the surcharge applied on each line.
                     decimal vSubtotal = nfe.total.ICMSTot?.vProd ?? 0;
-                    if (operacao.AdicionalPercentual != null && operacao.AdicionalPercentual > 0)
-                        vSubtotal += vSubtotal * operacao.AdicionalPercentual.Value / 100;
 
                     decimal vTotal = nfe.total.ICMSTot?.vNF ?? 0;
-                    if (operacao.AdicionalPercentual != null && operacao.AdicionalPercentual > 0)
-                        vTotal += vTotal * operacao.AdicionalPercentual.Value / 100;
 
                     decimal vSubtotalItem = nfe.total.ICMSTot?.vProd ?? 0;
-                    if (operacao.AdicionalPercentual != null && operacao.AdicionalPercentual > 0)
-                        vSubtotalItem += vSubtotalItem * operacao.AdicionalPercentual.Value / 100;
 
                     decimal vTotalItem = nfe.total.ICMSTot?.vNF ?? 0;
-                    if (operacao.AdicionalPercentual != null && operacao.AdicionalPercentual > 0)
-                        vTotalItem += vTotalItem * operacao.AdicionalPercentual.Value / 100;
                     // This is the shape the entry screen reads. The preview totals come from the
                     // rebuilt ICMSTot, and the amount fields ending in F are preformatted strings.
                     var dados = new
