@@ -42,6 +42,39 @@ namespace Repository.Movimentacao
                     // branches likewise clears the detail kinds that do not apply to it.
                     if (produto.ProdutoTipo == (int)Enumerador.Movimentacao.ProdutoTipoEnum.Produto || produto.ProdutoTipo == (int)Enumerador.Movimentacao.ProdutoTipoEnum.Farmacia)
                     {
+                        // A line with no sector moves no stock.
+                        if (item.SetorID != null)
+                        {
+                            var estoque = produto.ItemEstoque.FirstOrDefault(x => x.SetorID == item.SetorID.Value);
+                            if (estoque == null)
+                            {
+                                if (!venderSemEstoque)
+                                    throw new Exception(String.Format("Produto {0} sem estoque, atualmente é zero", produto.Nome));
+
+                                estoque = new ItemEstoque()
+                                {
+                                    Inclusao = DateTime.Now,
+                                    Edicao = DateTime.Now,
+                                    GUID = Guid.NewGuid(),
+                                    Qtde = -qtde,
+                                    Qtde1 = -qtde,
+                                    EstabelecimentoID = usuario.EstabelecimentoID,
+                                    SetorID = item.SetorID.Value,
+                                    ItemID = produto.ID
+                                };
+
+                                produto.ItemEstoque.Add(estoque);
+                            }
+                            else
+                            {
+                                if (!venderSemEstoque && estoque.Qtde < qtde)
+                                    throw new Exception(String.Format("Produto {0} sem estoque, atualmente é : {1}", produto.Nome, estoque.Qtde.ToString("N")));
+
+                                estoque.Qtde -= qtde;
+                                estoque.Qtde1 -= qtde;
+                            }
+                        }
+
                         // The collections are copied with ToList before removal, because removing
                         // from a collection while enumerating it throws.
                         foreach (var x in item.MovimentoItemLote.ToList())
@@ -354,9 +387,9 @@ namespace Repository.Movimentacao
                                 }
                                 else
                                 {
-                                    // With no saved item, the whole output quantity comes out of
-                                    // this one cell.
-                                    grade.Qtde -= qtdeSaida;
+                                    // With no saved item, each cell's own quantity comes out of
+                                    // that cell.
+                                    grade.Qtde -= itemGrade.Qtde;
                                 }
                             }
                         }
@@ -439,7 +472,7 @@ namespace Repository.Movimentacao
                                 }
                                 else
                                 {
-                                    lote.Qtde -= qtdeSaida;
+                                    lote.Qtde -= itemLote.Qtde;
                                 }
                             }
                         }
@@ -463,7 +496,8 @@ namespace Repository.Movimentacao
                                 // For kits the difference is recomputed from the saved item, and
                                 // each component then moves by that difference times the component
                                 // quantity per kit.
-                                qtdeSaida = qtde - itemEntity.Qde;
+                                if (itemEntity != null)
+                                    qtdeSaida = qtde - itemEntity.Qde;
 
                                 var estoqueComposicao = item2.Produto.ItemEstoque.FirstOrDefault(x => x.SetorID == item.SetorID.Value);
                                 if (estoqueComposicao == null)
@@ -483,7 +517,7 @@ namespace Repository.Movimentacao
                                         ItemID = produto.ID
                                     };
 
-                                    produto.ItemEstoque.Add(estoqueComposicao);
+                                    item2.Produto.ItemEstoque.Add(estoqueComposicao);
                                 }
                                 else
                                 {

@@ -96,6 +96,29 @@ namespace Enterprise.Tests.Repository.Movimentacao
         }
 
         [Fact]
+        public void SalvarVenda_de_produto_simples_baixa_o_estoque_do_setor_e_recusa_falta()
+        {
+            var produto = new Item { ID = 42, Nome = "Suco", Tipo = 1, ProdutoTipo = (byte)ProdutoTipoEnum.Produto };
+            produto.ItemEstoque.Add(new ItemEstoque { SetorID = 3, Qtde = 5, Qtde1 = 5 });
+            Func<decimal, Movimento> venda = qtde =>
+            {
+                var v = Venda(50m, Pagamento(50m, FormaPagamentoTipo.Dinheiro));
+                v.ID = 0;
+                v.MovimentoItem.Add(new MovimentoItem { ItemID = 42, Item = produto, Qde = qtde, SetorID = 3 });
+                return v;
+            };
+            var usuario = new Usuario { EmpresaID = 1, EstabelecimentoID = 2 };
+            var repositorio = new MovimentoRepository(new EntitiesContext());
+
+            repositorio.SalvarVenda(venda(2), usuario, true, true, false, false, false, null);
+            Assert.Equal(new[] { 3m, 3m }, new[] { produto.ItemEstoque.Single().Qtde, produto.ItemEstoque.Single().Qtde1 });
+
+            var falta = Assert.Throws<Exception>(() => repositorio.SalvarVenda(venda(4), usuario, true, true, false, false, false, null));
+            Assert.Contains("Suco sem estoque", falta.Message);
+            Assert.Equal(3m, produto.ItemEstoque.Single().Qtde);
+        }
+
+        [Fact]
         public void GeraContasVendas_uma_conta_a_receber_por_parcela_dinheiro_e_pago_quitados()
         {
             var context = new EntitiesContext();
