@@ -6,8 +6,7 @@ namespace Infra.Resource
 {
     /// <summary>
     /// Static date and time helpers. Results keep the time of day of their input unless a step says
-    /// otherwise. The fixed day and month strings below are parsed with the current culture, so
-    /// they read as day/month only under a culture such as pt-BR.
+    /// otherwise.
     /// </summary>
     public static class Data
     {
@@ -330,15 +329,15 @@ namespace Infra.Resource
                 var AnoPassado = DateTime.Now.Year;
                 AnoPassado = AnoPassado - 1;
 
-                Data.Inicio = Convert.ToDateTime("01/01/" + AnoPassado.ToString());
-                Data.Fim = Convert.ToDateTime("31/12/" + AnoPassado.ToString());
+                Data.Inicio = new DateTime(AnoPassado, 1, 1);
+                Data.Fim = new DateTime(AnoPassado, 12, 31);
             }
             if (tipo == 4)
             {
                 var anoAtual = DateTime.Now.Year;
 
-                Data.Inicio = Convert.ToDateTime("01/01/" + anoAtual.ToString());
-                Data.Fim = Convert.ToDateTime("31/12/" + anoAtual.ToString());
+                Data.Inicio = new DateTime(anoAtual, 1, 1);
+                Data.Fim = new DateTime(anoAtual, 12, 31);
             }
             if (tipo == 5)
             {
@@ -407,8 +406,8 @@ namespace Infra.Resource
                 var ProximoAno = DateTime.Now.Year;
                 ProximoAno = ProximoAno + 1;
 
-                Data.Inicio = Convert.ToDateTime("01/01/" + ProximoAno.ToString());
-                Data.Fim = Convert.ToDateTime("31/12/" + ProximoAno.ToString());
+                Data.Inicio = new DateTime(ProximoAno, 1, 1);
+                Data.Fim = new DateTime(ProximoAno, 12, 31);
             }
             else if (tipo == 13)
             {
@@ -560,8 +559,8 @@ namespace Infra.Resource
             }
             else if (tipo == 39)
             {
-                // The fixed start is parsed with the current culture, like the other literal
-                // dates.
+                // The fixed start is parsed with the current culture; 01/01 reads the same day
+                // first or month first.
                 Data.Inicio = Convert.ToDateTime("01/01/2000");
                 Data.Fim = DateTime.Now;
             }
@@ -633,12 +632,12 @@ namespace Infra.Resource
 
             if (MesAtual >= 1 && MesAtual <= 6)
             {
-                var PrimeiroDiaPrimeiroSemestre = Convert.ToDateTime("01/01/" + DateTime.Now.Year.ToString());
+                var PrimeiroDiaPrimeiroSemestre = new DateTime(DateTime.Now.Year, 1, 1);
                 return PrimeiroDiaPrimeiroSemestre;
             }
             else
             {
-                var PrimeiroDiaSegundoSemestre = Convert.ToDateTime("01/07/" + DateTime.Now.Year.ToString());
+                var PrimeiroDiaSegundoSemestre = new DateTime(DateTime.Now.Year, 7, 1);
                 return PrimeiroDiaSegundoSemestre;
             }
         }
@@ -649,12 +648,12 @@ namespace Infra.Resource
 
             if (MesAtual >= 1 && MesAtual <= 6)
             {
-                var UltimoDiaPrimeiroSegestre = Convert.ToDateTime("30/06/" + DateTime.Now.Year.ToString());
+                var UltimoDiaPrimeiroSegestre = new DateTime(DateTime.Now.Year, 6, 30);
                 return UltimoDiaPrimeiroSegestre;
             }
             else
             {
-                var UltimoDiaSegundoSemestre = Convert.ToDateTime("31/12/" + DateTime.Now.Year.ToString());
+                var UltimoDiaSegundoSemestre = new DateTime(DateTime.Now.Year, 12, 31);
                 return UltimoDiaSegundoSemestre;
             }
         }
@@ -669,12 +668,12 @@ namespace Infra.Resource
 
             if (MesAtual >= 1 && MesAtual <= 6)
             {
-                var PrimeiroDiaSegundoSemestreAnterior = Convert.ToDateTime("01/07/" + (DateTime.Now.Year - 1).ToString());
+                var PrimeiroDiaSegundoSemestreAnterior = new DateTime(DateTime.Now.Year - 1, 7, 1);
                 return PrimeiroDiaSegundoSemestreAnterior;
             }
             else
             {
-                var PrimeiroDiaPrimeiroSemestreAnterior = Convert.ToDateTime("01/01/" + DateTime.Now.Year.ToString());
+                var PrimeiroDiaPrimeiroSemestreAnterior = new DateTime(DateTime.Now.Year, 1, 1);
                 return PrimeiroDiaPrimeiroSemestreAnterior;
             }
         }
@@ -685,12 +684,12 @@ namespace Infra.Resource
 
             if (MesAtual >= 1 && MesAtual <= 6)
             {
-                var UltimoDiaSegundoSemestreAnterior = Convert.ToDateTime("31/12/" + (DateTime.Now.Year - 1).ToString());
+                var UltimoDiaSegundoSemestreAnterior = new DateTime(DateTime.Now.Year - 1, 12, 31);
                 return UltimoDiaSegundoSemestreAnterior;
             }
             else
             {
-                var UltimoDiaPrimeiroSegestreAnterior = Convert.ToDateTime("30/06/" + DateTime.Now.Year.ToString());
+                var UltimoDiaPrimeiroSegestreAnterior = new DateTime(DateTime.Now.Year, 6, 30);
                 return UltimoDiaPrimeiroSegestreAnterior;
             }
         }
@@ -704,12 +703,12 @@ namespace Infra.Resource
 
             if (MesAtual >= 1 && MesAtual <= 6)
             {
-                var PrimeiroProximoDiaSemestre = Convert.ToDateTime("01/07/" + DateTime.Now.Year.ToString());
+                var PrimeiroProximoDiaSemestre = new DateTime(DateTime.Now.Year, 7, 1);
                 return PrimeiroProximoDiaSemestre;
             }
             else
             {
-                var PrimeiroProximoDiaSemestre = Convert.ToDateTime("01/01/" + (DateTime.Now.Year + 1).ToString());
+                var PrimeiroProximoDiaSemestre = new DateTime(DateTime.Now.Year + 1, 1, 1);
                 return PrimeiroProximoDiaSemestre;
             }
         }
@@ -720,12 +719,12 @@ namespace Infra.Resource
 
             if (MesAtual >= 1 && MesAtual <= 6)
             {
-                var UltimoDiaProximoSemestre = Convert.ToDateTime("31/12/" + DateTime.Now.Year.ToString());
+                var UltimoDiaProximoSemestre = new DateTime(DateTime.Now.Year, 12, 31);
                 return UltimoDiaProximoSemestre;
             }
             else
             {
-                var UltimoDiaProximoSemestre = Convert.ToDateTime("30/06/" + (DateTime.Now.Year + 1).ToString());
+                var UltimoDiaProximoSemestre = new DateTime(DateTime.Now.Year + 1, 6, 30);
                 return UltimoDiaProximoSemestre;
             }
         }

@@ -85,8 +85,8 @@ namespace Repository.Aeb
 
         public List<Pedido> GetPedidosAnteriores(int empresaId, long estabelecimentoId, DateTime inicio, DateTime fim, long atendimentoId)
         {
-            DateTime dataInicio = Convert.ToDateTime((inicio).ToString("dd/MM/yyyy 00:00:00.000"));
-            DateTime datafim = Convert.ToDateTime((fim).ToString("dd/MM/yyyy 23:59:59.997"));
+            DateTime dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            DateTime datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
             return context.Pedido.Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId && ((x.Inclusao.CompareTo(dataInicio) >= 0 && x.Inclusao.CompareTo(datafim) <= 0))
             && x.AtendimentoID == atendimentoId).ToList();
         }

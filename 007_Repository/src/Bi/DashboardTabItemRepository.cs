@@ -2752,12 +2752,12 @@ namespace Repository.Bi
 
             if (tipo == (byte)Enumerador.Bi.Funcoes.ObterQuantidadesDiasAno)
             {
-                inicio = Convert.ToDateTime("01/01/" + DateTime.Now.Year.ToString());
-                fim = Convert.ToDateTime("31/12/" + DateTime.Now.Year.ToString());
+                inicio = new DateTime(DateTime.Now.Year, 1, 1);
+                fim = new DateTime(DateTime.Now.Year, 12, 31);
             }
             else if (tipo == (byte)Enumerador.Bi.Funcoes.ObterQuantidadesDiasAnoAteHoje)
             {
-                inicio = Convert.ToDateTime("01/01/" + DateTime.Now.Year.ToString());
+                inicio = new DateTime(DateTime.Now.Year, 1, 1);
                 fim = DateTime.Now;
             }
             else if (tipo == (byte)Enumerador.Bi.Funcoes.ObterQuantidadesDiasMes)
@@ -2784,14 +2784,14 @@ namespace Repository.Bi
                 var mes = DateTime.Now.Month;
                 if (mes >= 1 && mes <= 6)
                 {
-                    inicio = Convert.ToDateTime("01/01/" + DateTime.Now.Year.ToString());
-                    var data = Convert.ToDateTime("01/06/" + DateTime.Now.Year.ToString());
+                    inicio = new DateTime(DateTime.Now.Year, 1, 1);
+                    var data = new DateTime(DateTime.Now.Year, 6, 1);
                     fim = Data.ObterUltimoDiaMes(data);
                 }
                 else
                 {
-                    inicio = Convert.ToDateTime("01/07/" + DateTime.Now.Year.ToString());
-                    fim = Convert.ToDateTime("31/12/" + DateTime.Now.Year.ToString());
+                    inicio = new DateTime(DateTime.Now.Year, 7, 1);
+                    fim = new DateTime(DateTime.Now.Year, 12, 31);
                 }
             }
             else if (tipo == (byte)Enumerador.Bi.Funcoes.ObterQuantidadesDiasSemestreAteHoje)
@@ -2799,13 +2799,13 @@ namespace Repository.Bi
                 var mes = DateTime.Now.Month;
                 if (mes >= 1 && mes <= 6)
                 {
-                    inicio = Convert.ToDateTime("01/01/" + DateTime.Now.Year.ToString());
-                    var data = Convert.ToDateTime("01/06/" + DateTime.Now.Year.ToString());
+                    inicio = new DateTime(DateTime.Now.Year, 1, 1);
+                    var data = new DateTime(DateTime.Now.Year, 6, 1);
                     fim = DateTime.Now;
                 }
                 else
                 {
-                    inicio = Convert.ToDateTime("01/07/" + DateTime.Now.Year.ToString());
+                    inicio = new DateTime(DateTime.Now.Year, 7, 1);
                     fim = DateTime.Now;
                 }
             }

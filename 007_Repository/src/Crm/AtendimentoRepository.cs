@@ -29,9 +29,9 @@ namespace Repository.Crm
         {
             var dataPadrao = inicio.Year.Equals(001) && fim.Year.Equals(001) ? true : false;
 
-            var dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
+            var dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
 
-            var datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            var datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
 
             return !dataPadrao ? context.Atendimento.Where(x => x.EmpresaID == empresaId && x.Inclusao.CompareTo(dataInicio) >= 0 && x.Inclusao.CompareTo(datafim) <= 0).ToList()
                          : context.Atendimento.Where(x => x.EmpresaID == empresaId).ToList();
@@ -41,9 +41,9 @@ namespace Repository.Crm
         {
             var dataPadrao = inicio.Year.Equals(001) && fim.Year.Equals(001) ? true : false;
 
-            var dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
+            var dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
 
-            var datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            var datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
 
             return !dataPadrao ? context.Atendimento.Where(x => x.EmpresaID == empresaId && x.DataAtendimento != null &&  x.DataAtendimento.Value.CompareTo(dataInicio) >= 0 && x.DataAtendimento.Value.CompareTo(datafim) <= 0).ToList()
                          : context.Atendimento.Where(x => x.EmpresaID == empresaId && x.DataAtendimento != null).ToList();
@@ -53,9 +53,9 @@ namespace Repository.Crm
         {
             var dataPadrao = inicio.Year.Equals(001) && fim.Year.Equals(001) ? true : false;
 
-            var dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
+            var dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
 
-            var datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            var datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
 
             return !dataPadrao ? context.Atendimento.Where(x => x.EmpresaID == empresaId && x.DataConclusao != null && x.DataConclusao.Value.CompareTo(dataInicio) >= 0 && x.DataConclusao.Value.CompareTo(datafim) <= 0).ToList()
                          : context.Atendimento.Where(x => x.EmpresaID == empresaId && x.DataConclusao != null).ToList();

@@ -45,15 +45,12 @@ namespace Repository.Crm
             // unset end gets a range starting or ending in year 1.
             var buscarTudo = inicio.Year.Equals(1) && fim.Year.Equals(1);
 
-            // The date is sent through a "dd/MM/yyyy" string and back, so Convert.ToDateTime must
-            // read it with a day-first current culture. Under a month-first culture, day 5 of
-            // month 3 would come back as day 3 of month 5, and days above 12 would throw.
-            DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
+            DateTime dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
             // The end is moved to 23:59:59.997 rather than .999 because SQL Server datetime stores
             // time in steps of about 3 ms. A .999 value rounds up to 00:00:00.000 of the next day
             // and would pull that day's tasks in. For example, a fim on the 5th becomes the 5th at
             // 23:59:59.997, so a task created at 23:59:59 on the 5th is included.
-            DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            DateTime datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
             if (!buscarTudo)
             {
                 return context.Tarefa.Where(x => x.EmpresaID == empresaId && x.Inclusao >= dataInicio && x.Inclusao <= datafim).ToList();
@@ -72,8 +69,8 @@ namespace Repository.Crm
         {
             var buscarTudo = inicio.Year.Equals(1) && fim.Year.Equals(1);
 
-            DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            DateTime dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            DateTime datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
             if (!buscarTudo)
             {
                 return context.Tarefa.Where(x => x.EmpresaID == empresaId && x.DataAtendimento != null && x.DataAtendimento.Value >= dataInicio && x.DataAtendimento.Value <= datafim).ToList();
@@ -92,8 +89,8 @@ namespace Repository.Crm
         {
             var buscarTudo = inicio.Year.Equals(1) && fim.Year.Equals(1);
 
-            DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            DateTime dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            DateTime datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
             if (!buscarTudo)
             {
                 return context.Tarefa.Where(x => x.EmpresaID == empresaId && x.Conclusao != null && x.Conclusao.Value >= dataInicio && x.Conclusao.Value <= datafim).ToList();
@@ -112,8 +109,8 @@ namespace Repository.Crm
         {
             var buscarTudo = inicio.Year.Equals(1) && fim.Year.Equals(1);
 
-            DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            DateTime dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            DateTime datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
             if (!buscarTudo)
             {
                 return context.Tarefa.Where(x => x.EmpresaID == empresaId && x.Inclusao >= dataInicio && x.Inclusao <= datafim && x.FluxoTrabalhoID == fluxoId).ToList();
@@ -132,8 +129,8 @@ namespace Repository.Crm
         {
             var buscarTudo = inicio.Year.Equals(1) && fim.Year.Equals(1);
 
-            DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            DateTime dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            DateTime datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
             if (!buscarTudo)
             {
                 return context.Tarefa.Where(x => x.EmpresaID == empresaId && x.DataAtendimento != null && x.DataAtendimento.Value >= dataInicio && x.DataAtendimento.Value <= datafim && x.FluxoTrabalhoID == fluxoId).ToList();
@@ -152,8 +149,8 @@ namespace Repository.Crm
         {
             var buscarTudo = inicio.Year.Equals(1) && fim.Year.Equals(1);
 
-            DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            DateTime dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            DateTime datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
             if (!buscarTudo)
             {
                 return context.Tarefa.Where(x => x.EmpresaID == empresaId && x.PrevisaoConclusao != null && x.PrevisaoConclusao.Value >= dataInicio && x.PrevisaoConclusao.Value <= datafim && x.FluxoTrabalhoID == fluxoId).ToList();
@@ -172,8 +169,8 @@ namespace Repository.Crm
         {
             var buscarTudo = inicio.Year.Equals(1) && fim.Year.Equals(1);
 
-            DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            DateTime dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            DateTime datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
             if (!buscarTudo)
             {
                 return context.Tarefa.Where(x => x.EmpresaID == empresaId && x.Conclusao != null && x.Conclusao.Value >= dataInicio && x.Conclusao.Value <= datafim && x.FluxoTrabalhoID == fluxoId).ToList();

@@ -112,10 +112,9 @@ namespace Repository.Estoque
         /// </summary>
         public IList<AcertoAjuste> GetPorPeriodoEmissaoFinalizado(DateTime inicio, DateTime fim, int empresaID, long estabelecimentoId, bool importado)
         {
-            // The range is widened to the whole first and last day by formatting and re-parsing.
-            // The day-first text must be readable by the current culture.
-            var dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            var datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            // The range is widened to the whole first and last day.
+            var dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            var datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
 
             return context.AcertoAjuste.Where(x => x.EmpresaID == empresaID &&
                                                     x.Importado == importado &&

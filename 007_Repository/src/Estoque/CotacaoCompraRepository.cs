@@ -48,8 +48,8 @@ namespace Repository.Estoque
         /// </summary>
         public List<CotacaoCompra> GetPeriodoPorValidade(DateTime inicio, DateTime fim, int empresaId, long estabelecimentoId)
         {
-            var dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            var datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            var dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            var datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
 
             return context.CotacaoCompra.AsNoTracking().Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId && x.Validade.CompareTo(dataInicio) >= 0 && x.Validade.CompareTo(datafim) <= 0).ToList();
         }
@@ -59,8 +59,8 @@ namespace Repository.Estoque
         /// </summary>
         public List<CotacaoCompra> GetPeriodoPorInclusao(DateTime inicio, DateTime fim, int empresaId, long estabelecimentoId)
         {
-            var dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            var datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            var dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            var datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
 
             return context.CotacaoCompra.AsNoTracking().Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId && x.Inclusao.CompareTo(dataInicio) >= 0 && x.Inclusao.CompareTo(datafim) <= 0).ToList();
         }

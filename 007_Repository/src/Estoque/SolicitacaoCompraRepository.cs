@@ -23,10 +23,9 @@ namespace Repository.Estoque
         public List<SolicitacaoCompra> GetPeriodoPorEmissao(DateTime inicio, DateTime fim, int empresaId, long estabelecimentoId)
         {
             // inicio is moved to the start of its day and fim to 23:59:59.997 of its day, so both
-            // end days are fully included. The date goes through a string and back using the
-            // current culture's date parsing.
-            var dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            var datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            // end days are fully included.
+            var dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            var datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
 
             var registros = context.SolicitacaoCompra.AsNoTracking().Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId && x.Emissao.CompareTo(dataInicio) >= 0 && x.Emissao.CompareTo(datafim) <= 0);
 
@@ -35,8 +34,8 @@ namespace Repository.Estoque
 
         public List<SolicitacaoCompra> GetPeriodoPorInclusao(DateTime inicio, DateTime fim, int empresaId, long estabelecimentoId)
         {
-            var dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            var datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            var dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            var datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
 
             var registros = context.SolicitacaoCompra.AsNoTracking().Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId && x.Inclusao.CompareTo(dataInicio) >= 0 && x.Inclusao.CompareTo(datafim) <= 0);
 
@@ -45,8 +44,8 @@ namespace Repository.Estoque
 
         public List<SolicitacaoCompra> GetPeriodoPorLimiteEntrega(DateTime inicio, DateTime fim, int empresaId, long estabelecimentoId)
         {
-            var dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            var datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            var dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            var datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
 
             var registros = context.SolicitacaoCompra.AsNoTracking().Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId && x.LimiteEntrega.CompareTo(dataInicio) >= 0 && x.LimiteEntrega.CompareTo(datafim) <= 0);
 
@@ -128,8 +127,8 @@ namespace Repository.Estoque
         {
             // Same whole-day bounds as the period queries. Unlike Pesquisa, Situacao and SetorID
             // always filter here, while SolicitanteID 0 and CategoriaID 0 mean "any".
-            var dataInicio = Convert.ToDateTime(filtro.InicioDateTime.ToString("dd/MM/yyyy 00:00:00.000"));
-            var datafim = Convert.ToDateTime(filtro.FimDateTime.ToString("dd/MM/yyyy 23:59:59.997"));
+            var dataInicio = new DateTime(filtro.InicioDateTime.Year, filtro.InicioDateTime.Month, filtro.InicioDateTime.Day, 0, 0, 0, 0);
+            var datafim = new DateTime(filtro.FimDateTime.Year, filtro.FimDateTime.Month, filtro.FimDateTime.Day, 23, 59, 59, 997);
 
             if (filtro.Tipo == 1)
                 return context.SolicitacaoCompra.AsNoTracking().Where(x => x.EmpresaID == filtro.EmpresaId && x.EstabelecimentoID == filtro.EstabelecimentoId && x.Situacao == filtro.Situacao && x.SetorID == filtro.SetorID && (filtro.SolicitanteID == 0 || x.SolicitanteID == filtro.SolicitanteID) &&  x.Inclusao.CompareTo(dataInicio) >= 0 && x.Inclusao.CompareTo(datafim) <= 0 && (filtro.CategoriaID == 0 || (x.Item.CategoriaID != null && x.Item.CategoriaID.Value == filtro.CategoriaID)));

@@ -221,11 +221,10 @@ namespace Repository.Financeiro
 		public IList<Cheque> GetPorPeriodoVencimento(DateTime inicio, DateTime fim, int empresaID, long estabelecimentoID)
 		{
 			// The range is widened to whole days: 05/03 to 07/03 covers 05/03 00:00:00.000 to
-			// 07/03 23:59:59.997. The round trip through "dd/MM/yyyy" depends on the current
-			// culture parsing day first. .997 is the last value a SQL datetime column holds before
+			// 07/03 23:59:59.997. .997 is the last value a SQL datetime column holds before
 			// midnight.
-			var dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-			var datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+			var dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+			var datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
 			return context.Cheque.Where(x => x.EmpresaID == empresaID && x.Vencimento.CompareTo(dataInicio) >= 0 && x.Vencimento.CompareTo(datafim) <= 0 && x.EstabelecimentoID == estabelecimentoID).ToList();
 		}
 
@@ -239,8 +238,8 @@ namespace Repository.Financeiro
 		/// <returns>Coleção de cheques.</returns>
 		public IList<Cheque> GetPorPeriodoEntrada(DateTime inicio, DateTime fim, int empresaID, long estabelecimentoID)
 		{
-			var dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-			var datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+			var dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+			var datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
 			return context.Cheque.Where(x => x.EmpresaID == empresaID && x.Entrada.CompareTo(dataInicio) >= 0 && x.Entrada.CompareTo(datafim) <= 0 && x.EstabelecimentoID == estabelecimentoID).ToList();
 		}
 
@@ -254,8 +253,8 @@ namespace Repository.Financeiro
 		/// <returns>Coleção de cheques.</returns>
 		public IList<Cheque> GetPorPeriodoCompensado(DateTime inicio, DateTime fim, int empresaID, long estabelecimentoID)
 		{
-			var dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-			var datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+			var dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+			var datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
 			// Only cheques that have a clearing date can match.
 			return context.Cheque.Where(x => x.EmpresaID == empresaID && x.Compensado != null && (x.Compensado.Value.CompareTo(dataInicio) >= 0 && x.Compensado.Value.CompareTo(datafim) <= 0) && x.EstabelecimentoID == estabelecimentoID).ToList();
 		}

@@ -16,8 +16,8 @@ namespace Repository.Financeiro
 
         public IList<ContaPagamento> GetPagamentosPorPeriodoPagos(DateTime inicio, DateTime fim, int empresaID, long estabelecimentoID)
         {
-            var dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            var datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            var dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            var datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
             return context.ContaPagamento.Where(x => x.Conta.EmpresaID == empresaID && x.Data.CompareTo(dataInicio) >= 0 && x.Data.CompareTo(datafim) <= 0 && x.Situacao == 1 && x.Conta.EstabelecimentoID == estabelecimentoID).ToList();
         }
 
@@ -41,57 +41,57 @@ namespace Repository.Financeiro
 
         public IList<ContaPagamento> GetPagamentosPorPeriodoPagosContasPagar(DateTime inicio, DateTime fim, int empresaID, List<long> estabelecimentoIDs)
         {
-            var dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            var datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            var dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            var datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
             return context.ContaPagamento.Where(x => x.Conta.EmpresaID == empresaID && x.Data.CompareTo(dataInicio) >= 0 && x.Data.CompareTo(datafim) <= 0 && x.Situacao == 1 && estabelecimentoIDs.Contains(x.Conta.EstabelecimentoID) && x.Conta.Tipo == 1).ToList();
         }
 
         public IList<ContaPagamento> GetPagamentosPorPeriodoPagosContasReceber(DateTime inicio, DateTime fim, int empresaID, List<long> estabelecimentoIDs)
         {
-            var dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            var datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            var dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            var datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
             return context.ContaPagamento.Where(x => x.Conta.EmpresaID == empresaID && x.Data.CompareTo(dataInicio) >= 0 && x.Data.CompareTo(datafim) <= 0 && x.Situacao == 1 && estabelecimentoIDs.Contains(x.Conta.EstabelecimentoID) && x.Conta.Tipo == 0).ToList();
         }
 
         public IList<ContaPagamento> GetPagamentosPorPeriodoPagosComComissao(DateTime inicio, DateTime fim, int empresaID, long estabelecimentoID)
         {
-            var dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            var datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            var dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            var datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
             return context.ContaPagamento.Where(x => x.Conta.EmpresaID == empresaID && x.Data.CompareTo(dataInicio) >= 0 && x.Data.CompareTo(datafim) <= 0 && x.Situacao == 1 && x.Conta.EstabelecimentoID == estabelecimentoID && x.Conta.ContaComissao.Any()).ToList();
         }
 
         public IList<ContaPagamento> GetPagamentosPorPeriodoAberto(DateTime inicio, DateTime fim, int empresaID, long estabelecimentoID)
         {
-            var dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            var datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            var dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            var datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
             return context.ContaPagamento.Where(x => x.Conta.EmpresaID == empresaID && x.Data.CompareTo(dataInicio) >= 0 && x.Data.CompareTo(datafim) <= 0 && x.Situacao == 0 && x.Conta.EstabelecimentoID == estabelecimentoID).ToList();
         }
 
         public IList<ContaPagamento> GetPagamentos(int contaFinanceiraId, DateTime inicio, DateTime fim, int empresaID, long estabelecimentoID)
         {
-            var dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            var datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            var dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            var datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
             return context.ContaPagamento.Where(x => x.Conta.EmpresaID == empresaID && x.ContaFinanceiraID != null && x.ContaFinanceiraID.Value == contaFinanceiraId && x.Data.CompareTo(dataInicio) >= 0 && x.Data.CompareTo(datafim) <= 0 && x.Conta.EstabelecimentoID == estabelecimentoID).ToList();
         }
 
         public IList<ContaPagamento> GetPagamentosPagos(int contaFinanceiraId, DateTime inicio, DateTime fim, int empresaID, long estabelecimentoID)
         {
-            var dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            var datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            var dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            var datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
             return context.ContaPagamento.Where(x => x.Conta.EmpresaID == empresaID && x.ContaFinanceiraID != null && x.Situacao == 1 && x.ContaFinanceiraID.Value == contaFinanceiraId && x.Data.CompareTo(dataInicio) >= 0 && x.Data.CompareTo(datafim) <= 0 && x.Conta.EstabelecimentoID == estabelecimentoID).ToList();
         }
 
         public IList<ContaPagamento> GetPagamentosPagosEstornados(int contaFinanceiraId, DateTime inicio, DateTime fim, int empresaID, long estabelecimentoID)
         {
-            var dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            var datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            var dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            var datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
             return context.ContaPagamento.Where(x => x.Conta.EmpresaID == empresaID && x.ContaFinanceiraID != null && (x.Situacao == 1 || x.Situacao == 4) && x.ContaFinanceiraID.Value == contaFinanceiraId && x.Data.CompareTo(dataInicio) >= 0 && x.Data.CompareTo(datafim) <= 0 && x.Conta.EstabelecimentoID == estabelecimentoID).ToList();
         }
 
         public IList<ContaPagamento> GetPagamentosPorEmissaoAdministradoraReceber(long administradoraId, DateTime inicio, DateTime fim, int empresaID, long estabelecimentoID)
         {
-            var dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            var datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            var dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            var datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
             return context.ContaPagamento
                 .Include(i => i.Conta)
                 .Include(i => i.FormaPagamento)
@@ -100,8 +100,8 @@ namespace Repository.Financeiro
 
         public IList<ContaPagamento> GetPagamentosPorVencimentoAdministradoraReceber(long administradoraId, DateTime inicio, DateTime fim, int empresaID, long estabelecimentoID)
         {
-            var dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            var datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            var dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            var datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
             return context.ContaPagamento
                 .Include(i => i.Conta)
                 .Include(i => i.FormaPagamento)

@@ -14,15 +14,15 @@ namespace Repository.Financeiro
 
         public IList<ContaRateio> ObterPorPeriodoVencimento(DateTime inicio, DateTime fim, int empresaID, long estabelecimentoID)
         {
-            var dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            var datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            var dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            var datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
             return context.ContaRateio.Where(x => x.Conta.EmpresaID == empresaID && x.Conta.Vencimento.CompareTo(dataInicio) >= 0 && x.Conta.Vencimento.CompareTo(datafim) <= 0 && x.Conta.EstabelecimentoID == estabelecimentoID).ToList();
         }
 
         public IList<ContaRateio> GetPorPeriodoPlanoConta(DateTime inicio, DateTime fim, int empresaID, long planoContaId, byte tipoperiodo)
         {
-            var dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            var datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            var dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            var datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
             switch (tipoperiodo)
             {
                 case 0:

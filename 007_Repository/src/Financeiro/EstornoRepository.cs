@@ -18,8 +18,8 @@ namespace Repository.Financeiro
         {
             // Widens the range to whole days: start at midnight, end at 23:59:59.997, which is the
             // last value SQL Server datetime can hold for that day.
-            var dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            var datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            var dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            var datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
 
             // Both ends are inclusive, so an entry stamped exactly at the end time is still
             // returned.

@@ -29,8 +29,8 @@ namespace Repository.Financeiro
             // Moves the range to the start of the first day and the last representable moment of
             // the final day, so that a negotiation included at 18:30 on fim still matches. For
             // example, inicio 05/03 10:00 becomes 05/03 00:00.
-            DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            DateTime dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            DateTime datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
 
             return context.Negociacao
                 .Where(x => x.EmpresaID == empresaID

@@ -19,8 +19,8 @@ namespace Repository.Financeiro
 
         public List<PagamentoOnline> GetPeriodo(DateTime inicio, DateTime fim, byte situacao, int empresaId)
         {
-            DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            DateTime dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            DateTime datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
 
             return context.PagamentoOnline.AsNoTracking().Where(w => w.EmpresaID == empresaId && w.Inclusao != null && w.Inclusao.CompareTo(dataInicio) >= 0 && w.Inclusao.CompareTo(datafim) <= 0 && (situacao == 100 || w.Situacao == situacao)).ToList();
         }

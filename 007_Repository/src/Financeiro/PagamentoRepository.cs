@@ -30,8 +30,8 @@ namespace Repository.Financeiro
         /* Busca todos os pagamentos da empresa conforme o período informado*/
         public IList<Pagamento> GetPorPeriodoInclusao(DateTime inicio, DateTime fim, int empresaID, long estabelecimentoID)
         {
-            var dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            var datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            var dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            var datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
 
             return context.Pagamento
                 .Where(w => w.Inclusao.CompareTo(dataInicio) >= 0 && w.Inclusao.CompareTo(datafim) <= 0
@@ -39,8 +39,8 @@ namespace Repository.Financeiro
         }
         public IList<Pagamento> GetPorPeriodoAutorizacao(DateTime inicio, DateTime fim, int empresaID, long estabelecimentoID)
         {
-            var dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            var datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            var dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            var datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
 
             return context.Pagamento
                 .Where(w => w.DataAutorizacao != null && (w.DataAutorizacao.Value).CompareTo(dataInicio) >= 0 && (w.DataAutorizacao.Value).CompareTo(datafim) <= 0

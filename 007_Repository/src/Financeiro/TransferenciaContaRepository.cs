@@ -23,18 +23,16 @@ namespace Repository.Financeiro
         {
             // Widens the range to whole days: inicio becomes midnight and fim becomes
             // 23:59:59.997. The value .997 is used because SQL Server datetime stores time in
-            // steps of about 3 ms, so .999 would round up to the next midnight. The round trip
-            // through a dd/MM/yyyy string is parsed with the current culture, so it assumes a
-            // culture that reads day before month.
-            DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            // steps of about 3 ms, so .999 would round up to the next midnight.
+            DateTime dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            DateTime datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
             return context.TransferenciaConta.AsNoTracking().Where(x => x.EmpresaID == empresaId && x.Data.CompareTo(dataInicio) >= 0 && x.Data.CompareTo(datafim) <= 0).ToList();
         }
 
         public List<TransferenciaConta> GetPeriodoPorDataCancelado(DateTime inicio, DateTime fim, int empresaId)
         {
-            DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            DateTime dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            DateTime datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
             // Filters on the cancellation date, not the transfer date. Only cancelled rows, where
             // CanceladoData is set, can match.
             return context.TransferenciaConta.AsNoTracking().Where(x => x.EmpresaID == empresaId && x.CanceladoData != null && x.CanceladoData.Value.CompareTo(dataInicio) >= 0 && x.CanceladoData.Value.CompareTo(datafim) <= 0).ToList();
@@ -77,8 +75,8 @@ namespace Repository.Financeiro
 
         public List<TransferenciaConta> ObterPorPeriodoPorContaFinanceiraOrigemDestinoAutorizado(DateTime inicio, DateTime fim, int empresaId, int contaFinanceiraId)
         {
-            DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            DateTime dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            DateTime datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
             return context.TransferenciaConta.AsNoTracking().Where(x => x.EmpresaID == empresaId && x.Data.CompareTo(dataInicio) >= 0 && x.Data.CompareTo(datafim) <= 0 && (x.ContaFinanceiraOrigemID == contaFinanceiraId || x.ContaFinanceiraDestinoID == contaFinanceiraId) && x.Situacao == (byte)Enumerador.Financeiro.TransferenciaContaSituacao.Autorizado).ToList();
         }
 
@@ -88,8 +86,8 @@ namespace Repository.Financeiro
         /// </summary>
         public List<TransferenciaConta> ObterPorPeriodoPorContaFinanceiraOrigemDestinoAutorizado(DateTime inicio, DateTime fim, long contaFinanceiraId)
         {
-            DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            DateTime dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            DateTime datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
             List<long> ids = new List<long>();
             // Collects the IDs of transfers already tied to an authorized bank reconciliation, so
             // the query below returns only authorized transfers that are not yet reconciled. The
@@ -165,7 +163,7 @@ namespace Repository.Financeiro
                         // Rebuilds Data from the date part plus the Hora string. Example: a date
                         // with time 00:00 and Hora "14:30" gives that day at 14:30. Hora must be
                         // parseable in the current culture, or Convert throws.
-                        model.Data = Convert.ToDateTime(model.Data.ToString("dd/MM/yyyy") + " " + model.Hora);
+                        model.Data = Convert.ToDateTime(model.Data.ToString("yyyy-MM-dd") + " " + model.Hora);
                         // Natureza 0 marks a plain account transfer, as opposed to the
                         // Sangria/Suprimento values used by the caixa queries.
                         model.Natureza = 0;

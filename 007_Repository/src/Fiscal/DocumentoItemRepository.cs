@@ -17,8 +17,8 @@ namespace Repository.Fiscal
 
         public List<DocumentoItem> GetPeriodoPorEmissao(DateTime inicio, DateTime fim, int empresaId, long estabelecimentoId)
         {
-            DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            DateTime dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            DateTime datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
 
             return this.context.DocumentoItem.Where(x => x.Documento.EmpresaID == empresaId && x.Documento.EstabelecimentoID == estabelecimentoId && x.Documento.Emissao.CompareTo(dataInicio) >= 0 && x.Documento.Emissao.CompareTo(datafim) <= 0).ToList();
         }

@@ -28,34 +28,32 @@ namespace Repository.Fiscal
 
         public IEnumerable<Manifesto> GetPorPeriodoInclusao(DateTime inicio, DateTime fim, int empresaID, long estabelecimentoId)
         {
-            // The bounds are rebuilt as text in day/month/year form and parsed back, so the parse
-            // depends on the current culture reading that order. The result spans from midnight of
-            // the first day to 23:59:59.997 of the last day, both inclusive, so a range from 3 to
-            // 3 covers the whole of day 3.
-            DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            // The result spans from midnight of the first day to 23:59:59.997 of the last day,
+            // both inclusive, so a range from 3 to 3 covers the whole of day 3.
+            DateTime dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            DateTime datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
             return context.Manifesto.Where(w => w.EmpresaID == empresaID && w.EstabelecimentoID == estabelecimentoId && w.Inclusao.CompareTo(dataInicio) >= 0 && w.Inclusao.CompareTo(datafim) <= 0);
         }
 
         public IEnumerable<Manifesto> GetPorPeriodoAutorizacao(DateTime inicio, DateTime fim, int empresaID, long estabelecimentoId)
         {
-            DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            DateTime dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            DateTime datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
             return context.Manifesto.Where(w => w.EmpresaID == empresaID && w.EstabelecimentoID == estabelecimentoId && w.Autorizacao.CompareTo(dataInicio) >= 0 && w.Autorizacao.CompareTo(datafim) <= 0);
         }
 
         public IEnumerable<Manifesto> GetPorPeriodoManifestada(DateTime inicio, DateTime fim, int empresaID, long estabelecimentoId)
         {
-            DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            DateTime dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            DateTime datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
             // Records that were never manifested have a null date and are excluded.
             return context.Manifesto.Where(w => w.EmpresaID == empresaID && w.EstabelecimentoID == estabelecimentoId && w.Manifestada != null && w.Manifestada.Value.CompareTo(dataInicio) >= 0 && w.Manifestada.Value.CompareTo(datafim) <= 0);
         }
 
         public IEnumerable<Manifesto> GetPorPeriodoBaixada(DateTime inicio, DateTime fim, int empresaID, long estabelecimentoId)
         {
-            DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            DateTime dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            DateTime datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
             // Records that were never downloaded have a null date and are excluded.
             return context.Manifesto.Where(w => w.EmpresaID == empresaID && w.EstabelecimentoID == estabelecimentoId && w.Baixada != null && w.Baixada.Value.CompareTo(dataInicio) >= 0 && w.Baixada.Value.CompareTo(datafim) <= 0);
         }

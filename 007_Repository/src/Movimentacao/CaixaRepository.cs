@@ -95,27 +95,26 @@ namespace Repository.Movimentacao
 
         public List<Caixa> GetTodosCaixasPorPeriodoInicio(DateTime inicio, DateTime fim, int empresaId)
         {
-            // The dates are round-tripped through strings to cover the whole of the first and last
-            // day. Convert.ToDateTime parses using the current culture, so the round trip depends
-            // on it reading "dd/MM/yyyy".
-            DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
+            // The dates are rebuilt from their year, month and day to cover the whole of the first
+            // and last day.
+            DateTime dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
             // .997 ms is the last tick a SQL Server datetime column can hold before midnight.
-            DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            DateTime datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
             return context.Caixa.Where(x => x.EmpresaID == empresaId && x.Inicio.CompareTo(dataInicio) >= 0 && x.Inicio.CompareTo(datafim) <= 0).ToList();
         }
 
         public List<Caixa> GetTodosCaixasPorPeriodoInicioPorEstabelecimento(DateTime inicio, DateTime fim, int empresaId, IEnumerable<long> estabelecimentosId)
         {
-            DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            DateTime dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            DateTime datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
             // EstabelecimentoID.Value is read without a null test, unlike the queries above.
             return context.Caixa.Where(w => w.EmpresaID == empresaId && w.Inicio.CompareTo(dataInicio) >= 0 && w.Inicio.CompareTo(datafim) <= 0 && estabelecimentosId.Contains(w.EstabelecimentoID.Value)).ToList();
         }
 
         public List<Caixa> GetTodosCaixasPorPeriodoConclusao(DateTime inicio, DateTime fim, int empresaId)
         {
-            DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            DateTime dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            DateTime datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
             return context.Caixa.Where(x => x.EmpresaID == empresaId && x.Conclusao != null
             && x.Conclusao.Value.CompareTo(dataInicio) >= 0 && x.Conclusao.Value.CompareTo(datafim) <= 0).ToList();
         }

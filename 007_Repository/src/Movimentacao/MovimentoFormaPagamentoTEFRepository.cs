@@ -72,13 +72,10 @@ namespace Repository.Movimentacao
 
         public List<MovimentoFormaPagamentoTEF> GetPeriodoDataComprovante(DateTime inicio, DateTime fim, long caixaId, byte tipo)
         {
-            // The day bounds are widened by formatting to day-first text and parsing it back, so
-            // the parse depends on the current culture reading dd/MM. With a culture that reads
-            // month first, a day above 12 throws.
-            DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
+            DateTime dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
             // The .997 end bound keeps the whole last day in range: 23:59:59.997 is the last value
             // SQL Server datetime can hold before midnight.
-            DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            DateTime datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
 
             return context.MovimentoFormaPagamentoTEF
                 .AsNoTracking()

@@ -17,15 +17,14 @@ namespace Repository.Movimentacao
         /// </summary>
         public List<Movimento> GetVendasCanceladaPorInclusao(DateTime inicio, DateTime fim, Usuario usuario)
         {
-            // The range is rebuilt as text and parsed back under the current culture. It only
-            // lands on the intended day where that culture reads "dd/MM/yyyy". For example, 5
-            // March 2024 at 14:10 becomes "05/03/2024 00:00:00.000".
-            DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
+            // The range is rebuilt from the year, month and day of each argument, so the time of
+            // day is dropped. For example, 5 March 2024 at 14:10 becomes 05/03/2024 00:00:00.000.
+            DateTime dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
             // The end is .997, not .999, because SQL Server datetime stores time in 1/300-second
             // steps. A value of .999 rounds up to midnight of the next day. For example, fim of 5
             // March becomes 05/03/2024 23:59:59.997, which keeps the whole day and nothing after
             // it.
-            DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            DateTime datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
 
             // Both bounds are inclusive. A null usuario throws here, while the query is being
             // built. Rows with no Status also count as closed.
@@ -43,8 +42,8 @@ namespace Repository.Movimentacao
         /// </summary>
         public List<Movimento> GetVendasCanceladaPorEmissao(DateTime inicio, DateTime fim, Usuario usuario)
         {
-            DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            DateTime dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            DateTime datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
 
             return context.Movimento.Where(x => x.EmpresaID == usuario.EmpresaID &&
                                                 x.EstabelecimentoID == usuario.EstabelecimentoID &&
@@ -76,8 +75,8 @@ namespace Repository.Movimentacao
         /// </summary>
         public List<Movimento> GetVendasEstornadaPorUsuarioCaixaPorInclusao(DateTime inicio, DateTime fim, Usuario usuario, long caixaId)
         {
-            DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            DateTime dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            DateTime datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
 
             return context.Movimento.Where(x => x.UsuarioAutorizadoID != null &&
                                                 x.CaixaID != null &&
@@ -97,8 +96,8 @@ namespace Repository.Movimentacao
         /// </summary>
         public List<Movimento> GetVendasEstornadaPorUsuarioCaixaPorEmissao(DateTime inicio, DateTime fim, Usuario usuario, long caixaId)
         {
-            DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            DateTime dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            DateTime datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
 
             return context.Movimento.Where(x => x.UsuarioAutorizadoID != null &&
                                                 x.CaixaID != null &&

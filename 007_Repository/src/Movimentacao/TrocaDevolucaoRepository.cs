@@ -24,8 +24,8 @@ namespace Repository.Movimentacao
 
         public IList<TrocaDevolucao> GetPorPeriodoEmissao(DateTime inicio, DateTime fim, int empresaID, long estabelecimentoID)
         {
-            DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            DateTime dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            DateTime datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
 
             return context.TrocaDevolucao.AsNoTracking().Where(x => x.EmpresaID == empresaID && x.Emissao.CompareTo(dataInicio) >= 0 && x.Emissao.CompareTo(datafim) <= 0 && x.EstabelecimentoID == estabelecimentoID).ToList();
         }

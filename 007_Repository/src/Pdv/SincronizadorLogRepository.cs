@@ -18,13 +18,11 @@ namespace Repository.Pdv
         }
         /// <summary>
         /// Widens the range to whole days, from midnight at the start to 23:59:59.997 at the end.
-        /// The round trip through a dd/MM/yyyy string depends on the current culture parsing that
-        /// format.
         /// </summary>
         public IList<SincronizadorLog> ObterTodosPeriodoInclusao(DateTime inicio, DateTime fim)
         {
-            var dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            var datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            var dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            var datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
 
             return context.SincronizadorLog.Where(x => x.Inclusao.CompareTo(dataInicio) >= 0 && x.Inclusao.CompareTo(datafim) <= 0).ToList();
         }

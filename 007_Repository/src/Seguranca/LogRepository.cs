@@ -29,20 +29,18 @@ namespace Repository.Seguranca
 
         public List<Log> ObterTodosPorPeriodoEntrada(DateTime inicio, DateTime fim, int empresaId)
         {
-            // The date is rebuilt through a dd/MM/yyyy string, so Convert.ToDateTime must parse
-            // with a day-first culture or the range is wrong or throws.
-            DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
+            DateTime dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
             // .997 keeps the upper bound within the last tick that SQL datetime can store before
             // midnight.
-            DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            DateTime datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
             // One fixed account is excluded from every listing.
             return context.Log.Where(x => x.Usuario.Email != "todos@lanrovia.com.br" && x.EmpresaID == empresaId && x.DataEntrada.CompareTo(dataInicio) >= 0 && x.DataEntrada.CompareTo(datafim) <= 0).ToList();
         }
 
         public List<Log> ObterTodosPorPeriodoSaida(DateTime inicio, DateTime fim, int empresaId)
         {
-            DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            DateTime dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            DateTime datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
             return context.Log.Where(x => x.Usuario.Email != "todos@lanrovia.com.br" && x.EmpresaID == empresaId && x.DataSaida != null && x.DataSaida.Value.CompareTo(dataInicio) >= 0 && x.DataSaida.Value.CompareTo(datafim) <= 0).ToList();
         }
 

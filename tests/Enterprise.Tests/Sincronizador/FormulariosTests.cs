@@ -1,9 +1,12 @@
 using System;
 using System.Configuration;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using Infra.Resource;
 using Infra.Security;
 using Models;
+using Models.Pdv;
 using Repository;
 using Sincronizador.Views;
 using Xunit;
@@ -56,6 +59,31 @@ namespace Enterprise.Tests.Sincronizador
             }
             Assert.Equal("Banco de dados atualizado para a versão 42", FormAtualizarBancoDados.TextoResultado(new GenericSimpleResult { Success = true, Message = "42" }));
             Assert.Equal("falhou", FormAtualizarBancoDados.TextoResultado(new GenericSimpleResult { Message = "falhou" }));
+        }
+
+        [Fact]
+        public void Logs_do_periodo_sao_os_dos_dias_pedidos_numa_cultura_que_le_o_mes_primeiro()
+        {
+            var marca = Guid.NewGuid().ToString();
+            var dia = new DateTime(2031, 3, 5, 15, 0, 0);
+            using (var context = new EntitiesContext())
+            {
+                context.SincronizadorLog.Add(new SincronizadorLog { Mensagem = marca, Inclusao = dia, Edicao = dia, EmpresaID = 1, EstabelecimentoID = 1 });
+                context.SaveChanges();
+            }
+
+            var cultura = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = CultureInfo.GetCultureInfo("en-US");
+            try
+            {
+                // What FormLogs lists for the period from 5 to 5 March.
+                using (var geral = new UnitOfWork())
+                    Assert.Contains(geral.SincronizadorLogRepository.ObterTodosPeriodoInclusao(dia.Date, dia.Date), x => x.Mensagem == marca);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = cultura;
+            }
         }
     }
 }
