@@ -186,10 +186,10 @@ namespace Repository.Movimentacao
                     var autorizacaoRepository = new AutorizacaoRepository(context);
                     orcamento.Pessoa = pessoa;
 
-                    // The header totals are computed from the SubTotal values the caller sent,
-                    // before item subtotals are recomputed below. Example: items 100 and 50,
+                    // The header totals are computed from each item's quantity times price, the
+                    // same value the item subtotals get below. Example: items 100 and 50,
                     // Acrescimo 10, Desconto 5 give Total 155.
-                    orcamento.SubTotal = orcamento.OrcamentoItem.Sum(x => x.SubTotal);
+                    orcamento.SubTotal = orcamento.OrcamentoItem.Sum(x => x.Qde * x.Valor);
                     orcamento.Total = orcamento.SubTotal + orcamento.Acrescimo - orcamento.Desconto;
 
                     var itemRepository = new ItemRepository(context);
@@ -436,6 +436,8 @@ namespace Repository.Movimentacao
                                 orcamentoItemEntity.Item = item;
                                 orcamentoItemEntity.Qde = orcamentoItem.Qde;
                                 orcamentoItemEntity.Valor = orcamentoItem.Valor;
+                                orcamentoItemEntity.Acrescimo = orcamentoItem.Acrescimo;
+                                orcamentoItemEntity.Desconto = orcamentoItem.Desconto;
 
                                 if (!sincronizacao && orcamentoItemEntity.Valor < precoItem.PrecoMinimo)
                                 {
@@ -489,6 +491,17 @@ namespace Repository.Movimentacao
                                         throw new Exception(string.Format("Produto {0} está com a quantidade {1} e a grade deste produto está com {2}", item.Nome, orcamentoItem.Qde.ToString("N"), gradeTotalQuantidade.ToString("N")));
                                     }
 
+                                    foreach (var itemGradeRemovido in orcamentoItemEntity.OrcamentoItemGrade.Where(x => orcamentoItem.OrcamentoItemGrade.All(y => y.LinhaID != x.LinhaID || y.ColunaID != x.ColunaID)).ToList())
+                                    {
+                                        var gradeRemovida = item.ItemGrade.FirstOrDefault(x => x.LinhaID == itemGradeRemovido.LinhaID && x.ColunaID == itemGradeRemovido.ColunaID && x.EstabelecimentoID == orcamento.EstabelecimentoID && x.SetorID == orcamentoItemEntity.SetorID);
+                                        if (gradeRemovida != null)
+                                        {
+                                            gradeRemovida.Qtde = gradeRemovida.Qtde + itemGradeRemovido.Qtde;
+                                        }
+
+                                        context.OrcamentoItemGrade.Remove(itemGradeRemovido);
+                                    }
+
                                     foreach (var itemGrade in orcamentoItem.OrcamentoItemGrade)
                                     {
                                         var grade = item.ItemGrade.FirstOrDefault(x => x.LinhaID == itemGrade.LinhaID && x.ColunaID == itemGrade.ColunaID && x.EstabelecimentoID == orcamento.EstabelecimentoID && x.SetorID == orcamentoItemEntity.SetorID);
@@ -525,7 +538,7 @@ namespace Repository.Movimentacao
                                             else
                                             {
                                                 orcamentoItemEntity.OrcamentoItemGrade.Add(itemGrade);
-                                                grade.Qtde = grade.Qtde + itemGrade.Qtde;
+                                                grade.Qtde = grade.Qtde - itemGrade.Qtde;
                                             }
                                         }
                                         else
@@ -574,7 +587,7 @@ namespace Repository.Movimentacao
                                         throw new Exception(string.Format("Produto {0} está com a quantidade {1} e os lotes deste produto está com {2}", item.Nome, orcamentoItem.Qde.ToString("N"), gradeTotalQuantidade.ToString("N")));
                                     }
 
-                                    foreach (var itemLote in orcamentoItem.OrcamentoItemLote)
+                                    foreach (var itemLote in orcamentoItem.OrcamentoItemLote.ToList())
                                     {
                                         // An existing ItemLote is matched on lot, manufacture date
                                         // and product. When none exists, a new one is created with
@@ -610,11 +623,19 @@ namespace Repository.Movimentacao
                                                 {
                                                     grupo.Qtde = grupo.Qtde - (itemLote.Qtde - itemLoteEntity.Qtde);
                                                 }
+
+                                                itemLoteEntity.Qtde = itemLote.Qtde;
                                             }
                                         }
                                         else
                                         {
                                             grupo.Qtde = grupo.Qtde - qtdeAnterior;
+                                        }
+
+                                        if (!orcamentoItemEntity.OrcamentoItemLote.Any(x => x.Lote == itemLote.Lote && x.Fabricacao == itemLote.Fabricacao))
+                                        {
+                                            itemLote.OrcamentoItem = orcamentoItemEntity;
+                                            orcamentoItemEntity.OrcamentoItemLote.Add(itemLote);
                                         }
                                     }
 
