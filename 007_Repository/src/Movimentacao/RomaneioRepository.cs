@@ -603,10 +603,10 @@ namespace Repository.Movimentacao
                     if (!formaPagamentos.Any())
                         throw new Exception("Digite os valores dos pagamentos");
                     
-                    // The amount due is each order's total minus its unpaid payment lines. The
+                    // The amount due is each order's total minus its paid payment lines. The
                     // check below compares this against the payments typed for the whole run.
                     var totalAtual = romaneio.RomaneioItem.Sum(x => 
-                        x.Movimento.Total - x.Movimento.MovimentoFormaPagamento.Where(y => !y.Pago).Sum(y => y.Total));
+                        x.Movimento.Total - x.Movimento.MovimentoFormaPagamento.Where(y => y.Pago).Sum(y => y.Valor));
 
                     var totalFormaPagamento = formaPagamentos.Sum(x => x.Total);
                     // Differences of up to 0.02 in either direction are accepted. For example, a
