@@ -26,15 +26,14 @@ namespace Repository.Movimentacao
             try
             {
                 // Only live rows count, so the next code can repeat the code of a deactivated row,
-                // e.g. live "1","2" and inactive "3" give "3".
-                var codigo = ObterTodos().Any(x => x.EmpresaID == empresaId && x.Status == 0) ? ObterTodos().Where(x => x.EmpresaID == empresaId && x.Status == 0).ToList().Max(x => Convert.ToInt32(x.Codigo)) : 0;
+                // e.g. live "1","2" and inactive "3" give "3". A non-numeric code counts as 0.
+                var codigo = ObterTodos().Any(x => x.EmpresaID == empresaId && x.Status == 0) ? ObterTodos().Where(x => x.EmpresaID == empresaId && x.Status == 0).ToList().Max(x => { int n; return int.TryParse(x.Codigo, out n) ? n : 0; }) : 0;
                 return (Convert.ToInt32(codigo + 1)).ToString();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Unlike the section version, failure yields "", which Salvar then stores as the
-                // code.
-                return "";
+                // Failure is raised to the caller, so no empty code is stored.
+                throw new Exception(InnerException.Exception(ex));
             }
         }
 
