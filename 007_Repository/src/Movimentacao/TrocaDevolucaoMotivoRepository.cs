@@ -86,6 +86,11 @@ namespace Repository.Movimentacao
                     }
 
                     TrocaDevolucaoMotivo entity = ObterPorId(model.ID);
+                    if (entity == null || entity.EmpresaID != usuario.EmpresaID)
+                    {
+                        result.Message = "Atenção: Você não tem autorização para esta ação";
+                        return result;
+                    }
 
                     entity.Edicao = DateTime.Now;
                     entity.Nome = model.Nome;
