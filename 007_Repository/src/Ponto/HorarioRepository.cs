@@ -54,6 +54,9 @@ namespace Repository.Ponto
 
 
                     var item = this.ObterPorId(model.ID);
+                    if (item == null || item.EmpresaID != usuario.EmpresaID)
+                        throw new Exception("Atenção: Você não tem autorização para esta ação");
+
                     item.Nome = model.Nome;
                     item.Tipo = model.Tipo;
 
