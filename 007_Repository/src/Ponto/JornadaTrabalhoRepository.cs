@@ -24,14 +24,14 @@ namespace Repository.Ponto
         { }
 
         /// <summary>
-        /// Returns the first day item for the user's person and company whose Dia equals the date
-        /// at midnight, or null when none matches. usuario.PessoaID must have a value.
+        /// Returns the first day item for the user's person and company whose Dia falls on the
+        /// date's calendar day, or null when none matches. usuario.PessoaID must have a value.
         /// </summary>
         public JornadaTrabalhoItem ObterRegistrosPorData(DateTime data, Models.Seguranca.Usuario usuario)
         {
             var dates = data.Date;
 
-            return context.JornadaTrabalhoItem.FirstOrDefault(w => w.JornadaTrabalho.EmpresaID == usuario.EmpresaID && w.JornadaTrabalho.PessoaID == usuario.PessoaID.Value && w.Dia == dates);
+            return context.JornadaTrabalhoItem.FirstOrDefault(w => w.JornadaTrabalho.EmpresaID == usuario.EmpresaID && w.JornadaTrabalho.PessoaID == usuario.PessoaID.Value && DbFunctions.TruncateTime(w.Dia) == dates);
         }
 
         public GenericSimpleResult RegistrarPonto(RegistrarPontoViewModel ponto, Models.Seguranca.Usuario usuario)
@@ -134,10 +134,9 @@ namespace Repository.Ponto
                     }
                 }
 
-                // Competencia is the first day of the current month, built as text and parsed with
-                // the current culture. On 17 March 2024 the text is "01/3/2024", giving 1 March
-                // 2024. Each person has at most one JornadaTrabalho per company and Competencia.
-                DateTime competencia = Convert.ToDateTime("01/" + DateTime.Now.Month.ToString() + "/" + DateTime.Now.Year.ToString());
+                // Competencia is the first day of the current month. On 17 March 2024 it is
+                // 1 March 2024. Each person has at most one JornadaTrabalho per company and Competencia.
+                DateTime competencia = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
 
                 // TruncateTime drops any stored time of day, so a Competencia saved with a time
                 // still matches the first-of-month date.
