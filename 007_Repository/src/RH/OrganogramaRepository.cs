@@ -125,6 +125,8 @@ namespace Repository.RH
             result.Result = new List<OrganogramaViewModel>();
             try
             {
+                if (!context.Organograma.Any(a => a.ID == id && a.EmpresaID == usuario.EmpresaID))
+                    throw new Exception("Atenção: Você não tem autorização para esta ação");
 
                 foreach (OrganogramaItem item in context.OrganogramaItem.Where(w => w.OrganogramaID == id && w.OrganogramaItemID == null))
                 {
