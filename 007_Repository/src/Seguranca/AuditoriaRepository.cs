@@ -359,12 +359,11 @@ namespace Repository.Seguranca
                     }
                     else if (tracking != null && tracking.CampoTipo == AuditoriaCampoTipo.Hora)
                     {
-                        // Time fields are written only when both sides have a value. If either
-                        // side is null, the field is silently skipped, but its comma is still
-                        // appended below.
-                        if (valorAnterior != null && valorAtual != null)
+                        // Time fields are written whenever the new side has a value. A missing
+                        // previous value is written as empty.
+                        if (valorAtual != null)
                         {
-                            retorno.Append(CriarCampoJson(campo + ident, ((TimeSpan)valorAnterior).ToString(@"hh\:mm"), ((TimeSpan)valorAtual).ToString(@"hh\:mm")));
+                            retorno.Append(CriarCampoJson(campo + ident, valorAnterior != null ? ((TimeSpan)valorAnterior).ToString(@"hh\:mm") : string.Empty, ((TimeSpan)valorAtual).ToString(@"hh\:mm")));
                         }
                     }
                     else
@@ -470,6 +469,10 @@ namespace Repository.Seguranca
                             jsonC += ",";
                         }
                         jsonC += par;
+                    }
+                    if (!string.IsNullOrEmpty(jsonC))
+                    {
+                        jsonC += ",";
                     }
                 }
                 // The description always begins with Emissão, Total and Modalidade and ends with
