@@ -173,12 +173,19 @@ namespace Repository.Seguranca
             {
                 if (!string.IsNullOrEmpty(moduloTelaID))
                 {
-                    // Throws when moduloTelaID is not a plain number, for example a ';' list.
-                    short modulo = Convert.ToInt16(moduloTelaID);
-                    var autorizavel = context.Autorizavel.AsNoTracking().FirstOrDefault(p => p.Chave == chave && p.ModuloID == modulo);
-                    if (autorizavel != null)
+                    // Each ';'-separated entry of moduloTelaID must be a plain number.
+                    foreach (string item in moduloTelaID.Split(';').Where(m => !string.IsNullOrEmpty(m)))
                     {
-                        processo = context.Autorizacao.AsNoTracking().Any(c => c.AutorizavelID == autorizavel.ID && c.GrupoId == grupoId);
+                        short modulo = Convert.ToInt16(item);
+                        var autorizavel = context.Autorizavel.AsNoTracking().FirstOrDefault(p => p.Chave == chave && p.ModuloID == modulo);
+                        if (autorizavel != null)
+                        {
+                            processo = context.Autorizacao.AsNoTracking().Any(c => c.AutorizavelID == autorizavel.ID && c.GrupoId == grupoId);
+                        }
+                        if (processo)
+                        {
+                            break;
+                        }
                     }
                 }
                 else
