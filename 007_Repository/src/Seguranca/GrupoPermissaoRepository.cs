@@ -300,7 +300,11 @@ namespace Repository.Seguranca
                     {
                         // Create runs before the audit is built so that grupo.Id is final when it
                         // is written to the audit record.
-                        Create(grupo);
+                        IdentityResult resultadoCriacao = Create(grupo);
+                        if (!resultadoCriacao.Succeeded)
+                        {
+                            throw new ApplicationException(string.Join(", ", resultadoCriacao.Errors));
+                        }
 
                         //SALVA AUDITORIA//
                         //AUDITORIA PARA O CADASTRO DO GRUPO PERMISSÃO//
