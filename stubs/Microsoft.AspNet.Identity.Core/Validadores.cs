@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 
 namespace Microsoft.AspNet.Identity
 {
@@ -75,6 +76,11 @@ namespace Microsoft.AspNet.Identity
             if (RequireUppercase && !password.Any(char.IsUpper))
                 erros.Add("A senha deve ter ao menos uma letra maiúscula.");
             return new IdentityResult(erros);
+        }
+
+        public virtual Task<IdentityResult> ValidateAsync(string item)
+        {
+            return Task.FromResult(Validate(item));
         }
     }
 

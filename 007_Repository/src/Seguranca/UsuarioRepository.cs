@@ -123,7 +123,7 @@ namespace Repository.Seguranca
         {
             // Materialized with ToList before the projection because ApelidoOuNome is read in
             // memory. Sorting by name happens after the query.
-            return Users.Include(i => i.Pessoa).Where(x => x.EmpresaID == empresaID && x.Email != "todos@lanrovia.com.br" && x.Ativo).ToList().Select(s =>
+            return Users.Include(i => i.Pessoa).Where(x => x.EmpresaID == empresaID && x.Email != "todos@lanrovia.com.br" && x.Ativo && x.PessoaID != null).ToList().Select(s =>
             new ComboBoxGrandeID
             {
                 id = s.Pessoa.ID,
@@ -135,7 +135,7 @@ namespace Repository.Seguranca
         {
             // Same filter as above, but the user ID is the key, for lists that must refer to the
             // account instead of the person.
-            return Users.Include(i => i.Pessoa).Where(x => x.EmpresaID == empresaID && x.Email != "todos@lanrovia.com.br" && x.Ativo).ToList().Select(s =>
+            return Users.Include(i => i.Pessoa).Where(x => x.EmpresaID == empresaID && x.Email != "todos@lanrovia.com.br" && x.Ativo && x.PessoaID != null).ToList().Select(s =>
             new ComboBoxStringID
             {
                 id = s.Id,
@@ -183,6 +183,11 @@ namespace Repository.Seguranca
                 // removing the old password and then adding the new.
                 if (!string.IsNullOrWhiteSpace(usuario.Password))
                 {
+                    var validacao = PasswordValidator.ValidateAsync(usuario.Password).Result;
+                    if (!validacao.Succeeded)
+                    {
+                        throw new ApplicationException(string.Join(". ", validacao.Errors));
+                    }
                     RemovePassword(usuario.Id);
                     AddPassword(usuario.Id, usuario.Password);
                 }
@@ -191,7 +196,10 @@ namespace Repository.Seguranca
                 var roleName = GetRoles(usuarioAtual.Id).FirstOrDefault();
                 if (usuario.Grupo != null && (roleName != usuario.Grupo))
                 {
-                    RemoveFromRole(usuario.Id, roleName);
+                    if (roleName != null)
+                    {
+                        RemoveFromRole(usuario.Id, roleName);
+                    }
                     AddToRole(usuario.Id, usuario.Grupo);
                 }
             }
