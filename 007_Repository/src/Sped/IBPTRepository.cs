@@ -57,7 +57,29 @@ namespace Repository.Sped
                         item.Nome = ibpt.Nome;
                         item.UFID = ibpt.UFID;
                         // Replaces the whole tax collection with the incoming one.
-                        item.IBPTImpostos = ibpt.IBPTImpostos;
+                        if (ibpt.IBPTImpostos != null)
+                        {
+                            var recebidos = ibpt.IBPTImpostos.ToList();
+                            var antigos = item.IBPTImpostos.ToList();
+                            foreach (var antigo in antigos)
+                            {
+                                var recebido = recebidos.FirstOrDefault(x => x.ID != 0 && x.ID == antigo.ID);
+                                if (recebido == null)
+                                {
+                                    context.IBPTImpostos.Remove(antigo);
+                                }
+                                else if (!ReferenceEquals(recebido, antigo))
+                                {
+                                    recebido.IBPTID = item.ID;
+                                    context.Entry(antigo).CurrentValues.SetValues(recebido);
+                                }
+                            }
+                            foreach (var novo in recebidos.Where(x => !antigos.Any(a => a.ID != 0 && a.ID == x.ID)))
+                            {
+                                novo.IBPTID = item.ID;
+                                item.IBPTImpostos.Add(novo);
+                            }
+                        }
                         context.SaveChanges(usuario);
                     }
 
