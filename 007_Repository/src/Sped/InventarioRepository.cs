@@ -144,6 +144,7 @@ namespace Repository.Sped
             // Building the month-end first avoids an invalid day after subtracting a year.
             var dataInicial = new DateTime(data.Year, data.Month, DateTime.DaysInMonth(data.Year, data.Month));
             dataInicial = dataInicial.AddYears(-1);
+            dataInicial = new DateTime(dataInicial.Year, dataInicial.Month, DateTime.DaysInMonth(dataInicial.Year, dataInicial.Month));
             // The dd/MM/yyyy round-trip assumes a culture that parses day first.
             DateTime dataInicio = Convert.ToDateTime(dataInicial.ToString("dd/MM/yyyy 00:00:00.000"));
             DateTime datafim = Convert.ToDateTime(dataInicial.ToString("dd/MM/yyyy 23:59:59.997"));
