@@ -3505,7 +3505,7 @@ namespace Repository
         /// </summary>
         private bool _disposed;
         /// <summary>
-        /// Cache for Generic&lt;T&gt;, created on first use. Keys are short type names, and values
+        /// Cache for Generic&lt;T&gt;, created on first use. Keys are full type names, and values
         /// are GenericRepository&lt;T&gt; instances stored as object.
         /// </summary>
         private Dictionary<string, object> repositories;
@@ -3821,9 +3821,9 @@ namespace Repository
             {
                 repositories = new Dictionary<string, object>();
             }
-            // The key is Type.Name, which leaves out the namespace. For a generic type it is the
-            // open name with an arity suffix, such as List`1.
-            var type = typeof(T).Name;
+            // The key is Type.FullName, which includes the namespace, so entity types sharing a
+            // short name in different namespaces get separate entries.
+            var type = typeof(T).FullName;
             // The first request for a name builds and stores the repository. Later requests for
             // the same name return that entry unchanged, even after InstanceContext.
             if (!repositories.ContainsKey(type))
