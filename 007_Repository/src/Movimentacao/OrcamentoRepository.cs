@@ -31,13 +31,11 @@ namespace Repository.Movimentacao
 
             if (sequencialDiario)
             {
-                // The day bounds are built by formatting to a day-first string and parsing it back
-                // with the current culture. The parse reads the date correctly only when that
-                // culture reads dd/MM.
-                var dataInicio = Convert.ToDateTime(DateTime.Now.ToString("dd/MM/yyyy 00:00:00.000"));
+                // The day bounds are rebuilt from today's year, month and day.
+                var dataInicio = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 0, 0, 0, 0);
                 // The end of the day uses .997 because SQL Server datetime stores time in steps of
                 // about 3 ms. A value of .999 would round up to midnight of the next day.
-                var datafim = Convert.ToDateTime(DateTime.Now.ToString("dd/MM/yyyy 23:59:59.997"));
+                var datafim = new DateTime(DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, 23, 59, 59, 997);
 
                 // Codigo is stored as text, so rows are pulled into memory and converted with
                 // Convert.ToInt64 before Max. Comparing the strings would put "9" above "10". Any
@@ -70,14 +68,14 @@ namespace Repository.Movimentacao
         /// </summary>
         public List<Orcamento> GetPorValidade(DateTime data, int empresaId, long estabelecimentoId)
         {
-            var dataFormatada = Convert.ToDateTime(data.ToString("dd/MM/yyyy 00:00:00.000"));
+            var dataFormatada = new DateTime(data.Year, data.Month, data.Day, 0, 0, 0, 0);
             return context.Orcamento.Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId && x.Validade.CompareTo(dataFormatada) >= 0).ToList();
         }
 
         public List<Orcamento> GetPeriodoPorValidade(DateTime inicio, DateTime fim, int empresaId, long estabelecimentoId)
         {
-            var dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            var datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            var dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            var datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
             // Both period queries use whole days: from midnight of inicio to the last tick of fim.
             // They leave out cancelled quotes.
             return context.Orcamento.Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId && x.Validade.CompareTo(dataInicio) >= 0 && x.Validade.CompareTo(datafim) <= 0 && x.Situacao != (byte)Enumerador.Movimentacao.OrcamentoSituacao.Excluido).ToList();
@@ -85,8 +83,8 @@ namespace Repository.Movimentacao
 
         public List<Orcamento> GetPeriodoPorInclusao(DateTime inicio, DateTime fim, int empresaId, long estabelecimentoId)
         {
-            var dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            var datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            var dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            var datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
             return context.Orcamento.Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId && x.Inclusao.CompareTo(dataInicio) >= 0 && x.Inclusao.CompareTo(datafim) <= 0 && x.Situacao != (byte)Enumerador.Movimentacao.OrcamentoSituacao.Excluido).ToList();
         }
 

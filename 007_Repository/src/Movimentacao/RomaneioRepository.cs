@@ -33,11 +33,10 @@ namespace Repository.Movimentacao
 
         public List<Romaneio> GetPeriodoPorDataEntrega(DateTime inicio, DateTime fim, int empresaId, long estabelecimentoId)
         {
-            // The date is formatted and read back with the current culture. That culture must read
-            // day/month/year, or the range shifts or parsing fails. The bounds cover the whole
-            // first and last days.
-            DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            // The bounds are rebuilt from the year, month and day, and cover the whole first and
+            // last days.
+            DateTime dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            DateTime datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
 
             return this.context.Romaneio.Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId &&
             x.DataEntrega.CompareTo(dataInicio) >= 0 &&
@@ -48,8 +47,8 @@ namespace Repository.Movimentacao
         {
             // The hour strings are expected as "HH:mm". Seconds 00 and 59.997 are appended, so
             // both minutes are included in full.
-            DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy " + inicioHora + ":00.000"));
-            DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy " + fimHora + ":59.997"));
+            DateTime dataInicio = inicio.Date.Add(TimeSpan.Parse(inicioHora + ":00.000"));
+            DateTime datafim = fim.Date.Add(TimeSpan.Parse(fimHora + ":59.997"));
 
             return this.context.Romaneio.Where(x => 
             x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId &&
@@ -62,8 +61,8 @@ namespace Repository.Movimentacao
             // Date and hour are filtered separately. For example, 08:00 to 12:00 over three days
             // only matches deliveries between those hours on each day. It does not match one
             // continuous span.
-            DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy"));
-            DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy"));
+            DateTime dataInicio = inicio.Date;
+            DateTime datafim = fim.Date;
             var horaInicio = TimeSpan.Parse(inicioHora + ":00.000");
             var horaFim = TimeSpan.Parse(fimHora + ":59.997");
             return this.context.Romaneio.Where(x =>
@@ -76,8 +75,8 @@ namespace Repository.Movimentacao
 
         public List<Romaneio> GetPeriodoPorInclusao(DateTime inicio, DateTime fim, int empresaId, long estabelecimentoId)
         {
-            DateTime dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy 00:00:00.000"));
-            DateTime datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy 23:59:59.997"));
+            DateTime dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, 0, 0, 0, 0);
+            DateTime datafim = new DateTime(fim.Year, fim.Month, fim.Day, 23, 59, 59, 997);
 
             return this.context.Romaneio.Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId &&
             x.Inclusao.CompareTo(dataInicio) >= 0 &&

@@ -37,10 +37,8 @@ namespace Repository.Seguranca
             // :59.997, so whole minutes are included at both ends. The .997 matches the 3 ms
             // precision of SQL Server datetime, whose next tick would round up into the following
             // minute. Example: 10:15:42 to 10:20:05 becomes 10:15:00.000 to 10:20:59.997.
-            // Convert.ToDateTime parses with the current culture, so this relies on a day-first
-            // culture reading "dd/MM/yyyy" back correctly.
-            var dataInicio = Convert.ToDateTime(inicio.ToString("dd/MM/yyyy HH:mm:00.000"));
-            var datafim = Convert.ToDateTime(fim.ToString("dd/MM/yyyy HH:mm:59.997"));
+            var dataInicio = new DateTime(inicio.Year, inicio.Month, inicio.Day, inicio.Hour, inicio.Minute, 0, 0);
+            var datafim = new DateTime(fim.Year, fim.Month, fim.Day, fim.Hour, fim.Minute, 59, 997);
             return context.Auditoria.AsNoTracking().Where(x => x.EmpresaID == empresaId && x.Data.CompareTo(dataInicio) >= 0 && x.Data.CompareTo(datafim) <= 0).ToList();
         }
         public List<Auditoria> ObterTodosPorRegistro(string registroId, int empresaId)

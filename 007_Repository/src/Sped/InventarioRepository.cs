@@ -51,8 +51,8 @@ namespace Repository.Sped
                     }
 
                     // ReferenciaFormatado is a month and year; prefixing "01/" gives the first
-                    // day, e.g. "03/2024" becomes 01/03/2024, parsed with the current culture.
-                    inventario.Referencia = Convert.ToDateTime("01/" + inventario.ReferenciaFormatado);
+                    // day, e.g. "03/2024" becomes 01/03/2024, read as pt-BR (day first) whatever the culture.
+                    inventario.Referencia = Convert.ToDateTime("01/" + inventario.ReferenciaFormatado, System.Globalization.CultureInfo.GetCultureInfo("pt-BR"));
 
                     AutorizacaoRepository autorizacaoRepository = new AutorizacaoRepository(context);
 
@@ -145,9 +145,8 @@ namespace Repository.Sped
             var dataInicial = new DateTime(data.Year, data.Month, DateTime.DaysInMonth(data.Year, data.Month));
             dataInicial = dataInicial.AddYears(-1);
             dataInicial = new DateTime(dataInicial.Year, dataInicial.Month, DateTime.DaysInMonth(dataInicial.Year, dataInicial.Month));
-            // The dd/MM/yyyy round-trip assumes a culture that parses day first.
-            DateTime dataInicio = Convert.ToDateTime(dataInicial.ToString("dd/MM/yyyy 00:00:00.000"));
-            DateTime datafim = Convert.ToDateTime(dataInicial.ToString("dd/MM/yyyy 23:59:59.997"));
+            DateTime dataInicio = new DateTime(dataInicial.Year, dataInicial.Month, dataInicial.Day, 0, 0, 0, 0);
+            DateTime datafim = new DateTime(dataInicial.Year, dataInicial.Month, dataInicial.Day, 23, 59, 59, 997);
 
             // Compares the whole day, midnight to 23:59:59.997.
             return context.Inventario.FirstOrDefault(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId && x.Data.CompareTo(dataInicio) >= 0 && x.Data.CompareTo(datafim) <= 0);
