@@ -55,38 +55,49 @@ namespace Enterprise.Tests.Repository.Financeiro
             return estabelecimento;
         }
 
+        /// <summary>
+        /// A new company with an open payable of 100 and the individual payment of it (by boleto,
+        /// into its current account), made by a user whose group holds "/Financeiro/Pagamento/Novo" and the key.
+        /// </summary>
+        static PagamentoViewModel PagamentoDeContaAPagar(EntitiesContext ctx, string loja, string chave, out Conta conta, out Usuario usuario)
+        {
+            var estabelecimento = Matriz(ctx, loja, "Fornecedor", out var pessoa);
+            var empresa = estabelecimento.Empresa;
+            var contaFinanceira = new ContaFinanceira { EmpresaID = empresa.ID, Nome = "Conta corrente", Ativo = true };
+            var formaPagamento = new FormaPagamento { EmpresaID = empresa.ID, Nome = "Boleto", Ativo = true };
+            conta = new Conta
+            {
+                EmpresaID = empresa.ID, EstabelecimentoID = estabelecimento.ID, PessoaID = pessoa.ID,
+                Tipo = (byte)ContaTipo.ContaPagar, Valor = 100m, Total = 100m, TotalConta = 100m, Parcela = 1, Parcelas = 1,
+                Emissao = new DateTime(2026, 3, 1), Vencimento = new DateTime(2026, 3, 10), Situacao = (byte)ContaSituacao.Aberto
+            };
+            var grupo = Grupo(ctx, empresa.ID, "/Financeiro/Pagamento/Novo", chave);
+            ctx.ContaFinanceira.Add(contaFinanceira);
+            ctx.FormaPagamento.Add(formaPagamento);
+            ctx.Conta.Add(conta);
+            ctx.SaveChanges();
+
+            var modelo = new PagamentoViewModel { PagamentoTipo = (byte)PagamentoTipo.Individual };
+            modelo.Itens.Add(new ContaPagamentoViewModel { ID = conta.ID });
+            modelo.Itens[0].Items.Add(new ContaPagamentoItemsViewModel { FormaPagamentoID = formaPagamento.ID, ContaFinanceiraID = contaFinanceira.ID, Pagamento = new DateTime(2026, 3, 10), Valor = 100m });
+            usuario = new Usuario { Id = null, EmpresaID = empresa.ID, EstabelecimentoID = estabelecimento.ID, GrupoPermissaoID = grupo.Id };
+            return modelo;
+        }
+
         [Fact]
         public void Salvar_lanca_o_pagamento_de_uma_conta_a_pagar_na_conferencia_ligado_ao_pagamento()
         {
             using (var ctx = new EntitiesContext())
             {
-                var estabelecimento = Matriz(ctx, "Loja Pagamento", "Fornecedor", out var pessoa);
-                var empresa = estabelecimento.Empresa;
-                var contaFinanceira = new ContaFinanceira { EmpresaID = empresa.ID, Nome = "Conta corrente", Ativo = true };
-                var formaPagamento = new FormaPagamento { EmpresaID = empresa.ID, Nome = "Boleto", Ativo = true };
-                var conta = new Conta
-                {
-                    EmpresaID = empresa.ID, EstabelecimentoID = estabelecimento.ID, PessoaID = pessoa.ID,
-                    Tipo = (byte)ContaTipo.ContaPagar, Valor = 100m, Total = 100m, TotalConta = 100m, Parcela = 1, Parcelas = 1,
-                    Emissao = new DateTime(2026, 3, 1), Vencimento = new DateTime(2026, 3, 10), Situacao = (byte)ContaSituacao.Aberto
-                };
-                var grupo = Grupo(ctx, empresa.ID, "/Financeiro/Pagamento/Novo", "/Financeiro/ContaPagar/Pagar");
-                ctx.ContaFinanceira.Add(contaFinanceira);
-                ctx.FormaPagamento.Add(formaPagamento);
-                ctx.Conta.Add(conta);
-                ctx.SaveChanges();
-
-                var modelo = new PagamentoViewModel { PagamentoTipo = (byte)PagamentoTipo.Individual };
-                modelo.Itens.Add(new ContaPagamentoViewModel { ID = conta.ID });
-                modelo.Itens[0].Items.Add(new ContaPagamentoItemsViewModel { FormaPagamentoID = formaPagamento.ID, ContaFinanceiraID = contaFinanceira.ID, Pagamento = new DateTime(2026, 3, 10), Valor = 100m });
-                var usuario = new Usuario { Id = null, EmpresaID = empresa.ID, EstabelecimentoID = estabelecimento.ID, GrupoPermissaoID = grupo.Id };
+                var modelo = PagamentoDeContaAPagar(ctx, "Loja Pagamento", "/Financeiro/ContaPagar/Pagar", out _, out var usuario);
 
                 var resultado = new PagamentoRepository(ctx).Salvar(modelo, usuario);
 
                 Assert.True(resultado.Success, resultado.Message);
-                var conferencia = ctx.Conferencia.AsNoTracking().Single(c => c.ContaFinanceiraID == contaFinanceira.ID);
+                var contaFinanceiraID = modelo.Itens[0].Items[0].ContaFinanceiraID;
+                var conferencia = ctx.Conferencia.AsNoTracking().Single(c => c.ContaFinanceiraID == contaFinanceiraID);
                 Assert.Equal((byte)ConferenciaTipo.ContaPagar, conferencia.Tipo);
-                Assert.Equal(ctx.Pagamento.Single(p => p.EmpresaID == empresa.ID).ID, conferencia.PagamentoID);
+                Assert.Equal(ctx.Pagamento.Single(p => p.EmpresaID == usuario.EmpresaID).ID, conferencia.PagamentoID);
                 Assert.Null(conferencia.EstornoID);
             }
         }
@@ -96,29 +107,11 @@ namespace Enterprise.Tests.Repository.Financeiro
         {
             using (var ctx = new EntitiesContext())
             {
-                var estabelecimento = Matriz(ctx, "Loja Autorizar Pagamento", "Fornecedor", out var pessoa);
-                var empresa = estabelecimento.Empresa;
-                var contaFinanceira = new ContaFinanceira { EmpresaID = empresa.ID, Nome = "Conta corrente", Ativo = true };
-                var formaPagamento = new FormaPagamento { EmpresaID = empresa.ID, Nome = "Boleto", Ativo = true };
-                var conta = new Conta
-                {
-                    EmpresaID = empresa.ID, EstabelecimentoID = estabelecimento.ID, PessoaID = pessoa.ID,
-                    Tipo = (byte)ContaTipo.ContaPagar, Valor = 100m, Total = 100m, TotalConta = 100m, Parcela = 1, Parcelas = 1,
-                    Emissao = new DateTime(2026, 3, 1), Vencimento = new DateTime(2026, 3, 10), Situacao = (byte)ContaSituacao.Aberto
-                };
-                var grupo = Grupo(ctx, empresa.ID, "/Financeiro/Pagamento/Novo", "/Financeiro/ContaPagar/Autorizar");
-                ctx.ContaFinanceira.Add(contaFinanceira);
-                ctx.FormaPagamento.Add(formaPagamento);
-                ctx.Conta.Add(conta);
-                ctx.SaveChanges();
-                var modelo = new PagamentoViewModel { PagamentoTipo = (byte)PagamentoTipo.Individual };
-                modelo.Itens.Add(new ContaPagamentoViewModel { ID = conta.ID });
-                modelo.Itens[0].Items.Add(new ContaPagamentoItemsViewModel { FormaPagamentoID = formaPagamento.ID, ContaFinanceiraID = contaFinanceira.ID, Pagamento = new DateTime(2026, 3, 10), Valor = 100m });
-                var usuario = new Usuario { Id = null, EmpresaID = empresa.ID, EstabelecimentoID = estabelecimento.ID, GrupoPermissaoID = grupo.Id };
+                var modelo = PagamentoDeContaAPagar(ctx, "Loja Autorizar Pagamento", "/Financeiro/ContaPagar/Autorizar", out var conta, out var usuario);
                 var repositorio = new PagamentoRepository(ctx);
                 Assert.True(repositorio.Salvar(modelo, usuario).Success);
 
-                repositorio.Autorizar(ctx.Pagamento.Single(p => p.EmpresaID == empresa.ID).ID, usuario);
+                repositorio.Autorizar(ctx.Pagamento.Single(p => p.EmpresaID == usuario.EmpresaID).ID, usuario);
 
                 Assert.Equal((byte)ContaSituacao.Pago, ctx.Conta.AsNoTracking().Single(c => c.ID == conta.ID).Situacao);
             }

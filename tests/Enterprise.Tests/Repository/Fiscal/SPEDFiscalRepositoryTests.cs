@@ -97,8 +97,8 @@ namespace Enterprise.Tests.Repository.Fiscal
             };
         }
 
-        [Fact]
-        public void Salvar_com_uma_NFe_de_saida_agrupa_o_ICMS_dos_itens_por_CST_CFOP_e_aliquota_no_C190()
+        /// <summary>The lines of the March 2023 outbound SPED file that Salvar writes for the note (saved first).</summary>
+        static string[] SpedDeMarco(Documento nota)
         {
             var pasta = Path.Combine(Path.GetTempPath(), "sped-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(pasta);
@@ -106,7 +106,6 @@ namespace Enterprise.Tests.Repository.Fiscal
             {
                 using (var ctx = new EntitiesContext())
                 {
-                    var nota = NotaDeSaida();
                     var empresa = nota.Empresa;
                     var estabelecimento = nota.Estabelecimento;
                     var contador = new Pessoa { Empresa = empresa, Nome = "Contador", Tipo = 1, Contador = true };
@@ -124,15 +123,7 @@ namespace Enterprise.Tests.Repository.Fiscal
 
                     new SPEDFiscalRepository(ctx).Salvar(sped, usuario);
 
-                    var linhas = File.ReadAllLines(Path.Combine(pasta, sped.Caminho));
-                    Assert.Contains("|0150|C01|Cliente SA|1058|11222333000181|", linhas.Single(l => l.StartsWith("|0150|")));
-                    Assert.Contains("|C001|0|", linhas);
-                    Assert.StartsWith("|C100|1|0|C01|55|00|1|10||15032023|15032023|230,00|", linhas.Single(l => l.StartsWith("|C100|")));
-                    var c190 = linhas.Where(l => l.StartsWith("|C190|")).ToList();
-                    Assert.Equal(2, c190.Count);
-                    Assert.StartsWith("|C190|000|5102|18,00|150,00|150,00|27,00|", c190[0]);
-                    Assert.StartsWith("|C190|040|5102|0,00|80,00|0,00|0,00|", c190[1]);
-                    Assert.Equal("|9999|" + linhas.Length + "|", linhas.Last());
+                    return File.ReadAllLines(Path.Combine(pasta, sped.Caminho));
                 }
             }
             finally
@@ -142,45 +133,33 @@ namespace Enterprise.Tests.Repository.Fiscal
         }
 
         [Fact]
+        public void Salvar_com_uma_NFe_de_saida_agrupa_o_ICMS_dos_itens_por_CST_CFOP_e_aliquota_no_C190()
+        {
+            var linhas = SpedDeMarco(NotaDeSaida());
+
+            Assert.Contains("|0150|C01|Cliente SA|1058|11222333000181|", linhas.Single(l => l.StartsWith("|0150|")));
+            Assert.Contains("|C001|0|", linhas);
+            Assert.StartsWith("|C100|1|0|C01|55|00|1|10||15032023|15032023|230,00|", linhas.Single(l => l.StartsWith("|C100|")));
+            var c190 = linhas.Where(l => l.StartsWith("|C190|")).ToList();
+            Assert.Equal(2, c190.Count);
+            Assert.StartsWith("|C190|000|5102|18,00|150,00|150,00|27,00|", c190[0]);
+            Assert.StartsWith("|C190|040|5102|0,00|80,00|0,00|0,00|", c190[1]);
+            Assert.Equal("|9999|" + linhas.Length + "|", linhas.Last());
+        }
+
+        [Fact]
         public void Salvar_poe_o_IPI_de_cada_item_so_no_C190_do_grupo_de_ICMS_do_item()
         {
-            var pasta = Path.Combine(Path.GetTempPath(), "sped-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(pasta);
-            try
-            {
-                using (var ctx = new EntitiesContext())
-                {
-                    var nota = NotaDeSaida();
-                    var empresa = nota.Empresa;
-                    var estabelecimento = nota.Estabelecimento;
-                    estabelecimento.Municipio.UF.ID = 153;
-                    estabelecimento.EstabelecimentoHistorico.Add(new EstabelecimentoHistorico { Inicio = new DateTime(2023, 1, 1), Regime = 2, ContribuinteIPI = true });
-                    var primeiro = nota.DocumentoItem.First();
-                    primeiro.DocumentoItemTributo.Add(new DocumentoItemTributo { Item = primeiro.Item, TributoTipo = 2, CST = "50", Aliquota = 10m, BaseCalculo = 100m, Valor = 10m });
-                    var contador = new Pessoa { Empresa = empresa, Nome = "Contador", Tipo = 1, Contador = true };
-                    ctx.Documento.Add(nota);
-                    ctx.Pessoa.Add(contador);
-                    ctx.SaveChanges();
+            var nota = NotaDeSaida();
+            nota.Estabelecimento.Municipio.UF.ID = 153;
+            nota.Estabelecimento.EstabelecimentoHistorico.Add(new EstabelecimentoHistorico { Inicio = new DateTime(2023, 1, 1), Regime = 2, ContribuinteIPI = true });
+            var primeiro = nota.DocumentoItem.First();
+            primeiro.DocumentoItemTributo.Add(new DocumentoItemTributo { Item = primeiro.Item, TributoTipo = 2, CST = "50", Aliquota = 10m, BaseCalculo = 100m, Valor = 10m });
 
-                    var usuario = new Usuario { Empresa = empresa, EmpresaID = empresa.ID, Estabelecimento = estabelecimento, EstabelecimentoID = estabelecimento.ID };
-                    var sped = new SPEDFiscal
-                    {
-                        EmpresaID = empresa.ID, EstabelecimentoID = estabelecimento.ID, Estabelecimento = estabelecimento, Saidas = true,
-                        PessoaID = contador.ID, ContadorID = contador.ID, Nome = "Março",
-                        Inicio = new DateTime(2023, 3, 1), Fim = new DateTime(2023, 3, 31), Caminho = pasta
-                    };
+            var c190 = SpedDeMarco(nota).Where(l => l.StartsWith("|C190|")).ToList();
 
-                    new SPEDFiscalRepository(ctx).Salvar(sped, usuario);
-
-                    var c190 = File.ReadAllLines(Path.Combine(pasta, sped.Caminho)).Where(l => l.StartsWith("|C190|")).ToList();
-                    Assert.StartsWith("|C190|000|5102|18,00|160,00|", c190[0]);
-                    Assert.StartsWith("|C190|040|5102|0,00|80,00|", c190[1]);
-                }
-            }
-            finally
-            {
-                Directory.Delete(pasta, true);
-            }
+            Assert.StartsWith("|C190|000|5102|18,00|160,00|", c190[0]);
+            Assert.StartsWith("|C190|040|5102|0,00|80,00|", c190[1]);
         }
     }
 }
