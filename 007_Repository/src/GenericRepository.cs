@@ -361,62 +361,49 @@ namespace Repository
 
         public virtual long GetProximoCodigo()
         {
+            return ProximoCodigo(ObterTodos());
+        }
+
+        public virtual long GetProximoCodigo(int empresaID)
+        {
+            string propEmpresaID = GetPropertyInfo("EmpresaID").Name;
+
+            var conditionLambdaExpression = GetConditionLambdaExpression(propEmpresaID, empresaID);
+
+            // With no rows for the company the result is 1.
+            return ProximoCodigo(ObterTodos().Where(conditionLambdaExpression));
+        }
+
+        public virtual long GetProximoCodigo(int empresaID, byte tipo)
+        {
+            string propEmpresaID = GetPropertyInfo("EmpresaID").Name;
+            string propTipo = GetPropertyInfo("Tipo").Name;
+
+            var conditionLambdaExpression = GetConditionLambdaExpression(propEmpresaID, empresaID);
+            var conditionTipoExpression = GetConditionLambdaExpression(propTipo, tipo);
+
+            // The top code among rows of this company and Tipo, plus one. With no such rows it
+            // returns 1.
+            return ProximoCodigo(ObterTodos().Where(conditionLambdaExpression).Where(conditionTipoExpression));
+        }
+
+        /// <summary>
+        /// The top Codigo of the rows plus one. Codigo is read as a string, so codes are ordered by
+        /// length and then by value: with codes "9" and "10" it picks "10" and returns 11. No rows
+        /// give null, Convert.ToInt64(null) is 0, and the result is 1. A non-numeric code throws
+        /// FormatException.
+        /// </summary>
+        private long ProximoCodigo(IQueryable<T> linhas)
+        {
             // Throws if T has no public Codigo property. Codigo must be a string, or building the
             // Func<T, string> lambda fails at run time.
             PropertyInfo info = GetPropertyInfo("Codigo");
 
             var parameter = System.Linq.Expressions.Expression.Parameter(typeof(T), "x");
             Expression<Func<T, string>> lambda = System.Linq.Expressions.Expression.Lambda<Func<T, string>>(System.Linq.Expressions.Expression.Property(parameter, info.Name), parameter);
-            // filtro builds the same selector as lambda; the ordering and the projection both use
-            // Codigo.
-            Expression<Func<T, string>> filtro = System.Linq.Expressions.Expression.Lambda<Func<T, string>>(System.Linq.Expressions.Expression.Property(parameter, info.Name), parameter);
             Expression<Func<T, int>> tamanho = System.Linq.Expressions.Expression.Lambda<Func<T, int>>(System.Linq.Expressions.Expression.Property(System.Linq.Expressions.Expression.Property(parameter, info.Name), "Length"), parameter);
 
-            string ret = ObterTodos().OrderByDescending(tamanho).ThenByDescending(filtro).Select(lambda).FirstOrDefault();
-
-            // Codigo is read as a string, so codes are ordered by length and then by value: with
-            // codes "9" and "10" it picks "10" and returns 11.
-            // An empty table gives null, Convert.ToInt64(null) is 0, and the result is 1.
-            // A non-numeric code throws FormatException.
-            return (Convert.ToInt64(ret) + 1);
-        }
-
-        public virtual long GetProximoCodigo(int empresaID)
-        {
-            PropertyInfo info = GetPropertyInfo("Codigo");
-            string propEmpresaID = GetPropertyInfo("EmpresaID").Name;
-
-            var parameter = System.Linq.Expressions.Expression.Parameter(typeof(T), "x");
-            Expression<Func<T, string>> lambda = System.Linq.Expressions.Expression.Lambda<Func<T, string>>(System.Linq.Expressions.Expression.Property(parameter, info.Name), parameter);
-            Expression<Func<T, string>> filtro = System.Linq.Expressions.Expression.Lambda<Func<T, string>>(System.Linq.Expressions.Expression.Property(parameter, info.Name), parameter);
-
-            var conditionLambdaExpression = GetConditionLambdaExpression(propEmpresaID, empresaID);
-
-            // Codes are ordered by length and then by value, so "10" beats "9" here too.
-            // With no rows for the company the result is null, and the method returns 1.
-            Expression<Func<T, int>> tamanho = System.Linq.Expressions.Expression.Lambda<Func<T, int>>(System.Linq.Expressions.Expression.Property(System.Linq.Expressions.Expression.Property(parameter, info.Name), "Length"), parameter);
-            string ret = ObterTodos().Where(conditionLambdaExpression).OrderByDescending(tamanho).ThenByDescending(filtro).Select(lambda).FirstOrDefault();
-
-            return (Convert.ToInt64(ret) + 1);
-        }
-
-        public virtual long GetProximoCodigo(int empresaID, byte tipo)
-        {
-            PropertyInfo info = GetPropertyInfo("Codigo");
-            string propEmpresaID = GetPropertyInfo("EmpresaID").Name;
-            string propTipo = GetPropertyInfo("Tipo").Name;
-
-            var parameter = System.Linq.Expressions.Expression.Parameter(typeof(T), "x");
-            Expression<Func<T, string>> lambda = System.Linq.Expressions.Expression.Lambda<Func<T, string>>(System.Linq.Expressions.Expression.Property(parameter, info.Name), parameter);
-            Expression<Func<T, string>> filtro = System.Linq.Expressions.Expression.Lambda<Func<T, string>>(System.Linq.Expressions.Expression.Property(parameter, info.Name), parameter);
-
-            var conditionLambdaExpression = GetConditionLambdaExpression(propEmpresaID, empresaID);
-            var conditionTipoExpression = GetConditionLambdaExpression(propTipo, tipo);
-
-            // Same ordering rule as the other overloads: the top code among rows of this
-            // company and Tipo, plus one. With no such rows it returns 1.
-            Expression<Func<T, int>> tamanho = System.Linq.Expressions.Expression.Lambda<Func<T, int>>(System.Linq.Expressions.Expression.Property(System.Linq.Expressions.Expression.Property(parameter, info.Name), "Length"), parameter);
-            string ret = ObterTodos().Where(conditionLambdaExpression).Where(conditionTipoExpression).OrderByDescending(tamanho).ThenByDescending(filtro).Select(lambda).FirstOrDefault();
+            string ret = linhas.OrderByDescending(tamanho).ThenByDescending(lambda).Select(lambda).FirstOrDefault();
 
             return (Convert.ToInt64(ret) + 1);
         }
