@@ -6,7 +6,7 @@ namespace Repository.Movimentacao
     public partial class CaixaRepository : GenericRepository<Caixa>
     {
         /// <summary>
-        /// The name CaixaRepository.12 gives to the repository's context.
+        /// The name CaixaRepository.OperacaoPainel gives to the repository's context.
         /// </summary>
         private EntitiesContext db => context;
     }
