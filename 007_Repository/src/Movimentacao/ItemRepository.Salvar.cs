@@ -2513,17 +2513,17 @@ namespace Repository.Movimentacao
                                                 }
                                                 foreach (var itemComplementoProdutoEstabelecimento in itemComplementoProduto.ItemComplementoProdutoEstabelecimento)
                                                 {
-                                                    var temp2 = itemComplementoProdutoEstabelecimento.ID == 0 ? new ItemComplementoProdutoEstabelecimento() : tempItemComplementoProduto.ItemComplementoProdutoEstabelecimento.FirstOrDefault(x => x.ID == itemComplementoProdutoEstabelecimento.ID);
+                                                    var tempItemComplementoProdutoEstabelecimento = itemComplementoProdutoEstabelecimento.ID == 0 ? new ItemComplementoProdutoEstabelecimento() : tempItemComplementoProduto.ItemComplementoProdutoEstabelecimento.FirstOrDefault(x => x.ID == itemComplementoProdutoEstabelecimento.ID);
                                                     // Unlike the other lists, this and the sub-item list
                                                     // use the lookup result without a null check.
-                                                    temp2.ItemComplementoProdutoID = tempItemComplementoProduto.ID;
-                                                    temp2.EstabelecimentoID = itemComplementoProdutoEstabelecimento.EstabelecimentoID;
-                                                    temp2.Pausar = itemComplementoProdutoEstabelecimento.Pausar;
-                                                    temp2.Preco = itemComplementoProdutoEstabelecimento.Preco;
+                                                    tempItemComplementoProdutoEstabelecimento.ItemComplementoProdutoID = tempItemComplementoProduto.ID;
+                                                    tempItemComplementoProdutoEstabelecimento.EstabelecimentoID = itemComplementoProdutoEstabelecimento.EstabelecimentoID;
+                                                    tempItemComplementoProdutoEstabelecimento.Pausar = itemComplementoProdutoEstabelecimento.Pausar;
+                                                    tempItemComplementoProdutoEstabelecimento.Preco = itemComplementoProdutoEstabelecimento.Preco;
 
                                                     if (itemComplementoProdutoEstabelecimento.ID == 0)
                                                     {
-                                                        tempItemComplementoProduto.ItemComplementoProdutoEstabelecimento.Add(temp2);
+                                                        tempItemComplementoProduto.ItemComplementoProdutoEstabelecimento.Add(tempItemComplementoProdutoEstabelecimento);
                                                     }
                                                 }
                                                 #endregion
@@ -2538,15 +2538,15 @@ namespace Repository.Movimentacao
                                                 }
                                                 foreach (var itemComplementoProdutoSubItem in itemComplementoProduto.ItemComplementoProdutoSubItem)
                                                 {
-                                                    var temp2 = itemComplementoProdutoSubItem.ID == 0 ? new ItemComplementoProdutoSubItem() : tempItemComplementoProduto.ItemComplementoProdutoSubItem.FirstOrDefault(x => x.ID == itemComplementoProdutoSubItem.ID);
-                                                    temp2.ItemComplementoProdutoID = tempItemComplementoProduto.ID;
-                                                    temp2.ItemID = itemComplementoProdutoSubItem.ItemID;
-                                                    temp2.NomeExibir = itemComplementoProdutoSubItem.NomeExibir;
-                                                    temp2.QtdeSaida = itemComplementoProdutoSubItem.QtdeSaida;
+                                                    var tempItemComplementoProdutoSubItem = itemComplementoProdutoSubItem.ID == 0 ? new ItemComplementoProdutoSubItem() : tempItemComplementoProduto.ItemComplementoProdutoSubItem.FirstOrDefault(x => x.ID == itemComplementoProdutoSubItem.ID);
+                                                    tempItemComplementoProdutoSubItem.ItemComplementoProdutoID = tempItemComplementoProduto.ID;
+                                                    tempItemComplementoProdutoSubItem.ItemID = itemComplementoProdutoSubItem.ItemID;
+                                                    tempItemComplementoProdutoSubItem.NomeExibir = itemComplementoProdutoSubItem.NomeExibir;
+                                                    tempItemComplementoProdutoSubItem.QtdeSaida = itemComplementoProdutoSubItem.QtdeSaida;
 
                                                     if (itemComplementoProdutoSubItem.ID == 0)
                                                     {
-                                                        tempItemComplementoProduto.ItemComplementoProdutoSubItem.Add(temp2);
+                                                        tempItemComplementoProduto.ItemComplementoProdutoSubItem.Add(tempItemComplementoProdutoSubItem);
                                                     }
                                                 }
                                                 #endregion
