@@ -280,25 +280,25 @@ namespace Repository.Movimentacao
                     {
                         // New payments have ID 0; a non-zero ID that does not belong to this sale
                         // gives null and is skipped.
-                        var tmp = item.ID == 0 ? new MovimentoFormaPagamento() : entity.MovimentoFormaPagamento.FirstOrDefault(x => x.ID == item.ID);
+                        var pagamento = item.ID == 0 ? new MovimentoFormaPagamento() : entity.MovimentoFormaPagamento.FirstOrDefault(x => x.ID == item.ID);
 
-                        if (tmp != null)
+                        if (pagamento != null)
                         {
-                            tmp.MovimentoID = entity.ID;
-                            tmp.FormaPagamentoID = item.FormaPagamentoID;
+                            pagamento.MovimentoID = entity.ID;
+                            pagamento.FormaPagamentoID = item.FormaPagamentoID;
 
                             if (item.CondicaoPagamentoID != null)
                             {
-                                tmp.CondicaoPagamentoID = item.CondicaoPagamentoID.Value;
+                                pagamento.CondicaoPagamentoID = item.CondicaoPagamentoID.Value;
                             }
 
-                            tmp.Valor = item.Valor;
+                            pagamento.Valor = item.Valor;
 
                             // A payment already paid gets no new receivable, except during
                             // recalculation, when receivables are rebuilt.
                             if (item.Pago && !recalculaCaixa)
                             {
-                                tmp.NaoGerarConta = true;
+                                pagamento.NaoGerarConta = true;
                             }
 
                             // During sync, a receivable is generated for new payments and for
@@ -312,43 +312,43 @@ namespace Repository.Movimentacao
 
                                     if (jaGerado == null)
                                     {
-                                        tmp.NaoGerarConta = false;
+                                        pagamento.NaoGerarConta = false;
                                     }
                                 }
                                 else
                                 {
-                                    tmp.NaoGerarConta = false;
+                                    pagamento.NaoGerarConta = false;
                                 }
                             }
 
-                            tmp.Pago = true;
-                            tmp.TEF = item.TEF;
-                            tmp.POS = item.POS;
-                            tmp.Numero = item.Numero;
-                            tmp.NSU = item.NSU;
-                            tmp.Nome = item.Nome;
-                            tmp.DataValidade = item.DataValidade;
-                            tmp.CNPJCPF = item.CNPJCPF;
-                            tmp.CodigoAutorizacao = item.CodigoAutorizacao;
-                            tmp.BancoAgencia = item.BancoAgencia;
-                            tmp.BancoAgenciaDV = item.BancoAgenciaDV;
-                            tmp.BancoConta = item.BancoConta;
-                            tmp.BancoContaDV = item.BancoContaDV;
-                            tmp.BancoID = item.BancoID;
-                            tmp.CaixaAdiantamentoGUID = item.CaixaAdiantamentoGUID;
+                            pagamento.Pago = true;
+                            pagamento.TEF = item.TEF;
+                            pagamento.POS = item.POS;
+                            pagamento.Numero = item.Numero;
+                            pagamento.NSU = item.NSU;
+                            pagamento.Nome = item.Nome;
+                            pagamento.DataValidade = item.DataValidade;
+                            pagamento.CNPJCPF = item.CNPJCPF;
+                            pagamento.CodigoAutorizacao = item.CodigoAutorizacao;
+                            pagamento.BancoAgencia = item.BancoAgencia;
+                            pagamento.BancoAgenciaDV = item.BancoAgenciaDV;
+                            pagamento.BancoConta = item.BancoConta;
+                            pagamento.BancoContaDV = item.BancoContaDV;
+                            pagamento.BancoID = item.BancoID;
+                            pagamento.CaixaAdiantamentoGUID = item.CaixaAdiantamentoGUID;
 
                             if (item.ID == 0)
                             {
-                                tmp.Inclusao = DateTime.Now;
-                                tmp.Edicao = DateTime.Now;
-                                tmp.GUID = item.GUID;
-                                tmp.FormaPagamentoPDV = item.FormaPagamentoPDV;
+                                pagamento.Inclusao = DateTime.Now;
+                                pagamento.Edicao = DateTime.Now;
+                                pagamento.GUID = item.GUID;
+                                pagamento.FormaPagamentoPDV = item.FormaPagamentoPDV;
 
                                 // The GUID also links the payment to its TEF/POS record below, so
                                 // an empty GUID is replaced.
-                                if (tmp.GUID == Guid.Empty)
+                                if (pagamento.GUID == Guid.Empty)
                                 {
-                                    tmp.GUID = Guid.NewGuid();
+                                    pagamento.GUID = Guid.NewGuid();
                                 }
 
                                 foreach (var itemParcela in item.MovimentoFormaPagamentoParcela)
@@ -357,10 +357,10 @@ namespace Repository.Movimentacao
                                     itemParcela.Edicao = DateTime.Now;
                                     itemParcela.GUID = Guid.NewGuid();
 
-                                    tmp.MovimentoFormaPagamentoParcela.Add(itemParcela);
+                                    pagamento.MovimentoFormaPagamentoParcela.Add(itemParcela);
                                 }
 
-                                entity.MovimentoFormaPagamento.Add(tmp);
+                                entity.MovimentoFormaPagamento.Add(pagamento);
                             }
                         }
                     }
