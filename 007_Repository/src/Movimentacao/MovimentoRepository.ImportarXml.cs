@@ -115,12 +115,12 @@ namespace Repository.Movimentacao
                         // The supplier's outgoing CFOP is turned into the matching incoming one by
                         // swapping the first digit: 5→1, 6→2, 7→3. For example, 5102 becomes 1102.
                         // Any other first digit leaves the code empty.
-                        var aux = item.prod.CFOP.ToString().Substring(0, 1);
-                        if (aux == "5")
+                        var primeiroDigitoCFOP = item.prod.CFOP.ToString().Substring(0, 1);
+                        if (primeiroDigitoCFOP == "5")
                             cfopCodigo = "1" + item.prod.CFOP.ToString().Substring(1, item.prod.CFOP.ToString().Length - 1);
-                        else if (aux == "6")
+                        else if (primeiroDigitoCFOP == "6")
                             cfopCodigo = "2" + item.prod.CFOP.ToString().Substring(1, item.prod.CFOP.ToString().Length - 1);
-                        else if (aux == "7")
+                        else if (primeiroDigitoCFOP == "7")
                             cfopCodigo = "3" + item.prod.CFOP.ToString().Substring(1, item.prod.CFOP.ToString().Length - 1);
 
                         // Optional per-line charges count as zero when absent, so the value
