@@ -248,12 +248,12 @@ namespace Repository.Financeiro
 
                         for (; pagina <= result.Result.nrTotalPagina; pagina++)
                         {
-                            GenericResult<ConciliadorBRViewModel> result1 = service.GetPagamentos(senha, login, inicio, fim, pagina, administradoras);
+                            GenericResult<ConciliadorBRViewModel> resultadoPagina = service.GetPagamentos(senha, login, inicio, fim, pagina, administradoras);
                             // A failed later page is skipped without setting a message, so its
                             // receipts are simply absent from the result.
-                            if (result1.Success)
+                            if (resultadoPagina.Success)
                             {
-                                ImportarConciliadorBRDados(result1.Result.recebimentos, ref dados);
+                                ImportarConciliadorBRDados(resultadoPagina.Result.recebimentos, ref dados);
                             }
                         }
 
@@ -284,10 +284,10 @@ namespace Repository.Financeiro
 
                             for (; pagina <= result.Result.nrTotalPagina; pagina++)
                             {
-                                GenericResult<ConciliadorBRViewModel> result1 = service.GetPagamentos(senha, login, inicio, fim, pagina, administradoraId1);
-                                if (result1.Success)
+                                GenericResult<ConciliadorBRViewModel> resultadoPagina = service.GetPagamentos(senha, login, inicio, fim, pagina, administradoraId1);
+                                if (resultadoPagina.Success)
                                 {
-                                    ImportarConciliadorBRDados(result1.Result.recebimentos, ref dados);
+                                    ImportarConciliadorBRDados(resultadoPagina.Result.recebimentos, ref dados);
                                 }
                             }
 
