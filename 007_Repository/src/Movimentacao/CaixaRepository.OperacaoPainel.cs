@@ -505,9 +505,9 @@ namespace Repository.Movimentacao
 
                 if (caixa.Precos != null)
                 {
-                    // NroPedidos counts movements that have a price and situation 0 or 1. temp is
-                    // null when Movimentos is null, and then the count becomes 0.
-                    var temp = caixa.Movimentos == null ? null : caixa.Movimentos.Where(w => w.PrecoID.HasValue && (w.Situacao == 0 || w.Situacao == 1));
+                    // NroPedidos counts movements that have a price and situation 0 or 1.
+                    // movimentosComPreco is null when Movimentos is null, and then the count becomes 0.
+                    var movimentosComPreco = caixa.Movimentos == null ? null : caixa.Movimentos.Where(w => w.PrecoID.HasValue && (w.Situacao == 0 || w.Situacao == 1));
 
                     // Only active prices are listed. Total falls back to 0 when Movimentos is
                     // null.
@@ -516,7 +516,7 @@ namespace Repository.Movimentacao
                         ID = x.ID,
                         Nome = x.Nome,
                         Total = caixa.Movimentos?.Where(w => w.PrecoID == x.ID && (w.Situacao == (int)Movimento.Situacoes.EmAberto || w.Situacao == (int)Movimento.Situacoes.Finalizado)).Sum(s => s.Total) ?? 0,
-                        NroPedidos = temp == null ? 0 : temp.Count(w => w.PrecoID == x.ID)
+                        NroPedidos = movimentosComPreco == null ? 0 : movimentosComPreco.Count(w => w.PrecoID == x.ID)
                     }).ToList();
                 }
                 else
@@ -696,15 +696,15 @@ namespace Repository.Movimentacao
                 if (canal != null)
                     query = query.Where(w => w.Modalidade == canal); // Significa que o usuário selecionou para filtra o canal
 
-                var temp = query.Select(s => s).ToList();
+                var movimentos = query.Select(s => s).ToList();
 
                 List<PosicaoCaixaPedidosPorHoraViewModel> resultado = new List<PosicaoCaixaPedidosPorHoraViewModel>();
 
-                if (temp.Count() > 0)
+                if (movimentos.Count() > 0)
                 {
                     // Grouping runs in memory after ToList. This produces one row per hour (0 to
                     // 23) and modality, for example hour 12 with modality 3.
-                    resultado = temp.GroupBy(g => new { g.Emissao.Hour, g.Modalidade }, g => g)
+                    resultado = movimentos.GroupBy(g => new { g.Emissao.Hour, g.Modalidade }, g => g)
                     .Select(x => new PosicaoCaixaPedidosPorHoraViewModel
                     {
                         Hora = x.Key.Hour,
@@ -733,14 +733,14 @@ namespace Repository.Movimentacao
             {
                 // Selects movements emitted that day with situation Finalizado, grouped by emission
                 // hour.
-                var temp = db.Movimento.Where(w => (DbFunctions.TruncateTime(w.Emissao) == (data))
+                var movimentos = db.Movimento.Where(w => (DbFunctions.TruncateTime(w.Emissao) == (data))
                                                     && ((byte)Movimento.Situacoes.Finalizado == w.Situacao)).Select(s => s).ToList();
 
                 List<PosicaoCaixaPedidosPorHoraViewModel> resultado = new List<PosicaoCaixaPedidosPorHoraViewModel>();
 
-                if (temp.Count() > 0)
+                if (movimentos.Count() > 0)
                 {
-                    resultado = temp.GroupBy(g => g.Emissao.Hour, g => g)
+                    resultado = movimentos.GroupBy(g => g.Emissao.Hour, g => g)
                         .Select(x => new PosicaoCaixaPedidosPorHoraViewModel
                         {
                             Hora = x.Key,
@@ -768,14 +768,14 @@ namespace Repository.Movimentacao
             {
                 // Filters by the refund date (Devolvido) but groups below by the emission hour. A
                 // sale emitted at 10h and refunded at 15h falls under hour 10.
-                var temp = db.Movimento.Where(w => (DbFunctions.TruncateTime(w.Devolvido) == (data))
+                var movimentos = db.Movimento.Where(w => (DbFunctions.TruncateTime(w.Devolvido) == (data))
                                                      && ((byte)Movimento.Situacoes.Devolvido == w.Situacao)).Select(s => s).ToList();
 
                 List<PosicaoCaixaPedidosPorHoraViewModel> resultado = new List<PosicaoCaixaPedidosPorHoraViewModel>();
 
-                if (temp.Count() > 0)
+                if (movimentos.Count() > 0)
                 {
-                    resultado = temp.GroupBy(g => g.Emissao.Hour, g => g)
+                    resultado = movimentos.GroupBy(g => g.Emissao.Hour, g => g)
                     .Select(x => new PosicaoCaixaPedidosPorHoraViewModel
                     {
                         Hora = x.Key,
@@ -833,14 +833,14 @@ namespace Repository.Movimentacao
             try
             {
                 // The situation filter is on the item's own Situacao, not on the movement's.
-                List<MovimentoItem> temp = db.MovimentoItem.Include(i => i.Movimento).Where(w => w.Situacao == (byte)Movimento.Situacoes.Finalizado
+                List<MovimentoItem> itens = db.MovimentoItem.Include(i => i.Movimento).Where(w => w.Situacao == (byte)Movimento.Situacoes.Finalizado
                     && (DbFunctions.TruncateTime(w.Movimento.Emissao)) == (data)).Include(i => i.Item).Include(i => i.Item.Categoria).ToList();
 
                 List<PosicaoCaixaProdutoViewModel> resultado = new List<PosicaoCaixaProdutoViewModel>();
 
-                if (temp.Count() > 0)
+                if (itens.Count() > 0)
                 {
-                    resultado = temp.GroupBy(g => g.Item, g => g)
+                    resultado = itens.GroupBy(g => g.Item, g => g)
                         .Select(x => new PosicaoCaixaProdutoViewModel
                         {
                             Produto = x.Key.Nome,
@@ -866,14 +866,14 @@ namespace Repository.Movimentacao
         {
             try
             {
-                List<MovimentoItem> temp = db.MovimentoItem.Include(i => i.Movimento).Where(w => w.Situacao == (byte)Movimento.Situacoes.Finalizado
+                List<MovimentoItem> itens = db.MovimentoItem.Include(i => i.Movimento).Where(w => w.Situacao == (byte)Movimento.Situacoes.Finalizado
                     && (DbFunctions.TruncateTime(w.Movimento.Emissao)) == (data)).Include(i => i.Item).Include(i => i.Item.Categoria).ToList();
 
                 List<PosicaoCaixaProdutoViewModel> resultado = new List<PosicaoCaixaProdutoViewModel>();
 
-                if (temp.Count() > 0)
+                if (itens.Count() > 0)
                 {
-                    resultado = temp.GroupBy(g => g.Item, g => g)
+                    resultado = itens.GroupBy(g => g.Item, g => g)
                         .Select(x => new PosicaoCaixaProdutoViewModel
                         {
                             Produto = x.Key.Nome,
@@ -901,16 +901,16 @@ namespace Repository.Movimentacao
         {
             try
             {
-                List<MovimentoItem> temp = db.MovimentoItem.Include(i => i.Movimento).Where(w => w.Situacao == (byte)Movimento.Situacoes.Finalizado
+                List<MovimentoItem> itens = db.MovimentoItem.Include(i => i.Movimento).Where(w => w.Situacao == (byte)Movimento.Situacoes.Finalizado
                     && (DbFunctions.TruncateTime(w.Movimento.Emissao)) == (data)).Include(i => i.Item).Include(i => i.Item.Categoria).ToList();
 
                 List<PosicaoCaixaProdutoViewModel> resultado = new List<PosicaoCaixaProdutoViewModel>();
 
-                if (temp.Count() > 0)
+                if (itens.Count() > 0)
                 {
                     // Produto is left unset here. Only quantity, category and totals are filled
                     // in.
-                    resultado = temp.GroupBy(g => g.Item, g => g)
+                    resultado = itens.GroupBy(g => g.Item, g => g)
                         .Select(x => new PosicaoCaixaProdutoViewModel
                         {
                             Quantidade = x.Sum(t => t.Qde),
@@ -935,14 +935,14 @@ namespace Repository.Movimentacao
         {
             try
             {
-                List<MovimentoItem> temp = db.MovimentoItem.Include(i => i.Movimento).Where(w => w.Situacao == (byte)Movimento.Situacoes.Devolvido
+                List<MovimentoItem> itens = db.MovimentoItem.Include(i => i.Movimento).Where(w => w.Situacao == (byte)Movimento.Situacoes.Devolvido
                     && (DbFunctions.TruncateTime(w.Movimento.Emissao)) == (data)).Include(i => i.Item).Include(i => i.Item.Categoria).ToList();
 
                 List<PosicaoCaixaProdutoViewModel> resultado = new List<PosicaoCaixaProdutoViewModel>();
 
-                if (temp.Count() > 0)
+                if (itens.Count() > 0)
                 {
-                    resultado = temp.GroupBy(g => g.Item, g => g)
+                    resultado = itens.GroupBy(g => g.Item, g => g)
                         .Select(x => new PosicaoCaixaProdutoViewModel
                         {
                             Produto = x.Key.Nome,
@@ -973,14 +973,14 @@ namespace Repository.Movimentacao
             {
                 // Selects items of movements refunded on the given date, filtering on the
                 // movement's situation and refund date.
-                var temp = db.MovimentoItem.Where(w => w.Movimento.Situacao == (byte)Movimento.Situacoes.Devolvido
+                var itens = db.MovimentoItem.Where(w => w.Movimento.Situacao == (byte)Movimento.Situacoes.Devolvido
                     && (DbFunctions.TruncateTime(w.Movimento.Devolvido)) == (data)).Include(i => i.Item).Include(i => i.Item.Categoria).ToList();
 
                 List<PosicaoCaixaProdutoViewModel> resultado = new List<PosicaoCaixaProdutoViewModel>();
 
-                if (temp.Count() > 0)
+                if (itens.Count() > 0)
                 {
-                    resultado = temp.GroupBy(g => g.Item)
+                    resultado = itens.GroupBy(g => g.Item)
                         .Select(x => new PosicaoCaixaProdutoViewModel
                         {
                             Produto = x.Key.Nome,
@@ -1008,14 +1008,14 @@ namespace Repository.Movimentacao
         {
             try
             {
-                List<MovimentoItem> temp = db.MovimentoItem.Include(i => i.Movimento).Where(w => w.Situacao == (byte)Movimento.Situacoes.EmAberto
+                List<MovimentoItem> itens = db.MovimentoItem.Include(i => i.Movimento).Where(w => w.Situacao == (byte)Movimento.Situacoes.EmAberto
                     && (DbFunctions.TruncateTime(w.Movimento.Emissao)) == (data)).Include(i => i.Item).Include(i => i.Item.Categoria).ToList();
 
                 List<PosicaoCaixaProdutoViewModel> resultado = new List<PosicaoCaixaProdutoViewModel>();
 
-                if (temp.Count() > 0)
+                if (itens.Count() > 0)
                 {
-                    resultado = temp.GroupBy(g => g.Item, g => g)
+                    resultado = itens.GroupBy(g => g.Item, g => g)
                         .Select(x => new PosicaoCaixaProdutoViewModel
                         {
                             Produto = x.Key.Nome,
