@@ -406,8 +406,7 @@ namespace Repository.Movimentacao
         /// </summary>
         public List<Conta> GetLancamentoPorCaixaSemEstaSincronizado(long caixaId, Usuario usuario)
         {
-            var Original = context.Conta.Include("Pessoa").Include("PlanoConta").Include("ContaPagamento.FormaPagamento").Where(x => x.CaixaID != null && x.CaixaID.Value == caixaId && x.EmpresaID == usuario.EmpresaID && (x.SincronizacaoID == null || x.SincronizacaoID.Value == 0 || x.SincronizacaoStatus == 0)).ToList();
-            return Original;
+            return context.Conta.Include("Pessoa").Include("PlanoConta").Include("ContaPagamento.FormaPagamento").Where(x => x.CaixaID != null && x.CaixaID.Value == caixaId && x.EmpresaID == usuario.EmpresaID && (x.SincronizacaoID == null || x.SincronizacaoID.Value == 0 || x.SincronizacaoStatus == 0)).ToList();
         }
 
         /// <summary>
@@ -417,9 +416,8 @@ namespace Repository.Movimentacao
         public List<Conta> GetLancamentoSemEstaSincronizado( int empresaID)
         {
         
-            var Original = context.Conta.Where(x => x.CaixaID != null && x.EmpresaID == empresaID && (x.SincronizacaoID == null || x.SincronizacaoID.Value == 0 || x.SincronizacaoStatus == 0)).ToList();
+            return context.Conta.Where(x => x.CaixaID != null && x.EmpresaID == empresaID && (x.SincronizacaoID == null || x.SincronizacaoID.Value == 0 || x.SincronizacaoStatus == 0)).ToList();
       
-            return Original;
         }
 
 

@@ -57,8 +57,7 @@ namespace Repository.Movimentacao
         public Medida ObterPorIdDetachado(long id, int empresaId)
         {
             //Detach para que não tenha conflito com o update
-            Medida obj = context.Medida.AsNoTracking().FirstOrDefault(f => f.ID == id && f.EmpresaID == empresaId);
-            return obj;
+            return context.Medida.AsNoTracking().FirstOrDefault(f => f.ID == id && f.EmpresaID == empresaId);
         }
 
         public IEnumerable<ComboBoxMedioID> ObterTodosSiglaComboBox(int empresaId)
