@@ -557,7 +557,7 @@ namespace Repository.Fiscal
 
                     // Address type 1 is used for both the carrier and the recipient. With no
                     // address of that type, no address fields are sent.
-                    PessoaEndereco endereco = documento.Transportador.PessoaEndereco.FirstOrDefault(f => f.Tipo == 1);
+                    PessoaEndereco endereco = documento.Transportador.PessoaEndereco.FirstOrDefault(f => f.Tipo == (byte)Enumerador.dbo.EnderecoTipo.Principal);
                     if (endereco != null)
                     {
                         result.Result.TransportadorLogradouro = endereco.Logradouro;
@@ -639,7 +639,7 @@ namespace Repository.Fiscal
                     }
                 }
 
-                PessoaEndereco pessoaEndereco = pessoa.PessoaEndereco.FirstOrDefault(f => f.Tipo == 1);
+                PessoaEndereco pessoaEndereco = pessoa.PessoaEndereco.FirstOrDefault(f => f.Tipo == (byte)Enumerador.dbo.EnderecoTipo.Principal);
                 if (pessoaEndereco != null)
                 {
                     // The recipient address is all-or-nothing. It is sent only when street,

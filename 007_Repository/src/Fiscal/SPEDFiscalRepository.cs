@@ -303,7 +303,7 @@ namespace Repository.Fiscal
 
             // The accountant's address is taken from the PessoaEndereco entry with Tipo 1. Without
             // one, the address fields of 0100 stay unset.
-            var endereco = pessoa.PessoaEndereco.FirstOrDefault(x=> x.Tipo == 1);
+            var endereco = pessoa.PessoaEndereco.FirstOrDefault(x=> x.Tipo == (byte)Enumerador.dbo.EnderecoTipo.Principal);
 
             if(endereco != null)
             {
@@ -373,7 +373,7 @@ namespace Repository.Fiscal
 
                 // The Tipo 1 address is preferred, with Tipo 5 as the fallback. When neither
                 // exists, endereco is null and the address fields of 0150 stay unset.
-                endereco = (p.PessoaEndereco.Any(x => x.Tipo == 1)) ? p.PessoaEndereco.FirstOrDefault(x => x.Tipo == 1) : p.PessoaEndereco.FirstOrDefault(x => x.Tipo == 5);
+                endereco = (p.PessoaEndereco.Any(x => x.Tipo == (byte)Enumerador.dbo.EnderecoTipo.Principal)) ? p.PessoaEndereco.FirstOrDefault(x => x.Tipo == (byte)Enumerador.dbo.EnderecoTipo.Principal) : p.PessoaEndereco.FirstOrDefault(x => x.Tipo == (byte)Enumerador.dbo.EnderecoTipo.Comercial);
 
                 Registro0150.CodPart = p.Codigo;
                 Registro0150.Nome = (string.IsNullOrEmpty(p.RazaoSocial)) ? p.Nome : p.RazaoSocial;

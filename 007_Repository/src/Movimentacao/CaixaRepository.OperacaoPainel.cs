@@ -507,7 +507,7 @@ namespace Repository.Movimentacao
                 {
                     // NroPedidos counts movements that have a price and situation 0 or 1.
                     // movimentosComPreco is null when Movimentos is null, and then the count becomes 0.
-                    var movimentosComPreco = caixa.Movimentos == null ? null : caixa.Movimentos.Where(w => w.PrecoID.HasValue && (w.Situacao == 0 || w.Situacao == 1));
+                    var movimentosComPreco = caixa.Movimentos == null ? null : caixa.Movimentos.Where(w => w.PrecoID.HasValue && (w.Situacao == (int)Movimento.Situacoes.EmAberto || w.Situacao == (int)Movimento.Situacoes.Finalizado));
 
                     // Only active prices are listed. Total falls back to 0 when Movimentos is
                     // null.
