@@ -16,12 +16,12 @@ namespace Repository.Financeiro
         public BoletoRepository(EntitiesContext context) : base(context) { }
 
         /// <summary>
-        /// The payer of a slip: the company name (or the name), the CNPJ (or CPF) and the billing
-        /// address (Tipo 1), or the first address the person has.
+        /// The payer of a slip: the company name (or the name), the CNPJ (or CPF) and the main
+        /// address (EnderecoTipo.Principal), or the first address the person has.
         /// </summary>
         public Boleto2Net.Sacado GerarSacado(Models.dbo.Pessoa pessoa)
         {
-            var endereco = pessoa.PessoaEndereco == null ? null : (pessoa.PessoaEndereco.FirstOrDefault(x => x.Tipo == 1) ?? pessoa.PessoaEndereco.FirstOrDefault());
+            var endereco = pessoa.PessoaEndereco == null ? null : (pessoa.PessoaEndereco.FirstOrDefault(x => x.Tipo == (byte)Enumerador.dbo.EnderecoTipo.Principal) ?? pessoa.PessoaEndereco.FirstOrDefault());
 
             return new Boleto2Net.Sacado
             {
