@@ -44,17 +44,17 @@ namespace Repository.Aeb
 
         public Pedido ObterPedidoPorAtendimentoAbertoNoTracking(int empresaId, long estabelecimentoId, long atendimentoId)
         {
-            return context.Pedido.AsNoTracking().Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId && (x.Situacao == 0 || x.Situacao == 6) && x.AtendimentoID == atendimentoId).FirstOrDefault();
+            return context.Pedido.AsNoTracking().Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId && (x.Situacao == (byte)Enumerador.Aeb.PedidoSituacao.Aberta || x.Situacao == (byte)Enumerador.Aeb.PedidoSituacao.Bloqueado) && x.AtendimentoID == atendimentoId).FirstOrDefault();
         }
 
         public Pedido ObterPedidoPorAtendimentoAbertoNoTracking(int empresaId, long estabelecimentoId, long atendimentoId, byte tipoAtendimento)
         {
-            return context.Pedido.AsNoTracking().Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId && (x.Situacao == 0 || x.Situacao == 6) && x.AtendimentoID == atendimentoId && x.Atendimento.AtendimentoTipo.Tipo == tipoAtendimento).FirstOrDefault();
+            return context.Pedido.AsNoTracking().Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId && (x.Situacao == (byte)Enumerador.Aeb.PedidoSituacao.Aberta || x.Situacao == (byte)Enumerador.Aeb.PedidoSituacao.Bloqueado) && x.AtendimentoID == atendimentoId && x.Atendimento.AtendimentoTipo.Tipo == tipoAtendimento).FirstOrDefault();
         }
 
         public Pedido ObterPedidoPorAtendimentoAberto(int empresaId, long estabelecimentoId, long atendimentoId)
         {
-            return context.Pedido.Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId && (x.Situacao == 0 || x.Situacao == 6) && x.AtendimentoID == atendimentoId).FirstOrDefault();
+            return context.Pedido.Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId && (x.Situacao == (byte)Enumerador.Aeb.PedidoSituacao.Aberta || x.Situacao == (byte)Enumerador.Aeb.PedidoSituacao.Bloqueado) && x.AtendimentoID == atendimentoId).FirstOrDefault();
         }
 
         public PedidoItemDesconto ObterPedidoItemDesconto(long pedidoid, long itemid)
@@ -64,12 +64,12 @@ namespace Repository.Aeb
 
         public List<Pedido> GetAbertas(int empresaId, long estabelecimentoId)
         {
-            return context.Pedido.Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId && (x.Situacao == 0 || x.Situacao == 6)).ToList();
+            return context.Pedido.Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId && (x.Situacao == (byte)Enumerador.Aeb.PedidoSituacao.Aberta || x.Situacao == (byte)Enumerador.Aeb.PedidoSituacao.Bloqueado)).ToList();
         }
 
         public List<Pedido> GetCanceladas(int empresaId, long estabelecimentoId)
         {
-            return context.Pedido.Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId && x.Situacao == 2).ToList();
+            return context.Pedido.Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId && x.Situacao == (byte)Enumerador.Aeb.PedidoSituacao.Cancelada).ToList();
         }
 
 
@@ -119,7 +119,7 @@ namespace Repository.Aeb
             {
                 try
                 {
-                    pedido.Situacao = 3;
+                    pedido.Situacao = (byte)Enumerador.Aeb.PedidoSituacao.Estornada;
                     pedido.CatracaStatus = false;
                     pedido.CatracaLivre = true;
 
@@ -333,7 +333,7 @@ namespace Repository.Aeb
                         throw new Exception("Usuário sem Participante associado !");
                     }
 
-                    Pedido pedido = context.Pedido.Where(f => f.EmpresaID == usuario.EmpresaID && f.EstabelecimentoID == usuario.EstabelecimentoID && (f.Situacao == 0 || f.Situacao == 6) && f.AtendimentoID == atendimentoId).FirstOrDefault();
+                    Pedido pedido = context.Pedido.Where(f => f.EmpresaID == usuario.EmpresaID && f.EstabelecimentoID == usuario.EstabelecimentoID && (f.Situacao == (byte)Enumerador.Aeb.PedidoSituacao.Aberta || f.Situacao == (byte)Enumerador.Aeb.PedidoSituacao.Bloqueado) && f.AtendimentoID == atendimentoId).FirstOrDefault();
                     if (pedido == null)
                     {
                         pedido = new Pedido();
@@ -364,12 +364,12 @@ namespace Repository.Aeb
                     }
                     else
                     {
-                        if (pedido.Situacao == 6)
+                        if (pedido.Situacao == (byte)Enumerador.Aeb.PedidoSituacao.Bloqueado)
                         {
                             throw new Exception("Atendimento se encontra bloqueado!");
                         }
 
-                        if (pedido.Situacao != 0)
+                        if (pedido.Situacao != (byte)Enumerador.Aeb.PedidoSituacao.Aberta)
                         {
                             throw new Exception("Atendimento não se encontra aberto");
                         }
@@ -587,7 +587,7 @@ namespace Repository.Aeb
                         throw new Exception("Atendimento não encontrado");
                     }
 
-                    Pedido pedidoQuery = context.Pedido.Where(x => x.EmpresaID == usuario.EmpresaID && x.EstabelecimentoID == usuario.EstabelecimentoID && x.Situacao == 0 && x.AtendimentoID == pedido.AtendimentoID).FirstOrDefault();
+                    Pedido pedidoQuery = context.Pedido.Where(x => x.EmpresaID == usuario.EmpresaID && x.EstabelecimentoID == usuario.EstabelecimentoID && x.Situacao == (byte)Enumerador.Aeb.PedidoSituacao.Aberta && x.AtendimentoID == pedido.AtendimentoID).FirstOrDefault();
                     if (pedidoQuery == null)
                     {
                         pedidoQuery = new Pedido();
@@ -606,7 +606,7 @@ namespace Repository.Aeb
                     }
                     else
                     {
-                        if (pedido.Situacao != 0)
+                        if (pedido.Situacao != (byte)Enumerador.Aeb.PedidoSituacao.Aberta)
                         {
                             throw new Exception("Atendimento não se encontra aberto");
                         }
@@ -703,23 +703,23 @@ namespace Repository.Aeb
                         throw new Exception("Atendimento não encontrado");
                     }
 
-                    if (pedido.Situacao == 2)
+                    if (pedido.Situacao == (byte)Enumerador.Aeb.PedidoSituacao.Cancelada)
                     {
                         throw new Exception("Atendimento já se encontra cancelado");
                     }
 
-                    if (pedido.Situacao == 1)
+                    if (pedido.Situacao == (byte)Enumerador.Aeb.PedidoSituacao.Encerrada)
                     {
                         throw new Exception("Atendimento se encontra encerrado");
                     }
 
-                    if (pedido.Situacao == 3)
+                    if (pedido.Situacao == (byte)Enumerador.Aeb.PedidoSituacao.Estornada)
                     {
                         throw new Exception("Atendimento se encontra estornado");
                     }
 
 
-                    pedido.Situacao = 2;
+                    pedido.Situacao = (byte)Enumerador.Aeb.PedidoSituacao.Cancelada;
                     pedido.Motivo = motivo;
                     pedido.CatracaStatus = false;
                     pedido.CatracaLivre = true;
@@ -757,22 +757,22 @@ namespace Repository.Aeb
                         throw new Exception("Atendimento não encontrado");
                     }
 
-                    if (pedido.Situacao == 2)
+                    if (pedido.Situacao == (byte)Enumerador.Aeb.PedidoSituacao.Cancelada)
                     {
                         throw new Exception("Atendimento se encontra cancelado");
                     }
 
-                    if (pedido.Situacao == 1)
+                    if (pedido.Situacao == (byte)Enumerador.Aeb.PedidoSituacao.Encerrada)
                     {
                         throw new Exception("Atendimento já se encontra encerrado");
                     }
 
-                    if (pedido.Situacao == 3)
+                    if (pedido.Situacao == (byte)Enumerador.Aeb.PedidoSituacao.Estornada)
                     {
                         throw new Exception("Atendimento se encontra estornado");
                     }
 
-                    pedido.Situacao = 1;
+                    pedido.Situacao = (byte)Enumerador.Aeb.PedidoSituacao.Encerrada;
                     pedido.Fechamento = DateTime.Now;
                     pedido.CatracaStatus = false;
                     pedido.CatracaLivre = true;
@@ -809,7 +809,7 @@ namespace Repository.Aeb
                         throw new Exception("Atendimento não encontrado");
                     }
 
-                    if (pedido.Situacao == 6)
+                    if (pedido.Situacao == (byte)Enumerador.Aeb.PedidoSituacao.Bloqueado)
                     {
                         throw new Exception("Atendimento se encontra bloqueado!");
                     }
@@ -839,22 +839,22 @@ namespace Repository.Aeb
                         usuarioAuditoria = context.Users.Where(f => f.PessoaID == configuracoes.PessoaId).FirstOrDefault();
                     }
 
-                    if (pedido.Situacao == 2)
+                    if (pedido.Situacao == (byte)Enumerador.Aeb.PedidoSituacao.Cancelada)
                     {
                         throw new Exception("Atendimento já se encontra cancelado");
                     }
 
-                    if (pedido.Situacao == 1)
+                    if (pedido.Situacao == (byte)Enumerador.Aeb.PedidoSituacao.Encerrada)
                     {
                         throw new Exception("Atendimento se encontra encerrado");
                     }
 
-                    if (pedido.Situacao == 3)
+                    if (pedido.Situacao == (byte)Enumerador.Aeb.PedidoSituacao.Estornada)
                     {
                         throw new Exception("Atendimento se encontra estornado");
                     }
 
-                    if (pedido.Situacao == 4)
+                    if (pedido.Situacao == (byte)Enumerador.Aeb.PedidoSituacao.Excluido)
                     {
                         throw new Exception("Atendimento se encontra excluído");
                     }
@@ -941,7 +941,7 @@ namespace Repository.Aeb
                     if (!encontrou)
                     {
                         pedido.Fechamento = DateTime.Now;
-                        pedido.Situacao = 4;
+                        pedido.Situacao = (byte)Enumerador.Aeb.PedidoSituacao.Excluido;
                         pedido.CatracaStatus = false;
                         pedido.CatracaLivre = true;
                         pedido.Atendimento.Senha = "";
@@ -1035,7 +1035,7 @@ namespace Repository.Aeb
                         throw new Exception("Atendimento origem não encontrado");
                     }
 
-                    if (pedidoOrigem.Situacao == 6)
+                    if (pedidoOrigem.Situacao == (byte)Enumerador.Aeb.PedidoSituacao.Bloqueado)
                     {
                         throw new Exception("Atendimento origem se encontra bloqueado!");
                     }
@@ -1072,22 +1072,22 @@ namespace Repository.Aeb
                         }
                     }
 
-                    if (pedidoOrigem.Situacao == 2)
+                    if (pedidoOrigem.Situacao == (byte)Enumerador.Aeb.PedidoSituacao.Cancelada)
                     {
                         throw new Exception("Atendimento origem já se encontra cancelado");
                     }
 
-                    if (pedidoOrigem.Situacao == 1)
+                    if (pedidoOrigem.Situacao == (byte)Enumerador.Aeb.PedidoSituacao.Encerrada)
                     {
                         throw new Exception("Atendimento origem se encontra encerrado");
                     }
 
-                    if (pedidoOrigem.Situacao == 3)
+                    if (pedidoOrigem.Situacao == (byte)Enumerador.Aeb.PedidoSituacao.Estornada)
                     {
                         throw new Exception("Atendimento origem se encontra estornado");
                     }
 
-                    if (pedidoOrigem.Situacao == 4)
+                    if (pedidoOrigem.Situacao == (byte)Enumerador.Aeb.PedidoSituacao.Excluido)
                     {
                         throw new Exception("Atendimento origem se encontra excluído");
                     }
@@ -1195,27 +1195,27 @@ namespace Repository.Aeb
                             throw new Exception("Atendimento destino não encontrado");
                         }
 
-                        if (pedidoDestino.Situacao == 2)
+                        if (pedidoDestino.Situacao == (byte)Enumerador.Aeb.PedidoSituacao.Cancelada)
                         {
                             throw new Exception("Atendimento destino já se encontra cancelado");
                         }
 
-                        if (pedidoDestino.Situacao == 1)
+                        if (pedidoDestino.Situacao == (byte)Enumerador.Aeb.PedidoSituacao.Encerrada)
                         {
                             throw new Exception("Atendimento destino se encontra encerrado");
                         }
 
-                        if (pedidoDestino.Situacao == 3)
+                        if (pedidoDestino.Situacao == (byte)Enumerador.Aeb.PedidoSituacao.Estornada)
                         {
                             throw new Exception("Atendimento destino se encontra estornado");
                         }
 
-                        if (pedidoDestino.Situacao == 4)
+                        if (pedidoDestino.Situacao == (byte)Enumerador.Aeb.PedidoSituacao.Excluido)
                         {
                             throw new Exception("Atendimento destino se encontra excluído");
                         }
 
-                        if (pedidoDestino.Situacao == 6)
+                        if (pedidoDestino.Situacao == (byte)Enumerador.Aeb.PedidoSituacao.Bloqueado)
                         {
                             throw new Exception("Atendimento destino se encontra bloqueado!");
                         }
@@ -1566,7 +1566,7 @@ namespace Repository.Aeb
                     if (!encontrou)
                     {
                         pedidoOrigem.Fechamento = DateTime.Now;
-                        pedidoOrigem.Situacao = 2;
+                        pedidoOrigem.Situacao = (byte)Enumerador.Aeb.PedidoSituacao.Cancelada;
                         pedidoOrigem.CatracaStatus = false;
                         pedidoOrigem.CatracaLivre = true;
 
@@ -1582,7 +1582,7 @@ namespace Repository.Aeb
                         context.SaveChanges();
                     }
 
-                    if (pedidoOrigem.Situacao == 2)
+                    if (pedidoOrigem.Situacao == (byte)Enumerador.Aeb.PedidoSituacao.Cancelada)
                     {
                         var movimentoDestino = context.Movimento.Where(f => f.PedidoID == pedidoDestino.ID).FirstOrDefault();
                         if (movimentoDestino == null)
@@ -1664,7 +1664,7 @@ namespace Repository.Aeb
                         }
                     }
 
-                    if (pedidoPrimeiro.Situacao == 6)
+                    if (pedidoPrimeiro.Situacao == (byte)Enumerador.Aeb.PedidoSituacao.Bloqueado)
                     {
                         throw new Exception("Atendimento se encontra bloqueado!");
                     }
@@ -1718,7 +1718,7 @@ namespace Repository.Aeb
                                 }
                             }
 
-                            if (pedido.Situacao == 6)
+                            if (pedido.Situacao == (byte)Enumerador.Aeb.PedidoSituacao.Bloqueado)
                             {
                                 throw new Exception("Atendimento se encontra bloqueado!");
                             }
@@ -1801,7 +1801,7 @@ namespace Repository.Aeb
                                 }
                             }
 
-                            pedido.Situacao = 5;
+                            pedido.Situacao = (byte)Enumerador.Aeb.PedidoSituacao.Agrupar;
                             pedido.Fechamento = DateTime.Now;
                             pedido.CatracaStatus = false;
                             pedido.CatracaLivre = true;
@@ -1982,7 +1982,7 @@ namespace Repository.Aeb
                 }
                 else
                 {
-                    if (pedido.Situacao != 6)
+                    if (pedido.Situacao != (byte)Enumerador.Aeb.PedidoSituacao.Bloqueado)
                     {
                         result.Message = "Atendimento não se encontra bloqueado";
                         return result;
@@ -2178,7 +2178,7 @@ namespace Repository.Aeb
                 return null;
             }
 
-            return context.Pedido.AsNoTracking().Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId && x.Situacao == 0 && x.AtendimentoID == atendimentoId).FirstOrDefault();
+            return context.Pedido.AsNoTracking().Where(x => x.EmpresaID == empresaId && x.EstabelecimentoID == estabelecimentoId && x.Situacao == (byte)Enumerador.Aeb.PedidoSituacao.Aberta && x.AtendimentoID == atendimentoId).FirstOrDefault();
 
         }
 
@@ -2506,12 +2506,12 @@ namespace Repository.Aeb
 
         public bool TemComandasEmAberto(int empresaId, long estabelecimentoId)
         {
-            return context.Pedido.AsNoTracking().Where(a => a.EmpresaID == empresaId && a.EstabelecimentoID == estabelecimentoId && a.Situacao == 0 && a.Atendimento.AtendimentoTipo.Tipo == 1).Any();
+            return context.Pedido.AsNoTracking().Where(a => a.EmpresaID == empresaId && a.EstabelecimentoID == estabelecimentoId && a.Situacao == (byte)Enumerador.Aeb.PedidoSituacao.Aberta && a.Atendimento.AtendimentoTipo.Tipo == (byte)Enumerador.Aeb.TipoAtendimento.Comanda).Any();
         }
 
         public bool TemMesasEmAberto(int empresaId, long estabelecimentoId)
         {
-            return context.Pedido.AsNoTracking().Where(a => a.EmpresaID == empresaId && a.EstabelecimentoID == estabelecimentoId && a.Situacao == 0 && a.Atendimento.AtendimentoTipo.Tipo == 0).Any();
+            return context.Pedido.AsNoTracking().Where(a => a.EmpresaID == empresaId && a.EstabelecimentoID == estabelecimentoId && a.Situacao == (byte)Enumerador.Aeb.PedidoSituacao.Aberta && a.Atendimento.AtendimentoTipo.Tipo == (byte)Enumerador.Aeb.TipoAtendimento.Mesa).Any();
         }
 
         public Movimento PedidoParaMovimento(Pedido pedido, Usuario usuario, Caixa caixa = null)
