@@ -22,9 +22,7 @@ namespace Repository.Bi
             sql = sql.Replace("@empresaId", usuario.EmpresaID.ToString());
             sql = sql.Replace("@estabelecimentoId", usuario.EstabelecimentoID.ToString());
 
-            var temp = context.Database.SqlQuery<ComboBoxGrandeIDUpper>(sql).ToList();
-
-            return temp.ToList();
+            return context.Database.SqlQuery<ComboBoxGrandeIDUpper>(sql).ToList();
         }
 
         public List<ComboBoxMedioIDUpper> GetFiltroMedioIDSql(string sql, Usuario usuario)
@@ -32,9 +30,7 @@ namespace Repository.Bi
             sql = sql.Replace("@empresaId", usuario.EmpresaID.ToString());
             sql = sql.Replace("@estabelecimentoId", usuario.EstabelecimentoID.ToString());
 
-            var temp = context.Database.SqlQuery<ComboBoxMedioIDUpper>(sql).ToList();
-
-            return temp.ToList();
+            return context.Database.SqlQuery<ComboBoxMedioIDUpper>(sql).ToList();
         }
 
         public List<ComboBoxPequenoIDUpper> GetFiltroPequenoIDSql(string sql, Usuario usuario)
@@ -42,9 +38,7 @@ namespace Repository.Bi
             sql = sql.Replace("@empresaId", usuario.EmpresaID.ToString());
             sql = sql.Replace("@estabelecimentoId", usuario.EstabelecimentoID.ToString());
 
-            var temp = context.Database.SqlQuery<ComboBoxPequenoIDUpper>(sql).ToList();
-
-            return temp.ToList();
+            return context.Database.SqlQuery<ComboBoxPequenoIDUpper>(sql).ToList();
         }
 
         public List<ComboBoxMuitoPequenoIDUpper> GetFiltroMuitoPequenoIDSql(string sql, Usuario usuario)
@@ -52,9 +46,7 @@ namespace Repository.Bi
             sql = sql.Replace("@empresaId", usuario.EmpresaID.ToString());
             sql = sql.Replace("@estabelecimentoId", usuario.EstabelecimentoID.ToString());
 
-            var temp = context.Database.SqlQuery<ComboBoxMuitoPequenoIDUpper>(sql).ToList();
-
-            return temp.ToList();
+            return context.Database.SqlQuery<ComboBoxMuitoPequenoIDUpper>(sql).ToList();
         }
 
         public List<ComboBoxGrandeIDUpper> GetFiltroEnumerador(string enumerador)

@@ -3192,8 +3192,7 @@ namespace Repository.Bi
 
             Type t = o.GetType();
             MethodInfo mi = t.GetMethod("EvalCode");
-            object s = mi.Invoke(o, null);
-            return s;
+            return mi.Invoke(o, null);
         }
     }
 }

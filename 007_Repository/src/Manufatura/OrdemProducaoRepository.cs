@@ -39,9 +39,7 @@ namespace Repository.Manufatura
         /// </summary>
         public int GetUltimoNumero(int empresaId)
         {
-            var x = context.OrdemProducao.AsNoTracking().Where(c => c.EmpresaID == empresaId).Count() + 1;
-
-            return x;
+            return context.OrdemProducao.AsNoTracking().Where(c => c.EmpresaID == empresaId).Count() + 1;
         }
 
         /// <summary>
@@ -50,9 +48,7 @@ namespace Repository.Manufatura
         /// </summary>
         public int GetUltimoNumeroPorProdutoIdentificacao(int empresaId, string identificacao)
         {
-            var x = context.OrdemProducaoItem.AsNoTracking().Where(c => c.OrdemProducao.EmpresaID == empresaId && c.Item.IdentificadorLote == identificacao).Count() + 1;
-
-            return x;
+            return context.OrdemProducaoItem.AsNoTracking().Where(c => c.OrdemProducao.EmpresaID == empresaId && c.Item.IdentificadorLote == identificacao).Count() + 1;
         }
 
         /// <summary>
