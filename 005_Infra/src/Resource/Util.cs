@@ -159,18 +159,18 @@ namespace Infra.Resource
             {
                 // Returns "" when StrInicio is absent or on any exception, such as a null text. A
                 // missing or empty StrFinal takes the text up to its end.
-                int num1 = Texto.IndexOf(StrInicio);
-                if (num1 == -1)
+                int posicaoInicio = Texto.IndexOf(StrInicio);
+                if (posicaoInicio == -1)
                     return "";
-                int num2 = Texto.IndexOf(StrFinal, num1);
-                if ((num1 == num2) | num2 == -1)
-                    num2 = Texto.Length;
-                if (num1 >= 0)
-                    num1 += StrInicio.Length;
-                if (num2 > 0)
-                    num2 += StrFinal.Length;
-                int length = num2 - num1 - StrFinal.Length;
-                return num2 > num1 && length > 0 ? Texto.Substring(num1, length) : "";
+                int posicaoFinal = Texto.IndexOf(StrFinal, posicaoInicio);
+                if ((posicaoInicio == posicaoFinal) | posicaoFinal == -1)
+                    posicaoFinal = Texto.Length;
+                if (posicaoInicio >= 0)
+                    posicaoInicio += StrInicio.Length;
+                if (posicaoFinal > 0)
+                    posicaoFinal += StrFinal.Length;
+                int length = posicaoFinal - posicaoInicio - StrFinal.Length;
+                return posicaoFinal > posicaoInicio && length > 0 ? Texto.Substring(posicaoInicio, length) : "";
             }
             catch (Exception ex)
             {
@@ -199,10 +199,10 @@ namespace Infra.Resource
             // unchanged and are cut to two letters ("Ana Maria Lima Costa" → "AN").
             string pattern = "^(\\p{L})[^\\s]*(?:\\s+(?:\\p{L}+\\s+(?=\\p{L}))?(?:(\\p{L})\\p{L}*)?)?$";
             string replacement = "$1$2";
-            string str1 = Regex.Replace(input1, pattern, replacement, options).Trim();
-            if (str1.Length > 2)
-                str1 = str1.Substring(0, 2);
-            return str1.ToUpperInvariant();
+            string iniciais = Regex.Replace(input1, pattern, replacement, options).Trim();
+            if (iniciais.Length > 2)
+                iniciais = iniciais.Substring(0, 2);
+            return iniciais.ToUpperInvariant();
         }
 
         /// <summary>

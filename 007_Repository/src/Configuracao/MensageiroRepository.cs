@@ -161,8 +161,8 @@ namespace Repository.Configuracao
 
                 foreach (var id in ids)
                 {
-                    var model1 = context.Mensageiro.FirstOrDefault(f => f.ID == id && f.Enviado == false && f.EmpresaID == usuario.EmpresaID);
-                    if (model1 == null)
+                    var mensageiro = context.Mensageiro.FirstOrDefault(f => f.ID == id && f.Enviado == false && f.EmpresaID == usuario.EmpresaID);
+                    if (mensageiro == null)
                     {
                         result.Result.Add("ID não encontrado: " + id);
                         continue;
@@ -174,8 +174,8 @@ namespace Repository.Configuracao
 
                         // Destino must hold valid GUIDs joined by ';'; an empty or malformed entry
                         // makes Guid.Parse throw and that ID is reported as an error.
-                        var array1 = model1.Destino.Split(';');
-                        foreach (var destinoGuid in array1)
+                        var destinos = mensageiro.Destino.Split(';');
+                        foreach (var destinoGuid in destinos)
                         {
                             Guid guid = Guid.Parse(destinoGuid);
                             destinosGuid.Add(new ViewModels.Configuracao.RabbitPorViewModel()
@@ -186,14 +186,14 @@ namespace Repository.Configuracao
 
                         // Marked as sent before publishing; the flag is only saved if the send
                         // returns without throwing.
-                        model1.Enviado = true;
+                        mensageiro.Enviado = true;
 
-                        Messaging.RabbitMQ.Enviar(model1.Dados, model.PainelControleMovimentacao.CaixaSincronizacaoRabbit, destinosGuid, model1.Chave, true);
+                        Messaging.RabbitMQ.Enviar(mensageiro.Dados, model.PainelControleMovimentacao.CaixaSincronizacaoRabbit, destinosGuid, mensageiro.Chave, true);
                         context.SaveChangesBasic();
                     }
                     catch (Exception ex)
                     {
-                        model1.Enviado = false;
+                        mensageiro.Enviado = false;
                         result.Result.Add(Infra.Resource.InnerException.Exception(ex, true));
                     }
                 }

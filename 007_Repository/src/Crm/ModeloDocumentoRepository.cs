@@ -106,9 +106,9 @@ namespace Repository.Crm
             string UltChar = "";
             for (int index = 0; index < template.Length; index++)
             {
-                string str1 = template.Substring(index, 1);
-                Tag += str1;
-                if (str1 + UltChar == "##")
+                string caractere = template.Substring(index, 1);
+                Tag += caractere;
+                if (caractere + UltChar == "##")
                 {
                     if (TagAberta)
                     {
@@ -117,7 +117,7 @@ namespace Repository.Crm
                         Tag = "";
                         // Clearing the last char stops the closing "#" from pairing with the next
                         // "#" and opening a new tag at once.
-                        str1 = "";
+                        caractere = "";
                     }
                     else
                     {
@@ -126,7 +126,7 @@ namespace Repository.Crm
                         Tag = "##";
                     }
                 }
-                UltChar = str1;
+                UltChar = caractere;
             }
             return listaTags;
         }

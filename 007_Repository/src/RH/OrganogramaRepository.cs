@@ -167,15 +167,15 @@ namespace Repository.RH
                     continue;
                 }
 
-                OrganogramaViewModel obj2 = new OrganogramaViewModel();
-                obj2.id = item.ID;
-                obj2.name = item.Nome;
+                OrganogramaViewModel filho = new OrganogramaViewModel();
+                filho.id = item.ID;
+                filho.name = item.Nome;
                 if (item.PessoaID != null)
                 {
-                    obj2.name = item.Pessoa.ApelidoOuNome;
+                    filho.name = item.Pessoa.ApelidoOuNome;
                 }
-                GetReferencia(ref obj2, item, usuario);
-                obj.children.Add(obj2);
+                GetReferencia(ref filho, item, usuario);
+                obj.children.Add(filho);
             }
         }
 
