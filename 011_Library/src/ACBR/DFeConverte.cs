@@ -128,7 +128,7 @@ namespace Library.ACBR
             dfe.Total.vICMSUFRemet = model.ICMSPartilhaRemetente;
             // The DANFE type and the payment forms are cast by number, so the view model codes
             // must match the library enum values.
-            dfe.Identificacao.tpImp = (TipoDANFE)((int)model.TipoDANFE);
+            dfe.Identificacao.tpImp = (TipoDANFE)model.TipoDANFE;
             dfe.Identificacao.tpEmis = NFe.Config.FormaEmissao;
 
             // The configured model overrides the model taken from model.Modelo. For NFC-e, this
@@ -160,7 +160,7 @@ namespace Library.ACBR
             dfe.Identificacao.verProc = model.VersaoAplicativo;
 
             if (model.Finalidade > 0)
-                dfe.Identificacao.finNFe = (FinalidadeNFe)((int)model.Finalidade);
+                dfe.Identificacao.finNFe = (FinalidadeNFe)model.Finalidade;
             else
                 dfe.Identificacao.finNFe = FinalidadeNFe.fnNormal;
 
@@ -434,7 +434,7 @@ namespace Library.ACBR
             {
                 // The view model value is cast straight to the library enum, so both must use the
                 // same numeric codes.
-                dfe.Transportador.modFrete = (ModalidadeFrete)((int)model.TransportadorFretePorConta);
+                dfe.Transportador.modFrete = (ModalidadeFrete)model.TransportadorFretePorConta;
 
                 if (dfe.Transportador.modFrete != ModalidadeFrete.frSemFrete)
                 {
@@ -491,7 +491,7 @@ namespace Library.ACBR
                 produto.cProd = item.Codigo;
                 // The item number comes from Sequencia, so Sequencia is expected to be unique and
                 // to start at 1.
-                produto.nItem = (int)item.Sequencia;
+                produto.nItem = item.Sequencia;
                 // Items without a barcode are sent with the text "SEM GTIN", and the taxable EAN
                 // is copied from this value.
                 if (string.IsNullOrEmpty(item.CodigoBarras))
@@ -568,7 +568,7 @@ namespace Library.ACBR
                             if (produto.ICMS.CSOSN == CSOSNIcms.csosn900)
                             {
                                 produto.ICMS.pICMS = icms.Aliquota;
-                                produto.ICMS.vBC = (decimal)icms.BaseCalculoValor;
+                                produto.ICMS.vBC = icms.BaseCalculoValor;
                                 produto.ICMS.vICMS = icms.Valor;
                                 dfe.Total.vBC += produto.ICMS.vBC.Value;
                                 dfe.Total.vICMS += produto.ICMS.vICMS.Value;
@@ -590,7 +590,7 @@ namespace Library.ACBR
                             produto.ICMS.vICMSDeson = icms.Valor;
                         }
 
-                        produto.ICMS.modBCST = (DeterminacaoBaseIcmsST)(int)icms.STModalidade;
+                        produto.ICMS.modBCST = (DeterminacaoBaseIcmsST)icms.STModalidade;
                         produto.ICMS.pICMSST = icms.STAliquota;
                         produto.ICMS.vBCST = icms.STBaseCalculo;
                         produto.ICMS.vICMSST = icms.STValor;
@@ -606,7 +606,7 @@ namespace Library.ACBR
                         if (icms.MotivoDesoneracaoICMS == 0)
                         {
                             produto.ICMS.pICMS = icms.Aliquota;
-                            produto.ICMS.vBC = (decimal)icms.BaseCalculoValor;
+                            produto.ICMS.vBC = icms.BaseCalculoValor;
                             produto.ICMS.vICMS = icms.Valor;
                         }
                         else
@@ -614,9 +614,9 @@ namespace Library.ACBR
                             produto.ICMS.motDesICMS = icms.MotivoDesoneracaoICMS.byteToMotivoDesoneracaoICMS();
                             produto.ICMS.vICMSDeson = icms.Valor;
                         }
-                        produto.ICMS.modBC = (DeterminacaoBaseIcms)(int)icms.Modalidade;
+                        produto.ICMS.modBC = (DeterminacaoBaseIcms)icms.Modalidade;
                         produto.ICMS.pRedBC = icms.ReducaoBase;
-                        produto.ICMS.modBCST = (DeterminacaoBaseIcmsST)(int)icms.STModalidade;
+                        produto.ICMS.modBCST = (DeterminacaoBaseIcmsST)icms.STModalidade;
                         produto.ICMS.pICMSST = icms.STAliquota;
                         produto.ICMS.vBCST = icms.STBaseCalculo;
                         produto.ICMS.vICMSST = icms.STValor;
@@ -632,7 +632,7 @@ namespace Library.ACBR
                 {
                     produto.PIS.CST = pis.CST.StrToCstPis();
                     produto.PIS.pPIS = pis.Aliquota;
-                    produto.PIS.vBC = (decimal)pis.BaseCalculoValor;
+                    produto.PIS.vBC = pis.BaseCalculoValor;
                     produto.PIS.vPIS = pis.Valor;
                 }
 
@@ -641,7 +641,7 @@ namespace Library.ACBR
                 {
                     produto.COFINS.CST = cofins.CST.StrToCstCofins();
                     produto.COFINS.pCOFINS = cofins.Aliquota;
-                    produto.COFINS.vBC = (decimal)cofins.BaseCalculoValor;
+                    produto.COFINS.vBC = cofins.BaseCalculoValor;
                     produto.COFINS.vCOFINS = cofins.Valor;
                 }
 
@@ -650,7 +650,7 @@ namespace Library.ACBR
                 {
                     produto.IPI.CST = ipi.CST.StrToCstIpi();
                     produto.IPI.pIPI = ipi.Aliquota;
-                    produto.IPI.vBC = (decimal)ipi.BaseCalculoValor;
+                    produto.IPI.vBC = ipi.BaseCalculoValor;
                     produto.IPI.vIPI = ipi.Valor;
                     // The seal quantity is always sent as zero.
                     produto.IPI.qSelo = 0;
@@ -746,7 +746,7 @@ namespace Library.ACBR
 
                         pagamentoNFeNFCe.CNPJ = item.CNPJ;
                         pagamentoNFeNFCe.cAut = item.Autorizacao;
-                        pagamentoNFeNFCe.tBand = (BandeiraCartao)((int)item.Bandeira);
+                        pagamentoNFeNFCe.tBand = (BandeiraCartao)item.Bandeira;
                     }
                 }
                 else if (item.Tipo == 2)
