@@ -59,7 +59,7 @@ namespace Repository.Estoque
         public List<PedidoCompra> GetAprovados(int empresaId, long estabelecimentoId)
         {
             return context.PedidoCompra.AsNoTracking().Where(w => w.EmpresaID == empresaId && w.EstabelecimentoID == estabelecimentoId &&
-            w.Situacao == 1).ToList();
+            w.Situacao == (byte)Enumerador.Estoque.PedidoCompraSituacao.Aprovado).ToList();
         }
 
         public long ObterProximoCodigo(int empresaId, long estabelecimentoId)

@@ -257,13 +257,13 @@ namespace Repository.Estoque
                         if (autAprovarComprar)
                         {
                             item.AprovadoID = usuario.PessoaID.Value;
-                            item.Situacao = 1; // aprovado
+                            item.Situacao = (byte)Enumerador.Estoque.SolicitacaoCompraSituacao.Aprovado;
                         }
                         else
                         {
                             // Without approve permission the request starts pending, with no approver.
                             item.AprovadoID = null;
-                            item.Situacao = 0;
+                            item.Situacao = (byte)Enumerador.Estoque.SolicitacaoCompraSituacao.Aberto;
                         }
 
                         Novo(item, usuario);
@@ -300,20 +300,20 @@ namespace Repository.Estoque
 
                     // Only pending or approved requests may be cancelled. If any selected request
                     // is cancelled, rejected or used, the whole batch is refused.
-                    if (solicitacoes.Any(x => x.Situacao == 3))
+                    if (solicitacoes.Any(x => x.Situacao == (byte)Enumerador.Estoque.SolicitacaoCompraSituacao.Cancelado))
                         throw new Exception("Existe Solicitações Canceladas");
 
-                    if (solicitacoes.Any(x => x.Situacao == 2))
+                    if (solicitacoes.Any(x => x.Situacao == (byte)Enumerador.Estoque.SolicitacaoCompraSituacao.Rejeitado))
                         throw new Exception("Existe Solicitações Rejeitadas");
 
-                    if (solicitacoes.Any(x => x.Situacao == 4))
+                    if (solicitacoes.Any(x => x.Situacao == (byte)Enumerador.Estoque.SolicitacaoCompraSituacao.Utilizado))
                         throw new Exception("Existe Solicitações Utilizadas");
 
                     // The query is re-run for each Any and for this loop. Saving per item is still
                     // atomic, because Commit is only reached after all items are saved.
                     foreach (var item in solicitacoes)
                     {
-                        item.Situacao = 3; // cancelado
+                        item.Situacao = (byte)Enumerador.Estoque.SolicitacaoCompraSituacao.Cancelado;
                         context.Save();
                     }
 
@@ -348,21 +348,21 @@ namespace Repository.Estoque
 
                     // Approval is allowed only while every selected request is in none of the
                     // states 1 to 4. A single non-pending request blocks the whole batch.
-                    if (solicitacoes.Any(x => x.Situacao == 3))
+                    if (solicitacoes.Any(x => x.Situacao == (byte)Enumerador.Estoque.SolicitacaoCompraSituacao.Cancelado))
                         throw new Exception("Existe Solicitações Canceladas");
 
-                    if (solicitacoes.Any(x => x.Situacao == 1))
+                    if (solicitacoes.Any(x => x.Situacao == (byte)Enumerador.Estoque.SolicitacaoCompraSituacao.Aprovado))
                         throw new Exception("Existe Solicitações Aprovadas");
 
-                    if (solicitacoes.Any(x => x.Situacao == 2))
+                    if (solicitacoes.Any(x => x.Situacao == (byte)Enumerador.Estoque.SolicitacaoCompraSituacao.Rejeitado))
                         throw new Exception("Existe Solicitações Rejeitadas");
 
-                    if (solicitacoes.Any(x => x.Situacao == 4))
+                    if (solicitacoes.Any(x => x.Situacao == (byte)Enumerador.Estoque.SolicitacaoCompraSituacao.Utilizado))
                         throw new Exception("Existe Solicitações Utilizadas");
 
                     foreach (var item in solicitacoes)
                     {
-                        item.Situacao = 1; // aprovado
+                        item.Situacao = (byte)Enumerador.Estoque.SolicitacaoCompraSituacao.Aprovado;
                         // PessoaID must have a value, or Value throws and nothing is committed.
                         item.AprovadoID = usuario.PessoaID.Value;
 
@@ -400,21 +400,21 @@ namespace Repository.Estoque
 
                     // Rejection uses the same rule as approval: every selected request must still
                     // be pending.
-                    if (solicitacoes.Any(x => x.Situacao == 3))
+                    if (solicitacoes.Any(x => x.Situacao == (byte)Enumerador.Estoque.SolicitacaoCompraSituacao.Cancelado))
                         throw new Exception("Existe Solicitações Canceladas");
 
-                    if (solicitacoes.Any(x => x.Situacao == 1))
+                    if (solicitacoes.Any(x => x.Situacao == (byte)Enumerador.Estoque.SolicitacaoCompraSituacao.Aprovado))
                         throw new Exception("Existe Solicitações Aprovadas");
 
-                    if (solicitacoes.Any(x => x.Situacao == 2))
+                    if (solicitacoes.Any(x => x.Situacao == (byte)Enumerador.Estoque.SolicitacaoCompraSituacao.Rejeitado))
                         throw new Exception("Existe Solicitações Rejeitadas");
 
-                    if (solicitacoes.Any(x => x.Situacao == 4))
+                    if (solicitacoes.Any(x => x.Situacao == (byte)Enumerador.Estoque.SolicitacaoCompraSituacao.Utilizado))
                         throw new Exception("Existe Solicitações Utilizadas");
 
                     foreach (var item in solicitacoes)
                     {
-                        item.Situacao = 2; // rejeitado
+                        item.Situacao = (byte)Enumerador.Estoque.SolicitacaoCompraSituacao.Rejeitado;
 
                         context.Save();
                     }
