@@ -114,7 +114,7 @@ namespace Repository.Crm
 
                     var fluxoTrabalho = atendimento.FluxoTrabalho;
 
-                    if (fluxoTrabalho != null && fluxoTrabalho.VisivelPara == 0 && fluxoTrabalho.FluxoTrabalhoUsuario.FirstOrDefault(x => x.UsuarioID == usuario.Id) == null)
+                    if (fluxoTrabalho != null && fluxoTrabalho.VisivelPara == (int)Enumerador.CRM.FluxoTrabalhoVisivelPara.Particular && fluxoTrabalho.FluxoTrabalhoUsuario.FirstOrDefault(x => x.UsuarioID == usuario.Id) == null)
                     {
                         throw new Exception("Você não tem acesso a esse fluxo de trabalho");
                     }

@@ -62,7 +62,7 @@ namespace Repository.Crm
         /// </summary>
         public List<FluxoTrabalho> ObterTodosAtivoPorUsuarioOuAtivoPublico(int empresaId, string usuarioId)
         {
-            var lstResult = context.FluxoTrabalho.Where(x => x.EmpresaID == empresaId && x.Ativo && (x.VisivelPara == 1 || x.FluxoTrabalhoUsuario.Any(y => y.UsuarioID == usuarioId))).OrderBy(o => o.Nome).ToList();
+            var lstResult = context.FluxoTrabalho.Where(x => x.EmpresaID == empresaId && x.Ativo && (x.VisivelPara == (int)Enumerador.CRM.FluxoTrabalhoVisivelPara.Publico || x.FluxoTrabalhoUsuario.Any(y => y.UsuarioID == usuarioId))).OrderBy(o => o.Nome).ToList();
 
             return lstResult;
         }
@@ -263,7 +263,7 @@ namespace Repository.Crm
                         // VisivelPara 0 keeps an explicit member list synced like the processes;
                         // any other value deletes every member, since visibility no longer depends
                         // on them.
-                        if (projeto.VisivelPara == 0)
+                        if (projeto.VisivelPara == (int)Enumerador.CRM.FluxoTrabalhoVisivelPara.Particular)
                         {
                             for (int i = _projeto.FluxoTrabalhoUsuario.Count - 1; i >= 0; i--)
                                 if (projeto.FluxoTrabalhoUsuario.All(x => x.ID != _projeto.FluxoTrabalhoUsuario.ElementAt(i).ID))

@@ -492,7 +492,7 @@ namespace Repository.Crm
                     var fluxo = tarefa.FluxoTrabalho;
                     // VisivelPara 0 limits the workflow to the users listed in
                     // FluxoTrabalhoUsuario. Any other value lets every permitted user delete.
-                    if (fluxo.VisivelPara == 0 && fluxo.FluxoTrabalhoUsuario.FirstOrDefault(x => x.UsuarioID == usuario.Id) == null)
+                    if (fluxo.VisivelPara == (int)Enumerador.CRM.FluxoTrabalhoVisivelPara.Particular && fluxo.FluxoTrabalhoUsuario.FirstOrDefault(x => x.UsuarioID == usuario.Id) == null)
                     {
                         throw new Exception("Você não tem acesso a esse fluxo de trabalho");
                     }
@@ -611,7 +611,7 @@ namespace Repository.Crm
                         // VisivelPara 1, or lists the user. Creating requires this. When updating
                         // without it, only comments and assignees are saved, and header fields,
                         // checklist and questionnaire stay as stored.
-                        bool podeManterTarefa = (fluxoTrabalho.VisivelPara == 1 || fluxoTrabalho.FluxoTrabalhoUsuario.Any(x => x.UsuarioID == usuario.Id));
+                        bool podeManterTarefa = (fluxoTrabalho.VisivelPara == (int)Enumerador.CRM.FluxoTrabalhoVisivelPara.Publico || fluxoTrabalho.FluxoTrabalhoUsuario.Any(x => x.UsuarioID == usuario.Id));
                         // An ID of 0 marks a new task. Any other ID must belong to an existing
                         // task of the user's company.
                         if (tarefa.ID == 0)
@@ -652,7 +652,7 @@ namespace Repository.Crm
                             {
                                 throw new Exception("Tarefa não encontrada");
                             }
-                            podeManterTarefa = (atual.FluxoTrabalho.VisivelPara == 1 || atual.FluxoTrabalho.FluxoTrabalhoUsuario.Any(x => x.UsuarioID == usuario.Id));
+                            podeManterTarefa = (atual.FluxoTrabalho.VisivelPara == (int)Enumerador.CRM.FluxoTrabalhoVisivelPara.Publico || atual.FluxoTrabalho.FluxoTrabalhoUsuario.Any(x => x.UsuarioID == usuario.Id));
                             if (podeManterTarefa)
                             {
                                 atual.Titulo = tarefa.Titulo;
@@ -963,7 +963,7 @@ namespace Repository.Crm
 
                     // Same permission rule as the transactional branch: VisivelPara 1 or a listed
                     // user.
-                    bool podeManterTarefa = (fluxoTrabalho.VisivelPara == 1 || fluxoTrabalho.FluxoTrabalhoUsuario.Any(x => x.UsuarioID == usuario.Id));
+                    bool podeManterTarefa = (fluxoTrabalho.VisivelPara == (int)Enumerador.CRM.FluxoTrabalhoVisivelPara.Publico || fluxoTrabalho.FluxoTrabalhoUsuario.Any(x => x.UsuarioID == usuario.Id));
                     if (tarefa.ID == 0)
                     {
                         if (!podeManterTarefa)
@@ -992,7 +992,7 @@ namespace Repository.Crm
                         {
                             throw new Exception("Tarefa não encontrada");
                         }
-                        podeManterTarefa = (atual.FluxoTrabalho.VisivelPara == 1 || atual.FluxoTrabalho.FluxoTrabalhoUsuario.Any(x => x.UsuarioID == usuario.Id));
+                        podeManterTarefa = (atual.FluxoTrabalho.VisivelPara == (int)Enumerador.CRM.FluxoTrabalhoVisivelPara.Publico || atual.FluxoTrabalho.FluxoTrabalhoUsuario.Any(x => x.UsuarioID == usuario.Id));
                         if (podeManterTarefa)
                         {
                             atual.Titulo = tarefa.Titulo;
