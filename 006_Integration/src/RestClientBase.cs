@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using Newtonsoft.Json.Converters;
 using RestSharp;
-using Method2 = RestSharp.Method;
 using System;
 using System.Linq;
 using System.Xml.Serialization;
@@ -11,7 +10,7 @@ namespace Integration
 {
     public class OnBeforeDeserialization
     {
-        public Method2 Method { get; set; }
+        public Method Method { get; set; }
         public Target Target { get; set; }
 
     }
@@ -25,7 +24,7 @@ namespace Integration
     }
     public class OnBeforeRequest
     {
-        public Method2 Method { get; set; }
+        public Method Method { get; set; }
         public Target Target { get; set; }
     }
     /// <summary>
@@ -83,16 +82,16 @@ namespace Integration
 
             switch (Op)
             {
-                case (int)Method2.GET:
+                case (int)Method.GET:
                     StringEvent = StringEvent + "Method : GET" + Environment.NewLine;
                     break;
-                case (int)Method2.POST:
+                case (int)Method.POST:
                     StringEvent = StringEvent + "Method : POST" + Environment.NewLine;
                     break;
-                case (int)Method2.PUT:
+                case (int)Method.PUT:
                     StringEvent = StringEvent + "Method : PUT" + Environment.NewLine;
                     break;
-                case (int)Method2.DELETE:
+                case (int)Method.DELETE:
                     StringEvent = StringEvent + "Method : DELETE" + Environment.NewLine;
                     break;
                 default:
