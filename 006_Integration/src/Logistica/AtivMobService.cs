@@ -50,10 +50,10 @@ namespace Integration.Logistica
                 package.destination.deliveryPlace.customer = new AtivMob.Domain.customer();
                 package.destination.deliveryPlace.customer.name = movimento.Pessoa.Nome;
 
-                var celular = movimento.Pessoa.PessoaContato.FirstOrDefault(f => f.Tipo == 2);
+                var celular = movimento.Pessoa.PessoaContato.FirstOrDefault(f => f.Tipo == (byte)Enumerador.dbo.ContatoTipo.Celular);
                 if (celular == null)
                 {
-                    celular = movimento.Pessoa.PessoaContato.FirstOrDefault(f => f.Tipo == 1);
+                    celular = movimento.Pessoa.PessoaContato.FirstOrDefault(f => f.Tipo == (byte)Enumerador.dbo.ContatoTipo.Telefone);
                 }
                 if (celular != null)
                 {

@@ -40,18 +40,18 @@ namespace Integration.Logistica
 
                 foodyDeliveryOrder.customer = new FoodyDeliveryOrderCreateCustomerViewModel();
                 foodyDeliveryOrder.customer.customerName = movimento.Pessoa.Nome;
-                // The first Tipo 2 contact is preferred, then the first Tipo 1. With neither,
+                // The first Celular contact is preferred, then the first Telefone. With neither,
                 // customerPhone stays unset.
-                var celular = movimento.Pessoa.PessoaContato.FirstOrDefault(f => f.Tipo == 2);
+                var celular = movimento.Pessoa.PessoaContato.FirstOrDefault(f => f.Tipo == (byte)Enumerador.dbo.ContatoTipo.Celular);
                 if (celular == null)
                 {
-                    celular = movimento.Pessoa.PessoaContato.FirstOrDefault(f => f.Tipo == 1);
+                    celular = movimento.Pessoa.PessoaContato.FirstOrDefault(f => f.Tipo == (byte)Enumerador.dbo.ContatoTipo.Telefone);
                 }
                 if (celular != null)
                 {
                     foodyDeliveryOrder.customer.customerPhone = celular.Descricao;
                 }
-                var email = movimento.Pessoa.PessoaContato.FirstOrDefault(f => f.Tipo == 3);
+                var email = movimento.Pessoa.PessoaContato.FirstOrDefault(f => f.Tipo == (byte)Enumerador.dbo.ContatoTipo.Email);
                 if (email != null)
                 {
                     foodyDeliveryOrder.customer.customerEmail = email.Descricao;

@@ -105,12 +105,12 @@ namespace Integration.Logistica
                 logarooOrder.customer_id_number = movimento.Pessoa.Codigo;
                 logarooOrder.observation = movimento.Observacao;
 
-                // The first Tipo 2 contact is preferred, then the first Tipo 1. With neither, a
+                // The first Celular contact is preferred, then the first Telefone. With neither, a
                 // fixed number is sent, so customer_phone is never left empty.
-                var celular = movimento.Pessoa.PessoaContato.FirstOrDefault(f => f.Tipo == 2);
+                var celular = movimento.Pessoa.PessoaContato.FirstOrDefault(f => f.Tipo == (byte)Enumerador.dbo.ContatoTipo.Celular);
                 if (celular == null)
                 {
-                    celular = movimento.Pessoa.PessoaContato.FirstOrDefault(f => f.Tipo == 1);
+                    celular = movimento.Pessoa.PessoaContato.FirstOrDefault(f => f.Tipo == (byte)Enumerador.dbo.ContatoTipo.Telefone);
                 }
                 if (celular != null)
                 {
@@ -154,7 +154,7 @@ namespace Integration.Logistica
                 }
                 logarooOrder.city = pessoaEndereco.Municipio.Nome;
 
-                var email = movimento.Pessoa.PessoaContato.FirstOrDefault(f => f.Tipo == 3);
+                var email = movimento.Pessoa.PessoaContato.FirstOrDefault(f => f.Tipo == (byte)Enumerador.dbo.ContatoTipo.Email);
                 if (email != null)
                 {
                     logarooOrder.customer_email = email.Descricao;
