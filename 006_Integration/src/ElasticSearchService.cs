@@ -80,19 +80,19 @@ namespace Integration
             }
             // TipoParticipante picks one role flag: 1 customer, 2 supplier, 3 carrier, 4
             // accountant. Any other value adds no role filter.
-            if (filtros.TipoParticipante == 1)
+            if (filtros.TipoParticipante == (byte)Enumerador.dbo.TipoParticipante.Cliente)
             {
                 query &= new MatchQuery() { Field = Infer.Field<ViewModels.dbo.PessoaConsultaIndexada>(f => f.Cliente), Query = "true" };
             }
-            if (filtros.TipoParticipante == 2)
+            if (filtros.TipoParticipante == (byte)Enumerador.dbo.TipoParticipante.Fornecedor)
             {
                 query &= new MatchQuery() { Field = Infer.Field<ViewModels.dbo.PessoaConsultaIndexada>(f => f.Fornecedor), Query = "true" };
             }
-            if (filtros.TipoParticipante == 3)
+            if (filtros.TipoParticipante == (byte)Enumerador.dbo.TipoParticipante.Transportador)
             {
                 query &= new MatchQuery() { Field = Infer.Field<ViewModels.dbo.PessoaConsultaIndexada>(f => f.Transportador), Query = "true" };
             }
-            if (filtros.TipoParticipante == 4)
+            if (filtros.TipoParticipante == (byte)Enumerador.dbo.TipoParticipante.Contador)
             {
                 query &= new MatchQuery() { Field = Infer.Field<ViewModels.dbo.PessoaConsultaIndexada>(f => f.Contador), Query = "true" };
             }
