@@ -115,11 +115,11 @@ namespace ViewModels.Financeiro
         {
             get
             {
-                if (SituacaoConciliado == 0)
+                if (SituacaoConciliado == (byte)situacaoConciliadoTipo.CodigoAutorizacao)
                     return "Código Autorização";
-                else if (SituacaoConciliado == 1)
+                else if (SituacaoConciliado == (byte)situacaoConciliadoTipo.NSU)
                     return "NSU";
-                else if (SituacaoConciliado == 2)
+                else if (SituacaoConciliado == (byte)situacaoConciliadoTipo.DataVenda)
                     return "Emissão/Valor";
                 else
                     return "Vencimento/Valor";

@@ -46,23 +46,23 @@ namespace ViewModels.Manufatura
         public string SituacaoCor {
             get
             {
-                if (Situacao == 0)
+                if (Situacao == (byte)Enumerador.Manufatura.OrdemProducaoSituacao.Planejado)
                 {
                     return "info";
                 }
-                else if (Situacao == 1)
+                else if (Situacao == (byte)Enumerador.Manufatura.OrdemProducaoSituacao.Cancelado)
                 {
                     return "danger";
                 }
-                else if (Situacao == 3)
+                else if (Situacao == (byte)Enumerador.Manufatura.OrdemProducaoSituacao.Finalizado)
                 {
                     return "navy";
                 }
-                else if (Situacao == 2)
+                else if (Situacao == (byte)Enumerador.Manufatura.OrdemProducaoSituacao.EmProducao)
                 {
                     return "primary";
                 }
-                else if (Situacao == 4)
+                else if (Situacao == (byte)Enumerador.Manufatura.OrdemProducaoSituacao.Pausado)
                 {
                     return "warning";
                 }

@@ -72,7 +72,7 @@ namespace ViewModels.dbo
         public virtual ICollection<PessoaContatoIndexada> PessoaContato { get; set; }
 
         /// <summary>
-        /// Picks one address by preference: Tipo 1 first, then Tipo 2, then any address, and null
+        /// Picks one address by preference: Principal first, then Entrega, then any address, and null
         /// when there are none.
         /// </summary>
         public PessoaEnderecoIndexada BuscaEndereco
@@ -81,10 +81,10 @@ namespace ViewModels.dbo
             {
                 // Within a Tipo the first match in the collection's order wins; a HashSet gives no
                 // guaranteed order.
-                var m = PessoaEndereco.FirstOrDefault(f => f.Tipo == 1);
+                var m = PessoaEndereco.FirstOrDefault(f => f.Tipo == (byte)Enumerador.dbo.EnderecoTipo.Principal);
 
                 if (m == null)
-                    m = PessoaEndereco.FirstOrDefault(f => f.Tipo == 2);
+                    m = PessoaEndereco.FirstOrDefault(f => f.Tipo == (byte)Enumerador.dbo.EnderecoTipo.Entrega);
 
                 if (m == null)
                     m = PessoaEndereco.FirstOrDefault();
