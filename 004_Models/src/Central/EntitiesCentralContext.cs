@@ -81,8 +81,7 @@ namespace Models.Central
         /// </summary>
         public UsuarioCentral GetPorEmail(string email)
         {
-            var usuario = UsuarioCentral.FirstOrDefault(f => f.UsuarioEmail == email);
-            return usuario;
+            return UsuarioCentral.FirstOrDefault(f => f.UsuarioEmail == email);
         }
 
         /// <summary>
