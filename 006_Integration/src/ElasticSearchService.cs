@@ -221,14 +221,14 @@ namespace Integration
 
                 if (p == null || p.GUID == Guid.Empty)
                 {
-                    var result2 = InsertParticipante(pessoa);
-                    if (result2.Success)
+                    var insercao = InsertParticipante(pessoa);
+                    if (insercao.Success)
                     {
                         result.Success = true;
                     }
                     else
                     {
-                        result.Message = result2.Message;
+                        result.Message = insercao.Message;
                     }
                 }
                 else
