@@ -3,7 +3,7 @@ using System.ComponentModel;
 namespace Enumerador.Movimentacao
 {
 	/// <summary>
-	/// Every value from 0 to 39 is explicit and contiguous, so a new marketplace takes 40.
+	/// Every value from 0 to 74 is explicit and contiguous, so a new marketplace takes 75.
 	/// </summary>
 	public enum MarketPlaceTipo : int
 	{
