@@ -65,15 +65,15 @@ namespace Models.Bi
             {
                 string icon = "area-chart";
 
-                if (Tipo == 2)
+                if (Tipo == (byte)ResultadoTipo.Tabela)
                 {
                     icon = "bars";
                 }
-                else if (Tipo == 1)
+                else if (Tipo == (byte)ResultadoTipo.Widget)
                 {
                     icon = "credit-card";
                 }
-                else if (Tipo == 3)
+                else if (Tipo == (byte)ResultadoTipo.Indicador)
                 {
                     icon = "circle-o-notch";
                 }

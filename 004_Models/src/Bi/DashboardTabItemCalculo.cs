@@ -29,11 +29,11 @@ namespace Models.Bi
             get
             {
                 // Tipo 1 holds literal text in Valor, shown unchanged.
-                if(Tipo == 1)
+                if(Tipo == (byte)Enumerador.Bi.TipoCampoCalculo.Digitado)
                 {
                     return this.Valor;
                 }
-                else if(Tipo == 0)
+                else if(Tipo == (byte)Enumerador.Bi.TipoCampoCalculo.Resultado)
                 {
                     // Falls back to the placeholder "Campo" when the navigation is not loaded or
                     // the field link is null.
@@ -41,7 +41,7 @@ namespace Models.Bi
                         return this.DashboardResultadoCampo.NomeExibir;
                     return "Campo";
                 }
-                else if (Tipo == 2)
+                else if (Tipo == (byte)Enumerador.Bi.TipoCampoCalculo.Funcao)
                 {
                     // Valor holds a function code; text that does not parse leaves val at 0, so
                     // the description for 0 is shown.
