@@ -271,15 +271,15 @@ namespace ServiceImport.Configuracao
                             empresa.MarketPlaceIntegrarEntregaAposIntegracaoID = null;
                         empresa.ChaveAcessoValidador = estabelecimento.ChaveAcessoValidador;
 
-                        foreach (var obj1 in estabelecimento.EstabelecimentoAutorizacaoDownload)
+                        foreach (var autorizacao in estabelecimento.EstabelecimentoAutorizacaoDownload)
                         {
-                            var detalhe = empresa.EstabelecimentoAutorizacaoDownload.FirstOrDefault(x => x.GUID == obj1.GUID);
+                            var detalhe = empresa.EstabelecimentoAutorizacaoDownload.FirstOrDefault(x => x.GUID == autorizacao.GUID);
                             if (detalhe == null)
                                 detalhe = new EstabelecimentoAutorizacaoDownload();
-                            detalhe.GUID = obj1.GUID;
-                            detalhe.CNPJ = obj1.CNPJ;
-                            detalhe.CPF = obj1.CPF;
-                            detalhe.Tipo = obj1.Tipo;
+                            detalhe.GUID = autorizacao.GUID;
+                            detalhe.CNPJ = autorizacao.CNPJ;
+                            detalhe.CPF = autorizacao.CPF;
+                            detalhe.Tipo = autorizacao.Tipo;
                             if (detalhe.ID == 0)
                                 empresa.EstabelecimentoAutorizacaoDownload.Add(detalhe);
                         }
@@ -289,121 +289,121 @@ namespace ServiceImport.Configuracao
                         for (var i = empresa.EstabelecimentoCertificado.Count - 1; i >= 0; i--)
                             if (estabelecimento.EstabelecimentoCertificado.All(x => x.GUID != empresa.EstabelecimentoCertificado.ElementAt(i).GUID))
                                 _context.EstabelecimentoCertificado.Remove(empresa.EstabelecimentoCertificado.ElementAt(i));
-                        foreach (var obj2 in estabelecimento.EstabelecimentoCertificado)
+                        foreach (var certificado in estabelecimento.EstabelecimentoCertificado)
                         {
-                            var cert = empresa.EstabelecimentoCertificado.FirstOrDefault(x => x.GUID == obj2.GUID);
+                            var cert = empresa.EstabelecimentoCertificado.FirstOrDefault(x => x.GUID == certificado.GUID);
                             if (cert == null)
                                 cert = new EstabelecimentoCertificado();
-                            cert.GUID = obj2.GUID;
-                            cert.Numero = obj2.Numero;
+                            cert.GUID = certificado.GUID;
+                            cert.Numero = certificado.Numero;
                             // A null date string becomes DateTime.MinValue; other text is parsed
                             // with the current culture.
-                            cert.Emissao = Convert.ToDateTime(obj2.EmissaoFormatado);
-                            cert.Vencimento = Convert.ToDateTime(obj2.VencimentoFormatado);
-                            cert.Tipo = obj2.Tipo;
-                            cert.Senha = obj2.Senha;
-                            cert.NomeArquivo = obj2.NomeArquivo;
+                            cert.Emissao = Convert.ToDateTime(certificado.EmissaoFormatado);
+                            cert.Vencimento = Convert.ToDateTime(certificado.VencimentoFormatado);
+                            cert.Tipo = certificado.Tipo;
+                            cert.Senha = certificado.Senha;
+                            cert.NomeArquivo = certificado.NomeArquivo;
                             if (cert.ID == 0)
                                 empresa.EstabelecimentoCertificado.Add(cert);
                         }
                         for (var i = empresa.EstabelecimentoConfiguracao.Count - 1; i >= 0; i--)
                             if (estabelecimento.EstabelecimentoConfiguracao.All(x => x.GUID != empresa.EstabelecimentoConfiguracao.ElementAt(i).GUID))
                                 _context.EstabelecimentoConfiguracao.Remove(empresa.EstabelecimentoConfiguracao.ElementAt(i));
-                        foreach (var obj2 in estabelecimento.EstabelecimentoConfiguracao)
+                        foreach (var configuracao in estabelecimento.EstabelecimentoConfiguracao)
                         {
-                            var cert = empresa.EstabelecimentoConfiguracao.FirstOrDefault(x => x.GUID == obj2.GUID);
-                            if (cert == null)
-                                cert = new EstabelecimentoConfiguracao();
-                            cert.GUID = obj2.GUID;
-                            cert.Ambiente = obj2.Ambiente;
-                            cert.Modelo = obj2.Modelo;
+                            var configuracaoLocal = empresa.EstabelecimentoConfiguracao.FirstOrDefault(x => x.GUID == configuracao.GUID);
+                            if (configuracaoLocal == null)
+                                configuracaoLocal = new EstabelecimentoConfiguracao();
+                            configuracaoLocal.GUID = configuracao.GUID;
+                            configuracaoLocal.Ambiente = configuracao.Ambiente;
+                            configuracaoLocal.Modelo = configuracao.Modelo;
                             // Numbering only ever moves forward. An incoming number that is not
                             // higher than the saved one is ignored. A null converts to 0, so a new
                             // record takes any incoming value. Text that is not numeric throws a
                             // FormatException and aborts the whole sync.
-                            var numeroAtual = Convert.ToInt64(obj2.Numero);
-                            var numeroSalvo = Convert.ToInt64(cert.Numero);
+                            var numeroAtual = Convert.ToInt64(configuracao.Numero);
+                            var numeroSalvo = Convert.ToInt64(configuracaoLocal.Numero);
                             if (numeroAtual > numeroSalvo)
-                                cert.Numero = obj2.Numero;
+                                configuracaoLocal.Numero = configuracao.Numero;
                             // A higher series replaces both series and number, even when the
                             // incoming number is lower. For example, saved series 1 / number 500
                             // and incoming series 2 / number 1 gives series 2 / number 1. Incoming
                             // series 1 / number 300 against saved series 1 / number 500 keeps 500.
                             // Keep this block after the number check so a series change has the
                             // final say on the number.
-                            var serieAtual = Convert.ToInt64(obj2.Serie);
-                            var serieSalvo = Convert.ToInt64(cert.Serie);
+                            var serieAtual = Convert.ToInt64(configuracao.Serie);
+                            var serieSalvo = Convert.ToInt64(configuracaoLocal.Serie);
                             if (serieAtual > serieSalvo)
                             {
-                                cert.Serie = obj2.Serie;
-                                cert.Numero = obj2.Numero;
+                                configuracaoLocal.Serie = configuracao.Serie;
+                                configuracaoLocal.Numero = configuracao.Numero;
                             }
-                            if (cert.ID == 0)
-                                empresa.EstabelecimentoConfiguracao.Add(cert);
+                            if (configuracaoLocal.ID == 0)
+                                empresa.EstabelecimentoConfiguracao.Add(configuracaoLocal);
                         }
                         for (var i = empresa.EstabelecimentoConfiguracaoNFCe.Count - 1; i >= 0; i--)
                             if (estabelecimento.EstabelecimentoConfiguracaoNFCe.All(x => x.GUID != empresa.EstabelecimentoConfiguracaoNFCe.ElementAt(i).GUID))
                                 _context.EstabelecimentoConfiguracaoNFCe.Remove(empresa.EstabelecimentoConfiguracaoNFCe.ElementAt(i));
-                        foreach (var obj2 in estabelecimento.EstabelecimentoConfiguracaoNFCe)
+                        foreach (var configuracaoNFCe in estabelecimento.EstabelecimentoConfiguracaoNFCe)
                         {
-                            var cert = empresa.EstabelecimentoConfiguracaoNFCe.FirstOrDefault(x => x.GUID == obj2.GUID);
-                            if (cert == null)
-                                cert = new EstabelecimentoConfiguracaoNFCe();
-                            cert.GUID = obj2.GUID;
-                            cert.CSC = obj2.CSC;
-                            cert.CSCId = obj2.CSCId;
-                            cert.Ativo = obj2.Ativo;
-                            cert.Ambiente = obj2.Ambiente;
-                            if (cert.ID == 0)
-                                empresa.EstabelecimentoConfiguracaoNFCe.Add(cert);
+                            var configuracaoNFCeLocal = empresa.EstabelecimentoConfiguracaoNFCe.FirstOrDefault(x => x.GUID == configuracaoNFCe.GUID);
+                            if (configuracaoNFCeLocal == null)
+                                configuracaoNFCeLocal = new EstabelecimentoConfiguracaoNFCe();
+                            configuracaoNFCeLocal.GUID = configuracaoNFCe.GUID;
+                            configuracaoNFCeLocal.CSC = configuracaoNFCe.CSC;
+                            configuracaoNFCeLocal.CSCId = configuracaoNFCe.CSCId;
+                            configuracaoNFCeLocal.Ativo = configuracaoNFCe.Ativo;
+                            configuracaoNFCeLocal.Ambiente = configuracaoNFCe.Ambiente;
+                            if (configuracaoNFCeLocal.ID == 0)
+                                empresa.EstabelecimentoConfiguracaoNFCe.Add(configuracaoNFCeLocal);
                         }
                         for (var i = empresa.EstabelecimentoContato.Count - 1; i >= 0; i--)
                             if (estabelecimento.EstabelecimentoContato.All(x => x.GUID != empresa.EstabelecimentoContato.ElementAt(i).GUID))
                                 _context.EstabelecimentoContato.Remove(empresa.EstabelecimentoContato.ElementAt(i));
-                        foreach (var obj2 in estabelecimento.EstabelecimentoContato)
+                        foreach (var contato in estabelecimento.EstabelecimentoContato)
                         {
-                            var cert = empresa.EstabelecimentoContato.FirstOrDefault(x => x.GUID == obj2.GUID);
-                            if (cert == null)
-                                cert = new EstabelecimentoContato();
-                            cert.GUID = obj2.GUID;
-                            cert.Nome = obj2.Nome;
-                            cert.Principal = obj2.Principal;
-                            cert.Telefone = obj2.Telefone;
-                            if (cert.ID == 0)
-                                empresa.EstabelecimentoContato.Add(cert);
+                            var contatoLocal = empresa.EstabelecimentoContato.FirstOrDefault(x => x.GUID == contato.GUID);
+                            if (contatoLocal == null)
+                                contatoLocal = new EstabelecimentoContato();
+                            contatoLocal.GUID = contato.GUID;
+                            contatoLocal.Nome = contato.Nome;
+                            contatoLocal.Principal = contato.Principal;
+                            contatoLocal.Telefone = contato.Telefone;
+                            if (contatoLocal.ID == 0)
+                                empresa.EstabelecimentoContato.Add(contatoLocal);
                         }
                         for (var i = empresa.EstabelecimentoEmail.Count - 1; i >= 0; i--)
                             if (estabelecimento.EstabelecimentoEmail.All(x => x.GUID != empresa.EstabelecimentoEmail.ElementAt(i).GUID))
                                 _context.EstabelecimentoEmail.Remove(empresa.EstabelecimentoEmail.ElementAt(i));
-                        foreach (var obj2 in estabelecimento.EstabelecimentoEmail)
+                        foreach (var email in estabelecimento.EstabelecimentoEmail)
                         {
-                            var cert = empresa.EstabelecimentoEmail.FirstOrDefault(x => x.GUID == obj2.GUID);
-                            if (cert == null)
-                                cert = new EstabelecimentoEmail();
-                            cert.GUID = obj2.GUID;
-                            cert.Nome = obj2.Nome;
-                            cert.Principal = obj2.Principal;
-                            cert.Email = obj2.Email;
-                            if (cert.ID == 0)
-                                empresa.EstabelecimentoEmail.Add(cert);
+                            var emailLocal = empresa.EstabelecimentoEmail.FirstOrDefault(x => x.GUID == email.GUID);
+                            if (emailLocal == null)
+                                emailLocal = new EstabelecimentoEmail();
+                            emailLocal.GUID = email.GUID;
+                            emailLocal.Nome = email.Nome;
+                            emailLocal.Principal = email.Principal;
+                            emailLocal.Email = email.Email;
+                            if (emailLocal.ID == 0)
+                                empresa.EstabelecimentoEmail.Add(emailLocal);
                         }
                         for (var i = empresa.EstabelecimentoConfiguracaoNFSeNotas.Count - 1; i >= 0; i--)
                             if (estabelecimento.EstabelecimentoConfiguracaoNFSeNotas.All(x => x.GUID != empresa.EstabelecimentoConfiguracaoNFSeNotas.ElementAt(i).GUID))
                                 _context.EstabelecimentoConfiguracaoNFSeNotas.Remove(empresa.EstabelecimentoConfiguracaoNFSeNotas.ElementAt(i));
                         // Iterates over a snapshot of the incoming list.
-                        foreach (var obj2 in estabelecimento.EstabelecimentoConfiguracaoNFSeNotas.ToList())
+                        foreach (var configuracaoNFSe in estabelecimento.EstabelecimentoConfiguracaoNFSeNotas.ToList())
                         {
-                            var cert = empresa.EstabelecimentoConfiguracaoNFSeNotas.FirstOrDefault(x => x.GUID == obj2.GUID);
-                            if (cert == null)
-                                cert = new EstabelecimentoConfiguracaoNFSeNotas();
-                            cert.GUID = obj2.GUID;
-                            cert.Ambiente = obj2.Ambiente;
-                            cert.Lote = obj2.Lote;
-                            cert.Modelo = obj2.Modelo;
-                            cert.RPSNumero = obj2.RPSNumero;
-                            cert.RPSSerie = obj2.RPSSerie;
-                            if (cert.ID == 0)
-                                empresa.EstabelecimentoConfiguracaoNFSeNotas.Add(cert);
+                            var configuracaoNFSeLocal = empresa.EstabelecimentoConfiguracaoNFSeNotas.FirstOrDefault(x => x.GUID == configuracaoNFSe.GUID);
+                            if (configuracaoNFSeLocal == null)
+                                configuracaoNFSeLocal = new EstabelecimentoConfiguracaoNFSeNotas();
+                            configuracaoNFSeLocal.GUID = configuracaoNFSe.GUID;
+                            configuracaoNFSeLocal.Ambiente = configuracaoNFSe.Ambiente;
+                            configuracaoNFSeLocal.Lote = configuracaoNFSe.Lote;
+                            configuracaoNFSeLocal.Modelo = configuracaoNFSe.Modelo;
+                            configuracaoNFSeLocal.RPSNumero = configuracaoNFSe.RPSNumero;
+                            configuracaoNFSeLocal.RPSSerie = configuracaoNFSe.RPSSerie;
+                            if (configuracaoNFSeLocal.ID == 0)
+                                empresa.EstabelecimentoConfiguracaoNFSeNotas.Add(configuracaoNFSeLocal);
                         }
                         // A new branch is attached to the company only after all of its child
                         // collections have been filled, so everything is inserted in one save.
