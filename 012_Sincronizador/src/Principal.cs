@@ -408,31 +408,31 @@ namespace Sincronizador
                 var ultimaIstrucaoExecutada = Geral.InstrucoesRepository.UltimaInstrucaoExecutada();
                 // If no instruction has ever been executed, version 0 is used, so every script
                 // counts as pending.
-                var v = 0;
+                var versao = 0;
                 if (ultimaIstrucaoExecutada != null)
-                    v = ultimaIstrucaoExecutada.Versao;
+                    versao = ultimaIstrucaoExecutada.Versao;
 
                 var atualizacoesRealizar = new AtualizacaoPDV();
-                var TEST_ENTITIES_CONTEXT = ConfigurationManager.ConnectionStrings["EntitiesContext"].ConnectionString;
+                var connectionString = ConfigurationManager.ConnectionStrings["EntitiesContext"].ConnectionString;
                 // Priority-1 scripts are handed over on every call, whatever the current version.
-                // The repository receives v so it can judge which ones still apply.
+                // The repository receives versao so it can judge which ones still apply.
                 var PRIORITARIOS = atualizacoesRealizar.itens.Where(p => p.Prioridade == 1);
                 if (PRIORITARIOS.Any())
                 {
                     // The connection string is read from the "EntitiesContext" entry. It throws if
                     // that entry is missing; the catch below only reports it in a message box.
-                    Geral.InstrucoesRepository.ExecultaPrioridades(TEST_ENTITIES_CONTEXT, PRIORITARIOS.ToList(), v);
+                    Geral.InstrucoesRepository.ExecultaPrioridades(connectionString, PRIORITARIOS.ToList(), versao);
                     criaLog("Scripts prioritários executados", false);
                 }
                 var ultimoItem = atualizacoesRealizar.itens.LastOrDefault(x => x.Prioridade == 0);
                 // The full update runs when there is no priority-0 item, or when the last one is
-                // newer than the last executed version. For example, if v is 40 and the last
+                // newer than the last executed version. For example, if versao is 40 and the last
                 // priority-0 item is 42, it runs; if that item is also 40, it is skipped.
                 // LastOrDefault takes the last item in list order, so the list must end with the
                 // highest version.
-                if (ultimoItem == null || ultimoItem.Versao > v)
+                if (ultimoItem == null || ultimoItem.Versao > versao)
                 {
-                    Geral.InstrucoesRepository.AtualizaBanco(TEST_ENTITIES_CONTEXT, atualizacoesRealizar.itens, v);
+                    Geral.InstrucoesRepository.AtualizaBanco(connectionString, atualizacoesRealizar.itens, versao);
                     criaLog("Base de dados atualizado com sucesso", false);
                 }
             }
