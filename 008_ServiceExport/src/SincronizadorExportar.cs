@@ -141,11 +141,11 @@ namespace ServiceExport
                 client.Headers.Add("Authorization", string.Format("bearer {0}", token));
 
                 // "AbrirCaixa" is the default action. "FecharCaixa" is chosen only when three
-                // things hold: the register has a Conclusao date, SincronizacaoStatus is 1, and
+                // things hold: the register has a Conclusao date, SincronizacaoStatus is Sincronizado, and
                 // the server already assigned a non-zero SincronizacaoID. A concluded register
                 // without an ID is therefore still sent as an open.
                 var metodo = "AbrirCaixa";
-                if (caixa.Conclusao != null && caixa.SincronizacaoStatus == 1) //quando o caixa é concluido e esta sendo sincronizado, usar o metodo FecharCaixa se ja tiver ID.
+                if (caixa.Conclusao != null && caixa.SincronizacaoStatus == Enumerador.SincronizacaoStatus.Sincronizado) //quando o caixa é concluido e esta sendo sincronizado, usar o metodo FecharCaixa se ja tiver ID.
                 {
                     if (caixa.SincronizacaoID != null && caixa.SincronizacaoID != 0)
                     {
@@ -287,7 +287,7 @@ namespace ServiceExport
                 parcela = conta.Parcela,
                 parcelas = conta.Parcelas,
                 documento = conta.Documento,
-                contaPagamentoExternoSincronizadorFichaPend = conta.ContaPagamento.Any() ? conta.ContaPagamento.Where(x => x.Situacao == 1).Select(s => new
+                contaPagamentoExternoSincronizadorFichaPend = conta.ContaPagamento.Any() ? conta.ContaPagamento.Where(x => x.Situacao == (byte)Enumerador.Financeiro.ContaPagamentoSituacao.Pago).Select(s => new
                 {
                     guid = s.GUID,
                     FormaPagamentoGUID = s.FormaPagamento.GUID.ToString(),

@@ -312,9 +312,9 @@ namespace ServiceImport.Financeiro
                         ratear.Valor = item.Valor;
                         ratear.Por = item.Por;
 
-                        // Por selects the split target: 0 is a person and 1 is a team. Setting one
+                        // Por selects the split target: Colaborador is a person and Equipe is a team. Setting one
                         // clears the other, so a rule never points at both.
-                        if (ratear.Por == 0)
+                        if (ratear.Por == (byte)Enumerador.Financeiro.ComissaoRatearPor.Colaborador)
                         {
                             if (!String.IsNullOrEmpty(item.PessoaGuid))
                             {
@@ -339,7 +339,7 @@ namespace ServiceImport.Financeiro
                                 throw new Exception(_objeto.Nome + " -> Campo Colaborador inválido no rateamento");
                             }
                         }
-                        else if (ratear.Por == 1)
+                        else if (ratear.Por == (byte)Enumerador.Financeiro.ComissaoRatearPor.Equipe)
                         {
                             if (!String.IsNullOrEmpty(item.EquipeGuid))
                             {

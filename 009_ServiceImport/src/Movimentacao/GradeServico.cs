@@ -49,11 +49,11 @@ namespace ServiceImport.Movimentacao
                     objetoExiste.EmpresaID = empresa.ID;
 
                     // Items are matched here by GUID, as below. Local items whose GUID is not
-                    // in the server list get status 1 instead of being deleted.
+                    // in the server list are marked Excluido instead of being deleted.
                     for (var i = objetoExiste.GradeItem.Count - 1; i >= 0; i--)
                     {
                         if (item.GradeItem.All(x => x.GUID != objetoExiste.GradeItem.ElementAt(i).GUID))
-                            objetoExiste.GradeItem.ElementAt(i).Status = 1;
+                            objetoExiste.GradeItem.ElementAt(i).Status = (byte)Enumerador.Geral.StatusCadastro.Excluido;
                     }
                     foreach (var gradeItem in item.GradeItem)
                     {

@@ -1293,13 +1293,13 @@ namespace ServiceImport.Movimentacao
                 {
                     // Situacao 0 marks a confirmed receipt and 1 a failure, in this branch and in
                     // the catch block.
-                    log.Situacao = 0;
+                    log.Situacao = (byte)Enumerador.Pdv.SincronizadorLogSituacao.Ok;
                     log.Mensagem = "Confirmado o recebimento da mensagem: " + transacaoPaiGuid;
                 }
                 else
                 {
                     log.Mensagem = simpleResult.Message;
-                    log.Situacao = 1;
+                    log.Situacao = (byte)Enumerador.Pdv.SincronizadorLogSituacao.Erro;
                 }
 
                 _context.SincronizadorLog.Add(log);
@@ -1312,7 +1312,7 @@ namespace ServiceImport.Movimentacao
                 log.EmpresaID = empresa.ID;
                 log.EstabelecimentoID = estabelecimentoID;
                 log.Mensagem = ex.Message;
-                log.Situacao = 1;
+                log.Situacao = (byte)Enumerador.Pdv.SincronizadorLogSituacao.Erro;
 
                 _context.SincronizadorLog.Add(log);
                 _context.SaveChanges(new Usuario());
