@@ -129,7 +129,7 @@ namespace Sincronizador
             timerPrincipal = new System.Windows.Forms.Timer();
             try
             {
-                if (this.parametros.Horario == 0)
+                if (this.parametros.Horario == (byte)Enumerador.Pdv.SincronizadorHorario.GradeDeHorario)
                 {
                     timerPrincipal.Interval = 60000;
                 }
@@ -351,9 +351,9 @@ namespace Sincronizador
                 return;
             }
 
-            // With Horario 1 every tick synchronizes. With Horario 0 the timer ticks each minute
+            // With IntervaloManual every tick synchronizes. With GradeDeHorario the timer ticks each minute
             // and sincronizacaoAutomatica decides whether this tick runs.
-            if ((this.parametros.Horario == 0 && this.sincronizacaoAutomatica()) || this.parametros.Horario == 1)
+            if ((this.parametros.Horario == (byte)Enumerador.Pdv.SincronizadorHorario.GradeDeHorario && this.sincronizacaoAutomatica()) || this.parametros.Horario == (byte)Enumerador.Pdv.SincronizadorHorario.IntervaloManual)
             {
                 var cts = new CancellationTokenSource();
                 var po = new ParallelOptions();
@@ -421,9 +421,9 @@ namespace Sincronizador
                 SincronizadorLog log = new SincronizadorLog();
                 log.Mensagem = mensagem;
                 if (erro == false)
-                    log.Situacao = 0;
+                    log.Situacao = (byte)Enumerador.Pdv.SincronizadorLogSituacao.Ok;
                 else
-                    log.Situacao = 1;
+                    log.Situacao = (byte)Enumerador.Pdv.SincronizadorLogSituacao.Erro;
 
                 if (estabelecimento != null)
                 {

@@ -121,11 +121,11 @@ namespace Sincronizador.Views
                     }
 
 
-                    // 0 means the time-slot grid and 1 means the fixed interval; atualizaDados
+                    // GradeDeHorario is the time-slot grid and IntervaloManual the fixed interval; atualizaDados
                     // reads the same mapping. HorarioMinutos is rewritten only in interval mode.
                     // The 144 slot flags below (24 hours × 6 ten-minute slots) are stored in
                     // either mode.
-                    parametros.Horario = (byte)(rdbHorarioGrade.Checked ? 0 : 1);
+                    parametros.Horario = (byte)(rdbHorarioGrade.Checked ? Enumerador.Pdv.SincronizadorHorario.GradeDeHorario : Enumerador.Pdv.SincronizadorHorario.IntervaloManual);
 
                     //Grade de Horário
                     parametros.Horario0000 = ckbHorario0000.Checked;
@@ -523,16 +523,16 @@ namespace Sincronizador.Views
 
                     ckbIniciarAoAbrir.Checked = parametros.IniciarAoAbrir;
 
-                    // Only 0 and 1 check a radio button; any other stored value leaves both
+                    // Only GradeDeHorario and IntervaloManual check a radio button; any other stored value leaves both
                     // unchecked.
-                    rdbHorarioGrade.Checked = parametros.Horario == 0;
-                    rdbHorarioIntervaloManual.Checked = parametros.Horario == 1;
+                    rdbHorarioGrade.Checked = parametros.Horario == (byte)Enumerador.Pdv.SincronizadorHorario.GradeDeHorario;
+                    rdbHorarioIntervaloManual.Checked = parametros.Horario == (byte)Enumerador.Pdv.SincronizadorHorario.IntervaloManual;
                     // The saved interval is loaded in both modes, so switching to interval mode
                     // shows the last stored value.
                     txtHorarioIntervaloManualMinutos.Text = parametros.HorarioMinutos.ToString();
                     // The mostraHorarioGrade call below overwrites this and sets the final
                     // visibility.
-                    panelHorarios.Visible = parametros.Horario == 0;
+                    panelHorarios.Visible = parametros.Horario == (byte)Enumerador.Pdv.SincronizadorHorario.GradeDeHorario;
 
                     // Checking the box raises ckbMonitorarIntegracoes_CheckedChanged, which fills
                     // the text box with a freshly derived hash. The next line then replaces that
@@ -716,10 +716,10 @@ namespace Sincronizador.Views
                         txtSenha.Text = Security.Decodificar(parametros.UsuarioSenha);
                     }
 
-                    // Offers only FrenteCaixa rows of Tipo 1 that belong to the current company
+                    // Offers only FrenteCaixa rows of Tipo Desktop that belong to the current company
                     // and establishment.
                     var frenteCaixa = context.FrenteCaixa
-                        .Where(w => w.EmpresaID == principal.estabelecimento.EmpresaID && w.EstabelecimentoID == principal.estabelecimento.ID && w.Tipo == 1)
+                        .Where(w => w.EmpresaID == principal.estabelecimento.EmpresaID && w.EstabelecimentoID == principal.estabelecimento.ID && w.Tipo == (byte)Enumerador.Movimentacao.FrenteCaixaTipo.Desktop)
                         .ToList();
 
                     cboFrenteCaixa.DataSource = frenteCaixa;

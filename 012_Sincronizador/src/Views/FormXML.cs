@@ -286,9 +286,9 @@ namespace Sincronizador.Views
             using (EntitiesContext context = new EntitiesContext())
             {
                 // Keep this filter identical to the one in ExecutaXML, because the page count
-                // comes from it. A document is pending when its status is 4 or 5 and its
+                // comes from it. A document is pending when it is Autorizado or Cancelado and its
                 // authorized or cancellation XML is present but not flagged as sent.
-                var quantidadeTotal = context.Documento.Where(w => (w.Situacao == 4 || w.Situacao == 5) && ((w.XMLDocumentoAutorizado != null && (w.XMLDocumentoAutorizadoSituacao == null || w.XMLDocumentoAutorizadoSituacao == false)) || (w.XMLDocumentoCancelado != null && (w.XMLDocumentoCanceladoSituacao == null || w.XMLDocumentoCanceladoSituacao == false)))).Count();
+                var quantidadeTotal = context.Documento.Where(w => (w.Situacao == (byte)Enumerador.Fiscal.DocumentoDFESituacao.Autorizado || w.Situacao == (byte)Enumerador.Fiscal.DocumentoDFESituacao.Cancelado) && ((w.XMLDocumentoAutorizado != null && (w.XMLDocumentoAutorizadoSituacao == null || w.XMLDocumentoAutorizadoSituacao == false)) || (w.XMLDocumentoCancelado != null && (w.XMLDocumentoCanceladoSituacao == null || w.XMLDocumentoCanceladoSituacao == false)))).Count();
                 if (quantidadeTotal == 0)
                 {
                     quantidadePaginas = 0;
@@ -333,7 +333,7 @@ namespace Sincronizador.Views
             {
                 //SINCRONIZAR XML
                 var documento = (from w in context.Documento
-                                 where (w.Situacao == 4 || w.Situacao == 5) &&
+                                 where (w.Situacao == (byte)Enumerador.Fiscal.DocumentoDFESituacao.Autorizado || w.Situacao == (byte)Enumerador.Fiscal.DocumentoDFESituacao.Cancelado) &&
                                          ((w.XMLDocumentoAutorizado != null && (w.XMLDocumentoAutorizadoSituacao == null || w.XMLDocumentoAutorizadoSituacao == false)) ||
                                          (w.XMLDocumentoCancelado != null && (w.XMLDocumentoCanceladoSituacao == null || w.XMLDocumentoCanceladoSituacao == false)))
                                  orderby w.Emissao ascending
@@ -347,10 +347,10 @@ namespace Sincronizador.Views
                     string cancelamentoChave = "";
                     string cancelamentoXML = "";
                     string cancelamentoData = "";
-                    // A status 5 document goes out with its cancellation data only after its
+                    // A cancelled document goes out with its cancellation data only after its
                     // authorized XML was sent. Until then only the authorized XML is sent, so a
                     // cancellation takes two successful sends.
-                    if (doc.XMLDocumentoAutorizadoSituacao != null && doc.XMLDocumentoAutorizadoSituacao == true && doc.Situacao == 5)
+                    if (doc.XMLDocumentoAutorizadoSituacao != null && doc.XMLDocumentoAutorizadoSituacao == true && doc.Situacao == (byte)Enumerador.Fiscal.DocumentoDFESituacao.Cancelado)
                     {
                         cancelamentoChave = doc.ChaveCancelamento;
                         cancelamentoXML = doc.XMLDocumentoCancelado;
