@@ -484,10 +484,10 @@ namespace Sincronizador
 
                 var client = new JsonServiceClient(caminhoServidor);
                 // Acesso Token
-                var t =
+                var retornoToken =
                     client.Post<string>("token", requestConsulta);
 
-                var return_API = JsonConvert.DeserializeObject<AcessToken>(t);
+                var return_API = JsonConvert.DeserializeObject<AcessToken>(retornoToken);
 
                 // Success requires a non-empty access_token. The token is kept in the field, and
                 // later calls such as FormImportar rely on it.
