@@ -1044,7 +1044,6 @@ CREATE TABLE "dbo"."AspNetUsers" (
   "SuporteEmail" text NULL,
   "SuporteNome" text NULL,
   "MeuLanroVia" boolean NULL,
-  "UserName" varchar(256) NOT NULL,
   "Email" varchar(256) NULL,
   "EmailConfirmed" boolean NOT NULL,
   "PasswordHash" text NULL,
@@ -1055,6 +1054,7 @@ CREATE TABLE "dbo"."AspNetUsers" (
   "LockoutEndDateUtc" timestamp NULL,
   "LockoutEnabled" boolean NOT NULL,
   "AccessFailedCount" integer NOT NULL,
+  "UserName" varchar(256) NOT NULL,
   PRIMARY KEY ("Id")
 );
 CREATE TABLE "dbo"."AspNetUserClaims" (

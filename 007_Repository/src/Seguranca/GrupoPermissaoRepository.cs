@@ -83,7 +83,7 @@ namespace Repository.Seguranca
                     // FindById is not filtered by company, so it decides between create and update
                     // for any stored group with this Id; ObterPorId below only returns a group
                     // owned by the user's company.
-                    GrupoPermissao grupoNovo = FindById(grupo.Id);
+                    GrupoPermissao grupoNovo = this.FindById(grupo.Id);
                     GrupoPermissao grupoAlterado = ObterPorId(grupo.Id, usuario.EmpresaID);
 
                     //COMPARAÇÃO PARA LOG DE AUDITORIA//
@@ -300,7 +300,7 @@ namespace Repository.Seguranca
                     {
                         // Create runs before the audit is built so that grupo.Id is final when it
                         // is written to the audit record.
-                        IdentityResult resultadoCriacao = Create(grupo);
+                        IdentityResult resultadoCriacao = this.Create(grupo);
                         if (!resultadoCriacao.Succeeded)
                         {
                             throw new ApplicationException(string.Join(", ", resultadoCriacao.Errors));
@@ -342,7 +342,7 @@ namespace Repository.Seguranca
                     }
                     else
                     {
-                        Update(grupoAlterado);
+                        this.Update(grupoAlterado);
                     }
                     //Realiza o save da autorizacao//
                     //O PARÂMETRO "listaAutorizaçoes" É UTILIZADO PARA SALVAR AS TELAS(Autorizacao),
@@ -373,13 +373,13 @@ namespace Repository.Seguranca
 
         public void Excluir(GrupoPermissao grupo)
         {
-            var entidade = FindById(grupo.Id);
+            var entidade = this.FindById(grupo.Id);
 
             // Validates the passed group against the stored one, so deleting with a changed name
             // can still fail on a duplicate name.
             ValidarEntidade(grupo, entidade);
 
-            if (entidade != null) Delete(grupo);
+            if (entidade != null) this.Delete(grupo);
         }
 
         public void ValidarEntidade(GrupoPermissao grupo, GrupoPermissao grupoAtual)
@@ -388,12 +388,12 @@ namespace Repository.Seguranca
             {
                 // A rename is blocked only when another role already uses the new name; keeping
                 // the same name skips the check.
-                if (grupo.Name != grupoAtual.Name && RoleExists(grupo.Name))
+                if (grupo.Name != grupoAtual.Name && this.RoleExists(grupo.Name))
                 {
                     throw new ApplicationException($"Já existe um grupo com o nome {grupo.Name}");
                 }
             }
-            else if (RoleExists(grupo.Name))
+            else if (this.RoleExists(grupo.Name))
             {
                 throw new ApplicationException($"Já existe um grupo com o nome {grupo.Descricao}");
             }
@@ -429,7 +429,7 @@ namespace Repository.Seguranca
         }
         public IEnumerable GetLookupItem(string id)
         {
-            GrupoPermissao grupo = FindById(id);
+            GrupoPermissao grupo = this.FindById(id);
 
             if (grupo == null) return new List<GrupoPermissao>();
 

@@ -154,7 +154,7 @@ namespace Repository.Seguranca
         /// </summary>
         public void Salvar(Usuario usuario)
         {
-            var usuarioAtual = FindById(usuario.Id);
+            var usuarioAtual = this.FindById(usuario.Id);
 
             ValidarEntidade(usuario, usuarioAtual);
 
@@ -162,18 +162,18 @@ namespace Repository.Seguranca
             {
                 // The password is checked against the rules set in Create: at least 6 characters,
                 // no character classes required.
-                var result = Create(usuario, usuario.Password);
+                var result = this.Create(usuario, usuario.Password);
                 if (result.Errors.Any())
                 {
                     throw new ApplicationException(string.Join(". ", result.Errors));
                 }
                 // The role is added only after creation succeeds, because the user row must
                 // already exist.
-                AddToRole(usuario.Id, usuario.Grupo);
+                this.AddToRole(usuario.Id, usuario.Grupo);
             }
             else
             {
-                var result = Update(usuario);
+                var result = this.Update(usuario);
 
                 if (result.Errors.Any())
                 {
@@ -188,19 +188,19 @@ namespace Repository.Seguranca
                     {
                         throw new ApplicationException(string.Join(". ", validacao.Errors));
                     }
-                    RemovePassword(usuario.Id);
-                    AddPassword(usuario.Id, usuario.Password);
+                    this.RemovePassword(usuario.Id);
+                    this.AddPassword(usuario.Id, usuario.Password);
                 }
                 // Only the first role is compared and replaced, so each user is expected to hold a
                 // single role. A null Grupo leaves roles unchanged.
-                var roleName = GetRoles(usuarioAtual.Id).FirstOrDefault();
+                var roleName = this.GetRoles(usuarioAtual.Id).FirstOrDefault();
                 if (usuario.Grupo != null && (roleName != usuario.Grupo))
                 {
                     if (roleName != null)
                     {
-                        RemoveFromRole(usuario.Id, roleName);
+                        this.RemoveFromRole(usuario.Id, roleName);
                     }
-                    AddToRole(usuario.Id, usuario.Grupo);
+                    this.AddToRole(usuario.Id, usuario.Grupo);
                 }
             }
         }
@@ -215,7 +215,7 @@ namespace Repository.Seguranca
 
             // A rename is rejected when another account already has the new user name. On
             // creation, uniqueness is left to Create.
-            if (usuarioAtual != null && usuario.UserName != usuarioAtual.UserName && FindByName(usuario.UserName) != null)
+            if (usuarioAtual != null && usuario.UserName != usuarioAtual.UserName && this.FindByName(usuario.UserName) != null)
             {
                 throw new ApplicationException(string.Format("Já existe um grupo com o nome {0}", usuario.UserName));
             }
@@ -228,10 +228,10 @@ namespace Repository.Seguranca
         public Models.Seguranca.GrupoPermissao GetGrupo(string usuarioId)
         {
             var contexto = new EntitiesContext();
-            var user = FindById(usuarioId);
+            var user = this.FindById(usuarioId);
             // Returns null when the user holds no role. Otherwise it reads the role from its own
             // context, separate from this manager's.
-            var roleName = GetRoles(usuarioId).FirstOrDefault();
+            var roleName = this.GetRoles(usuarioId).FirstOrDefault();
             if (roleName == null) return null;
             var roleStore = new RoleStore<Models.Seguranca.GrupoPermissao>(contexto);
             var role = roleStore.Roles.FirstOrDefault(r => r.Name == roleName);

@@ -13,7 +13,7 @@ namespace Enterprise.Tests.Repository.Delivery
     {
         static MetaProjecaoRepository Repositorio()
         {
-            return new MetaProjecaoRepository(new EntitiesContext("Data Source=sem-banco"));
+            return new MetaProjecaoRepository(new EntitiesContext("Host=sem-banco"));
         }
 
         static MetaProjecaoItem Plano(MetaProjecao meta, string loja, DateTime data, decimal valor)

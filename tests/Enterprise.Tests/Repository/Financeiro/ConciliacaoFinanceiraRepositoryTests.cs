@@ -35,7 +35,7 @@ namespace Enterprise.Tests.Repository.Financeiro
         [Fact]
         public void ImportarBoaVistaDados_deixa_fora_a_rede_233_e_marca_debito_so_no_produto_D()
         {
-            var repositorio = new ConciliacaoFinanceiraRepository(new EntitiesContext("Data Source=sem-banco"));
+            var repositorio = new ConciliacaoFinanceiraRepository(new EntitiesContext("Host=sem-banco"));
             var dados = new List<ConciliacaoFinanceiraArquivoViewModel>();
 
             repositorio.ImportarBoaVistaDados(new List<BoaVistaViewModelPagamento>
@@ -65,7 +65,7 @@ namespace Enterprise.Tests.Repository.Financeiro
             });
             try
             {
-                var dados = new ConciliacaoFinanceiraRepository(new EntitiesContext("Data Source=sem-banco")).ImportarArquivoStone(caminho, "");
+                var dados = new ConciliacaoFinanceiraRepository(new EntitiesContext("Host=sem-banco")).ImportarArquivoStone(caminho, "");
 
                 Assert.Equal(2, dados.Count);
                 Assert.Equal("AUT1", dados[0].Autorizacao);
@@ -153,7 +153,7 @@ namespace Enterprise.Tests.Repository.Financeiro
             Thread.CurrentThread.CurrentCulture = new CultureInfo("pt-BR");
             try
             {
-                var dados = new ConciliacaoFinanceiraRepository(new EntitiesContext("Data Source=sem-banco")).ImportarArquivoPagSeguro(caminho, "09/04/2026");
+                var dados = new ConciliacaoFinanceiraRepository(new EntitiesContext("Host=sem-banco")).ImportarArquivoPagSeguro(caminho, "09/04/2026");
 
                 Assert.Equal(100m, dados.Single().ValorBruto);
                 Assert.Equal(97.50m, dados.Single().ValorLiquido);

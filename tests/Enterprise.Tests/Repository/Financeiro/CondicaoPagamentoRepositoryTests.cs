@@ -23,7 +23,7 @@ namespace Enterprise.Tests.Repository.Financeiro
 
         private static CondicaoPagamentoRepository Repositorio()
         {
-            return new CondicaoPagamentoRepository(new EntitiesContext("Data Source=sem-banco"));
+            return new CondicaoPagamentoRepository(new EntitiesContext("Host=sem-banco"));
         }
 
         [Fact]

@@ -30,7 +30,7 @@ namespace Enterprise.Tests.Repository.Financeiro
                 new ContaRateio { Valor = 20m },
             };
 
-            new PagamentoRepository(new EntitiesContext("Data Source=sem-banco")).RatearPagamento(ref rateios, 150m);
+            new PagamentoRepository(new EntitiesContext("Host=sem-banco")).RatearPagamento(ref rateios, 150m);
 
             Assert.Equal(new[] { 100m, 30m, 80m, 10m, 0m }, rateios.ConvertAll(r => r.ValorPago));
         }

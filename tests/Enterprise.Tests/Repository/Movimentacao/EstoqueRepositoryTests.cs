@@ -15,7 +15,7 @@ namespace Enterprise.Tests.Repository.Movimentacao
     {
         private static EstoqueRepository Repositorio()
         {
-            return new EstoqueRepository(new EntitiesContext("Data Source=sem-banco"));
+            return new EstoqueRepository(new EntitiesContext("Host=sem-banco"));
         }
 
         private static Item Produto(long id, ProdutoTipoEnum tipo, params (Item produto, decimal qtde)[] composicao)
