@@ -1,5 +1,6 @@
-// Stand-in for ServiceStack.Client's JsonServiceClient (not served): a JSON HTTP client that
-// posts and gets for real, at the base address it is given joined with the relative path.
+// Stand-in for ServiceStack.Client's JsonServiceClient: the one served version, 4.0.56, fails to load beside
+// the ServiceStack.Text 10.5.0 the program uses (TypeLoadException for ServiceStack.Net40PclExport).
+// A JSON HTTP client that posts and gets for real, at the base address it is given joined with the relative path.
 using System;
 using System.IO;
 using System.Net;
