@@ -100,108 +100,108 @@ namespace ServiceImport.Configuracao
                     }
                     foreach (var estabelecimento in obj.Estabelecimento)
                     {
-                        Estabelecimento empresa = objetoExiste != null ? objetoExiste.Estabelecimento.FirstOrDefault(x => x.GUID == estabelecimento.GUID) : new Estabelecimento();
-                        if (empresa == null)
-                            empresa = new Estabelecimento();
-                        empresa.GUID = estabelecimento.GUID;
-                        empresa.Nome = estabelecimento.Nome;
-                        empresa.RazaoSocial = estabelecimento.RazaoSocial;
-                        empresa.CEP = estabelecimento.CEP;
-                        empresa.Bairro = estabelecimento.Bairro;
-                        empresa.CNAE = estabelecimento.CNAE;
-                        empresa.CNPJ = estabelecimento.CNPJ;
-                        empresa.Codigo = estabelecimento.Codigo;
-                        empresa.Complemento = estabelecimento.Complemento;
-                        empresa.Contabilista = estabelecimento.Contabilista;
+                        Estabelecimento estabelecimentoLocal = objetoExiste != null ? objetoExiste.Estabelecimento.FirstOrDefault(x => x.GUID == estabelecimento.GUID) : new Estabelecimento();
+                        if (estabelecimentoLocal == null)
+                            estabelecimentoLocal = new Estabelecimento();
+                        estabelecimentoLocal.GUID = estabelecimento.GUID;
+                        estabelecimentoLocal.Nome = estabelecimento.Nome;
+                        estabelecimentoLocal.RazaoSocial = estabelecimento.RazaoSocial;
+                        estabelecimentoLocal.CEP = estabelecimento.CEP;
+                        estabelecimentoLocal.Bairro = estabelecimento.Bairro;
+                        estabelecimentoLocal.CNAE = estabelecimento.CNAE;
+                        estabelecimentoLocal.CNPJ = estabelecimento.CNPJ;
+                        estabelecimentoLocal.Codigo = estabelecimento.Codigo;
+                        estabelecimentoLocal.Complemento = estabelecimento.Complemento;
+                        estabelecimentoLocal.Contabilista = estabelecimento.Contabilista;
                         // Nullable flags from the service default to false when absent. The same
                         // applies to the other "?? false" lines below.
-                        empresa.ContabilistaPortal = estabelecimento.ContabilistaPortal ?? false;
-                        empresa.DanfeTipo = estabelecimento.DanfeTipo;
-                        empresa.Exigibilidade = estabelecimento.Exigibilidade;
-                        empresa.FormaEmissao = estabelecimento.FormaEmissao;
-                        empresa.FraseSecreta = estabelecimento.FraseSecreta;
-                        empresa.IE = estabelecimento.IE;
-                        empresa.IM = estabelecimento.IM;
-                        empresa.IncentivadorCultural = estabelecimento.IncentivadorCultural ?? false;
+                        estabelecimentoLocal.ContabilistaPortal = estabelecimento.ContabilistaPortal ?? false;
+                        estabelecimentoLocal.DanfeTipo = estabelecimento.DanfeTipo;
+                        estabelecimentoLocal.Exigibilidade = estabelecimento.Exigibilidade;
+                        estabelecimentoLocal.FormaEmissao = estabelecimento.FormaEmissao;
+                        estabelecimentoLocal.FraseSecreta = estabelecimento.FraseSecreta;
+                        estabelecimentoLocal.IE = estabelecimento.IE;
+                        estabelecimentoLocal.IM = estabelecimento.IM;
+                        estabelecimentoLocal.IncentivadorCultural = estabelecimento.IncentivadorCultural ?? false;
                         // An empty or missing start date is stored as null rather than being
                         // parsed.
-                        empresa.InicioAtividade = string.IsNullOrEmpty(estabelecimento.InicioAtividadeFormatado) ? (DateTime?)null : Convert.ToDateTime(estabelecimento.InicioAtividadeFormatado);
-                        empresa.LogoPrefeitura = estabelecimento.LogoPrefeitura;
-                        empresa.Logradouro = estabelecimento.Logradouro;
-                        empresa.Matriz = estabelecimento.Matriz;
-                        empresa.MunicipioID = estabelecimento.MunicipioID;
-                        empresa.NIRE = estabelecimento.NIRE;
-                        empresa.NaturezaOperacao = estabelecimento.NaturezaOperacao;
-                        empresa.Numero = estabelecimento.Numero;
-                        empresa.Prefeitura = estabelecimento.Prefeitura;
-                        empresa.Regime = estabelecimento.Regime;
-                        empresa.RegimeEspecial = estabelecimento.RegimeEspecial;
-                        empresa.SenhaWeb = estabelecimento.SenhaWeb;
-                        empresa.SituacaoTributaria = estabelecimento.SituacaoTributaria;
-                        empresa.UsuarioWeb = estabelecimento.UsuarioWeb;
-                        empresa.WebService = estabelecimento.WebService;
-                        empresa.WebServiceAguardar = estabelecimento.WebServiceAguardar;
-                        empresa.WebServiceAjustarAut = estabelecimento.WebServiceAjustarAut ?? false;
-                        empresa.WebServiceAmbiente = estabelecimento.WebServiceAmbiente;
-                        empresa.WebServiceAmbiente = estabelecimento.WebServiceAmbiente;
-                        empresa.WebServiceIntervalo = estabelecimento.WebServiceIntervalo;
-                        empresa.WebServiceSalvarSOAP = estabelecimento.WebServiceSalvarSOAP;
-                        empresa.WebServiceTentativas = estabelecimento.WebServiceTentativas;
-                        empresa.WebServiceUF = estabelecimento.WebServiceUF;
-                        empresa.WebServiceVisualizar = estabelecimento.WebServiceVisualizar ?? false;
-                        empresa.PedirVendedor = estabelecimento.PedirVendedor ?? false;
-                        empresa.PedirSenhaVendedor = estabelecimento.PedirSenhaVendedor ?? false;
-                        empresa.PosConferencia = estabelecimento.PosConferencia ?? false;
-                        empresa.ImpressaoTipo = estabelecimento.ImpressaoTipo;
-                        empresa.ImpressaoTempo = estabelecimento.ImpressaoTempo;
-                        empresa.ImpressaoModalidadeBalcao = estabelecimento.ImpressaoModalidadeBalcao;
-                        empresa.ImpressaoModalidadeComanda = estabelecimento.ImpressaoModalidadeComanda;
-                        empresa.ImpressaoModalidadeEncomenda = estabelecimento.ImpressaoModalidadeEncomenda;
-                        empresa.ImpressaoModalidadeMesa = estabelecimento.ImpressaoModalidadeMesa;
-                        empresa.TEF = estabelecimento.TEF;
-                        empresa.TEFOperadora = estabelecimento.TEFOperadora;
-                        empresa.TEFRegistro = estabelecimento.TEFRegistro;
-                        empresa.CobraTaxaServico = estabelecimento.CobraTaxaServico;
-                        empresa.PermitirSangriaComValorNegativo = estabelecimento.PermitirSangriaComValorNegativo;
-                        empresa.VendaMostrarCampoObservacao = estabelecimento.VendaMostrarCampoObservacao ?? false;
-                        empresa.VendaEscolherUnidadeMedida = estabelecimento.VendaEscolherUnidadeMedida ?? false;
-                        empresa.BloquearAposConferencia = estabelecimento.BloquearAposConferencia ?? false;
-                        empresa.ConferenciaEnderecoSeparado = estabelecimento.ConferenciaEnderecoSeparado ?? false;
-                        empresa.AcompanharProducao = estabelecimento.AcompanharProducao;
-                        empresa.AcompanharProducaoImprimirMesmoComAcompanhamento = estabelecimento.AcompanharProducaoImprimirMesmoComAcompanhamento;
+                        estabelecimentoLocal.InicioAtividade = string.IsNullOrEmpty(estabelecimento.InicioAtividadeFormatado) ? (DateTime?)null : Convert.ToDateTime(estabelecimento.InicioAtividadeFormatado);
+                        estabelecimentoLocal.LogoPrefeitura = estabelecimento.LogoPrefeitura;
+                        estabelecimentoLocal.Logradouro = estabelecimento.Logradouro;
+                        estabelecimentoLocal.Matriz = estabelecimento.Matriz;
+                        estabelecimentoLocal.MunicipioID = estabelecimento.MunicipioID;
+                        estabelecimentoLocal.NIRE = estabelecimento.NIRE;
+                        estabelecimentoLocal.NaturezaOperacao = estabelecimento.NaturezaOperacao;
+                        estabelecimentoLocal.Numero = estabelecimento.Numero;
+                        estabelecimentoLocal.Prefeitura = estabelecimento.Prefeitura;
+                        estabelecimentoLocal.Regime = estabelecimento.Regime;
+                        estabelecimentoLocal.RegimeEspecial = estabelecimento.RegimeEspecial;
+                        estabelecimentoLocal.SenhaWeb = estabelecimento.SenhaWeb;
+                        estabelecimentoLocal.SituacaoTributaria = estabelecimento.SituacaoTributaria;
+                        estabelecimentoLocal.UsuarioWeb = estabelecimento.UsuarioWeb;
+                        estabelecimentoLocal.WebService = estabelecimento.WebService;
+                        estabelecimentoLocal.WebServiceAguardar = estabelecimento.WebServiceAguardar;
+                        estabelecimentoLocal.WebServiceAjustarAut = estabelecimento.WebServiceAjustarAut ?? false;
+                        estabelecimentoLocal.WebServiceAmbiente = estabelecimento.WebServiceAmbiente;
+                        estabelecimentoLocal.WebServiceAmbiente = estabelecimento.WebServiceAmbiente;
+                        estabelecimentoLocal.WebServiceIntervalo = estabelecimento.WebServiceIntervalo;
+                        estabelecimentoLocal.WebServiceSalvarSOAP = estabelecimento.WebServiceSalvarSOAP;
+                        estabelecimentoLocal.WebServiceTentativas = estabelecimento.WebServiceTentativas;
+                        estabelecimentoLocal.WebServiceUF = estabelecimento.WebServiceUF;
+                        estabelecimentoLocal.WebServiceVisualizar = estabelecimento.WebServiceVisualizar ?? false;
+                        estabelecimentoLocal.PedirVendedor = estabelecimento.PedirVendedor ?? false;
+                        estabelecimentoLocal.PedirSenhaVendedor = estabelecimento.PedirSenhaVendedor ?? false;
+                        estabelecimentoLocal.PosConferencia = estabelecimento.PosConferencia ?? false;
+                        estabelecimentoLocal.ImpressaoTipo = estabelecimento.ImpressaoTipo;
+                        estabelecimentoLocal.ImpressaoTempo = estabelecimento.ImpressaoTempo;
+                        estabelecimentoLocal.ImpressaoModalidadeBalcao = estabelecimento.ImpressaoModalidadeBalcao;
+                        estabelecimentoLocal.ImpressaoModalidadeComanda = estabelecimento.ImpressaoModalidadeComanda;
+                        estabelecimentoLocal.ImpressaoModalidadeEncomenda = estabelecimento.ImpressaoModalidadeEncomenda;
+                        estabelecimentoLocal.ImpressaoModalidadeMesa = estabelecimento.ImpressaoModalidadeMesa;
+                        estabelecimentoLocal.TEF = estabelecimento.TEF;
+                        estabelecimentoLocal.TEFOperadora = estabelecimento.TEFOperadora;
+                        estabelecimentoLocal.TEFRegistro = estabelecimento.TEFRegistro;
+                        estabelecimentoLocal.CobraTaxaServico = estabelecimento.CobraTaxaServico;
+                        estabelecimentoLocal.PermitirSangriaComValorNegativo = estabelecimento.PermitirSangriaComValorNegativo;
+                        estabelecimentoLocal.VendaMostrarCampoObservacao = estabelecimento.VendaMostrarCampoObservacao ?? false;
+                        estabelecimentoLocal.VendaEscolherUnidadeMedida = estabelecimento.VendaEscolherUnidadeMedida ?? false;
+                        estabelecimentoLocal.BloquearAposConferencia = estabelecimento.BloquearAposConferencia ?? false;
+                        estabelecimentoLocal.ConferenciaEnderecoSeparado = estabelecimento.ConferenciaEnderecoSeparado ?? false;
+                        estabelecimentoLocal.AcompanharProducao = estabelecimento.AcompanharProducao;
+                        estabelecimentoLocal.AcompanharProducaoImprimirMesmoComAcompanhamento = estabelecimento.AcompanharProducaoImprimirMesmoComAcompanhamento;
                         // Defaults to 0 when the service sends no value.
-                        empresa.AcompanharProducaoPor = estabelecimento.AcompanharProducaoPor ?? 0;
-                        empresa.AcompanharProducaoSenha = estabelecimento.AcompanharProducaoSenha;
-                        empresa.PosicaoCaixaVendaPorFormaPagamento = estabelecimento.PosicaoCaixaVendaPorFormaPagamento;
-                        empresa.PosicaoCaixaVendaPorProduto = estabelecimento.PosicaoCaixaVendaPorProduto;
-                        empresa.PosicaoCaixaVendaPorEntregador = estabelecimento.PosicaoCaixaVendaPorEntregador;
-                        empresa.PosicaoCaixaVendaPorVendedor = estabelecimento.PosicaoCaixaVendaPorVendedor;
-                        empresa.PosicaoCaixaVendaPorCategoria = estabelecimento.PosicaoCaixaVendaPorCategoria;
-                        empresa.PosicaoCaixaAdiantamentoOutroCaixaDetalhe = estabelecimento.PosicaoCaixaAdiantamentoOutroCaixaDetalhe;
-                        empresa.PosicaoCaixaVendaDatalhadaPorFormaPagamento = estabelecimento.PosicaoCaixaVendaDatalhadaPorFormaPagamento ?? false;
-                        empresa.ImpressaoMensagemRodape = estabelecimento.ImpressaoMensagemRodape;
-                        empresa.CardapioDigital = estabelecimento.CardapioDigital;
-                        empresa.CardapioDigitalTerceiro = estabelecimento.CardapioDigitalTerceiro;
-                        empresa.CardapioDigitalExibirImagemDetalheProduto = estabelecimento.CardapioDigitalExibirImagemDetalheProduto;
-                        empresa.CardapioDigitalExibirImagemProduto = estabelecimento.CardapioDigitalExibirImagemProduto;
-                        empresa.CardapioDigitalModelo = estabelecimento.CardapioDigitalModelo;
-                        empresa.CardapioDigitalTipo = estabelecimento.CardapioDigitalTipo;
-                        empresa.PedirLocalizacaoComanda = estabelecimento.PedirLocalizacaoComanda;
-                        empresa.PedirLocalizacaoMesa = estabelecimento.PedirLocalizacaoMesa;
-                        empresa.ConferenciaApenasItensPrincipais = estabelecimento.ConferenciaApenasItensPrincipais;
-                        empresa.ConferenciaNaoImprimirObservacao = estabelecimento.ConferenciaNaoImprimirObservacao;
-                        empresa.ConferenciaUmaLinhaPorProduto = estabelecimento.ConferenciaUmaLinhaPorProduto;
-                        empresa.ContaReceberNaoDeixarExcluirVinculadaVenda = estabelecimento.ContaReceberNaoDeixarExcluirVinculadaVenda;
-                        empresa.BloquearDesconto = estabelecimento.BloquearDesconto;
-                        empresa.BloquearDescontoPercentual = estabelecimento.BloquearDescontoPercentual;
-                        empresa.MovimentoCalcularImpostos = estabelecimento.MovimentoCalcularImpostos;
-                        empresa.VendaWebSelecionarSetor = estabelecimento.VendaWebSelecionarSetor;
-                        empresa.ReservarEncomendaEmAberto = estabelecimento.ReservarEncomendaEmAberto;
-                        empresa.UtilizarRegraDesconto = estabelecimento.UtilizarRegraDesconto;
-                        empresa.MesaObrigarInformarQtdePessoas = estabelecimento.MesaObrigarInformarQtdePessoas;
-                        empresa.MesaObrigarInformarQtdePessoasPorInformacoes = estabelecimento.MesaObrigarInformarQtdePessoasPorInformacoes;
-                        empresa.VendaAbrirTelaCheque = estabelecimento.VendaAbrirTelaCheque;
-                        empresa.VendaAbrirTelaCartao = estabelecimento.VendaAbrirTelaCartao;
+                        estabelecimentoLocal.AcompanharProducaoPor = estabelecimento.AcompanharProducaoPor ?? 0;
+                        estabelecimentoLocal.AcompanharProducaoSenha = estabelecimento.AcompanharProducaoSenha;
+                        estabelecimentoLocal.PosicaoCaixaVendaPorFormaPagamento = estabelecimento.PosicaoCaixaVendaPorFormaPagamento;
+                        estabelecimentoLocal.PosicaoCaixaVendaPorProduto = estabelecimento.PosicaoCaixaVendaPorProduto;
+                        estabelecimentoLocal.PosicaoCaixaVendaPorEntregador = estabelecimento.PosicaoCaixaVendaPorEntregador;
+                        estabelecimentoLocal.PosicaoCaixaVendaPorVendedor = estabelecimento.PosicaoCaixaVendaPorVendedor;
+                        estabelecimentoLocal.PosicaoCaixaVendaPorCategoria = estabelecimento.PosicaoCaixaVendaPorCategoria;
+                        estabelecimentoLocal.PosicaoCaixaAdiantamentoOutroCaixaDetalhe = estabelecimento.PosicaoCaixaAdiantamentoOutroCaixaDetalhe;
+                        estabelecimentoLocal.PosicaoCaixaVendaDatalhadaPorFormaPagamento = estabelecimento.PosicaoCaixaVendaDatalhadaPorFormaPagamento ?? false;
+                        estabelecimentoLocal.ImpressaoMensagemRodape = estabelecimento.ImpressaoMensagemRodape;
+                        estabelecimentoLocal.CardapioDigital = estabelecimento.CardapioDigital;
+                        estabelecimentoLocal.CardapioDigitalTerceiro = estabelecimento.CardapioDigitalTerceiro;
+                        estabelecimentoLocal.CardapioDigitalExibirImagemDetalheProduto = estabelecimento.CardapioDigitalExibirImagemDetalheProduto;
+                        estabelecimentoLocal.CardapioDigitalExibirImagemProduto = estabelecimento.CardapioDigitalExibirImagemProduto;
+                        estabelecimentoLocal.CardapioDigitalModelo = estabelecimento.CardapioDigitalModelo;
+                        estabelecimentoLocal.CardapioDigitalTipo = estabelecimento.CardapioDigitalTipo;
+                        estabelecimentoLocal.PedirLocalizacaoComanda = estabelecimento.PedirLocalizacaoComanda;
+                        estabelecimentoLocal.PedirLocalizacaoMesa = estabelecimento.PedirLocalizacaoMesa;
+                        estabelecimentoLocal.ConferenciaApenasItensPrincipais = estabelecimento.ConferenciaApenasItensPrincipais;
+                        estabelecimentoLocal.ConferenciaNaoImprimirObservacao = estabelecimento.ConferenciaNaoImprimirObservacao;
+                        estabelecimentoLocal.ConferenciaUmaLinhaPorProduto = estabelecimento.ConferenciaUmaLinhaPorProduto;
+                        estabelecimentoLocal.ContaReceberNaoDeixarExcluirVinculadaVenda = estabelecimento.ContaReceberNaoDeixarExcluirVinculadaVenda;
+                        estabelecimentoLocal.BloquearDesconto = estabelecimento.BloquearDesconto;
+                        estabelecimentoLocal.BloquearDescontoPercentual = estabelecimento.BloquearDescontoPercentual;
+                        estabelecimentoLocal.MovimentoCalcularImpostos = estabelecimento.MovimentoCalcularImpostos;
+                        estabelecimentoLocal.VendaWebSelecionarSetor = estabelecimento.VendaWebSelecionarSetor;
+                        estabelecimentoLocal.ReservarEncomendaEmAberto = estabelecimento.ReservarEncomendaEmAberto;
+                        estabelecimentoLocal.UtilizarRegraDesconto = estabelecimento.UtilizarRegraDesconto;
+                        estabelecimentoLocal.MesaObrigarInformarQtdePessoas = estabelecimento.MesaObrigarInformarQtdePessoas;
+                        estabelecimentoLocal.MesaObrigarInformarQtdePessoasPorInformacoes = estabelecimento.MesaObrigarInformarQtdePessoasPorInformacoes;
+                        estabelecimentoLocal.VendaAbrirTelaCheque = estabelecimento.VendaAbrirTelaCheque;
+                        estabelecimentoLocal.VendaAbrirTelaCartao = estabelecimento.VendaAbrirTelaCartao;
                         // An empty GUID, or one the price service cannot resolve, clears the link.
                         // The local value then always follows the service and never keeps a stale
                         // price.
@@ -213,48 +213,48 @@ namespace ServiceImport.Configuracao
                             // first sync of a new company.
                             Models.Movimentacao.Preco retorno = precoServico.BuscaOuCriacaoPorGuid(objetoExiste, precoGuid);
                             if (retorno != null)
-                                empresa.PrecoID = retorno.ID;
+                                estabelecimentoLocal.PrecoID = retorno.ID;
                             else
-                                empresa.PrecoID = null;
+                                estabelecimentoLocal.PrecoID = null;
                         }
                         else
-                            empresa.PrecoID = null;
+                            estabelecimentoLocal.PrecoID = null;
                         if (!string.IsNullOrEmpty(estabelecimento.EncomendaPrecoGUID))
                         {
                             var precoGuid = Guid.Parse(estabelecimento.EncomendaPrecoGUID);
                             Movimentacao.PrecoServico precoServico = new Movimentacao.PrecoServico(_context, _caminhoServidor, _guid, _token);
                             Models.Movimentacao.Preco retorno = precoServico.BuscaOuCriacaoPorGuid(objetoExiste, precoGuid);
                             if (retorno != null)
-                                empresa.EncomendaPrecoID = retorno.ID;
+                                estabelecimentoLocal.EncomendaPrecoID = retorno.ID;
                             else
-                                empresa.EncomendaPrecoID = null;
+                                estabelecimentoLocal.EncomendaPrecoID = null;
                         }
                         else
-                            empresa.EncomendaPrecoID = null;
+                            estabelecimentoLocal.EncomendaPrecoID = null;
                         if (!string.IsNullOrEmpty(estabelecimento.ComandaPrecoGUID))
                         {
                             var precoGuid = Guid.Parse(estabelecimento.ComandaPrecoGUID);
                             Movimentacao.PrecoServico precoServico = new Movimentacao.PrecoServico(_context, _caminhoServidor, _guid, _token);
                             Models.Movimentacao.Preco retorno = precoServico.BuscaOuCriacaoPorGuid(objetoExiste, precoGuid);
                             if (retorno != null)
-                                empresa.ComandaPrecoID = retorno.ID;
+                                estabelecimentoLocal.ComandaPrecoID = retorno.ID;
                             else
-                                empresa.ComandaPrecoID = null;
+                                estabelecimentoLocal.ComandaPrecoID = null;
                         }
                         else
-                            empresa.ComandaPrecoID = null;
+                            estabelecimentoLocal.ComandaPrecoID = null;
                         if (!string.IsNullOrEmpty(estabelecimento.MesaPrecoGUID))
                         {
                             var precoGuid = Guid.Parse(estabelecimento.MesaPrecoGUID);
                             Movimentacao.PrecoServico precoServico = new Movimentacao.PrecoServico(_context, _caminhoServidor, _guid, _token);
                             Models.Movimentacao.Preco retorno = precoServico.BuscaOuCriacaoPorGuid(objetoExiste, precoGuid);
                             if (retorno != null)
-                                empresa.MesaPrecoID = retorno.ID;
+                                estabelecimentoLocal.MesaPrecoID = retorno.ID;
                             else
-                                empresa.MesaPrecoID = null;
+                                estabelecimentoLocal.MesaPrecoID = null;
                         }
                         else
-                            empresa.MesaPrecoID = null;
+                            estabelecimentoLocal.MesaPrecoID = null;
                         // Follows the same rule as the price links: no GUID or no match leaves the
                         // marketplace link null.
                         if (!string.IsNullOrEmpty(estabelecimento.MarketPlaceIntegrarEntregaAposIntegracaoGUID))
@@ -263,17 +263,17 @@ namespace ServiceImport.Configuracao
                             Movimentacao.MarketPlaceServico marketPlaceServico = new Movimentacao.MarketPlaceServico(_context, _caminhoServidor, _guid, _token);
                             Models.Movimentacao.MarketPlace retorno = marketPlaceServico.BuscaOuCriacaoPorGuid(objetoExiste, marketPlaceGuid);
                             if (retorno != null)
-                                empresa.MarketPlaceIntegrarEntregaAposIntegracaoID = retorno.ID;
+                                estabelecimentoLocal.MarketPlaceIntegrarEntregaAposIntegracaoID = retorno.ID;
                             else
-                                empresa.MarketPlaceIntegrarEntregaAposIntegracaoID = null;
+                                estabelecimentoLocal.MarketPlaceIntegrarEntregaAposIntegracaoID = null;
                         }
                         else
-                            empresa.MarketPlaceIntegrarEntregaAposIntegracaoID = null;
-                        empresa.ChaveAcessoValidador = estabelecimento.ChaveAcessoValidador;
+                            estabelecimentoLocal.MarketPlaceIntegrarEntregaAposIntegracaoID = null;
+                        estabelecimentoLocal.ChaveAcessoValidador = estabelecimento.ChaveAcessoValidador;
 
                         foreach (var autorizacao in estabelecimento.EstabelecimentoAutorizacaoDownload)
                         {
-                            var detalhe = empresa.EstabelecimentoAutorizacaoDownload.FirstOrDefault(x => x.GUID == autorizacao.GUID);
+                            var detalhe = estabelecimentoLocal.EstabelecimentoAutorizacaoDownload.FirstOrDefault(x => x.GUID == autorizacao.GUID);
                             if (detalhe == null)
                                 detalhe = new EstabelecimentoAutorizacaoDownload();
                             detalhe.GUID = autorizacao.GUID;
@@ -281,17 +281,17 @@ namespace ServiceImport.Configuracao
                             detalhe.CPF = autorizacao.CPF;
                             detalhe.Tipo = autorizacao.Tipo;
                             if (detalhe.ID == 0)
-                                empresa.EstabelecimentoAutorizacaoDownload.Add(detalhe);
+                                estabelecimentoLocal.EstabelecimentoAutorizacaoDownload.Add(detalhe);
                         }
                         // Same reconciliation as for partners: certificates absent from the
                         // incoming list are deleted, and the loop runs backwards for the same
                         // reason.
-                        for (var i = empresa.EstabelecimentoCertificado.Count - 1; i >= 0; i--)
-                            if (estabelecimento.EstabelecimentoCertificado.All(x => x.GUID != empresa.EstabelecimentoCertificado.ElementAt(i).GUID))
-                                _context.EstabelecimentoCertificado.Remove(empresa.EstabelecimentoCertificado.ElementAt(i));
+                        for (var i = estabelecimentoLocal.EstabelecimentoCertificado.Count - 1; i >= 0; i--)
+                            if (estabelecimento.EstabelecimentoCertificado.All(x => x.GUID != estabelecimentoLocal.EstabelecimentoCertificado.ElementAt(i).GUID))
+                                _context.EstabelecimentoCertificado.Remove(estabelecimentoLocal.EstabelecimentoCertificado.ElementAt(i));
                         foreach (var certificado in estabelecimento.EstabelecimentoCertificado)
                         {
-                            var cert = empresa.EstabelecimentoCertificado.FirstOrDefault(x => x.GUID == certificado.GUID);
+                            var cert = estabelecimentoLocal.EstabelecimentoCertificado.FirstOrDefault(x => x.GUID == certificado.GUID);
                             if (cert == null)
                                 cert = new EstabelecimentoCertificado();
                             cert.GUID = certificado.GUID;
@@ -304,14 +304,14 @@ namespace ServiceImport.Configuracao
                             cert.Senha = certificado.Senha;
                             cert.NomeArquivo = certificado.NomeArquivo;
                             if (cert.ID == 0)
-                                empresa.EstabelecimentoCertificado.Add(cert);
+                                estabelecimentoLocal.EstabelecimentoCertificado.Add(cert);
                         }
-                        for (var i = empresa.EstabelecimentoConfiguracao.Count - 1; i >= 0; i--)
-                            if (estabelecimento.EstabelecimentoConfiguracao.All(x => x.GUID != empresa.EstabelecimentoConfiguracao.ElementAt(i).GUID))
-                                _context.EstabelecimentoConfiguracao.Remove(empresa.EstabelecimentoConfiguracao.ElementAt(i));
+                        for (var i = estabelecimentoLocal.EstabelecimentoConfiguracao.Count - 1; i >= 0; i--)
+                            if (estabelecimento.EstabelecimentoConfiguracao.All(x => x.GUID != estabelecimentoLocal.EstabelecimentoConfiguracao.ElementAt(i).GUID))
+                                _context.EstabelecimentoConfiguracao.Remove(estabelecimentoLocal.EstabelecimentoConfiguracao.ElementAt(i));
                         foreach (var configuracao in estabelecimento.EstabelecimentoConfiguracao)
                         {
-                            var configuracaoLocal = empresa.EstabelecimentoConfiguracao.FirstOrDefault(x => x.GUID == configuracao.GUID);
+                            var configuracaoLocal = estabelecimentoLocal.EstabelecimentoConfiguracao.FirstOrDefault(x => x.GUID == configuracao.GUID);
                             if (configuracaoLocal == null)
                                 configuracaoLocal = new EstabelecimentoConfiguracao();
                             configuracaoLocal.GUID = configuracao.GUID;
@@ -339,14 +339,14 @@ namespace ServiceImport.Configuracao
                                 configuracaoLocal.Numero = configuracao.Numero;
                             }
                             if (configuracaoLocal.ID == 0)
-                                empresa.EstabelecimentoConfiguracao.Add(configuracaoLocal);
+                                estabelecimentoLocal.EstabelecimentoConfiguracao.Add(configuracaoLocal);
                         }
-                        for (var i = empresa.EstabelecimentoConfiguracaoNFCe.Count - 1; i >= 0; i--)
-                            if (estabelecimento.EstabelecimentoConfiguracaoNFCe.All(x => x.GUID != empresa.EstabelecimentoConfiguracaoNFCe.ElementAt(i).GUID))
-                                _context.EstabelecimentoConfiguracaoNFCe.Remove(empresa.EstabelecimentoConfiguracaoNFCe.ElementAt(i));
+                        for (var i = estabelecimentoLocal.EstabelecimentoConfiguracaoNFCe.Count - 1; i >= 0; i--)
+                            if (estabelecimento.EstabelecimentoConfiguracaoNFCe.All(x => x.GUID != estabelecimentoLocal.EstabelecimentoConfiguracaoNFCe.ElementAt(i).GUID))
+                                _context.EstabelecimentoConfiguracaoNFCe.Remove(estabelecimentoLocal.EstabelecimentoConfiguracaoNFCe.ElementAt(i));
                         foreach (var configuracaoNFCe in estabelecimento.EstabelecimentoConfiguracaoNFCe)
                         {
-                            var configuracaoNFCeLocal = empresa.EstabelecimentoConfiguracaoNFCe.FirstOrDefault(x => x.GUID == configuracaoNFCe.GUID);
+                            var configuracaoNFCeLocal = estabelecimentoLocal.EstabelecimentoConfiguracaoNFCe.FirstOrDefault(x => x.GUID == configuracaoNFCe.GUID);
                             if (configuracaoNFCeLocal == null)
                                 configuracaoNFCeLocal = new EstabelecimentoConfiguracaoNFCe();
                             configuracaoNFCeLocal.GUID = configuracaoNFCe.GUID;
@@ -355,14 +355,14 @@ namespace ServiceImport.Configuracao
                             configuracaoNFCeLocal.Ativo = configuracaoNFCe.Ativo;
                             configuracaoNFCeLocal.Ambiente = configuracaoNFCe.Ambiente;
                             if (configuracaoNFCeLocal.ID == 0)
-                                empresa.EstabelecimentoConfiguracaoNFCe.Add(configuracaoNFCeLocal);
+                                estabelecimentoLocal.EstabelecimentoConfiguracaoNFCe.Add(configuracaoNFCeLocal);
                         }
-                        for (var i = empresa.EstabelecimentoContato.Count - 1; i >= 0; i--)
-                            if (estabelecimento.EstabelecimentoContato.All(x => x.GUID != empresa.EstabelecimentoContato.ElementAt(i).GUID))
-                                _context.EstabelecimentoContato.Remove(empresa.EstabelecimentoContato.ElementAt(i));
+                        for (var i = estabelecimentoLocal.EstabelecimentoContato.Count - 1; i >= 0; i--)
+                            if (estabelecimento.EstabelecimentoContato.All(x => x.GUID != estabelecimentoLocal.EstabelecimentoContato.ElementAt(i).GUID))
+                                _context.EstabelecimentoContato.Remove(estabelecimentoLocal.EstabelecimentoContato.ElementAt(i));
                         foreach (var contato in estabelecimento.EstabelecimentoContato)
                         {
-                            var contatoLocal = empresa.EstabelecimentoContato.FirstOrDefault(x => x.GUID == contato.GUID);
+                            var contatoLocal = estabelecimentoLocal.EstabelecimentoContato.FirstOrDefault(x => x.GUID == contato.GUID);
                             if (contatoLocal == null)
                                 contatoLocal = new EstabelecimentoContato();
                             contatoLocal.GUID = contato.GUID;
@@ -370,14 +370,14 @@ namespace ServiceImport.Configuracao
                             contatoLocal.Principal = contato.Principal;
                             contatoLocal.Telefone = contato.Telefone;
                             if (contatoLocal.ID == 0)
-                                empresa.EstabelecimentoContato.Add(contatoLocal);
+                                estabelecimentoLocal.EstabelecimentoContato.Add(contatoLocal);
                         }
-                        for (var i = empresa.EstabelecimentoEmail.Count - 1; i >= 0; i--)
-                            if (estabelecimento.EstabelecimentoEmail.All(x => x.GUID != empresa.EstabelecimentoEmail.ElementAt(i).GUID))
-                                _context.EstabelecimentoEmail.Remove(empresa.EstabelecimentoEmail.ElementAt(i));
+                        for (var i = estabelecimentoLocal.EstabelecimentoEmail.Count - 1; i >= 0; i--)
+                            if (estabelecimento.EstabelecimentoEmail.All(x => x.GUID != estabelecimentoLocal.EstabelecimentoEmail.ElementAt(i).GUID))
+                                _context.EstabelecimentoEmail.Remove(estabelecimentoLocal.EstabelecimentoEmail.ElementAt(i));
                         foreach (var email in estabelecimento.EstabelecimentoEmail)
                         {
-                            var emailLocal = empresa.EstabelecimentoEmail.FirstOrDefault(x => x.GUID == email.GUID);
+                            var emailLocal = estabelecimentoLocal.EstabelecimentoEmail.FirstOrDefault(x => x.GUID == email.GUID);
                             if (emailLocal == null)
                                 emailLocal = new EstabelecimentoEmail();
                             emailLocal.GUID = email.GUID;
@@ -385,15 +385,15 @@ namespace ServiceImport.Configuracao
                             emailLocal.Principal = email.Principal;
                             emailLocal.Email = email.Email;
                             if (emailLocal.ID == 0)
-                                empresa.EstabelecimentoEmail.Add(emailLocal);
+                                estabelecimentoLocal.EstabelecimentoEmail.Add(emailLocal);
                         }
-                        for (var i = empresa.EstabelecimentoConfiguracaoNFSeNotas.Count - 1; i >= 0; i--)
-                            if (estabelecimento.EstabelecimentoConfiguracaoNFSeNotas.All(x => x.GUID != empresa.EstabelecimentoConfiguracaoNFSeNotas.ElementAt(i).GUID))
-                                _context.EstabelecimentoConfiguracaoNFSeNotas.Remove(empresa.EstabelecimentoConfiguracaoNFSeNotas.ElementAt(i));
+                        for (var i = estabelecimentoLocal.EstabelecimentoConfiguracaoNFSeNotas.Count - 1; i >= 0; i--)
+                            if (estabelecimento.EstabelecimentoConfiguracaoNFSeNotas.All(x => x.GUID != estabelecimentoLocal.EstabelecimentoConfiguracaoNFSeNotas.ElementAt(i).GUID))
+                                _context.EstabelecimentoConfiguracaoNFSeNotas.Remove(estabelecimentoLocal.EstabelecimentoConfiguracaoNFSeNotas.ElementAt(i));
                         // Iterates over a snapshot of the incoming list.
                         foreach (var configuracaoNFSe in estabelecimento.EstabelecimentoConfiguracaoNFSeNotas.ToList())
                         {
-                            var configuracaoNFSeLocal = empresa.EstabelecimentoConfiguracaoNFSeNotas.FirstOrDefault(x => x.GUID == configuracaoNFSe.GUID);
+                            var configuracaoNFSeLocal = estabelecimentoLocal.EstabelecimentoConfiguracaoNFSeNotas.FirstOrDefault(x => x.GUID == configuracaoNFSe.GUID);
                             if (configuracaoNFSeLocal == null)
                                 configuracaoNFSeLocal = new EstabelecimentoConfiguracaoNFSeNotas();
                             configuracaoNFSeLocal.GUID = configuracaoNFSe.GUID;
@@ -403,12 +403,12 @@ namespace ServiceImport.Configuracao
                             configuracaoNFSeLocal.RPSNumero = configuracaoNFSe.RPSNumero;
                             configuracaoNFSeLocal.RPSSerie = configuracaoNFSe.RPSSerie;
                             if (configuracaoNFSeLocal.ID == 0)
-                                empresa.EstabelecimentoConfiguracaoNFSeNotas.Add(configuracaoNFSeLocal);
+                                estabelecimentoLocal.EstabelecimentoConfiguracaoNFSeNotas.Add(configuracaoNFSeLocal);
                         }
                         // A new branch is attached to the company only after all of its child
                         // collections have been filled, so everything is inserted in one save.
-                        if (empresa.ID == 0)
-                            objetoExiste.Estabelecimento.Add(empresa);
+                        if (estabelecimentoLocal.ID == 0)
+                            objetoExiste.Estabelecimento.Add(estabelecimentoLocal);
                     }
                     // The GUID and the inclusion date are set only when the company is created.
                     // Existing companies keep their original values.
