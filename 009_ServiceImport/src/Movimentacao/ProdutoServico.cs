@@ -53,7 +53,7 @@ namespace ServiceImport.Movimentacao
                     RestClient restClient = new RestClient(_caminhoServidor + "/api/SincronizaProduto/GetTodosTotais?guid=" + _guid);
                     RestRequest request = new RestRequest(Method.GET);
                     request.AddHeader("Content-Type", "application/json");
-                    request.AddHeader("Authorization", string.Format("bearer {0}", (object)_token));
+                    request.AddHeader("Authorization", string.Format("bearer {0}", _token));
                     int totalRegistros = 0;
                     IRestResponse response = restClient.Execute(request);
                     if (response.StatusCode == System.Net.HttpStatusCode.OK)
@@ -77,11 +77,11 @@ namespace ServiceImport.Movimentacao
                     if (!retornoObjetos.Any())
                     {
                         int skip = (pagina - 1) * quantidadeRegistrosPorRequisicao;
-                        string parameter = string.Format("guid={0}&skip={1}&take={2}", (object)_guid, (object)skip, (object)quantidadeRegistrosPorRequisicao);
+                        string parameter = string.Format("guid={0}&skip={1}&take={2}", _guid, skip, quantidadeRegistrosPorRequisicao);
                         RestClient restClient = new RestClient(_caminhoServidor + "/api/SincronizaProduto/" + metodo + "?" + parameter);
                         RestRequest request = new RestRequest(Method.GET);
                         request.AddHeader("Content-Type", "application/json");
-                        request.AddHeader("Authorization", string.Format("bearer {0}", (object)_token));
+                        request.AddHeader("Authorization", string.Format("bearer {0}", _token));
                         IRestResponse response = restClient.Execute(request);
                         if (response.StatusCode == System.Net.HttpStatusCode.OK)
                             retornoObjetos = JsonConvert.DeserializeObject<List<Item>>(response.Content);
@@ -98,7 +98,7 @@ namespace ServiceImport.Movimentacao
                         // Round-trips the GUID through a string to get a plain Guid value for the
                         // query.
                         Guid produtoGuid = Guid.Parse(retornoObjeto.GUID.ToString());
-                        Item objetoExiste = this._context.Item.FirstOrDefault<Item>((System.Linq.Expressions.Expression<Func<Item, bool>>)(x => (Guid?)x.GUID == (Guid?)produtoGuid));
+                        Item objetoExiste = this._context.Item.FirstOrDefault(x => x.GUID == produtoGuid);
                         if (objetoExiste == null)
                             objetoExiste = new Item();
                         objetoExiste.Edicao = Convert.ToDateTime(retornoObjeto.EdicaoFormatado);
@@ -141,12 +141,12 @@ namespace ServiceImport.Movimentacao
                         }
                         else
                         {
-                            objetoExiste.GrupoTributacaoID = new int?();
+                            objetoExiste.GrupoTributacaoID = null;
                             objetoExiste.GrupoTributacaoNome = "";
                         }
                         if (!String.IsNullOrEmpty(retornoObjeto.NCMCodigo))
                         {
-                            retornoObjeto.NCM = _context.NCM.FirstOrDefault<NCM>((System.Linq.Expressions.Expression<Func<NCM, bool>>)(x => x.Codigo == retornoObjeto.NCMCodigo));
+                            retornoObjeto.NCM = _context.NCM.FirstOrDefault(x => x.Codigo == retornoObjeto.NCMCodigo);
                             if (retornoObjeto.NCM != null)
                             {
                                 objetoExiste.NCMID = retornoObjeto.NCM.ID;
@@ -168,7 +168,7 @@ namespace ServiceImport.Movimentacao
                         }
                         else
                         {
-                            objetoExiste.NCMID = new int?();
+                            objetoExiste.NCMID = null;
                             objetoExiste.NCMNome = "";
                         }
                         if (!string.IsNullOrEmpty(retornoObjeto.NBSGuid))
@@ -201,7 +201,7 @@ namespace ServiceImport.Movimentacao
                         }
                         else
                         {
-                            objetoExiste.NBSID = new int?();
+                            objetoExiste.NBSID = null;
                             objetoExiste.NBSNome = "";
                         }
                         if (!string.IsNullOrEmpty(retornoObjeto.GeneroFiscalGuid))
@@ -217,7 +217,7 @@ namespace ServiceImport.Movimentacao
                         }
                         else
                         {
-                            objetoExiste.GeneroFiscalID = new int?();
+                            objetoExiste.GeneroFiscalID = null;
                             objetoExiste.GeneroFiscalNome = "";
                         }
                         objetoExiste.Custo = retornoObjeto.Custo;
@@ -262,7 +262,7 @@ namespace ServiceImport.Movimentacao
                         }
                         else
                         {
-                            objetoExiste.CestID = new int?();
+                            objetoExiste.CestID = null;
                             objetoExiste.CestNome = "";
                         }
                         if (!string.IsNullOrEmpty(retornoObjeto.CategoriaGuid))
@@ -279,7 +279,7 @@ namespace ServiceImport.Movimentacao
                         }
                         else
                         {
-                            objetoExiste.CategoriaID = new int?();
+                            objetoExiste.CategoriaID = null;
                             objetoExiste.CategoriaNome = "";
                         }
                         if (!string.IsNullOrEmpty(retornoObjeto.CorGuid))
@@ -296,7 +296,7 @@ namespace ServiceImport.Movimentacao
                         }
                         else
                         {
-                            objetoExiste.CorID = new int?();
+                            objetoExiste.CorID = null;
                             objetoExiste.CorNome = "";
                         }
                         if (!string.IsNullOrEmpty(retornoObjeto.FabricanteGuid))
@@ -313,7 +313,7 @@ namespace ServiceImport.Movimentacao
                         }
                         else
                         {
-                            objetoExiste.FabricanteID = new int?();
+                            objetoExiste.FabricanteID = null;
                             objetoExiste.FabricanteNome = "";
                         }
                         if (!string.IsNullOrEmpty(retornoObjeto.MarcaGuid))
@@ -330,7 +330,7 @@ namespace ServiceImport.Movimentacao
                         }
                         else
                         {
-                            objetoExiste.MarcaID = new int?();
+                            objetoExiste.MarcaID = null;
                             objetoExiste.MarcaNome = "";
                         }
                         if (!string.IsNullOrEmpty(retornoObjeto.SecaoGuid))
@@ -348,7 +348,7 @@ namespace ServiceImport.Movimentacao
                         }
                         else
                         {
-                            objetoExiste.SecaoID = new int?();
+                            objetoExiste.SecaoID = null;
                             objetoExiste.SecaoNome = "";
                         }
                         if (!string.IsNullOrEmpty(retornoObjeto.SubCategoriaGuid))
@@ -365,7 +365,7 @@ namespace ServiceImport.Movimentacao
                         }
                         else
                         {
-                            objetoExiste.SubCategoriaID = new int?();
+                            objetoExiste.SubCategoriaID = null;
                             objetoExiste.SubCategoriaNome = "";
                         }
                         if (!string.IsNullOrEmpty(retornoObjeto.TamanhoGuid))
@@ -381,7 +381,7 @@ namespace ServiceImport.Movimentacao
                         }
                         else
                         {
-                            objetoExiste.TamanhoID = new int?();
+                            objetoExiste.TamanhoID = null;
                             objetoExiste.TamanhoNome = "";
                         }
                         if (!string.IsNullOrEmpty(retornoObjeto.GradeGuid))
@@ -393,7 +393,7 @@ namespace ServiceImport.Movimentacao
                                 objetoExiste.GradeID = grade.ID;
                         }
                         else
-                            objetoExiste.GradeID = new int?();
+                            objetoExiste.GradeID = null;
                         objetoExiste.NacionalFederal = retornoObjeto.NacionalFederal;
                         objetoExiste.ImportadosFederal = retornoObjeto.ImportadosFederal;
                         objetoExiste.Estadual = retornoObjeto.Estadual;
@@ -419,12 +419,12 @@ namespace ServiceImport.Movimentacao
                         // pattern is repeated for every child collection below.
                         for (int i = objetoExiste.ItemEstoque.Count - 1; i >= 0; --i)
                         {
-                            if (retornoObjeto.ItemEstoque.All<ItemEstoque>((Func<ItemEstoque, bool>)(x => (Guid?)x.GUID != (Guid?)objetoExiste.ItemEstoque.ElementAt<ItemEstoque>(i).GUID)))
-                                this._context.ItemEstoque.Remove(objetoExiste.ItemEstoque.ElementAt<ItemEstoque>(i));
+                            if (retornoObjeto.ItemEstoque.All(x => x.GUID != objetoExiste.ItemEstoque.ElementAt(i).GUID))
+                                this._context.ItemEstoque.Remove(objetoExiste.ItemEstoque.ElementAt(i));
                         }
                         foreach (ItemEstoque itemEstoque in retornoObjeto.ItemEstoque)
                         {
-                            ItemEstoque itemEstoqueExiste = objetoExiste.ItemEstoque.FirstOrDefault<ItemEstoque>((Func<ItemEstoque, bool>)(x => (Guid?)x.GUID == (Guid?)itemEstoque.GUID));
+                            ItemEstoque itemEstoqueExiste = objetoExiste.ItemEstoque.FirstOrDefault(x => x.GUID == itemEstoque.GUID);
                             if (itemEstoqueExiste == null)
                             {
                                 itemEstoqueExiste = new ItemEstoque();
@@ -450,21 +450,21 @@ namespace ServiceImport.Movimentacao
                                 // Only new rows are attached, and only when a saved sector, with a
                                 // non-zero ID, was found. Otherwise the stock row is silently
                                 // skipped.
-                                if (itemEstoqueExiste.ID == 0L && setor != null && setor.ID != 0L)
+                                if (itemEstoqueExiste.ID == 0 && setor != null && setor.ID != 0)
                                     objetoExiste.ItemEstoque.Add(itemEstoqueExiste);
                             }
                         }
-                        if (objetoExiste.ItemPreco.Any<ItemPreco>())
+                        if (objetoExiste.ItemPreco.Any())
                         {
                             for (int i = objetoExiste.ItemPreco.Count - 1; i >= 0; --i)
                             {
-                                if (retornoObjeto.ItemPreco.All<ItemPreco>((Func<ItemPreco, bool>)(x => (Guid?)x.GUID != (Guid?)objetoExiste.ItemPreco.ElementAt<ItemPreco>(i).GUID)))
-                                    this._context.ItemPreco.Remove(objetoExiste.ItemPreco.ElementAt<ItemPreco>(i));
+                                if (retornoObjeto.ItemPreco.All(x => x.GUID != objetoExiste.ItemPreco.ElementAt(i).GUID))
+                                    this._context.ItemPreco.Remove(objetoExiste.ItemPreco.ElementAt(i));
                             }
                         }
                         foreach (ItemPreco itemPreco in retornoObjeto.ItemPreco)
                         {
-                            ItemPreco itemPrecoViewModel = objetoExiste.ItemPreco.FirstOrDefault<ItemPreco>((Func<ItemPreco, bool>)(x => (Guid?)x.GUID == (Guid?)itemPreco.GUID));
+                            ItemPreco itemPrecoViewModel = objetoExiste.ItemPreco.FirstOrDefault(x => x.GUID == itemPreco.GUID);
                             if (itemPrecoViewModel == null)
                                 itemPrecoViewModel = new ItemPreco();
                             itemPrecoViewModel.GUID = itemPreco.GUID;
@@ -481,17 +481,17 @@ namespace ServiceImport.Movimentacao
                             // A price row is attached only when its price table was resolved, so
                             // an unresolved table drops the row instead of storing one without a
                             // link.
-                            if (itemPrecoViewModel.ID == 0L && preco != null)
+                            if (itemPrecoViewModel.ID == 0 && preco != null)
                                 objetoExiste.ItemPreco.Add(itemPrecoViewModel);
                         }
                         for (int i = objetoExiste.ItemMedida.Count - 1; i >= 0; --i)
                         {
-                            if (retornoObjeto.ItemMedida.All<ItemMedida>((Func<ItemMedida, bool>)(x => (Guid?)x.GUID != (Guid?)objetoExiste.ItemMedida.ElementAt<ItemMedida>(i).GUID)))
-                                this._context.ItemMedida.Remove(objetoExiste.ItemMedida.ElementAt<ItemMedida>(i));
+                            if (retornoObjeto.ItemMedida.All(x => x.GUID != objetoExiste.ItemMedida.ElementAt(i).GUID))
+                                this._context.ItemMedida.Remove(objetoExiste.ItemMedida.ElementAt(i));
                         }
                         foreach (ItemMedida itemMedida in retornoObjeto.ItemMedida)
                         {
-                            ItemMedida itemMedidaExiste = objetoExiste.ItemMedida.FirstOrDefault<ItemMedida>((Func<ItemMedida, bool>)(x => (Guid?)x.GUID == (Guid?)itemMedida.GUID));
+                            ItemMedida itemMedidaExiste = objetoExiste.ItemMedida.FirstOrDefault(x => x.GUID == itemMedida.GUID);
                             if (itemMedidaExiste == null)
                             {
                                 itemMedidaExiste = new ItemMedida();
@@ -502,7 +502,7 @@ namespace ServiceImport.Movimentacao
                             // with a different GUID, is principal. Example: measures A (principal)
                             // and B arrive both marked principal; A is kept as principal and B is
                             // stored as non-principal.
-                            itemMedidaExiste.Principal = itemMedida.Principal && !objetoExiste.ItemMedida.Any<ItemMedida>((Func<ItemMedida, bool>)(x => x.GUID != itemMedida.GUID && x.Principal)) && itemMedida.Principal;
+                            itemMedidaExiste.Principal = itemMedida.Principal && !objetoExiste.ItemMedida.Any(x => x.GUID != itemMedida.GUID && x.Principal) && itemMedida.Principal;
                             itemMedidaExiste.Fator = itemMedida.Fator;
                             Guid medidaGuid = Guid.Parse(itemMedida.MedidaGuid);
                             MedidaServico medidaServico = new MedidaServico(_context, _caminhoServidor, _guid, _token);
@@ -510,13 +510,13 @@ namespace ServiceImport.Movimentacao
                             Medida medida = medidaServico.BuscaOuCriacaoPorGuid(empresa, medidaGuid);
                             if (medida != null)
                                 itemMedidaExiste.MedidaID = medida.ID;
-                            if (itemMedidaExiste.ID == 0L && medida != null)
+                            if (itemMedidaExiste.ID == 0 && medida != null)
                                 objetoExiste.ItemMedida.Add(itemMedidaExiste);
                         }
                         for (int i = objetoExiste.ItemFornecedor.Count - 1; i >= 0; --i)
                         {
-                            if (retornoObjeto.ItemFornecedor.All<ItemFornecedor>((Func<ItemFornecedor, bool>)(x => (Guid?)x.GUID != (Guid?)objetoExiste.ItemFornecedor.ElementAt<ItemFornecedor>(i).GUID)))
-                                this._context.ItemFornecedor.Remove(objetoExiste.ItemFornecedor.ElementAt<ItemFornecedor>(i));
+                            if (retornoObjeto.ItemFornecedor.All(x => x.GUID != objetoExiste.ItemFornecedor.ElementAt(i).GUID))
+                                this._context.ItemFornecedor.Remove(objetoExiste.ItemFornecedor.ElementAt(i));
                         }
                         foreach (ItemFornecedor itemFornecedor in retornoObjeto.ItemFornecedor)
                         {
@@ -528,34 +528,34 @@ namespace ServiceImport.Movimentacao
                             // entirely. An existing link of that kind is left as it was.
                             if (pessoa != null)
                             {
-                                ItemFornecedor itemFornecedorViewModel = objetoExiste.ItemFornecedor.FirstOrDefault<ItemFornecedor>((Func<ItemFornecedor, bool>)(x => (Guid?)x.GUID == (Guid?)itemFornecedor.GUID));
+                                ItemFornecedor itemFornecedorViewModel = objetoExiste.ItemFornecedor.FirstOrDefault(x => x.GUID == itemFornecedor.GUID);
                                 if (itemFornecedorViewModel == null)
                                     itemFornecedorViewModel = new ItemFornecedor();
                                 itemFornecedorViewModel.GUID = itemFornecedor.GUID;
                                 itemFornecedorViewModel.Referencia = itemFornecedor.Referencia;
                                 itemFornecedorViewModel.FornecedorID = pessoa.ID;
-                                if (itemFornecedorViewModel.ID == 0L)
+                                if (itemFornecedorViewModel.ID == 0)
                                     objetoExiste.ItemFornecedor.Add(itemFornecedorViewModel);
                             }
                         }
                         for (int i = objetoExiste.ItemGrade.Count - 1; i >= 0; --i)
                         {
-                            if (retornoObjeto.ItemGrade.All<ItemGrade>((Func<ItemGrade, bool>)(x => (Guid?)x.GUID != (Guid?)objetoExiste.ItemGrade.ElementAt<ItemGrade>(i).GUID)))
-                                this._context.ItemGrade.Remove(objetoExiste.ItemGrade.ElementAt<ItemGrade>(i));
+                            if (retornoObjeto.ItemGrade.All(x => x.GUID != objetoExiste.ItemGrade.ElementAt(i).GUID))
+                                this._context.ItemGrade.Remove(objetoExiste.ItemGrade.ElementAt(i));
                         }
                         foreach (ItemGrade itemGrade in retornoObjeto.ItemGrade)
                         {
-                            ItemGrade itemGradeViewModel = objetoExiste.ItemGrade.FirstOrDefault<ItemGrade>((Func<ItemGrade, bool>)(x => (Guid?)x.GUID == (Guid?)itemGrade.GUID));
+                            ItemGrade itemGradeViewModel = objetoExiste.ItemGrade.FirstOrDefault(x => x.GUID == itemGrade.GUID);
                             if (itemGradeViewModel == null)
                                 itemGradeViewModel = new ItemGrade();
                             itemGradeViewModel.GUID = itemGrade.GUID;
                             itemGradeViewModel.Qtde = itemGrade.Qtde;
                             Guid linhaGuid = Guid.Parse(itemGrade.LinhaGuid);
-                            GradeItem gradeItem = this._context.GradeItem.FirstOrDefault<GradeItem>((System.Linq.Expressions.Expression<Func<GradeItem, bool>>)(x => (Guid?)x.GUID == (Guid?)linhaGuid));
+                            GradeItem gradeItem = this._context.GradeItem.FirstOrDefault(x => x.GUID == linhaGuid);
                             if (gradeItem != null)
                                 itemGradeViewModel.LinhaID = gradeItem.ID;
                             Guid colunaGuid = Guid.Parse(itemGrade.ColunaGuid);
-                            GradeItem coluna = this._context.GradeItem.FirstOrDefault<GradeItem>((System.Linq.Expressions.Expression<Func<GradeItem, bool>>)(x => (Guid?)x.GUID == (Guid?)colunaGuid));
+                            GradeItem coluna = this._context.GradeItem.FirstOrDefault(x => x.GUID == colunaGuid);
                             if (coluna != null)
                                 itemGradeViewModel.ColunaID = coluna.ID;
                             Guid itemEstoqueGuid = Guid.Parse(itemGrade.EstabelecimentoGuid);
@@ -571,17 +571,17 @@ namespace ServiceImport.Movimentacao
                             Models.Estoque.Setor setor = setorServico.BuscaOuCriacaoPorGuid(empresa, setorGuid);
                             if (setor != null)
                                 itemGradeViewModel.SetorID = setor.ID;
-                            if (itemGradeViewModel.ID == 0L)
+                            if (itemGradeViewModel.ID == 0)
                                 objetoExiste.ItemGrade.Add(itemGradeViewModel);
                         }
                         for (int i = objetoExiste.ItemGTIN.Count - 1; i >= 0; --i)
                         {
-                            if (retornoObjeto.ItemGTIN.All<ItemGTIN>((Func<ItemGTIN, bool>)(x => (Guid?)x.GUID != (Guid?)objetoExiste.ItemGTIN.ElementAt<ItemGTIN>(i).GUID)))
-                                this._context.ItemGTIN.Remove(objetoExiste.ItemGTIN.ElementAt<ItemGTIN>(i));
+                            if (retornoObjeto.ItemGTIN.All(x => x.GUID != objetoExiste.ItemGTIN.ElementAt(i).GUID))
+                                this._context.ItemGTIN.Remove(objetoExiste.ItemGTIN.ElementAt(i));
                         }
                         foreach (ItemGTIN itemGtin in retornoObjeto.ItemGTIN)
                         {
-                            ItemGTIN itemGtinViewModel = objetoExiste.ItemGTIN.FirstOrDefault<ItemGTIN>((Func<ItemGTIN, bool>)(x => (Guid?)x.GUID == (Guid?)itemGtin.GUID));
+                            ItemGTIN itemGtinViewModel = objetoExiste.ItemGTIN.FirstOrDefault(x => x.GUID == itemGtin.GUID);
                             if (itemGtinViewModel == null)
                                 itemGtinViewModel = new ItemGTIN();
                             itemGtinViewModel.GUID = itemGtin.GUID;
@@ -594,28 +594,28 @@ namespace ServiceImport.Movimentacao
                             {
                                 Guid itemLinhaGuid = Guid.Parse(itemGtin.GradeItemLinhaGuid);
 
-                                GradeItem gradeItemLinhaGtin = this._context.GradeItem.FirstOrDefault<GradeItem>((System.Linq.Expressions.Expression<Func<GradeItem, bool>>)(x => (Guid?)x.GUID == (Guid?)itemLinhaGuid));
+                                GradeItem gradeItemLinhaGtin = this._context.GradeItem.FirstOrDefault(x => x.GUID == itemLinhaGuid);
                                 if (gradeItemLinhaGtin != null)
                                     itemGtinViewModel.GradeItemLinhaID = gradeItemLinhaGtin.ID;
                             }
                             if (!string.IsNullOrEmpty(itemGtin.GradeItemColunaGuid))
                             {
                                 Guid itemColunaGuid = Guid.Parse(itemGtin.GradeItemColunaGuid);
-                                GradeItem gradeItemColunaGtin = this._context.GradeItem.FirstOrDefault<GradeItem>((System.Linq.Expressions.Expression<Func<GradeItem, bool>>)(x => (Guid?)x.GUID == (Guid?)itemColunaGuid));
+                                GradeItem gradeItemColunaGtin = this._context.GradeItem.FirstOrDefault(x => x.GUID == itemColunaGuid);
                                 if (gradeItemColunaGtin != null)
                                     itemGtinViewModel.GradeItemColunaID = gradeItemColunaGtin.ID;
                             }
-                            if (itemGtinViewModel.ID == 0L)
+                            if (itemGtinViewModel.ID == 0)
                                 objetoExiste.ItemGTIN.Add(itemGtinViewModel);
                         }                        
                         for (int i = objetoExiste.ItemLote.Count - 1; i >= 0; --i)
                         {
-                            if (retornoObjeto.ItemLote.All<ItemLote>((Func<ItemLote, bool>)(x => (Guid?)x.GUID != (Guid?)objetoExiste.ItemLote.ElementAt<ItemLote>(i).GUID)))
-                                this._context.ItemLote.Remove(objetoExiste.ItemLote.ElementAt<ItemLote>(i));
+                            if (retornoObjeto.ItemLote.All(x => x.GUID != objetoExiste.ItemLote.ElementAt(i).GUID))
+                                this._context.ItemLote.Remove(objetoExiste.ItemLote.ElementAt(i));
                         }
                         foreach (ItemLote itemLote in retornoObjeto.ItemLote)
                         {
-                            ItemLote itemLoteViewModel = objetoExiste.ItemLote.FirstOrDefault<ItemLote>((Func<ItemLote, bool>)(x => (Guid?)x.GUID == (Guid?)itemLote.GUID));
+                            ItemLote itemLoteViewModel = objetoExiste.ItemLote.FirstOrDefault(x => x.GUID == itemLote.GUID);
                             if (itemLoteViewModel == null)
                                 itemLoteViewModel = new ItemLote();
                             itemLoteViewModel.GUID = itemLote.GUID;
@@ -628,7 +628,7 @@ namespace ServiceImport.Movimentacao
                             if (!string.IsNullOrEmpty(itemLote.DataVencimentoFormatado))
                                 itemLoteViewModel.DataVencimento = new DateTime?(Convert.ToDateTime(itemLote.DataVencimentoFormatado));
                             else
-                                itemLoteViewModel.DataVencimento = new DateTime?();
+                                itemLoteViewModel.DataVencimento = null;
                             Guid itemEstoqueGuid = Guid.Parse(itemLote.EstabelecimentoGuid);
                             var empresaServico = new Configuracao.EmpresaServico(_context, _caminhoServidor, _guid, _token);
                             Estabelecimento estabelecimento = empresaServico.BuscaOuCriacaoEstabelecimentoPorGuid(empresa, itemEstoqueGuid);
@@ -641,17 +641,17 @@ namespace ServiceImport.Movimentacao
                             Models.Estoque.Setor setor = setorServico.BuscaOuCriacaoPorGuid(empresa, setorGuid);                            
                             if (setor != null)
                                 itemLoteViewModel.SetorID = setor.ID;
-                            if (itemLoteViewModel.ID == 0L)
+                            if (itemLoteViewModel.ID == 0)
                                 objetoExiste.ItemLote.Add(itemLoteViewModel);
                         }
                         for (int i = objetoExiste.ItemSetorSaida.Count - 1; i >= 0; --i)
                         {
-                            if (retornoObjeto.ItemSetorSaida.All<ItemSetorSaida>((Func<ItemSetorSaida, bool>)(x => (Guid?)x.GUID != (Guid?)objetoExiste.ItemSetorSaida.ElementAt<ItemSetorSaida>(i).GUID)))
-                                this._context.ItemSetorSaida.Remove(objetoExiste.ItemSetorSaida.ElementAt<ItemSetorSaida>(i));
+                            if (retornoObjeto.ItemSetorSaida.All(x => x.GUID != objetoExiste.ItemSetorSaida.ElementAt(i).GUID))
+                                this._context.ItemSetorSaida.Remove(objetoExiste.ItemSetorSaida.ElementAt(i));
                         }
                         foreach (ItemSetorSaida itemSetorSaida in retornoObjeto.ItemSetorSaida)
                         {
-                            ItemSetorSaida itemSetorSaidaViewModel = objetoExiste.ItemSetorSaida.FirstOrDefault<ItemSetorSaida>((Func<ItemSetorSaida, bool>)(x => (Guid?)x.GUID == (Guid?)itemSetorSaida.GUID));
+                            ItemSetorSaida itemSetorSaidaViewModel = objetoExiste.ItemSetorSaida.FirstOrDefault(x => x.GUID == itemSetorSaida.GUID);
                             if (itemSetorSaidaViewModel == null)
                                 itemSetorSaidaViewModel = new ItemSetorSaida();
                             itemSetorSaidaViewModel.GUID = itemSetorSaida.GUID;
@@ -667,17 +667,17 @@ namespace ServiceImport.Movimentacao
                             Models.Estoque.Setor setor = setorServico.BuscaOuCriacaoPorGuid(empresa, setorGuid);                            
                             if (setor != null)
                                 itemSetorSaidaViewModel.SetorID = setor.ID;
-                            if (itemSetorSaidaViewModel.ID == 0L && setor != null)
+                            if (itemSetorSaidaViewModel.ID == 0 && setor != null)
                                 objetoExiste.ItemSetorSaida.Add(itemSetorSaidaViewModel);
                         }
                         for (int i = objetoExiste.ItemTributo.Count - 1; i >= 0; --i)
                         {
-                            if (retornoObjeto.ItemTributo.All<ItemTributo>((Func<ItemTributo, bool>)(x => (Guid?)x.GUID != (Guid?)objetoExiste.ItemTributo.ElementAt<ItemTributo>(i).GUID)))
-                                this._context.ItemTributo.Remove(objetoExiste.ItemTributo.ElementAt<ItemTributo>(i));
+                            if (retornoObjeto.ItemTributo.All(x => x.GUID != objetoExiste.ItemTributo.ElementAt(i).GUID))
+                                this._context.ItemTributo.Remove(objetoExiste.ItemTributo.ElementAt(i));
                         }
                         foreach (ItemTributo itemTributo in retornoObjeto.ItemTributo)
                         {
-                            ItemTributo itemTributoViewModel = objetoExiste.ItemTributo.FirstOrDefault<ItemTributo>((Func<ItemTributo, bool>)(x => (Guid?)x.GUID == (Guid?)itemTributo.GUID));
+                            ItemTributo itemTributoViewModel = objetoExiste.ItemTributo.FirstOrDefault(x => x.GUID == itemTributo.GUID);
                             if (itemTributoViewModel == null)
                                 itemTributoViewModel = new ItemTributo();
                             itemTributoViewModel.GUID = itemTributo.GUID;
@@ -694,19 +694,19 @@ namespace ServiceImport.Movimentacao
                             itemTributoViewModel.Tipo = itemTributo.Tipo;
                             itemTributoViewModel.TributoTipo = itemTributo.TributoTipo;
                             Guid guidSituacaoTributaria = Guid.Parse(itemTributo.SituacaoTributariaGuid);
-                            SituacaoTributaria situacaoTributaria = this._context.SituacaoTributaria.FirstOrDefault<SituacaoTributaria>((System.Linq.Expressions.Expression<Func<SituacaoTributaria, bool>>)(x => (Guid?)x.GUID == (Guid?)guidSituacaoTributaria));
+                            SituacaoTributaria situacaoTributaria = this._context.SituacaoTributaria.FirstOrDefault(x => x.GUID == guidSituacaoTributaria);
                             if (situacaoTributaria != null)
                                 itemTributoViewModel.SituacaoTributariaID = situacaoTributaria.ID;
                             // CFOP rows are only added or updated here, never removed.
                             foreach (ItemTributoCFOP itemTributoCFOP in itemTributo.ItemTributoCFOP)
                             {
-                                ItemTributoCFOP itemTributoCfopViewModel = itemTributoViewModel.ItemTributoCFOP.FirstOrDefault<ItemTributoCFOP>((Func<ItemTributoCFOP, bool>)(x => (Guid?)x.GUID == (Guid?)itemTributoCFOP.GUID));
+                                ItemTributoCFOP itemTributoCfopViewModel = itemTributoViewModel.ItemTributoCFOP.FirstOrDefault(x => x.GUID == itemTributoCFOP.GUID);
                                 if (itemTributoCfopViewModel == null)
                                     itemTributoCfopViewModel = new ItemTributoCFOP();
                                 itemTributoCfopViewModel.GUID = itemTributoCFOP.GUID;
                                 itemTributoCfopViewModel.Principal = itemTributoCFOP.Principal;
                                 Guid guidCfop = Guid.Parse(itemTributoCFOP.CfopGuid);
-                                CFOP cfop = this._context.CFOP.FirstOrDefault<CFOP>((System.Linq.Expressions.Expression<Func<CFOP, bool>>)(x => (Guid?)x.GUID == (Guid?)guidCfop));
+                                CFOP cfop = this._context.CFOP.FirstOrDefault(x => x.GUID == guidCfop);
                                 if (cfop != null)
                                     itemTributoCfopViewModel.CFOPID = cfop.ID;
                                 else if (itemTributoCFOP.CFOP != null)
@@ -721,20 +721,20 @@ namespace ServiceImport.Movimentacao
                                     ((System.Data.Entity.DbContext)_context).SaveChanges();
                                     itemTributoCfopViewModel.CFOPID = cfop.ID;
                                 }
-                                if (itemTributoCfopViewModel.ID == 0L)
+                                if (itemTributoCfopViewModel.ID == 0)
                                     itemTributoViewModel.ItemTributoCFOP.Add(itemTributoCfopViewModel);
                             }
-                            if (itemTributoViewModel.ID == 0L)
+                            if (itemTributoViewModel.ID == 0)
                                 objetoExiste.ItemTributo.Add(itemTributoViewModel);
                         }
                         for (int i = objetoExiste.ItemTara.Count - 1; i >= 0; --i)
                         {
-                            if (retornoObjeto.ItemTara.All<ItemTara>((Func<ItemTara, bool>)(x => (Guid?)x.GUID != (Guid?)objetoExiste.ItemTara.ElementAt<ItemTara>(i).GUID)))
-                                this._context.ItemTara.Remove(objetoExiste.ItemTara.ElementAt<ItemTara>(i));
+                            if (retornoObjeto.ItemTara.All(x => x.GUID != objetoExiste.ItemTara.ElementAt(i).GUID))
+                                this._context.ItemTara.Remove(objetoExiste.ItemTara.ElementAt(i));
                         }
                         foreach (ItemTara itemTara in retornoObjeto.ItemTara)
                         {
-                            ItemTara itemTaraViewModel = objetoExiste.ItemTara.FirstOrDefault<ItemTara>((Func<ItemTara, bool>)(x => (Guid?)x.GUID == (Guid?)itemTara.GUID));
+                            ItemTara itemTaraViewModel = objetoExiste.ItemTara.FirstOrDefault(x => x.GUID == itemTara.GUID);
                             if (itemTaraViewModel == null)
                                 itemTaraViewModel = new ItemTara();
                             itemTaraViewModel.GUID = itemTara.GUID;
@@ -748,17 +748,17 @@ namespace ServiceImport.Movimentacao
                             // asking for units of measure to be synchronised first.
                             if (tara == null)
                                 throw new Exception("Problema ao sincronizar produto, por favor sincronize as unidades de medidas antes");
-                            if (itemTaraViewModel.ID == 0L)
+                            if (itemTaraViewModel.ID == 0)
                                 objetoExiste.ItemTara.Add(itemTaraViewModel);
                         }
                         for (int i = objetoExiste.ItemAmbienteImpressao.Count - 1; i >= 0; --i)
                         {
-                            if (retornoObjeto.ItemAmbienteImpressao.All<ItemAmbienteImpressao>((Func<ItemAmbienteImpressao, bool>)(x => (Guid?)x.GUID != (Guid?)objetoExiste.ItemAmbienteImpressao.ElementAt<ItemAmbienteImpressao>(i).GUID)))
-                                this._context.ItemAmbienteImpressao.Remove(objetoExiste.ItemAmbienteImpressao.ElementAt<ItemAmbienteImpressao>(i));
+                            if (retornoObjeto.ItemAmbienteImpressao.All(x => x.GUID != objetoExiste.ItemAmbienteImpressao.ElementAt(i).GUID))
+                                this._context.ItemAmbienteImpressao.Remove(objetoExiste.ItemAmbienteImpressao.ElementAt(i));
                         }
                         foreach (ItemAmbienteImpressao itemAmbienteImpressao in retornoObjeto.ItemAmbienteImpressao)
                         {
-                            ItemAmbienteImpressao itemAmbienteImpressaoViewModel = objetoExiste.ItemAmbienteImpressao.FirstOrDefault<ItemAmbienteImpressao>((Func<ItemAmbienteImpressao, bool>)(x => (Guid?)x.GUID == (Guid?)itemAmbienteImpressao.GUID));
+                            ItemAmbienteImpressao itemAmbienteImpressaoViewModel = objetoExiste.ItemAmbienteImpressao.FirstOrDefault(x => x.GUID == itemAmbienteImpressao.GUID);
                             if (itemAmbienteImpressaoViewModel == null)
                                 itemAmbienteImpressaoViewModel = new ItemAmbienteImpressao();
                             itemAmbienteImpressaoViewModel.GUID = itemAmbienteImpressao.GUID;
@@ -788,17 +788,17 @@ namespace ServiceImport.Movimentacao
                             if (impressora != null)
                                 itemAmbienteImpressaoViewModel.ImpressoraID = impressora.ID;
                             itemAmbienteImpressaoViewModel.Modalidade = itemAmbienteImpressao.Modalidade;
-                            if (itemAmbienteImpressaoViewModel.ID == 0L)
+                            if (itemAmbienteImpressaoViewModel.ID == 0)
                                 objetoExiste.ItemAmbienteImpressao.Add(itemAmbienteImpressaoViewModel);
                         }
                         for (int i = objetoExiste.ItemEstabelecimento.Count - 1; i >= 0; --i)
                         {
-                            if (retornoObjeto.ItemEstabelecimento.All<ItemEstabelecimento>((Func<ItemEstabelecimento, bool>)(x => (Guid?)x.GUID != (Guid?)objetoExiste.ItemEstabelecimento.ElementAt<ItemEstabelecimento>(i).GUID)))
-                                this._context.ItemEstabelecimento.Remove(objetoExiste.ItemEstabelecimento.ElementAt<ItemEstabelecimento>(i));
+                            if (retornoObjeto.ItemEstabelecimento.All(x => x.GUID != objetoExiste.ItemEstabelecimento.ElementAt(i).GUID))
+                                this._context.ItemEstabelecimento.Remove(objetoExiste.ItemEstabelecimento.ElementAt(i));
                         }
                         foreach (ItemEstabelecimento itemEstabelecimento in retornoObjeto.ItemEstabelecimento)
                         {
-                            ItemEstabelecimento itemEstabelecimentoViewModel = objetoExiste.ItemEstabelecimento.FirstOrDefault<ItemEstabelecimento>((Func<ItemEstabelecimento, bool>)(x => (Guid?)x.GUID == (Guid?)itemEstabelecimento.GUID));
+                            ItemEstabelecimento itemEstabelecimentoViewModel = objetoExiste.ItemEstabelecimento.FirstOrDefault(x => x.GUID == itemEstabelecimento.GUID);
                             if (itemEstabelecimentoViewModel == null)
                                 itemEstabelecimentoViewModel = new ItemEstabelecimento();
                             itemEstabelecimentoViewModel.GUID = itemEstabelecimento.GUID;
@@ -808,20 +808,20 @@ namespace ServiceImport.Movimentacao
                             Estabelecimento estabelecimento = empresaServico.BuscaOuCriacaoEstabelecimentoPorGuid(empresa, itemEstoqueGuid);                            
                             if (estabelecimento != null)
                                 itemEstabelecimentoViewModel.EstabelecimentoID = estabelecimento.ID;
-                            if (itemEstabelecimentoViewModel.ID == 0L)
+                            if (itemEstabelecimentoViewModel.ID == 0)
                                 objetoExiste.ItemEstabelecimento.Add(itemEstabelecimentoViewModel);
                         }
                         // Product types 1 and 4 keep no composition, so every existing composition
                         // row is removed, whatever the server sent. Types 5 to 8 rebuild their
                         // compositions in the second pass.
-                        if (objetoExiste.ProdutoTipo == (byte)1 || objetoExiste.ProdutoTipo == (byte)4)
+                        if (objetoExiste.ProdutoTipo == 1 || objetoExiste.ProdutoTipo == 4)
                         {
                             for (int i = objetoExiste.ItemComposicao.Count - 1; i >= 0; --i)
-                                this._context.ItemComposicao.Remove(objetoExiste.ItemComposicao.ElementAt<ItemComposicao>(i));
+                                this._context.ItemComposicao.Remove(objetoExiste.ItemComposicao.ElementAt(i));
                         }
                         // Inclusion date and GUID are set only when the product is created, so
                         // later syncs never overwrite them.
-                        if (objetoExiste.ID == 0L)
+                        if (objetoExiste.ID == 0)
                         {
                             objetoExiste.Inclusao = Convert.ToDateTime(retornoObjeto.InclusaoFormatado);
                             objetoExiste.GUID = retornoObjeto.GUID;
@@ -838,23 +838,23 @@ namespace ServiceImport.Movimentacao
                     // Add-ons and compositions point at other products by GUID, so those products
                     // must already exist locally. Any that are still missing are fetched one by
                     // one through BuscaOuCriacaoPorGuid, which calls Sincroniza again.
-                    foreach (Item item in retornoObjetos.Where(x => x.ProdutoTipo == (byte)7 || x.ProdutoTipo == (byte)5 || x.ProdutoTipo == (byte)6 || x.ProdutoTipo == (byte)8).ToList<Item>())
+                    foreach (Item item in retornoObjetos.Where(x => x.ProdutoTipo == 7 || x.ProdutoTipo == 5 || x.ProdutoTipo == 6 || x.ProdutoTipo == 8).ToList())
                     {
                         Guid produtoGuid = Guid.Parse(item.GUID.ToString());
-                        Item objetoExiste = this._context.Item.FirstOrDefault<Item>((System.Linq.Expressions.Expression<Func<Item, bool>>)(x => (Guid?)x.GUID == (Guid?)produtoGuid));
+                        Item objetoExiste = this._context.Item.FirstOrDefault(x => x.GUID == produtoGuid);
                         if (objetoExiste == null)
                             objetoExiste = new Item();
                         // Add-ons, their products and sub-items that the server no longer sends
-                        // are not deleted. They are marked with Status 1, so their rows, and
+                        // are not deleted. They are marked with Status Excluido, so their rows, and
                         // anything that points at them, stay in place.
                         for (int i = objetoExiste.ItemComplemento.Count - 1; i >= 0; --i)
                         {
-                            if (item.ItemComplemento.All<ItemComplemento>((Func<ItemComplemento, bool>)(x => (Guid?)x.GUID != (Guid?)objetoExiste.ItemComplemento.ElementAt<ItemComplemento>(i).GUID)))
-                                objetoExiste.ItemComplemento.ElementAt<ItemComplemento>(i).Status = (byte)1;
+                            if (item.ItemComplemento.All(x => x.GUID != objetoExiste.ItemComplemento.ElementAt(i).GUID))
+                                objetoExiste.ItemComplemento.ElementAt(i).Status = (byte)Enumerador.Geral.StatusCadastro.Excluido;
                         }
                         foreach (ItemComplemento itemComplemento in item.ItemComplemento)
                         {
-                            ItemComplemento itemComplementoViewModel = objetoExiste.ItemComplemento.FirstOrDefault<ItemComplemento>((Func<ItemComplemento, bool>)(x => (Guid?)x.GUID == (Guid?)itemComplemento.GUID));
+                            ItemComplemento itemComplementoViewModel = objetoExiste.ItemComplemento.FirstOrDefault(x => x.GUID == itemComplemento.GUID);
                             if (itemComplementoViewModel == null)
                             {
                                 itemComplementoViewModel = new ItemComplemento();
@@ -874,12 +874,12 @@ namespace ServiceImport.Movimentacao
                             itemComplementoViewModel.NaoMostrarValorClienteFinal = itemComplemento.NaoMostrarValorClienteFinal;
                             for (int i = itemComplementoViewModel.ItemComplementoProduto.Count - 1; i >= 0; --i)
                             {
-                                if (itemComplemento.ItemComplementoProduto.All<ItemComplementoProduto>((Func<ItemComplementoProduto, bool>)(x => (Guid?)x.GUID != (Guid?)itemComplementoViewModel.ItemComplementoProduto.ElementAt<ItemComplementoProduto>(i).GUID)))
-                                    itemComplementoViewModel.ItemComplementoProduto.ElementAt<ItemComplementoProduto>(i).Status = (byte)1;
+                                if (itemComplemento.ItemComplementoProduto.All(x => x.GUID != itemComplementoViewModel.ItemComplementoProduto.ElementAt(i).GUID))
+                                    itemComplementoViewModel.ItemComplementoProduto.ElementAt(i).Status = (byte)Enumerador.Geral.StatusCadastro.Excluido;
                             }
                             foreach (ItemComplementoProduto itemComplementoProduto in itemComplemento.ItemComplementoProduto)
                             {
-                                ItemComplementoProduto complementoProdutoViewModel = itemComplementoViewModel.ItemComplementoProduto.FirstOrDefault<ItemComplementoProduto>((Func<ItemComplementoProduto, bool>)(x => (Guid?)x.GUID == (Guid?)itemComplementoProduto.GUID));
+                                ItemComplementoProduto complementoProdutoViewModel = itemComplementoViewModel.ItemComplementoProduto.FirstOrDefault(x => x.GUID == itemComplementoProduto.GUID);
                                 if (complementoProdutoViewModel == null)
                                 {
                                     complementoProdutoViewModel = new ItemComplementoProduto();
@@ -895,12 +895,12 @@ namespace ServiceImport.Movimentacao
                                     complementoProdutoViewModel.ItemID = itemExiste.ID;
                                 for (int i = complementoProdutoViewModel.ItemComplementoProdutoSubItem.Count - 1; i >= 0; --i)
                                 {
-                                    if (itemComplementoProduto.ItemComplementoProdutoSubItem.All<ItemComplementoProdutoSubItem>((Func<ItemComplementoProdutoSubItem, bool>)(x => (Guid?)x.GUID != (Guid?)complementoProdutoViewModel.ItemComplementoProdutoSubItem.ElementAt<ItemComplementoProdutoSubItem>(i).GUID)))
-                                        complementoProdutoViewModel.ItemComplementoProdutoSubItem.ElementAt<ItemComplementoProdutoSubItem>(i).Status = (byte)1;
+                                    if (itemComplementoProduto.ItemComplementoProdutoSubItem.All(x => x.GUID != complementoProdutoViewModel.ItemComplementoProdutoSubItem.ElementAt(i).GUID))
+                                        complementoProdutoViewModel.ItemComplementoProdutoSubItem.ElementAt(i).Status = (byte)Enumerador.Geral.StatusCadastro.Excluido;
                                 }
                                 foreach (ItemComplementoProdutoSubItem complementoProdutoSubItem in itemComplementoProduto.ItemComplementoProdutoSubItem)
                                 {
-                                    ItemComplementoProdutoSubItem subItemViewModel = complementoProdutoViewModel.ItemComplementoProdutoSubItem.FirstOrDefault<ItemComplementoProdutoSubItem>((Func<ItemComplementoProdutoSubItem, bool>)(x => (Guid?)x.GUID == (Guid?)complementoProdutoSubItem.GUID));
+                                    ItemComplementoProdutoSubItem subItemViewModel = complementoProdutoViewModel.ItemComplementoProdutoSubItem.FirstOrDefault(x => x.GUID == complementoProdutoSubItem.GUID);
                                     if (subItemViewModel == null)
                                     {
                                         subItemViewModel = new ItemComplementoProdutoSubItem();
@@ -919,19 +919,19 @@ namespace ServiceImport.Movimentacao
                                     else
                                         subItemViewModel.NomeExibir = complementoProdutoSubItem.NomeExibir;
                                     subItemViewModel.QtdeSaida = complementoProdutoSubItem.QtdeSaida;
-                                    if (subItemViewModel.ID == 0L)
+                                    if (subItemViewModel.ID == 0)
                                         complementoProdutoViewModel.ItemComplementoProdutoSubItem.Add(subItemViewModel);
                                 }
                                 // Per-establishment add-on prices, unlike the add-on levels above,
                                 // are deleted outright when absent.
                                 for (int i = complementoProdutoViewModel.ItemComplementoProdutoEstabelecimento.Count - 1; i >= 0; --i)
                                 {
-                                    if (itemComplementoProduto.ItemComplementoProdutoEstabelecimento.All<ItemComplementoProdutoEstabelecimento>((Func<ItemComplementoProdutoEstabelecimento, bool>)(x => (Guid?)x.GUID != (Guid?)complementoProdutoViewModel.ItemComplementoProdutoEstabelecimento.ElementAt<ItemComplementoProdutoEstabelecimento>(i).GUID)))
-                                        this._context.ItemComplementoProdutoEstabelecimento.Remove(complementoProdutoViewModel.ItemComplementoProdutoEstabelecimento.ElementAt<ItemComplementoProdutoEstabelecimento>(i));
+                                    if (itemComplementoProduto.ItemComplementoProdutoEstabelecimento.All(x => x.GUID != complementoProdutoViewModel.ItemComplementoProdutoEstabelecimento.ElementAt(i).GUID))
+                                        this._context.ItemComplementoProdutoEstabelecimento.Remove(complementoProdutoViewModel.ItemComplementoProdutoEstabelecimento.ElementAt(i));
                                 }
                                 foreach (ItemComplementoProdutoEstabelecimento complementoProdutoEstabelecimento in itemComplementoProduto.ItemComplementoProdutoEstabelecimento)
                                 {
-                                    ItemComplementoProdutoEstabelecimento estabelecimentoViewModel = complementoProdutoViewModel.ItemComplementoProdutoEstabelecimento.FirstOrDefault<ItemComplementoProdutoEstabelecimento>((Func<ItemComplementoProdutoEstabelecimento, bool>)(x => (Guid?)x.GUID == (Guid?)complementoProdutoEstabelecimento.GUID));
+                                    ItemComplementoProdutoEstabelecimento estabelecimentoViewModel = complementoProdutoViewModel.ItemComplementoProdutoEstabelecimento.FirstOrDefault(x => x.GUID == complementoProdutoEstabelecimento.GUID);
                                     if (estabelecimentoViewModel == null)
                                     {
                                         estabelecimentoViewModel = new ItemComplementoProdutoEstabelecimento();
@@ -944,24 +944,24 @@ namespace ServiceImport.Movimentacao
                                         estabelecimentoViewModel.EstabelecimentoID = estabelecimento.ID;
                                     estabelecimentoViewModel.Preco = complementoProdutoEstabelecimento.Preco;
                                     estabelecimentoViewModel.Pausar = complementoProdutoEstabelecimento.Pausar;
-                                    if (estabelecimentoViewModel.ID == 0L)
+                                    if (estabelecimentoViewModel.ID == 0)
                                         complementoProdutoViewModel.ItemComplementoProdutoEstabelecimento.Add(estabelecimentoViewModel);
                                 }
-                                if (complementoProdutoViewModel.ID == 0L)
+                                if (complementoProdutoViewModel.ID == 0)
                                     itemComplementoViewModel.ItemComplementoProduto.Add(complementoProdutoViewModel);
                             }
-                            if (itemComplementoViewModel.ID == 0L)
+                            if (itemComplementoViewModel.ID == 0)
                                 objetoExiste.ItemComplemento.Add(itemComplementoViewModel);
                         }
 
                         for (int i = objetoExiste.ItemComposicao.Count - 1; i >= 0; --i)
                         {
-                            if (item.ItemComposicao.All<ItemComposicao>((Func<ItemComposicao, bool>)(x => (Guid?)x.GUID != (Guid?)objetoExiste.ItemComposicao.ElementAt<ItemComposicao>(i).GUID)))
-                                this._context.ItemComposicao.Remove(objetoExiste.ItemComposicao.ElementAt<ItemComposicao>(i));
+                            if (item.ItemComposicao.All(x => x.GUID != objetoExiste.ItemComposicao.ElementAt(i).GUID))
+                                this._context.ItemComposicao.Remove(objetoExiste.ItemComposicao.ElementAt(i));
                         }
                         foreach (ItemComposicao itemComposicao in item.ItemComposicao)
                         {
-                            ItemComposicao itemComposicaoViewModel = objetoExiste.ItemComposicao.FirstOrDefault<ItemComposicao>((Func<ItemComposicao, bool>)(x => (Guid?)x.GUID == (Guid?)itemComposicao.GUID));
+                            ItemComposicao itemComposicaoViewModel = objetoExiste.ItemComposicao.FirstOrDefault(x => x.GUID == itemComposicao.GUID);
                             if (itemComposicaoViewModel == null)
                                 itemComposicaoViewModel = new ItemComposicao();
                             itemComposicaoViewModel.GUID = itemComposicao.GUID;
@@ -976,11 +976,11 @@ namespace ServiceImport.Movimentacao
                             if (itemExiste != null)
                             {
                                 itemComposicaoViewModel.ProdutoID = itemExiste.ID;
-                                if (itemComposicaoViewModel.ID == 0L)
+                                if (itemComposicaoViewModel.ID == 0)
                                     objetoExiste.ItemComposicao.Add(itemComposicaoViewModel);
                             }
                         }
-                        if (objetoExiste.ID == 0L)
+                        if (objetoExiste.ID == 0)
                         {
                             objetoExiste.GUID = item.GUID;
                             this._context.Item.Add(objetoExiste);
@@ -1020,11 +1020,11 @@ namespace ServiceImport.Movimentacao
         {
             try
             {
-                string parameter = string.Format("guid={0}&guidProduto={1}", (object)_guid, (object)guidProduto);
+                string parameter = string.Format("guid={0}&guidProduto={1}", _guid, guidProduto);
                 RestClient restClient = new RestClient(_caminhoServidor + "/api/SincronizaProduto/GetPorGuid?" + parameter);
                 RestRequest request = new RestRequest(Method.GET);
                 request.AddHeader("Content-Type", "application/json");
-                request.AddHeader("Authorization", string.Format("bearer {0}", (object)_token));
+                request.AddHeader("Authorization", string.Format("bearer {0}", _token));
                 var response = restClient.Execute(request);
                 if (response.StatusCode == System.Net.HttpStatusCode.OK)
                     return JsonConvert.DeserializeObject<List<Item>>(response.Content);
@@ -1050,11 +1050,11 @@ namespace ServiceImport.Movimentacao
                     Item produto = this._context.Item.AsNoTracking().FirstOrDefault(f => f.GUID == itemGuid);
                     if (produto == null)
                     {
-                        string parameter = string.Format("guid={0}&guidProduto={1}", (object)_guid, (object)itemGuid);
+                        string parameter = string.Format("guid={0}&guidProduto={1}", _guid, itemGuid);
                         RestClient restClient = new RestClient(_caminhoServidor + "/api/SincronizaProduto/GetPorGuid?" + parameter);
                         RestRequest request = new RestRequest(Method.GET);
                         request.AddHeader("Content-Type", "application/json");
-                        request.AddHeader("Authorization", string.Format("bearer {0}", (object)_token));
+                        request.AddHeader("Authorization", string.Format("bearer {0}", _token));
                         IRestResponse response = restClient.Execute(request);
                         if (response.StatusCode == System.Net.HttpStatusCode.OK)
                         {
@@ -1145,11 +1145,11 @@ namespace ServiceImport.Movimentacao
                         // original nature was 0, the stock quantity is adjusted with the corrected one.
                         if (item.Natureza == 0 || item.Emissao.Contains("00:00"))
                         {
-                            string parameter = string.Format("guidEmpresa={0}&guidEstabelecimento={1}&guid={2}", (object)estabelecimento.Empresa.GUID.ToString(), (object)estabelecimento.GUID.ToString(), (object)item.Guid);
+                            string parameter = string.Format("guidEmpresa={0}&guidEstabelecimento={1}&guid={2}", estabelecimento.Empresa.GUID.ToString(), estabelecimento.GUID.ToString(), item.Guid);
                             RestClient restClient = new RestClient(_caminhoServidor + "/api/SincronizaEstoque/ObterPorGuid?" + parameter);
                             RestRequest request = new RestRequest(Method.GET);
                             request.AddHeader("Content-Type", "application/json");
-                            request.AddHeader("Authorization", string.Format("bearer {0}", (object)_token));
+                            request.AddHeader("Authorization", string.Format("bearer {0}", _token));
                             IRestResponse response = restClient.Execute(request);
                             if (response.StatusCode == System.Net.HttpStatusCode.OK)
                             {
@@ -1265,12 +1265,12 @@ namespace ServiceImport.Movimentacao
                 if (String.IsNullOrEmpty(transacaoPaiGuid))
                     return;
 
-                string parameter = string.Format("empresa={0}&destino={1}&transacao={2}", (object)_guid, (object)destinoGuid, (object)transacaoPaiGuid);
+                string parameter = string.Format("empresa={0}&destino={1}&transacao={2}", _guid, destinoGuid, transacaoPaiGuid);
 
                 RestClient restClient = new RestClient(_caminhoServidor + "/api/SincronizaMensageiro/SalvarMensageiroConfirmacao?" + parameter);
                 RestRequest request = new RestRequest(Method.GET);
                 request.AddHeader("Content-Type", "application/json");
-                request.AddHeader("Authorization", string.Format("bearer {0}", (object)_token));
+                request.AddHeader("Authorization", string.Format("bearer {0}", _token));
 
                 IRestResponse response = restClient.Execute(request);
 
@@ -1331,11 +1331,11 @@ namespace ServiceImport.Movimentacao
 
                 if (estoques == null)
                 {
-                    string parameter = string.Format("guidEmpresa={0}&guidEstabelecimento={1}", (object)_guid, (object)estabelecimento.GUID.ToString());
+                    string parameter = string.Format("guidEmpresa={0}&guidEstabelecimento={1}", _guid, estabelecimento.GUID.ToString());
                     RestClient restClient = new RestClient(_caminhoServidor + "/api/SincronizaEstoque/ObterPorGuid?" + parameter);
                     RestRequest request = new RestRequest(Method.GET);
                     request.AddHeader("Content-Type", "application/json");
-                    request.AddHeader("Authorization", string.Format("bearer {0}", (object)_token));
+                    request.AddHeader("Authorization", string.Format("bearer {0}", _token));
                     IRestResponse response = restClient.Execute(request);
                     if (response.StatusCode == System.Net.HttpStatusCode.OK)
                     {
