@@ -389,8 +389,7 @@ namespace ServiceExport
                 var client = new ServiceStack.JsonServiceClient(caminhoServidor + "/api/SincronizaOrcamento");
                 var objeto = OrcamentoObjeto(orcamento, usuarioGuid);
                 client.Headers.Add("Authorization", string.Format("bearer {0}", token));
-                ObjetoRetornoViewModel retorno = Newtonsoft.Json.JsonConvert.DeserializeObject<ObjetoRetornoViewModel>(client.Post<string>("SalvarOrcamento", objeto));
-                return retorno;
+                return Newtonsoft.Json.JsonConvert.DeserializeObject<ObjetoRetornoViewModel>(client.Post<string>("SalvarOrcamento", objeto));
             }
             catch (Exception ex)
             {

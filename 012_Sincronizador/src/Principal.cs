@@ -146,8 +146,7 @@ namespace Sincronizador
             {
                 // This uses the process's current directory, not the executable's folder, and
                 // always ends with a backslash.
-                var curPath = Directory.GetCurrentDirectory() + @"\";
-                return curPath;
+                return Directory.GetCurrentDirectory() + @"\";
             }
         }
 

@@ -138,7 +138,6 @@ namespace Infra.Resource
             }
             catch (WebException webEx)
             {
-                string str = ((FtpWebResponse)webEx.Response).StatusDescription;
                 // 550: the folder is missing (first publication), so there is nothing to remove.
                 if (((FtpWebResponse)webEx.Response).StatusCode != FtpStatusCode.ActionNotTakenFileUnavailable)
                     throw;

@@ -2141,8 +2141,7 @@ namespace Repository.Bi
                     return "";
                 }
 
-                string hora = TimeSpan.Parse(valor.ToString()).ToString(@"hh\:mm");
-                return hora;
+                return TimeSpan.Parse(valor.ToString()).ToString(@"hh\:mm");
             }
             else if (tipoDado == (byte)Enumerador.Bi.TipoDadosCampo.Booleano)
             {

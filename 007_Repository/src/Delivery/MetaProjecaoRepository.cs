@@ -213,8 +213,7 @@ namespace Repository.Delivery
                                     ORDER BY
                                         {3}", estabelecimentos, selectData, groupByData, orderBy);
 
-            var result = context.Database.SqlQuery<MetaProjecaoRetornoViewModel>(sql, parametrosSql.ToArray()).ToList();
-            return result;
+            return context.Database.SqlQuery<MetaProjecaoRetornoViewModel>(sql, parametrosSql.ToArray()).ToList();
         }
 
         /// <summary>
@@ -281,8 +280,7 @@ namespace Repository.Delivery
                                     ORDER BY
                                         {3}", estabelecimentos, selectData, groupByData, orderBy, filtroMarketPlace);
 
-            var result = context.Database.SqlQuery<MetaProjecaoRetornoViewModel>(sql, parametrosSql.ToArray()).ToList();
-            return result;
+            return context.Database.SqlQuery<MetaProjecaoRetornoViewModel>(sql, parametrosSql.ToArray()).ToList();
         }
 
         /// <summary>
@@ -314,8 +312,7 @@ namespace Repository.Delivery
                                     GROUP BY
                                         M.Modalidade", filterModalidade);
 
-            var result = context.Database.SqlQuery<MetaProjecaoRetornoViewModel>(sql, parametrosSql.ToArray()).ToList();
-            return result;
+            return context.Database.SqlQuery<MetaProjecaoRetornoViewModel>(sql, parametrosSql.ToArray()).ToList();
         }
 
         /// <summary>
@@ -339,8 +336,7 @@ namespace Repository.Delivery
                                     GROUP BY
                                         CAST(M.Emissao AS DATE)";
 
-            var result = context.Database.SqlQuery<MetaProjecaoRetornoViewModel>(sql, new SqlParameter("@empresaId", empresaId), new SqlParameter("@dataInicio", dataInicio), new SqlParameter("@dataFim", dataFim)).ToList();
-            return result;
+            return context.Database.SqlQuery<MetaProjecaoRetornoViewModel>(sql, new SqlParameter("@empresaId", empresaId), new SqlParameter("@dataInicio", dataInicio), new SqlParameter("@dataFim", dataFim)).ToList();
         }
 
         /// <summary>

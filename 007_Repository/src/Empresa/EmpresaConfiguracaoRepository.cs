@@ -19,8 +19,7 @@ namespace Repository.Empresa
         public EntitiesCentralContext GetContexto()
         {
             var connectionString = Infra.Information.Configuracao.GetConexao(ConfigurationManager.ConnectionStrings["EntitiesContext"].ConnectionString, "Empresa");
-            var dbContext = new EntitiesCentralContext(connectionString);
-            return dbContext;
+            return new EntitiesCentralContext(connectionString);
         }
 
         /// <summary>

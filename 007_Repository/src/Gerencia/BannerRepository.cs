@@ -23,8 +23,7 @@ namespace Repository.Gerencia
             try
             {
                 // Separate untracked context; only active banners, ascending Ordem.
-                var result = new EntitiesContext(ConfigurationManager.ConnectionStrings["EntitiesContext"].ConnectionString).Banner.Where(w => w.Ativo).OrderBy(o => o.Ordem).ToList();
-                return result;
+                return new EntitiesContext(ConfigurationManager.ConnectionStrings["EntitiesContext"].ConnectionString).Banner.Where(w => w.Ativo).OrderBy(o => o.Ordem).ToList();
             }
             catch { return new List<Models.Gerencia.Banner>(); }
         }

@@ -23,8 +23,7 @@ namespace Repository.Gerencia
             try
             {
                 // Separate untracked context; only active pages, in no set order.
-                var result = new EntitiesContext(ConfigurationManager.ConnectionStrings["EntitiesContext"].ConnectionString).Help.Where(w => w.Ativo).ToList();
-                return result;
+                return new EntitiesContext(ConfigurationManager.ConnectionStrings["EntitiesContext"].ConnectionString).Help.Where(w => w.Ativo).ToList();
             }
             catch { return new List<Models.Gerencia.Help>(); }
         }

@@ -17,8 +17,7 @@ namespace Repository.Gerencia
         }
         public Models.Gerencia.Instrucoes UltimaInstrucaoExecutada()
         {
-            var uiltimoRegistro = context.Instrucoes.OrderByDescending(x => x.Versao).FirstOrDefault();
-            return uiltimoRegistro;
+            return context.Instrucoes.OrderByDescending(x => x.Versao).FirstOrDefault();
         }
 
         public int VersaoAtual()

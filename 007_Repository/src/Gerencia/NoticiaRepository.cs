@@ -24,8 +24,7 @@ namespace Repository.Gerencia
             {
                 // Uses a new context from the config connection string, so results are not tracked
                 // by the shared context; only active items, newest ID first.
-                var result = new EntitiesContext(ConfigurationManager.ConnectionStrings["EntitiesContext"].ConnectionString).Noticia.Where(w => w.Ativo).OrderByDescending(o => o.ID).ToList();
-                return result;
+                return new EntitiesContext(ConfigurationManager.ConnectionStrings["EntitiesContext"].ConnectionString).Noticia.Where(w => w.Ativo).OrderByDescending(o => o.ID).ToList();
             }
             catch { return new List<Models.Gerencia.Noticia>(); }
         }

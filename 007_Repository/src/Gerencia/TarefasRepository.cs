@@ -21,8 +21,7 @@ namespace Repository.Gerencia
         public List<Models.Gerencia.Tarefas> GetDadosSemArquivado()
         {
             // Reads from the shared context, unlike the other lists, and has no catch.
-            var result = context.Tarefas.Where(w => w.Status != 3 && w.Status != 5).OrderByDescending(o => o.ID).ToList();
-            return result;
+            return context.Tarefas.Where(w => w.Status != 3 && w.Status != 5).OrderByDescending(o => o.ID).ToList();
         }
 
         public GenericSimpleResult Salvar(Models.Gerencia.Tarefas model, Usuario usuario)

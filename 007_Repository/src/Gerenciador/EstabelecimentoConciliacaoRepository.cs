@@ -35,8 +35,7 @@ namespace Repository.Gerenciador
         {
             var connectionString = Infra.Information.Configuracao.GetConexao(ConfigurationManager.ConnectionStrings["EntitiesContext"].ConnectionString, "Gerenciador");
             var contextoInformativo = new EntitiesGerenciadorContext(connectionString);
-            var conciliacao = contextoInformativo.EstabelecimentoConciliacao.FirstOrDefault(f => f.ID == id);
-            return conciliacao;
+            return contextoInformativo.EstabelecimentoConciliacao.FirstOrDefault(f => f.ID == id);
         }
 
         /// <summary>

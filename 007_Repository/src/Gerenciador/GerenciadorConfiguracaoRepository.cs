@@ -22,8 +22,7 @@ namespace Repository.Gerenciador
         public EntitiesGerenciadorContext GetContexto()
         {
             var connectionString = Infra.Information.Configuracao.GetConexao(ConfigurationManager.ConnectionStrings["EntitiesContext"].ConnectionString, "Gerenciador");
-            var dbContext = new EntitiesGerenciadorContext(connectionString);
-            return dbContext;
+            return new EntitiesGerenciadorContext(connectionString);
         }
 
         /// <summary>

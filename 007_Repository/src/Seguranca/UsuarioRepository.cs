@@ -234,8 +234,7 @@ namespace Repository.Seguranca
             var roleName = this.GetRoles(usuarioId).FirstOrDefault();
             if (roleName == null) return null;
             var roleStore = new RoleStore<Models.Seguranca.GrupoPermissao>(contexto);
-            var role = roleStore.Roles.FirstOrDefault(r => r.Name == roleName);
-            return role;
+            return roleStore.Roles.FirstOrDefault(r => r.Name == roleName);
         }
 
         /// <summary>

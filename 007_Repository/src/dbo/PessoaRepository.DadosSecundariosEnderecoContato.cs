@@ -204,16 +204,14 @@ namespace Repository.dbo
         /// </summary>
         public PessoaEndereco ObterEnderecoPrincipalOuOutro(Pessoa pessoa)
         {
-            PessoaEndereco endereco = pessoa.PessoaEndereco.FirstOrDefault(x => x.Tipo == (byte)Enumerador.dbo.EnderecoTipo.Principal);
-            return endereco;
+            return pessoa.PessoaEndereco.FirstOrDefault(x => x.Tipo == (byte)Enumerador.dbo.EnderecoTipo.Principal);
         }
 
         public PessoaEndereco ObterEnderecoPrincipalOuOutro(long pessoaId)
         {
             // The lookup result is passed on without a null check.
             Pessoa pessoa = this.ObterPorId(pessoaId);
-            PessoaEndereco endereco = ObterEnderecoPrincipalOuOutro(pessoa);
-            return endereco;
+            return ObterEnderecoPrincipalOuOutro(pessoa);
         }
 
         /// <summary>
