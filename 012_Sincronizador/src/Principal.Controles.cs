@@ -523,12 +523,12 @@ namespace Sincronizador
             // The dialog opens only while stopped, which is when Iniciar is enabled.
             if (btnIniciar.Enabled)
             {
-                var aux = new Principal(new EntityContext());
-                aux = this;
+                var principal = new Principal(new EntityContext());
+                principal = this;
                 // The flag is reset before the dialog opens so that only a change made inside this
                 // dialog triggers a new login.
                 this.alterouUsuario = false;
-                FormConfiguracoes form = new FormConfiguracoes(ref aux);
+                FormConfiguracoes form = new FormConfiguracoes(ref principal);
                 form.ShowDialog();
                 if (alterouUsuario)
                 {
@@ -574,12 +574,12 @@ namespace Sincronizador
         {
             if (btnIniciar.Enabled)
             {
-                var aux = new Principal(new EntityContext());
-                aux = this;
+                var principal = new Principal(new EntityContext());
+                principal = this;
                 // The flag is set for the whole modal dialog and cleared when it closes, whatever
                 // the dialog did with it.
                 _iniciadoSincronizado = true;
-                FormExportar form = new FormExportar(empresa.ID, parametros.EnderecoHash, token, ref aux);
+                FormExportar form = new FormExportar(empresa.ID, parametros.EnderecoHash, token, ref principal);
                 form.ShowDialog();
                 _iniciadoSincronizado = false;
             }
@@ -593,9 +593,9 @@ namespace Sincronizador
         {
             if (btnIniciar.Enabled)
             {
-                var aux = new Principal(new EntityContext());
-                aux = this;
-                FormImportar form = new FormImportar(ref aux, caminhoServidor, token);
+                var principal = new Principal(new EntityContext());
+                principal = this;
+                FormImportar form = new FormImportar(ref principal, caminhoServidor, token);
                 form.ShowDialog();
             }
             else
@@ -689,9 +689,9 @@ namespace Sincronizador
         {
             if (btnIniciar.Enabled)
             {
-                var aux = new Principal(new EntityContext());
-                aux = this;
-                FormXML form = new FormXML(ref aux, this.empresa, this.estabelecimento);
+                var principal = new Principal(new EntityContext());
+                principal = this;
+                FormXML form = new FormXML(ref principal, this.empresa, this.estabelecimento);
                 form.ShowDialog();
             }
             else

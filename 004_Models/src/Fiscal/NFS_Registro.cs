@@ -51,16 +51,16 @@ namespace Models.Fiscal
         /// </summary>
         public string FillWithZero(object texto, int len)
         {
-            string str = "0";
+            string zeros = "0";
 
             texto = texto.ToString().Replace(".", "").Replace(",", "");
 
             for (int i = 0; i < len - texto.ToString().Length; i++)
             {
-                str += "0";
+                zeros += "0";
             }
 
-            return string.Format("{0}{1}", str, texto);
+            return string.Format("{0}{1}", zeros, texto);
         }
 
         /// <summary>
@@ -69,16 +69,16 @@ namespace Models.Fiscal
         /// </summary>
         public string FillWithBlanck(object texto, int len)
         {
-            string str = " ";
+            string brancos = " ";
 
             texto = texto.ToString().Replace(".", "").Replace(",", "");
 
             for (int i = 0; i < len - texto.ToString().Length; i++)
             {
-                str += " ";
+                brancos += " ";
             }
 
-            return string.Format("{0}{1}", texto, str);
+            return string.Format("{0}{1}", texto, brancos);
         }
     }
 }

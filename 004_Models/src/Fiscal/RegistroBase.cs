@@ -9,16 +9,16 @@ namespace Models.Fiscal
     {
         public string FillWithZero(object texto, int len)
         {
-            string str = "0";
+            string zeros = "0";
 
             texto = texto.ToString().Replace(".", "").Replace(",", "");
 
             for (int i = 0; i < len - texto.ToString().Length; i++)
             {
-                str += "0";
+                zeros += "0";
             }
 
-            return string.Format("{0}{1}", str, texto);
+            return string.Format("{0}{1}", zeros, texto);
         }
     }
 }

@@ -171,7 +171,7 @@ namespace Infra.Resource
                 ftpClient = (FtpWebRequest)FtpWebRequest.Create(url);
                 ftpClient.Credentials = new System.Net.NetworkCredential(this._usuario, this._senha);
                 ftpClient.Method = WebRequestMethods.Ftp.UploadFile;
-                var fileStream2 = ftpClient.GetRequestStream();
+                var requestStream = ftpClient.GetRequestStream();
                 var file = new FileStream(localFile, FileMode.Open, FileAccess.Read);
                 var buffer2 = new byte[this._bufferSize];
                 int bytesRead = file.Read(buffer2, 0, this._bufferSize);
@@ -179,7 +179,7 @@ namespace Infra.Resource
                 {
                     while (bytesRead != 0)
                     {
-                        fileStream2.Write(buffer2, 0, bytesRead);
+                        requestStream.Write(buffer2, 0, bytesRead);
                         bytesRead = file.Read(buffer2, 0, this._bufferSize);
                     }
                 }
@@ -188,7 +188,7 @@ namespace Infra.Resource
                     Console.WriteLine(ex.ToString());
                 }
                 file.Close();
-                fileStream2.Close();
+                requestStream.Close();
                 ftpClient = null;
                 #endregion Update.rar
             }

@@ -191,15 +191,15 @@ namespace Infra.Resource
             // Digits, punctuation, symbols and control characters go first. Separators then
             // collapse to single spaces, and a trailing JR, SR or roman numeral I–IX is dropped
             // ("Ana Souza Jr." becomes "Ana Souza").
-            string str = Regex.Replace(name, "[\\p{P}\\p{S}\\p{C}\\p{N}]+", "");
-            string input1 = Regex.Replace(Regex.Replace(str, "\\p{Z}+", " ").Trim(), "\\s+(?:[JS]R|I{1,3}|I[VX]|VI{0,3})$", "", RegexOptions.IgnoreCase);
+            string semSimbolos = Regex.Replace(name, "[\\p{P}\\p{S}\\p{C}\\p{N}]+", "");
+            string nomeLimpo = Regex.Replace(Regex.Replace(semSimbolos, "\\p{Z}+", " ").Trim(), "\\s+(?:[JS]R|I{1,3}|I[VX]|VI{0,3})$", "", RegexOptions.IgnoreCase);
             RegexOptions options = RegexOptions.Singleline;
             // Names of up to three words keep the first letter of the first and last word ("Ana
             // Maria Lima" → "AL"); one word gives one letter. Longer names do not match, stay
             // unchanged and are cut to two letters ("Ana Maria Lima Costa" → "AN").
             string pattern = "^(\\p{L})[^\\s]*(?:\\s+(?:\\p{L}+\\s+(?=\\p{L}))?(?:(\\p{L})\\p{L}*)?)?$";
             string replacement = "$1$2";
-            string iniciais = Regex.Replace(input1, pattern, replacement, options).Trim();
+            string iniciais = Regex.Replace(nomeLimpo, pattern, replacement, options).Trim();
             if (iniciais.Length > 2)
                 iniciais = iniciais.Substring(0, 2);
             return iniciais.ToUpperInvariant();
@@ -554,8 +554,8 @@ namespace Infra.Resource
                 count = columnsscaled;
             // The odd leftover space goes right: width 10 and "ABC" give 3 spaces left, 4 right. A
             // text longer than the width comes back unpadded.
-            int count1 = (count - s.Length) / 2 + s.Length;
-            return NewLine(s.PadLeft(count1, padingchar).PadRight(count, padingchar));
+            int larguraAteTexto = (count - s.Length) / 2 + s.Length;
+            return NewLine(s.PadLeft(larguraAteTexto, padingchar).PadRight(count, padingchar));
         }
 
         /// <summary>
@@ -568,18 +568,18 @@ namespace Infra.Resource
             // spaces. Width 20, "Total»12,50" gives "Total", 9 spaces, a space, "12,50".
             if (s.IndexOf('»') >= 0)
             {
-                char ch;
+                char preenchimento;
                 int index = s.IndexOf('»');
-                string s1 = s.Substring(0, index);
-                string s2 = s.Substring(index + 1);
-                if (s1.StartsWith("--"))
-                    ch = '-';
+                string esquerda = s.Substring(0, index);
+                string direita = s.Substring(index + 1);
+                if (esquerda.StartsWith("--"))
+                    preenchimento = '-';
                 else
-                    ch = ' ';
-                int count = columnsscaled - (s2.Length + 1);
+                    preenchimento = ' ';
+                int count = columnsscaled - (direita.Length + 1);
                 // A left part longer than its slot is cut so the right part still ends at the line
                 // width.
-                s = count < s1.Length ? (!string.IsNullOrEmpty(s1) ? s1.Substring(0, count) + " " + s2 : s2) : s1.PadRight(count, ch) + " " + s2;
+                s = count < esquerda.Length ? (!string.IsNullOrEmpty(esquerda) ? esquerda.Substring(0, count) + " " + direita : direita) : esquerda.PadRight(count, preenchimento) + " " + direita;
             }
             return s;
         }
@@ -590,10 +590,10 @@ namespace Infra.Resource
         public string SingleSep()
         {
             // Full-width line; NewLine leaves it unchanged since it holds no '»'.
-            string str = "";
+            string linha = "";
             for (int index = 1; index <= columnsscaled; ++index)
-                str += sepsingle;
-            return NewLine(str);
+                linha += sepsingle;
+            return NewLine(linha);
         }
 
         /// <summary>
@@ -601,10 +601,10 @@ namespace Infra.Resource
         /// </summary>
         public string DoubleSep()
         {
-            string str = "";
+            string linha = "";
             for (int index = 1; index <= columnsscaled; ++index)
-                str += sepdouble;
-            return NewLine(str);
+                linha += sepdouble;
+            return NewLine(linha);
         }
 
         /// <summary>
@@ -612,10 +612,10 @@ namespace Infra.Resource
         /// </summary>
         public string UnderlineSep()
         {
-            string str = "";
+            string linha = "";
             for (int index = 1; index <= columnsscaled; ++index)
-                str += underline;
-            return NewLine(str);
+                linha += underline;
+            return NewLine(linha);
         }
     }
 }

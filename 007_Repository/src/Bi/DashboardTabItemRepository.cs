@@ -2130,8 +2130,8 @@ namespace Repository.Bi
             }
             else if (tipoDado == (byte)Enumerador.Bi.TipoDadosCampo.Data || tipoDado == (byte)Enumerador.Bi.TipoDadosCampo.DataTime)
             {
-                DateTime a = Convert.ToDateTime(item.GetType().GetProperty(campo).GetValue(item, null));
-                return GetDataFormato(a, campoTabela.Formato);
+                DateTime data = Convert.ToDateTime(item.GetType().GetProperty(campo).GetValue(item, null));
+                return GetDataFormato(data, campoTabela.Formato);
             }
             else if (tipoDado == (byte)Enumerador.Bi.TipoDadosCampo.Hora)
             {

@@ -460,7 +460,7 @@ namespace Repository.Contratos
 
         }
 
-        private void alterar_Proposta(Contrato contrato, bool flag)
+        private void alterar_Proposta(Contrato contrato, bool proposta)
         {
 
             var entity = this.ObterPorId(contrato.ID);
@@ -468,7 +468,7 @@ namespace Repository.Contratos
             {
                 throw new Exception("Proposta não encontrada");
             }
-            entity.Proposta = flag;
+            entity.Proposta = proposta;
 
             // Switching proposal mode always sets the contract back to Ativo, whatever its
             // previous Tipo.

@@ -131,16 +131,16 @@ namespace Repository.Financeiro
 
                                 // This block only writes to the console and does not change the
                                 // item.
-                                var numutext = item.NSU;
-                                double num;
-                                var flag = double.TryParse(numutext.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out num);
-                                if (flag)
+                                var nsuTexto = item.NSU;
+                                double nsuNumero;
+                                var convertido = double.TryParse(nsuTexto.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out nsuNumero);
+                                if (convertido)
                                 {
-                                    Console.WriteLine("Converted value: {0}", num);
+                                    Console.WriteLine("Converted value: {0}", nsuNumero);
                                 }
                                 else
                                 {
-                                    Console.WriteLine("Failed to convert: " + numutext + " to numeric value");
+                                    Console.WriteLine("Failed to convert: " + nsuTexto + " to numeric value");
                                 }
 
                                 viewmodel.Add(item);

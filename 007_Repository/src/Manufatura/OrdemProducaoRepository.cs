@@ -1234,9 +1234,9 @@ namespace Repository.Manufatura
                     context.SaveChangesBasic();
                     transaction.Commit();
 
-                    var result2 = AtualizaEstoque(ordemProducao);
+                    var atualizacaoEstoque = AtualizaEstoque(ordemProducao);
 
-                    if (result2.Result.Any() && painelControle != null && painelControle.PainelControleMovimentacao != null && painelControle.PainelControleMovimentacao.CaixaSincronizacaoAutomatica)
+                    if (atualizacaoEstoque.Result.Any() && painelControle != null && painelControle.PainelControleMovimentacao != null && painelControle.PainelControleMovimentacao.CaixaSincronizacaoAutomatica)
                     {
                         List<RabbitPorViewModel> estabelecimentosDestino = new List<RabbitPorViewModel>();
 
@@ -1264,7 +1264,7 @@ namespace Repository.Manufatura
 
                         ItemRepository itemRepository = new ItemRepository(context);
 
-                        var data = itemRepository.GetJsonAtualizaEstoque(result2.Result);
+                        var data = itemRepository.GetJsonAtualizaEstoque(atualizacaoEstoque.Result);
 
                         MensageiroRepository mensageiroRepository = new MensageiroRepository(context);
 
@@ -2359,12 +2359,12 @@ namespace Repository.Manufatura
 
                     // Result is never null, because AtualizaEstoque initializes the list before
                     // its try block. On error the list is empty and nothing is sent.
-                    var result2 = AtualizaEstoque(ordemProducao);
+                    var atualizacaoEstoque = AtualizaEstoque(ordemProducao);
 
                     // Terminals are notified only when automatic register sync is on. The
                     // destination is either every establishment or every desktop register,
                     // depending on the setting.
-                    if (result2.Result.Any() && painelControle != null && painelControle.PainelControleMovimentacao != null && painelControle.PainelControleMovimentacao.CaixaSincronizacaoAutomatica)
+                    if (atualizacaoEstoque.Result.Any() && painelControle != null && painelControle.PainelControleMovimentacao != null && painelControle.PainelControleMovimentacao.CaixaSincronizacaoAutomatica)
                     {
                         List<RabbitPorViewModel> estabelecimentosDestino = new List<RabbitPorViewModel>();
 
@@ -2390,7 +2390,7 @@ namespace Repository.Manufatura
                         }
                         #endregion
 
-                        var data = repositoryItem.GetJsonAtualizaEstoque(result2.Result);
+                        var data = repositoryItem.GetJsonAtualizaEstoque(atualizacaoEstoque.Result);
 
                         MensageiroRepository mensageiroRepository = new MensageiroRepository(context);
 
@@ -2706,9 +2706,9 @@ namespace Repository.Manufatura
                     context.SaveChangesBasic();
                     transaction.Commit();
 
-                    var result2 = AtualizaEstoque(ordemProducao);
+                    var atualizacaoEstoque = AtualizaEstoque(ordemProducao);
 
-                    if (result2.Result.Any() && painelControle != null && painelControle.PainelControleMovimentacao != null && painelControle.PainelControleMovimentacao.CaixaSincronizacaoAutomatica)
+                    if (atualizacaoEstoque.Result.Any() && painelControle != null && painelControle.PainelControleMovimentacao != null && painelControle.PainelControleMovimentacao.CaixaSincronizacaoAutomatica)
                     {
                         List<RabbitPorViewModel> estabelecimentosDestino = new List<RabbitPorViewModel>();
 
@@ -2734,7 +2734,7 @@ namespace Repository.Manufatura
                         }
                         #endregion
 
-                        var data = repositoryItem.GetJsonAtualizaEstoque(result2.Result);
+                        var data = repositoryItem.GetJsonAtualizaEstoque(atualizacaoEstoque.Result);
 
                         MensageiroRepository mensageiroRepository = new MensageiroRepository(context);
 

@@ -89,11 +89,11 @@ namespace ViewModels.Movimentacao
         {
             get
             {
-                string aux = Enumerador.GenericEnum<Enumerador.Movimentacao.MarketPlaceTipo>.GetDescription((int)this.MarketPlaceTipo);
+                string descricao = Enumerador.GenericEnum<Enumerador.Movimentacao.MarketPlaceTipo>.GetDescription((int)this.MarketPlaceTipo);
                 // An empty description yields an empty string, so no tag is shown.
-                if (!string.IsNullOrEmpty(aux))
+                if (!string.IsNullOrEmpty(descricao))
                 {
-                    return "   ("+aux.Substring(0,2).ToUpper()+")";
+                    return "   ("+descricao.Substring(0,2).ToUpper()+")";
                 }
                 else
                 {

@@ -185,16 +185,16 @@ namespace ViewModels.dbo
         {
             get
             {
-                var c = "";
+                var contatos = "";
                 foreach(var m in PessoaContato)
                 {
-                    // The separator is only added once c has text, so a leading empty or null
-                    // description means no separator goes before the next one.
-                    if (!String.IsNullOrEmpty(c))
-                        c += "; ";
-                    c += m.Descricao;
+                    // The separator is only added once contatos has text, so a leading empty or
+                    // null description means no separator goes before the next one.
+                    if (!String.IsNullOrEmpty(contatos))
+                        contatos += "; ";
+                    contatos += m.Descricao;
                 }
-                return c;
+                return contatos;
             }
         }
     }
