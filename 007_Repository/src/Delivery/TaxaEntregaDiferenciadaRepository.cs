@@ -43,7 +43,7 @@ namespace Repository.Delivery
                         entity.Bairro = taxaEntrega.Bairro;
                         entity.Complemento = taxaEntrega.Complemento;
                         entity.Referencia = taxaEntrega.Referencia;
-                        entity.MunicipioID = taxaEntrega.MunicipioID != null ? (int?)taxaEntrega.MunicipioID : null;
+                        entity.MunicipioID = taxaEntrega.MunicipioID;
 
                         context.SaveChanges(usuario);
                     }

@@ -79,7 +79,7 @@ namespace Repository.Financeiro
 
                     entity.Nome = dreModelo.Nome;
                     entity.Inicio = dreModelo.Inicio;
-                    entity.Conclusao = dreModelo.Conclusao == null ? ((DateTime?)null) : dreModelo.Conclusao;
+                    entity.Conclusao = dreModelo.Conclusao;
 
                     // Iterates backwards because Remove on the context also drops the group from
                     // this collection, which would shift later indexes.
@@ -102,8 +102,8 @@ namespace Repository.Financeiro
                         dreModeloAgrupador.Nome = item.Nome;
                         dreModeloAgrupador.Ordem = item.Ordem;
                         dreModeloAgrupador.Tipo = item.Tipo;
-                        dreModeloAgrupador.PlanoContaID = item.PlanoContaID == null ? ((long?)null) : item.PlanoContaID;
-                        dreModeloAgrupador.CMV = item.CMV == null ? ((bool?)null) : item.CMV;
+                        dreModeloAgrupador.PlanoContaID = item.PlanoContaID;
+                        dreModeloAgrupador.CMV = item.CMV;
 
                         // New groups have no stored items yet, so the orphan pass over items is
                         // only needed for existing groups.
@@ -133,11 +133,11 @@ namespace Repository.Financeiro
                                 agrupadorItem.DREModeloAgrupadorID = dreModeloAgrupador.ID;
                                 agrupadorItem.Operacao = item2.Operacao;
                                 agrupadorItem.Ordem = item2.Ordem;
-                                agrupadorItem.PlanoContaID = item2.PlanoContaID == null ? ((long?)null) : item2.PlanoContaID;
+                                agrupadorItem.PlanoContaID = item2.PlanoContaID;
                                 agrupadorItem.Tipo = item2.Tipo;
                                 agrupadorItem.ResumoTipo = item2.ResumoTipo;
-                                agrupadorItem.DREModeloAgrupadorAgrupadorGUID = item2.DREModeloAgrupadorAgrupadorGUID == null ? ((Guid?)null) : item2.DREModeloAgrupadorAgrupadorGUID;
-                                agrupadorItem.CMV = item2.CMV == null ? ((bool?)null) : item2.CMV;
+                                agrupadorItem.DREModeloAgrupadorAgrupadorGUID = item2.DREModeloAgrupadorAgrupadorGUID;
+                                agrupadorItem.CMV = item2.CMV;
 
                                 // Only new items are attached; existing ones are already tracked
                                 // and change in place.

@@ -188,7 +188,7 @@ namespace Repository.Gerencia
                         entity.Destino = model.Destino;
                         entity.ValorNegocio = model.ValorNegocio;
                         entity.ValorRecorrente = model.ValorRecorrente;
-                        entity.ClienteID = (model.ClienteID == null ? (long?)null : model.ClienteID.Value);
+                        entity.ClienteID = model.ClienteID;
 
 
 

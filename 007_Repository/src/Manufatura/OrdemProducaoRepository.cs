@@ -532,8 +532,7 @@ namespace Repository.Manufatura
 
                         entity.Observacao = model.Observacao;
 
-                        // Null-coalescing to null keeps null as it is.
-                        entity.PessoaID = model.PessoaID ?? (long?)null;
+                        entity.PessoaID = model.PessoaID;
                         entity.ColaboradorID = model.ColaboradorID;
 
                         // Child rows missing from the model are removed. The loop runs backwards
@@ -566,7 +565,7 @@ namespace Repository.Manufatura
                                 ordemProducaoItem.OrdemProducaoID = entity.ID;
                                 ordemProducaoItem.ItemID = item.ItemID;
                                 ordemProducaoItem.SetorID = item.SetorID;
-                                ordemProducaoItem.MedidaID = item.MedidaID ?? (int?)null;
+                                ordemProducaoItem.MedidaID = item.MedidaID;
                                 ordemProducaoItem.Rendimento = item.Rendimento;
 
                                 // Planned quantity changes are logged only for rows that already
@@ -618,7 +617,7 @@ namespace Repository.Manufatura
                                 ordemProducaoMateriaPrima.OrdemProducaoID = entity.ID;
                                 ordemProducaoMateriaPrima.ItemID = item.ItemID;
                                 ordemProducaoMateriaPrima.SetorID = item.SetorID;
-                                ordemProducaoMateriaPrima.MedidaID = item.MedidaID ?? (int?)null;
+                                ordemProducaoMateriaPrima.MedidaID = item.MedidaID;
                                 ordemProducaoMateriaPrima.QdeRendimento = item.QdeRendimento;
 
                                 // Unlike items, material changes are logged for new rows too,

@@ -134,7 +134,7 @@ namespace Repository.Movimentacao
 					NSUOriginal = viewModel.NSUOriginal,
 					NumeroCartao = viewModel.NumeroCartao,
 					NumeroLogicoTerminal = viewModel.NumeroLogicoTerminal,
-					Operacao = viewModel.Operacao ?? (byte?)null,
+					Operacao = viewModel.Operacao,
 					Operadora = viewModel.Operadora,
 					QtdeParcelas = viewModel.QtdeParcelas,
 					RedeAdquirente = viewModel.RedeAdquirente,

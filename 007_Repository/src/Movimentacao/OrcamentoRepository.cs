@@ -671,7 +671,7 @@ namespace Repository.Movimentacao
                                 entityItem.OrcamentoID = orcamento.ID;
                                 entityItem.FormaPagamentoID = item.FormaPagamentoID;
                                 entityItem.Valor = item.Valor;
-                                entityItem.CondicaoPagamentoID = item.CondicaoPagamentoID.HasValue ? (int)item.CondicaoPagamentoID : (int?)null;
+                                entityItem.CondicaoPagamentoID = item.CondicaoPagamentoID;
 
                                 if (item.ID == 0)
                                 {

@@ -106,7 +106,7 @@ namespace Repository.Movimentacao
                         model.Nome = subCategoria.Nome;
                         // Copies the category as is, including null, so an edit can clear the
                         // link.
-                        model.CategoriaID = (subCategoria.CategoriaID == null || subCategoria.CategoriaID == (int?)null) ? (int?)null : subCategoria.CategoriaID;
+                        model.CategoriaID = subCategoria.CategoriaID;
 
                         context.SaveChanges(usuario);
                     }

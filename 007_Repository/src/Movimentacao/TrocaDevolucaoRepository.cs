@@ -66,7 +66,7 @@ namespace Repository.Movimentacao
                     model.TotalMovimento = trocaDevolucao.TotalMovimento;
                     model.TotalTrocaDevolucao = trocaDevolucao.TotalTrocaDevolucao;
                     model.UsuarioID = trocaDevolucao.UsuarioID;
-                    model.TrocaDevolucaoMotivoID = trocaDevolucao.TrocaDevolucaoMotivoID == null ? (int?)null : trocaDevolucao.TrocaDevolucaoMotivoID;
+                    model.TrocaDevolucaoMotivoID = trocaDevolucao.TrocaDevolucaoMotivoID;
 
                     foreach (TrocaDevolucaoItem item in trocaDevolucao.TrocaDevolucaoItem)
                     {

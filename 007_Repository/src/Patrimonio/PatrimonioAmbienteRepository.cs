@@ -65,8 +65,8 @@ namespace Repository.Patrimonio
                     // the incoming object is ignored.
                     antigo.Ativo = ambiente.Ativo;
                     antigo.Nome = ambiente.Nome;
-                    antigo.EstabelecimentoID = ambiente.EstabelecimentoID ?? default(long?);
-                    antigo.PatrimonioAmbienteID = ambiente.PatrimonioAmbienteID ?? default(int?);
+                    antigo.EstabelecimentoID = ambiente.EstabelecimentoID;
+                    antigo.PatrimonioAmbienteID = ambiente.PatrimonioAmbienteID;
                     context.SaveChanges(usuario);
                 }
             }

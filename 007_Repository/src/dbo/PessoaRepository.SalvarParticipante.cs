@@ -799,21 +799,21 @@ namespace Repository.dbo
                         pessoaBanco.CRC = pessoa.Contador ? pessoa.CRC : "";
                         // Nullable IDs and dates are copied as given. A null incoming value clears
                         // the stored one.
-                        pessoaBanco.PrecoPadraoID = pessoa.PrecoPadraoID == null ? default(int?) : pessoa.PrecoPadraoID;
+                        pessoaBanco.PrecoPadraoID = pessoa.PrecoPadraoID;
                         pessoaBanco.Cliente = pessoa.Cliente;
                         pessoaBanco.Colaborador = pessoa.Colaborador;
                         pessoaBanco.Fornecedor = pessoa.Fornecedor;
                         pessoaBanco.Transportador = pessoa.Transportador;
                         pessoaBanco.Procurador = pessoa.Procurador;
                         pessoaBanco.Contador = pessoa.Contador;
-                        pessoaBanco.Administradora = pessoa.Administradora == null ? default(bool?) : pessoa.Administradora;
-                        pessoaBanco.PessoaGrupoID = pessoa.PessoaGrupoID == null ? default(long?) : pessoa.PessoaGrupoID;
-                        pessoaBanco.PessoaSituacaoID = pessoa.PessoaSituacaoID == null ? default(long?) : pessoa.PessoaSituacaoID;
-                        pessoaBanco.PlanoContaCompraID = pessoa.PlanoContaCompraID == null ? default(long?) : pessoa.PlanoContaCompraID;
-                        pessoaBanco.PlanoContaVendaID = pessoa.PlanoContaVendaID == null ? default(long?) : pessoa.PlanoContaVendaID;
-                        pessoaBanco.VendedorID = pessoa.VendedorID == null ? default(long?) : pessoa.VendedorID;
+                        pessoaBanco.Administradora = pessoa.Administradora;
+                        pessoaBanco.PessoaGrupoID = pessoa.PessoaGrupoID;
+                        pessoaBanco.PessoaSituacaoID = pessoa.PessoaSituacaoID;
+                        pessoaBanco.PlanoContaCompraID = pessoa.PlanoContaCompraID;
+                        pessoaBanco.PlanoContaVendaID = pessoa.PlanoContaVendaID;
+                        pessoaBanco.VendedorID = pessoa.VendedorID;
                         pessoaBanco.Observacao = pessoa.Observacao;
-                        pessoaBanco.Nascimento = pessoa.Nascimento == null ? default(DateTime?) : pessoa.Nascimento;
+                        pessoaBanco.Nascimento = pessoa.Nascimento;
 
                         
 
@@ -825,7 +825,7 @@ namespace Repository.dbo
                             pessoaBanco.CPF = pessoa.CPF;
 
                             pessoaBanco.RG = pessoa.RG;
-                            pessoaBanco.Sexo = pessoa.Sexo == null ? default(byte?) : pessoa.Sexo;
+                            pessoaBanco.Sexo = pessoa.Sexo;
                             pessoaBanco.CNPJ = string.Empty;
                             pessoaBanco.RazaoSocial = string.Empty;
                             pessoaBanco.Responsavel = string.Empty;
@@ -839,7 +839,7 @@ namespace Repository.dbo
                             pessoaBanco.RazaoSocial = pessoa.RazaoSocial;
                             pessoaBanco.Responsavel = pessoa.Responsavel;
                             pessoaBanco.Suframa = pessoa.Suframa;
-                            pessoaBanco.Abertura = pessoa.Abertura == null ? default(DateTime?) : pessoa.Abertura;
+                            pessoaBanco.Abertura = pessoa.Abertura;
                             pessoaBanco.CPF = string.Empty;
                             pessoaBanco.RG = string.Empty;
                             pessoaBanco.RepresentanteCPF = pessoa.RepresentanteCPF;

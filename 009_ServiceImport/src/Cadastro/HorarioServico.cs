@@ -61,34 +61,34 @@ namespace ServiceImport.Cadastro
                     // Each day has four nullable times (Entrada, Intervalo, Retorno, Saida). A
                     // null from the service clears the local value, so an update always overwrites
                     // all 28 fields with whatever was sent.
-                    objeto.SegEntrada = cadastro.SegEntrada ?? default(TimeSpan?);
-                    objeto.SegIntervalo = cadastro.SegIntervalo ?? default(TimeSpan?);
-                    objeto.SegRetorno = cadastro.SegRetorno ?? default(TimeSpan?);
-                    objeto.SegSaida = cadastro.SegSaida ?? default(TimeSpan?);
-                    objeto.TerEntrada = cadastro.TerEntrada ?? default(TimeSpan?);
-                    objeto.TerIntervalo = cadastro.TerIntervalo ?? default(TimeSpan?);
-                    objeto.TerRetorno = cadastro.TerRetorno ?? default(TimeSpan?);
-                    objeto.TerSaida = cadastro.TerSaida ?? default(TimeSpan?);
-                    objeto.QuaEntrada = cadastro.QuaEntrada ?? default(TimeSpan?);
-                    objeto.QuaIntervalo = cadastro.QuaIntervalo ?? default(TimeSpan?);
-                    objeto.QuaRetorno = cadastro.QuaRetorno ?? default(TimeSpan?);
-                    objeto.QuaSaida = cadastro.QuaSaida ?? default(TimeSpan?);
-                    objeto.QuiEntrada = cadastro.QuiEntrada ?? default(TimeSpan?);
-                    objeto.QuiIntervalo = cadastro.QuiIntervalo ?? default(TimeSpan?);
-                    objeto.QuiRetorno = cadastro.QuiRetorno ?? default(TimeSpan?);
-                    objeto.QuiSaida = cadastro.QuiSaida ?? default(TimeSpan?);
-                    objeto.SexEntrada = cadastro.SexEntrada ?? default(TimeSpan?);
-                    objeto.SexIntervalo = cadastro.SexIntervalo ?? default(TimeSpan?);
-                    objeto.SexRetorno = cadastro.SexRetorno ?? default(TimeSpan?);
-                    objeto.SexSaida = cadastro.SexSaida ?? default(TimeSpan?);
-                    objeto.SabEntrada = cadastro.SabEntrada ?? default(TimeSpan?);
-                    objeto.SabIntervalo = cadastro.SabIntervalo ?? default(TimeSpan?);
-                    objeto.SabRetorno = cadastro.SabRetorno ?? default(TimeSpan?);
-                    objeto.SabSaida = cadastro.SabSaida ?? default(TimeSpan?);
-                    objeto.DomEntrada = cadastro.DomEntrada ?? default(TimeSpan?);
-                    objeto.DomIntervalo = cadastro.DomIntervalo ?? default(TimeSpan?);
-                    objeto.DomRetorno = cadastro.DomRetorno ?? default(TimeSpan?);
-                    objeto.DomSaida = cadastro.DomSaida ?? default(TimeSpan?);
+                    objeto.SegEntrada = cadastro.SegEntrada;
+                    objeto.SegIntervalo = cadastro.SegIntervalo;
+                    objeto.SegRetorno = cadastro.SegRetorno;
+                    objeto.SegSaida = cadastro.SegSaida;
+                    objeto.TerEntrada = cadastro.TerEntrada;
+                    objeto.TerIntervalo = cadastro.TerIntervalo;
+                    objeto.TerRetorno = cadastro.TerRetorno;
+                    objeto.TerSaida = cadastro.TerSaida;
+                    objeto.QuaEntrada = cadastro.QuaEntrada;
+                    objeto.QuaIntervalo = cadastro.QuaIntervalo;
+                    objeto.QuaRetorno = cadastro.QuaRetorno;
+                    objeto.QuaSaida = cadastro.QuaSaida;
+                    objeto.QuiEntrada = cadastro.QuiEntrada;
+                    objeto.QuiIntervalo = cadastro.QuiIntervalo;
+                    objeto.QuiRetorno = cadastro.QuiRetorno;
+                    objeto.QuiSaida = cadastro.QuiSaida;
+                    objeto.SexEntrada = cadastro.SexEntrada;
+                    objeto.SexIntervalo = cadastro.SexIntervalo;
+                    objeto.SexRetorno = cadastro.SexRetorno;
+                    objeto.SexSaida = cadastro.SexSaida;
+                    objeto.SabEntrada = cadastro.SabEntrada;
+                    objeto.SabIntervalo = cadastro.SabIntervalo;
+                    objeto.SabRetorno = cadastro.SabRetorno;
+                    objeto.SabSaida = cadastro.SabSaida;
+                    objeto.DomEntrada = cadastro.DomEntrada;
+                    objeto.DomIntervalo = cadastro.DomIntervalo;
+                    objeto.DomRetorno = cadastro.DomRetorno;
+                    objeto.DomSaida = cadastro.DomSaida;
 
                     // Only new entities, with ID 0, receive the GUID and are added. Existing ones
                     // are tracked and saved through the update.

@@ -146,10 +146,8 @@ namespace ServiceImport.Configuracao
                         objeto.PainelControleMovimentacao.CaixaWebSoDaBaixaEmDinheiro = item.PainelControleMovimentacao.CaixaWebSoDaBaixaEmDinheiro;
                         objeto.PainelControleMovimentacao.CaixaEstornarVendasConferencia = item.PainelControleMovimentacao.CaixaEstornarVendasConferencia;
                         objeto.PainelControleMovimentacao.CaixaMostrarTotaisTEF = item.PainelControleMovimentacao.CaixaMostrarTotaisTEF;
-                        // The ternary returns the same value in both branches, so null stays null
-                        // and this is a plain copy.
-                        objeto.PainelControleMovimentacao.CaixaSolicitarCPF = item.PainelControleMovimentacao.CaixaSolicitarCPF == null ? (bool?)null : item.PainelControleMovimentacao.CaixaSolicitarCPF;
-                        objeto.PainelControleMovimentacao.CaixaEstornarPagamentoOutroCaixa = item.PainelControleMovimentacao.CaixaEstornarPagamentoOutroCaixa == null ? (bool?)null : item.PainelControleMovimentacao.CaixaEstornarPagamentoOutroCaixa;
+                        objeto.PainelControleMovimentacao.CaixaSolicitarCPF = item.PainelControleMovimentacao.CaixaSolicitarCPF;
+                        objeto.PainelControleMovimentacao.CaixaEstornarPagamentoOutroCaixa = item.PainelControleMovimentacao.CaixaEstornarPagamentoOutroCaixa;
                         objeto.PainelControleMovimentacao.VendaPedirVendedor = item.PainelControleMovimentacao.VendaPedirVendedor;
                         objeto.PainelControleMovimentacao.VendaEditarVendedor = item.PainelControleMovimentacao.VendaEditarVendedor;
                         objeto.PainelControleMovimentacao.VendaSequencialDiario = item.PainelControleMovimentacao.VendaSequencialDiario;

@@ -52,11 +52,11 @@ namespace ServiceImport.Fiscal
                     objetoExiste.EmpresaID = empresa.ID;
                     objetoExiste.Regime = objetoRetornado.Regime;
                     objetoExiste.Tipo = objetoRetornado.Tipo;
-                    // The null checks keep an absent server value as null on the local row, so a
-                    // cleared location on the server clears it locally.
-                    objetoExiste.PaisID = objetoRetornado.PaisID == null ? (int?)null : objetoRetornado.PaisID;
-                    objetoExiste.UFID = objetoRetornado.UFID == null ? (byte?)null : objetoRetornado.UFID;
-                    objetoExiste.MunicipioID = objetoRetornado.MunicipioID == null ? (int?)null : objetoRetornado.MunicipioID;
+                    // The location is copied as given, so a cleared location on the server clears
+                    // it locally.
+                    objetoExiste.PaisID = objetoRetornado.PaisID;
+                    objetoExiste.UFID = objetoRetornado.UFID;
+                    objetoExiste.MunicipioID = objetoRetornado.MunicipioID;
 
                     // An empty GUID unlinks the operation. If a GUID is given but the operation
                     // cannot be resolved, the previous OperacaoID is kept instead of being

@@ -82,7 +82,7 @@ namespace ServiceImport.Movimentacao
                     objetoExiste.ImagemProdutoDetalhe = objeto.ImagemProdutoDetalhe;
                     objetoExiste.Url = objeto.Url;
                     objetoExiste.Versao = objeto.Versao;
-                    objetoExiste.NumeroUltimoPedido = objeto.NumeroUltimoPedido == null ? (long?)null : objeto.NumeroUltimoPedido;
+                    objetoExiste.NumeroUltimoPedido = objeto.NumeroUltimoPedido;
                     objetoExiste.Token = objeto.Token;
                     objetoExiste.refreshToken = objeto.refreshToken;
                     objetoExiste.Nome = objeto.Nome;

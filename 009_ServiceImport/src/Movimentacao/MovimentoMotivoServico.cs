@@ -53,10 +53,8 @@ namespace ServiceImport.Movimentacao
                     objeto.Nome = item.Nome;
                     objeto.Status = item.Status;
                     objeto.Edicao = DateTime.Now;
-                    // Both conditional expressions assign the nullable value unchanged; a null
-                    // from the server clears the local value.
-                    objeto.Tipo = item.Tipo != null ? item.Tipo : (byte?)null;
-                    objeto.EstabelecimentoID = item.EstabelecimentoID != null ? item.EstabelecimentoID : (long?)null;
+                    objeto.Tipo = item.Tipo;
+                    objeto.EstabelecimentoID = item.EstabelecimentoID;
 
                     if (add)
                         _context.MovimentoMotivo.Add(objeto);

@@ -95,8 +95,8 @@ namespace ServiceImport.Seguranca
                     usuario.Portal = item.Portal;
                     usuario.ModuloAcessoID = item.ModuloAcessoID;
                     usuario.ModuloTelaID = item.ModuloTelaID;
-                    usuario.MenuID = item.MenuID == null ? (int?)null : item.MenuID;
-                    usuario.ModuloID = item.ModuloID == null ? (short?)null : item.ModuloID;
+                    usuario.MenuID = item.MenuID;
+                    usuario.ModuloID = item.ModuloID;
                     
                     if (add)
                     {
