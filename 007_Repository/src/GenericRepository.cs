@@ -312,9 +312,9 @@ namespace Repository
                 );
             if (orderBy != null)
             {
-                return orderBy.Invoke(query).ToList<T>();
+                return orderBy.Invoke(query).ToList();
             }
-            return query.ToList<T>();
+            return query.ToList();
         }
 
         private IDbSet<T> Entities

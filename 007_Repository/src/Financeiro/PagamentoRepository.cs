@@ -240,7 +240,7 @@ namespace Repository.Financeiro
                                     {
                                         ContaID = contaPagamento.ID,
                                         FormaPagamentoID = item.FormaPagamentoID,
-                                        ContaFinanceiraID = (int?)item.ContaFinanceiraID,
+                                        ContaFinanceiraID = item.ContaFinanceiraID,
                                         Data = item.Pagamento,
                                         Valor = pagar,
                                         Total = pagar,

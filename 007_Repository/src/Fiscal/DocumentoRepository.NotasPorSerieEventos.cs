@@ -92,7 +92,7 @@ namespace Repository.Fiscal
             // no value and the query would fail. An empty key matches only rows whose key is
             // empty.
             return context.Database.SqlQuery<DocumentoEventosViewModel>(query,
-                    new SqlParameter("@chave", (object)chave ?? string.Empty),
+                    new SqlParameter("@chave", chave ?? string.Empty),
                     new SqlParameter("@empresaId", empresaId),
                     new SqlParameter("@estabelecimentoId", estabelecimentoId))
                 .ToList();

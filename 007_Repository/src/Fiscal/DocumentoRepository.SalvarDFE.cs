@@ -394,7 +394,7 @@ namespace Repository.Fiscal
                                         // ICMSDesonerado, and that amount is later subtracted from
                                         // TotalNota. FCP amounts accumulate whether or not the
                                         // ICMS is exempt.
-                                        if (tributo.MotivoDesoneracaoICMS != null && (int?)tributo.MotivoDesoneracaoICMS > 0)
+                                        if (tributo.MotivoDesoneracaoICMS != null && tributo.MotivoDesoneracaoICMS > 0)
                                             ICMSDesonerado += tributo.Valor;
                                         else
                                         {
@@ -717,7 +717,7 @@ namespace Repository.Fiscal
 
                                             if (tributo.TributoTipo == (byte)TributoTipo.ICMS)
                                             {
-                                                if (tributo.MotivoDesoneracaoICMS != null && (int?)tributo.MotivoDesoneracaoICMS > 0)
+                                                if (tributo.MotivoDesoneracaoICMS != null && tributo.MotivoDesoneracaoICMS > 0)
                                                     ICMSDesonerado += tributo.Valor;
                                                 else
                                                 {
@@ -976,7 +976,7 @@ namespace Repository.Fiscal
                             // Placa, veículo, município and RNTC on the header are cleared, and
                             // the transport list is reset, whenever a transporter type is set.
                             // They are kept only when the type is none.
-                            if ((int?)doc.TransportadorTipo != (int)Enumerador.Fiscal.OperacaoTransportadorTipo.SemTransportador)
+                            if (doc.TransportadorTipo != (int)Enumerador.Fiscal.OperacaoTransportadorTipo.SemTransportador)
                             {
                                 doc.TransportadorPlaca = "";
                                 doc.TransportadorVeiculo = "";

@@ -228,7 +228,7 @@ namespace Repository.Fiscal
                 Seguro = (decimal)0,
                 DescontoValor = (decimal)0,
                 OutrasDespesasValor = (decimal)0,
-                RegraTributacaoID = (long?)documentoItem.RegraTributacaoID,
+                RegraTributacaoID = documentoItem.RegraTributacaoID,
                 RegraTributacaoNome = (documentoItem.RegraTributacao != null) ? documentoItem.RegraTributacao.Nome : "",
 
                 ICMSID = 0,

@@ -1129,7 +1129,7 @@ namespace Repository.Gerencia
                             Tipo = (int)Enumerador.Financeiro.ContaTipo.ContaReceber,//RECEBER
                             PessoaID = pessoaIds[_random.Next(pessoaIds.Count)],
                             PessoaNome = " ",
-                            CentroResultadoID = (long?)centroResultadoID,
+                            CentroResultadoID = centroResultadoID,
                             PlanoContaID = planoContaReceitaIds[_random.Next(planoContaReceitaIds.Count)],
                             Situacao = 0,
                             Parcela = 1,
@@ -1184,7 +1184,7 @@ namespace Repository.Gerencia
                             Tipo = (int)Enumerador.Financeiro.ContaTipo.ContaPagar,//PAGAR
                             PessoaID = pessoaIds[_random.Next(pessoaIds.Count)],
                             PessoaNome = " ",
-                            CentroResultadoID = (long?)centroResultadoID,
+                            CentroResultadoID = centroResultadoID,
                             PlanoContaID = planoContaDespesaIds[_random.Next(planoContaDespesaIds.Count)],
                             Situacao = 0,
                             Parcela = 1,

@@ -52,8 +52,8 @@ namespace ServiceImport.Aeb
                     objetoExiste.NumeroVias = item.NumeroVias;
                     // Missing timers are stored as zero rather than null, so the local row always
                     // carries a value.
-                    objetoExiste.TemporizadorAlerta = (short?)(item.TemporizadorAlerta ?? 0);
-                    objetoExiste.TemporizadorCritico = (short?)(item.TemporizadorCritico ?? 0);
+                    objetoExiste.TemporizadorAlerta = item.TemporizadorAlerta ?? 0;
+                    objetoExiste.TemporizadorCritico = item.TemporizadorCritico ?? 0;
 
                     // A service area without an establishment is rejected, and no dependency
                     // lookups run for it.
