@@ -337,7 +337,7 @@ namespace Repository.Financeiro
                     estorno.GUID = Guid.NewGuid();
                     estorno.EmpresaID = cartaoCreditoFatura.EmpresaID;
                     estorno.EstabelecimentoID = usuario.EstabelecimentoID;
-                    estorno.Tipo = (byte)1; //Cartao de Crédito
+                    estorno.Tipo = 1; //Cartao de Crédito
                     estorno.Motivo = "Estorno de Cartão de Crédito";
                     // The count is cast to byte, so more than 255 items wraps around.
                     estorno.QtdeContas = (byte)qtdeContas;

@@ -394,8 +394,8 @@ namespace Repository.Financeiro
                             contaTaxa.Total = conciliacao.TotalTaxaAdministracao;
                             contaTaxa.TotalConta = conciliacao.TotalTaxaAdministracao;
                             contaTaxa.Situacao = (byte)Enumerador.Financeiro.ContaSituacao.Pago;
-                            contaTaxa.Parcela = (byte)1;
-                            contaTaxa.Parcelas = (byte)1;
+                            contaTaxa.Parcela = 1;
+                            contaTaxa.Parcelas = 1;
                             // Each generated payable carries one allocation for its full value,
                             // already marked as paid.
                             contaTaxa.RatearCustos = true;
@@ -464,8 +464,8 @@ namespace Repository.Financeiro
                                 contaAntecipacao.Total = conciliacao.TotalTaxaAntecipacao;
                                 contaAntecipacao.TotalConta = conciliacao.TotalTaxaAntecipacao;
                                 contaAntecipacao.Situacao = (byte)Enumerador.Financeiro.ContaSituacao.Pago;
-                                contaAntecipacao.Parcela = (byte)1;
-                                contaAntecipacao.Parcelas = (byte)1;
+                                contaAntecipacao.Parcela = 1;
+                                contaAntecipacao.Parcelas = 1;
                                 contaAntecipacao.RatearCustos = true;
 
                                 Models.Financeiro.ContaRateio contaRateio = new Models.Financeiro.ContaRateio();
@@ -522,8 +522,8 @@ namespace Repository.Financeiro
                             contaAjusteDebito.Total = conciliacao.TotalAjusteDebito;
                             contaAjusteDebito.TotalConta = conciliacao.TotalAjusteDebito;
                             contaAjusteDebito.Situacao = (byte)Enumerador.Financeiro.ContaSituacao.Pago;
-                            contaAjusteDebito.Parcela = (byte)1;
-                            contaAjusteDebito.Parcelas = (byte)1;
+                            contaAjusteDebito.Parcela = 1;
+                            contaAjusteDebito.Parcelas = 1;
                             contaAjusteDebito.RatearCustos = true;
 
                             Models.Financeiro.ContaRateio contaRateio = new Models.Financeiro.ContaRateio();

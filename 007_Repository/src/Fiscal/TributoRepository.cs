@@ -42,15 +42,15 @@ namespace Repository.Fiscal
             {
                 try
                 {
-                    if (tributo.Tipo == (byte)0)
+                    if (tributo.Tipo == 0)
                     {
                         throw new Exception("Campo Tipo Obrigatório");
                     }
-                    if (tributo.Competencia == (byte)0)
+                    if (tributo.Competencia == 0)
                     {
                         throw new Exception("Campo Competência Obrigatório");
                     }
-                    if (tributo.Especie == (byte)0)
+                    if (tributo.Especie == 0)
                     {
                         throw new Exception("Campo Espécie Obrigatório");
                     }
@@ -95,7 +95,7 @@ namespace Repository.Fiscal
         {
             try
             {
-                tributo.Status = (byte)1;
+                tributo.Status = 1;
 
                 string url = "Fiscal/Tributo";
                 Seguranca.AuditoriaRepository auditoriaRepository = new Seguranca.AuditoriaRepository(context);
