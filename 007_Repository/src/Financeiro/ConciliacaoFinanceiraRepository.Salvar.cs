@@ -68,9 +68,9 @@ namespace Repository.Financeiro
                         if (conciliacao.AgenteCobradorID.HasValue && conciliacao.AgenteCobradorID == 0)
                             conciliacao.AgenteCobradorID = null;
 
-                        // The reconciliation is marked with situation 1 before saving. The edit
-                        // path sets the stored entity to Finalizado separately.
-                        conciliacao.Situacao = (byte)1;
+                        // The reconciliation is marked Finalizado before saving. The edit path copies
+                        // fields onto the stored entity, so it sets Finalizado there separately.
+                        conciliacao.Situacao = (byte)Enumerador.Financeiro.ConciliacaoFinanceiraSituacao.Finalizado;
 
                         if (conciliacao.ContaFinanceiraID == 0)
                         {

@@ -126,7 +126,7 @@ namespace Repository.Financeiro
 
                         foreach (var contaPagamento in contasPagamentoAEstornar)
                         {
-                            contaPagamento.Situacao = (byte)4;
+                            contaPagamento.Situacao = (byte)Enumerador.Financeiro.ContaPagamentoSituacao.Estornada;
                             contaPagamento.EstornoID = estorno.ID;
 
                             // Takes the payment item of the account that belongs to this

@@ -74,10 +74,10 @@ namespace Repository.Movimentacao
                             throw new Exception("Esse movimento esta relacionado a um documento fiscal autorizado, por isso não é permitido cancelar!");
                     }
 
-                    // Status is set to 6 alongside Situacao so both fields mark the order as
-                    // cancelled.
+                    // Status is set to Cancelado alongside Situacao so both fields mark the order
+                    // as cancelled.
                     movimento.Situacao = (byte)Enumerador.Movimentacao.VendaSituacao.Cancelada;
-                    movimento.Status = (byte)6;
+                    movimento.Status = (byte)Enumerador.Movimentacao.EncomendaStatus.Cancelado;
                     movimento.Cancelamento = configuracoes.Data;
 
                     Models.Movimentacao.MovimentoLog movimentoLog = new Models.Movimentacao.MovimentoLog();
@@ -91,11 +91,11 @@ namespace Repository.Movimentacao
                     movimentoLog.Descricao = "Cancelado";
                     movimento.MovimentoLog.Add(movimentoLog);
 
-                    // Every stock entry of this order gets Situacao 1, so the stock it moved stops
-                    // counting once the changes are saved.
+                    // Every stock entry of this order gets Situacao Cancelado, so the stock it moved
+                    // stops counting once the changes are saved.
                     foreach (Models.Movimentacao.Estoque estoque in context.Estoque.Where(x => x.MovimentoID == movimento.ID))
                     {
-                        estoque.Situacao = (byte)1;
+                        estoque.Situacao = (byte)Enumerador.Estoque.EstoqueSituacao.Cancelado;
                     }
 
                     Configuracao.PainelControleRepository painelControleRepository = new Configuracao.PainelControleRepository(context);

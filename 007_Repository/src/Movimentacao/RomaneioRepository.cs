@@ -701,7 +701,7 @@ namespace Repository.Movimentacao
                         movimentoRepository.GeraContasVendas(movimento, vendaPlanoContaID, new CentroResultado(), usuario, true, false, false);
                     }
 
-                    romaneio.Situacao = (byte)2;
+                    romaneio.Situacao = (byte)Enumerador.Movimentacao.RomaneioSituacao.Conferido;
 
                     context.SaveChanges(usuario);
 
