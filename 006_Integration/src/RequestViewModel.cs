@@ -21,6 +21,7 @@ namespace Integration
 
     public class RequestViewModelRequest
     {
+        public Method Method { get; set; }
         public List<RequestViewModelParametro> Parameters { get; set; }
         public object Body { get; set; }
     }

@@ -78,7 +78,7 @@ namespace Integration
             // not the call's duration. "hh" is a 12-hour clock with no AM/PM marker.
             StringEvent = StringEvent + "Início =>  " + DateTime.Now.ToString("dd-MM-yyyy hh:mm:ss") + " " + Environment.NewLine;
 
-            int Op = 5;
+            int Op = (int)RequestViewModel.Request.Method;
 
             switch (Op)
             {

@@ -1,4 +1,6 @@
 using Integration;
+using Newtonsoft.Json;
+using RestSharp;
 using Xunit;
 
 namespace Enterprise.Tests.Integration
@@ -25,6 +27,14 @@ namespace Enterprise.Tests.Integration
             Assert.Contains("Body : {\"ok\":true}", texto);
             Assert.Contains("Status Code  : NotFound", texto);
             Assert.Contains("Status Description  : Not Found", texto);
+        }
+
+        [Fact]
+        public void ReadEvent_mostra_o_metodo_do_pedido()
+        {
+            var resposta = JsonConvert.SerializeObject(new RestResponse { Request = new RestRequest("api/pix", Method.POST) });
+
+            Assert.Contains("Method : POST", RestClientBase.ReadEvent(resposta));
         }
     }
 }
