@@ -25,7 +25,7 @@ namespace Integration
                 // format. Machines with different culture settings therefore send different
                 // strings for the same day.
                 var json = JsonConvert.SerializeObject(new { Senha = Cryptography.Codificar(guid.ToString() + "|" + DateTime.Now.ToShortDateString()) });
-                var client = new RestClient("http://services.lanrovia.example:8093/User/authenticate");
+                var client = new RestClient("https://services.lanrovia.example:8093/User/authenticate");
                 var request = new RestRequest(Method.POST);
                 request.AddParameter("application/json", json, ParameterType.RequestBody);
                 IRestResponse response = client.Execute(request);
