@@ -31,11 +31,14 @@ namespace Repository.Gerenciador
             return contextoInformativo.EstabelecimentoConciliacao.Where(w => w.EmpresaID == estabelecimento.EmpresaID && w.EstabelecimentoID == estabelecimento.ID).ToList();
         }
 
-        public EstabelecimentoConciliacao ObterRegistroPorId(long id)
+        public EstabelecimentoConciliacao ObterRegistroPorId(long id, Models.Seguranca.Usuario usuario)
         {
             var connectionString = Infra.Information.Configuracao.GetConexao(ConfigurationManager.ConnectionStrings["EntitiesContext"].ConnectionString, "Gerenciador");
             var contextoInformativo = new EntitiesGerenciadorContext(connectionString);
-            return contextoInformativo.EstabelecimentoConciliacao.FirstOrDefault(f => f.ID == id);
+            var estabelecimento = contextoInformativo.Estabelecimento.FirstOrDefault(f => f.GUID == usuario.Estabelecimento.GUID);
+            return estabelecimento == null
+                ? null
+                : contextoInformativo.EstabelecimentoConciliacao.FirstOrDefault(f => f.ID == id && f.EmpresaID == estabelecimento.EmpresaID && f.EstabelecimentoID == estabelecimento.ID);
         }
 
         /// <summary>
