@@ -73,6 +73,10 @@ namespace Repository.Fiscal
                         {
                             throw new Exception("Registro não encontrado");
                         }
+                        if (!context.Estabelecimento.Any(e => e.ID == equipamento.EstabelecimentoID && e.EmpresaID == usuario.EmpresaID))
+                        {
+                            throw new Exception("Estabelecimento não encontrado");
+                        }
                         bd.AdministradoraID = equipamento.AdministradoraID;
                         bd.ChaveRequisicao = equipamento.ChaveRequisicao;
                         bd.Nome = equipamento.Nome;
