@@ -315,7 +315,11 @@ namespace Repository.Bi
                 else
                 {
                     //buscar o regristro no banco e atualizar
-                    DashboardTabItem entity = ObterPorId(tab.ID);
+                    DashboardTabItem entity = context.DashboardTabItem.FirstOrDefault(x => x.DashboardTab.Dashboard.MenuBi.EmpresaID == usuario.EmpresaID && x.ID == tab.ID);
+                    if (entity == null)
+                    {
+                        throw new Exception("Resultado não encontrado");
+                    }
                     entity.Tipo = tab.Tipo;
                     entity.Modelo = tab.Modelo;
                     entity.Sequencia = tab.Sequencia;
