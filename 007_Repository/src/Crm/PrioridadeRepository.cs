@@ -1,5 +1,6 @@
 using Models;
 using Models.Crm;
+using Repository.Seguranca;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -24,13 +25,22 @@ namespace Repository.Crm
                 try
                 {
                     var repositoy = new PrioridadeRepository(context);
+                    var autorizacaoRepository = new AutorizacaoRepository(context);
                     if (prioridade.ID == 0)
                     {
+                        if (!autorizacaoRepository.Autorizar(usuario.GrupoPermissaoID, "/CRM/Prioridade/Novo", ""))
+                        {
+                            throw new Exception("Atenção: Você não tem autorização para esta ação");
+                        }
                         repositoy.Novo(prioridade, usuario);
                     }
                     else
                     {                        
-                        var entity = repositoy.ObterPorId(prioridade.ID);
+                        if (!autorizacaoRepository.Autorizar(usuario.GrupoPermissaoID, "/CRM/Prioridade/Editar", ""))
+                        {
+                            throw new Exception("Atenção: Você não tem autorização para esta ação");
+                        }
+                        var entity = context.Prioridade.FirstOrDefault(x => x.ID == prioridade.ID && x.EmpresaID == usuario.EmpresaID);
                         if (entity != null)
                         {
                             entity.Cor = prioridade.Cor;
