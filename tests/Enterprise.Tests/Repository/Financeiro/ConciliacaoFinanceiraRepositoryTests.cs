@@ -83,10 +83,11 @@ namespace Enterprise.Tests.Repository.Financeiro
         [Fact]
         public void Finalizar_sem_administradora_nao_pede_agente_cobrador_a_Stone_e_a_Rede()
         {
-            var usuario = new Usuario { EmpresaID = 23 };
-            var conta = new ContaFinanceira { Nome = "Cartões", EmpresaID = usuario.EmpresaID, Ativo = true };
+            var usuario = new Usuario();
+            var conta = new ContaFinanceira { Nome = "Cartões", Ativo = true };
             using (var ctx = new EntitiesContext())
             {
+                usuario.EmpresaID = conta.EmpresaID = PagamentoRepositoryTests.Matriz(ctx, "Loja Sem Administradora", "Cliente", out _).EmpresaID;
                 usuario.GrupoPermissaoID = PagamentoRepositoryTests.Grupo(ctx, usuario.EmpresaID, "/Financeiro/ConciliacaoFinanceira/Finalizar").Id;
                 ctx.ContaFinanceira.Add(conta);
                 ctx.SaveChanges();
