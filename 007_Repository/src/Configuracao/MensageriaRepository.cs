@@ -32,8 +32,9 @@ namespace Repository.Configuracao
             {
                 // Encoding happens before the BWS checks, so a non-empty token is stored encoded
                 // and the emptiness test below still works because encoding starts from a
-                // non-empty value.
-                if (!string.IsNullOrEmpty(model.Token))
+                // non-empty value. An edit that sends back the stored token (GetJson gives it
+                // encoded) keeps it as it is, so it is not encoded twice.
+                if (!string.IsNullOrEmpty(model.Token) && (model.ID == 0 || context.Mensageria.Where(x => x.ID == model.ID).Select(x => x.Token).FirstOrDefault() != model.Token))
                 {
                     model.Token = Infra.Security.Cryptography.Codificar(model.Token);
                 }
@@ -104,7 +105,8 @@ namespace Repository.Configuracao
                     modelAtual.Integrador = model.Integrador;
                     modelAtual.Modelo = model.Modelo;
                     modelAtual.Url = model.Url;
-                    // The token copied here is the value already encoded at the top of the method.
+                    // The token copied here is the value encoded at the top of the method, or the
+                    // stored one sent back unchanged.
                     modelAtual.Token = model.Token;
 
                     this.context.SaveChanges(usuario);
