@@ -63,8 +63,8 @@ namespace Repository.Contratos
                         // The arguments are swapped relative to the parameter names: the new
                         // contract receives the header of the existing one.
                         contrato = CabecalhoContrato(contrato, entity);
-                        // The last instalment supplies the payment type for every new instalment,
-                        // so a contract without instalments fails when instalments are built.
+                        // The last instalment supplies the payment type for every new instalment;
+                        // a contract without instalments takes the contract's payment type.
                         ContratoFinanceiroParcela parcelascontrato = entity.ContratoFinanceiroParcela.LastOrDefault();
                         Conta conta = contaRepository.ObterTodos(x => x.PessoaID == entity.PessoaID).LastOrDefault();
                         // First due date: the chosen day when sequencing is explicitly off,
@@ -105,7 +105,7 @@ namespace Repository.Contratos
                                 ContaID = null,
                                 Parcela = (byte)(i + 1),
                                 Parcelas = (byte)contratos.Parcelas,
-                                TipoPagamento = parcelascontrato.TipoPagamento,
+                                TipoPagamento = parcelascontrato != null ? parcelascontrato.TipoPagamento : entity.TipoFormaPagamento.Value,
                                 Valor = item.ValorMensalNovo,
                                 Total = item.ValorMensalNovo,
                                 Vencimento = contrato.VencimentoInicial.Value.AddMonths(i),
