@@ -117,8 +117,8 @@ namespace Repository.Contratos
 
             ManterDadosSecundariosContrato(entity, contrato, usuario);
 
-            // Runs after the header copy, which already overwrote the status. The cancellation
-            // check therefore compares against the value just assigned.
+            // Runs after the header copy, which already overwrote the status, so the
+            // cancellation check reads the stored status from the entity's original value.
             AvaliaSituacaoEefetuaCancelamento(contrato, usuario, entity, contabll);
 
             TotalizaValoresContrato(contrato, entity);
@@ -203,10 +203,9 @@ namespace Repository.Contratos
             {
                 throw new Exception("Não existe uma situação de contrato do tipo cancelamento configurado para esta empresa. Corrija a informação e depois tente novamente ");
             }
-            // This reads the stored status before it is overwritten below. Once a contract is
-            // cancelled its status is frozen, and this check would miss that if moved after the
-            // assignment.
-            if (entity.ContratoSituacaoID == situacao.ID)
+            // This reads the stored status (the original value, as the header copy has already
+            // assigned the new one). Once a contract is cancelled its status is frozen.
+            if (context.Entry(entity).Property(p => p.ContratoSituacaoID).OriginalValue == situacao.ID)
             {
                 throw new Exception("Você não pode alterar a situação de um contrato que encontra-se cancelado! Por gentileza crie um novo contrato. ");
             }
