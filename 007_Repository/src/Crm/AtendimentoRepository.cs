@@ -192,7 +192,10 @@ namespace Repository.Crm
                                 atendimento.TarefaID = tarefa.ID;
                             }
                         }
-                        atendimento.AtendenteID = usuario.PessoaID.Value;
+                        if (atendimento.AtendenteID == 0)
+                        {
+                            atendimento.AtendenteID = usuario.PessoaID.Value;
+                        }
 
                         base.Novo(atendimento, usuario);
                     }
