@@ -291,7 +291,7 @@ namespace Repository.Financeiro
                                 PessoaNome = negociacao.PessoaNome,
                                 PlanoContaID = negociacao.PlanoContaID,
                                 PlanoContaNome = negociacao.PlanoContaNome,
-                                Situacao = (byte)ContaSituacao.Negociada,
+                                Situacao = (byte)ContaSituacao.Aberto,
                                 Emissao = emissao,
                                 Vencimento = p.Vencimento,
                                 Valor = p.Valor,

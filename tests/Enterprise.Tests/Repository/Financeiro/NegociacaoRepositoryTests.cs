@@ -1,0 +1,50 @@
+using System;
+using System.Linq;
+using Enterprise.Tests.TillDatabase;
+using Enumerador.Financeiro;
+using Models;
+using Models.Financeiro;
+using Models.Seguranca;
+using Repository.Financeiro;
+using Xunit;
+
+namespace Enterprise.Tests.Repository.Financeiro
+{
+    [Collection("TillDatabase")]
+    public class NegociacaoRepositoryTests
+    {
+        public NegociacaoRepositoryTests(EntitiesDatabase database) { }
+
+        [Fact]
+        public void Cancelar_de_negociacao_em_duas_parcelas_novas_cancela_a_negociacao()
+        {
+            long negociacaoId;
+            Usuario usuario;
+            using (var ctx = new EntitiesContext())
+            {
+                var estabelecimento = PagamentoRepositoryTests.Matriz(ctx, "Loja Negociação", "Cliente", out var pessoa);
+                var e = estabelecimento.EmpresaID;
+                var grupo = PagamentoRepositoryTests.Grupo(ctx, e, "/Financeiro/Negociacao/Novo", "/Financeiro/Negociacao/Cancelar");
+                var plano = ctx.PlanoConta.Add(new PlanoConta { EmpresaID = e, Nome = "Vendas", Analitica = true, Tipo = (byte)PlanoContaTipo.Financeiro, Natureza = (byte)PlanoContaNatureza.Receita });
+                var formaPagamento = ctx.FormaPagamento.Add(new FormaPagamento { EmpresaID = e, Nome = "Dinheiro", Ativo = true });
+                var conta = ctx.Conta.Add(new Conta { EmpresaID = e, EstabelecimentoID = estabelecimento.ID, PessoaID = pessoa.ID, Tipo = (byte)ContaTipo.ContaReceber, Valor = 100m, Total = 100m,
+                    TotalConta = 100m, Parcela = 1, Parcelas = 1, Emissao = DateTime.Today, Vencimento = DateTime.Today, Situacao = (byte)ContaSituacao.Aberto });
+                ctx.SaveChanges();
+                usuario = new Usuario { Id = null, EmpresaID = e, EstabelecimentoID = estabelecimento.ID, PessoaID = pessoa.ID, GrupoPermissaoID = grupo.Id };
+                var negociacao = new Negociacao { PessoaID = pessoa.ID, PlanoContaID = plano.ID, FormaPagamentoID = formaPagamento.ID };
+                negociacao.NegociacaoConta.Add(new NegociacaoConta { ContaID = conta.ID });
+                negociacao.NegociacaoNovaConta.Add(new NegociacaoNovaConta { Valor = 50m, Vencimento = DateTime.Today.AddMonths(1) });
+                negociacao.NegociacaoNovaConta.Add(new NegociacaoNovaConta { Valor = 50m, Vencimento = DateTime.Today.AddMonths(2) });
+                new NegociacaoRepository(ctx).Salvar(negociacao, usuario);
+                negociacaoId = negociacao.ID;
+            }
+
+            using (var ctx = new EntitiesContext())
+            {
+                new NegociacaoRepository(ctx).Cancelar(negociacaoId, "Desistência", usuario);
+
+                Assert.Equal((byte)NegociacaoSituacao.Cancelado, ctx.Negociacao.AsNoTracking().Single(x => x.ID == negociacaoId).Situacao);
+            }
+        }
+    }
+}
