@@ -17,6 +17,7 @@ using System.Data.Entity;
 using System.Data.SqlClient;
 using System.Dynamic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using ViewModels.Financeiro;
 
 namespace Repository.Financeiro
@@ -477,6 +478,10 @@ namespace Repository.Financeiro
             return new string((valor ?? "").Where(ch => char.IsDigit(ch) || ch == ',' || ch == '-').ToArray());
         }
 
+        // A column as the report's grouping and ordering name it, alone or after the alias of a table
+        // of the query, or a number. Names can't be SQL parameters, so nothing else is let into the SQL.
+        private const string CampoRelatorio = @"\s*(((C|Pe|Es|CP|FP|M|CF|FPP|PC)\.)?[A-Za-z_][A-Za-z0-9_]*|[0-9]+)\s*";
+
         public DataSet RelatorioPagamento(Dictionary<string, string> parametros, Usuario usuario)
         {
             var mostrarPagamentoDetalhe = false;
@@ -490,6 +495,8 @@ namespace Repository.Financeiro
 
             string emissao = "AND (c.Emissao BETWEEN @dataInicio AND @dataFim)";
             var grupo = parametros.FirstOrDefault(x => x.Key == "pAgrupar").Value;
+            if (!Regex.IsMatch(grupo ?? "", "^" + CampoRelatorio + "$", RegexOptions.IgnoreCase))
+                throw new Exception("Agrupamento inválido");
             var tipo = (parametros.FirstOrDefault(x => x.Key == "pTipo").Value != "10") ? string.Format("AND C.Tipo = {0}", SomenteNumeros(parametros.FirstOrDefault(x => x.Key == "pTipo").Value)) : "";
             var situacao = (parametros.FirstOrDefault(x => x.Key == "pSituacao").Value != "10") ? string.Format("AND (C.Situacao IN ({0})  OR(C.Situacao IS NULL))", SomenteNumeros(parametros.FirstOrDefault(x => x.Key == "pSituacao").Value)) : "";
             var tipoData = (parametros.FirstOrDefault(x => x.Key == "pTipoData").Value != "1" || parametros.FirstOrDefault(x => x.Key != "pTipoData").Value == "2") ? "AND C.Emissao BETWEEN @dataInicio AND @dataFim" :

@@ -35,6 +35,24 @@ namespace Enterprise.Tests.Repository.Financeiro
             Assert.Equal(new[] { 100m, 30m, 80m, 10m, 0m }, rateios.ConvertAll(r => r.ValorPago));
         }
 
+        /// <summary>
+        /// Runs the payment report grouped and ordered as given and returns the message it stops with:
+        /// one it accepts stops at the company's configuration, which the till's database doesn't hold.
+        /// </summary>
+        static string RelatorioPagamento(string agrupar, string ordenar)
+        {
+            var parametros = new Dictionary<string, string> { ["pAgrupar"] = agrupar, ["pOrdenar"] = ordenar };
+            var repositorio = new PagamentoRepository(new EntitiesContext("Host=sem-banco"));
+            return Assert.ThrowsAny<Exception>(() => repositorio.RelatorioPagamento(parametros, new Usuario { Empresa = new Empresa() })).Message;
+        }
+
+        [Fact]
+        public void RelatorioPagamento_agrupa_so_por_uma_coluna_da_consulta()
+        {
+            Assert.Equal("Configuração Empresa não encontrado", RelatorioPagamento("Pe.Nome", "C.Vencimento"));
+            Assert.Equal("Agrupamento inválido", RelatorioPagamento("C.Valor + C.Total", "C.Vencimento"));
+        }
+
         /// <summary>A permission group granted the keys, in a module of that name (made once).</summary>
         public static GrupoPermissao Grupo(EntitiesContext ctx, int empresaId, params string[] chaves)
         {
