@@ -479,7 +479,8 @@ namespace Repository.Financeiro
         }
 
         // A column as the report's grouping and ordering name it, alone or after the alias of a table
-        // of the query, or a number. Names can't be SQL parameters, so nothing else is let into the SQL.
+        // of the query, or a number (the ordering may list several, each ASC or DESC). Names can't be
+        // SQL parameters, so nothing else is let into the SQL.
         private const string CampoRelatorio = @"\s*(((C|Pe|Es|CP|FP|M|CF|FPP|PC)\.)?[A-Za-z_][A-Za-z0-9_]*|[0-9]+)\s*";
 
         public DataSet RelatorioPagamento(Dictionary<string, string> parametros, Usuario usuario)
@@ -511,6 +512,8 @@ namespace Repository.Financeiro
             var movimentoNatureza = (parametros.FirstOrDefault(x => x.Key == "pMovimentoNatureza").Value != "10") ? string.Format("AND M.Natureza = {0}", SomenteNumeros(parametros.FirstOrDefault(x => x.Key == "pMovimentoNatureza").Value)) : (parametros.FirstOrDefault(x => x.Key == "pMovimentoNatureza").Value == "1") ? string.Format("AND ({0} = -1  OR C.MovimentoID IS NULL)", SomenteNumeros(parametros.FirstOrDefault(x => x.Key == "pMovimentoNatureza").Value)) : "";
             var previsaoFormaPagamento = (parametros.FirstOrDefault(x => x.Key == "pPrevisaoFormaPagamentoID").Value != "0") ? string.Format("AND c.PrevisaoFormaPagamentoID IN ({0})", SomenteNumeros(parametros.FirstOrDefault(x => x.Key == "pPrevisaoFormaPagamentoID").Value)) : "";
             var orderBy = parametros.FirstOrDefault(x => x.Key == "pOrdenar").Value;
+            if (!Regex.IsMatch(orderBy ?? "", "^" + CampoRelatorio + @"(ASC|DESC)?\s*(," + CampoRelatorio + @"(ASC|DESC)?\s*)*$", RegexOptions.IgnoreCase))
+                throw new Exception("Ordenação inválida");
 
             var sql = string.Format(@"
                                     SELECT

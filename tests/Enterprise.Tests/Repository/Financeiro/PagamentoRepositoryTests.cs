@@ -53,6 +53,13 @@ namespace Enterprise.Tests.Repository.Financeiro
             Assert.Equal("Agrupamento inválido", RelatorioPagamento("C.Valor + C.Total", "C.Vencimento"));
         }
 
+        [Fact]
+        public void RelatorioPagamento_ordena_so_por_colunas_da_consulta()
+        {
+            Assert.Equal("Configuração Empresa não encontrado", RelatorioPagamento("Pe.Nome", "Grupo, C.Vencimento DESC"));
+            Assert.Equal("Ordenação inválida", RelatorioPagamento("Pe.Nome", "C.Valor + C.Total"));
+        }
+
         /// <summary>A permission group granted the keys, in a module of that name (made once).</summary>
         public static GrupoPermissao Grupo(EntitiesContext ctx, int empresaId, params string[] chaves)
         {
