@@ -1921,7 +1921,8 @@ namespace Repository.Bi
                             existeGroupBy = true;
                         }
 
-                        if (!string.IsNullOrEmpty(entity.CampoOrdenacao))
+                        //ordenar somente por um campo do resultado, porque o nome vai direto no ORDER BY
+                        if (!string.IsNullOrEmpty(entity.CampoOrdenacao) && entity.DashboardResultado.DashboardResultadoCampo.Any(a => string.Equals(a.Nome, entity.CampoOrdenacao, StringComparison.OrdinalIgnoreCase)))
                         {
                             string nome = entity.CampoOrdenacao;
                             if (existeGroupBy)

@@ -1,5 +1,7 @@
 using System;
+using System.Text;
 using Enterprise.Tests.TillDatabase;
+using Enumerador.Bi;
 using Models;
 using Models.Bi;
 using Models.dbo;
@@ -31,6 +33,54 @@ namespace Enterprise.Tests.Repository.Bi
             }
             using (var ctx = new EntitiesContext())
                 Assert.Equal("Texto da outra", ctx.DashboardTabItem.Find(itemId).Titulo);
+        }
+
+        [Fact]
+        public void Tabela_ordena_so_por_um_campo_do_resultado()
+        {
+            using (var ctx = new EntitiesContext())
+            {
+                // A table over a custom select with one field.
+                var campo = new DashboardResultadoCampo { Nome = "x.nome", NomeExibir = "Nome", EstaNoSelect = true };
+                var resultado = new DashboardResultado
+                {
+                    Modulo = ctx.Modulo.Find(Modulo.Financeiro) ?? new Modulo { ID = Modulo.Financeiro, Nome = "Financeiro" },
+                    Tipo = (byte)DashboardResultadoTipo.SelectPersonalizado,
+                    // Not Texto, Inteiro, Decimal or Data: for those GetObjeto gives the row type a property
+                    // with no name, which Reflection.Emit refuses, and it stops before any SQL.
+                    Retorno = (byte)TipoDadosCampo.InteiroPequeno,
+                    SQL = "SELECT SQL_SELECT FROM (SELECT 'B' AS nome UNION ALL SELECT 'A') x",
+                };
+                resultado.DashboardResultadoCampo.Add(campo);
+                var empresa = new Empresa { Nome = "Loja Painel Ordenado" };
+                var item = new DashboardTabItem
+                {
+                    DashboardTab = new DashboardTab { Dashboard = new Dashboard { MenuBi = new MenuBi { Empresa = empresa } } },
+                    DashboardResultado = resultado,
+                    Tipo = (byte)ResultadoTipo.Tabela,
+                    OrdernacaoDecrescente = true,
+                };
+                item.DashboardTabItemCampo.Add(new DashboardTabItemCampo { DashboardResultadoCampo = campo, NomeExibir = "Nome", Sequencia = 1 });
+                ctx.DashboardTabItem.Add(item);
+
+                // The SQL the grid sends with the item sorted by that field. (Reading its rows then stops
+                // here: PostgreSQL's connection runs one command at a time, and the rows load more data.)
+                string Sql(string campoOrdenacao)
+                {
+                    item.CampoOrdenacao = campoOrdenacao;
+                    ctx.SaveChanges();
+                    using (var leitura = new EntitiesContext())
+                    {
+                        var sql = new StringBuilder();
+                        leitura.Database.Log = s => sql.Append(s);
+                        new DashboardTabItemRepository(leitura).GetObjeto(item.ID, new Usuario { EmpresaID = empresa.ID });
+                        return sql.ToString();
+                    }
+                }
+
+                Assert.Contains("ORDER BY x.nome DESC", Sql("x.nome"));
+                Assert.DoesNotContain("x.outro", Sql("x.outro"));
+            }
         }
     }
 }
