@@ -314,16 +314,18 @@ namespace Repository.Financeiro
                                 }
                                 else
                                 {
-                                    // Each comparison uses the full contaPagamento.Valor, while
-                                    // valor is the running remainder. Example: Valor 100 with
-                                    // allocations 60 and 40 marks 60 as paid and leaves a
-                                    // remainder of 40 for the next allocation.
-                                    if (contaPagamento.Valor > itemRateio.Valor)
+                                    // Each comparison is between valor, the running remainder,
+                                    // and what the allocation still lacks (Valor - ValorPago).
+                                    // Example: Valor 100 with allocations 60 and 40 marks 60 as
+                                    // paid and leaves a remainder of 40 for the next allocation;
+                                    // Valor 50 adds 50 to the first allocation's paid amount, and
+                                    // a second Valor 50 completes it with 10 and pays 40 to the next.
+                                    if (valor > itemRateio.Valor - itemRateio.ValorPago)
                                     {
-                                        valor = valor - itemRateio.Valor;
+                                        valor = valor - (itemRateio.Valor - itemRateio.ValorPago);
                                         itemRateio.ValorPago = itemRateio.Valor;
                                     }
-                                    else if (contaPagamento.Valor == itemRateio.Valor)
+                                    else if (valor == itemRateio.Valor - itemRateio.ValorPago)
                                     {
                                         valor = 0;
                                         itemRateio.ValorPago = itemRateio.Valor;
@@ -331,7 +333,7 @@ namespace Repository.Financeiro
                                     }
                                     else
                                     {
-                                        itemRateio.ValorPago -= valor;
+                                        itemRateio.ValorPago += valor;
                                         valor = 0;
                                     }
                                 }

@@ -141,6 +141,47 @@ namespace Enterprise.Tests.Repository.Financeiro
             }
         }
 
+        [Theory]
+        [InlineData(0, 50, 0)]
+        [InlineData(50, 60, 40)]
+        public void Finalizar_parcela_menor_que_o_primeiro_rateio_soma_o_valor_ao_que_falta_pagar_nos_rateios(int jaPago, int primeiro, int segundo)
+        {
+            var conciliacao = new ConciliacaoFinanceira { Finalizar = true, Conciliador = (byte)ConciliacaoFinanceiraConciliador.Rede, DataConciliacao = new DateTime(2026, 4, 9) };
+            Usuario usuario;
+            ContaPagamento receber;
+            using (var ctx = new EntitiesContext())
+            {
+                var estabelecimento = PagamentoRepositoryTests.Matriz(ctx, "Loja Rateio Cartões", "Rede", out var administradora);
+                var empresa = estabelecimento.Empresa;
+                var conta = new ContaFinanceira { Nome = "Cartões", EmpresaID = empresa.ID, Ativo = true };
+                var planoContaID = Sincronizador.ExportacaoTests.PlanoConta(ctx, empresa.ID);
+                // An instalment of 50 of a receivable of 100 split 60 and 40, with jaPago of the 60 paid by an earlier instalment.
+                receber = new ContaPagamento { FormaPagamento = new FormaPagamento { EmpresaID = empresa.ID, Nome = "Cartão", Ativo = true }, Data = new DateTime(2026, 4, 9), Valor = 50m, Total = 50m, Conta = new Conta
+                {
+                    EmpresaID = empresa.ID, EstabelecimentoID = estabelecimento.ID, PessoaID = administradora.ID, Tipo = (byte)ContaTipo.ContaReceber, Valor = 100m, Total = 100m, TotalConta = 100m,
+                    Parcela = 1, Parcelas = 2, Emissao = new DateTime(2026, 3, 10), Vencimento = new DateTime(2026, 4, 9), Situacao = (byte)ContaSituacao.Aberto
+                } };
+                receber.Conta.ContaRateio.Add(new ContaRateio { EstabelecimentoID = estabelecimento.ID, PlanoContaID = planoContaID, Valor = 60m, ValorPago = jaPago });
+                receber.Conta.ContaRateio.Add(new ContaRateio { EstabelecimentoID = estabelecimento.ID, PlanoContaID = planoContaID, Valor = 40m });
+                var grupo = PagamentoRepositoryTests.Grupo(ctx, empresa.ID, "/Financeiro/ConciliacaoFinanceira/Finalizar", "/Financeiro/ConciliacaoFinanceira/Novo");
+                ctx.ContaFinanceira.Add(conta);
+                ctx.ContaPagamento.Add(receber);
+                ctx.SaveChanges();
+                usuario = new Usuario { Id = null, EmpresaID = empresa.ID, EstabelecimentoID = estabelecimento.ID, GrupoPermissaoID = grupo.Id };
+                conciliacao.ContaFinanceiraID = conta.ID;
+                conciliacao.AdministradoraID = administradora.ID;
+                conciliacao.PlanoContaID = planoContaID;
+            }
+            conciliacao.ConciliacaoFinanceiraItem.Add(new ConciliacaoFinanceiraItem { ContaPagamentoID = receber.ID, Valor = 50m, ValorReceber = 50m });
+
+            using (var ctx = new EntitiesContext())
+            {
+                new ConciliacaoFinanceiraRepository(ctx).Salvar(conciliacao, usuario);
+
+                Assert.Equal(new[] { (decimal)primeiro, segundo }, ctx.ContaRateio.AsNoTracking().Where(r => r.ContaID == receber.ContaID).OrderBy(r => r.ID).Select(r => r.ValorPago).ToArray());
+            }
+        }
+
         [Fact]
         public void ImportarArquivoPagSeguro_le_o_liquido_com_ponto_decimal_como_o_bruto_e_a_taxa()
         {
