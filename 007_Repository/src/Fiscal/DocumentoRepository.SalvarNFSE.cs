@@ -300,10 +300,42 @@ namespace Repository.Fiscal
 								itemNota.PrecoTotal = itemNota.Quantidade * itemNota.Preco;
 								itemNota.SubTotal = itemNota.Quantidade * itemNota.Preco;
 
-								// Taxes are read from the stored item, so tax rows sent with the
-								// incoming item are not summed here.
-								foreach (var tributo in itemNota.DocumentoItemTributo)
+								// Each incoming tax row is copied onto the stored row with the same
+								// ID, or onto a new row when its ID is 0, as SalvarDFE does; a row
+								// with an ID not on this item is skipped. The totals are summed
+								// from the incoming rows.
+								foreach (var tributoItem in item.DocumentoItemTributo)
 								{
+									var tributo = tributoItem.ID == 0 ? new DocumentoItemTributo() : itemNota.DocumentoItemTributo.FirstOrDefault(x => x.ID == tributoItem.ID);
+									if (tributo == null)
+										continue;
+
+									if (tributo.ID == 0)
+										itemNota.DocumentoItemTributo.Add(tributo);
+
+									tributo.TributoTipo = tributoItem.TributoTipo;
+									tributo.ItemID = itemNota.ItemID;
+									tributo.Valor = tributoItem.Valor;
+									tributo.Aliquota = tributoItem.Aliquota;
+									tributo.AliquotaReais = tributoItem.AliquotaReais;
+									tributo.BaseCalculo = tributoItem.BaseCalculo;
+									tributo.Origem = tributoItem.Origem;
+									tributo.ClasseEnquadamento = tributoItem.ClasseEnquadamento;
+									tributo.CodigoEnquadramento = tributoItem.CodigoEnquadramento;
+									tributo.FormulaTributoID = tributoItem.FormulaTributoID;
+									tributo.Modalidade = tributoItem.Modalidade;
+									tributo.QdeUnidPadrao = tributoItem.QdeUnidPadrao;
+									tributo.QdeVendida = tributoItem.QdeVendida;
+									tributo.ReducaoBase = tributoItem.ReducaoBase;
+									tributo.STAliquota = tributoItem.STAliquota;
+									tributo.STBaseCalculo = tributoItem.STBaseCalculo;
+									tributo.ValorST = tributoItem.ValorST;
+									tributo.STMVA = tributoItem.STMVA;
+									tributo.STModalidade = tributoItem.STModalidade;
+									tributo.STReducaoBase = tributoItem.STReducaoBase;
+									tributo.STSomarIPIBase = tributoItem.STSomarIPIBase;
+									tributo.Tipo = tributoItem.Tipo;
+									tributo.TributoID = tributoItem.TributoID;
 									tributo.CST = "0";
 
 									if (tributo.TributoTipo == (byte)TributoTipo.ISS)

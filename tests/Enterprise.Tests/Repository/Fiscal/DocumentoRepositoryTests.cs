@@ -66,6 +66,40 @@ namespace Enterprise.Tests.Repository.Fiscal
         }
 
         [Fact]
+        public void SalvarNFSE_na_edicao_grava_e_soma_os_tributos_enviados_com_os_itens()
+        {
+            var nota = SPEDFiscalRepositoryTests.NotaDeSaida();
+            nota.Estabelecimento.Municipio.UF.ID = 197;
+            nota.Situacao = (byte)DocumentoNFSeSituacao.Pendente;
+            nota.Pessoa.PessoaEndereco.Add(new global::Models.dbo.PessoaEndereco { Logradouro = "Rua B", Municipio = nota.Estabelecimento.Municipio });
+            Usuario usuario;
+            using (var ctx = new EntitiesContext())
+            {
+                ctx.Documento.Add(nota);
+                ctx.SaveChanges();
+                var grupo = Financeiro.PagamentoRepositoryTests.Grupo(ctx, nota.EmpresaID, "/Fiscal/DocumentoNFSE/Editar");
+                ctx.SaveChanges();
+                usuario = new Usuario { Email = "fiscal@nfse.example", EmpresaID = nota.EmpresaID, EstabelecimentoID = nota.EstabelecimentoID, GrupoPermissaoID = grupo.Id };
+            }
+            // The stored items come back with their tax rows, the first one's value changed, plus a new item with an ISS row.
+            var edicao = new Documento { ID = nota.ID, PessoaID = nota.PessoaID, OperacaoID = nota.OperacaoID, Emissao = nota.Emissao, Prestacao = nota.Emissao };
+            foreach (var item in nota.DocumentoItem)
+                edicao.DocumentoItem.Add(new DocumentoItem { ID = item.ID, ItemID = item.ItemID, Quantidade = 1, Preco = item.Preco, SubTotal = item.SubTotal,
+                    DocumentoItemTributo = { new DocumentoItemTributo { ID = item.DocumentoItemTributo.Single().ID, TributoTipo = (byte)TributoTipo.ICMS, Valor = 1m } } });
+            edicao.DocumentoItem.Add(new DocumentoItem { ItemID = nota.DocumentoItem.First().ItemID, Quantidade = 1, Preco = 100m, SubTotal = 100m,
+                DocumentoItemTributo = { new DocumentoItemTributo { TributoTipo = (byte)TributoTipo.ISS, Aliquota = 5m, BaseCalculo = 100m, Valor = 5m } } });
+
+            using (var ctx = new EntitiesContext())
+            {
+                new DocumentoRepository(ctx).SalvarNFSE(edicao, usuario);
+
+                Assert.Equal(5m, ctx.Documento.AsNoTracking().Single(x => x.ID == nota.ID).ISSValor);
+                var tributos = ctx.DocumentoItemTributo.AsNoTracking().Where(x => x.DocumentoItem.DocumentoID == nota.ID).ToList();
+                Assert.Equal(new[] { 1m, 1m, 1m, 5m }, tributos.OrderBy(x => x.TributoTipo).ThenBy(x => x.ID).Select(x => x.Valor).ToArray());
+            }
+        }
+
+        [Fact]
         public void Listagens_por_periodo_acham_a_nota_do_dia_31_numa_cultura_que_le_o_mes_primeiro()
         {
             var cultura = Thread.CurrentThread.CurrentCulture;
