@@ -473,9 +473,9 @@ namespace Repository.Movimentacao
                             var listAdicional = entity.ColetagemAdicional.Where(w => w.ItemID == item.ItemID);
                             coletagemItem.Adicional = listAdicional != null ? listAdicional.Sum(s => s.Quantidade) : 0;
 
-                            // This line reads Adicional from the incoming model item, while the
-                            // stored item's Adicional was set from the stored records just above.
-                            coletagemItem.Realizado = coletagemItem.Entrada + item.Adicional - item.Devolucao;
+                            // Realizado uses the Adicional just summed from the stored records,
+                            // not the one sent with the incoming model item.
+                            coletagemItem.Realizado = coletagemItem.Entrada + coletagemItem.Adicional - item.Devolucao;
                             coletagemItem.CustoTotal = coletagemItem.Realizado * coletagemItem.Custo;
                         }
                     }
