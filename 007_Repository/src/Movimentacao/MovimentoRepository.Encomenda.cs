@@ -334,10 +334,9 @@ namespace Repository.Movimentacao
                                 mvm.Telefone = marketplacePedido.Telefone;
                                 malaDireta.Add(mvm);
 
-                                // The marketplace order is detached before the message is built
-                                // and saved, so from here on the context no longer tracks that
-                                // instance.
-                                context.Entry(marketplacePedido).State = System.Data.Entity.EntityState.Detached;
+                                // The marketplace order stays tracked, marked as modified, so its
+                                // new status is written by the save below.
+                                context.Entry(marketplacePedido).State = System.Data.Entity.EntityState.Modified;
 
                                 // The message text passed in is the status label shown to the
                                 // customer, along with the expected delivery date.
@@ -460,7 +459,7 @@ namespace Repository.Movimentacao
                                 mvm.Telefone = marketplacePedido.Telefone;
                                 malaDireta.Add(mvm);
 
-                                // Unlike the production step, the marketplace order stays attached
+                                // As in the production step, the marketplace order stays attached
                                 // here, so its new Situacao is saved with the rest.
                                 var stb = repMalaDireta.Pedido(usuario, marketplacePedido, "PEDIDO PRONTO", movimento.PrevisaoEntrega, "");
 

@@ -119,6 +119,26 @@ namespace Enterprise.Tests.Repository.Movimentacao
         }
 
         [Fact]
+        public void IniciarProducaoEncomenda_grava_em_producao_no_pedido_do_marketplace_com_acompanhamento()
+        {
+            using (var context = new EntitiesContext())
+            {
+                var loja = Financeiro.PagamentoRepositoryTests.Matriz(context, "Loja das encomendas", "Cliente", out var cliente);
+                var encomenda = context.Movimento.Add(new Movimento { EmpresaID = loja.EmpresaID, EstabelecimentoID = loja.ID, PessoaID = cliente.ID, Emissao = Emissao,
+                    Situacao = (byte)VendaSituacao.Aberta, Status = (byte)EncomendaStatus.Pendente });
+                var marketPlace = context.MarketPlace.Add(new MarketPlace { EmpresaID = loja.EmpresaID, EstabelecimentoID = loja.ID, Nome = "Loja virtual", AcompanhamentoWhatsapp = true });
+                context.SaveChanges();
+                var pedido = context.MarketPlacePedido.Add(new MarketPlacePedido { EmpresaID = loja.EmpresaID, MarketPlace = marketPlace, MovimentoID = encomenda.ID, ClienteNome = "Cliente", Telefone = "11999990000", DataPedido = Emissao });
+                var grupo = Financeiro.PagamentoRepositoryTests.Grupo(context, loja.EmpresaID, "/Movimentacao/Encomenda/EmProducao");
+                context.SaveChanges();
+
+                new MovimentoRepository(context).IniciarProducaoEncomenda(encomenda, new Usuario { Id = null, EmpresaID = loja.EmpresaID, EstabelecimentoID = loja.ID, PessoaID = cliente.ID, GrupoPermissaoID = grupo.Id });
+
+                Assert.Equal((byte)MarketPlacePedidoSituacao.EmProducao, context.MarketPlacePedido.AsNoTracking().Single(p => p.ID == pedido.ID).Situacao);
+            }
+        }
+
+        [Fact]
         public void GeraContasVendas_uma_conta_a_receber_por_parcela_dinheiro_e_pago_quitados()
         {
             var context = new EntitiesContext();
