@@ -58,17 +58,21 @@ namespace Repository.Sped
                 return retorno;
             }
 
+            // A partner registered as foreign takes the CFOPs from outside the country (3 and 7),
+            // whatever state its address is in.
+            bool estrangeiro = endereco.Pessoa.Origem == (byte)Enumerador.dbo.PessoaOrigem.Estrangeira;
+
             // Operation type 2 means an exit; any other type is treated as an entry. A missing
             // operation id throws here.
             if (operacaoRepository.ObterPorId(operacaoId).Tipo == 2)
             {
                 //Saída
-                if (usuario.Estabelecimento.Municipio.UFID == endereco.Municipio.UFID)
+                if (!estrangeiro && usuario.Estabelecimento.Municipio.UFID == endereco.Municipio.UFID)
                 {
                     //D. Saída dentro do estado
                     retorno.Result = context.CFOP.Where(x => x.Codigo.Substring(0, 1) == "5").ToList();
                 }
-                else if (usuario.Estabelecimento.Municipio.UFID != endereco.Municipio.UFID)
+                else if (!estrangeiro && usuario.Estabelecimento.Municipio.UFID != endereco.Municipio.UFID)
                 {
                     //E. Saída fora do estado
                     retorno.Result = context.CFOP.Where(x => x.Codigo.Substring(0, 1) == "6").ToList();
@@ -82,12 +86,12 @@ namespace Repository.Sped
             else
             {
                 //Entrada
-                if (usuario.Estabelecimento.Municipio.UFID == endereco.Municipio.UFID)
+                if (!estrangeiro && usuario.Estabelecimento.Municipio.UFID == endereco.Municipio.UFID)
                 {
                     //A. Entrada dentro do estado
                     retorno.Result = context.CFOP.Where(x => x.Codigo.Substring(0, 1) == "1").ToList();
                 }
-                else if (usuario.Estabelecimento.Municipio.UFID != endereco.Municipio.UFID)
+                else if (!estrangeiro && usuario.Estabelecimento.Municipio.UFID != endereco.Municipio.UFID)
                 {
                     //B. Entrada fora do estado
                     retorno.Result = context.CFOP.Where(x => x.Codigo.Substring(0, 1) == "2").ToList();
