@@ -356,10 +356,10 @@ namespace Repository.Movimentacao
                         {
                             coletagemItem.Devolucao = item.Devolucao;
 
-                            // Adds the sum of the additional records already stored for this item
+                            // Adds the sum of this call's new additional records for this item
                             // to the current Adicional, so the value accumulates across calls.
                             // Where is never null, so an empty set sums to 0.
-                            var listAdicional = entity.ColetagemAdicional.Where(w => w.ItemID == item.ItemID);
+                            var listAdicional = model.ColetagemAdicional.Where(w => w.ItemID == item.ItemID);
                             coletagemItem.Adicional += listAdicional != null ? listAdicional.Sum(s => s.Quantidade) : 0;
 
                             coletagemItem.Realizado = coletagemItem.Entrada + coletagemItem.Adicional - item.Devolucao;
