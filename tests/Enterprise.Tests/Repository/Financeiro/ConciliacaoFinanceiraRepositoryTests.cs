@@ -103,23 +103,26 @@ namespace Enterprise.Tests.Repository.Financeiro
             }
         }
 
-        [Fact]
-        public void Finalizar_lanca_o_recebimento_na_conferencia_como_conta_a_receber_ligado_ao_pagamento()
+        /// <summary>
+        /// A Rede reconciliation to finalize, in a new company, whose one item is an open card instalment of valor of a
+        /// receivable of 100 in parcelas instalments (ratear may add its allocations, given the store and the chart
+        /// account), saved with the user that may finalize it.
+        /// </summary>
+        static ConciliacaoFinanceira ConciliacaoDeUmRecebimento(string loja, decimal valor, byte parcelas, Action<Conta, Estabelecimento, long> ratear, out Usuario usuario, out ContaPagamento receber)
         {
             var conciliacao = new ConciliacaoFinanceira { Finalizar = true, Conciliador = (byte)ConciliacaoFinanceiraConciliador.Rede, DataConciliacao = new DateTime(2026, 4, 9) };
-            Usuario usuario;
-            ContaPagamento receber;
             using (var ctx = new EntitiesContext())
             {
-                var estabelecimento = PagamentoRepositoryTests.Matriz(ctx, "Loja Cartões", "Rede", out var administradora);
+                var estabelecimento = PagamentoRepositoryTests.Matriz(ctx, loja, "Rede", out var administradora);
                 var empresa = estabelecimento.Empresa;
                 var conta = new ContaFinanceira { Nome = "Cartões", EmpresaID = empresa.ID, Ativo = true };
-                var formaPagamento = new FormaPagamento { EmpresaID = empresa.ID, Nome = "Cartão", Ativo = true };
-                receber = new ContaPagamento { FormaPagamento = formaPagamento, Data = new DateTime(2026, 4, 9), Valor = 100m, Total = 100m, Conta = new Conta
+                var planoContaID = Sincronizador.ExportacaoTests.PlanoConta(ctx, empresa.ID);
+                receber = new ContaPagamento { FormaPagamento = new FormaPagamento { EmpresaID = empresa.ID, Nome = "Cartão", Ativo = true }, Data = new DateTime(2026, 4, 9), Valor = valor, Total = valor, Conta = new Conta
                 {
                     EmpresaID = empresa.ID, EstabelecimentoID = estabelecimento.ID, PessoaID = administradora.ID, Tipo = (byte)ContaTipo.ContaReceber, Valor = 100m, Total = 100m, TotalConta = 100m,
-                    Parcela = 1, Parcelas = 1, Emissao = new DateTime(2026, 3, 10), Vencimento = new DateTime(2026, 4, 9), Situacao = (byte)ContaSituacao.Aberto
+                    Parcela = 1, Parcelas = parcelas, Emissao = new DateTime(2026, 3, 10), Vencimento = new DateTime(2026, 4, 9), Situacao = (byte)ContaSituacao.Aberto
                 } };
+                ratear?.Invoke(receber.Conta, estabelecimento, planoContaID);
                 var grupo = PagamentoRepositoryTests.Grupo(ctx, empresa.ID, "/Financeiro/ConciliacaoFinanceira/Finalizar", "/Financeiro/ConciliacaoFinanceira/Novo");
                 ctx.ContaFinanceira.Add(conta);
                 ctx.ContaPagamento.Add(receber);
@@ -127,9 +130,16 @@ namespace Enterprise.Tests.Repository.Financeiro
                 usuario = new Usuario { Id = null, EmpresaID = empresa.ID, EstabelecimentoID = estabelecimento.ID, GrupoPermissaoID = grupo.Id };
                 conciliacao.ContaFinanceiraID = conta.ID;
                 conciliacao.AdministradoraID = administradora.ID;
-                conciliacao.PlanoContaID = Sincronizador.ExportacaoTests.PlanoConta(ctx, empresa.ID);
+                conciliacao.PlanoContaID = planoContaID;
             }
-            conciliacao.ConciliacaoFinanceiraItem.Add(new ConciliacaoFinanceiraItem { ContaPagamentoID = receber.ID, Valor = 100m, ValorReceber = 100m });
+            conciliacao.ConciliacaoFinanceiraItem.Add(new ConciliacaoFinanceiraItem { ContaPagamentoID = receber.ID, Valor = valor, ValorReceber = valor });
+            return conciliacao;
+        }
+
+        [Fact]
+        public void Finalizar_lanca_o_recebimento_na_conferencia_como_conta_a_receber_ligado_ao_pagamento()
+        {
+            var conciliacao = ConciliacaoDeUmRecebimento("Loja Cartões", 100m, 1, null, out var usuario, out var receber);
 
             using (var ctx = new EntitiesContext())
             {
@@ -146,33 +156,12 @@ namespace Enterprise.Tests.Repository.Financeiro
         [InlineData(50, 60, 40)]
         public void Finalizar_parcela_menor_que_o_primeiro_rateio_soma_o_valor_ao_que_falta_pagar_nos_rateios(int jaPago, int primeiro, int segundo)
         {
-            var conciliacao = new ConciliacaoFinanceira { Finalizar = true, Conciliador = (byte)ConciliacaoFinanceiraConciliador.Rede, DataConciliacao = new DateTime(2026, 4, 9) };
-            Usuario usuario;
-            ContaPagamento receber;
-            using (var ctx = new EntitiesContext())
+            // An instalment of 50 of a receivable of 100 split 60 and 40, with jaPago of the 60 paid by an earlier instalment.
+            var conciliacao = ConciliacaoDeUmRecebimento("Loja Rateio Cartões", 50m, 2, (conta, estabelecimento, planoContaID) =>
             {
-                var estabelecimento = PagamentoRepositoryTests.Matriz(ctx, "Loja Rateio Cartões", "Rede", out var administradora);
-                var empresa = estabelecimento.Empresa;
-                var conta = new ContaFinanceira { Nome = "Cartões", EmpresaID = empresa.ID, Ativo = true };
-                var planoContaID = Sincronizador.ExportacaoTests.PlanoConta(ctx, empresa.ID);
-                // An instalment of 50 of a receivable of 100 split 60 and 40, with jaPago of the 60 paid by an earlier instalment.
-                receber = new ContaPagamento { FormaPagamento = new FormaPagamento { EmpresaID = empresa.ID, Nome = "Cartão", Ativo = true }, Data = new DateTime(2026, 4, 9), Valor = 50m, Total = 50m, Conta = new Conta
-                {
-                    EmpresaID = empresa.ID, EstabelecimentoID = estabelecimento.ID, PessoaID = administradora.ID, Tipo = (byte)ContaTipo.ContaReceber, Valor = 100m, Total = 100m, TotalConta = 100m,
-                    Parcela = 1, Parcelas = 2, Emissao = new DateTime(2026, 3, 10), Vencimento = new DateTime(2026, 4, 9), Situacao = (byte)ContaSituacao.Aberto
-                } };
-                receber.Conta.ContaRateio.Add(new ContaRateio { EstabelecimentoID = estabelecimento.ID, PlanoContaID = planoContaID, Valor = 60m, ValorPago = jaPago });
-                receber.Conta.ContaRateio.Add(new ContaRateio { EstabelecimentoID = estabelecimento.ID, PlanoContaID = planoContaID, Valor = 40m });
-                var grupo = PagamentoRepositoryTests.Grupo(ctx, empresa.ID, "/Financeiro/ConciliacaoFinanceira/Finalizar", "/Financeiro/ConciliacaoFinanceira/Novo");
-                ctx.ContaFinanceira.Add(conta);
-                ctx.ContaPagamento.Add(receber);
-                ctx.SaveChanges();
-                usuario = new Usuario { Id = null, EmpresaID = empresa.ID, EstabelecimentoID = estabelecimento.ID, GrupoPermissaoID = grupo.Id };
-                conciliacao.ContaFinanceiraID = conta.ID;
-                conciliacao.AdministradoraID = administradora.ID;
-                conciliacao.PlanoContaID = planoContaID;
-            }
-            conciliacao.ConciliacaoFinanceiraItem.Add(new ConciliacaoFinanceiraItem { ContaPagamentoID = receber.ID, Valor = 50m, ValorReceber = 50m });
+                conta.ContaRateio.Add(new ContaRateio { EstabelecimentoID = estabelecimento.ID, PlanoContaID = planoContaID, Valor = 60m, ValorPago = jaPago });
+                conta.ContaRateio.Add(new ContaRateio { EstabelecimentoID = estabelecimento.ID, PlanoContaID = planoContaID, Valor = 40m });
+            }, out var usuario, out var receber);
 
             using (var ctx = new EntitiesContext())
             {
