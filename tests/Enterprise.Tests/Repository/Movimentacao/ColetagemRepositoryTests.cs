@@ -15,25 +15,33 @@ namespace Enterprise.Tests.Repository.Movimentacao
     {
         public ColetagemRepositoryTests(EntitiesDatabase database) { }
 
+        /// <summary>
+        /// A collection of one product with an entry of 10 at cost 2, whose stored additional records hold
+        /// adicional (counted in the item), saved in a new company with the user that has the right chave.
+        /// </summary>
+        static Coletagem ColetagemGravada(string loja, decimal adicional, string chave, out Usuario usuario)
+        {
+            using (var ctx = new EntitiesContext())
+            {
+                var estabelecimento = PagamentoRepositoryTests.Matriz(ctx, loja, "Coletor", out var coletor);
+                var produto = ctx.Item.Add(new Item { EmpresaID = estabelecimento.EmpresaID, Codigo = "P1", Nome = "Produto" });
+                ctx.SaveChanges();
+                var coletagem = new Coletagem { EmpresaID = estabelecimento.EmpresaID, EstabelecimentoID = estabelecimento.ID, Inicio = new DateTime(2026, 3, 10), Responsavel = coletor, ItemFinal = produto };
+                coletagem.ColetagemItem.Add(new ColetagemItem { Item = produto, Entrada = 10m, Adicional = adicional, Custo = 2m });
+                coletagem.ColetagemAdicional.Add(new ColetagemAdicional { ItemID = produto.ID, ResponsavelID = coletor.ID, Quantidade = adicional });
+                ctx.Coletagem.Add(coletagem);
+                var grupo = PagamentoRepositoryTests.Grupo(ctx, estabelecimento.EmpresaID, chave);
+                ctx.SaveChanges();
+                usuario = new Usuario { EmpresaID = estabelecimento.EmpresaID, PessoaID = coletor.ID, GrupoPermissaoID = grupo.Id };
+                return coletagem;
+            }
+        }
+
         [Fact]
         public void Adicional_soma_ao_item_so_a_quantidade_nova()
         {
-            Usuario usuario;
-            Coletagem coletagem;
-            using (var ctx = new EntitiesContext())
-            {
-                var estabelecimento = PagamentoRepositoryTests.Matriz(ctx, "Loja Coletagem Adicional", "Coletor", out var coletor);
-                var produto = ctx.Item.Add(new Item { EmpresaID = estabelecimento.EmpresaID, Codigo = "P1", Nome = "Produto" });
-                ctx.SaveChanges();
-                // A first additional of 5 is already stored and counted in the item.
-                coletagem = new Coletagem { EmpresaID = estabelecimento.EmpresaID, EstabelecimentoID = estabelecimento.ID, Inicio = new DateTime(2026, 3, 10), Responsavel = coletor, ItemFinal = produto };
-                coletagem.ColetagemItem.Add(new ColetagemItem { Item = produto, Entrada = 10m, Adicional = 5m, Custo = 2m });
-                coletagem.ColetagemAdicional.Add(new ColetagemAdicional { ItemID = produto.ID, ResponsavelID = coletor.ID, Quantidade = 5m });
-                ctx.Coletagem.Add(coletagem);
-                var grupo = PagamentoRepositoryTests.Grupo(ctx, estabelecimento.EmpresaID, "/Movimentacao/Coletagem/Adicional");
-                ctx.SaveChanges();
-                usuario = new Usuario { EmpresaID = estabelecimento.EmpresaID, PessoaID = coletor.ID, GrupoPermissaoID = grupo.Id };
-            }
+            // A first additional of 5 is already stored and counted in the item.
+            var coletagem = ColetagemGravada("Loja Coletagem Adicional", 5m, "/Movimentacao/Coletagem/Adicional", out var usuario);
             var item = coletagem.ColetagemItem.Single();
             var modelo = new Coletagem { ID = coletagem.ID };
             modelo.ColetagemItem.Add(new ColetagemItem { ID = item.ID, ItemID = item.ItemID });
@@ -52,21 +60,7 @@ namespace Enterprise.Tests.Repository.Movimentacao
         [Fact]
         public void Devolucao_calcula_o_realizado_com_o_adicional_dos_registros_gravados()
         {
-            Usuario usuario;
-            Coletagem coletagem;
-            using (var ctx = new EntitiesContext())
-            {
-                var estabelecimento = PagamentoRepositoryTests.Matriz(ctx, "Loja Coletagem", "Coletor", out var coletor);
-                var produto = ctx.Item.Add(new Item { EmpresaID = estabelecimento.EmpresaID, Codigo = "P1", Nome = "Produto" });
-                ctx.SaveChanges();
-                coletagem = new Coletagem { EmpresaID = estabelecimento.EmpresaID, EstabelecimentoID = estabelecimento.ID, Inicio = new DateTime(2026, 3, 10), Responsavel = coletor, ItemFinal = produto };
-                coletagem.ColetagemItem.Add(new ColetagemItem { Item = produto, Entrada = 10m, Custo = 2m });
-                coletagem.ColetagemAdicional.Add(new ColetagemAdicional { ItemID = produto.ID, ResponsavelID = coletor.ID, Quantidade = 3m });
-                ctx.Coletagem.Add(coletagem);
-                var grupo = PagamentoRepositoryTests.Grupo(ctx, estabelecimento.EmpresaID, "/Movimentacao/Coletagem/Devolucao");
-                ctx.SaveChanges();
-                usuario = new Usuario { EmpresaID = estabelecimento.EmpresaID, GrupoPermissaoID = grupo.Id };
-            }
+            var coletagem = ColetagemGravada("Loja Coletagem", 3m, "/Movimentacao/Coletagem/Devolucao", out var usuario);
             // The screen sends the item with a stale Adicional of 0.
             var item = coletagem.ColetagemItem.Single();
             var modelo = new Coletagem { ID = coletagem.ID };
