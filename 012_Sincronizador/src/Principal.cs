@@ -28,6 +28,7 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceProcess;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Infra.Resource;
 
@@ -193,7 +194,7 @@ namespace Sincronizador
         #endregion
 
         #region código que não pode ser testado
-        private void Principal_Load(object sender, EventArgs e)
+        private async void Principal_Load(object sender, EventArgs e)
         {
             try
             {
@@ -312,9 +313,9 @@ namespace Sincronizador
                     dispositivoGuid = dispositivo.GUID;
                 }
 
-                // This blocks until login succeeds, retrying every 30 seconds. The sleep runs on
-                // the UI thread, so the form does not respond between attempts. Automatic start is
-                // only checked after a successful login.
+                // This waits until login succeeds, retrying every 30 seconds. The wait is awaited,
+                // so the form shows and responds (and can be closed) between attempts. Automatic
+                // start is only checked after a successful login.
                 while (true)
                 {
                     if (login())
@@ -326,7 +327,7 @@ namespace Sincronizador
                     {
                         criaLog("Acesso a API da LanroVia não foi conectada, por favor verifique a internet e tente novamente", false);
 
-                        Thread.Sleep(30000);
+                        await Task.Delay(30000);
 
                     }
                 }
