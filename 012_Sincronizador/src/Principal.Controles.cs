@@ -115,6 +115,8 @@ namespace Sincronizador
         public void StartThreadParticipantes()
         {
             // Configura o Manipulador de Eventos e o Tempo de Execução
+            // A restart replaces the timer; the one it replaces stops ticking.
+            timerParticipantes.Stop();
             timerParticipantes = new System.Windows.Forms.Timer();
             // 150000 ms is a participant export every 2.5 minutes, independent of the main timer's
             // interval.

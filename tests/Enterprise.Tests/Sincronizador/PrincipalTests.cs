@@ -95,6 +95,22 @@ namespace Enterprise.Tests.Sincronizador
         }
 
         [Fact]
+        public void Reinicio_para_o_timer_de_participantes_que_substitui()
+        {
+            // Each automatic restart runs StartThreadParticipantes again; the timer it replaces
+            // must not keep exporting beside the new one.
+            var principal = SemJanela();
+            var anterior = principal.timerParticipantes = new Timer();
+            anterior.Start();
+            principal.StartThreadParticipantes();
+            GC.SuppressFinalize(anterior);
+            GC.SuppressFinalize(principal.timerParticipantes);
+            principal.timerParticipantes.Stop();
+
+            Assert.False(anterior.Enabled);
+        }
+
+        [Fact]
         public void CleanJson_desembrulha_mensagem_que_chega_como_texto_json()
         {
             var principal = SemJanela();
