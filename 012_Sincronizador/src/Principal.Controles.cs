@@ -268,13 +268,15 @@ namespace Sincronizador
             {
                 this._iniciadoSincronizado = false;
                 cts.Dispose();
-                // The consumer ended on its own while still started: start again after 10 s. After
-                // Parar (Iniciar enabled again) it stays stopped.
+                // The consumer ended on its own while still started: start again after 10 s,
+                // awaited so the window still responds. After Parar (Iniciar enabled again), also
+                // during the wait, it stays stopped.
                 if (!btnIniciar.Enabled)
                 {
-                    Thread.Sleep(10000);
+                    await Task.Delay(10000);
                     timerPrincipal.Stop();
-                    this.IniciarSincronizador();
+                    if (!btnIniciar.Enabled)
+                        this.IniciarSincronizador();
                 }
             }
         }
