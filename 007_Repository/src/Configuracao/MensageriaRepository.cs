@@ -249,13 +249,14 @@ namespace Repository.Configuracao
                     textoCupom = repMalaDireta.OrcamentoWhatsapp(usuario, orcamento).ToString();
                 }
 
-                // Fallback gateway used when the company has no communication setting of its own.
+                // Fallback gateway used when the company has no BWS setting of its own.
                 var url = "http://203.0.113.10:3020";
                 var token = "TOKEN_PLACEHOLDER";
 
                 // A setting bound to no establishment applies to all of them; otherwise it must
-                // match the user's establishment. The first match wins if several exist.
-                var mensageria = context.Mensageria.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (byte)Enumerador.Configuracao.MensageriaTipo.Whatsapp && (f.EstabelecimentoID == null || f.EstabelecimentoID.Value == usuario.EstabelecimentoID));
+                // match the user's establishment. The first match wins if several exist. Only a
+                // BWS setting is read, as the sends below go to the BWS gateway.
+                var mensageria = context.Mensageria.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (byte)Enumerador.Configuracao.MensageriaTipo.Whatsapp && f.Integrador == (byte)Enumerador.Configuracao.MensageriaIntegrador.BWS && (f.EstabelecimentoID == null || f.EstabelecimentoID.Value == usuario.EstabelecimentoID));
                 if (mensageria != null)
                 {
                     url = mensageria.Url;
@@ -374,7 +375,7 @@ namespace Repository.Configuracao
                 var url = "http://203.0.113.10:3020";
                 var token = "TOKEN_PLACEHOLDER";
 
-                var mensageria = context.Mensageria.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (byte)Enumerador.Configuracao.MensageriaTipo.Whatsapp && (f.EstabelecimentoID == null || f.EstabelecimentoID.Value == usuario.EstabelecimentoID));
+                var mensageria = context.Mensageria.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (byte)Enumerador.Configuracao.MensageriaTipo.Whatsapp && f.Integrador == (byte)Enumerador.Configuracao.MensageriaIntegrador.BWS && (f.EstabelecimentoID == null || f.EstabelecimentoID.Value == usuario.EstabelecimentoID));
                 if (mensageria != null)
                 {
                     url = mensageria.Url;

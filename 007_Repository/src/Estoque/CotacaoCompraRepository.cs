@@ -721,9 +721,9 @@ namespace Repository.Estoque
                 string instanceUrl = "http://203.0.113.10:3020";
                 string instanceKey = "YOUR_BWS_INSTANCE_KEY";
 
-                // A BWS WhatsApp setup for the company is preferred, then any WhatsApp setup.
+                // A BWS WhatsApp setup for the company is preferred, then any BWS WhatsApp setup.
                 // Either kind may be tied to this establishment or to none.
-                var mensageria = context.Mensageria.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (byte)Enumerador.Configuracao.MensageriaTipo.Whatsapp && f.Modelo == (byte)Enumerador.Configuracao.MensageriaIntegrador.BWS && (f.EstabelecimentoID == null || f.EstabelecimentoID.Value == usuario.EstabelecimentoID));
+                var mensageria = context.Mensageria.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (byte)Enumerador.Configuracao.MensageriaTipo.Whatsapp && f.Integrador == (byte)Enumerador.Configuracao.MensageriaIntegrador.BWS && f.Modelo == (byte)Enumerador.Configuracao.MensageriaIntegrador.BWS && (f.EstabelecimentoID == null || f.EstabelecimentoID.Value == usuario.EstabelecimentoID));
                 if (mensageria != null)
                 {
                     instanceUrl = mensageria.Url;
@@ -732,7 +732,7 @@ namespace Repository.Estoque
                 }
                 else
                 {
-                    mensageria = context.Mensageria.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (byte)Enumerador.Configuracao.MensageriaTipo.Whatsapp && (f.EstabelecimentoID == null || f.EstabelecimentoID.Value == usuario.EstabelecimentoID));
+                    mensageria = context.Mensageria.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (byte)Enumerador.Configuracao.MensageriaTipo.Whatsapp && f.Integrador == (byte)Enumerador.Configuracao.MensageriaIntegrador.BWS && (f.EstabelecimentoID == null || f.EstabelecimentoID.Value == usuario.EstabelecimentoID));
                     if (mensageria != null)
                     {
                         instanceUrl = mensageria.Url;

@@ -565,7 +565,7 @@ namespace Repository.Estoque
                 // configuration of the company. In both cases a row must be tied to the user's
                 // establishment or to no establishment. When neither exists, the values set above
                 // are used.
-                var configuracao = context.Mensageria.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (int)Enumerador.Configuracao.MensageriaTipo.Whatsapp && f.Modelo == (int)Enumerador.Configuracao.MensageriaWhatsappModelo.SetorCompra && (f.EstabelecimentoID == null || f.EstabelecimentoID.Value == usuario.EstabelecimentoID));
+                var configuracao = context.Mensageria.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (int)Enumerador.Configuracao.MensageriaTipo.Whatsapp && f.Integrador == (byte)Enumerador.Configuracao.MensageriaIntegrador.BWS && f.Modelo == (int)Enumerador.Configuracao.MensageriaWhatsappModelo.SetorCompra && (f.EstabelecimentoID == null || f.EstabelecimentoID.Value == usuario.EstabelecimentoID));
                 if (configuracao != null)
                 {
                     url = configuracao.Url;
@@ -574,7 +574,7 @@ namespace Repository.Estoque
                 }
                 else
                 {
-                    configuracao = context.Mensageria.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (int)Enumerador.Configuracao.MensageriaTipo.Whatsapp && (f.EstabelecimentoID == null || f.EstabelecimentoID.Value == usuario.EstabelecimentoID));
+                    configuracao = context.Mensageria.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (int)Enumerador.Configuracao.MensageriaTipo.Whatsapp && f.Integrador == (byte)Enumerador.Configuracao.MensageriaIntegrador.BWS && (f.EstabelecimentoID == null || f.EstabelecimentoID.Value == usuario.EstabelecimentoID));
                     if (configuracao != null)
                     {
                         url = configuracao.Url;

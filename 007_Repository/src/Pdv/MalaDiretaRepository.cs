@@ -88,7 +88,7 @@ namespace Repository.Pdv
                 // Picks the company's BWS setting, either one bound to this establishment or one
                 // with no establishment. FirstOrDefault has no ordering, so when both exist either
                 // may win. With no setting the defaults above are used.
-                var configMensageria = context.Mensageria.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (byte)Enumerador.Configuracao.MensageriaTipo.Whatsapp && (f.EstabelecimentoID == null || f.EstabelecimentoID.Value == usuario.EstabelecimentoID));
+                var configMensageria = context.Mensageria.FirstOrDefault(f => f.EmpresaID == usuario.EmpresaID && f.Tipo == (byte)Enumerador.Configuracao.MensageriaTipo.Whatsapp && f.Integrador == (byte)Enumerador.Configuracao.MensageriaIntegrador.BWS && (f.EstabelecimentoID == null || f.EstabelecimentoID.Value == usuario.EstabelecimentoID));
                 if (configMensageria != null)
                 {
                     url = configMensageria.Url;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Enterprise.Tests.Repository.Financeiro;
+using Enterprise.Tests.Services;
 using Enterprise.Tests.TillDatabase;
 using Infra.Security;
 using Models;
@@ -33,6 +34,27 @@ namespace Enterprise.Tests.Repository.Configuracao
 
                 Assert.True(result.Success, result.Message);
                 Assert.Equal("segredo", Cryptography.Decodificar(ctx.Mensageria.AsNoTracking().Single(x => x.ID == mensageria.ID).Token));
+            }
+        }
+
+        [Fact]
+        public void EnviarWhatsapp_usa_a_configuracao_do_integrador_BWS_e_nao_a_de_outro_integrador_sem_url()
+        {
+            using (var api = new ApiFalsa())
+            using (var ctx = new EntitiesContext())
+            {
+                api.Rota("/wappservice/api/tsm/requestsendto/segredo", "{\"sent\":\"SUCESS\"}");
+                var estabelecimento = PagamentoRepositoryTests.Matriz(ctx, "Loja Mensageria BWS", "Cliente", out _);
+                var e = estabelecimento.EmpresaID;
+                // Another integrator's setting, saved without URL or token as Salvar allows, then the BWS one.
+                ctx.Mensageria.Add(new Mensageria { EmpresaID = e, Integrador = 1 });
+                ctx.SaveChanges();
+                ctx.Mensageria.Add(new Mensageria { EmpresaID = e, Url = api.Url, Token = Cryptography.Codificar("segredo") });
+                ctx.SaveChanges();
+
+                var result = new MensageriaRepository(ctx).EnviarWhatsapp("11999990000", "Olá", new Usuario { EmpresaID = e, EstabelecimentoID = estabelecimento.ID });
+
+                Assert.True(result.Success, result.Message);
             }
         }
     }
