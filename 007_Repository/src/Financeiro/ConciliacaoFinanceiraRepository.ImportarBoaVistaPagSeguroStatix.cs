@@ -96,8 +96,8 @@ namespace Repository.Financeiro
                     // first column (card number) is empty.
                     if (counting > 1 && !string.IsNullOrEmpty(line))
                     {
-                        // Any parse error or missing column throws, and the catch drops just that
-                        // line, so bad rows disappear without a trace.
+                        // Any parse error or missing column throws, and the catch stops the
+                        // import with the line number, so no bad row is dropped unseen.
                         try
                         {
                             var linhaSplitada = line.Split(';');
@@ -146,9 +146,9 @@ namespace Repository.Financeiro
                                 viewmodel.Add(item);
                             }
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
-
+                            throw new Exception($"Erro ao importar a linha {counting} do arquivo: {ex.Message}", ex);
                         }
                     }
                 }

@@ -197,6 +197,31 @@ namespace Enterprise.Tests.Repository.Financeiro
         }
 
         [Fact]
+        public void ImportarArquivoPagSeguro_com_uma_linha_sem_a_coluna_do_NSU_lanca_o_erro_com_o_numero_da_linha()
+        {
+            var caminho = Path.GetTempFileName();
+            File.WriteAllLines(caminho, new[]
+            {
+                "cartao;c1;venda;natureza;bandeira;c5;autorizacao;bruto;liquido;taxa;situacao;nsu",
+                "****1234;x;10/03/2026;Crédito;Visa;x;A1;100.00;97.50;2.50;Paga;123",
+                "****5678;x;10/03/2026;Crédito;Visa;x;A2;50.00;48.75;1.25;Paga",
+            });
+            var cultura = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("pt-BR");
+            try
+            {
+                var erro = Assert.Throws<Exception>(() => new ConciliacaoFinanceiraRepository(new EntitiesContext("Host=sem-banco")).ImportarArquivoPagSeguro(caminho, "09/04/2026"));
+
+                Assert.Contains("linha 3", erro.Message);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = cultura;
+                File.Delete(caminho);
+            }
+        }
+
+        [Fact]
         public void ConciliarContas_soma_ao_liquido_do_arquivo_os_ajustes_a_credito_e_tira_os_a_debito()
         {
             var extratos = new List<ConciliacaoFinanceiraArquivoViewModel> { new ConciliacaoFinanceiraArquivoViewModel { ValorBruto = 102.5m, ValorLiquido = 100m } };
