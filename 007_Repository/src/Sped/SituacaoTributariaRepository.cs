@@ -43,38 +43,38 @@ namespace Repository.Sped
                     if (operacao.Tipo == (int)Enumerador.Fiscal.OperacaoTipo.Saida)
                     {
                         // Codigo is parsed as a number on every row, so a non-numeric code throws
-                        // here. For IPI, outgoing uses 00–49 and incoming uses 50–99.
-                        lista = lista.Where(x => Convert.ToInt16(x.Codigo) >= 00 && Convert.ToInt16(x.Codigo) <= 49).ToList();
+                        // here. For IPI, outgoing uses 50–99 and incoming uses 00–49.
+                        lista = lista.Where(x => Convert.ToInt16(x.Codigo) >= 50 && Convert.ToInt16(x.Codigo) <= 99).ToList();
                     }
                     else
                     {
-                        lista = lista.Where(x => Convert.ToInt16(x.Codigo) >= 50 && Convert.ToInt16(x.Codigo) <= 99).ToList();
+                        lista = lista.Where(x => Convert.ToInt16(x.Codigo) >= 00 && Convert.ToInt16(x.Codigo) <= 49).ToList();
                     }
                     break;
                 case (byte)Enumerador.Fiscal.CstTipo.PIS:
                     lista = context.SituacaoTributaria.Where(x => x.Tipo == (byte)Enumerador.Fiscal.CstTipo.PIS).ToList();
                     if (operacao.Tipo == (int)Enumerador.Fiscal.OperacaoTipo.Saida)
                     {
-                        // PIS and COFINS reverse the IPI split: outgoing uses 50–99 and incoming
-                        // uses 00–49.
-                        lista = lista.Where(x => Convert.ToInt16(x.Codigo) >= 50 && Convert.ToInt16(x.Codigo) <= 99).ToList();
+                        // PIS and COFINS reverse the IPI split: outgoing uses 00–49 and incoming
+                        // uses 50–99.
+                        lista = lista.Where(x => (Convert.ToInt16(x.Codigo) >= 00 && Convert.ToInt16(x.Codigo) <= 49) || x.Codigo == "99").ToList();
                     }
                     else
                     {
-                        // Code 99 is also kept for incoming operations, so it appears in both
+                        // Code 99 is also kept for outgoing operations, so it appears in both
                         // directions.
-                        lista = lista.Where(x => (Convert.ToInt16(x.Codigo) >= 00 && Convert.ToInt16(x.Codigo) <= 49) || x.Codigo == "99").ToList();
+                        lista = lista.Where(x => Convert.ToInt16(x.Codigo) >= 50 && Convert.ToInt16(x.Codigo) <= 99).ToList();
                     }
                     break;
                 case (byte)Enumerador.Fiscal.CstTipo.COFINS:
                     lista = context.SituacaoTributaria.Where(x => x.Tipo == (byte)Enumerador.Fiscal.CstTipo.COFINS).ToList();
                     if (operacao.Tipo == (int)Enumerador.Fiscal.OperacaoTipo.Saida)
                     {
-                        lista = lista.Where(x => Convert.ToInt16(x.Codigo) >= 50 && Convert.ToInt16(x.Codigo) <= 99).ToList();
+                        lista = lista.Where(x => (Convert.ToInt16(x.Codigo) >= 00 && Convert.ToInt16(x.Codigo) <= 49) || x.Codigo == "99").ToList();
                     }
                     else
                     {
-                        lista = lista.Where(x => (Convert.ToInt16(x.Codigo) >= 00 && Convert.ToInt16(x.Codigo) <= 49) || x.Codigo == "99").ToList();
+                        lista = lista.Where(x => Convert.ToInt16(x.Codigo) >= 50 && Convert.ToInt16(x.Codigo) <= 99).ToList();
                     }
                     break;
             }
