@@ -46,12 +46,12 @@ namespace Models.Fiscal
         }
 
         /// <summary>
-        /// Removes '.' and ',' and then left-pads with zeros. The output always starts with one
-        /// extra "0" before the padding. A null argument throws on ToString.
+        /// Removes '.' and ',' and then left-pads with zeros to len characters. A null argument
+        /// throws on ToString.
         /// </summary>
         public string FillWithZero(object texto, int len)
         {
-            string zeros = "0";
+            string zeros = "";
 
             texto = texto.ToString().Replace(".", "").Replace(",", "");
 
@@ -64,12 +64,12 @@ namespace Models.Fiscal
         }
 
         /// <summary>
-        /// Right-pads with blanks after removing '.' and ','. The output always carries one extra
-        /// blank, so 2 characters with len 5 give 6 characters.
+        /// Right-pads with blanks after removing '.' and ',', so 2 characters with len 5 give 5
+        /// characters.
         /// </summary>
         public string FillWithBlanck(object texto, int len)
         {
-            string brancos = " ";
+            string brancos = "";
 
             texto = texto.ToString().Replace(".", "").Replace(",", "");
 

@@ -1,15 +1,14 @@
 namespace Models.Fiscal
 {
     /// <summary>
-    /// Shared zero padding for batch lines. Separators are removed, then one "0" plus len minus
-    /// length zeros are prepended. For "1250" with len 15, that gives 12 zeros and 16 characters in
-    /// all.
+    /// Shared zero padding for batch lines. Separators are removed, then len minus length zeros
+    /// are prepended. For "1250" with len 15, that gives 11 zeros and 15 characters in all.
     /// </summary>
     public class RegistroBase
     {
         public string FillWithZero(object texto, int len)
         {
-            string zeros = "0";
+            string zeros = "";
 
             texto = texto.ToString().Replace(".", "").Replace(",", "");
 
