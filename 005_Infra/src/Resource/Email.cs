@@ -197,7 +197,7 @@ namespace Infra.Resource
 
                 Message.Subject = "Ativação de Conta - LanroVia";
 
-                var path = "C:\\Fontes\\Projeto\\parceria\\BLL\\Templates\\AtivarConta.txt";
+                var path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Templates", "AtivarConta.txt");
 
                 var file = new StreamReader(path);
                 string line = "";

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Infra.Information;
 using Infra.Resource;
 using Xunit;
@@ -32,6 +33,24 @@ namespace Enterprise.Tests.Infra
         {
             Assert.Equal("Server=x;Database=B;User Id=u", Configuracao.GetConexao("Server=x;Database=A;User Id=u", "B"));
             Assert.Equal("Server=y;Database=C", Configuracao.GetConexao("Server=x;Database=A", "Server=y;Database=C"));
+        }
+
+        [Fact]
+        public void AtivarConta_le_o_modelo_da_pasta_do_programa_e_chega_ao_envio()
+        {
+            var pasta = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Templates");
+            Directory.CreateDirectory(pasta);
+            File.WriteAllText(Path.Combine(pasta, "AtivarConta.txt"), "<p>{{email}}</p><a href='{{linkativacao}}'>Ativar</a>");
+            try
+            {
+                // Nothing listens on 127.0.0.1:25, so the send fails, but only once the template was read.
+                var erro = Assert.Throws<Exception>(() => Email.AtivarConta("loja@exemplo.com", "cliente@exemplo.com", "", "senha", "127.0.0.1", "Loja", "http://ativar"));
+                Assert.Contains("SmtpException", erro.Message);
+            }
+            finally
+            {
+                Directory.Delete(pasta, true);
+            }
         }
     }
 }
