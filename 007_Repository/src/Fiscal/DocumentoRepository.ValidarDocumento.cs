@@ -137,7 +137,7 @@ namespace Repository.Fiscal
             }
             // Modelo is stored as text, so it is compared with the enum's integer written as a
             // string. Operations of the Externo model are rejected for DF-e.
-            if (modelo.Modelo == ((int)Sped.EFD.Modelo.Externo).ToString())
+            if (modelo != null && modelo.Modelo == ((int)Sped.EFD.Modelo.Externo).ToString())
             {
                 if (Mensagens == null)
                     throw new Exception("Modelo de Operação inválida para DF-e");

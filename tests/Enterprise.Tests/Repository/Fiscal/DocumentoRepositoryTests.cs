@@ -44,6 +44,22 @@ namespace Enterprise.Tests.Repository.Fiscal
         }
 
         [Fact]
+        public void validarDocumento_com_lista_relata_a_operacao_de_outra_empresa_sem_quebrar()
+        {
+            using (var ctx = new EntitiesContext())
+            {
+                var nota = SPEDFiscalRepositoryTests.NotaDeSaida();
+                nota.FinalidadeEmissao = 1;
+                nota.Estabelecimento.Municipio.UF.ID = 42;
+                nota.Operacao.Empresa = new global::Models.dbo.Empresa { Nome = "Outra loja" };
+                ctx.Documento.Add(nota);
+                ctx.SaveChanges();
+
+                Assert.Contains("Operação não encontrada", new DocumentoRepository(ctx).validarDocumento(nota, new Usuario { EmpresaID = nota.EmpresaID }, new List<string>()));
+            }
+        }
+
+        [Fact]
         public void SalvarInformacoesXML_autoriza_e_depois_cancela_a_nota_com_a_sua_propria_serie_e_numero()
         {
             using (var ctx = new EntitiesContext())
