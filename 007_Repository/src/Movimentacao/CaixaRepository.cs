@@ -472,7 +472,7 @@ namespace Repository.Movimentacao
                 // This check runs after the amounts have already been written to the tracked
                 // session. The exception stops SaveChanges from being reached, but those edits are
                 // still pending in the context.
-                if (caixa.GUID != model.GUID)
+                if (model.GUID != Guid.Empty && caixa.GUID != model.GUID)
                 {
                     throw new Exception("Caixa diferentes, caixa encontrado " + caixa.GUID.ToString() + " caixa recebido " + model.GUID.ToString());
                 }

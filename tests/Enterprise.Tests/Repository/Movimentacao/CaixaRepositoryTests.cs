@@ -54,5 +54,25 @@ namespace Enterprise.Tests.Repository.Movimentacao
                 Assert.Equal(doOutro.ID, restantes[filhaDoOutro.ID]);
             }
         }
+
+        [Fact]
+        public void FecharCaixa_sem_GUID_fecha_o_caixa_aberto_do_usuario_na_frente()
+        {
+            using (var ctx = new EntitiesContext())
+            {
+                var estabelecimento = PagamentoRepositoryTests.Matriz(ctx, "Loja Fechar Caixa", "Operador", out var pessoa);
+                var conta = new ContaFinanceira { EmpresaID = estabelecimento.EmpresaID, Nome = "Caixa" };
+                var destino = ctx.ContaFinanceira.Add(new ContaFinanceira { EmpresaID = estabelecimento.EmpresaID, Nome = "Cofre" });
+                var caixa = ctx.Caixa.Add(new Caixa { EmpresaID = estabelecimento.EmpresaID, PessoaID = pessoa.ID, ContaFinanceira = conta, Inicio = DateTime.Today,
+                    FrenteCaixa = new FrenteCaixa { EmpresaID = estabelecimento.EmpresaID, Numero = "1", Nome = "Caixa 1", ContaFinanceira = conta } });
+                ctx.SaveChanges();
+                // The screen sends the register and the destination account, not the session's GUID.
+                var modelo = new Caixa { FrenteCaixaID = caixa.FrenteCaixaID, ContaFinanceiroDestinoID = destino.ID };
+
+                new CaixaRepository(ctx).FecharCaixa(modelo, new Usuario { EmpresaID = estabelecimento.EmpresaID, PessoaID = pessoa.ID });
+
+                Assert.NotNull(ctx.Caixa.AsNoTracking().Single(x => x.ID == caixa.ID).Conclusao);
+            }
+        }
     }
 }
