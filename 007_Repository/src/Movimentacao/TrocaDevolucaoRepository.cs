@@ -174,9 +174,9 @@ namespace Repository.Movimentacao
 
                     EstoqueRepository estoqueRepository = new EstoqueRepository(context);
 
-                    TransferenciaEstoque transferenciaEstoque = new TransferenciaEstoque();
-
-                    long setorOrigemId = 0;
+                    // A transfer has one origin sector, so the items go into one transfer per sector
+                    // they left from.
+                    Dictionary<long, TransferenciaEstoque> transferencias = new Dictionary<long, TransferenciaEstoque>();
 
                     foreach (TrocaDevolucaoItem item in model.TrocaDevolucaoItem)
                     {
@@ -186,7 +186,10 @@ namespace Repository.Movimentacao
 
                         if (destinoEntrada)
                         {
-                            setorOrigemId = movimentoItem.SetorID.Value;
+                            if (!transferencias.ContainsKey(movimentoItem.SetorID.Value))
+                            {
+                                transferencias.Add(movimentoItem.SetorID.Value, new TransferenciaEstoque());
+                            }
 
                             TransferenciaEstoqueItem transferenciaEstoqueItem = new TransferenciaEstoqueItem();
                             transferenciaEstoqueItem.GUID = Guid.NewGuid();
@@ -220,7 +223,7 @@ namespace Repository.Movimentacao
                                 transferenciaEstoqueItem.TransferenciaEstoqueItemGradeAutorizado.Add(transferenciaEstoqueItemGradeAutorizado);
                             }
 
-                            transferenciaEstoque.TransferenciaEstoqueItem.Add(transferenciaEstoqueItem);
+                            transferencias[movimentoItem.SetorID.Value].TransferenciaEstoqueItem.Add(transferenciaEstoqueItem);
                         }
                         else
                         {
@@ -267,8 +270,13 @@ namespace Repository.Movimentacao
                         }
                     }
 
-                    if (destinoEntrada)
+                    // The transfers are saved together at the end, so each one's code counts on from
+                    // the one before.
+                    int transferenciasAnteriores = 0;
+
+                    foreach (long setorOrigemId in transferencias.Keys)
                     {
+                        TransferenciaEstoque transferenciaEstoque = transferencias[setorOrigemId];
                         TransferenciaEstoqueRepository transferenciaEstoqueRepository = new TransferenciaEstoqueRepository(context);
                         transferenciaEstoque.GUID = Guid.NewGuid();
                         transferenciaEstoque.Inclusao = DateTime.Now;
@@ -282,7 +290,7 @@ namespace Repository.Movimentacao
                         transferenciaEstoque.AutorizadorNome = usuario.Pessoa.Nome;
                         transferenciaEstoque.Conclusao = transferenciaEstoque.PrevisaoEntrega;
                         transferenciaEstoque.Situacao = (byte)Enumerador.Estoque.TransferenciaEstoqueSituacao.Autorizado;
-                        transferenciaEstoque.Codigo = (transferenciaEstoqueRepository.ObterProximoCodigo(usuario.EmpresaID)).ToString();
+                        transferenciaEstoque.Codigo = (transferenciaEstoqueRepository.ObterProximoCodigo(usuario.EmpresaID) + transferenciasAnteriores++).ToString();
                         transferenciaEstoque.EstabelecimentoOrigemID = model.EstabelecimentoID;
                         transferenciaEstoque.SetorOrigemID = setorOrigemId;
                         transferenciaEstoque.EstabelecimentoDestinoID = estabelecimentoDestinoID;
