@@ -40,6 +40,8 @@ namespace Models.Configuracao
         [NotMapped]
         [Display(Description = "Fiscal - Modelo Email DFe")]
         public string DFeModeloEmailNome { get; set; }
+        [NotMapped]
+        public string DFeModeloEmailGUID { get; set; }
 
         /// <summary>
         /// Certificate-expiry alert. The lead time in days is a byte, so at most 255, and each

@@ -109,8 +109,8 @@ namespace ServiceImport.Configuracao
                     if (objeto.PainelControleFiscal == null)
                         objeto.PainelControleFiscal = new PainelControleFiscal();
 
-                    // Only DFeModeloEmailID is copied here as a raw ID, with no GUID lookup. The
-                    // value is the server's ID and is stored as is.
+                    // The DFe e-mail template is resolved by its GUID to the local ID, as the
+                    // Movimentacao templates below are.
                     if (item.PainelControleFiscal != null)
                     {
                         objeto.PainelControleFiscal.GUID = item.PainelControleFiscal.GUID;
@@ -122,7 +122,21 @@ namespace ServiceImport.Configuracao
                         objeto.PainelControleFiscal.ArquivosPathDPEC = item.PainelControleFiscal.ArquivosPathDPEC;
                         objeto.PainelControleFiscal.ArquivosPathCCe = item.PainelControleFiscal.ArquivosPathCCe;
                         objeto.PainelControleFiscal.ArquivosPathEvento = item.PainelControleFiscal.ArquivosPathEvento;
-                        objeto.PainelControleFiscal.DFeModeloEmailID = item.PainelControleFiscal.DFeModeloEmailID;
+
+                        if (!string.IsNullOrEmpty(item.PainelControleFiscal.DFeModeloEmailGUID))
+                        {
+                            Guid dfeModeloEmailGUID = Guid.Parse(item.PainelControleFiscal.DFeModeloEmailGUID);
+                            ModeloEmailServico modeloEmailServico = new ModeloEmailServico(_context, _caminhoServidor, _guid, _token);
+                            Models.dbo.ModeloEmail modeloEmail = modeloEmailServico.BuscaOuCriacaoPorGuid(empresa, dfeModeloEmailGUID);
+                            if (modeloEmail != null)
+                            {
+                                objeto.PainelControleFiscal.DFeModeloEmailID = modeloEmail.ID;
+                            }
+                        }
+                        else
+                        {
+                            objeto.PainelControleFiscal.DFeModeloEmailID = null;
+                        }
                     }
 
                     if (objeto.PainelControleMovimentacao == null)

@@ -479,5 +479,21 @@ namespace Enterprise.Tests.Services
                 Assert.Equal(new[] { inicio, fim }, new[] { salvo.Inicio, salvo.Fim });
             }
         }
+
+        [Fact]
+        public void PainelControle_liga_o_modelo_de_email_fiscal_local_pelo_GUID()
+        {
+            var b = new Base();
+            var modelo = new ModeloEmail { Nome = "DFe", EmpresaID = b.Empresa.ID };
+            using (var ctx = new EntitiesContext()) { ctx.ModeloEmail.Add(modelo); ctx.SaveChanges(); }
+            var guid = Guid.NewGuid();
+            // The server's ID of the template is not the till's.
+            var painel = Json(new[] { new { GUID = guid, InclusaoFormatado = "2020-01-02", EdicaoFormatado = "2020-01-02",
+                PainelControleFiscal = new { GUID = Guid.NewGuid(), DFeModeloEmailID = modelo.ID + 1000, DFeModeloEmailGUID = modelo.GUID.ToString() } } });
+            using (var ctx = new EntitiesContext())
+                new PainelControleServico(ctx, null, b.Empresa.GUID.ToString(), "tk").Sincroniza(b.Empresa, JsonConvert.DeserializeObject<List<PainelControle>>(painel));
+            using (var ctx = new EntitiesContext())
+                Assert.Equal(modelo.ID, ctx.PainelControle.Single(x => x.GUID == guid).PainelControleFiscal.DFeModeloEmailID);
+        }
     }
 }
