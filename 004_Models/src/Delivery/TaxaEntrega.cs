@@ -26,6 +26,8 @@ namespace Models.Delivery
         public int EmpresaID { get; set; }
         [SkipTracking]
         public long EstabelecimentoID { get; set; }
+        [NotMapped]
+        public string EstabelecimentoGuid { get; set; }
         /// <summary>
         /// De and Ate are not marked SkipTracking, so they are audited with the default handling,
         /// unlike Valor, which is audited as money.

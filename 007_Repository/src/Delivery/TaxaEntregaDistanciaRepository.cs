@@ -86,6 +86,7 @@ namespace Repository.Delivery
                 i.Edicao,
                 i.EmpresaID,
                 i.EstabelecimentoID,
+                EstabelecimentoGUID = i.Estabelecimento.GUID,
                 i.Valor,
                 i.De,
                 i.Ate

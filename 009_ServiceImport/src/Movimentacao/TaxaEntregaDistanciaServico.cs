@@ -58,9 +58,14 @@ namespace ServiceImport.Movimentacao
 
                     TaxaEntregaDistancia.Edicao = item.Edicao;
                     TaxaEntregaDistancia.EmpresaID = empresa.ID;
-                    // The establishment ID is copied from the server record as is, with no GUID
-                    // lookup like the other services use, so it has to already match a local ID.
-                    TaxaEntregaDistancia.EstabelecimentoID = item.EstabelecimentoID;
+                    // The establishment is resolved by its GUID to the local ID, as the other
+                    // services do.
+                    Guid estabelecimentoGuid = Guid.Parse(item.EstabelecimentoGuid);
+                    var estabelecimento = new EmpresaServico(_context, _caminhoServidor, _guid, _token).BuscaOuCriacaoEstabelecimentoPorGuid(empresa, estabelecimentoGuid);
+                    if (estabelecimento != null)
+                    {
+                        TaxaEntregaDistancia.EstabelecimentoID = estabelecimento.ID;
+                    }
                     TaxaEntregaDistancia.Valor = item.Valor;
                     // De and Ate bound the distance range the fee Valor applies to.
                     TaxaEntregaDistancia.De = item.De;

@@ -495,5 +495,17 @@ namespace Enterprise.Tests.Services
             using (var ctx = new EntitiesContext())
                 Assert.Equal(modelo.ID, ctx.PainelControle.Single(x => x.GUID == guid).PainelControleFiscal.DFeModeloEmailID);
         }
+
+        [Fact]
+        public void TaxaEntregaDistancia_liga_a_faixa_ao_estabelecimento_local_pelo_GUID()
+        {
+            var b = new Base();
+            var guid = Guid.NewGuid();
+            var faixa = Json(new[] { new { GUID = guid, EstabelecimentoID = b.Estabelecimento.ID + 1000, EstabelecimentoGUID = b.Estabelecimento.GUID, De = 0, Ate = 5, Valor = 7 } });
+            using (var ctx = new EntitiesContext())
+                new TaxaEntregaDistanciaServico(ctx, null, b.Empresa.GUID.ToString(), "tk").Sincroniza(b.Empresa, JsonConvert.DeserializeObject<List<global::Models.Delivery.TaxaEntregaDistancia>>(faixa));
+            using (var ctx = new EntitiesContext())
+                Assert.Equal(b.Estabelecimento.ID, ctx.TaxaEntregaDistancia.Single(x => x.GUID == guid).EstabelecimentoID);
+        }
     }
 }
