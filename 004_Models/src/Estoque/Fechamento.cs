@@ -26,6 +26,8 @@ namespace Models.Estoque
 
         public int EmpresaID { get; set; }
         public long EstabelecimentoID { get; set; }
+        [NotMapped]
+        public string EstabelecimentoGuid { get; set; }
 
         /// <summary>
         /// Integer key for the month; PeriodoData holds the same month as a date.

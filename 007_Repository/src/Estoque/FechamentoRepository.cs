@@ -353,6 +353,7 @@ namespace Repository.Estoque
                 fechamento.Periodo,
                 fechamento.EmpresaID,
                 fechamento.EstabelecimentoID,
+                EstabelecimentoGUID = fechamento.Estabelecimento.GUID,
                 fechamento.PeriodoData,
                 fechamento.Status,
                 FechamentoItem = fechamento.FechamentoItem.Select(i => new

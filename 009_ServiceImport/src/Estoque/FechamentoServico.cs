@@ -7,6 +7,7 @@ using Models.dbo;
 using Models.Estoque;
 using Models.Movimentacao;
 using Newtonsoft.Json;
+using ServiceImport.Configuracao;
 
 namespace ServiceImport.Estoque
 {
@@ -35,13 +36,18 @@ namespace ServiceImport.Estoque
                     fechamento = new global::Models.Estoque.Fechamento();
                 }
 
-                // EmpresaID and EstabelecimentoID are copied as raw IDs from the payload, not
-                // resolved by GUID as in the other services.
+                // The company is the local one given, and the establishment is resolved by its
+                // GUID to the local ID, as in the other services.
                 fechamento.Edicao = retornoObjetos.Edicao;
                 fechamento.Periodo = retornoObjetos.Periodo;
                 fechamento.PeriodoData = retornoObjetos.PeriodoData;
-                fechamento.EmpresaID = retornoObjetos.EmpresaID;
-                fechamento.EstabelecimentoID = retornoObjetos.EstabelecimentoID;
+                fechamento.EmpresaID = empresa.ID;
+                var guidEstabelecimento = Guid.Parse(retornoObjetos.EstabelecimentoGuid);
+                var estabelecimento = new EmpresaServico(_context, _caminhoServidor, _guid, _token).BuscaOuCriacaoEstabelecimentoPorGuid(empresa, guidEstabelecimento);
+                if (estabelecimento != null)
+                {
+                    fechamento.EstabelecimentoID = estabelecimento.ID;
+                }
 
                 if (fechamento.ID == 0)
                 {
@@ -76,8 +82,8 @@ namespace ServiceImport.Estoque
                             fechamentoItem.Edicao = item.Edicao;
                             fechamentoItem.FechamentoID = item.FechamentoID;
                             fechamentoItem.Periodo = item.Periodo;
-                            fechamentoItem.EmpresaID = item.EmpresaID;
-                            fechamentoItem.EstabelecimentoID = item.EstabelecimentoID;
+                            fechamentoItem.EmpresaID = fechamento.EmpresaID;
+                            fechamentoItem.EstabelecimentoID = fechamento.EstabelecimentoID;
                             fechamentoItem.SetorID = item.SetorID;
                             fechamentoItem.ItemID = produto.ID;
                             // This overwrites the remote FechamentoID set a few lines above with

@@ -14,6 +14,7 @@ using Models.Seguranca;
 using Newtonsoft.Json;
 using ServiceImport.Cadastro;
 using ServiceImport.Configuracao;
+using ServiceImport.Estoque;
 using ServiceImport.Evento;
 using ServiceImport.Financeiro;
 using ServiceImport.Movimentacao;
@@ -506,6 +507,22 @@ namespace Enterprise.Tests.Services
                 new TaxaEntregaDistanciaServico(ctx, null, b.Empresa.GUID.ToString(), "tk").Sincroniza(b.Empresa, JsonConvert.DeserializeObject<List<global::Models.Delivery.TaxaEntregaDistancia>>(faixa));
             using (var ctx = new EntitiesContext())
                 Assert.Equal(b.Estabelecimento.ID, ctx.TaxaEntregaDistancia.Single(x => x.GUID == guid).EstabelecimentoID);
+        }
+
+        [Fact]
+        public void Fechamento_guarda_a_empresa_e_o_estabelecimento_locais()
+        {
+            var b = new Base();
+            var guid = Guid.NewGuid();
+            var fechamento = Json(new { GUID = guid, Periodo = 202001, PeriodoData = new DateTime(2020, 1, 1), EmpresaID = b.Empresa.ID + 1000,
+                EstabelecimentoID = b.Estabelecimento.ID + 1000, EstabelecimentoGUID = b.Estabelecimento.GUID, FechamentoItem = new object[0] });
+            using (var ctx = new EntitiesContext())
+                new FechamentoServico(ctx, null, b.Empresa.GUID.ToString(), "tk").Sincroniza(b.Empresa, JsonConvert.DeserializeObject<Fechamento>(fechamento), null);
+            using (var ctx = new EntitiesContext())
+            {
+                var salvo = ctx.Fechamento.Single(x => x.GUID == guid);
+                Assert.Equal(new[] { b.Empresa.ID, b.Estabelecimento.ID }, new[] { salvo.EmpresaID, salvo.EstabelecimentoID });
+            }
         }
     }
 }
