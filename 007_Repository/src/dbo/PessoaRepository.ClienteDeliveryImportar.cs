@@ -437,7 +437,7 @@ namespace Repository.dbo
                     else
                     {
                         if (!estabelecimentoUfId.HasValue) estabelecimentoUfId = 0;
-                        var municipioLista = municipioRepository.PesquisaPorNome(item.EnderecoPrincipalCidade, 1, estabelecimentoUfId.Value);
+                        var municipioLista = municipioRepository.PesquisaPorNome(item.EnderecoEntregaCidade, 1, estabelecimentoUfId.Value);
                         if (municipioLista.Any())
                         {
                             pessoaEndereco.MunicipioID = municipioLista[0].ID;
