@@ -186,7 +186,9 @@ namespace Repository.RH
             foreach (Pessoa pessoa in context.Pessoa.Where(w => w.Colaborador && w.DepartamentoID == departamentoId && w.Ativo && w.ID != pessoaId && w.EmpresaID == empresaId).OrderBy(o => o.Nome))
             {
                 OrganogramaViewModel o = new OrganogramaViewModel();
-                o.id = id + pessoa.ID;
+                // Negative, so it never equals an item's id; the item id in the high bits keeps
+                // apart the people of each department node.
+                o.id = -((id << 32) + pessoa.ID);
                 o.name = pessoa.ApelidoOuNome;
                 lista.Add(o);
             }
