@@ -128,6 +128,7 @@ namespace Repository.dbo
                     }
 
                     entity.Ativo = pessoa.Ativo;
+                    if (!string.IsNullOrEmpty(pessoa.Codigo)) entity.Codigo = pessoa.Codigo;
                     entity.Nome = pessoa.Nome;
                     entity.Tipo = pessoa.Tipo;
                     entity.Cliente = pessoa.Cliente;
@@ -457,6 +458,7 @@ namespace Repository.dbo
                         throw new Exception("Já existe código cadastrado");
                     }
 
+                    if (!string.IsNullOrEmpty(pessoa.Codigo)) myPessoa.Codigo = pessoa.Codigo;
                     myPessoa.Nome = pessoa.Nome;
                     myPessoa.Observacao = pessoa.Observacao;
                     myPessoa.Cliente = pessoa.Cliente; // Cliente de Venda
