@@ -226,6 +226,7 @@ namespace Repository.Financeiro
                         entity.Fim = conciliacaoBancaria.Fim;
                         entity.Situacao = conciliacaoBancaria.Situacao;
                         entity.UsuarioID = conciliacaoBancaria.UsuarioID;
+                        entity.Finalizar = conciliacaoBancaria.Finalizar;
 
                         #region Importação de Arquivo OFX
                         // The loop runs backwards because rows are removed from the collection
@@ -248,9 +249,8 @@ namespace Repository.Financeiro
 
                             if (data != null)
                             {
-                                // The references of edited transactions are not copied here, so
-                                // Finalizar below works on the references already stored with the
-                                // entity.
+                                // The references are synced like the transactions, so Finalizar
+                                // below works on the links the user chose.
                                 data.ConciliacaoBancariaID = entity.ID;
                                 data.Tipo = conciliacaoBancariaTransacao.Tipo;
                                 data.Data = conciliacaoBancariaTransacao.Data;
@@ -258,6 +258,27 @@ namespace Repository.Financeiro
                                 data.Identificador = conciliacaoBancariaTransacao.Identificador;
                                 data.Descricao = conciliacaoBancariaTransacao.Descricao;
                                 data.CodigoSeguranca = conciliacaoBancariaTransacao.CodigoSeguranca;
+                                for (int j = data.ConciliacaoBancariaTransacaoReferencia.Count - 1; j >= 0; j--)
+                                {
+                                    if (conciliacaoBancariaTransacao.ConciliacaoBancariaTransacaoReferencia.All(x => x.ID != data.ConciliacaoBancariaTransacaoReferencia.ElementAt(j).ID))
+                                        context.ConciliacaoBancariaTransacaoReferencia.Remove(data.ConciliacaoBancariaTransacaoReferencia.ElementAt(j));
+                                }
+                                foreach (var referencia in conciliacaoBancariaTransacao.ConciliacaoBancariaTransacaoReferencia)
+                                {
+                                    var dataReferencia = referencia.ID == 0 ? new ConciliacaoBancariaTransacaoReferencia() :
+                                        data.ConciliacaoBancariaTransacaoReferencia.FirstOrDefault(x => x.ID == referencia.ID);
+                                    if (dataReferencia != null)
+                                    {
+                                        dataReferencia.Valor = referencia.Valor;
+                                        dataReferencia.ContaID = referencia.ContaID;
+                                        dataReferencia.ContaPagamentoID = referencia.ContaPagamentoID;
+                                        dataReferencia.TransferenciaContaID = referencia.TransferenciaContaID;
+                                        dataReferencia.PagamentoID = referencia.PagamentoID;
+                                        dataReferencia.Tipo = referencia.Tipo;
+                                        if (referencia.ID == 0)
+                                            data.ConciliacaoBancariaTransacaoReferencia.Add(dataReferencia);
+                                    }
+                                }
                                 if (conciliacaoBancariaTransacao.ID == 0)
                                     entity.ConciliacaoBancariaTransacao.Add(data);
                             }

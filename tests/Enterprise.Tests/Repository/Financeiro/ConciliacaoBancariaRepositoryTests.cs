@@ -148,6 +148,58 @@ namespace Enterprise.Tests.Repository.Financeiro
         }
 
         [Fact]
+        public void Salvar_na_edicao_grava_a_referencia_escolhida_e_finaliza_a_transferencia()
+        {
+            var usuario = new Usuario { Id = null };
+            var edicao = new ConciliacaoBancaria { Finalizar = true, Inicio = new DateTime(2026, 3, 1), Fim = new DateTime(2026, 3, 31) };
+            int transacaoId;
+            long transferenciaId;
+            using (var ctx = new EntitiesContext())
+            {
+                var estabelecimento = PagamentoRepositoryTests.Matriz(ctx, "Loja Editar Conciliação", "Cliente", out var pessoa);
+                usuario.EmpresaID = estabelecimento.Empresa.ID;
+                usuario.GrupoPermissaoID = PagamentoRepositoryTests.Grupo(ctx, usuario.EmpresaID, "/Financeiro/ConciliacaoBancaria/Editar").Id;
+                var contaFinanceira = new ContaFinanceira { EmpresaID = usuario.EmpresaID, Nome = "Conta corrente", Ativo = true };
+                var transferencia = new TransferenciaConta
+                {
+                    EmpresaID = usuario.EmpresaID, EstabelecimentoOrigem = estabelecimento, EstabelecimentoDestino = estabelecimento,
+                    ContaFinanceiraOrigem = contaFinanceira, ContaFinanceiraDestino = contaFinanceira, Data = new DateTime(2026, 3, 10), Valor = 50m
+                };
+                var conciliacao = new ConciliacaoBancaria
+                {
+                    EmpresaID = usuario.EmpresaID, EstabelecimentoID = estabelecimento.ID, ContaFinanceira = contaFinanceira, Banco = new Banco { Nome = "Banco Teste" },
+                    UsuarioID = pessoa.ID, Inicio = edicao.Inicio, Fim = edicao.Fim
+                };
+                conciliacao.ConciliacaoBancariaTransacao.Add(new ConciliacaoBancariaTransacao { Identificador = "FIT-50", Data = new DateTime(2026, 3, 10), Valor = 50m });
+                ctx.TransferenciaConta.Add(transferencia);
+                ctx.ConciliacaoBancaria.Add(conciliacao);
+                ctx.SaveChanges();
+                edicao.ID = conciliacao.ID;
+                edicao.ContaFinanceiraID = contaFinanceira.ID;
+                edicao.BancoID = conciliacao.BancoID;
+                edicao.UsuarioID = pessoa.ID;
+                transacaoId = conciliacao.ConciliacaoBancariaTransacao.Single().ID;
+                transferenciaId = transferencia.ID;
+            }
+            var transacao = new ConciliacaoBancariaTransacao { ID = transacaoId, Identificador = "FIT-50", Data = new DateTime(2026, 3, 10), Valor = 50m };
+            transacao.ConciliacaoBancariaTransacaoReferencia.Add(new ConciliacaoBancariaTransacaoReferencia { TransferenciaContaID = transferenciaId, Valor = 50m });
+            edicao.ConciliacaoBancariaTransacao.Add(transacao);
+
+            using (var ctx = new EntitiesContext())
+            {
+                var resultado = new ConciliacaoBancariaRepository(ctx).Salvar(edicao, usuario);
+                Assert.True(resultado.Success, resultado.Message);
+            }
+
+            using (var ctx = new EntitiesContext())
+            {
+                Assert.Equal(transferenciaId, ctx.ConciliacaoBancariaTransacaoReferencia.Single(r => r.ConciliacaoBancariaTransacaoID == transacaoId).TransferenciaContaID);
+                Assert.Equal((byte)ConciliacaoBancariaViewModel.TiposSituacao.Finalizado, ctx.TransferenciaConta.Find(transferenciaId).ConciliacaoBancaria);
+                Assert.Equal((byte)ConciliacaoBancariaViewModel.TiposSituacao.Importado, ctx.ConciliacaoBancaria.Find(edicao.ID).Situacao);
+            }
+        }
+
+        [Fact]
         public void AuditoriaBancaria_acha_o_banco_pelo_codigo_e_liga_a_transacao_importada_de_uma_conta()
         {
             var usuario = new Usuario();
