@@ -6,6 +6,7 @@ using System.Linq.Expressions;
 using Models.Financeiro;
 using ViewModels.Componente;
 using System.Data.Entity;
+using System.Data.SqlClient;
 using ViewModels.Financeiro;
 using Models.Seguranca;
 using Repository.Seguranca;
@@ -164,11 +165,11 @@ namespace Repository.Financeiro
 
         }
 
-        public List<DREDinamicaViewModel> GetDREDinamico()
+        public List<DREDinamicaViewModel> GetDREDinamico(int empresaID)
         {
 
-            // The company, the template filter and the date range are fixed in the SQL text, so
-            // every call returns the same data.
+            // The company comes from the caller; the date range is fixed in the SQL text and every
+            // template of the company is read.
             string sql = @"SELECT
 
                             Substring(L.Codigo, 1, 6) Grupo, 
@@ -193,11 +194,11 @@ namespace Repository.Financeiro
                             INNER JOIN Financeiro.DREModeloAgrupadorItem MAI ON MA.ID = MAI.DREModeloAgrupadorID
                             LEFT JOIN Financeiro.DREModeloAgrupador MAA ON MAA.GUID = MAI.DREModeloAgrupadorAgrupadorGUID                            
                             LEFT JOIN Financeiro.PlanoConta L ON L.ID = MAI.PlanoContaID
-                        OUTER APPLY(select* from [Financeiro].[fn_dre_PlanoContaValor](7, M.ID,'20011101', '20181130', '', 0, Substring(L.Codigo, 1, 10) + '%')) y
-                        OUTER APPLY(select * from[Financeiro].[fn_dre_PlanoContaValor](7, M.ID, '20011101', '20181130', '', 0, Substring(L.Codigo, 1, 5) + '%')) Z                        
+                        OUTER APPLY(select* from [Financeiro].[fn_dre_PlanoContaValor](@empresaID, M.ID,'20011101', '20181130', '', 0, Substring(L.Codigo, 1, 10) + '%')) y
+                        OUTER APPLY(select * from[Financeiro].[fn_dre_PlanoContaValor](@empresaID, M.ID, '20011101', '20181130', '', 0, Substring(L.Codigo, 1, 5) + '%')) Z                        
                         WHERE
 
-                            M.EmpresaID = 7
+                            M.EmpresaID = @empresaID
                             --AND MAA.ID = 9
                         GROUP BY Substring(L.Codigo, 1, 6), L.Codigo, L.Nome, MA.Nome, MAI.DREModeloAgrupadorAgrupadorGUID,
 	                        MA.Ordem,
@@ -215,7 +216,7 @@ namespace Repository.Financeiro
 	                        MAI.Ordem";
 
 
-            return context.Database.SqlQuery<DREDinamicaViewModel>(sql).ToList();
+            return context.Database.SqlQuery<DREDinamicaViewModel>(sql, new SqlParameter("@empresaID", empresaID)).ToList();
         }
     }
 }
