@@ -172,10 +172,10 @@ namespace Repository.Financeiro
 
                         conta.Situacao = (byte)ContaSituacao.Negociada;
 
-                        // With a single new instalment no new receivable is created. The old
-                        // receivable is reused with the new due date and value, and its surcharge
-                        // and discount are reset to zero.
-                        if (Convert.ToByte(negociacao.NegociacaoNovaConta.Count) == 1)
+                        // With a single receivable and a single new instalment no new receivable is
+                        // created. The old receivable is reused with the new due date and value, and
+                        // its surcharge and discount are reset to zero.
+                        if (Convert.ToByte(negociacao.NegociacaoNovaConta.Count) == 1 && negociacao.NegociacaoConta.Count == 1)
                         {
                             var nova = negociacao.NegociacaoNovaConta.FirstOrDefault();
                             if (nova != null)
@@ -276,7 +276,7 @@ namespace Repository.Financeiro
                     long contaOrigemID = 0;
 
                                         //enquanto tiver a quantidade de parcelas da negociação
-                    if (tt != 1)
+                    if (tt != 1 || negociacao.NegociacaoConta.Count != 1)
                     {
                         foreach (var p in negociacao.NegociacaoNovaConta)
                         {

@@ -46,5 +46,31 @@ namespace Enterprise.Tests.Repository.Financeiro
                 Assert.Equal((byte)NegociacaoSituacao.Cancelado, ctx.Negociacao.AsNoTracking().Single(x => x.ID == negociacaoId).Situacao);
             }
         }
+
+        [Fact]
+        public void Salvar_de_duas_contas_numa_parcela_nova_cria_uma_conta_e_guarda_as_antigas()
+        {
+            using (var ctx = new EntitiesContext())
+            {
+                var estabelecimento = PagamentoRepositoryTests.Matriz(ctx, "Loja Negociação Única", "Cliente", out var pessoa);
+                var e = estabelecimento.EmpresaID;
+                var grupo = PagamentoRepositoryTests.Grupo(ctx, e, "/Financeiro/Negociacao/Novo");
+                var plano = ctx.PlanoConta.Add(new PlanoConta { EmpresaID = e, Nome = "Vendas", Analitica = true, Tipo = (byte)PlanoContaTipo.Financeiro, Natureza = (byte)PlanoContaNatureza.Receita });
+                var formaPagamento = ctx.FormaPagamento.Add(new FormaPagamento { EmpresaID = e, Nome = "Dinheiro", Ativo = true });
+                var antigas = new[] { 60m, 40m }.Select(v => ctx.Conta.Add(new Conta { EmpresaID = e, EstabelecimentoID = estabelecimento.ID, PessoaID = pessoa.ID, Tipo = (byte)ContaTipo.ContaReceber,
+                    Valor = v, Total = v, TotalConta = v, Parcela = 1, Parcelas = 1, Emissao = DateTime.Today, Vencimento = DateTime.Today, Situacao = (byte)ContaSituacao.Aberto })).ToList();
+                ctx.SaveChanges();
+                var usuario = new Usuario { Id = null, EmpresaID = e, EstabelecimentoID = estabelecimento.ID, PessoaID = pessoa.ID, GrupoPermissaoID = grupo.Id };
+                var negociacao = new Negociacao { PessoaID = pessoa.ID, PlanoContaID = plano.ID, FormaPagamentoID = formaPagamento.ID };
+                antigas.ForEach(c => negociacao.NegociacaoConta.Add(new NegociacaoConta { ContaID = c.ID }));
+                negociacao.NegociacaoNovaConta.Add(new NegociacaoNovaConta { Valor = 100m, Vencimento = DateTime.Today.AddMonths(1) });
+                new NegociacaoRepository(ctx).Salvar(negociacao, usuario);
+
+                var novaId = negociacao.NegociacaoNovaConta.Single().ContaID;
+                var nova = ctx.Conta.AsNoTracking().Single(c => c.ID == novaId);
+                Assert.Equal(new[] { 100m, (byte)ContaSituacao.Aberto }, new[] { nova.Total, nova.Situacao });
+                Assert.Equal(new[] { 60m, 40m }, antigas.Select(c => ctx.Conta.AsNoTracking().Single(x => x.ID == c.ID).Total));
+            }
+        }
     }
 }
