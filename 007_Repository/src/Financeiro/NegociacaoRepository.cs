@@ -173,13 +173,14 @@ namespace Repository.Financeiro
                         conta.Situacao = (byte)ContaSituacao.Negociada;
 
                         // With a single receivable and a single new instalment no new receivable is
-                        // created. The old receivable is reused with the new due date and value, and
-                        // its surcharge and discount are reset to zero.
+                        // created. The old receivable is reused, open again, with the new due date
+                        // and value, and its surcharge and discount are reset to zero.
                         if (Convert.ToByte(negociacao.NegociacaoNovaConta.Count) == 1 && negociacao.NegociacaoConta.Count == 1)
                         {
                             var nova = negociacao.NegociacaoNovaConta.FirstOrDefault();
                             if (nova != null)
                             {
+                                conta.Situacao = (byte)ContaSituacao.Aberto;
                                 conta.Vencimento = nova.Vencimento;
                                 conta.Valor = nova.Valor;
                                 conta.Total = nova.Valor;

@@ -47,8 +47,10 @@ namespace Enterprise.Tests.Repository.Financeiro
             }
         }
 
-        [Fact]
-        public void Salvar_de_duas_contas_numa_parcela_nova_cria_uma_conta_e_guarda_as_antigas()
+        [Theory]
+        [InlineData(new[] { 60.0, 40.0 })]
+        [InlineData(new[] { 100.0 })]
+        public void Salvar_numa_parcela_nova_deixa_a_parcela_em_aberto_e_nao_muda_as_outras_contas(double[] valores)
         {
             using (var ctx = new EntitiesContext())
             {
@@ -57,7 +59,7 @@ namespace Enterprise.Tests.Repository.Financeiro
                 var grupo = PagamentoRepositoryTests.Grupo(ctx, e, "/Financeiro/Negociacao/Novo");
                 var plano = ctx.PlanoConta.Add(new PlanoConta { EmpresaID = e, Nome = "Vendas", Analitica = true, Tipo = (byte)PlanoContaTipo.Financeiro, Natureza = (byte)PlanoContaNatureza.Receita });
                 var formaPagamento = ctx.FormaPagamento.Add(new FormaPagamento { EmpresaID = e, Nome = "Dinheiro", Ativo = true });
-                var antigas = new[] { 60m, 40m }.Select(v => ctx.Conta.Add(new Conta { EmpresaID = e, EstabelecimentoID = estabelecimento.ID, PessoaID = pessoa.ID, Tipo = (byte)ContaTipo.ContaReceber,
+                var antigas = valores.Select(v => (decimal)v).Select(v => ctx.Conta.Add(new Conta { EmpresaID = e, EstabelecimentoID = estabelecimento.ID, PessoaID = pessoa.ID, Tipo = (byte)ContaTipo.ContaReceber,
                     Valor = v, Total = v, TotalConta = v, Parcela = 1, Parcelas = 1, Emissao = DateTime.Today, Vencimento = DateTime.Today, Situacao = (byte)ContaSituacao.Aberto })).ToList();
                 ctx.SaveChanges();
                 var usuario = new Usuario { Id = null, EmpresaID = e, EstabelecimentoID = estabelecimento.ID, PessoaID = pessoa.ID, GrupoPermissaoID = grupo.Id };
@@ -69,7 +71,7 @@ namespace Enterprise.Tests.Repository.Financeiro
                 var novaId = negociacao.NegociacaoNovaConta.Single().ContaID;
                 var nova = ctx.Conta.AsNoTracking().Single(c => c.ID == novaId);
                 Assert.Equal(new[] { 100m, (byte)ContaSituacao.Aberto }, new[] { nova.Total, nova.Situacao });
-                Assert.Equal(new[] { 60m, 40m }, antigas.Select(c => ctx.Conta.AsNoTracking().Single(x => x.ID == c.ID).Total));
+                Assert.Equal(valores.Select(v => (decimal)v), antigas.Select(c => ctx.Conta.AsNoTracking().Single(x => x.ID == c.ID).Total));
             }
         }
     }
