@@ -77,9 +77,10 @@ namespace ViewModels.Financeiro
         public decimal TransferenciaRecebida { get; set; }
 
         /// <summary>
-        /// Saldo equals SaldoInicial only; none of the movement fields enter it.
+        /// SaldoInicial plus receipts, reversed payments and the transfer balance, minus payments
+        /// and reversed receipts; e.g. 1000 + 500 - 300 + 20 - 50 + 180 gives 1350.
         /// </summary>
-        public decimal Saldo { get { return SaldoInicial; } }
+        public decimal Saldo { get { return SaldoInicial + ContasReceber - ContasPagar + EstornoPagar - EstornoReceber + SaldoTransferencia; } }
         /// <summary>
         /// Incoming minus outgoing transfers; e.g. received 300, sent 120 gives 180.
         /// </summary>

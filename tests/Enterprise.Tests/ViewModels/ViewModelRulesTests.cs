@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Enumerador.Financeiro;
 using ViewModels.Delphi;
+using ViewModels.Financeiro;
 using ViewModels.Movimentacao;
 using Xunit;
 
@@ -33,6 +34,17 @@ namespace Enterprise.Tests.ViewModels
         {
             var conferencia = new ConferenciaValorViewModel { ValorConclusao = (decimal)conclusao, ValorInicio = (decimal)inicio, ValorInformado = (decimal)informado };
             Assert.Equal((byte)esperado, conferencia.Situacao);
+        }
+
+        [Fact]
+        public void FluxoCaixa_detalhado_soma_os_movimentos_da_conta_ao_saldo_inicial()
+        {
+            var conta = new FluxoCaixaDetalhadoContaFinanceiraViewModel
+            {
+                SaldoInicial = 1000m, ContasReceber = 500m, ContasPagar = 300m, EstornoPagar = 20m, EstornoReceber = 50m,
+                TransferenciaRecebida = 300m, TransferenciaTransferida = 120m
+            };
+            Assert.Equal(1350m, conta.Saldo);
         }
     }
 }
