@@ -494,7 +494,13 @@ namespace Enterprise.Tests.Services
             using (var ctx = new EntitiesContext())
                 new PainelControleServico(ctx, null, b.Empresa.GUID.ToString(), "tk").Sincroniza(b.Empresa, JsonConvert.DeserializeObject<List<PainelControle>>(painel));
             using (var ctx = new EntitiesContext())
-                Assert.Equal(modelo.ID, ctx.PainelControle.Single(x => x.GUID == guid).PainelControleFiscal.DFeModeloEmailID);
+            {
+                var salvo = ctx.PainelControle.Single(x => x.GUID == guid);
+                Assert.Equal(modelo.ID, salvo.PainelControleFiscal.DFeModeloEmailID);
+                // Its PainelControleGeral would tell the program's start (InicioTests) that this is no first run.
+                ctx.PainelControleGeral.Remove(salvo.PainelControleGeral);
+                ctx.SaveChanges();
+            }
         }
 
         [Fact]
