@@ -249,8 +249,6 @@ namespace Repository.Financeiro
 
                             if (data != null)
                             {
-                                // The references are synced like the transactions, so Finalizar
-                                // below works on the links the user chose.
                                 data.ConciliacaoBancariaID = entity.ID;
                                 data.Tipo = conciliacaoBancariaTransacao.Tipo;
                                 data.Data = conciliacaoBancariaTransacao.Data;
@@ -258,6 +256,8 @@ namespace Repository.Financeiro
                                 data.Identificador = conciliacaoBancariaTransacao.Identificador;
                                 data.Descricao = conciliacaoBancariaTransacao.Descricao;
                                 data.CodigoSeguranca = conciliacaoBancariaTransacao.CodigoSeguranca;
+                                // The references are synced like the transactions, so Finalizar
+                                // below works on the links the user chose.
                                 for (int j = data.ConciliacaoBancariaTransacaoReferencia.Count - 1; j >= 0; j--)
                                 {
                                     if (conciliacaoBancariaTransacao.ConciliacaoBancariaTransacaoReferencia.All(x => x.ID != data.ConciliacaoBancariaTransacaoReferencia.ElementAt(j).ID))

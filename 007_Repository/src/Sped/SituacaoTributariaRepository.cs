@@ -56,13 +56,12 @@ namespace Repository.Sped
                     if (operacao.Tipo == (int)Enumerador.Fiscal.OperacaoTipo.Saida)
                     {
                         // PIS and COFINS reverse the IPI split: outgoing uses 00–49 and incoming
-                        // uses 50–99.
+                        // uses 50–99. Code 99 is also kept for outgoing operations, so it appears
+                        // in both directions.
                         lista = lista.Where(x => (Convert.ToInt16(x.Codigo) >= 00 && Convert.ToInt16(x.Codigo) <= 49) || x.Codigo == "99").ToList();
                     }
                     else
                     {
-                        // Code 99 is also kept for outgoing operations, so it appears in both
-                        // directions.
                         lista = lista.Where(x => Convert.ToInt16(x.Codigo) >= 50 && Convert.ToInt16(x.Codigo) <= 99).ToList();
                     }
                     break;
