@@ -742,8 +742,9 @@ namespace Sincronizador
         }
 
         /// <summary>
-        /// Runs one deserialization attempt. On a reader error it rewrites the text around the
-        /// reported position and leaves loop true so the caller tries again. Any other exception
+        /// Runs one deserialization attempt. On a reader error it swaps the quotes in the two
+        /// characters before the reported position for apostrophes and leaves loop true so the
+        /// caller tries again. A reader error with no quote there, and any other exception,
         /// reaches the caller's catch.
         /// </summary>
         private static void TryDeserialize<T>(ref string json, ref bool loop)
@@ -757,8 +758,10 @@ namespace Sincronizador
             {
                 var index = ex.LinePosition;
                 var cash = json.Substring(index - 2, 2);
+                if (!cash.Contains("\""))
+                    throw;
                 cash = cash.Replace("\"", "'");
-                json = (json.Substring(0, index - 1)) + cash + (json.Substring(index));
+                json = (json.Substring(0, index - 2)) + cash + (json.Substring(index));
             }
         }
 

@@ -124,6 +124,21 @@ namespace Enterprise.Tests.Sincronizador
         }
 
         [Fact]
+        public void CleanJson_troca_aspas_soltas_e_recusa_o_erro_que_nao_consegue_consertar()
+        {
+            var principal = SemJanela();
+            var limpar = typeof(Principal).GetMethod("CleanJson", BindingFlags.Instance | BindingFlags.NonPublic)
+                .MakeGenericMethod(typeof(List<Dictionary<string, string>>));
+
+            var lista = (List<Dictionary<string, string>>)limpar.Invoke(principal, new object[] { "[{\"Nome\":\"Caneta \"Bic\" azul\"}]" });
+            Assert.Equal("Caneta 'Bic' azul", lista[0]["Nome"]);
+
+            // A structural error with no quote to swap reaches the caller instead of looping.
+            var chamada = System.Threading.Tasks.Task.Run(() => limpar.Invoke(principal, new object[] { "[{\"ID\":\"5\"}}]" }));
+            Assert.Throws<AggregateException>(() => chamada.Wait(5000));
+        }
+
+        [Fact]
         public void UpdateVersion_poe_a_versao_do_servidor_no_formato_do_atualizador()
         {
             Assert.Equal("2023.11.26.1", VersaoEntregue("26-11-2023-1"));
