@@ -211,8 +211,10 @@ namespace Sincronizador
             if (!_internetOK)
             {
                 lstConsole.Items.Add(string.Format("{0}  {1}", DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss"), "Verifique sua internet!"));
-                Thread.Sleep(20000);
+                // Awaited so the window still responds; the retry's own call carries on from here.
+                await Task.Delay(20000);
                 IniciarSincronizador();
+                return;
             }
 
             // This guard keeps a second call from starting another pair of timers while one run is
