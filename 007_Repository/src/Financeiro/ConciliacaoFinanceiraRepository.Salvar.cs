@@ -595,9 +595,9 @@ namespace Repository.Financeiro
                             pagamento.Tipo = (byte)Enumerador.TipoContaPagamento.Pagamento;
 
                             // The second payment's total is the sum of all deductions. It matches
-                            // what line 172 added to the first payment, except that anticipation
-                            // is added here even when it is not separate.
-                            pagamento.Total = conciliacao.TotalTaxaAntecipacao + conciliacao.TotalTaxaAdministracao + conciliacao.TotalAjusteDebito;
+                            // what was added to the first payment, so anticipation counts only
+                            // when it is separate.
+                            pagamento.Total = totalTaxaAntecipacao + conciliacao.TotalTaxaAdministracao + conciliacao.TotalAjusteDebito;
                             if (conciliacao.TotalTaxaAdministracao > 0)
                             {
                                 // PagamentoItem

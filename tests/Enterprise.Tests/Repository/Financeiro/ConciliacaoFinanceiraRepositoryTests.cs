@@ -151,6 +151,24 @@ namespace Enterprise.Tests.Repository.Financeiro
             }
         }
 
+        [Fact]
+        public void Finalizar_com_a_antecipacao_junto_paga_e_confere_so_a_taxa_de_administracao()
+        {
+            // Not separate, the anticipation fee gets no payable, so the fee payment is the 2.50 administration fee alone.
+            var conciliacao = ConciliacaoDeUmRecebimento("Loja Antecipação Junto", 100m, 1, null, out var usuario, out _);
+            var item = conciliacao.ConciliacaoFinanceiraItem.Single();
+            item.TaxaAdministrativaValor = 2.5m;
+            item.TaxaAntecipacaoValor = 1m;
+            item.ValorReceber = 96.5m;
+
+            using (var ctx = new EntitiesContext())
+            {
+                new ConciliacaoFinanceiraRepository(ctx).Salvar(conciliacao, usuario);
+
+                Assert.Equal(2.5m, ctx.Conferencia.AsNoTracking().Single(c => c.ContaFinanceiraID == conciliacao.ContaFinanceiraID && c.Historico == "Conciliação Financeira - Taxa").Valor);
+            }
+        }
+
         [Theory]
         [InlineData(0, 50, 0)]
         [InlineData(50, 60, 40)]
