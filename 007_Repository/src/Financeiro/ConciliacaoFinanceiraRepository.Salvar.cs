@@ -609,9 +609,9 @@ namespace Repository.Financeiro
                                 pagamento.PagamentoItem.Add(pagamentoItem);
                             }
 
-                            // An anticipation item is added whenever AntecipacaoSeparado is set,
-                            // whatever the value.
-                            if (conciliacao.AntecipacaoSeparado)
+                            // An anticipation item is added only when AntecipacaoSeparado is set
+                            // and its fee is positive, as only then is its payable created.
+                            if (conciliacao.AntecipacaoSeparado && conciliacao.TotalTaxaAntecipacao > 0)
                             {
                                 // PagamentoItem
                                 Models.Financeiro.PagamentoItem pagamentoItem = new Models.Financeiro.PagamentoItem();

@@ -169,6 +169,25 @@ namespace Enterprise.Tests.Repository.Financeiro
             }
         }
 
+        [Fact]
+        public void Finalizar_com_a_antecipacao_separada_sem_taxa_paga_so_a_taxa_de_administracao()
+        {
+            // Separate anticipation with no fee has no payable, so the fee payment holds one item, the 2.50 administration fee.
+            var conciliacao = ConciliacaoDeUmRecebimento("Loja Antecipação Sem Taxa", 100m, 1, null, out var usuario, out _);
+            conciliacao.AntecipacaoSeparado = true;
+            var item = conciliacao.ConciliacaoFinanceiraItem.Single();
+            item.TaxaAdministrativaValor = 2.5m;
+            item.ValorReceber = 97.5m;
+
+            using (var ctx = new EntitiesContext())
+            {
+                new ConciliacaoFinanceiraRepository(ctx).Salvar(conciliacao, usuario);
+
+                var pagamentoID = ctx.PagamentoItem.AsNoTracking().Single(i => i.ContaID == conciliacao.ContaID).PagamentoID;
+                Assert.Equal(2.5m, ctx.PagamentoItem.AsNoTracking().Single(i => i.PagamentoID == pagamentoID).Total);
+            }
+        }
+
         [Theory]
         [InlineData(0, 50, 0)]
         [InlineData(50, 60, 40)]
