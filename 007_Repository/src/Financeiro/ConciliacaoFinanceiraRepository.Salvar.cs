@@ -826,11 +826,17 @@ namespace Repository.Financeiro
                             throw new Exception("Conciliação Financeira não encontrada");
                         }
 
-                        // Only finalizing changes the stored situation. A plain edit keeps the
-                        // current situation.
+                        // Only finalizing changes the stored situation and links the payables and
+                        // result entries it generated above. A plain edit keeps both.
                         if (conciliacao.Finalizar)
                         {
                             entity.Situacao = (byte)Enumerador.Financeiro.ConciliacaoFinanceiraSituacao.Finalizado;
+                            entity.ContaID = conciliacao.ContaID;
+                            entity.ContaAntecipacaoID = conciliacao.ContaAntecipacaoID;
+                            entity.ContaAjusteDebitoID = conciliacao.ContaAjusteDebitoID;
+                            entity.PlanoContaResultadoID = conciliacao.PlanoContaResultadoID;
+                            entity.PlanoContaResultadoAntecipacaoID = conciliacao.PlanoContaResultadoAntecipacaoID;
+                            entity.PlanoContaResultadoAjusteDebitoID = conciliacao.PlanoContaResultadoAjusteDebitoID;
                         }
                         entity.Tipo = conciliacao.Tipo;
                         entity.PeriodoTipo = conciliacao.PeriodoTipo;

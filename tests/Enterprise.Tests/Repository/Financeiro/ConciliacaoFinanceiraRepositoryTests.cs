@@ -123,7 +123,7 @@ namespace Enterprise.Tests.Repository.Financeiro
                     Parcela = 1, Parcelas = parcelas, Emissao = new DateTime(2026, 3, 10), Vencimento = new DateTime(2026, 4, 9), Situacao = (byte)ContaSituacao.Aberto
                 } };
                 ratear?.Invoke(receber.Conta, estabelecimento, planoContaID);
-                var grupo = PagamentoRepositoryTests.Grupo(ctx, empresa.ID, "/Financeiro/ConciliacaoFinanceira/Finalizar", "/Financeiro/ConciliacaoFinanceira/Novo");
+                var grupo = PagamentoRepositoryTests.Grupo(ctx, empresa.ID, "/Financeiro/ConciliacaoFinanceira/Finalizar", "/Financeiro/ConciliacaoFinanceira/Novo", "/Financeiro/ConciliacaoFinanceira/Editar");
                 ctx.ContaFinanceira.Add(conta);
                 ctx.ContaPagamento.Add(receber);
                 ctx.SaveChanges();
@@ -185,6 +185,25 @@ namespace Enterprise.Tests.Repository.Financeiro
 
                 var pagamentoID = ctx.PagamentoItem.AsNoTracking().Single(i => i.ContaID == conciliacao.ContaID).PagamentoID;
                 Assert.Equal(2.5m, ctx.PagamentoItem.AsNoTracking().Single(i => i.PagamentoID == pagamentoID).Total);
+            }
+        }
+
+        [Fact]
+        public void Finalizar_uma_conciliacao_ja_gravada_grava_nela_a_conta_da_taxa()
+        {
+            var conciliacao = ConciliacaoDeUmRecebimento("Loja Conciliação Gravada", 100m, 1, null, out var usuario, out _);
+            conciliacao.ConciliacaoFinanceiraItem.Single().TaxaAdministrativaValor = 2.5m;
+            conciliacao.Finalizar = false;
+            using (var ctx = new EntitiesContext())
+                new ConciliacaoFinanceiraRepository(ctx).Salvar(conciliacao, usuario);
+
+            conciliacao.Finalizar = true;
+            using (var ctx = new EntitiesContext())
+            {
+                new ConciliacaoFinanceiraRepository(ctx).Salvar(conciliacao, usuario);
+
+                var contaTaxaID = ctx.Conta.AsNoTracking().Single(c => c.EmpresaID == usuario.EmpresaID && c.Tipo == (byte)ContaTipo.ContaPagar).ID;
+                Assert.Equal(contaTaxaID, ctx.ConciliacaoFinanceira.AsNoTracking().Single(c => c.ID == conciliacao.ID).ContaID);
             }
         }
 
