@@ -943,6 +943,7 @@ namespace Repository.Financeiro
                             itenOriginal.ValorReceber = item.ValorReceber;
                             itenOriginal.TaxaAdministrativaPercentual = item.TaxaAdministrativaPercentual;
                             itenOriginal.TaxaAdministrativaValor = item.TaxaAdministrativaValor;
+                            itenOriginal.TaxaAntecipacaoValor = item.TaxaAntecipacaoValor;
                             itenOriginal.ValorDiferenca = item.ValorDiferenca;
                             itenOriginal.ValorExtrato = item.ValorExtrato;
                             itenOriginal.Valor = item.Valor;

@@ -207,6 +207,24 @@ namespace Enterprise.Tests.Repository.Financeiro
             }
         }
 
+        [Fact]
+        public void Editar_uma_conciliacao_ja_gravada_grava_a_taxa_de_antecipacao_do_item()
+        {
+            var conciliacao = ConciliacaoDeUmRecebimento("Loja Edição Antecipação", 100m, 1, null, out var usuario, out _);
+            conciliacao.Finalizar = false;
+            using (var ctx = new EntitiesContext())
+                new ConciliacaoFinanceiraRepository(ctx).Salvar(conciliacao, usuario);
+
+            var item = conciliacao.ConciliacaoFinanceiraItem.Single();
+            item.TaxaAntecipacaoValor = 1m;
+            using (var ctx = new EntitiesContext())
+            {
+                new ConciliacaoFinanceiraRepository(ctx).Salvar(conciliacao, usuario);
+
+                Assert.Equal(1m, ctx.ConciliacaoFinanceiraItem.AsNoTracking().Single(i => i.ID == item.ID).TaxaAntecipacaoValor);
+            }
+        }
+
         [Theory]
         [InlineData(0, 50, 0)]
         [InlineData(50, 60, 40)]
