@@ -806,8 +806,8 @@ namespace Repository.Financeiro
                                 ImportarBoaVistaDados(listaResultI, ref lista);
                             }
                         }
-                        // Only the first page of adjustments is fetched. A failure here discards
-                        // the payments already collected and returns only the message.
+                        // Adjustments are paged as the payments are. A failed page discards the
+                        // payments already collected and returns only the message.
                         var responseAjustes = boaVistaService.GetAjustes(user, senha, email, dtInicio, dtFim, 1, ids);
                         if (!responseAjustes.Success)
                         {
@@ -816,6 +816,16 @@ namespace Repository.Financeiro
                         }
                         var listaAjustes = BoaVistaAjustes(responseAjustes.Result.ajustes.ajustesV9);
                         result.Result.Ajustes.AddRange(listaAjustes);
+                        for (int i = 2; i <= responseAjustes.Result.totalPaginas; i++)
+                        {
+                            var responseAjustesI = boaVistaService.GetAjustes(user, senha, email, dtInicio, dtFim, i, ids);
+                            if (!responseAjustesI.Success)
+                            {
+                                result.Message = responseAjustesI.Message;
+                                return result;
+                            }
+                            result.Result.Ajustes.AddRange(BoaVistaAjustes(responseAjustesI.Result.ajustes.ajustesV9));
+                        }
                         result.Result.Pagamentos.AddRange(lista);
                         result.Success = true;
                     }
@@ -857,6 +867,16 @@ namespace Repository.Financeiro
                             }
                             var listaAjustes = BoaVistaAjustes(responseAjustes.Result.ajustes.ajustesV9);
                             result.Result.Ajustes.AddRange(listaAjustes);
+                            for (int i = 2; i <= responseAjustes.Result.totalPaginas; i++)
+                            {
+                                var responseAjustesI = boaVistaService.GetAjustes(user, senha, email, dtInicio, dtFim, i, idsNovo);
+                                if (!responseAjustesI.Success)
+                                {
+                                    result.Message = responseAjustesI.Message;
+                                    return result;
+                                }
+                                result.Result.Ajustes.AddRange(BoaVistaAjustes(responseAjustesI.Result.ajustes.ajustesV9));
+                            }
                             result.Result.Pagamentos.AddRange(lista);
                             result.Success = true;
                         }

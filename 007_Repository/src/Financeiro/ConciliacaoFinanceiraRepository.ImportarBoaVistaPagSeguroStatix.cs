@@ -240,6 +240,18 @@ namespace Repository.Financeiro
                         }
                         var d = StatixAjustes(ajustes.Result.lancamentos);
                         gRetorno.Result.Ajustes.AddRange(d);
+                        // Later pages of adjustments are requested as the sales pages are, and a
+                        // page that fails ends the import as the first one does.
+                        for (int paginaAjuste = 2, paginaTotalAjuste = ajustes.Result.nrTotalPagina ?? 1; paginaAjuste <= paginaTotalAjuste; paginaAjuste++)
+                        {
+                            var ajustesPagina = _service.GetAjustes(Senha, Login, de, para, paginaAjuste, empreedimentos);
+                            if (!ajustesPagina.Success)
+                            {
+                                gRetorno.Message = ajustesPagina.Message;
+                                return gRetorno;
+                            }
+                            gRetorno.Result.Ajustes.AddRange(StatixAjustes(ajustesPagina.Result.lancamentos));
+                        }
 
                         gRetorno.Result.Pagamentos.AddRange(dados);
                         gRetorno.Success = true;
@@ -288,6 +300,17 @@ namespace Repository.Financeiro
                             }
                             var d = StatixAjustes(ajustes.Result.lancamentos);
                             gRetorno.Result.Ajustes.AddRange(d);
+                            for (int paginaAjuste = 2, paginaTotalAjuste = ajustes.Result.nrTotalPagina ?? 1; paginaAjuste <= paginaTotalAjuste; paginaAjuste++)
+                            {
+                                var ajustesPagina = _service.GetAjustes(Senha, Login, de, para, paginaAjuste, empreedimento);
+                                if (!ajustesPagina.Success)
+                                {
+                                    gRetorno.Message = ajustesPagina.Message;
+                                    gRetorno.Success = false;
+                                    return gRetorno;
+                                }
+                                gRetorno.Result.Ajustes.AddRange(StatixAjustes(ajustesPagina.Result.lancamentos));
+                            }
 
                             gRetorno.Result.Pagamentos.AddRange(dados);
                             // Success stays true once any enterprise imports, even if a later
