@@ -468,10 +468,13 @@ namespace Repository.Financeiro
                     negociacao.Situacao = (byte)NegociacaoSituacao.Cancelado;
 
                     // Reopening happens before the instalment checks. Nothing is saved until
-                    // SaveChanges, so a failed check leaves the receivables unchanged.
+                    // SaveChanges, so a failed check leaves the receivables unchanged. A receivable
+                    // reused as the single new instalment is already open and keeps its situation,
+                    // so the checks below see whether it was paid since.
                     foreach (var Conta in negociacao.NegociacaoConta)
                     {
-                        Conta.Conta.Situacao = (byte)ContaSituacao.Aberto;
+                        if (negociacao.NegociacaoNovaConta.All(x => x.ContaID != Conta.ContaID))
+                            Conta.Conta.Situacao = (byte)ContaSituacao.Aberto;
                     }
 
                     // Any instalment that is paid, cancelled, reversed, negotiated or partly paid
@@ -493,8 +496,12 @@ namespace Repository.Financeiro
                         if (contaNova.Conta.ContaPagamento.Any(x => x.Situacao == (byte)ContaPagamentoSituacao.Parcial))
                             throw new Exception("Tem conta que está paga parcialmente, por isso não é permitido essa ação");
 
-                        contaNova.Conta.Situacao = (byte)ContaSituacao.Cancelado;
-                        contaNova.Conta.CanceladoMotivo = motivo;
+                        // The reused receivable is the original debt and stays open.
+                        if (negociacao.NegociacaoConta.All(x => x.ContaID != contaNova.ContaID))
+                        {
+                            contaNova.Conta.Situacao = (byte)ContaSituacao.Cancelado;
+                            contaNova.Conta.CanceladoMotivo = motivo;
+                        }
 
                         // The cheque goes back to open with a history entry. A null or zero
                         // ChequeID means the instalment had no cheque.

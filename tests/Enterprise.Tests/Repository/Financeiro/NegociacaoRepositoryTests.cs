@@ -47,6 +47,38 @@ namespace Enterprise.Tests.Repository.Financeiro
             }
         }
 
+        [Fact]
+        public void Cancelar_de_negociacao_numa_parcela_deixa_a_conta_reaproveitada_em_aberto()
+        {
+            long negociacaoId, contaId;
+            Usuario usuario;
+            using (var ctx = new EntitiesContext())
+            {
+                var estabelecimento = PagamentoRepositoryTests.Matriz(ctx, "Loja Negociação Desfeita", "Cliente", out var pessoa);
+                var e = estabelecimento.EmpresaID;
+                var grupo = PagamentoRepositoryTests.Grupo(ctx, e, "/Financeiro/Negociacao/Novo", "/Financeiro/Negociacao/Cancelar");
+                var plano = ctx.PlanoConta.Add(new PlanoConta { EmpresaID = e, Nome = "Vendas", Analitica = true, Tipo = (byte)PlanoContaTipo.Financeiro, Natureza = (byte)PlanoContaNatureza.Receita });
+                var formaPagamento = ctx.FormaPagamento.Add(new FormaPagamento { EmpresaID = e, Nome = "Dinheiro", Ativo = true });
+                var conta = ctx.Conta.Add(new Conta { EmpresaID = e, EstabelecimentoID = estabelecimento.ID, PessoaID = pessoa.ID, Tipo = (byte)ContaTipo.ContaReceber, Valor = 100m, Total = 100m,
+                    TotalConta = 100m, Parcela = 1, Parcelas = 1, Emissao = DateTime.Today, Vencimento = DateTime.Today, Situacao = (byte)ContaSituacao.Aberto });
+                ctx.SaveChanges();
+                usuario = new Usuario { Id = null, EmpresaID = e, EstabelecimentoID = estabelecimento.ID, PessoaID = pessoa.ID, GrupoPermissaoID = grupo.Id };
+                var negociacao = new Negociacao { PessoaID = pessoa.ID, PlanoContaID = plano.ID, FormaPagamentoID = formaPagamento.ID };
+                negociacao.NegociacaoConta.Add(new NegociacaoConta { ContaID = conta.ID });
+                negociacao.NegociacaoNovaConta.Add(new NegociacaoNovaConta { Valor = 100m, Vencimento = DateTime.Today.AddMonths(1) });
+                new NegociacaoRepository(ctx).Salvar(negociacao, usuario);
+                negociacaoId = negociacao.ID;
+                contaId = conta.ID;
+            }
+
+            using (var ctx = new EntitiesContext())
+            {
+                new NegociacaoRepository(ctx).Cancelar(negociacaoId, "Desistência", usuario);
+
+                Assert.Equal((byte)ContaSituacao.Aberto, ctx.Conta.AsNoTracking().Single(x => x.ID == contaId).Situacao);
+            }
+        }
+
         [Theory]
         [InlineData(new[] { 60.0, 40.0 })]
         [InlineData(new[] { 100.0 })]
