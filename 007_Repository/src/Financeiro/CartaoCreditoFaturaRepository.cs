@@ -363,9 +363,16 @@ namespace Repository.Financeiro
                         var pagamentosItens = context.ContaPagamento.Where(w => w.PagamentoID == fatura.PagamentoID.Value);
                         foreach (var contaPagamento in pagamentosItens)
                         {
-                            // Reopens the payable as Em Aberto. Cost split ValorPago values are
-                            // left as they were.
+                            // Reopens the payable as Em Aberto and takes the reversed amount back
+                            // off its cost splits, last split first, as Pagar filled them in order.
                             contaPagamento.Conta.Situacao = 0;//Em Aberto
+                            var valorEstornar = contaPagamento.Total;
+                            foreach (var rateio in contaPagamento.Conta.ContaRateio.Reverse())
+                            {
+                                var devolver = Math.Min(valorEstornar, rateio.ValorPago);
+                                rateio.ValorPago -= devolver;
+                                valorEstornar -= devolver;
+                            }
                             contaPagamento.Situacao = 4; //Estornado
                             contaPagamento.EstornoID = estorno.ID;
                             contaPagamento.UsuarioEstornoID = usuario.Id;
