@@ -142,7 +142,7 @@ namespace Repository.Financeiro
                             
 
 
-                            var conferenciaSaida = conferenciaRepository.CarregarDados(contaPagamento.ContaFinanceiraID.Value, situacaoConta, conta.Valor, estorno.ID, descMotivoConta, usuario, DateTime.Now);
+                            var conferenciaSaida = conferenciaRepository.CarregarDados(contaPagamento.ContaFinanceiraID.Value, situacaoConta, contaPagamento.Total, estorno.ID, descMotivoConta, usuario, DateTime.Now);
                             context.Conferencia.Add(conferenciaSaida);
 
                         }
