@@ -406,9 +406,9 @@ namespace Repository.Contratos
             var situacaoFinalizado = context.ContratoSituacao.FirstOrDefault(p => p.Tipo == (byte)ContratoSituacaoTipo.Encerrado && p.EmpresaID == usuario.EmpresaID);
 
             // This needs an Encerrado status configured for the company, or situacaoFinalizado is
-            // null and this line throws. The comparison uses contrato.ContratoSituacaoID, not the
-            // ContratoSituacaoID parameter.
-            if (contrato.ContratoSituacaoID == situacaoFinalizado.ID)
+            // null and this line throws. Like the cancellation check below, it compares the
+            // requested status (the ContratoSituacaoID parameter), not the one contrato carries.
+            if (ContratoSituacaoID == situacaoFinalizado.ID)
             {
 
                 entity.Fim = DateTime.Now;
@@ -418,7 +418,7 @@ namespace Repository.Contratos
                 return;
             }
 
-            if (contrato.ContratoSituacaoID == situacao.ID)
+            if (ContratoSituacaoID == situacao.ID)
             {
                 entity.Cancelado = true;
                 entity.CanceladoMotivo = contrato.CanceladoMotivo;

@@ -37,5 +37,28 @@ namespace Enterprise.Tests.Repository.Contratos
                 Assert.Equal(new object[] { cancelado.ID, true }, new object[] { gravado.ContratoSituacaoID, gravado.Cancelado });
             }
         }
+
+        [Fact]
+        public void SalvarSituacao_com_a_situacao_de_cancelamento_cancela_o_contrato_que_estava_ativo()
+        {
+            using (var ctx = new EntitiesContext())
+            {
+                var estabelecimento = PagamentoRepositoryTests.Matriz(ctx, "Loja Situação", "Cliente", out var pessoa);
+                var e = estabelecimento.EmpresaID;
+                var grupo = PagamentoRepositoryTests.Grupo(ctx, e, "/Contratos/Contrato/Editar");
+                var ativo = ctx.ContratoSituacao.Add(new ContratoSituacao { EmpresaID = e, Nome = "Ativo", Tipo = 0 });
+                var cancelado = ctx.ContratoSituacao.Add(new ContratoSituacao { EmpresaID = e, Nome = "Cancelado", Tipo = 1 });
+                ctx.ContratoSituacao.Add(new ContratoSituacao { EmpresaID = e, Nome = "Encerrado", Tipo = 5 });
+                ctx.SaveChanges();
+                var contrato = ctx.Contrato.Add(new Contrato { EmpresaID = e, EstabelecimentoID = estabelecimento.ID, Inicio = DateTime.Today, ContratoSituacaoID = ativo.ID, PessoaID = pessoa.ID });
+                ctx.SaveChanges();
+                var exibido = new Contrato { ID = contrato.ID, EmpresaID = e, ContratoSituacaoID = ativo.ID, CanceladoMotivo = "Pedido do cliente" };
+
+                new ContratoRepository(ctx).SalvarSituacao(exibido, cancelado.ID, new Usuario { Id = null, EmpresaID = e, EstabelecimentoID = estabelecimento.ID, GrupoPermissaoID = grupo.Id });
+
+                var gravado = ctx.Contrato.AsNoTracking().Single(x => x.ID == contrato.ID);
+                Assert.Equal(new object[] { cancelado.ID, true }, new object[] { gravado.ContratoSituacaoID, gravado.Cancelado });
+            }
+        }
     }
 }
