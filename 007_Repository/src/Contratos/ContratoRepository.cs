@@ -405,10 +405,10 @@ namespace Repository.Contratos
 
             var situacaoFinalizado = context.ContratoSituacao.FirstOrDefault(p => p.Tipo == (byte)ContratoSituacaoTipo.Encerrado && p.EmpresaID == usuario.EmpresaID);
 
-            // This needs an Encerrado status configured for the company, or situacaoFinalizado is
-            // null and this line throws. Like the cancellation check below, it compares the
-            // requested status (the ContratoSituacaoID parameter), not the one contrato carries.
-            if (ContratoSituacaoID == situacaoFinalizado.ID)
+            // A company with no Encerrado status configured has no closing to record. Like the
+            // cancellation check below, it compares the requested status (the ContratoSituacaoID
+            // parameter), not the one contrato carries.
+            if (situacaoFinalizado != null && ContratoSituacaoID == situacaoFinalizado.ID)
             {
 
                 entity.Fim = DateTime.Now;

@@ -60,5 +60,27 @@ namespace Enterprise.Tests.Repository.Contratos
                 Assert.Equal(new object[] { cancelado.ID, true }, new object[] { gravado.ContratoSituacaoID, gravado.Cancelado });
             }
         }
+
+        [Fact]
+        public void SalvarSituacao_sem_situacao_de_encerramento_configurada_grava_a_situacao_pedida()
+        {
+            using (var ctx = new EntitiesContext())
+            {
+                var estabelecimento = PagamentoRepositoryTests.Matriz(ctx, "Loja Sem Encerramento", "Cliente", out var pessoa);
+                var e = estabelecimento.EmpresaID;
+                var grupo = PagamentoRepositoryTests.Grupo(ctx, e, "/Contratos/Contrato/Editar");
+                var ativo = ctx.ContratoSituacao.Add(new ContratoSituacao { EmpresaID = e, Nome = "Ativo", Tipo = 0 });
+                ctx.ContratoSituacao.Add(new ContratoSituacao { EmpresaID = e, Nome = "Cancelado", Tipo = 1 });
+                var suspenso = ctx.ContratoSituacao.Add(new ContratoSituacao { EmpresaID = e, Nome = "Suspenso", Tipo = 3 });
+                ctx.SaveChanges();
+                var contrato = ctx.Contrato.Add(new Contrato { EmpresaID = e, EstabelecimentoID = estabelecimento.ID, Inicio = DateTime.Today, ContratoSituacaoID = ativo.ID, PessoaID = pessoa.ID });
+                ctx.SaveChanges();
+
+                new ContratoRepository(ctx).SalvarSituacao(new Contrato { ID = contrato.ID, EmpresaID = e, ContratoSituacaoID = ativo.ID }, suspenso.ID,
+                    new Usuario { Id = null, EmpresaID = e, EstabelecimentoID = estabelecimento.ID, GrupoPermissaoID = grupo.Id });
+
+                Assert.Equal(suspenso.ID, ctx.Contrato.AsNoTracking().Single(x => x.ID == contrato.ID).ContratoSituacaoID);
+            }
+        }
     }
 }
