@@ -114,7 +114,7 @@ namespace Repository.Fiscal
 
                     Mensagens.Add("Finalidade Obrigatório");
                 }
-                if (documento.FinalidadeEmissao.Value == (int)Sped.EFD.Finalidade.Devolucao)
+                if (documento.FinalidadeEmissao == (int)Sped.EFD.Finalidade.Devolucao)
                 {
                     if (documento.DocumentoDocumentoReferenciado.Count == 0)
                     {
