@@ -152,6 +152,8 @@ namespace Repository.Fiscal
             foreach (var item in documento.DocumentoItem)
             {
                 var produto = ItemRepository.ObterPorId(item.ItemID);
+                // With a message list the item's checks go on for a product not found, and the
+                // messages below then leave its name out.
                 if (produto == null || produto.EmpresaID != usuario.EmpresaID)
                 {
                     if (Mensagens == null)
@@ -165,14 +167,14 @@ namespace Repository.Fiscal
                     if (Mensagens == null)
                         throw new Exception("Campo CFOP Obrigatório, Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
 
-                    Mensagens.Add("Campo CFOP Obrigatório, Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
+                    Mensagens.Add("Campo CFOP Obrigatório, Item: " + item.ItemSequencia.ToString() + " - " + produto?.Nome);
                 }
                 if (item.NCMID == null || item.NCMID.Value == 0)
                 {
                     if (Mensagens == null)
                         throw new Exception("Campo NCM Obrigatório, Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
 
-                    Mensagens.Add("Campo NCM Obrigatório, Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
+                    Mensagens.Add("Campo NCM Obrigatório, Item: " + item.ItemSequencia.ToString() + " - " + produto?.Nome);
                 }
                 var cfop = new Models.Sped.CFOP();
                 cfop = CFOPRepository.ObterPorId(item.CFOPID);
@@ -184,7 +186,7 @@ namespace Repository.Fiscal
                 if (cfops.Count != 0 && !cfops.Contains(codigo))
                 {
 
-                    mensagens.Add("CFOP inválido. O primeiro caracter do CFOP deve ser o mesmo para todos os itens do Documento, Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
+                    mensagens.Add("CFOP inválido. O primeiro caracter do CFOP deve ser o mesmo para todos os itens do Documento, Item: " + item.ItemSequencia.ToString() + " - " + produto?.Nome);
 
                 }
                 cfops.Add(codigo);
@@ -197,7 +199,7 @@ namespace Repository.Fiscal
                         if (Mensagens == null)
                             throw new Exception("O primeiro caractere do CFOP deve ser igual a 1, 2 ou 3, Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
 
-                        Mensagens.Add("O primeiro caractere do CFOP deve ser igual a 1, 2 ou 3, Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
+                        Mensagens.Add("O primeiro caractere do CFOP deve ser igual a 1, 2 ou 3, Item: " + item.ItemSequencia.ToString() + " - " + produto?.Nome);
                     }
                 }
                 else
@@ -207,7 +209,7 @@ namespace Repository.Fiscal
                         if (Mensagens == null)
                             throw new Exception("O primeiro caractere do CFOP deve ser igual a 5, 6 ou 7, Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
 
-                        Mensagens.Add("O primeiro caractere do CFOP deve ser igual a 5, 6 ou 7, Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
+                        Mensagens.Add("O primeiro caractere do CFOP deve ser igual a 5, 6 ou 7, Item: " + item.ItemSequencia.ToString() + " - " + produto?.Nome);
                     }
 
                 }
@@ -224,7 +226,7 @@ namespace Repository.Fiscal
                             if (Mensagens == null)
                                 throw new Exception("Campo CSTB/CSOSN Obrigatório, Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
 
-                            Mensagens.Add("Campo CSTB/CSOSN Obrigatório, Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
+                            Mensagens.Add("Campo CSTB/CSOSN Obrigatório, Item: " + item.ItemSequencia.ToString() + " - " + produto?.Nome);
                         }
 
                         // With CST 30, 40, 41, 50 or 60, the base, rate and value must all be
@@ -237,7 +239,7 @@ namespace Repository.Fiscal
                                 if (Mensagens == null)
                                     throw new Exception("O valor do campo ICMS Base de calculo deve ser igual a “0” (zero), quando os dois últimos dígitos do campo ICMS CST forem iguais a 30, 40, 41, 50, ou 60. Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
 
-                                Mensagens.Add("O valor do campo ICMS Base de calculo deve ser igual a “0” (zero), quando os dois últimos dígitos do campo ICMS CST forem iguais a 30, 40, 41, 50, ou 60. Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
+                                Mensagens.Add("O valor do campo ICMS Base de calculo deve ser igual a “0” (zero), quando os dois últimos dígitos do campo ICMS CST forem iguais a 30, 40, 41, 50, ou 60. Item: " + item.ItemSequencia.ToString() + " - " + produto?.Nome);
                             }
 
                             if (tributo.Aliquota > 0)
@@ -245,13 +247,13 @@ namespace Repository.Fiscal
                                 if (Mensagens == null)
                                     throw new Exception("O valor do campo ICMS Alíquota deve ser igual a “0” (zero), quando os dois últimos dígitos do campo ICMS CST forem iguais a 30, 40, 41, 50, ou 60. Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
 
-                                Mensagens.Add("O valor do campo ICMS Alíquota deve ser igual a “0” (zero), quando os dois últimos dígitos do campo ICMS CST forem iguais a 30, 40, 41, 50, ou 60. Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
+                                Mensagens.Add("O valor do campo ICMS Alíquota deve ser igual a “0” (zero), quando os dois últimos dígitos do campo ICMS CST forem iguais a 30, 40, 41, 50, ou 60. Item: " + item.ItemSequencia.ToString() + " - " + produto?.Nome);
                             }
                             if (tributo.Valor > 0)
                             {
                                 if (Mensagens == null)
                                     throw new Exception("O valor do campo ICMS Valor deve ser igual a “0” (zero), quando os dois últimos dígitos do campo ICMS CST forem iguais a 30, 40, 41, 50, ou 60. Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
-                                Mensagens.Add("O valor do campo ICMS Valor deve ser igual a “0” (zero), quando os dois últimos dígitos do campo ICMS CST forem iguais a 30, 40, 41, 50, ou 60. Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
+                                Mensagens.Add("O valor do campo ICMS Valor deve ser igual a “0” (zero), quando os dois últimos dígitos do campo ICMS CST forem iguais a 30, 40, 41, 50, ou 60. Item: " + item.ItemSequencia.ToString() + " - " + produto?.Nome);
                             }
                         }
                         // With any CST outside 30, 40, 41, 50, 60 and 90, the base, rate and value
@@ -264,7 +266,7 @@ namespace Repository.Fiscal
                                 if (Mensagens == null)
                                     throw new Exception("O valor do campo ICMS Base de calculo deve ser maior que “0” (zero), quando os dois últimos dígitos do campo ICMS CST forem diferentes a 30, 40, 41, 50, ou 60. Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
 
-                                Mensagens.Add("O valor do campo ICMS Base de calculo deve ser maior que “0” (zero), quando os dois últimos dígitos do campo ICMS CST forem diferentes a 30, 40, 41, 50, ou 60. Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
+                                Mensagens.Add("O valor do campo ICMS Base de calculo deve ser maior que “0” (zero), quando os dois últimos dígitos do campo ICMS CST forem diferentes a 30, 40, 41, 50, ou 60. Item: " + item.ItemSequencia.ToString() + " - " + produto?.Nome);
                             }
 
                             if (tributo.Aliquota == 0)
@@ -273,14 +275,14 @@ namespace Repository.Fiscal
                                 if (Mensagens == null)
                                     throw new Exception("O valor do campo ICMS Alíquota deve ser maior que “0” (zero), quando os dois últimos dígitos do campo ICMS CST forem diferentes a 30, 40, 41, 50, ou 60. Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
 
-                                Mensagens.Add("O valor do campo ICMS Alíquota deve ser maior que “0” (zero), quando os dois últimos dígitos do campo ICMS CST forem diferentes a 30, 40, 41, 50, ou 60. Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
+                                Mensagens.Add("O valor do campo ICMS Alíquota deve ser maior que “0” (zero), quando os dois últimos dígitos do campo ICMS CST forem diferentes a 30, 40, 41, 50, ou 60. Item: " + item.ItemSequencia.ToString() + " - " + produto?.Nome);
                             }
                             if (tributo.Valor == 0)
                             {
                                 if (Mensagens == null)
                                     throw new Exception("O valor do campo ICMS Valor deve ser maior que “0” (zero), quando os dois últimos dígitos do campo ICMS CST forem diferentes a 30, 40, 41, 50, ou 60. Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
 
-                                Mensagens.Add("O valor do campo ICMS Valor deve ser maior que “0” (zero), quando os dois últimos dígitos do campo ICMS CST forem diferentes a 30, 40, 41, 50, ou 60. Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
+                                Mensagens.Add("O valor do campo ICMS Valor deve ser maior que “0” (zero), quando os dois últimos dígitos do campo ICMS CST forem diferentes a 30, 40, 41, 50, ou 60. Item: " + item.ItemSequencia.ToString() + " - " + produto?.Nome);
                             }
 
                         }
@@ -294,7 +296,7 @@ namespace Repository.Fiscal
                                 if (Mensagens == null)
                                     throw new Exception("O valor do campo ICMS Alíquota deve ser maior que “0” (zero), quando os dois últimos dígitos do campo ICMS CST forem iguais a 00, 10, 20 ou 70. Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
 
-                                Mensagens.Add("O valor do campo ICMS Alíquota deve ser maior que “0” (zero), quando os dois últimos dígitos do campo ICMS CST forem iguais a 00, 10, 20 ou 70. Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
+                                Mensagens.Add("O valor do campo ICMS Alíquota deve ser maior que “0” (zero), quando os dois últimos dígitos do campo ICMS CST forem iguais a 00, 10, 20 ou 70. Item: " + item.ItemSequencia.ToString() + " - " + produto?.Nome);
                             }
                         }
                     }
@@ -307,7 +309,7 @@ namespace Repository.Fiscal
                             if (Mensagens == null)
                                 throw new Exception("Campo CST IPI Obrigatório, Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
 
-                            Mensagens.Add("Campo CST IPI Obrigatório, Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
+                            Mensagens.Add("Campo CST IPI Obrigatório, Item: " + item.ItemSequencia.ToString() + " - " + produto?.Nome);
                         }
                         // The IPI CST range depends on direction. Entries must use 0 to 49 and all
                         // other documents 50 to 99.
@@ -319,7 +321,7 @@ namespace Repository.Fiscal
                                 if (Mensagens == null)
                                     throw new Exception("Campo CST IPI inválido para operação, Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
 
-                                Mensagens.Add("Campo CST IPI inválido para operação, Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
+                                Mensagens.Add("Campo CST IPI inválido para operação, Item: " + item.ItemSequencia.ToString() + " - " + produto?.Nome);
                             }
 
                         }
@@ -332,7 +334,7 @@ namespace Repository.Fiscal
                                     throw new Exception("Campo CST IPI inválido para operação, Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
 
 
-                                Mensagens.Add("Campo CST IPI inválido para operação, Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
+                                Mensagens.Add("Campo CST IPI inválido para operação, Item: " + item.ItemSequencia.ToString() + " - " + produto?.Nome);
                             }
                         }
                     }
@@ -343,7 +345,7 @@ namespace Repository.Fiscal
                             if (Mensagens == null)
                                 throw new Exception("Campo CST PIS Obrigatório, Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
 
-                            Mensagens.Add("Campo CST PIS Obrigatório, Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
+                            Mensagens.Add("Campo CST PIS Obrigatório, Item: " + item.ItemSequencia.ToString() + " - " + produto?.Nome);
                         }
                         // PIS uses the opposite split from IPI. Entries must use 50 to 99 and all
                         // other documents 1 to 49.
@@ -355,7 +357,7 @@ namespace Repository.Fiscal
                                 if (Mensagens == null)
                                     throw new Exception("Campo CST PIS inválido para operação, Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
 
-                                Mensagens.Add("Campo CST PIS inválido para operação, Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
+                                Mensagens.Add("Campo CST PIS inválido para operação, Item: " + item.ItemSequencia.ToString() + " - " + produto?.Nome);
                             }
 
                         }
@@ -367,7 +369,7 @@ namespace Repository.Fiscal
                                 if (Mensagens == null)
                                     throw new Exception("Campo CST PIS inválido para operação, Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
 
-                                Mensagens.Add("Campo CST PI inválido para operação, Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
+                                Mensagens.Add("Campo CST PI inválido para operação, Item: " + item.ItemSequencia.ToString() + " - " + produto?.Nome);
 
                             }
                         }
@@ -380,7 +382,7 @@ namespace Repository.Fiscal
                             if (Mensagens == null)
                                 throw new Exception("Campo CST COFINS Obrigatório, Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
 
-                            Mensagens.Add("Campo CST COFINS Obrigatório, Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
+                            Mensagens.Add("Campo CST COFINS Obrigatório, Item: " + item.ItemSequencia.ToString() + " - " + produto?.Nome);
                         }
                         // COFINS follows the same split as PIS: 50 to 99 for entries and 1 to 49
                         // otherwise.
@@ -392,7 +394,7 @@ namespace Repository.Fiscal
                                 if (Mensagens == null)
                                     throw new Exception("Campo CST COFINS inválido para operação, Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
 
-                                Mensagens.Add("Campo CST COFINS inválido para operação, Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
+                                Mensagens.Add("Campo CST COFINS inválido para operação, Item: " + item.ItemSequencia.ToString() + " - " + produto?.Nome);
                             }
                         }
                         else
@@ -403,7 +405,7 @@ namespace Repository.Fiscal
                                 if (Mensagens == null)
                                     throw new Exception("Campo CST PIS inválido para operação, Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
 
-                                Mensagens.Add("Campo CST PIS inválido para operação, Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
+                                Mensagens.Add("Campo CST PIS inválido para operação, Item: " + item.ItemSequencia.ToString() + " - " + produto?.Nome);
                             }
                         }
 

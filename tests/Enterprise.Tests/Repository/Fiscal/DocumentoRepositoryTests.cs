@@ -74,6 +74,22 @@ namespace Enterprise.Tests.Repository.Fiscal
         }
 
         [Fact]
+        public void validarDocumento_com_lista_relata_o_produto_nao_encontrado_sem_quebrar()
+        {
+            using (var ctx = new EntitiesContext())
+            {
+                var nota = SPEDFiscalRepositoryTests.NotaDeSaida();
+                nota.FinalidadeEmissao = 1;
+                nota.Estabelecimento.Municipio.UF.ID = 164;
+                ctx.Documento.Add(nota);
+                ctx.SaveChanges();
+                nota.DocumentoItem.Last().ItemID = 0;
+
+                Assert.Contains("Produto não encontrado: sequencia 3", new DocumentoRepository(ctx).validarDocumento(nota, new Usuario { EmpresaID = nota.EmpresaID }, new List<string>()));
+            }
+        }
+
+        [Fact]
         public void SalvarInformacoesXML_autoriza_e_depois_cancela_a_nota_com_a_sua_propria_serie_e_numero()
         {
             using (var ctx = new EntitiesContext())
