@@ -161,7 +161,8 @@ namespace Repository.Fiscal
 
                     Mensagens.Add("Produto não encontrado: sequencia " + item.ItemSequencia.ToString());
                 }
-                // Both null and 0 count as a missing CFOP or NCM.
+                // Both null and 0 count as a missing CFOP or NCM. A missing CFOP is only reported
+                // here: the first-digit checks below skip it.
                 if (item.CFOPID == null || item.CFOPID.Value == 0)
                 {
                     if (Mensagens == null)
@@ -179,22 +180,23 @@ namespace Repository.Fiscal
                 var cfop = new Models.Sped.CFOP();
                 cfop = CFOPRepository.ObterPorId(item.CFOPID);
 
-                var codigo = cfop.Codigo.ToString().Substring(0, 1);
+                var codigo = cfop?.Codigo.ToString().Substring(0, 1);
                 // Compares only the first digit of each item's CFOP with the digits already seen.
                 // The first item sets the reference digit. A later item with a different digit is
                 // reported in mensagens, not Mensagens.
-                if (cfops.Count != 0 && !cfops.Contains(codigo))
+                if (codigo != null && cfops.Count != 0 && !cfops.Contains(codigo))
                 {
 
                     mensagens.Add("CFOP inválido. O primeiro caracter do CFOP deve ser o mesmo para todos os itens do Documento, Item: " + item.ItemSequencia.ToString() + " - " + produto?.Nome);
 
                 }
-                cfops.Add(codigo);
+                if (codigo != null)
+                    cfops.Add(codigo);
                 // Entry documents need a CFOP starting with 1, 2 or 3. Every other Natureza needs
                 // one starting with 5, 6 or 7.
                 if (documento.Natureza == (int)Enumerador.Fiscal.DocumentoNatureza.Entrada)
                 {
-                    if (codigo != "1" && codigo != "2" && codigo != "3")
+                    if (codigo != null && codigo != "1" && codigo != "2" && codigo != "3")
                     {
                         if (Mensagens == null)
                             throw new Exception("O primeiro caractere do CFOP deve ser igual a 1, 2 ou 3, Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);
@@ -204,7 +206,7 @@ namespace Repository.Fiscal
                 }
                 else
                 {
-                    if (cfop.Codigo.ToString().Substring(0, 1) != "5" && cfop.Codigo.ToString().Substring(0, 1) != "6" && cfop.Codigo.ToString().Substring(0, 1) != "7")
+                    if (cfop != null && cfop.Codigo.ToString().Substring(0, 1) != "5" && cfop.Codigo.ToString().Substring(0, 1) != "6" && cfop.Codigo.ToString().Substring(0, 1) != "7")
                     {
                         if (Mensagens == null)
                             throw new Exception("O primeiro caractere do CFOP deve ser igual a 5, 6 ou 7, Item: " + item.ItemSequencia.ToString() + " - " + produto.Nome);

@@ -90,6 +90,22 @@ namespace Enterprise.Tests.Repository.Fiscal
         }
 
         [Fact]
+        public void validarDocumento_com_lista_relata_o_item_sem_CFOP_sem_quebrar()
+        {
+            using (var ctx = new EntitiesContext())
+            {
+                var nota = SPEDFiscalRepositoryTests.NotaDeSaida();
+                nota.FinalidadeEmissao = 1;
+                nota.Estabelecimento.Municipio.UF.ID = 165;
+                ctx.Documento.Add(nota);
+                ctx.SaveChanges();
+                nota.DocumentoItem.First().CFOPID = null;
+
+                Assert.Contains("Campo CFOP Obrigatório, Item: 1 - Produto", new DocumentoRepository(ctx).validarDocumento(nota, new Usuario { EmpresaID = nota.EmpresaID }, new List<string>()));
+            }
+        }
+
+        [Fact]
         public void SalvarInformacoesXML_autoriza_e_depois_cancela_a_nota_com_a_sua_propria_serie_e_numero()
         {
             using (var ctx = new EntitiesContext())
