@@ -67,8 +67,9 @@ namespace Repository.Fiscal
 
                 Mensagens.Add("Participante não encontrado");
             }
-            // A participant of type Fisica needs a CPF. Every other type needs a CNPJ.
-            if (participante.Tipo == (int)Enumerador.dbo.PessoaTipo.Fisica)
+            // A participant of type Fisica needs a CPF. Every other type needs a CNPJ. A participant
+            // not found is only reported above.
+            if (participante != null && participante.Tipo == (int)Enumerador.dbo.PessoaTipo.Fisica)
             {
                 if (string.IsNullOrEmpty(participante.CPF))
                 {
@@ -80,7 +81,7 @@ namespace Repository.Fiscal
             }
             else
             {
-                if (string.IsNullOrEmpty(participante.CNPJ))
+                if (participante != null && string.IsNullOrEmpty(participante.CNPJ))
                 {
                     if (Mensagens == null)
                         throw new Exception("Participante não tem CNPJ cadastrado");

@@ -106,6 +106,22 @@ namespace Enterprise.Tests.Repository.Fiscal
         }
 
         [Fact]
+        public void validarDocumento_com_lista_relata_o_participante_que_falta_sem_quebrar()
+        {
+            using (var ctx = new EntitiesContext())
+            {
+                var nota = SPEDFiscalRepositoryTests.NotaDeSaida();
+                nota.FinalidadeEmissao = 1;
+                nota.Estabelecimento.Municipio.UF.ID = 166;
+                ctx.Documento.Add(nota);
+                ctx.SaveChanges();
+                nota.PessoaID = 0;
+
+                Assert.Contains("Participante não encontrado", new DocumentoRepository(ctx).validarDocumento(nota, new Usuario { EmpresaID = nota.EmpresaID }, new List<string>()));
+            }
+        }
+
+        [Fact]
         public void SalvarInformacoesXML_autoriza_e_depois_cancela_a_nota_com_a_sua_propria_serie_e_numero()
         {
             using (var ctx = new EntitiesContext())
