@@ -471,7 +471,7 @@ namespace Repository.Bi
                 },
                 new DashboardTabItem {
                     GUID = Guid.Parse("9CAC08F9-67B4-4213-894E-3AB2F0E78083"),
-                    DashboardResultadoGUID = "04E8982E-F002-4046-A710-CD16EB4F74DD",
+                    DashboardResultadoGUID = "A744079A-EE5C-4C1F-8B96-6FC2CAD54FD0",
                     Titulo = "10 produtos mais vendidos no ifood",
                     Largura = 250,
                     Altura = 130,

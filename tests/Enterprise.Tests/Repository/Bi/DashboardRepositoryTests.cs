@@ -6,6 +6,7 @@ using System.Threading;
 using Enumerador.Bi;
 using Enumerador.Componente;
 using Models;
+using Models.Bi;
 using Repository.Bi;
 using Xunit;
 
@@ -48,6 +49,26 @@ namespace Enterprise.Tests.Repository.Bi
             {
                 Thread.CurrentThread.CurrentCulture = cultura;
             }
+        }
+
+        // A template as the till builds it, under pt-BR: the templates write their fixed goals as Brazilian numbers.
+        private static DashboardTabItem Modelo(string guid)
+        {
+            var cultura = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("pt-BR");
+            try { return new DashboardRepository(Contexto()).GetModeloMovimentacao(Guid.Parse(guid)); }
+            finally { Thread.CurrentThread.CurrentCulture = cultura; }
+        }
+
+        [Fact]
+        public void Tabela_dos_mais_vendidos_no_ifood_le_o_resultado_dos_seus_campos()
+        {
+            // The least sold table shows the same columns (code, name, MI.ValorTotal) with the same period filter.
+            var menosVendidos = Modelo("481DAC31-4175-4363-BF38-46D7B2744E36");
+            var ifood = Modelo("9CAC08F9-67B4-4213-894E-3AB2F0E78083");
+
+            Assert.Equal(menosVendidos.DashboardTabItemCampo.Select(c => c.DashboardResultadoCampoGUID), ifood.DashboardTabItemCampo.Select(c => c.DashboardResultadoCampoGUID));
+            Assert.Equal(menosVendidos.DashboardResultadoGUID, ifood.DashboardResultadoGUID);
         }
 
         [Fact]
