@@ -1690,8 +1690,6 @@ namespace Repository.Bi
                     {
                         new DashboardTabItemFiltro()
                         {
-                            // This filter reuses the date filter GUID for the closed-cash status,
-                            // so both entries resolve to the same DashboardResultadoFiltro row.
                             DashboardResultadoFiltroGUID = "3AAD8C70-3276-438A-AD30-5DB51695BD7F",
                             PeriodoEscolhido = (byte) Enumerador.Bi.DataEscolhido.Dinamico,
                             PeriodoTipo = (byte) Enumerador.Componente.DataTipo.Hoje,
@@ -1699,10 +1697,10 @@ namespace Repository.Bi
                         },
                         new DashboardTabItemFiltro()
                         {
-                            DashboardResultadoFiltroGUID = "3AAD8C70-3276-438A-AD30-5DB51695BD7F",
+                            DashboardResultadoFiltroGUID = "F9818015-4D4E-4A14-B001-31AB04CFC9E3",
                             Texto = "Encerrada,",
                             Sequencia = 2,
-                            DropDown = ((byte)Enumerador.Movimentacao.CaixaSituacao.Encerrado).ToString()
+                            DropDown = ((byte)Enumerador.Movimentacao.VendaSituacao.Encerrada).ToString()
                         }
                     },
                     DashboardTabItemModelo = new List<DashboardTabItemModelo>
@@ -1790,9 +1788,8 @@ namespace Repository.Bi
                         campo.DashboardResultadoCampoID = dashboardResultadoCampo.ID;
                     }
 
-                    // Each filter must resolve to a DashboardResultadoFiltro row. Two filters may
-                    // share one GUID, as the cash-register template does; each is looked up on its
-                    // own.
+                    // Each filter must resolve to a DashboardResultadoFiltro row; each is looked up
+                    // on its own.
                     foreach (var filtro in dashboardModelo.DashboardTabItemFiltro)
                     {
                         filtro.Inclusao = DateTime.Now;

@@ -72,6 +72,16 @@ namespace Enterprise.Tests.Repository.Bi
         }
 
         [Fact]
+        public void Vendas_por_caixa_filtra_a_situacao_na_linha_de_situacao_e_nao_na_de_periodo()
+        {
+            // The cancelled encomendas card filters its sale status next to the same period row.
+            var situacao = Modelo("724C7489-A21B-4CE3-BF3A-C3B8EA995181").DashboardTabItemFiltro.Single(f => f.Texto == "Cancelada,").DashboardResultadoFiltroGUID;
+            var caixa = Modelo("A9C20C27-460C-4BD8-82FC-3CE4B81795B0");
+
+            Assert.Equal(situacao, caixa.DashboardTabItemFiltro.Single(f => f.Texto == "Encerrada,").DashboardResultadoFiltroGUID);
+        }
+
+        [Fact]
         public void Agregacao_monta_a_expressao_sql_com_apelido_e_conversao_para_decimal()
         {
             var repositorio = new DashboardTabItemRepository(Contexto());
