@@ -1676,7 +1676,7 @@ namespace Repository.Bi
                 },
                 new DashboardTabItem {
                     GUID = Guid.Parse("A9C20C27-460C-4BD8-82FC-3CE4B81795B0"),
-                    DashboardResultadoGUID = "A744079A-EE5C-4C1F-8B96-6FC2CAD54FD0",
+                    DashboardResultadoGUID = "04E8982E-F002-4046-A710-CD16EB4F74DD",
                     Titulo = "Vendas por caixa nesse mês",
                     Largura = 780,
                     Altura = 491,

@@ -82,6 +82,20 @@ namespace Enterprise.Tests.Repository.Bi
         }
 
         [Fact]
+        public void Cada_filtro_ou_campo_dos_modelos_pertence_a_um_so_resultado()
+        {
+            // A filter or field row belongs to one result; an item built over another result would read it in the wrong query.
+            var usos = new DashboardRepository(Contexto()).GetModelos().Select(m => Modelo(m.GUID.ToString())).Where(i => i != null)
+                .SelectMany(i => i.DashboardTabItemFiltro.Select(f => f.DashboardResultadoFiltroGUID)
+                    .Concat(i.DashboardTabItemCampo.Select(c => c.DashboardResultadoCampoGUID))
+                    .Concat(i.DashboardTabItemModelo.SelectMany(m => m.DashboardTabItemCalculo.Select(c => c.DashboardResultadoCampoGUID).Concat(new[] { m.DashboardResultadoCampoGUID })))
+                    .Where(g => !string.IsNullOrEmpty(g))
+                    .Select(g => new { Linha = g, Resultado = i.DashboardResultadoGUID }));
+
+            Assert.Empty(usos.GroupBy(u => u.Linha).Where(g => g.Select(u => u.Resultado).Distinct().Count() > 1).Select(g => g.Key));
+        }
+
+        [Fact]
         public void Agregacao_monta_a_expressao_sql_com_apelido_e_conversao_para_decimal()
         {
             var repositorio = new DashboardTabItemRepository(Contexto());
