@@ -1692,7 +1692,7 @@ namespace Repository.Bi
                         {
                             DashboardResultadoFiltroGUID = "3AAD8C70-3276-438A-AD30-5DB51695BD7F",
                             PeriodoEscolhido = (byte) Enumerador.Bi.DataEscolhido.Dinamico,
-                            PeriodoTipo = (byte) Enumerador.Componente.DataTipo.Hoje,
+                            PeriodoTipo = (byte) Enumerador.Componente.DataTipo.MesAtual,
                             Sequencia = 1
                         },
                         new DashboardTabItemFiltro()

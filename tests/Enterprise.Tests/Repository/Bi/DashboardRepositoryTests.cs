@@ -96,6 +96,15 @@ namespace Enterprise.Tests.Repository.Bi
         }
 
         [Fact]
+        public void Modelos_desse_mes_leem_o_mes_atual()
+        {
+            var doMes = new DashboardRepository(Contexto()).GetModelos().Where(m => m.Nome.EndsWith("nesse mês")).Select(m => Modelo(m.GUID.ToString())).ToList();
+
+            Assert.Contains(doMes, i => i.Titulo == "Vendas por caixa nesse mês");
+            Assert.All(doMes, i => Assert.Equal((byte)DataTipo.MesAtual, i.DashboardTabItemFiltro.First(f => f.PeriodoEscolhido == (byte)DataEscolhido.Dinamico).PeriodoTipo));
+        }
+
+        [Fact]
         public void Agregacao_monta_a_expressao_sql_com_apelido_e_conversao_para_decimal()
         {
             var repositorio = new DashboardTabItemRepository(Contexto());
