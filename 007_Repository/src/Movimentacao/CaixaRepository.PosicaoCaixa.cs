@@ -485,12 +485,12 @@ namespace Repository.Movimentacao
 
                     if (filtros.ExibirMovimentosPorCategoria)
                     {
-                        // Grouping is per item, not per category, so one category name can repeat
-                        // across several rows. Produto is left unset.
-                        wResult.Result.PedidosPorCategoria = wItens.GroupBy(x => x.Item).Select(x => new PosicaoCaixaProdutoViewModel
+                        // One row per category, items without one together under "Nenhum".
+                        // Produto is left unset.
+                        wResult.Result.PedidosPorCategoria = wItens.GroupBy(x => x.Item.Categoria).Select(x => new PosicaoCaixaProdutoViewModel
                         {
                             Quantidade = x.Sum(t => t.Qde),
-                            Categoria = x.Key.Categoria != null ? x.Key.Categoria.Nome : "Nenhum",
+                            Categoria = x.Key != null ? x.Key.Nome : "Nenhum",
                             Total = x.Sum(t => t.ValorTotal),
                             Preco = x.Sum(t => t.Valor)
                         }).ToList();

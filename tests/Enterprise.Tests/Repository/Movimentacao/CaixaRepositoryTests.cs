@@ -3,11 +3,13 @@ using System.Linq;
 using Enterprise.Tests.Repository.Financeiro;
 using Enterprise.Tests.TillDatabase;
 using Enumerador.Financeiro;
+using Enumerador.Movimentacao;
 using Models;
 using Models.Financeiro;
 using Models.Movimentacao;
 using Models.Seguranca;
 using Repository.Movimentacao;
+using ViewModels.Movimentacao;
 using Xunit;
 
 namespace Enterprise.Tests.Repository.Movimentacao
@@ -52,6 +54,48 @@ namespace Enterprise.Tests.Repository.Movimentacao
                 var restantes = ctx.Conta.AsNoTracking().Where(c => c.MovimentoID == movimento.ID).ToDictionary(c => c.ID, c => c.ContaOrigemID);
                 Assert.Equal(new[] { doOutro.ID, filhaDoOutro.ID }, restantes.Keys.OrderBy(id => id));
                 Assert.Equal(doOutro.ID, restantes[filhaDoOutro.ID]);
+            }
+        }
+
+        [Fact]
+        public void PosicaoCaixa_da_uma_linha_por_categoria_com_o_total_dos_seus_produtos()
+        {
+            var usuario = new Usuario { Id = Guid.NewGuid().ToString(), Email = "caixa@posicao.example" };
+            try
+            {
+                using (var ctx = new EntitiesContext())
+                {
+                    var estabelecimento = PagamentoRepositoryTests.Matriz(ctx, "Loja Posição", "Operador", out var pessoa);
+                    var empresaId = estabelecimento.EmpresaID;
+                    usuario.UserName = usuario.Id; usuario.EmpresaID = empresaId; usuario.EstabelecimentoID = estabelecimento.ID; usuario.PessoaID = pessoa.ID;
+                    ctx.Users.Add(usuario);
+                    var conta = new ContaFinanceira { EmpresaID = empresaId, Nome = "Caixa" };
+                    var caixa = ctx.Caixa.Add(new Caixa { EmpresaID = empresaId, EstabelecimentoID = estabelecimento.ID, PessoaID = pessoa.ID, ContaFinanceira = conta, Inicio = DateTime.Today,
+                        FrenteCaixa = new FrenteCaixa { EmpresaID = empresaId, Numero = "1", Nome = "Caixa 1", ContaFinanceira = conta } });
+                    // Two products of one category sold in one sale.
+                    var bebidas = new Categoria { EmpresaID = empresaId, Nome = "Bebidas" };
+                    var venda = new Movimento { EmpresaID = empresaId, EstabelecimentoID = estabelecimento.ID, PessoaID = pessoa.ID, Caixa = caixa, Emissao = DateTime.Now,
+                        Natureza = (short)MovimentoNatureza.Saida, Situacao = (byte)VendaSituacao.Encerrada, Total = 25m };
+                    venda.MovimentoItem.Add(new MovimentoItem { Item = new Item { EmpresaID = empresaId, Nome = "Suco", Categoria = bebidas }, Qde = 2, Valor = 5m, ValorTotal = 10m });
+                    venda.MovimentoItem.Add(new MovimentoItem { Item = new Item { EmpresaID = empresaId, Nome = "Água", Categoria = bebidas }, Qde = 3, Valor = 5m, ValorTotal = 15m });
+                    ctx.Movimento.Add(venda);
+                    ctx.SaveChanges();
+
+                    var resultado = new CaixaRepository(ctx).PosicaoCaixa(new PosicaoCaixaFiltrosViewModel { Id = caixa.ID, EmpresaId = empresaId, ExibirMovimentosPorCategoria = true });
+
+                    Assert.True(resultado.Success, resultado.Message);
+                    var linha = Assert.Single(resultado.Result.PedidosPorCategoria);
+                    Assert.Equal(("Bebidas", 5m, 25m), (linha.Categoria, linha.Quantidade, linha.Total));
+                }
+            }
+            finally
+            {
+                // The till's first user stands for other tests' imports: this one leaves.
+                using (var ctx = new EntitiesContext())
+                {
+                    var gravado = ctx.Users.Find(usuario.Id);
+                    if (gravado != null) { ctx.Users.Remove(gravado); ctx.SaveChanges(); }
+                }
             }
         }
 
