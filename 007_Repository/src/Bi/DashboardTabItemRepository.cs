@@ -141,7 +141,7 @@ namespace Repository.Bi
                     }
 
                     DashboardTabItemModelo modeloArgumento = tab.DashboardTabItemModelo.FirstOrDefault(x => x.Tipo == 1);
-                    if (modeloValor == null || modeloValor.DashboardResultadoCampoID == null || modeloValor.DashboardResultadoCampoID == 0)
+                    if (modeloArgumento == null || modeloArgumento.DashboardResultadoCampoID == null || modeloArgumento.DashboardResultadoCampoID == 0)
                     {
                         throw new Exception("Campo Argumento Obrigatório");
                     }

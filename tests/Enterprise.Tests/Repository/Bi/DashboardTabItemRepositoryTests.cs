@@ -36,6 +36,16 @@ namespace Enterprise.Tests.Repository.Bi
         }
 
         [Fact]
+        public void Grafico_sem_argumento_pede_o_campo_argumento()
+        {
+            var grafico = new DashboardTabItem { Tipo = (byte)ResultadoTipo.Grafico, DashboardGraficoID = 401, DashboardResultadoID = 1 };
+            grafico.DashboardTabItemModelo.Add(new DashboardTabItemModelo { Tipo = (byte)DashboardTabItemModeloTipo.Valor, DashboardResultadoCampoID = 1 });
+
+            using (var ctx = new EntitiesContext())
+                Assert.Contains("Campo Argumento Obrigatório", Assert.Throws<Exception>(() => new DashboardTabItemRepository(ctx).Salvar(grafico, new Usuario())).Message);
+        }
+
+        [Fact]
         public void Tabela_ordena_so_por_um_campo_do_resultado()
         {
             using (var ctx = new EntitiesContext())
