@@ -158,7 +158,7 @@ namespace Repository.Bi
                             || tab.DashboardGraficoID == 605)
                         {
                             DashboardTabItemModelo modeloCategoria = tab.DashboardTabItemModelo.FirstOrDefault(x => x.Tipo == 2);
-                            if (modeloCategoria == null || modeloValor.DashboardResultadoCampoID == null || modeloValor.DashboardResultadoCampoID == 0)
+                            if (modeloCategoria == null || modeloCategoria.DashboardResultadoCampoID == null || modeloCategoria.DashboardResultadoCampoID == 0)
                             {
                                 throw new Exception("Campo Categoria Obrigatório");
                             }

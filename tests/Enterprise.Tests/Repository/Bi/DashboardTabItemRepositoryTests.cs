@@ -46,6 +46,18 @@ namespace Enterprise.Tests.Repository.Bi
         }
 
         [Fact]
+        public void Grafico_de_categorias_sem_campo_de_categoria_pede_o_campo()
+        {
+            var grafico = new DashboardTabItem { Tipo = (byte)ResultadoTipo.Grafico, DashboardGraficoID = 1, DashboardResultadoID = 1 };
+            grafico.DashboardTabItemModelo.Add(new DashboardTabItemModelo { Tipo = (byte)DashboardTabItemModeloTipo.Valor, DashboardResultadoCampoID = 1 });
+            grafico.DashboardTabItemModelo.Add(new DashboardTabItemModelo { Tipo = (byte)DashboardTabItemModeloTipo.Argumento, DashboardResultadoCampoID = 2 });
+            grafico.DashboardTabItemModelo.Add(new DashboardTabItemModelo { Tipo = (byte)DashboardTabItemModeloTipo.Categoria });
+
+            using (var ctx = new EntitiesContext())
+                Assert.Contains("Campo Categoria Obrigatório", Assert.Throws<Exception>(() => new DashboardTabItemRepository(ctx).Salvar(grafico, new Usuario())).Message);
+        }
+
+        [Fact]
         public void Tabela_ordena_so_por_um_campo_do_resultado()
         {
             using (var ctx = new EntitiesContext())
