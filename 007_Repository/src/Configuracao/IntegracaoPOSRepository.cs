@@ -114,6 +114,12 @@ namespace Repository.Configuracao
                     {
                         var establishmentService = new StoneEstablishmentService();
                         StoneEstablishmentsListResponse dadosEstabelecimento = establishmentService.GetEstablishments();
+                        // The list comes in pages; the later ones join the first page's list, so
+                        // the CNPJ match below sees every establishment of the account.
+                        for (int pagina = 2; pagina <= dadosEstabelecimento.page_amount; pagina++)
+                        {
+                            dadosEstabelecimento.establishments.AddRange(establishmentService.GetEstablishments(pagina).establishments);
+                        }
 
                         // The navigation property may not be loaded on the incoming object, so it
                         // is fetched by ID to read the CNPJ.

@@ -7,9 +7,9 @@ namespace Integration.Pagamentos.Stone.Interfaces
     public interface IStoneEstablishment
     {
         /// <summary>
-        /// Lists merchant establishments registered with the provider.
+        /// Lists one page (from 1) of the merchant establishments registered with the provider.
         /// </summary>
-        StoneEstablishmentsListResponse GetEstablishments();
+        StoneEstablishmentsListResponse GetEstablishments(int pagina = 1);
         StoneRegisterResponse RegisterEstablishment(RegisterEstablishment register);
         /// <summary>
         /// Returns the same response type as registration, keyed by establishment identifier.

@@ -15,14 +15,14 @@ namespace Integration.Pagamentos.Stone.Services
 	/// </summary>
 	public class StoneEstablishmentService : StoneBase, IStoneEstablishment
 	{
-		public StoneEstablishmentsListResponse GetEstablishments()
+		public StoneEstablishmentsListResponse GetEstablishments(int pagina = 1)
 		{
 			if (string.IsNullOrEmpty(token))
 			{
 				GetToken();
 			}
 
-			var client = new RestClient("https://api.siclospag.com.br/connect/v1/establishment/get-all/1");
+			var client = new RestClient("https://api.siclospag.com.br/connect/v1/establishment/get-all/" + pagina);
 			client.Timeout = -1;
 			var request = new RestRequest(Method.GET);
 			request.AddHeader("Authorization", "Bearer " + token);
