@@ -107,9 +107,9 @@ namespace ServiceImport.Movimentacao
                                 }
                                 _context.Save();
 
-                                // This history lookup uses the server's ItemID, not the local
-                                // produto.ID used everywhere else.
-                                var precoHistoricoAnterior = _context.ItemPrecoHistorico.FirstOrDefault(x => x.ItemID == atPrecoItem.ItemID.Value && x.PrecoID == item.PrecoID);
+                                // The history is looked up by the local product found by GUID,
+                                // not by the server's ItemID.
+                                var precoHistoricoAnterior = _context.ItemPrecoHistorico.FirstOrDefault(x => x.ItemID == produto.ID && x.PrecoID == item.PrecoID);
                                 var precoHistorico = new ItemPrecoHistorico
                                 {
                                     ItemID = produto.ID,

@@ -182,6 +182,29 @@ namespace Enterprise.Tests.Services
         }
 
         [Fact]
+        public void AtualizaPreco_le_o_historico_do_produto_achado_pelo_GUID_e_nao_pelo_ItemID_do_servidor()
+        {
+            var b = new Base();
+            // The product's last change kept the price at 8 (only its minimum changed).
+            using (var ctx = new EntitiesContext())
+            {
+                ctx.ItemPrecoHistorico.Add(new ItemPrecoHistorico { GUID = Guid.NewGuid(), Inclusao = DateTime.Now, Edicao = DateTime.Now, ItemID = b.Item.ID, PrecoID = b.Preco.ID, Preco = 8m, PrecoAnterior = 8m, PrecoMinimo = 5m, PrecoMinimoAnterior = 4m });
+                ctx.SaveChanges();
+            }
+            // The server's ItemID is not sent; the line names the product by its GUID.
+            var atualiza = new AtualizaPreco { GUID = Guid.NewGuid(), NomeArquivo = "precos.csv", PrecoID = b.Preco.ID, InclusaoFormatado = "2020-01-02", EdicaoFormatado = "2020-01-02" };
+            atualiza.AtualizaPrecoItem.Add(new AtualizaPrecoItem { GUID = Guid.NewGuid(), ItemGuid = b.Item.GUID.ToString(), Preco = 15m });
+            using (var ctx = new EntitiesContext())
+                new AtualizaPrecoServico(ctx, null, b.Empresa.GUID.ToString(), "tk").Sincroniza(b.Empresa, new List<AtualizaPreco> { atualiza });
+
+            using (var ctx = new EntitiesContext())
+            {
+                var novo = ctx.ItemPrecoHistorico.Single(x => x.ItemID == b.Item.ID && x.Preco == 15m);
+                Assert.Equal(8m, novo.PrecoAnterior);
+            }
+        }
+
+        [Fact]
         public void Produto_importa_todas_as_paginas_do_api_e_so_guarda_balanca_de_fracionado()
         {
             var b = new Base();
