@@ -223,7 +223,7 @@ namespace Repository.Fiscal
             bloco0.DtIni = Convert.ToDateTime(sped.Inicio);
             bloco0.DtFin = Convert.ToDateTime(sped.Fim);
 
-            // The layout version is chosen from the year of the end date. A year outside 2018–2023
+            // The layout version is chosen from the year of the end date. A year outside 2018–2025
             // leaves CodVer at its default value.
             if (bloco0.DtFin.Year == 2018)
             {
@@ -248,6 +248,14 @@ namespace Repository.Fiscal
             else if (bloco0.DtFin.Year == 2023)
             {
                 bloco0.CodVer = CodigoVersaoLeiaute.versao_0017;
+            }
+            else if (bloco0.DtFin.Year == 2024)
+            {
+                bloco0.CodVer = CodigoVersaoLeiaute.versao_0018;
+            }
+            else if (bloco0.DtFin.Year == 2025)
+            {
+                bloco0.CodVer = CodigoVersaoLeiaute.versao_0019;
             }
 
             bloco0.CodFin = IndCodFinalidadeArquivo.remessaDoArquivoOriginal;

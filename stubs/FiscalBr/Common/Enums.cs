@@ -3,7 +3,7 @@ using FiscalBr.Common.Sped;
 
 namespace FiscalBr.Common
 {
-    public enum CodigoVersaoLeiaute { versao_0012 = 12, versao_0013 = 13, versao_0014 = 14, versao_0015 = 15, versao_0016 = 16, versao_0017 = 17 }
+    public enum CodigoVersaoLeiaute { versao_0012 = 12, versao_0013 = 13, versao_0014 = 14, versao_0015 = 15, versao_0016 = 16, versao_0017 = 17, versao_0018 = 18, versao_0019 = 19 }
 
     public enum IndCodFinalidadeArquivo { remessaDoArquivoOriginal = 0, remessaDoArquivoSubstituto = 1 }
 

@@ -97,8 +97,8 @@ namespace Enterprise.Tests.Repository.Fiscal
             };
         }
 
-        /// <summary>The lines of the March 2023 outbound SPED file that Salvar writes for the note (saved first).</summary>
-        static string[] SpedDeMarco(Documento nota)
+        /// <summary>The lines of the March (2023 unless told) outbound SPED file that Salvar writes for the note (saved first).</summary>
+        static string[] SpedDeMarco(Documento nota, int ano = 2023)
         {
             var pasta = Path.Combine(Path.GetTempPath(), "sped-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(pasta);
@@ -118,7 +118,7 @@ namespace Enterprise.Tests.Repository.Fiscal
                     {
                         EmpresaID = empresa.ID, EstabelecimentoID = estabelecimento.ID, Estabelecimento = estabelecimento, Saidas = true,
                         PessoaID = contador.ID, ContadorID = contador.ID, Nome = "Março",
-                        Inicio = new DateTime(2023, 3, 1), Fim = new DateTime(2023, 3, 31), Caminho = pasta
+                        Inicio = new DateTime(ano, 3, 1), Fim = new DateTime(ano, 3, 31), Caminho = pasta
                     };
 
                     new SPEDFiscalRepository(ctx).Salvar(sped, usuario);
@@ -145,6 +145,17 @@ namespace Enterprise.Tests.Repository.Fiscal
             Assert.StartsWith("|C190|000|5102|18,00|150,00|150,00|27,00|", c190[0]);
             Assert.StartsWith("|C190|040|5102|0,00|80,00|0,00|0,00|", c190[1]);
             Assert.Equal("|9999|" + linhas.Length + "|", linhas.Last());
+        }
+
+        [Fact]
+        public void Salvar_de_2024_e_2025_escreve_no_0000_a_versao_do_leiaute_de_cada_ano()
+        {
+            foreach (var (ano, versao, uf) in new[] { (2024, "018", (byte)174), (2025, "019", (byte)175) })
+            {
+                var nota = NotaDeSaida();
+                nota.Estabelecimento.Municipio.UF.ID = uf;
+                Assert.StartsWith("|0000|" + versao + "|0|0103" + ano + "|3103" + ano + "|", SpedDeMarco(nota, ano)[0]);
+            }
         }
 
         [Fact]
