@@ -386,8 +386,9 @@ namespace Repository.Movimentacao
 
                     // Each new additional record is tied to this collection and to the current
                     // user as responsible. An item not yet in the list is created with the
-                    // product's CustoTotal as its cost. That product lookup is limited to the
-                    // user's company, and a miss makes itemProduto null.
+                    // product's CustoTotal as its cost and the sum of this call's records for the
+                    // product as its Adicional and Realizado. That product lookup is limited to
+                    // the user's company, and a miss makes itemProduto null.
                     foreach (var coletagemAdicional in model.ColetagemAdicional)
                     {
                         coletagemAdicional.ColetagemID = entity.ID;
@@ -404,8 +405,9 @@ namespace Repository.Movimentacao
                             item.Edicao = DateTime.Now;
                             item.ItemID = coletagemAdicional.ItemID;
                             item.Custo = itemProduto.CustoTotal;
-                            item.CustoTotal = itemProduto.CustoTotal;
-                            item.Adicional = coletagemAdicional.Quantidade;
+                            item.Adicional = model.ColetagemAdicional.Where(w => w.ItemID == coletagemAdicional.ItemID).Sum(s => s.Quantidade);
+                            item.Realizado = item.Entrada + item.Adicional - item.Devolucao;
+                            item.CustoTotal = item.Realizado * item.Custo;
                             entity.ColetagemItem.Add(item);
                         }
                     }

@@ -58,6 +58,31 @@ namespace Enterprise.Tests.Repository.Movimentacao
         }
 
         [Fact]
+        public void Adicional_de_produto_fora_da_lista_cria_o_item_com_realizado_e_custo_da_quantidade()
+        {
+            var coletagem = ColetagemGravada("Loja Coletagem Produto Novo", 0m, "/Movimentacao/Coletagem/Adicional", out var usuario);
+            Item novo;
+            using (var ctx = new EntitiesContext())
+            {
+                novo = ctx.Item.Add(new Item { EmpresaID = usuario.EmpresaID, Codigo = "P2", Nome = "Produto novo", CustoTotal = 4m });
+                ctx.SaveChanges();
+            }
+            // Two records of 2 and 3 for a product the collection does not hold yet.
+            var modelo = new Coletagem { ID = coletagem.ID };
+            modelo.ColetagemAdicional.Add(new ColetagemAdicional { ItemID = novo.ID, Quantidade = 2m });
+            modelo.ColetagemAdicional.Add(new ColetagemAdicional { ItemID = novo.ID, Quantidade = 3m });
+
+            using (var ctx = new EntitiesContext())
+            {
+                var resultado = new ColetagemRepository(ctx).Adicional(modelo, usuario);
+
+                Assert.True(resultado.Success, resultado.Message);
+                var gravado = ctx.ColetagemItem.AsNoTracking().Single(x => x.ColetagemID == coletagem.ID && x.ItemID == novo.ID);
+                Assert.Equal(new[] { 5m, 5m, 20m }, new[] { gravado.Adicional, gravado.Realizado, gravado.CustoTotal });
+            }
+        }
+
+        [Fact]
         public void Devolucao_calcula_o_realizado_com_o_adicional_dos_registros_gravados()
         {
             var coletagem = ColetagemGravada("Loja Coletagem", 3m, "/Movimentacao/Coletagem/Devolucao", out var usuario);
