@@ -292,16 +292,16 @@ namespace Repository.Movimentacao
                             if (!venderSemEstoque)
                                 throw new Exception(String.Format("Produto {0} sem estoque, atualmente é zero", produto.Nome));
 
-                            // With no stock row for this sector, the row is created holding the
-                            // quantity as it stands. This branch is only reached when selling
-                            // without stock is allowed.
+                            // With no stock row for this sector, the row is created at minus the
+                            // difference, as the new-item path starts at minus the quantity. This
+                            // branch is only reached when selling without stock is allowed.
                             estoque = new ItemEstoque()
                             {
                                 Inclusao = DateTime.Now,
                                 Edicao = DateTime.Now,
                                 GUID = Guid.NewGuid(),
-                                Qtde = qtdeSaida,
-                                Qtde1 = qtdeSaida,
+                                Qtde = -qtdeSaida,
+                                Qtde1 = -qtdeSaida,
                                 EstabelecimentoID = usuario.EstabelecimentoID,
                                 SetorID = item.SetorID.Value,
                                 ItemID = produto.ID
@@ -510,8 +510,8 @@ namespace Repository.Movimentacao
                                         Inclusao = DateTime.Now,
                                         Edicao = DateTime.Now,
                                         GUID = Guid.NewGuid(),
-                                        Qtde = qtdeSaida * item2.Qtde,
-                                        Qtde1 = qtdeSaida * item2.Qtde,
+                                        Qtde = -(qtdeSaida * item2.Qtde),
+                                        Qtde1 = -(qtdeSaida * item2.Qtde),
                                         EstabelecimentoID = usuario.EstabelecimentoID,
                                         SetorID = item.SetorID.Value,
                                         ItemID = produto.ID

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using Enumerador.Financeiro;
 using Enumerador.Movimentacao;
 using Models;
@@ -71,6 +72,26 @@ namespace Enterprise.Tests.Repository.Movimentacao
             var falta = Assert.Throws<Exception>(() => repositorio.SalvarVenda(venda(2), usuario, true, true, false, false, false, null));
             Assert.Contains("Copo sem estoque", falta.Message);
             Assert.Equal(4m, componente.ItemEstoque.Single().Qtde);
+        }
+
+        [Fact]
+        public void Edicao_que_aumenta_a_quantidade_sem_linha_de_estoque_cria_a_linha_com_a_diferenca_negativa()
+        {
+            var atualiza = typeof(MovimentoRepository).GetMethod("AtualizaEstoqueDesativar", BindingFlags.NonPublic | BindingFlags.Instance);
+            var repositorio = new MovimentoRepository(new EntitiesContext());
+            var usuario = new Usuario { EmpresaID = 1, EstabelecimentoID = 2 };
+            var componente = new Item { ID = 41, Nome = "Copo", Tipo = 1, ProdutoTipo = 1 };
+            var kit = new Item { ID = 40, Nome = "Combo", Tipo = 1, ProdutoTipo = (byte)ProdutoTipoEnum.Kit };
+            kit.ItemComposicao.Add(new ItemComposicao { ProdutoID = 41, Produto = componente, Qtde = 3 });
+            var simples = new Item { ID = 42, Nome = "Prato", Tipo = 1, ProdutoTipo = 1 };
+
+            // Each item saved with 2 is edited to 5, and no stock row exists in sector 3.
+            foreach (var produto in new[] { kit, simples })
+                atualiza.Invoke(repositorio, new object[] { false, 5m, new Movimento { EstabelecimentoID = 2 }, produto,
+                    new MovimentoItem { ItemID = produto.ID, Qde = 5, SetorID = 3 }, new MovimentoItem { ItemID = produto.ID, Qde = 2, SetorID = 3 }, usuario, true });
+
+            Assert.Equal(new[] { -9m, -9m }, new[] { componente.ItemEstoque.Single().Qtde, componente.ItemEstoque.Single().Qtde1 });
+            Assert.Equal(new[] { -3m, -3m }, new[] { simples.ItemEstoque.Single().Qtde, simples.ItemEstoque.Single().Qtde1 });
         }
 
         [Fact]
