@@ -15,14 +15,12 @@ namespace Enterprise.Tests.Repository.Financeiro
     {
         public NegociacaoRepositoryTests(EntitiesDatabase database) { }
 
-        [Fact]
-        public void Cancelar_de_negociacao_em_duas_parcelas_novas_cancela_a_negociacao()
+        /// <summary>Negotiates one open receivable of 100 into the given new instalments, one a month.</summary>
+        static long Negociar(string loja, out long contaId, out Usuario usuario, params decimal[] parcelas)
         {
-            long negociacaoId;
-            Usuario usuario;
             using (var ctx = new EntitiesContext())
             {
-                var estabelecimento = PagamentoRepositoryTests.Matriz(ctx, "Loja Negociação", "Cliente", out var pessoa);
+                var estabelecimento = PagamentoRepositoryTests.Matriz(ctx, loja, "Cliente", out var pessoa);
                 var e = estabelecimento.EmpresaID;
                 var grupo = PagamentoRepositoryTests.Grupo(ctx, e, "/Financeiro/Negociacao/Novo", "/Financeiro/Negociacao/Cancelar");
                 var plano = ctx.PlanoConta.Add(new PlanoConta { EmpresaID = e, Nome = "Vendas", Analitica = true, Tipo = (byte)PlanoContaTipo.Financeiro, Natureza = (byte)PlanoContaNatureza.Receita });
@@ -33,11 +31,18 @@ namespace Enterprise.Tests.Repository.Financeiro
                 usuario = new Usuario { Id = null, EmpresaID = e, EstabelecimentoID = estabelecimento.ID, PessoaID = pessoa.ID, GrupoPermissaoID = grupo.Id };
                 var negociacao = new Negociacao { PessoaID = pessoa.ID, PlanoContaID = plano.ID, FormaPagamentoID = formaPagamento.ID };
                 negociacao.NegociacaoConta.Add(new NegociacaoConta { ContaID = conta.ID });
-                negociacao.NegociacaoNovaConta.Add(new NegociacaoNovaConta { Valor = 50m, Vencimento = DateTime.Today.AddMonths(1) });
-                negociacao.NegociacaoNovaConta.Add(new NegociacaoNovaConta { Valor = 50m, Vencimento = DateTime.Today.AddMonths(2) });
+                for (int i = 0; i < parcelas.Length; i++)
+                    negociacao.NegociacaoNovaConta.Add(new NegociacaoNovaConta { Valor = parcelas[i], Vencimento = DateTime.Today.AddMonths(i + 1) });
                 new NegociacaoRepository(ctx).Salvar(negociacao, usuario);
-                negociacaoId = negociacao.ID;
+                contaId = conta.ID;
+                return negociacao.ID;
             }
+        }
+
+        [Fact]
+        public void Cancelar_de_negociacao_em_duas_parcelas_novas_cancela_a_negociacao()
+        {
+            var negociacaoId = Negociar("Loja Negociação", out _, out var usuario, 50m, 50m);
 
             using (var ctx = new EntitiesContext())
             {
@@ -50,26 +55,7 @@ namespace Enterprise.Tests.Repository.Financeiro
         [Fact]
         public void Cancelar_de_negociacao_numa_parcela_deixa_a_conta_reaproveitada_em_aberto()
         {
-            long negociacaoId, contaId;
-            Usuario usuario;
-            using (var ctx = new EntitiesContext())
-            {
-                var estabelecimento = PagamentoRepositoryTests.Matriz(ctx, "Loja Negociação Desfeita", "Cliente", out var pessoa);
-                var e = estabelecimento.EmpresaID;
-                var grupo = PagamentoRepositoryTests.Grupo(ctx, e, "/Financeiro/Negociacao/Novo", "/Financeiro/Negociacao/Cancelar");
-                var plano = ctx.PlanoConta.Add(new PlanoConta { EmpresaID = e, Nome = "Vendas", Analitica = true, Tipo = (byte)PlanoContaTipo.Financeiro, Natureza = (byte)PlanoContaNatureza.Receita });
-                var formaPagamento = ctx.FormaPagamento.Add(new FormaPagamento { EmpresaID = e, Nome = "Dinheiro", Ativo = true });
-                var conta = ctx.Conta.Add(new Conta { EmpresaID = e, EstabelecimentoID = estabelecimento.ID, PessoaID = pessoa.ID, Tipo = (byte)ContaTipo.ContaReceber, Valor = 100m, Total = 100m,
-                    TotalConta = 100m, Parcela = 1, Parcelas = 1, Emissao = DateTime.Today, Vencimento = DateTime.Today, Situacao = (byte)ContaSituacao.Aberto });
-                ctx.SaveChanges();
-                usuario = new Usuario { Id = null, EmpresaID = e, EstabelecimentoID = estabelecimento.ID, PessoaID = pessoa.ID, GrupoPermissaoID = grupo.Id };
-                var negociacao = new Negociacao { PessoaID = pessoa.ID, PlanoContaID = plano.ID, FormaPagamentoID = formaPagamento.ID };
-                negociacao.NegociacaoConta.Add(new NegociacaoConta { ContaID = conta.ID });
-                negociacao.NegociacaoNovaConta.Add(new NegociacaoNovaConta { Valor = 100m, Vencimento = DateTime.Today.AddMonths(1) });
-                new NegociacaoRepository(ctx).Salvar(negociacao, usuario);
-                negociacaoId = negociacao.ID;
-                contaId = conta.ID;
-            }
+            var negociacaoId = Negociar("Loja Negociação Desfeita", out var contaId, out var usuario, 100m);
 
             using (var ctx = new EntitiesContext())
             {
