@@ -16,29 +16,34 @@ namespace Enterprise.Tests.Repository.Financeiro
     {
         public CartaoCreditoFaturaRepositoryTests(EntitiesDatabase database) { }
 
-        [Fact]
-        public void Pagar_em_duas_parcelas_nao_fecha_a_fatura_enquanto_resta_divida()
+        /// <summary>A new store's card with one open payable of 100 (one cost split) due on the 10th of competencia.</summary>
+        static Conta ContaNoCartao(string loja, DateTime competencia, out CartaoCredito cartao, out ContaFinanceira contaFinanceira, out FormaPagamento formaPagamento, out Usuario usuario)
         {
-            var competencia = new DateTime(2026, 3, 1);
-            Usuario usuario;
-            CartaoCredito cartao;
-            ContaFinanceira contaFinanceira;
-            FormaPagamento formaPagamento;
             using (var ctx = new EntitiesContext())
             {
-                var estabelecimento = PagamentoRepositoryTests.Matriz(ctx, "Loja Cartão", "Operadora", out var pessoa);
+                var estabelecimento = PagamentoRepositoryTests.Matriz(ctx, loja, "Operadora", out var pessoa);
                 var e = estabelecimento.EmpresaID;
                 contaFinanceira = ctx.ContaFinanceira.Add(new ContaFinanceira { EmpresaID = e, Nome = "Conta corrente", Ativo = true });
                 formaPagamento = ctx.FormaPagamento.Add(new FormaPagamento { EmpresaID = e, Nome = "Débito", Ativo = true });
                 cartao = ctx.CartaoCredito.Add(new CartaoCredito { EmpresaID = e, EstabelecimentoID = estabelecimento.ID, Nome = "Cartão", Ativo = true, Limite = 1000m, DiaFechamento = 1, DiaPagamento = 10 });
-                var grupo = PagamentoRepositoryTests.Grupo(ctx, e, "/Financeiro/CartaoCredito/Pagar");
+                var plano = ctx.PlanoConta.Add(new PlanoConta { EmpresaID = e, Nome = "Despesas", Analitica = true, Tipo = (byte)PlanoContaTipo.Financeiro, Natureza = (byte)PlanoContaNatureza.Despesa });
+                var grupo = PagamentoRepositoryTests.Grupo(ctx, e, "/Financeiro/CartaoCredito/Pagar", "/Financeiro/CartaoCredito/Estornar");
                 ctx.SaveChanges();
-                ctx.Conta.Add(new Conta { EmpresaID = e, EstabelecimentoID = estabelecimento.ID, PessoaID = pessoa.ID, CartaoCreditoID = cartao.ID,
+                var conta = ctx.Conta.Add(new Conta { EmpresaID = e, EstabelecimentoID = estabelecimento.ID, PessoaID = pessoa.ID, CartaoCreditoID = cartao.ID,
                     Tipo = (byte)ContaTipo.ContaPagar, Valor = 100m, Total = 100m, TotalConta = 100m, Parcela = 1, Parcelas = 1,
                     Emissao = competencia, Vencimento = competencia.AddDays(9), Situacao = (byte)ContaSituacao.Aberto });
+                conta.ContaRateio.Add(new ContaRateio { EstabelecimentoID = estabelecimento.ID, PlanoContaID = plano.ID, Valor = 100m });
                 ctx.SaveChanges();
                 usuario = new Usuario { Id = null, EmpresaID = e, EstabelecimentoID = estabelecimento.ID, PessoaID = pessoa.ID, GrupoPermissaoID = grupo.Id };
+                return conta;
             }
+        }
+
+        [Fact]
+        public void Pagar_em_duas_parcelas_nao_fecha_a_fatura_enquanto_resta_divida()
+        {
+            var competencia = new DateTime(2026, 3, 1);
+            ContaNoCartao("Loja Cartão", competencia, out var cartao, out var contaFinanceira, out var formaPagamento, out var usuario);
 
             foreach (var valor in new[] { 40m, 30m })
                 using (var ctx = new EntitiesContext())
@@ -56,28 +61,7 @@ namespace Enterprise.Tests.Repository.Financeiro
         public void Estornar_pagamento_parcial_devolve_o_valor_pago_do_rateio()
         {
             var competencia = new DateTime(2026, 4, 1);
-            Usuario usuario;
-            CartaoCredito cartao;
-            ContaFinanceira contaFinanceira;
-            FormaPagamento formaPagamento;
-            Conta conta;
-            using (var ctx = new EntitiesContext())
-            {
-                var estabelecimento = PagamentoRepositoryTests.Matriz(ctx, "Loja Cartão Estorno", "Operadora", out var pessoa);
-                var e = estabelecimento.EmpresaID;
-                contaFinanceira = ctx.ContaFinanceira.Add(new ContaFinanceira { EmpresaID = e, Nome = "Conta corrente", Ativo = true });
-                formaPagamento = ctx.FormaPagamento.Add(new FormaPagamento { EmpresaID = e, Nome = "Débito", Ativo = true });
-                cartao = ctx.CartaoCredito.Add(new CartaoCredito { EmpresaID = e, EstabelecimentoID = estabelecimento.ID, Nome = "Cartão", Ativo = true, Limite = 1000m, DiaFechamento = 1, DiaPagamento = 10 });
-                var plano = ctx.PlanoConta.Add(new PlanoConta { EmpresaID = e, Nome = "Despesas", Analitica = true, Tipo = (byte)PlanoContaTipo.Financeiro, Natureza = (byte)PlanoContaNatureza.Despesa });
-                var grupo = PagamentoRepositoryTests.Grupo(ctx, e, "/Financeiro/CartaoCredito/Pagar", "/Financeiro/CartaoCredito/Estornar");
-                ctx.SaveChanges();
-                conta = ctx.Conta.Add(new Conta { EmpresaID = e, EstabelecimentoID = estabelecimento.ID, PessoaID = pessoa.ID, CartaoCreditoID = cartao.ID,
-                    Tipo = (byte)ContaTipo.ContaPagar, Valor = 100m, Total = 100m, TotalConta = 100m, Parcela = 1, Parcelas = 1,
-                    Emissao = competencia, Vencimento = competencia.AddDays(9), Situacao = (byte)ContaSituacao.Aberto });
-                conta.ContaRateio.Add(new ContaRateio { EstabelecimentoID = estabelecimento.ID, PlanoContaID = plano.ID, Valor = 100m });
-                ctx.SaveChanges();
-                usuario = new Usuario { Id = null, EmpresaID = e, EstabelecimentoID = estabelecimento.ID, PessoaID = pessoa.ID, GrupoPermissaoID = grupo.Id };
-            }
+            var conta = ContaNoCartao("Loja Cartão Estorno", competencia, out var cartao, out var contaFinanceira, out var formaPagamento, out var usuario);
 
             using (var ctx = new EntitiesContext())
                 new CartaoCreditoFaturaRepository(ctx).Pagar(competencia.AddDays(9), competencia, cartao.ID, contaFinanceira.ID, formaPagamento.ID, 40m, usuario);
