@@ -59,66 +59,43 @@ namespace Enterprise.Tests.Repository.Fiscal
             }
         }
 
-        [Fact]
-        public void validarDocumento_com_lista_relata_a_finalidade_que_falta_sem_quebrar()
+        /// <summary>Stores a sale note of purpose 1 in a state of its own, applies <paramref name="mudar"/> and validates it with a message list.</summary>
+        static List<string> ValidarComLista(byte uf, Action<Documento> mudar)
         {
             using (var ctx = new EntitiesContext())
             {
                 var nota = SPEDFiscalRepositoryTests.NotaDeSaida();
-                nota.Estabelecimento.Municipio.UF.ID = 163;
+                nota.FinalidadeEmissao = 1;
+                nota.Estabelecimento.Municipio.UF.ID = uf;
                 ctx.Documento.Add(nota);
                 ctx.SaveChanges();
-
-                Assert.Contains("Finalidade Obrigatório", new DocumentoRepository(ctx).validarDocumento(nota, new Usuario { EmpresaID = nota.EmpresaID }, new List<string>()));
+                mudar(nota);
+                return new DocumentoRepository(ctx).validarDocumento(nota, new Usuario { EmpresaID = nota.EmpresaID }, new List<string>());
             }
+        }
+
+        [Fact]
+        public void validarDocumento_com_lista_relata_a_finalidade_que_falta_sem_quebrar()
+        {
+            Assert.Contains("Finalidade Obrigatório", ValidarComLista(163, nota => nota.FinalidadeEmissao = null));
         }
 
         [Fact]
         public void validarDocumento_com_lista_relata_o_produto_nao_encontrado_sem_quebrar()
         {
-            using (var ctx = new EntitiesContext())
-            {
-                var nota = SPEDFiscalRepositoryTests.NotaDeSaida();
-                nota.FinalidadeEmissao = 1;
-                nota.Estabelecimento.Municipio.UF.ID = 164;
-                ctx.Documento.Add(nota);
-                ctx.SaveChanges();
-                nota.DocumentoItem.Last().ItemID = 0;
-
-                Assert.Contains("Produto não encontrado: sequencia 3", new DocumentoRepository(ctx).validarDocumento(nota, new Usuario { EmpresaID = nota.EmpresaID }, new List<string>()));
-            }
+            Assert.Contains("Produto não encontrado: sequencia 3", ValidarComLista(164, nota => nota.DocumentoItem.Last().ItemID = 0));
         }
 
         [Fact]
         public void validarDocumento_com_lista_relata_o_item_sem_CFOP_sem_quebrar()
         {
-            using (var ctx = new EntitiesContext())
-            {
-                var nota = SPEDFiscalRepositoryTests.NotaDeSaida();
-                nota.FinalidadeEmissao = 1;
-                nota.Estabelecimento.Municipio.UF.ID = 165;
-                ctx.Documento.Add(nota);
-                ctx.SaveChanges();
-                nota.DocumentoItem.First().CFOPID = null;
-
-                Assert.Contains("Campo CFOP Obrigatório, Item: 1 - Produto", new DocumentoRepository(ctx).validarDocumento(nota, new Usuario { EmpresaID = nota.EmpresaID }, new List<string>()));
-            }
+            Assert.Contains("Campo CFOP Obrigatório, Item: 1 - Produto", ValidarComLista(165, nota => nota.DocumentoItem.First().CFOPID = null));
         }
 
         [Fact]
         public void validarDocumento_com_lista_relata_o_participante_que_falta_sem_quebrar()
         {
-            using (var ctx = new EntitiesContext())
-            {
-                var nota = SPEDFiscalRepositoryTests.NotaDeSaida();
-                nota.FinalidadeEmissao = 1;
-                nota.Estabelecimento.Municipio.UF.ID = 166;
-                ctx.Documento.Add(nota);
-                ctx.SaveChanges();
-                nota.PessoaID = 0;
-
-                Assert.Contains("Participante não encontrado", new DocumentoRepository(ctx).validarDocumento(nota, new Usuario { EmpresaID = nota.EmpresaID }, new List<string>()));
-            }
+            Assert.Contains("Participante não encontrado", ValidarComLista(166, nota => nota.PessoaID = 0));
         }
 
         [Fact]
