@@ -15,23 +15,36 @@ namespace Enterprise.Tests.Repository.Contratos
     {
         public ContratoRepositoryTests(EntitiesDatabase database) { }
 
+        /// <summary>A new store's active contract; <paramref name="situacoes"/> are added as the company's other statuses.</summary>
+        static Contrato ContratoAtivo(EntitiesContext ctx, string loja, out Usuario usuario, params ContratoSituacao[] situacoes)
+        {
+            var estabelecimento = PagamentoRepositoryTests.Matriz(ctx, loja, "Cliente", out var pessoa);
+            var e = estabelecimento.EmpresaID;
+            var grupo = PagamentoRepositoryTests.Grupo(ctx, e, "/Contratos/Contrato/Editar");
+            var ativo = ctx.ContratoSituacao.Add(new ContratoSituacao { EmpresaID = e, Nome = "Ativo", Tipo = 0 });
+            foreach (var situacao in situacoes)
+            {
+                situacao.EmpresaID = e;
+                ctx.ContratoSituacao.Add(situacao);
+            }
+            ctx.SaveChanges();
+            usuario = new Usuario { Id = null, EmpresaID = e, EstabelecimentoID = estabelecimento.ID, GrupoPermissaoID = grupo.Id };
+            var contrato = ctx.Contrato.Add(new Contrato { EmpresaID = e, EstabelecimentoID = estabelecimento.ID, Inicio = DateTime.Today, ContratoSituacaoID = ativo.ID, PessoaID = pessoa.ID });
+            ctx.SaveChanges();
+            return contrato;
+        }
+
         [Fact]
         public void Salvar_de_contrato_ativo_com_a_situacao_de_cancelamento_cancela_o_contrato()
         {
             using (var ctx = new EntitiesContext())
             {
-                var estabelecimento = PagamentoRepositoryTests.Matriz(ctx, "Loja Contratos", "Cliente", out var pessoa);
-                var e = estabelecimento.EmpresaID;
-                var grupo = PagamentoRepositoryTests.Grupo(ctx, e, "/Contratos/Contrato/Editar");
-                var ativo = ctx.ContratoSituacao.Add(new ContratoSituacao { EmpresaID = e, Nome = "Ativo", Tipo = 0 });
-                var cancelado = ctx.ContratoSituacao.Add(new ContratoSituacao { EmpresaID = e, Nome = "Cancelado", Tipo = 1 });
-                ctx.SaveChanges();
-                var contrato = ctx.Contrato.Add(new Contrato { EmpresaID = e, EstabelecimentoID = estabelecimento.ID, Inicio = DateTime.Today, ContratoSituacaoID = ativo.ID, PessoaID = pessoa.ID });
-                ctx.SaveChanges();
-                var edicao = new Contrato { ID = contrato.ID, EmpresaID = e, EstabelecimentoID = estabelecimento.ID, Inicio = DateTime.Today, ContratoSituacaoID = cancelado.ID,
-                    PessoaID = pessoa.ID, CanceladoMotivo = "Pedido do cliente" };
+                var cancelado = new ContratoSituacao { Nome = "Cancelado", Tipo = 1 };
+                var contrato = ContratoAtivo(ctx, "Loja Contratos", out var usuario, cancelado);
+                var edicao = new Contrato { ID = contrato.ID, EmpresaID = contrato.EmpresaID, EstabelecimentoID = contrato.EstabelecimentoID, Inicio = DateTime.Today, ContratoSituacaoID = cancelado.ID,
+                    PessoaID = contrato.PessoaID, CanceladoMotivo = "Pedido do cliente" };
 
-                new ContratoRepository(ctx).Salvar(edicao, new Usuario { Id = null, EmpresaID = e, EstabelecimentoID = estabelecimento.ID, GrupoPermissaoID = grupo.Id });
+                new ContratoRepository(ctx).Salvar(edicao, usuario);
 
                 var gravado = ctx.Contrato.AsNoTracking().Single(x => x.ID == contrato.ID);
                 Assert.Equal(new object[] { cancelado.ID, true }, new object[] { gravado.ContratoSituacaoID, gravado.Cancelado });
@@ -43,18 +56,11 @@ namespace Enterprise.Tests.Repository.Contratos
         {
             using (var ctx = new EntitiesContext())
             {
-                var estabelecimento = PagamentoRepositoryTests.Matriz(ctx, "Loja Situação", "Cliente", out var pessoa);
-                var e = estabelecimento.EmpresaID;
-                var grupo = PagamentoRepositoryTests.Grupo(ctx, e, "/Contratos/Contrato/Editar");
-                var ativo = ctx.ContratoSituacao.Add(new ContratoSituacao { EmpresaID = e, Nome = "Ativo", Tipo = 0 });
-                var cancelado = ctx.ContratoSituacao.Add(new ContratoSituacao { EmpresaID = e, Nome = "Cancelado", Tipo = 1 });
-                ctx.ContratoSituacao.Add(new ContratoSituacao { EmpresaID = e, Nome = "Encerrado", Tipo = 5 });
-                ctx.SaveChanges();
-                var contrato = ctx.Contrato.Add(new Contrato { EmpresaID = e, EstabelecimentoID = estabelecimento.ID, Inicio = DateTime.Today, ContratoSituacaoID = ativo.ID, PessoaID = pessoa.ID });
-                ctx.SaveChanges();
-                var exibido = new Contrato { ID = contrato.ID, EmpresaID = e, ContratoSituacaoID = ativo.ID, CanceladoMotivo = "Pedido do cliente" };
+                var cancelado = new ContratoSituacao { Nome = "Cancelado", Tipo = 1 };
+                var contrato = ContratoAtivo(ctx, "Loja Situação", out var usuario, cancelado, new ContratoSituacao { Nome = "Encerrado", Tipo = 5 });
+                var exibido = new Contrato { ID = contrato.ID, EmpresaID = contrato.EmpresaID, ContratoSituacaoID = contrato.ContratoSituacaoID, CanceladoMotivo = "Pedido do cliente" };
 
-                new ContratoRepository(ctx).SalvarSituacao(exibido, cancelado.ID, new Usuario { Id = null, EmpresaID = e, EstabelecimentoID = estabelecimento.ID, GrupoPermissaoID = grupo.Id });
+                new ContratoRepository(ctx).SalvarSituacao(exibido, cancelado.ID, usuario);
 
                 var gravado = ctx.Contrato.AsNoTracking().Single(x => x.ID == contrato.ID);
                 Assert.Equal(new object[] { cancelado.ID, true }, new object[] { gravado.ContratoSituacaoID, gravado.Cancelado });
@@ -66,18 +72,10 @@ namespace Enterprise.Tests.Repository.Contratos
         {
             using (var ctx = new EntitiesContext())
             {
-                var estabelecimento = PagamentoRepositoryTests.Matriz(ctx, "Loja Sem Encerramento", "Cliente", out var pessoa);
-                var e = estabelecimento.EmpresaID;
-                var grupo = PagamentoRepositoryTests.Grupo(ctx, e, "/Contratos/Contrato/Editar");
-                var ativo = ctx.ContratoSituacao.Add(new ContratoSituacao { EmpresaID = e, Nome = "Ativo", Tipo = 0 });
-                ctx.ContratoSituacao.Add(new ContratoSituacao { EmpresaID = e, Nome = "Cancelado", Tipo = 1 });
-                var suspenso = ctx.ContratoSituacao.Add(new ContratoSituacao { EmpresaID = e, Nome = "Suspenso", Tipo = 3 });
-                ctx.SaveChanges();
-                var contrato = ctx.Contrato.Add(new Contrato { EmpresaID = e, EstabelecimentoID = estabelecimento.ID, Inicio = DateTime.Today, ContratoSituacaoID = ativo.ID, PessoaID = pessoa.ID });
-                ctx.SaveChanges();
+                var suspenso = new ContratoSituacao { Nome = "Suspenso", Tipo = 3 };
+                var contrato = ContratoAtivo(ctx, "Loja Sem Encerramento", out var usuario, new ContratoSituacao { Nome = "Cancelado", Tipo = 1 }, suspenso);
 
-                new ContratoRepository(ctx).SalvarSituacao(new Contrato { ID = contrato.ID, EmpresaID = e, ContratoSituacaoID = ativo.ID }, suspenso.ID,
-                    new Usuario { Id = null, EmpresaID = e, EstabelecimentoID = estabelecimento.ID, GrupoPermissaoID = grupo.Id });
+                new ContratoRepository(ctx).SalvarSituacao(new Contrato { ID = contrato.ID, EmpresaID = contrato.EmpresaID, ContratoSituacaoID = contrato.ContratoSituacaoID }, suspenso.ID, usuario);
 
                 Assert.Equal(suspenso.ID, ctx.Contrato.AsNoTracking().Single(x => x.ID == contrato.ID).ContratoSituacaoID);
             }
