@@ -138,7 +138,7 @@ namespace Sincronizador
                 else
                 {
                     if (this.parametros.HorarioMinutos < 10)
-                    { this.parametros.HorarioMinutos = 1; }
+                    { this.parametros.HorarioMinutos = 10; }
 
                     // The interval is in milliseconds. For example, 15 minutes gives 60000 * 15 =
                     // 900000.

@@ -90,8 +90,8 @@ namespace Enterprise.Tests.Sincronizador
 
             principal.parametros = new global::Models.Pdv.Parametro { Horario = 1, HorarioMinutos = 7 };
             IniciarTimer(principal);
-            Assert.Equal(60000, principal.timerPrincipal.Interval);
-            Assert.Equal(1, principal.parametros.HorarioMinutos);
+            Assert.Equal(10 * 60000, principal.timerPrincipal.Interval);
+            Assert.Equal(10, principal.parametros.HorarioMinutos);
         }
 
         [Fact]
