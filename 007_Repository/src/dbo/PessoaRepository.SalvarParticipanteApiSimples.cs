@@ -369,7 +369,7 @@ namespace Repository.dbo
 
                     if (!String.IsNullOrEmpty(pessoa.Telefone1))
                     {
-                        var telefone = String.Format("{0:\\(00\\) 00000\\-0000}", long.Parse(pessoa.Telefone1));
+                        var telefone = String.Format("{0:\\(00\\) 00000\\-0000}", long.Parse(pessoa.Telefone1.SomenteNumero()));
                         var telefoneProcurado = new PessoaContato();
                         telefoneProcurado.GUID = Guid.NewGuid();
                         telefoneProcurado.Inclusao = DateTime.Now;
@@ -382,7 +382,7 @@ namespace Repository.dbo
 
                     if (!String.IsNullOrEmpty(pessoa.Telefone2))
                     {
-                        var telefone = String.Format("{0:\\(00\\) 00000\\-0000}", long.Parse(pessoa.Telefone2));
+                        var telefone = String.Format("{0:\\(00\\) 00000\\-0000}", long.Parse(pessoa.Telefone2.SomenteNumero()));
                         var telefoneProcurado = new PessoaContato();
 
                         telefoneProcurado.GUID = Guid.NewGuid();

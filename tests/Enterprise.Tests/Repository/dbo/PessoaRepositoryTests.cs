@@ -33,5 +33,21 @@ namespace Enterprise.Tests.Repository.dbo
                 Assert.Equal("77", ctx.Pessoa.AsNoTracking().Single(p => p.ID == cliente.ID).Codigo);
             }
         }
+
+        [Fact]
+        public void SalvarParticipanteSimples_de_um_participante_novo_com_telefone_pontuado_grava_o_telefone()
+        {
+            using (var ctx = new EntitiesContext())
+            {
+                var loja = PagamentoRepositoryTests.Matriz(ctx, "Loja do participante simples", "Cliente", out _);
+                var empresa = loja.Empresa;
+                var usuario = new Usuario { Email = "caixa@simples.example", EmpresaID = empresa.ID, Empresa = empresa, EstabelecimentoID = loja.ID };
+
+                var novo = new Pessoa { Codigo = "501", Nome = "Cliente novo", Cliente = true, Telefone1 = "(11) 98765-4321" };
+                new PessoaRepository(ctx).SalvarParticipanteSimples(novo, usuario, true);
+
+                Assert.Equal("(11) 98765-4321", ctx.PessoaContato.AsNoTracking().Single(c => c.PessoaID == novo.ID).Descricao);
+            }
+        }
     }
 }
