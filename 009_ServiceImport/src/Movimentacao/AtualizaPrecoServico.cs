@@ -107,9 +107,9 @@ namespace ServiceImport.Movimentacao
                                 }
                                 _context.Save();
 
-                                // The history is looked up by the local product found by GUID,
-                                // not by the server's ItemID.
-                                var precoHistoricoAnterior = _context.ItemPrecoHistorico.FirstOrDefault(x => x.ItemID == produto.ID && x.PrecoID == item.PrecoID);
+                                // The latest history row is looked up by the local product found
+                                // by GUID, not by the server's ItemID.
+                                var precoHistoricoAnterior = _context.ItemPrecoHistorico.OrderByDescending(x => x.ID).FirstOrDefault(x => x.ItemID == produto.ID && x.PrecoID == item.PrecoID);
                                 var precoHistorico = new ItemPrecoHistorico
                                 {
                                     ItemID = produto.ID,
@@ -120,10 +120,9 @@ namespace ServiceImport.Movimentacao
 
                                 if (precoHistoricoAnterior != null)
                                 {
-                                    // The previous price and profit are carried over from that
-                                    // row's own previous values, not its current ones.
-                                    precoHistorico.PrecoAnterior = precoHistoricoAnterior.PrecoAnterior;
-                                    precoHistorico.LucroAnterior = precoHistoricoAnterior.LucroAnterior;
+                                    // The previous price and profit are that row's current ones.
+                                    precoHistorico.PrecoAnterior = precoHistoricoAnterior.Preco;
+                                    precoHistorico.LucroAnterior = precoHistoricoAnterior.Lucro;
                                 }
 
                                 precoHistorico.Inclusao = Convert.ToDateTime(DateTime.Now);

@@ -205,6 +205,22 @@ namespace Enterprise.Tests.Services
         }
 
         [Fact]
+        public void AtualizaPreco_cada_historico_guarda_como_anterior_o_preco_da_mudanca_de_antes()
+        {
+            var b = new Base();
+            foreach (var preco in new[] { 10m, 12m, 15m })
+            {
+                var atualiza = new AtualizaPreco { GUID = Guid.NewGuid(), NomeArquivo = "precos.csv", PrecoID = b.Preco.ID, InclusaoFormatado = "2020-01-02", EdicaoFormatado = "2020-01-02" };
+                atualiza.AtualizaPrecoItem.Add(new AtualizaPrecoItem { GUID = Guid.NewGuid(), ItemGuid = b.Item.GUID.ToString(), Preco = preco });
+                using (var ctx = new EntitiesContext())
+                    new AtualizaPrecoServico(ctx, null, b.Empresa.GUID.ToString(), "tk").Sincroniza(b.Empresa, new List<AtualizaPreco> { atualiza });
+            }
+
+            using (var ctx = new EntitiesContext())
+                Assert.Equal(new[] { 0m, 10m, 12m }, ctx.ItemPrecoHistorico.Where(x => x.ItemID == b.Item.ID).OrderBy(x => x.Preco).Select(x => x.PrecoAnterior).ToArray());
+        }
+
+        [Fact]
         public void Produto_importa_todas_as_paginas_do_api_e_so_guarda_balanca_de_fracionado()
         {
             var b = new Base();
