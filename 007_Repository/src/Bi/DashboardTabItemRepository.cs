@@ -1992,7 +1992,7 @@ namespace Repository.Bi
                                 if (campoEntity != null)
                                 {
                                     //aplicar formatacao
-                                    string valor = GetFormatacao(campoEntity, dado, entity, ref objetos);
+                                    string valor = GetFormatacao(campoEntity, dado, entity, d);
 
                                     //verifica o status de alerta
                                     if (campoEntity.DashboardTabItemCampoAlerta.Any())
@@ -2088,7 +2088,7 @@ namespace Repository.Bi
 
         }
 
-        public string GetFormatacao(DashboardTabItemCampo campoTabela, object item, DashboardTabItem tabItem, ref List<ExpandoObject> objetos)
+        public string GetFormatacao(DashboardTabItemCampo campoTabela, object item, DashboardTabItem tabItem, IDictionary<string, object> linha)
         {
             //pegar o campo
             string campo = GetCampo(campoTabela);
@@ -2096,7 +2096,6 @@ namespace Repository.Bi
             byte tipoDado = campoTabela.DashboardResultadoCampo.Tipo;
             decimal valorDecimal = 0;
 
-            dynamic expando = new ExpandoObject();
             if (campoTabela.Agrupar && campoTabela.AgruparTipo == 1)
             {
                 var nulo = item.GetType().GetProperty(campo).GetValue(item);
@@ -2114,10 +2113,8 @@ namespace Repository.Bi
                 //se for grid não coloca o asterisco para maximizar o tamanho do campo
                 if (tabItem.Tipo != (byte)Enumerador.Bi.ResultadoTipo.Tabela)
                 {
-                    IDictionary<string, object> d = expando as IDictionary<string, object>;
                     string campoAdicionar = campo + "SemFormatacao";
-                    d[campoAdicionar] = valorDecimal;
-                    objetos.Add(expando);
+                    linha[campoAdicionar] = valorDecimal;
                 }
 
                 if (campoTabela.Formato == (byte)Enumerador.Bi.FormatacaoCampo.Moeda)

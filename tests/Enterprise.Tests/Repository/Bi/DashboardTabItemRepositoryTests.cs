@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Dynamic;
 using System.Text;
 using Enterprise.Tests.TillDatabase;
 using Enumerador.Bi;
@@ -103,6 +105,17 @@ namespace Enterprise.Tests.Repository.Bi
                 Assert.Contains("ORDER BY x.nome DESC", Sql("x.nome"));
                 Assert.DoesNotContain("x.outro", Sql("x.outro"));
             }
+        }
+
+        [Fact]
+        public void Pivot_com_campo_decimal_guarda_o_valor_sem_formatacao_na_propria_linha()
+        {
+            var campo = new DashboardTabItemCampo { DashboardResultadoCampo = new DashboardResultadoCampo { Nome = "x.valor", Tipo = (byte)TipoDadosCampo.Decimal } };
+            IDictionary<string, object> linha = new ExpandoObject();
+            using (var ctx = new EntitiesContext())
+                new DashboardTabItemRepository(ctx).GetFormatacao(campo, new { x_valor = 12.5m }, new DashboardTabItem { Tipo = (byte)ResultadoTipo.Pivot }, linha);
+
+            Assert.Equal(12.5m, linha["x_valorSemFormatacao"]);
         }
     }
 }
