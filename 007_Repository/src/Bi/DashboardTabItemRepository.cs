@@ -3094,7 +3094,7 @@ namespace Repository.Bi
 
         public static TypeBuilder CreateTypeBuilder(string assemblyName, string moduleName, string typeName)
         {
-            TypeBuilder typeBuilder = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName(assemblyName), AssemblyBuilderAccess.Run)
+            TypeBuilder typeBuilder = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName(assemblyName), AssemblyBuilderAccess.RunAndCollect)
                 .DefineDynamicModule(moduleName)
                 .DefineType(typeName, TypeAttributes.Public);
 
