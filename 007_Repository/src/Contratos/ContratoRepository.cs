@@ -955,12 +955,12 @@ namespace Repository.Contratos
                 Emissao = DateTime.Now.Date,
                 TipoPagamento = (byte)Enumerador.Financeiro.ContaTipoPagamento.Cobranca,
                 ContratoID = atual.ID,
-                ComissionadoID = atual.EmpresaSocioID.Value
+                ComissionadoID = atual.EmpresaSocioID
             };
 
             // A fixed-value commission is attached only when the instalment's commission is
-            // positive; zero or negative adds none.
-            if(i.Comissao > 0)
+            // positive and the contract has a commissioned partner; otherwise none is added.
+            if(i.Comissao > 0 && atual.EmpresaSocioID.HasValue)
             {
                 ContaComissao comissao = new ContaComissao();
                 comissao.Valor = i.Comissao;

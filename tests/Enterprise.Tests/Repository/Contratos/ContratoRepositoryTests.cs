@@ -4,6 +4,7 @@ using Enterprise.Tests.Repository.Financeiro;
 using Enterprise.Tests.TillDatabase;
 using Models;
 using Models.Contratos;
+using Models.Financeiro;
 using Models.Seguranca;
 using Repository.Contratos;
 using Xunit;
@@ -64,6 +65,25 @@ namespace Enterprise.Tests.Repository.Contratos
 
                 var gravado = ctx.Contrato.AsNoTracking().Single(x => x.ID == contrato.ID);
                 Assert.Equal(new object[] { cancelado.ID, true }, new object[] { gravado.ContratoSituacaoID, gravado.Cancelado });
+            }
+        }
+
+        [Fact]
+        public void ManterDadosSecundariosContrato_de_contrato_novo_sem_socio_gera_a_conta_a_receber_da_parcela()
+        {
+            using (var ctx = new EntitiesContext())
+            {
+                var ativo = ContratoAtivo(ctx, "Loja Sem Sócio", out var usuario);
+                var plano = ctx.PlanoConta.Add(new PlanoConta { EmpresaID = ativo.EmpresaID, Nome = "Mensalidades", Analitica = true });
+                ctx.SaveChanges();
+                var contrato = ctx.Contrato.Add(new Contrato { EmpresaID = ativo.EmpresaID, EstabelecimentoID = ativo.EstabelecimentoID, Inicio = DateTime.Today, ContratoSituacaoID = ativo.ContratoSituacaoID,
+                    PessoaID = ativo.PessoaID, PlanoContaID = plano.ID });
+                var novo = new Contrato { GerarFinanceiro = true, Proposta = false,
+                    ContratoFinanceiroParcela = { new ContratoFinanceiroParcela { Parcela = 1, Parcelas = 1, Valor = 100m, Total = 100m, Vencimento = DateTime.Today } } };
+
+                new ContratoRepository(ctx).ManterDadosSecundariosContrato(contrato, novo, usuario);
+
+                Assert.Equal(100m, ctx.Conta.AsNoTracking().Single(x => x.ContratoID == contrato.ID).Total);
             }
         }
 
