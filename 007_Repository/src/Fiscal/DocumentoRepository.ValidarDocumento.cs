@@ -518,10 +518,10 @@ namespace Repository.Fiscal
                 Mensagens.Add("A soma dos valores de ICMS UF Destinatário dos itens está diferente do valor total do ICMS UF Destinatário do documento.");
             }
             decimal PrecoTotal = documento.DocumentoItem.Sum(x => x.SubTotal);
-            // Item subtotals and TotalItens may differ by up to 0.02 without an error. When the
-            // item sum is higher, the document's TotalItens is raised in place to match. For
-            // example, subtotals of 100.01 against TotalItens 100.00 leave TotalItens at 100.01 on
-            // the object the caller holds.
+            // Item subtotals and TotalItens may differ by up to 0.02 without an error; a larger
+            // difference is reported. When the item sum is higher, the document's TotalItens is
+            // raised in place to match. For example, subtotals of 100.01 against TotalItens 100.00
+            // leave TotalItens at 100.01 on the object the caller holds.
             if (PrecoTotal > documento.TotalItens)
             {
                 decimal Calcpreco = PrecoTotal - documento.TotalItens;
@@ -537,6 +537,13 @@ namespace Repository.Fiscal
                 {
                     PrecoTotal += Calcpreco;
                 }
+            }
+            if (PrecoTotal != documento.TotalItens)
+            {
+                if (Mensagens == null)
+                    throw new Exception("A soma dos valores dos itens está diferente do valor total dos itens do documento.");
+
+                Mensagens.Add("A soma dos valores dos itens está diferente do valor total dos itens do documento.");
             }
             // Freight, insurance, other expenses and discount must each match their item sums
             // exactly after rounding to cents. Unlike COFINS, they have no extra tolerance.

@@ -99,6 +99,12 @@ namespace Enterprise.Tests.Repository.Fiscal
         }
 
         [Fact]
+        public void validarDocumento_com_lista_relata_os_subtotais_dos_itens_diferentes_do_total_dos_itens()
+        {
+            Assert.Contains("A soma dos valores dos itens está diferente do valor total dos itens do documento.", ValidarComLista(167, nota => nota.TotalItens = 200m));
+        }
+
+        [Fact]
         public void SalvarInformacoesXML_autoriza_e_depois_cancela_a_nota_com_a_sua_propria_serie_e_numero()
         {
             using (var ctx = new EntitiesContext())
